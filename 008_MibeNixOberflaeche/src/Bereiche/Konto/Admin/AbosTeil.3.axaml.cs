@@ -1,0 +1,65 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Layout;
+using Avalonia.Media;
+using MibeNix.ViewModels;
+
+namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
+
+/// <summary>
+/// Admin-Abo-Uebersicht als User-Control.
+/// </summary>
+public partial class AbosTeil : UserControl
+{
+    public AbosTeil() => this.InitialisiereKomponent();
+
+    /// <summary>
+    /// The factory ignores its arguments and builds a fresh grid per card.
+    /// </summary>
+    private IDataTemplate ErstelleAbokartenVorlage() =>
+        new FuncDataTemplate<Abokarte>((_, _) =>
+        {
+            var raster = new Grid
+            {
+                HorizontalAlignment = HorizontalAlignment.Left,
+                VerticalAlignment = VerticalAlignment.Center
+            };
+            // All four badges share the one grid cell and each binds IsVisible to its own flag, so
+            // only badges whose flag is true show; if several flags are true they overlap.
+            raster.Children.Add(ErstelleStatusmarke("PsBrushFahrtRand", "PsBrushFahrt", "IstAktiv"));
+            raster.Children.Add(ErstelleStatusmarke("PsBrushAccent", "PsBrushAccentBright", "IstProbe"));
+            raster.Children.Add(ErstelleStatusmarke("PsBrushPauseRand", "PsBrushPause", "IstPausiert"));
+            raster.Children.Add(ErstelleStatusmarke("PsBrushBorder", "PsBrushTextQuiet", "IstGekuendigt"));
+            return raster;
+        });
+
+    private Border ErstelleStatusmarke(string randSchluessel, string textSchluessel, string sichtbarPfad)
+    {
+        var marke = new Border
+        {
+            CornerRadius = new CornerRadius(4),
+            Padding = new Thickness(8, 1, 8, 1),
+            BorderThickness = new Thickness(1)
+        };
+        // A missing resource key leaves the brush unset rather than throwing, so the badge falls
+        // back to default styling.
+        if (this.FindResource(randSchluessel) is IBrush rand)
+            marke.BorderBrush = rand;
+        marke.Bind(Visual.IsVisibleProperty, new Binding(sichtbarPfad));
+
+        var text = new TextBlock();
+        if (this.FindResource("PsFont") is FontFamily schrift)
+            text.FontFamily = schrift;
+        text.FontSize = 11;
+        if (this.FindResource(textSchluessel) is IBrush vordergrund)
+            text.Foreground = vordergrund;
+        // Every badge binds the same StatusText, so the visible badge differs only by colour, not
+        // by text.
+        text.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+
+        marke.Child = text;
+        return marke;
+    }
+}

@@ -1,0 +1,21 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+using Avalonia.Media;
+using MibeNix.Gemeinsam.Sprache;
+using MibeNix.Gemeinsam.Themen.Stil;
+using System.Numerics;
+
+namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
+
+public partial class AuffaelligTeil : UserControl
+{
+    /// <summary>
+    /// Code-behind only loads the panel's layout; the listed entries come from elsewhere.
+    /// </summary>
+    public AuffaelligTeil()
+    {
+        // Must run first, or the layout's named controls are not yet created.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,25 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Layout;
+using Avalonia.Markup.Xaml;
+using Avalonia.Media;
+
+namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
+
+/// <summary>
+/// Eine Zeile der Verwaltungs-Tabelle im Admin-Panel:
+/// Schlüssel, Plan, Laufzeit, Abrechnung und die „Zugang genommen"-Pille.
+/// </summary>
+public partial class ProduktschluesselTeil : UserControl
+{
+    /// <summary>
+    /// Has no code-behind logic; every shown value comes from bindings in the XAML, so the row's
+    /// DataContext must supply them.
+    /// </summary>
+    public ProduktschluesselTeil()
+    {
+        // Must run first, since it loads the XAML that builds the grid and its bindings.
+        InitializeComponent();
+    }
+}

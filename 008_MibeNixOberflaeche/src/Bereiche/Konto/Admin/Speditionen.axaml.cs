@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
+
+public partial class SpeditionenTeil : UserControl
+{
+}

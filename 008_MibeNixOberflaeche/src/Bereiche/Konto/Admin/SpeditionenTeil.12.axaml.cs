@@ -1,0 +1,127 @@
+using System;
+using System.Globalization;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Documents;
+using Avalonia.Data;
+using Avalonia.Data.Converters;
+using Avalonia.Media;
+using Avalonia.Markup.Xaml;
+
+namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
+
+/// <summary>
+/// Speditionen-Baustein im Admin-Bereich: Liste der angelegten Spediteure
+/// mit Code, Name, Status sowie Rolle und Firma.
+/// </summary>
+public partial class SpeditionenTeil : UserControl
+{
+    public SpeditionenTeil()
+    {
+        InitializeComponent();
+    }
+
+    /// <summary>
+    /// Baut eine Zeile der Spediteurliste: Code, Name, Status (aktiv oder
+    /// gesperrt eingefärbt) sowie Rolle mit Firma in Klammern.
+    /// </summary>
+    private static Control BaueSpediteurZeile()
+    {
+        var zeile = new Border
+        {
+            Padding = new Thickness(0, 8, 0, 8),
+            BorderThickness = new Thickness(0, 0, 0, 1),
+        };
+        SetzeRessource(zeile, Border.BorderBrushProperty, "PsBrushBorder");
+
+        var gitter = new Grid { ColumnDefinitions = new ColumnDefinitions("130,140,90,*") };
+        zeile.Child = gitter;
+
+        var code = new TextBlock();
+        gitter.Children.Add(code);
+        SetzeRessource(code, StyledElement.ThemeProperty, "Leise");
+        code.Bind(TextBlock.TextProperty, new Binding("Code"));
+
+        var name = Zelle(gitter, 1, "PsBrushTextPrimary");
+        name.Bind(TextBlock.TextProperty, new Binding("Name"));
+
+        var statusAktiv = Zelle(gitter, 2, "PsBrushFahrt");
+        statusAktiv.Bind(TextBlock.TextProperty, new Binding("Status"));
+        // Both status cells share column 2 and bind to opposite values of IstAktiv, so exactly one
+        // is visible at a time and each keeps its fixed colour without a converter.
+        statusAktiv.Bind(Visual.IsVisibleProperty, new Binding("IstAktiv"));
+
+        var statusGesperrt = Zelle(gitter, 2, "PsBrushDanger");
+        statusGesperrt.Bind(TextBlock.TextProperty, new Binding("Status"));
+        // The leading "!" negates the bound value, making this cell visible only when IstAktiv is
+        // false.
+        statusGesperrt.Bind(Visual.IsVisibleProperty, new Binding("!IstAktiv"));
+
+        var rolle = Zelle(gitter, 3, "PsBrushTextQuiet");
+        rolle.TextWrapping = TextWrapping.Wrap;
+        // The inline text is built as Rolle + " (" + Firma + ")", for example "Disponent (Nord
+        // GmbH)"; the brackets still appear when Firma is empty.
+        var laeufe = rolle.Inlines!;
+
+        var rollenLauf = new Run();
+        // OneWay is set explicitly so that updates in the row item flow to the Run and never back.
+        rollenLauf.Bind(Run.TextProperty, new Binding("Rolle") { Mode = BindingMode.OneWay });
+        laeufe.Add(rollenLauf);
+        laeufe.Add(new Run(" ("));
+
+        var firmenLauf = new Run();
+        firmenLauf.Bind(Run.TextProperty, new Binding("Firma") { Mode = BindingMode.OneWay });
+        laeufe.Add(firmenLauf);
+        laeufe.Add(new Run(")"));
+
+        return zeile;
+    }
+
+    private static TextBlock Zelle(Grid gitter, int spalte, string farbe)
+    {
+        var zelle = new TextBlock();
+        gitter.Children.Add(zelle);
+        Grid.SetColumn(zelle, spalte);
+        SetzeRessource(zelle, TextBlock.FontFamilyProperty, "PsFont");
+        zelle.FontSize = 13;
+        SetzeRessource(zelle, TextBlock.ForegroundProperty, farbe);
+        return zelle;
+    }
+
+    /// <summary>
+    /// Binding to the resource observable, rather than reading the resource once, makes the value
+    /// follow later resource or theme changes; it resolves from the element's position in the tree.
+    /// </summary>
+    private static void SetzeRessource(Control ziel, AvaloniaProperty eigenschaft, string schluessel)
+        => ziel.Bind(eigenschaft, ziel.GetResourceObservable(schluessel));
+}
+
+/// <summary>
+/// Wandelt eine Pfadangabe als Text in eine Avalonia-Geometrie um.
+/// Null bei leerem oder ungültigem Text.
+/// </summary>
+public sealed class StreckeZuGeometrie : IValueConverter
+{
+    public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+    {
+        // Non-string values and the empty string yield null, so the target shows no shape.
+        if (value is not string text || text.Length <= 0)
+        {
+            return null;
+        }
+        try
+        {
+            return Geometry.Parse(text);
+        }
+        catch (Exception exc) when (exc is FormatException or InvalidOperationException)
+        {
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Conversion runs one way only, from text to geometry.
+    /// </summary>
+    public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
+        => throw new NotSupportedException();
+}

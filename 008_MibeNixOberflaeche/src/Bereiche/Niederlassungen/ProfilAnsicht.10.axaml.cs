@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen;
+
+public partial class ProfilAnsicht : UserControl
+{
+}

@@ -1,0 +1,15 @@
+using Avalonia.Controls;
+
+namespace MibeNix.Oberflaeche.Bereiche.Spedition;
+
+public partial class UebertragungseingangAnsicht : UserControl
+{
+    /// <summary>
+    /// Code-behind only loads the XAML; all state and commands come from
+    /// UebertragungseingangModell.
+    /// </summary>
+    public UebertragungseingangAnsicht()
+    {
+        InitializeComponent();
+    }
+}

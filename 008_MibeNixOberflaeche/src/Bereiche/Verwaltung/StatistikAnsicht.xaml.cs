@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+using Avalonia.Media;
+
+namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
+
+/// <summary>
+/// Layout and bindings live in StatistikAnsicht.xaml; this class adds no behavior.
+/// </summary>
+public class StatistikAnsicht : UserControl
+{
+}

@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace MibeNix.Oberflaeche.Handy;
+
+public partial class HandyAnsicht : UserControl
+{
+}

@@ -1,0 +1,26 @@
+using System;
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml.Templates;
+
+namespace MibeNix.Oberflaeche.Handy
+{
+    public partial class HandyDispoAnsicht : UserControl
+    {
+        private partial class XamlClosure_70
+        {
+            /// <summary>
+            /// Builds the data template for one freight offer; the service provider argument is
+            /// ignored, so every call returns a fresh template.
+            /// </summary>
+            public static System.Object Build_27(System.IServiceProvider _)
+            {
+                var __a = new Avalonia.Markup.Xaml.Templates.DataTemplate();
+                __a.DataType = typeof(global::MibeNix.Contracts.Dispo.Frachtangebot);
+                // Content is a deferred factory, so Build_28 runs once per shown offer rather than
+                // here.
+                __a.Content = (Func<IServiceProvider, object>)Build_28;
+                return __a;
+            }
+        }
+    }
+}

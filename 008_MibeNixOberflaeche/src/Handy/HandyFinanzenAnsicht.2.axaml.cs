@@ -1,0 +1,9 @@
+using Avalonia.Controls;
+
+namespace MibeNix.Oberflaeche.Handy;
+
+/// <summary>
+/// Code-behind der Handy-Finanzen-Ansicht. Die Oberfläche steht im XAML;
+/// diese Datei bleibt schlank.
+/// </summary>
+public class HandyFinanzenAnsicht : UserControl;

@@ -1,0 +1,15 @@
+using Avalonia.Controls;
+using MibeNix.Gemeinsam;
+
+namespace MibeNix.Oberflaeche.Handy;
+
+public partial class HandyFirmaAnsicht : UserControl
+{
+    /// <summary>
+    /// Bindings are compiled against HandyFirmaModell, so DataContext must be that type.
+    /// </summary>
+    public HandyFirmaAnsicht()
+    {
+        InitializeComponent();
+    }
+}

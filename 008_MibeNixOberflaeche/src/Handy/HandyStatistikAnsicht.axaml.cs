@@ -1,0 +1,12 @@
+using Avalonia.Controls;
+
+namespace MibeNix.Oberflaeche.Handy;
+
+public partial class HandyStatistikAnsicht : UserControl
+{
+    public HandyStatistikAnsicht()
+    {
+        // Loads the markup, whose bindings expect a HandyStatistikModell as DataContext.
+        InitializeComponent();
+    }
+}

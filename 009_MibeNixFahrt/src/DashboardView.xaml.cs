@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace MibeNix.Fahrt;
+
+public partial class DashboardView : UserControl
+{
+    public DashboardView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace MibeNix.Fahrt;
+
+public partial class Fahrtfenster : Window
+{
+    public Fahrtfenster()
+    {
+        InitializeComponent();
+    }
+}

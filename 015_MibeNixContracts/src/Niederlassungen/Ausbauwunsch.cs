@@ -1,0 +1,6 @@
+namespace MibeNix.Contracts.Niederlassungen;
+
+/// Ausbau einer Niederlassung; die Art entscheidet.
+public sealed record Ausbauwunsch(
+    int NiederlassungId,
+    Ausbauart Art);

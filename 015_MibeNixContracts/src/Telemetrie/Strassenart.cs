@@ -1,0 +1,34 @@
+using System.Text.Json.Serialization;
+
+namespace MibeNix.Contracts.Telemetrie;
+
+/// <summary>Die Art einer Strecke, wie die Straßenverwaltung des Spiels sie kennt.</summary>
+[JsonConverter(typeof(JsonStringEnumConverter<Strassenklasse>))]
+public enum Strassenklasse
+{
+	/// <summary>Der Vertrag hat nichts zur Klasse geschrieben.</summary>
+	Unbekannt = 0,
+
+	/// <summary>Das Hauptstraßennetz: Autobahn, Fernstraße, Innerorts-Hauptstraße.</summary>
+	Hauptstrasse = 1,
+
+	/// <summary>Alles andere: Ausfahrt, Kreisel, Stich, Zugang.</summary>
+	Ausfahrt = 2,
+
+	/// <summary>Nebenstraße und Weg.</summary>
+	Nebenstrasse = 3,
+}
+
+/// <summary>Art einer Richtungsänderung entlang der Strecke.</summary>
+[JsonConverter(typeof(JsonStringEnumConverter<Strassenwechsel>))]
+public enum Strassenwechsel
+{
+	/// <summary>Gleiche Richtung; zugleich die ältere Fassung ohne dieses Feld.</summary>
+	Keiner = 0,
+	/// <summary>
+	/// Values are serialized by name, so renaming a member breaks existing JSON while the numbers
+	/// stay free.
+	/// </summary>
+	Links = 1,
+	Rechts = 2,
+}
