@@ -27,7 +27,7 @@ public interface IAuftragsbuch
 
     Task PauseAsync(int id, bool pausiert, CancellationToken ct = default);
 
-    Task<Auftragsergebnis> BeendeAsync(int id, Auftragsende ende, CancellationToken ct = default);
+    Task<Auftragsergebnis?> BeendeAsync(int id, Auftragsende ende, CancellationToken ct = default);
 
     Task BrichAbAsync(int id, CancellationToken ct = default);
 

@@ -294,8 +294,8 @@ public sealed partial class DashboardViewModel : ObservableObject
     {
         // With a single company the freight side takes every trip unfiltered. Nur(false) and
         // Nur(true) then split the rest.
-        Spedition.Uebernimm(Bus is null ? letzte : letzte.Nur(false), jetzt);
-        Bus?.Uebernimm(letzte.Nur(true), jetzt);
+        Spedition.Uebernimm(Bus is null ? letzte : Dashboardregeln.Nur(letzte, false), jetzt);
+        Bus?.Uebernimm(Dashboardregeln.Nur(letzte, true), jetzt);
         // The full list is kept so a tab switch can refilter without a reload.
         _letzte = letzte;
         ZeigeTouren();
@@ -305,7 +305,7 @@ public sealed partial class DashboardViewModel : ObservableObject
     {
         LetzteTouren.Clear();
         // The shown list follows the chosen tab only when there are two companies.
-        IReadOnlyList<Fahrtzeile> gezeigt = Bus is null ? _letzte : _letzte.Nur(IstBusreiter).ToList();
+        IReadOnlyList<Fahrtzeile> gezeigt = Bus is null ? _letzte : Dashboardregeln.Nur(_letzte, IstBusreiter).ToList();
         foreach (var fahrt in Dashboardregeln.Letzte(gezeigt))
             LetzteTouren.Add(fahrt);
         // The flag is set after filling so it matches the final count.

@@ -1296,6 +1296,8 @@ public sealed partial class FahrtViewModel : ObservableObject
 
     public string Ankunftstext => Ankunftszeit.Uhrzeit( Ankunft );
 
+    public bool ZeigeAnkunft => Ankunftstext.Length > 0;
+
     [ObservableProperty]
     private string _restdauer = "";
 
@@ -1354,7 +1356,7 @@ public sealed partial class FahrtViewModel : ObservableObject
 
         List<Naviteil> teile = new();
         teile.AddRange( Naviansicht.Teile
-            .Select( teil => new Naviteil( teil.Schluessel, teil.Titel, !_navilage.Aus.Contains( teil.Schluessel ), NaviteilGeaendert ) ) );
+            .Select( teil => new Naviteil( teil.Schluessel, teil.Name, !_navilage.Aus.Contains( teil.Schluessel ), NaviteilGeaendert ) ) );
 
         Naviteile = teile;
         Pannenhilfe = pannenhilfe;

@@ -31,7 +31,7 @@ public interface IDashboardquelle
     Task<Gehaltstand?> GehaltAsync(Firmenart firma, CancellationToken ct = default);
     Task<Lebenskostenstand?> LebenskostenAsync(CancellationToken ct = default);
     Task<Fuehrerscheinstand?> FuehrerscheinAsync(CancellationToken ct = default);
-    Task<(Fuehrerscheinstand, string?)> FuehrerscheinVerlaengernAsync(string spiel, CancellationToken ct = default);
+    Task<(Fuehrerscheinstand? Schein, string? Fehler)> FuehrerscheinVerlaengernAsync(string spiel, CancellationToken ct = default);
 
     /// <summary>
     /// Der Stand des Privat-Lkw.
@@ -40,13 +40,13 @@ public interface IDashboardquelle
     /// <summary>
     /// Actions on the private truck return the new state together with an optional message text.
     /// </summary>
-    Task<(Privatlkwstand, string?)> KaufeLkwAsync(int definitionId, CancellationToken ct = default, bool mitDarlehen = false);
-    Task<(Privatlkwstand, string?)> SchalteLkwAsync(int id, bool aktiv, CancellationToken ct = default);
-    Task<(Privatlkwstand, string?)> VersichereLkwAsync(int id, CancellationToken ct = default);
-    Task<(Privatlkwstand, string?)> VerkaufeLkwAsync(int id, CancellationToken ct = default);
-    Task<(Privatlkwstand, string?)> RepariereLkwAsync(int id, CancellationToken ct = default);
+    Task<(Privatlkwstand? Stand, string? Fehler)> KaufeLkwAsync(int definitionId, CancellationToken ct = default, bool mitDarlehen = false);
+    Task<(Privatlkwstand? Stand, string? Fehler)> SchalteLkwAsync(int id, bool aktiv, CancellationToken ct = default);
+    Task<(Privatlkwstand? Stand, string? Fehler)> VersichereLkwAsync(int id, CancellationToken ct = default);
+    Task<(Privatlkwstand? Stand, string? Fehler)> VerkaufeLkwAsync(int id, CancellationToken ct = default);
+    Task<(Privatlkwstand? Stand, string? Fehler)> RepariereLkwAsync(int id, CancellationToken ct = default);
     /// <summary>
     /// Repair at a chosen branch.
     /// </summary>
-    Task<(Privatlkwstand, string?)> RepariereLkwInAsync(int id, int niederlassungId, CancellationToken ct = default);
+    Task<(Privatlkwstand? Stand, string? Fehler)> RepariereLkwInAsync(int id, int niederlassungId, CancellationToken ct = default);
 }

@@ -11,7 +11,7 @@ public interface IDispoplanquelle
     /// <summary>
     /// Current plan. Geaendert announces a replacement.
     /// </summary>
-    Dispoplan Plan { get; }
+    Dispoplan? Plan { get; }
 
     /// <summary>
     /// Der Plan hat sich geändert.

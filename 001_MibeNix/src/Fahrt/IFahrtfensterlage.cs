@@ -8,7 +8,7 @@ public interface IFahrtfensterlage
     /// <summary>
     /// Letzter gemerkter Stand.
     /// </summary>
-    Fensterlage Lies();
+    Fensterlage? Lies();
 
     /// <summary>
     /// Merkt sich die Lage.

@@ -8,5 +8,5 @@ public interface IFahrtsitzung
     /// <summary>
     /// The user of the running session.
     /// </summary>
-    Fahrtnutzer Nutzer { get; }
+    Fahrtnutzer? Nutzer { get; }
 }

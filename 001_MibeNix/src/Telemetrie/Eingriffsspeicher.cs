@@ -1,6 +1,7 @@
 using System.IO.MemoryMappedFiles;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Telemetrie;
+using Fahrzeugeingriff = MibeNix.Contracts.Telemetrie.Fahrzeugeingriff;
 using MibeNix.Services;
 
 namespace MibeNix.Telemetrie;

@@ -47,6 +47,11 @@ public sealed class Fahrstrecke {
   public float Gefahren { get; private set; }
 
   /// <summary>
+  /// Ob ein Messpunkt die Strecke festlegt.
+  /// </summary>
+  public bool Bekannt => this._starttacho is not null;
+
+  /// <summary>
   /// Nimmt einen Messpunkt auf.
   /// </summary>
   /// <remarks>
