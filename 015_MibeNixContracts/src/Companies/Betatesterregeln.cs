@@ -1,4 +1,4 @@
-using MibeNix.Contracts.Enums;
+using MibeNix.Contracts.Companies;
 
 namespace MibeNix.Contracts.Companies;
 

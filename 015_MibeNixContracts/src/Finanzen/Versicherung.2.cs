@@ -7,11 +7,6 @@ namespace MibeNix.Contracts.Finanzen;
 public enum Versicherungsart { Gueter, Werkstatt, LkwKasko, AufliegerKasko }
 public enum Versicherungsstufe { Basis, Komfort, Premium }
 
-public sealed record Versicherungstarif(
-    Versicherungsart Art, Versicherungsstufe Stufe, string Name,
-    decimal Erstattung, long SelbstbeteiligungCents, long DeckungCents,
-    long BeitragCents, bool NurPruefungenUndReifen);
-
 public sealed record Versicherungswunsch(bool Ats, Versicherungsart Art, Versicherungsstufe Stufe);
 public sealed record Schadenmeldung(bool Ats, Versicherungsart Art, string Bezug);
 

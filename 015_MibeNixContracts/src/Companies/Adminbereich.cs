@@ -1,0 +1,85 @@
+namespace MibeNix.Contracts.Companies;
+
+/// <summary>Ein Bereich des Adminpanels, in der Reihenfolge des Katalogs.</summary>
+public enum Adminbereich
+{
+    Dashboard,
+    Lage,
+    Fehler,
+    Tickets,
+    Benutzer,
+    Produktschluessel,
+    Fahrten,
+    Antraege,
+    Speditionen,
+    BetaTester,
+    Funktionen,
+    Abos,
+    Auffaellig,
+    Betrieb,
+    Ankuendigungen,
+    Umfragen,
+    Systemrollen,
+    Updates,
+    Protokoll,
+    Datenbank,
+    Suche,
+
+    Ereignisse = Fehler,
+    Fehlerberichte = Fehler,
+    Supportplatz = Tickets,
+    Steckbriefe = Benutzer,
+    Fahrer = Benutzer,
+    Profil = Benutzer,
+    Firmen = Speditionen,
+    Betatester = BetaTester,
+    Botverdacht = Auffaellig,
+    System = Auffaellig,
+
+    Korb,
+    Speisekarte,
+    RessourcenAnmeldung,
+    Unternehmen,
+    Bearbeiten,
+    Daten,
+    Fahrzeuge,
+    Fahne,
+    Level,
+    Megafon,
+    Sicherheit,
+    Zahlungen,
+    Sitzplaetze,
+    Steuerung,
+    Tisch,
+    WachDetail,
+    AdministrationMixin,
+    ChangelogMixin,
+    ControlMixin,
+    DispatcherMixin,
+    DriverManagementMixin,
+    DriverMusicMixin,
+    EmployeeInfoMixin,
+    FeedbackMixin,
+    FuhrparkMixin,
+    HudMixin,
+    LepPreanmeldungMixin,
+    LizenzMixin,
+    LoggingMixin,
+    NotificationMixin,
+    SettingsMixin,
+    TelemetrieMixin,
+    UpdateMixin,
+    WorkoutTwinMixin,
+}
+
+/// <summary>Der Teil der linken Leiste, in dem ein Bereich steht.</summary>
+public enum AdminNavGruppe { Start, Support, Betrieb, Leitung }
+
+/// <summary>Der Ton einer Kachel oder eines Eingangspostens.</summary>
+public enum Kachelton
+{
+    Ruhig,
+    Hinweis,
+    Achtung,
+    Neutral = Ruhig,
+}

@@ -1,0 +1,4 @@
+namespace MibeNix.Contracts.Companies;
+
+/// <summary>Welche Seite eines Kontos die Verwaltung zeigt oder bucht.</summary>
+public enum Kontoseite { Privat, Kasse, Pruefpfad }

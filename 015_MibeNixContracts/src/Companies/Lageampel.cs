@@ -1,0 +1,4 @@
+namespace MibeNix.Contracts.Companies;
+
+/// <summary>Die Ampel im Kopf der Lage.</summary>
+public enum Lageampel { Gut, Hinweis, Warnung }
