@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using MibeNix.Contracts.Companies;
-using MibeNix.Services.ApiClient;
+using Abozeile = MibeNix.Services.ApiClient.Abozeile;
+using Aboereignis = MibeNix.Services.ApiClient.Aboereignis;
 
 namespace MibeNix.ViewModels;
 

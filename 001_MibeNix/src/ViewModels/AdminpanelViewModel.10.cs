@@ -76,6 +76,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
     /// </summary>
     public string FuhrparkNiederlassungText => FuhrparkNiederlassung is { } index && index < Firmenniederlassungen.Count
         ? "Nur " + Firmenniederlassungen[index].Stadt + " ×" : "";
+    public bool HatFuhrparkNiederlassung => FuhrparkNiederlassung is not null;
     [RelayCommand]
     private void WaehleFuhrparkfilter(string filter) { FuhrparkNiederlassung = null; FuhrparkFilter = filter ?? "alle"; }
 

@@ -318,6 +318,8 @@ public sealed partial class AdminpanelViewModel : ObservableObject
     public string Apizeile => Eingangsregeln.Apizeile(ApiLaeuft, Eingangsliste?.Fassung ?? "");
     public string InDerApp => Eingangsliste?.InDerApp?.ToString("N0") ?? "";
     public string Fahren => Eingangsliste?.Fahren?.ToString("N0") ?? "";
+    public bool ZeigeInDerApp => Eingangsliste?.InDerApp is not null;
+    public bool ZeigeFahren => Eingangsliste?.Fahren is not null;
     /// <summary>Die Summe über alle Bereiche, die die Rolle sehen darf.</summary>
     public string Wartend => Eintraege.Where(eintrag => eintrag.Darf).Sum(eintrag => eintrag.Wartet).ToString("N0");
     /// <summary>Die Uhrzeit des letzten Abrufs.</summary>

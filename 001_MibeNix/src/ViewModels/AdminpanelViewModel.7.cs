@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MibeNix.Contracts.Companies;
-using MibeNix.Contracts.Users;
 using MibeNix.Services;
 using System;
 using System.Collections.Generic;

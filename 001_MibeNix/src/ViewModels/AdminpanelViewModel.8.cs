@@ -1,11 +1,8 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using MibeNix.Contracts.Bundles;
-using MibeNix.Contracts.Chats;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Jobs;
-using MibeNix.Contracts.Rescue;
 using MibeNix.Services;
 
 namespace MibeNix.ViewModels;

@@ -107,6 +107,8 @@ public sealed partial class Betriebslage : ObservableObject
 
     public bool ProbeGut => HatProbe && Fund is null;
 
+    public bool ProbeSchlecht => HatProbe && Fund is not null;
+
     public string ProbeVorher => Fund is { } fund ? Probe[..fund.Start] : "";
 
     /// <summary>

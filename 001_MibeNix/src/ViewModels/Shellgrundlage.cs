@@ -4,7 +4,6 @@ using MibeNix.Auftragswache;
 using MibeNix.Contracts;
 using MibeNix.Contracts.Auth;
 using MibeNix.Contracts.Companies;
-using MibeNix.Contracts.Rechnung;
 using MibeNix.Services;
 using System.ComponentModel;
 using System.Diagnostics;
