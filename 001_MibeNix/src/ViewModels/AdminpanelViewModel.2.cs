@@ -11,6 +11,12 @@ namespace MibeNix.ViewModels;
 /// </summary>
 public sealed partial class AdminpanelViewModel : ObservableObject
 {
+    static AdminpanelViewModel()
+    {
+        Navireihenfolge = [AdminNavGruppe.Start, AdminNavGruppe.Support, AdminNavGruppe.Betrieb, AdminNavGruppe.Leitung];
+        Suchpause = TimeSpan.FromMilliseconds(300);
+    }
+
     public AdminpanelViewModel(ApiClient api, SessionState sitzung, Fahrtdienst fahrtdienst,
         IAdminoberflaeche oberflaeche)
     {
@@ -21,6 +27,10 @@ public sealed partial class AdminpanelViewModel : ObservableObject
         Produktschluessel = new Produktschluesselteil(api, oberflaeche, () => Rolle,
             text => Meldung = text, text => Fehler = text);
         Bot = new Botteil(api, () => Rolle, text => Meldung = text, text => Fehler = text);
+        Raenge = new Systemrangteil();
+        Betaweg = new Betatesterweg();
+        Funktionsakte = new Funktionenteil();
+        Betriebslage = new Betriebslage();
         // The combined views depend on both parts, so a change in either is passed on under one
         // property name.
         Bot.PropertyChanged += (_, _) => OnPropertyChanged(nameof(Auffaelligansichten));
