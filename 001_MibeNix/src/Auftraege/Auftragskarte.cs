@@ -110,7 +110,7 @@ public sealed partial class Auftragskarte(
     public bool ZeigeProtokollUebersprungen => Zeile.Status == JobStatus.Parked
         && Protokoll is { Uebersprungen: true };
     public System.Collections.Generic.IEnumerable<string> ProtokollZeilen => Protokoll is { } p
-        ? Ablieferpunkte.Alle.Where(e => p.Punkte.HasFlag(e.Punkt)).Select(e => e.Text)
+        ? Ablieferpunkte.Alle.Where(e => p.Punkte.HasFlag(e.Punkt)).Select(e => e.Wortlaut)
         : [];
     public string ProtokollBemerkung => Protokoll?.Bemerkung ?? "";
     public bool ZeigeProtokollBemerkung => ProtokollBemerkung.Length > 0;

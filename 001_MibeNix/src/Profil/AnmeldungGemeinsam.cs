@@ -91,7 +91,7 @@ public interface IProfiloberflaeche
     /// <summary>
     /// Zeigt the detail link by default. Pass false to hide it.
     /// </summary>
-    Task<Zustimmung> FrageZustimmungAsync(string titel, string text, string haken, string detailTitel, string detailText, bool zeigeDetaillink = true);
+    Task<Zustimmung> FrageZustimmungAsync(string titel, string text, string haken, string detailTitel = "Dein Widerrufsrecht", string detailText = MibeNix.Contracts.Companies.Shopregeln.Widerrufshinweis, bool zeigeDetaillink = true);
     Task<MibeNix.Contracts.Companies.Rechnungsdaten> FrageRechnungsdatenAsync(string steamId);
     Task ZeigeGlueckwunschAsync(string titel, string text);
     /// <summary>
@@ -100,10 +100,10 @@ public interface IProfiloberflaeche
     Task<MibeNix.Contracts.Companies.Shopempfaenger> FrageGeschenkempfaengerAsync(string produkt, Func<string, CancellationToken, Task<IReadOnlyList<MibeNix.Contracts.Companies.Shopempfaenger>>> suche);
 }
 
-public enum Profilbereich { Konto, Einstellungen, Postfach, Ticket, OpenBeta, Shop }
+public enum Profilbereich { Konto, Einstellungen, Postfach, Ticket, OpenBeta, Shop, Uebersicht, Start = Uebersicht, Post = Postfach }
 
 public enum Profildatei { Bildschirmfoto, Hintergrund, TruckersMp }
 
-public enum Profilteil { Uebersicht, Fahrstil, Papiere, Konto }
+public enum Profilteil { Uebersicht, Fahrstil, Papiere, Konto, Profil = Uebersicht }
 
 public enum Schmuckfilter { Alles, Meins, Offen }

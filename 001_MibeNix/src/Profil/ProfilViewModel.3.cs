@@ -622,6 +622,8 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
     /// <summary>Wie die Art heißt, in der du gerade bist.</summary>
     public string Firmenfeld => ImBusunternehmen ? Uebersetzung.Text("Busunternehmen") : Uebersetzung.Text("Spedition");
 
+    public bool ZeigeZweiteFirma => FehlendeFirma is not null;
+
     public string ZweiteFirmaText => FehlendeFirma == Firmenart.Spedition
         ? Uebersetzung.Text("Spedition gründen oder beitreten")
         : Uebersetzung.Text("Busunternehmen gründen oder beitreten");

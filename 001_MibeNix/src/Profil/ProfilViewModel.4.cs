@@ -454,7 +454,7 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
     /// <summary>Das Guthaben des Privatkontos, in Euro zusammengerechnet.</summary>
     public string Guthabentext => Privatshop is { } stand
         ? Uebersetzung.Text("Auf deinem Privatkonto: {0}",
-            Steuerregeln.Betragstext(stand.GuthabenCents + Waehrung.InEuro(stand.GuthabenAtsCents))) : "";
+            Steuerregeln.Betragstext(stand.GuthabenCents + Waehrung.InEuro(stand.GuthabenAtsCents, true), false)) : "";
 
     /// <summary>Die Rahmen.</summary>
     public IReadOnlyList<Schmuckkachel> Rahmenkacheln => _schmuckkacheln.Where(kachel => kachel.Stueck.Art == Schmuckart.Rahmen).ToList();

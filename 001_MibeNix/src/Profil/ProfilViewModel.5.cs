@@ -4,7 +4,6 @@ using MibeNix.Contracts;
 using MibeNix.Contracts.Auth;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Jobs;
-using MibeNix.Geteilt;
 using MibeNix.Services;
 using MibeNix.ViewModels;
 
@@ -12,86 +11,6 @@ namespace MibeNix.Profil;
 
 public sealed partial class ProfilViewModel : ObservableObject, IProfilseite, ISeitenabschied
 {
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(AuthcodeVerdeckt))]
-    [NotifyPropertyChangedFor(nameof(Authcodehinweis))]
-    private bool _authcodeOffen;
-
-    [ObservableProperty]
-    private string _authcode;
-
-    [ObservableProperty]
-    private string _authcodefehler;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(IstKonto))]
-    [NotifyPropertyChangedFor(nameof(IstEinstellungen))]
-    [NotifyPropertyChangedFor(nameof(IstTicket))]
-    [NotifyPropertyChangedFor(nameof(IstPostfach))]
-    [NotifyPropertyChangedFor(nameof(IstOpenBeta))]
-    [NotifyPropertyChangedFor(nameof(IstShop))]
-    [NotifyPropertyChangedFor(nameof(ZeigeKopf))]
-    private Profilbereich _bereich;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(IstUebersicht))]
-    [NotifyPropertyChangedFor(nameof(IstFahrstilteil))]
-    [NotifyPropertyChangedFor(nameof(IstPapiere))]
-    [NotifyPropertyChangedFor(nameof(IstKontoteil))]
-    private Profilteil _teil;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(IstAllgemein))]
-    [NotifyPropertyChangedFor(nameof(IstSpielverbindung))]
-    [NotifyPropertyChangedFor(nameof(IstAnsagen))]
-    [NotifyPropertyChangedFor(nameof(IstHintergrundbild))]
-    [NotifyPropertyChangedFor(nameof(IstIngameOverlay))]
-    [NotifyPropertyChangedFor(nameof(IstAntiAfk))]
-    [NotifyPropertyChangedFor(nameof(Einstellungsname))]
-    [NotifyPropertyChangedFor(nameof(Einstellungstext))]
-    private Einstellungsbereich _teilbereich;
-
-    [ObservableProperty]
-    private bool _einstellungOffen;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(Bewertungstext))]
-    [NotifyPropertyChangedFor(nameof(Bewertungszeilen))]
-    [NotifyPropertyChangedFor(nameof(ZeigeBewertungszeilen))]
-    [NotifyPropertyChangedFor(nameof(ZeigeBewertungshinweis))]
-    [NotifyPropertyChangedFor(nameof(Ringstrich))]
-    [NotifyPropertyChangedFor(nameof(Punktetext))]
-    [NotifyPropertyChangedFor(nameof(Stufentext))]
-    private Fahrerbewertung? _fahrerbewertung;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(Bewertungstext))]
-    private bool _bewertungFehlt;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(ZeigeNachricht))]
-    [NotifyPropertyChangedFor(nameof(FuehrtInsTicket))]
-    private Postfachzeile? _nachricht;
-
-    [ObservableProperty]
-    private string _ordnerwahl;
-
-    [ObservableProperty]
-    private string _postfachsuche;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(ZeigeTicket))]
-    [NotifyPropertyChangedFor(nameof(DarfNachschieben))]
-    [NotifyPropertyChangedFor(nameof(IstZu))]
-    private Ticket? _offenesTicket;
-
-    [ObservableProperty]
-    private string _nachschubtext;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(SchliessenOffen))]
-    private bool _schliessenGefragt;
-
     /// <summary>
     /// Comparing to true treats a missing Handystand as having no phone.
     /// </summary>

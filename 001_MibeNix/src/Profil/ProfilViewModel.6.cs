@@ -33,17 +33,6 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
     [ObservableProperty]
     public partial string Wunschname { get; set; } = "";
 
-    /// <summary>
-    /// Setting this also raises change notices for ZeigeAntragshinweis, ZeigeNamensfeld and
-    /// AntragLaeuft, so the hint and the name field follow the request state without being set
-    /// separately.
-    /// </summary>
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(ZeigeAntragshinweis))]
-    [NotifyPropertyChangedFor(nameof(ZeigeNamensfeld))]
-    [NotifyPropertyChangedFor(nameof(AntragLaeuft))]
-    public partial Antragsstand Antragsstand { get; set; } = Antragsstand.LEER;
-
     [ObservableProperty]
     public partial string SteamId { get; set; } = "";
 

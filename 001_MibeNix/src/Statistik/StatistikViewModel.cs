@@ -187,7 +187,7 @@ public sealed partial class StatistikViewModel : ObservableObject, ISeitenabschi
                 Kacheln.Add(new(Uebersetzung.Text("Fahrer"), $"{mitFahrten.Sum(z => z.Fahrer):N0}", "", Vergleichsrichtung.Unveraendert, false));
                 Kacheln.Add(new(Uebersetzung.Text("Fahrten"), $"{fahrten:N0}", "", Vergleichsrichtung.Unveraendert, false));
                 Kacheln.Add(new(Uebersetzung.Text("Kilometer"), $"{mitFahrten.Sum(z => z.Km):N0}", "", Vergleichsrichtung.Unveraendert, false));
-                Kacheln.Add(new(Uebersetzung.Text("Erlös"), Statistikcockpit.Geld(mitFahrten.Sum(z => z.Erloes), Zeichen), "", Vergleichsrichtung.Unveraendert, geld: true));
+                Kacheln.Add(new(Uebersetzung.Text("Erlös"), Statistikcockpit.Geld(mitFahrten.Sum(z => z.Erloes), Zeichen), "", Vergleichsrichtung.Unveraendert, IstGeld: true));
                 // Average damage is weighted by trips: a company with 10 trips at 2 % and one with
                 // 30 trips at 6 % give (20 + 180) / 40 = 5.0 %. Without trips the text is fixed.
                 Kacheln.Add(new(Uebersetzung.Text("Ø Schaden"), fahrten > 0 ? $"{mitFahrten.Sum(z => z.Schaden * z.Fahrten) / fahrten:N1} %" : "0,0 %", "", Vergleichsrichtung.Unveraendert, false));
@@ -200,7 +200,7 @@ public sealed partial class StatistikViewModel : ObservableObject, ISeitenabschi
                 Kacheln.Add(new(Uebersetzung.Text("Speditionen"), $"{_leuteRoh.Where(z => z.Fahrten > 0 && z.Spedition.Length > 0).Select(z => z.Spedition).Distinct().Count():N0}", "", Vergleichsrichtung.Unveraendert, false));
                 Kacheln.Add(new(Uebersetzung.Text("Fahrten"), $"{alle.Fahrten:N0}", "", Vergleichsrichtung.Unveraendert, false));
                 Kacheln.Add(new(Uebersetzung.Text("Kilometer"), $"{alle.Km:N0}", "", Vergleichsrichtung.Unveraendert, false));
-                Kacheln.Add(new(Uebersetzung.Text("Erlös"), Statistikcockpit.Geld(alle.Erloes, Zeichen), "", Vergleichsrichtung.Unveraendert, geld: true));
+                Kacheln.Add(new(Uebersetzung.Text("Erlös"), Statistikcockpit.Geld(alle.Erloes, Zeichen), "", Vergleichsrichtung.Unveraendert, IstGeld: true));
                 Kacheln.Add(new(Uebersetzung.Text("Ø Schaden"), $"{alle.Schaden:N1} %", "", Vergleichsrichtung.Unveraendert, false));
                 break;
         }
