@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Finanzen;
-using MibeNix.Contracts.Spiel;
+using MibeNix.Contracts.Jobs;
 
 namespace MibeNix.Contracts.Companies;
 
