@@ -107,17 +107,6 @@ sealed class Schritt
 /// <summary>Der Zustand des Spiels und sein Bild im Speicher.</summary>
 sealed class Spiel(MemoryMappedViewAccessor sicht, Szenario szenario)
 {
-    /// <summary>
-    /// Die Zahlen der Ereignisarten, wie Spielereignisart sie führt. Stimmen sie dort anders, hier angleichen.
-    /// </summary>
-    private static readonly Dictionary<string, uint> Arten = new(StringComparer.OrdinalIgnoreCase)
-    {
-        ["Unbekannt"] = 0, ["Spielstart"] = 1, ["Abgebrochen"] = 2, ["Abgeliefert"] = 3, ["Bussgeld"] = 4,
-        ["Maut"] = 5, ["Faehre"] = 6, ["Zug"] = 7, ["Angekuppelt"] = 8, ["Abgekuppelt"] = 9, ["Getankt"] = 10,
-        ["OhneLicht"] = 11, ["Mautstrecke"] = 12, ["UntertunnelMaut"] = 13, ["FaehreAn"] = 14, ["FaehreAb"] = 15,
-        ["Himmelsrichtung"] = 16, ["HimmelsrichtungsAenderung"] = 17,
-    };
-
     private readonly Lkw _lkw = szenario.Lkw;
     private uint _folge;
     private float _minuten = 8 * 60;
@@ -224,7 +213,7 @@ sealed class Spiel(MemoryMappedViewAccessor sicht, Szenario szenario)
     {
         var folge = _folge + 1;
         int Feld(int imBlock) => SdkFeld.EreignisFeld(folge, imBlock);
-        sicht.Write(Feld(SdkFeld.EreignisArtImBlock), Arten.TryGetValue(art, out var zahl) ? zahl : uint.Parse(art));
+        sicht.Write(Feld(SdkFeld.EreignisArtImBlock), (uint)Enum.Parse<Spielereignisart>(art, true));
         sicht.Write(Feld(SdkFeld.EreignisBetragImBlock), betrag);
         sicht.Write(Feld(SdkFeld.EreignisWertImBlock), wert);
         sicht.Write(Feld(SdkFeld.EreignisGanz1ImBlock), ganz1);
