@@ -1,7 +1,6 @@
 using MibeNix.Auftragswache;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Dispo;
-using MibeNix.Contracts.Spiel;
 using MibeNix.Services;
 
 namespace MibeNix.Dispo;

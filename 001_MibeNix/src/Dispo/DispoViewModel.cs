@@ -82,7 +82,7 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
         {
             // Trailer events ask for all trailers again. A driver update below only asks with
             // alleHolen false.
-            _ = _anhaengerkarte.LadeAsync(Livekartenspiel, alleHolen: true);
+            _ = _anhaengerkarte.LadeAsync(Livekartenspiel, sofort: true);
         }
     });
 
@@ -94,7 +94,7 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
 
         if (IstKarte)
         {
-            _ = _anhaengerkarte.LadeAsync(Livekartenspiel, alleHolen: false);
+            _ = _anhaengerkarte.LadeAsync(Livekartenspiel, sofort: false);
         }
     }
 
@@ -503,7 +503,7 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
         // Takes the drivers the service already knows, so the map shows them before the next
         // driver event arrives.
         UebernimmFahrer(_dienst.Bekannt);
-        _ = _anhaengerkarte.LadeAsync(Livekartenspiel, alleHolen: true);
+        _ = _anhaengerkarte.LadeAsync(Livekartenspiel, sofort: true);
         _ = Kartenschalter.ZeigeAsync(Livekartenspiel);
     }
 
@@ -565,7 +565,7 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
         ZeigeDlcs();
         if (IstKarte)
         {
-            _ = _anhaengerkarte.LadeAsync(Livekartenspiel, alleHolen: true);
+            _ = _anhaengerkarte.LadeAsync(Livekartenspiel, sofort: true);
             _ = Kartenschalter.ZeigeAsync(Livekartenspiel);
         }
     }
@@ -1663,8 +1663,8 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
             Dispoanhaenger anhaenger = ansicht.Anhaenger.FirstOrDefault(kandidat => kandidat.Id == anhaengerId)
                                        ?? new Dispoanhaenger(anhaengerId, auftrag.Spiel, zuteilung.Anhaenger,
                                            zuteilung.Kennzeichen, zuteilung.Kapazitaet, auftrag.Ladung,
-                                           zuteilung.Standort, zuteilung.FesterFahrerId,
-                                           Standortfirma: zuteilung.Standortfirma, Heimatland: zuteilung.Heimatland);
+                                           zuteilung.Standort, zuteilung.FesterFahrerId, "",
+                                           Firma: zuteilung.Standortfirma ?? "", Land: zuteilung.Heimatland ?? "");
             zeilen.Add(new Trailerzeile(anhaenger, auftrage, ansicht.DarfPlanen, ansicht.Fahrer, auftraege,
                 nutzer, Leerfahrten(ansicht, anhaengerId), ansicht.Niederlassungen ?? []));
         }

@@ -114,7 +114,7 @@ public sealed partial class Planungszeile : ObservableObject
     public bool KannLoeschen => Disporegeln.DarfLoeschen(Vertrag, _darfLoeschen);
 
     /// <summary>Ob der Vertrag als Rückfracht läuft.</summary>
-    public bool IstRueckfracht => Vertrag.IstRueckfracht;
+    public bool IstRueckfracht => Vertrag.RueckfrachtZu is not null;
     /// <summary>Die Erklärung zur Rückfracht.</summary>
     public string Rueckfrachttext => Vertrag.Rueckfrachttext;
 

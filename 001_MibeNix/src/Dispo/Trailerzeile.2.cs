@@ -419,7 +419,7 @@ public sealed partial class Trailerzeile : ObservableObject
     {
         return Disporegeln.Zielwahlen(Anhaenger, Ende, alle)
             .Where(paar => Disporegeln.StehtAmStart(paar.Auftrag, Ende))
-            .Select(paar => new Zielknopf(this, paar.Zielwahl, paar.Auftrag))
+            .Select(paar => new Zielknopf(this, paar.Ziel, paar.Auftrag))
             .ToList();
     }
 

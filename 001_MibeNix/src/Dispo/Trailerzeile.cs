@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using MibeNix.Auftragswache.App.Pkw;
 using MibeNix.Contracts.Dispo;
 
 namespace MibeNix.Dispo;

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MibeNix.Contracts;
 using MibeNix.Contracts.Companies;
-using MibeNix.Contracts.Hauling;
 using MibeNix.Contracts.Karte;
 using MibeNix.Contracts.Niederlassungen;
 using MibeNix.Spedition;
@@ -342,7 +341,7 @@ public sealed partial class NiederlassungenViewModel : ObservableObject, ISeiten
     public string KaufKuerzel => GewaehlteStadt is { } s
         ? Laenderkennung.Kuerzel(s.Land, s.Spiel == Spielart.Ats) : "";
 
-    public string KaufMuster => Kennzeichenmuster.Beispiel(KaufKuerzel);
+    public string KaufMuster => MibeNix.Contracts.Karte.Kennzeichenmuster.Beispiel(KaufKuerzel);
 
     public bool HatKaufDlc => GewaehlteStadt is { } s && (s.BrauchtDlc || s.IstProMods);
 

@@ -2,13 +2,9 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MibeNix.Contracts;
 using MibeNix.Contracts.Karte;
-using MibeNix.Vermittlung;
 using MibeNix.Contracts.Companies;
-using MibeNix.Contracts.IDs;
-using MibeNix.Contracts.Logistik;
 using MibeNix.Contracts.Niederlassungen;
 using MibeNix.Spedition;
-using RGG = MibeNix.Contracts.Spedition.RechtlicheGeschäftsgrundlage;
 
 namespace MibeNix.Niederlassungen;
 
@@ -88,17 +84,17 @@ public sealed partial class NiederlassungenViewModel : ObservableObject, ISeiten
         var frisch = zeilen.ToList();
         // Cards of a type this view no longer takes are removed first, so the positions below
         // count only the remaining cards.
-        foreach (Niederlassungskarte vorhanden in Meine.Where(karte => !Nimmt(karte.Art))
+        foreach (Niederlassungskarte vorhanden in Meine.Where(karte => Zugang(karte.Art).Art == art && frisch.All(zeile => zeile.Id != karte.Id))
                                                        .ToList())
             Meine.Remove(vorhanden);
         // In mixed mode the cards that are on the road stay at the top, and the fresh rows are
         // placed after them. For example, with 2 such cards, fresh row 0 goes to position 2 and
         // row 3 to position 5.
-        int gefahrene = Gemischt ? Meine.Count(karte => karte.IstUnterwegs) : 0;
+        int gefahrene = Gemischt ? Meine.Count(karte => Zugang(karte.Art).Art < art) : 0;
         for (int index = 0; index < frisch.Count; index++)
         {
             Niederlassungszeile zeile = frisch[index];
-            Niederlassungskarte? vorhanden = Meine.FirstOrDefault(karte => karte.Id == zeile.Standort);
+            Niederlassungskarte? vorhanden = Meine.FirstOrDefault(karte => Zugang(karte.Art).Art == art && karte.Id == zeile.Id);
             int ziel = gefahrene + index;
             if (vorhanden is null)
             {
@@ -130,7 +126,7 @@ public sealed partial class NiederlassungenViewModel : ObservableObject, ISeiten
         foreach (IGrouping<string, Kaufstadt> gruppe in laender)
         {
             Laender.Add(gruppe.Key);
-            Landkarten.Add(new Landwahl(gruppe.Key, Laenderkennung.Kuerzel(gruppe.Key, Spiel == SpielID.Portugal),
+            Landkarten.Add(new Landwahl(gruppe.Key, Laenderkennung.Kuerzel(gruppe.Key, Spiel == Spielart.Ats),
                                         gruppe.Count()));
         }
         // The previously chosen country is kept if it still has free cities. Otherwise the first

@@ -1,9 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using MibeNix.Contracts.Fahrzeuge;
-using MibeNix.Contracts.Forum;
 using MibeNix.Contracts.Karte;
-using MibeNix.Forum;
 using MibeNix.Contracts;
 using MibeNix.Contracts.Niederlassungen;
 using MibeNix.Spedition;
@@ -18,18 +15,6 @@ namespace MibeNix.Niederlassungen;
 /// <summary>Die Ansicht der eigenen Niederlassungen.</summary>
 public sealed partial class NiederlassungenViewModel : ObservableObject, ISeitenabschied, IStandortseite
 {
-    [ObservableProperty, NotifyPropertyChangedFor(nameof(IstSchritt1), nameof(IstSchritt2), nameof(IstSchritt3), nameof(IstSchritt4), nameof(Schritt1Fertig), nameof(Schritt2Fertig), nameof(Schritt3Fertig), nameof(KannZurueck), nameof(ZeigeWeiter), nameof(Schritt1Stand), nameof(Schritt2Stand), nameof(Schritt3Stand), nameof(Schritt4Stand)), NotifyCanExecuteChangedFor(nameof(WeiterCommand))]
-    public partial int Kaufschritt { get; set; } = 1;
-
-    [ObservableProperty, NotifyPropertyChangedFor(nameof(KannKaufen), nameof(KannFahrzeugKaufen), nameof(KannMieten), nameof(KeineNiederlassungen)), NotifyCanExecuteChangedFor(nameof(AufnehmenCommand), nameof(NimmGefahrenenAufCommand))]
-    public partial bool Laedt { get; set; } = true;
-
-    [ObservableProperty]
-    public partial string Fehler { get; set; } = "";
-
-    [ObservableProperty, NotifyPropertyChangedFor(nameof(HatGewaehlte))]
-    public partial Niederlassungskarte? Gewaehlte { get; set; }
-
     partial void OnGewaehlteKaufartChanged(Firmenart? value)
     {
         // Changing the purchase type invalidates the chosen city and restarts the wizard at step
@@ -82,7 +67,7 @@ public sealed partial class NiederlassungenViewModel : ObservableObject, ISeiten
         // same site or same country keeps the current plate.
         if (DarfOffenesZuweisen && value.Id != fahrzeug.NiederlassungId && land != fahrzeug.Laenderkuerzel)
         {
-            BearbeiteKennzeichen = Kennzeichenmuster.Vorschlag(land, VergebeneKennzeichen(), Random.Shared);
+            BearbeiteKennzeichen = MibeNix.Contracts.Karte.Kennzeichenmuster.Vorschlag(land, VergebeneKennzeichen(), Random.Shared);
             Umzughinweis = Uebersetzung.Text("Neues Land, neues Schild. Das Kennzeichen ist ein Vorschlag aus {0} und lässt sich ändern.", value.Land ?? Stadtanzeige.Name(value.Stadt));
         }
         else
@@ -166,113 +151,6 @@ public sealed partial class NiederlassungenViewModel : ObservableObject, ISeiten
         }
     }
 
-    [RelayCommand]
-    private Task TrageFirmaNachAsync(Niederlassungskarte karte) => SucheFirmaAsync(karte);
-
-    [RelayCommand(CanExecute = nameof(HatZiel))]
-    private void SchlageKennzeichenVor() => NeuesKennzeichen();
-
-    [RelayCommand(CanExecute = nameof(ZeigeGefahrenen))]
-    private void UebernehmeGefahrenen() => OffeneNiederlassung();
-
-    [RelayCommand(CanExecute = nameof(KannGefahrenenAufnehmen))]
-    private Task NimmGefahrenenAufAsync() => NimmGefahrenenAufAsync(GefahrenesFahrzeug);
-
-    /// <summary>
-    /// Without a selected dealer vehicle the entry is taken up directly; otherwise it is placed
-    /// through the company.
-    /// </summary>
     [RelayCommand(CanExecute = nameof(KannAufnehmen))]
-    private Task AufnehmenAsync() => GewaehltesFahrzeug is null ? NimmAufAsync() : StellePerFirmaAufAsync();
-
-    [RelayCommand]
-    private Task KaufeFahrzeugAsync() => AufnehmenPerFirmaAsync(GewaehltesFahrzeug, Erwerb.Kaufe);
-
-    [RelayCommand]
-    private Task MieteFahrzeugAsync() => AufnehmenPerFirmaAsync(GewaehltesFahrzeug, Erwerb.Miete);
-
-    [RelayCommand]
-    private Task HoleAusDerWerkstattAsync(Fahrzeugzeile fahrzeug) => HoleAusDerWerkstattAsync(fahrzeug, getankt: null);
-
-    [RelayCommand]
-    private Task BestelleDieselAsync(Niederlassungskarte karte) => BestelleDieselAsync(karte, auswaehlen: true);
-
-    [RelayCommand]
-    private Task BaueAusAsync(Ausbauwunsch wunsch) => ErweitereAsync(wunsch);
-
-    [RelayCommand]
-    private Task VerkaufeAsync(Fahrzeugzeile fahrzeug) => VerkaufeAsync(fahrzeug, frage: true);
-
-    [RelayCommand]
-    private Task LoeseMieteAbAsync(Fahrzeugzeile fahrzeug) => LoeseMieteAbAsync(fahrzeug, frage: true);
-
-    [RelayCommand]
-    private Task WeiseZuAsync(Fahrzeugwahl wahl) => WeiseZuAsync(wahl, frage: true);
-
-    [RelayCommand]
-    private void SchliesseBlatt() => Blatt = null;
-
-    [RelayCommand]
-    private void OeffneHaendler(object? karte) => Blatt = karte is string name ? Fahrzeughaendler.Kennung(name) : null;
-
-    [RelayCommand]
-    private void OeffneFahrzeug(Fahrzeugzeile fahrzeug)
-    {
-        SchliesseBlatt();
-        OeffentlichesFahrzeug = fahrzeug;
-    }
-
-    [RelayCommand]
-    private void FrageVerkauf() => FrageUeberFahrzeug = true;
-
-    [RelayCommand]
-    private void FrageAbloese() => FrageUeberFahrzeug = false;
-
-    [RelayCommand]
-    private void LasseFrage()
-    {
-        // Null means no sell or rent-termination question is open; true asks about selling, false
-        // about ending the rental.
-        FrageUeberFahrzeug = null;
-        Gewaehlte?.SchliesseFrage();
-    }
-
-    [RelayCommand]
-    private void Bearbeite()
-    {
-        if (OffenesFahrzeug is { } fahrzeug)
-        {
-            // Finds the row whose Id matches the vehicle's site across all cards; stays null if no
-            // card contains it.
-            BearbeiteStandort = Niederlassungen.FirstOrDefault(karte => karte.Zeilen.Any(zeile => zeile.Id == fahrzeug.NiederlassungId))?.Zeilen.FirstOrDefault(zeile => zeile.Id == fahrzeug.NiederlassungId);
-        }
-
-        MarkierterKunde = null;
-        BearbeiteKennzeichen = OffenesFahrzeug?.Kennzeichen ?? "";
-        Umzughinweis = null;
-    }
-
-    [RelayCommand]
-    private Task SpeichereFahrzeugAsync() => BearbeiteStandort is { } ziel && ziel.Id != BearbeiteFahrzeug?.NiederlassungId ? VerlegeAsync(BearbeiteFahrzeug!, ziel, false) : SpeichereAsync(BearbeiteFahrzeug!, ZeigeBearbeiteWerkstatt);
-
-    [RelayCommand(CanExecute = nameof(KannWeiter))]
-    private void Weiter() => Schritt++;
-
-    [RelayCommand]
-    private void Zurueck()
-    {
-        // Any step back discards the chosen city.
-        GewaehlteStadt = null;
-        // Steps back through the wizard; from the first step it resets initialisation and leaves
-        // the page through the Zurueckgehen callback, if one is set.
-        if (Schritt > 1)
-        {
-            Schritt--;
-        }
-        else
-        {
-            Initialisiert = false;
-            Zurueckgehen?.Invoke();
-        }
-    }
+    private Task AufnehmenAsync() => NimmLkwAufAsync();
 }

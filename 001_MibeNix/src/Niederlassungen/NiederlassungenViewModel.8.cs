@@ -41,7 +41,7 @@ public sealed partial class NiederlassungenViewModel : ObservableObject, ISeiten
         }
     }
 
-    private async Task KaufeFahrzeugAsync(bool mieten)
+    private async Task HoleFahrzeugAsync(bool mieten)
     {
         // Each mode checks its own permission, so a blocked purchase does not block renting or the
         // other way round.

@@ -26,7 +26,7 @@ public sealed partial class Werkstattpostenwahl : ObservableObject
     public string Bild => Vorschlag.Bild;
     public bool HatBild => Bild.Length > 0;
     public bool Dringend => Vorschlag.Dringend;
-    public bool BrauchtTeil => Vorschlag.BrauchtTeil;
+    public bool BrauchtTeil => Vorschlag.Teil is not null;
     /// <summary>
     /// Items that need no part always count as in stock; otherwise at least one part must be on
     /// hand.

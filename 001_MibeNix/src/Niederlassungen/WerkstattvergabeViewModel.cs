@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using MibeNix.Contracts.Karte;
 using MibeNix.Contracts.Niederlassungen;
 using MibeNix.Niederlassungen;
 using MibeNix.Services;

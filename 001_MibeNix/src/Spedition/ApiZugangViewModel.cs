@@ -36,7 +36,7 @@ public sealed partial class ApiZugangViewModel : ObservableObject, ISeitenabschi
     [ObservableProperty,
         NotifyPropertyChangedFor(nameof(IstWebseite)),
         NotifyPropertyChangedFor(nameof(IstVollzugriff))]
-    private int _gewaehltesPaket = Apipaketregeln.Webseite;
+    private int _gewaehltesPaket = (int)Apipaket.Webseite;
 
     /// <summary>Der eben erzeugte Schlüssel im Klartext – danach nie wieder.</summary>
     [ObservableProperty, NotifyPropertyChangedFor(nameof(ZeigeNeuenSchluessel))]
@@ -94,17 +94,17 @@ public sealed partial class ApiZugangViewModel : ObservableObject, ISeitenabschi
 
     public bool IstWebseite
     {
-        get => GewaehltesPaket == Apipaketregeln.Webseite;
+        get => GewaehltesPaket == (int)Apipaket.Webseite;
         // Radio-button binding: only the selecting true is passed on. The false that the other
         // button sends on deselection must not reset the choice.
-        set { if (value) GewaehltesPaket = Apipaketregeln.Webseite; }
+        set { if (value) GewaehltesPaket = (int)Apipaket.Webseite; }
     }
 
     public bool IstVollzugriff
     {
-        get => GewaehltesPaket == Apipaketregeln.Vollzugriff;
+        get => GewaehltesPaket == (int)Apipaket.Vollzugriff;
         // Same rule as IstWebseite: deselection is ignored, so the last true wins.
-        set { if (value) GewaehltesPaket = Apipaketregeln.Vollzugriff; }
+        set { if (value) GewaehltesPaket = (int)Apipaket.Vollzugriff; }
     }
 
     public bool ZeigeNeuenSchluessel => NeuerSchluessel.Length > 0;

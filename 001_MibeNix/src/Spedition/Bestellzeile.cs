@@ -40,7 +40,7 @@ public sealed partial class Bestellzeile : ObservableObject
     /// Cancel shows only while the order is open and the row was created as cancellable.
     /// </summary>
     public bool ZeigeAbbrechen => Offen && Abbrechbar;
-    public bool MitBalken => Vertrag.MitBalken;
+    public bool MitBalken => Vertrag.Offen && Vertrag.FertigUm is not null;
 
     /// <summary>
     /// Read against the current clock on each access and not notified by Tick, so bindings see it

@@ -122,7 +122,7 @@ public sealed partial class BewerbungkarteViewModel : ObservableObject
     public bool KeinVerlauf => Verlauf.Count == 0;
     public bool ZeigeGespraechsfehler => Gespraechsfehler.Length > 0;
     public string Gespraechsknopf => GespraechOffen ? Uebersetzung.Text("Gespräch zu") : Uebersetzung.Text("Anschreiben");
-    public bool KannSchreiben => Offen && !Schreibt && Bewerbungsgespraech.PruefeText(Entwurf).gueltig;
+    public bool KannSchreiben => Offen && !Schreibt && Bewerbungsgespraech.PruefeText(Entwurf).Gueltig;
 
     [RelayCommand]
     private void KlappGespraech() => GespraechOffen = !GespraechOffen;

@@ -49,12 +49,12 @@ public sealed partial class Kifahrerzeile : ObservableObject
     public bool Pausiert => Fahrer.Pausiert;
     public bool Wartet => Fahrer.Wartet;
     public bool OhneLkw => Fahrer.OhneLkw;
-    public bool HatStrecke => Fahrer.HatStrecke;
+    public bool HatStrecke => Fahrer.Start is { Length: > 0 } && Fahrer.Ziel.Length > 0;
     /// <summary>
     /// Separate flag so the view can show a trip without start and destination when no route is
     /// known.
     /// </summary>
-    public bool UnterwegsOhneStrecke => Fahrer.Unterwegs && !Fahrer.HatStrecke;
+    public bool UnterwegsOhneStrecke => Fahrer.Unterwegs && !HatStrecke;
 
     /// <summary>
     /// Order decides which chip wins when several states hold at once: on the road beats break,

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using MibeNix.Localization;
 using MibeNix.Contracts.Companies;
 
 namespace MibeNix.Spedition;

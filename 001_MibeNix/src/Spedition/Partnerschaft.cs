@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.AspNetCore.SignalR.Client;
-using MibeNix.Auftragswache.ViewModel;
 using MibeNix.Contracts.Companies;
 
 namespace MibeNix.Spedition;

@@ -452,8 +452,8 @@ public sealed partial class PartnerschaftViewModel : ObservableObject, ISeitenab
     private void Uebernimm(Partnerlage lage)
     {
         Fuelle(Partner, lage.Partner);
-        Fuelle(Eingehend, lage.Eingehend.Select(anfrage => new PartneranfragekarteViewModel(this, anfrage, erhalten: true)).ToList());
-        Fuelle(Ausgehend, lage.Ausgehend.Select(anfrage => new PartneranfragekarteViewModel(this, anfrage, erhalten: false)).ToList());
+        Fuelle(Eingehend, lage.Eingehend.Select(anfrage => new PartneranfragekarteViewModel(this, anfrage, eingehend: true)).ToList());
+        Fuelle(Ausgehend, lage.Ausgehend.Select(anfrage => new PartneranfragekarteViewModel(this, anfrage, eingehend: false)).ToList());
 
         OnPropertyChanged(nameof(KeinePartner));
         OnPropertyChanged(nameof(KeineEingehenden));
@@ -815,7 +815,7 @@ public sealed partial class PartnerschaftViewModel : ObservableObject, ISeitenab
         // The same FahrzeugId of the source goes into either the trailer slot or the truck slot
         // depending on the kind; for tours and freight both slots stay null.
         var anfrage = new Teilanfrage(partner.Id, quelle.FahrauftragId, quelle.AngebotId, _teilart, anteil, _schadenzahler, fahrerIds,
-            FahrzeugId: _teilart == Teilart.Trailer ? quelle.FahrzeugId : null,
+            AnhaengerId: _teilart == Teilart.Trailer ? quelle.FahrzeugId : null,
             LkwId: _teilart == Teilart.Lkw ? quelle.FahrzeugId : null);
 
         // SendetTeilen blocks double sends, because TueGeteiltAsync itself does not check Laedt.

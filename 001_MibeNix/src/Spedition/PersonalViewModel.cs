@@ -199,9 +199,9 @@ public sealed partial class PersonalViewModel : ObservableObject, ISeitenabschie
         if (!DarfMitteilung || MitteilungSendet) return;
 
         var pruefung = Mitteilungsregeln.Pruefe(new Speditionsmitteilung(MitteilungTitel, MitteilungText));
-        if (!pruefung.ok)
+        if (!pruefung.Item1)
         {
-            MitteilungFehler = Uebersetzung.Text(pruefung.fehler ?? "");
+            MitteilungFehler = Uebersetzung.Text(pruefung.Item2 ?? "");
             return;
         }
 
@@ -210,7 +210,7 @@ public sealed partial class PersonalViewModel : ObservableObject, ISeitenabschie
         try
         {
             // The checked title and text from Pruefe are sent rather than the raw input fields.
-            await _api.SendeMitteilungAsync(new Speditionsmitteilung(pruefung.titel, pruefung.text));
+            await _api.SendeMitteilungAsync(new Speditionsmitteilung(pruefung.Item3, pruefung.Item4));
             BrichMitteilungAb();
             Melde(Uebersetzung.Text("Mitteilung verschickt."));
         }
@@ -315,7 +315,7 @@ public sealed partial class PersonalViewModel : ObservableObject, ISeitenabschie
                     DarfAendern(mitglied, rolle)));
             // The preview shows at most the first six members of a role; a role with two members
             // gets two faces, an empty role none.
-            karte.Gesichter = new NotifyArray<MitgliedkarteViewModel>([.. karte.Mitglieder.Take(6)]);
+            karte.Gesichter = [.. karte.Mitglieder.Take(6)];
             Karten.Add(karte);
         }
 

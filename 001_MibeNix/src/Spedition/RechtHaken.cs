@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MibeNix.Contracts.Companies;
 using MibeNix.Services;
-using MibeNix.Shell;
 
 namespace MibeNix.Spedition;
 

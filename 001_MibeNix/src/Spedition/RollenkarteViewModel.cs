@@ -64,6 +64,10 @@ public sealed partial class RollenkarteViewModel : ObservableObject
     /// <summary>Die Rechte der Rolle - die Inhaberrolle hält alle. Die Haken zeigen sie.</summary>
     private long GehalteneRechte => Rolle.IstInhaberrolle ? Rechtekatalog.Alle : Rolle.Rechte;
 
+    /// <summary>Die Rechte nach den Haken; Bits ohne Haken bleiben, wie die Rolle sie hält.</summary>
+    public long GesammelteRechte() => Rechtegruppen.SelectMany(gruppe => gruppe.Haken).Aggregate(GehalteneRechte,
+        (rechte, hake) => hake.Gesetzt ? rechte | (long)hake.Eintrag.Wert : rechte & ~(long)hake.Eintrag.Wert);
+
     public bool Aenderbar => DarfVerwalten;
 
     /// <summary>Sind die Rechte der Rolle änderbar? Die Inhaberrolle bleibt ganz zu.</summary>

@@ -149,7 +149,7 @@ public sealed partial class SpeditionViewModel : ObservableObject, ISeitenabschi
                 // another page.
                 if (sprung == Hindernissprung.Werkstatt) { IstWartung = true; return; }
                 _sitzung.WuenscheSeite(
-                    sprung == Hindernissprung.Dispo ? ViewModels.Bereich.Dispatcher : ViewModels.Bereich.Payments);
+                    sprung == Hindernissprung.Dispo ? ViewModels.Bereich.Dispo : ViewModels.Bereich.Auftraege);
             });
 
     // Die Standortseite; als Rahmen wird sie beim Bau der gemeinsamen Seiten ausgetauscht

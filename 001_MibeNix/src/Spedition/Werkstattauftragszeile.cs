@@ -15,7 +15,7 @@ namespace MibeNix.Spedition;
 /// die übrigen bleiben. Eine ersetzte Zeile würde die Zustandsanzeige auf 0 setzen, und die Chips
 /// bewegten sich bei jedem Abfragetakt des Backends an ihren Plätzen hin und her.
 /// </para></remarks>
-public sealed class Werkstattauftragszeile : ObservableObject
+public sealed partial class Werkstattauftragszeile : ObservableObject
 {
     /// <summary>
     /// The row keeps the order it was created with, so the row must be built again to show a newer
