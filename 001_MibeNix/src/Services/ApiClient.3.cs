@@ -5,9 +5,7 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
-using MibeNix.Contracts.Auftraege;
 using MibeNix.Contracts.Auth;
-using MibeNix.Contracts.Common;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Finanzen;
 

@@ -29,6 +29,8 @@ public sealed partial class Auftragssitzung : IAuftragssitzung
         };
     }
 
+    public bool Angemeldet => _sitzung.User is not null;
+
     public bool DarfMietLkw => _sitzung.Darf(Recht.AuftragMietLkw);
 
     public event Action? Gewechselt;

@@ -172,7 +172,7 @@ public sealed class Dashboardquelle : IDashboardquelle
     /// Verlängert den Führerschein für das genannte Spiel; bei einem Fehlschlag
     /// kommt die Meldung zurück.
     /// </summary>
-    public async Task<(Fuehrerscheinstand? Schein, string? Fehler)>
+    public async Task<(Fuehrerscheinstand, string?)>
         FuehrerscheinVerlaengernAsync(string spiel, CancellationToken ct = default)
     {
         try
@@ -211,7 +211,7 @@ public sealed class Dashboardquelle : IDashboardquelle
     /// Der Kauf, mit Anzahlung oder mit Darlehen. Ein Fehlschlag kommt als
     /// Meldung an den Aufruf zurück.
     /// </summary>
-    public Task<(Privatlkwstand? Stand, string? Fehler)> KaufeLkwAsync(
+    public Task<(Privatlkwstand, string?)> KaufeLkwAsync(
         int definitionId,
         CancellationToken ct = default,
         bool mitDarlehen = false
@@ -221,26 +221,26 @@ public sealed class Dashboardquelle : IDashboardquelle
         );
 
     /// <summary>Schaltet den LKW aktiv oder inaktiv.</summary>
-    public Task<(Privatlkwstand? Stand, string? Fehler)> SchalteLkwAsync(
+    public Task<(Privatlkwstand, string?)> SchalteLkwAsync(
         int id,
         bool aktiv,
         CancellationToken ct = default
     ) => VersucheAsync(() => _api.PrivatlkwSchaltenAsync(id, aktiv, ct));
 
     /// <summary>Versichert den LKW.</summary>
-    public Task<(Privatlkwstand? Stand, string? Fehler)> VersichereLkwAsync(
+    public Task<(Privatlkwstand, string?)> VersichereLkwAsync(
         int id,
         CancellationToken ct = default
     ) => VersucheAsync(() => _api.PrivatlkwVersichernAsync(id, ct));
 
     /// <summary>Verkauft den LKW.</summary>
-    public Task<(Privatlkwstand? Stand, string? Fehler)> VerkaufeLkwAsync(
+    public Task<(Privatlkwstand, string?)> VerkaufeLkwAsync(
         int id,
         CancellationToken ct = default
     ) => VersucheAsync(() => _api.PrivatlkwVerkaufenAsync(id, ct));
 
     /// <summary>Repariert den LKW.</summary>
-    public Task<(Privatlkwstand? Stand, string? Fehler)> RepariereLkwAsync(
+    public Task<(Privatlkwstand, string?)> RepariereLkwAsync(
         int id,
         CancellationToken ct = default
     ) => VersucheAsync(() => _api.PrivatlkwReparierenAsync(id, ct));
@@ -249,7 +249,7 @@ public sealed class Dashboardquelle : IDashboardquelle
     /// Repariert den LKW in einer Niederlassung der Firma. Ob die sich eignet,
     /// prüft die Schnittstelle.
     /// </summary>
-    public Task<(Privatlkwstand? Stand, string? Fehler)> RepariereLkwInAsync(
+    public Task<(Privatlkwstand, string?)> RepariereLkwInAsync(
         int id,
         int niederlassungId,
         CancellationToken ct = default
@@ -259,7 +259,7 @@ public sealed class Dashboardquelle : IDashboardquelle
     /// Führt den Aufruf aus und fängt den Fehlschlag als Meldung ab, statt ihn
     /// weiterzugeben.
     /// </summary>
-    private static async Task<(Privatlkwstand? Stand, string? Fehler)> VersucheAsync(
+    private static async Task<(Privatlkwstand, string?)> VersucheAsync(
         Func<Task<Privatlkwstand>> aufruf
     )
     {

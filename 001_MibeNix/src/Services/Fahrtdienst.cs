@@ -10,7 +10,6 @@ using Microsoft.AspNetCore.SignalR;
 using Microsoft.AspNetCore.SignalR.Client;
 using MibeNix.Contracts.Auth;
 using MibeNix.Contracts.Telemetrie;
-using MibeNix.Models;
 
 namespace MibeNix.Services;
 

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using MibeNix.Contracts.Auftrag;
 using MibeNix.Contracts.Telemetrie;
 using MibeNix.Fahrt;
 using MibeNix.Telemetrie;
@@ -35,6 +34,9 @@ public sealed partial class Fahrzeugwaechter : ObservableObject, IPannenhilfe, I
     public string Firmenkennzeichenland => _lage.Kennzeichenland ?? "";
 
     public string Titel => _meldungTitel;
+
+    /// <summary>Den Pannendienst rufen kann, wer mit einem Firmenwagen liegengeblieben ist.</summary>
+    public bool KannRufen => _lage.Panne == Pannenstand.Liegen && _lage.LkwId is not null;
 
     public string Text => _meldungText;
 
