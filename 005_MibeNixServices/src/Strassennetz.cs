@@ -604,7 +604,7 @@ public sealed class Strassennetz
 	}
 
 	/// <summary>Der kürzeste oder schnellste Weg zwischen den nächsten Knoten zweier Punkte (A*-Suche).</summary>
-	public Weg? Suche(float vonX, float vonZ, float nachX, float nachZ, Wegart art)
+	public Weg? Suche(float vonX, float vonZ, float nachX, float nachZ, Wegart art = Wegart.Schnell)
 	{
 		var start = Naechster(vonX, vonZ);
 		var ziel = Naechster(nachX, nachZ);

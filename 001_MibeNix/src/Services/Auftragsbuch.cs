@@ -23,7 +23,7 @@ public sealed class Auftragsbuch : IAuftragsbuch
         }
         catch (ApiException ex) when (ex.Code is "no_company" or "no_bus_company" or "lkw_passt_nicht" or "miet_lkw_gesperrt" or "kein_lkw")
         {
-            throw new AuftragSperrt(Sperrtext(ex));
+            throw new AuftragsstartGesperrtException(Sperrtext(ex));
         }
     }
 

@@ -148,7 +148,7 @@ public sealed class Ereignismelder : IDisposable
                 _melder.Melde(
                     new(
                         Bereich: "Fahrt",
-                        Vorgang: "Fahrtereignis melden",
+                        Aktion: "Fahrtereignis melden",
                         Meldung: ausfall.Message
                     )
                 );
@@ -180,7 +180,7 @@ public sealed class Ereignismelder : IDisposable
                 _melder.Melde(
                     new(
                         Bereich: "Fahrt",
-                        Vorgang: "Fahrtereignis melden",
+                        Aktion: "Fahrtereignis melden",
                         Meldung: ausfall.Message
                     )
                 );

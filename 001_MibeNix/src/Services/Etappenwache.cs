@@ -106,7 +106,7 @@ public sealed class Etappenwache
         catch (ApiException fehler)
         {
             _melder.Melde(
-                new(Bereich: "Dispo", Vorgang: "Fahrplan laden", Meldung: fehler.Message)
+                new(Bereich: "Dispo", Aktion: "Fahrplan laden", Meldung: fehler.Message)
             );
         }
     }
@@ -263,7 +263,7 @@ public sealed class Etappenwache
             _melder.Melde(
                 new(
                     Bereich: "Dispo",
-                    Vorgang: "Etappe beginnen",
+                    Aktion: "Etappe beginnen",
                     Meldung: fehler.Message
                 )
             );

@@ -153,7 +153,7 @@ public sealed class Fahrtwaechter : IDisposable
             var antwort = await _api.MeldeFahrtereignisAsync(new Fahrtereignismeldung(
                 stand.IstAts ? 1 : 0, 10, 0, 0,
                 stand.Lichter, 0, stand.WeltX, stand.WeltZ,
-                (uint)Math.Max(0, stand.SpielMinuten)));
+                (uint)Math.Max(0, stand.SpielMinuten), "", "", 0));
             if (antwort is not null && antwort.Gebucht && antwort.Meldung.Length > 0)
                 _meldungen.Fehler(antwort.Meldung);
         }
