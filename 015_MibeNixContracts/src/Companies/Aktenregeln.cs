@@ -258,7 +258,7 @@ public static class Aktenregeln
     {
         // The overlay state is worked out from status and both dates at this instant, not taken
         // from the stored status alone.
-        var zustand = Overlayaboregeln.Wirksam(brief.Overlaystatus, brief.OverlayProbeBis, brief.OverlayGueltigBis, jetztUtc);
+        var zustand = (OverlayAboStatus)Overlayaboregeln.Wirksam(brief.Overlaystatus, brief.OverlayProbeBis, brief.OverlayGueltigBis, jetztUtc);
         var overlay = zustand switch
         {
             OverlayAboStatus.Probezeit => new Abozeile("Ingame-Overlay",

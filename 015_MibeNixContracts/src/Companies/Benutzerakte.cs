@@ -114,7 +114,7 @@ public sealed class Benutzersteckbrief
             // The clock is read on every access, so this line can differ between two reads near a
             // trial or expiry end.
             var jetzt = DateTime.UtcNow;
-            var zustand = Overlayaboregeln.Wirksam(Overlaystatus, OverlayProbeBis, OverlayGueltigBis, jetzt);
+            var zustand = (OverlayAboStatus)Overlayaboregeln.Wirksam(Overlaystatus, OverlayProbeBis, OverlayGueltigBis, jetzt);
             return zustand switch
             {
                 OverlayAboStatus.Probezeit => "Ingame-Overlay: Probezeit. " + Overlayaboregeln.Laufzeit(OverlayProbeBis, jetzt),

@@ -38,6 +38,9 @@ public sealed partial class Adminfahrt
     public string Loeschgrund { get; init; }
     public string GeloeschtVon { get; init; }
 
+    /// <summary>Gelöscht und damit im Papierkorb, § 142.</summary>
+    public bool ImPapierkorb => GeloeschtAm is not null;
+
     public string Fracht { get; init; } = "";
     public string VonStadt { get; init; } = "";
     public string NachStadt { get; init; } = "";

@@ -65,6 +65,12 @@ public sealed partial class Adminfahrzeug
     /// <summary>In der Werkstatt und kein Auftrag mehr offen, dann darf die Firma ihn abholen.</summary>
     public bool KannAusWerkstatt => InWerkstatt && !WerkstattLaeuft;
 
+    /// <summary>Steht seit einem Zeitpunkt in der Werkstatt.</summary>
+    public bool InWerkstatt => InWerkstattSeit is not null;
+
+    /// <summary>Ein Fahrer hat den Wagen gerade.</summary>
+    public bool HatFahrer => FahrerId is not null;
+
     /// <summary>Gehört zu einer Spedition mit Nummer und Namen.</summary>
     public bool HatSpedition => CompanyId is not null && !string.IsNullOrEmpty(Spedition);
 

@@ -34,6 +34,14 @@ public sealed partial record Kifahrer(
     public bool Wartet => !Unterwegs && !OhneLkw && !Pausiert;
 
     /// <summary>
+    /// Der Fahrer hat einen LKW und macht nach einer Tour Pause, bis <see cref="WartetBisUtc"/>.
+    /// </summary>
+    public bool Pausiert => !Unterwegs && !OhneLkw && WartetBisUtc > DateTime.UtcNow;
+
+    /// <summary>Start und Ziel der Fahrt sind bekannt.</summary>
+    public bool HatStrecke => !string.IsNullOrEmpty(Start) && !string.IsNullOrEmpty(Ziel);
+
+    /// <summary>
     /// Die Erfahrung in klaren Worten, wie der Spieler sie braucht.
     /// </summary>
     public string Erfahrungstext => Jobagenturregeln.Erfahrungstext(Erfahrung);

@@ -17,6 +17,8 @@ public sealed partial record Schmuck(int Rahmen = 0, int Effekt = 0, int Titel =
     public bool HatRahmen => Rahmen > 0;
     public bool HatEffekt => Effekt > 0;
     public bool HatTitel => Titel > 0;
+    /// <summary>Die Krone trägt, wer von Anfang an dabei ist.</summary>
+    public bool HatKrone => AnfangSeit is not null;
 
     /// <summary>Die Monate bei der Spedition, von <see cref="DabeiSeit"/> an gezählt.</summary>
     public int Monate => DabeiSeit is { } zeit ? Schmuckregeln.Monate(zeit, DateTime.UtcNow) : 0;

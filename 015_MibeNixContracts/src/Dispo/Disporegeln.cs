@@ -274,7 +274,7 @@ public static class Disporegeln
             .Where(auftrag => auftrag.DarfAnhaenger(anhaenger.Id, alle))
             .OrderByDescending(auftrag => StehtAmStart(auftrag, ende))
             .ThenBy(auftrag => auftrag.Id)
-            .Select(auftrag => (new Zielwahl(auftrag.NachStadt, auftrag.NachFirma, Offen: true), auftrag))
+            .Select(auftrag => (new Zielwahl(auftrag.NachStadt, auftrag.NachFirma, Voll: true), auftrag))
             .ToArray();
     }
 

@@ -4,8 +4,8 @@ using System.Linq;
 
 namespace MibeNix.Contracts.Finanzen;
 
-public enum Versicherungsart { Gueter, Werkstatt, LkwKasko, AufliegerKasko }
-public enum Versicherungsstufe { Basis, Komfort, Premium }
+public enum Versicherungsart { Gueter, Werkstatt, LkwKasko, AufliegerKasko, BusAlle, BusHaltestelle, Lkw = LkwKasko }
+public enum Versicherungsstufe { Basis, Komfort, Premium, Ohne, Keine = Ohne }
 
 public sealed record Versicherungswunsch(bool Ats, Versicherungsart Art, Versicherungsstufe Stufe);
 public sealed record Schadenmeldung(bool Ats, Versicherungsart Art, string Bezug);

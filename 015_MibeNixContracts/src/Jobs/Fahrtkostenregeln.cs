@@ -89,7 +89,7 @@ public static class Fahrtkostenregeln
         ats ? (long)Math.Round(cents / EuroJeSpielDollar, MidpointRounding.AwayFromZero) : cents;
 
     /// <summary>Betrag aus Cent mit deutschem Tausender- und Dezimalzeichen und Währungszeichen.</summary>
-    public static string Betrag(long cents, bool ats) =>
+    public static string Betrag(long cents, bool ats = false) =>
         (cents / 100m).ToString("#,##0.00", CultureInfo.InvariantCulture).Replace(",", " ").Replace(".", ",").Replace(" ", ".")
         + (ats ? " $" : " €");
 

@@ -135,6 +135,9 @@ namespace MibeNix.Contracts.Jobs
             return IstTeilmenge(woerterT, woerterD) || IstTeilmenge(woerterD, woerterT);
         }
 
+        /// <summary>Ob jedes Wort der einen Seite auch in der anderen steht; eine leere Seite passt nie.</summary>
+        private static bool IstTeilmenge(string[] teil, string[] ganz) => teil.Length > 0 && teil.All(ganz.Contains);
+
         /// <summary>Welchem der zugewiesenen Wagen eine fahrende Fahrt gehört.</summary>
         public static int? Welcher(string telemetrieMarke, string telemetrieModell,
             IReadOnlyList<(int Nummer, string Marke, string Modell)> zugewiesen)

@@ -36,4 +36,7 @@ public static partial class Firmenzuordnung
             return Schluessel(unterstrich > 0 ? kartenname[..unterstrich] : kartenname);
         }
     }
+
+    /// <summary>Der Name in vergleichbarer Form, wie <see cref="Stadtnamen.Schlicht"/> ihn bildet.</summary>
+    private static string Schluessel(string? name) => Stadtnamen.Schlicht(name);
 }

@@ -167,6 +167,15 @@ public sealed partial record Fahrzeugzeile(
     /// <summary>Ob gerade ein Werkstattauftrag für dieses Fahrzeug läuft.</summary>
     public bool HatWerkstattauftrag => Werkstattauftrag is { Laeuft: true };
 
+    /// <summary>Wie viele Werkstattplätze der eigenen Niederlassung das Fahrzeug belegt: einen, sobald
+    /// ein Mechaniker den Auftrag übernommen hat, ohne Auftrag einen, solange es seit einem Zeitpunkt drinsteht.</summary>
+    public int AnzahlPlaetze => Werkstattauftrag is { } auftrag
+        ? (auftrag is { InArbeit: true, Extern: false } ? 1 : 0)
+        : (InWerkstattSeit is not null ? 1 : 0);
+
+    /// <summary>Ob der Verschleiß schon einmal gemessen wurde.</summary>
+    public bool ZustandBekannt => ZustandStand is not null;
+
     /// <summary>Ob das Fahrzeug jetzt fahren kann: kein Werkstattauftrag läuft und
     /// kein offener Schaden legt es still.</summary>
     public bool Fahrbereit => !HatWerkstattauftrag && !StehtStill;

@@ -176,6 +176,9 @@ namespace MibeNix.Contracts.Telemetrie
         /// <summary>Z-Koordinate der Position. Null, wenn noch nichts gemeldet ist.</summary>
         public double? WeltZ { get; init; }
 
+        /// <summary>Eine Position ist gemeldet.</summary>
+        public bool HatOrt => WeltX is not null && WeltZ is not null;
+
         /// <summary>Fahrtrichtung in Grad.</summary>
         public float Richtung { get; init; }
 

@@ -17,6 +17,19 @@ public enum Strassenklasse
 
 	/// <summary>Nebenstraße und Weg.</summary>
 	Nebenstrasse = 3,
+
+	// Die feinere Einteilung des Straßennetzes.
+	Autobahn = 4,
+	Bundesstrasse = 5,
+	Landstrasse = 6,
+	Innerorts = 7,
+	Rampe = 8,
+
+	Keine = Unbekannt,
+	Klein = Nebenstrasse,
+	Schnellstrasse = Bundesstrasse,
+	Land = Landstrasse,
+	Stadt = Innerorts,
 }
 
 /// <summary>Art einer Richtungsänderung entlang der Strecke.</summary>
@@ -31,4 +44,7 @@ public enum Strassenwechsel
 	/// </summary>
 	Links = 1,
 	Rechts = 2,
+	Ausfahrt = 3,
+	Kreuz = 4,
+	Auffahrt = 5,
 }

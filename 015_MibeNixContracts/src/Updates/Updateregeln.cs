@@ -14,7 +14,7 @@ public static class Updateregeln
 	/// Ohne Anpassung meldet <c>1.4.2</c> ein Update, weil es älter ist als das gemerkte
 	/// <c>1.4.2.0</c>.
 	/// </summary>
-	public static Version Dreistellig(Version fassung)
+	public static Version Dreistellig(this Version fassung)
 		=> new Version(fassung.Major, fassung.Minor, Math.Max(fassung.Build, 0));
 
 	/// <summary>

@@ -54,7 +54,7 @@ public static class Verschleissregeln
     /// <summary>
     /// Schreibt Verschleiß und Basis nach einer Meldung fort.
     /// </summary>
-    public static (float, float) Fortschreiben(float bisher, float basis, float gemeldet)
+    public static (float Neu, float Basis) Fortschreiben(float bisher, float basis, float gemeldet)
     {
         // The reported value is absolute, while the stored wear is counted relative to the base.
         float wahrerStand = bisher + basis;

@@ -2,6 +2,9 @@ namespace MibeNix.Contracts.Zugang;
 
 public static class Apipaketregeln
 {
+	public const int Webseite = (int)Apipaket.Webseite;
+	public const int Vollzugriff = (int)Apipaket.Vollzugriff;
+
 	public static bool Gueltig(int paket)
 		=> Enum.IsDefined(typeof(Apipaket), paket);
 
