@@ -5,7 +5,7 @@ using MibeNix.Auftraege;
 
 namespace MibeNix.Oberflaeche.Bereiche.Auftraege;
 
-public class AuftraegeAnsicht : UserControl
+public partial class AuftraegeAnsicht : UserControl
 {
     private void InitializeComponent()
     {

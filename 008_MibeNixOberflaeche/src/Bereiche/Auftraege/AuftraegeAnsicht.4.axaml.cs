@@ -2,10 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using MibeNix.Auftragswache.Bibliothek.Modelle;
-using MibeNix.Oberflaeche.App.Gemeinsam.Bedienelemente;
-using MibeNix.Oberflaeche.App.Gemeinsam.Dienste;
-using MibeNix.Oberflaeche.App.Intern.Protokoll;
 
 namespace MibeNix.Oberflaeche.Bereiche.Auftraege {
     public partial class AuftraegeAnsicht:UserControl {

@@ -13,11 +13,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Auftraege;
 
 public partial class AuftraegeAnsicht : UserControl
 {
-    public AuftraegeAnsicht()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>Anordnung der Hinweise: Zeilen mit Umbruch.</summary>
     static ITemplate<Panel?> HinweisFlaeche { get; } = new FuncTemplate<Panel?>(() => new WrapPanel());
 

@@ -6,11 +6,6 @@ using Avalonia.Media.Imaging;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using MibeNix.Contracts.Companies;
-using MibeNix.Gemeinsam.Vereine;
-using MibeNix.Oberflaeche.Bereiche.Karte;
-using MibeNix.Oberflaeche.Nachrichten;
-using MibeNix.Oberflaeche.Schmuck;
-using MibeNix.Oberflaeche.Vereine;
 
 namespace MibeNix.Oberflaeche.Bereiche.Auftraege;
 

@@ -7,8 +7,6 @@ using MibeNix.Contracts.Jobs;
 using MibeNix.Contracts.Karte;
 using MibeNix.Contracts.Niederlassungen;
 using MibeNix.Contracts.Telemetrie;
-using MibeNix.Gemeinsam;
-using MibeNix.Gemeinsam.Karte;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;

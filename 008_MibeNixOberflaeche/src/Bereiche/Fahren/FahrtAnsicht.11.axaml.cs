@@ -4,7 +4,7 @@ using Avalonia.Markup.Xaml.Templates;
 using Avalonia.Media;
 using Avalonia.Threading;
 using MibeNix.Fahrt;
-using CP = MibeNix.Oberflaeche.Generiert.Bildschirmfotos_und_GrafikenCaptions;
+using CP = MibeNix.Uebersetzung;
 
 namespace MibeNix.Oberflaeche.Bereiche.Fahren
 {

@@ -1,7 +1,4 @@
-using MibeNix.Allgemein.KontrollNamen;
-using MibeNix.Allgemein.Parteien;
 using MibeNix.Fahrt;
-using MibeNix.Gemeinsam;
 using Microsoft.Extensions.DependencyInjection;
 
 using Avalonia.Controls;
@@ -47,11 +44,5 @@ public partial class FahrtAnsicht : UserControl
         thema.Children.Add(faehrt);
 
         return thema;
-    }
-
-    private IDataTemplate ErstelleFahrtVorlage()
-    {
-        // The template ignores the FahrtViewModel instance and namescope it receives.
-        return new FuncDataTemplate<FahrtViewModel>((fahrt, _) => ErstelleFahrtInhalt());
     }
 }

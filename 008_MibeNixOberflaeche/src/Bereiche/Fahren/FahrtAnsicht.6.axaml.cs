@@ -12,15 +12,7 @@ using System;
 using System.Runtime.CompilerServices;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using MibeNix.Aktualisieren;
-using MibeNix.Fahrt.Backup;
-using MibeNix.Gemeinsam;
-using MibeNix.Gemeinsam.Module;
-using MibeNix.Konfiguration;
-using MibeNix.Lauf;
-using MibeNix.Loggen;
 using MibeNix.Oberflaeche.Bausteine;
-using MibeNix.Protokoll;
 
 namespace MibeNix.Oberflaeche.Bereiche.Fahren;
 

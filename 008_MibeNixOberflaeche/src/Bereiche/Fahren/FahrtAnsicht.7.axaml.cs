@@ -8,9 +8,6 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
-using MibeNix.Gemeinsam;
-using MibeNix.Gemeinsam.Daten.Auftrag;
-using MibeNix.Gemeinsam.Daten.Wissen;
 using MibeNix.Oberflaeche.Bausteine;
 using MibeNix.Oberflaeche.Dienste;
 
@@ -18,11 +15,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Fahren;
 
 public partial class FahrtAnsicht : UserControl
 {
-    public FahrtAnsicht()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     /// <summary>
     /// Kachel mit Fahrzeugbild, Fahrzeugname, Kennzeichen, Tachostand und Kaufliste.
     /// </summary>

@@ -10,12 +10,8 @@ using Avalonia.Media;
 using Avalonia.Styling;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using MibeNix.Dispoplan;
 using MibeNix.Fahrt;
-using MibeNix.Hof;
-using MibeNix.Kern;
 using MibeNix.Oberflaeche.Bausteine;
-using MibeNix.Route;
 
 namespace MibeNix.Oberflaeche.Bereiche.Fahren;
 
@@ -272,15 +268,6 @@ public partial class FahrtAnsicht : UserControl
 
         return kachel;
     }
-
-    /// <summary>
-    /// Resources are looked up from this control up through the tree, so the tile has to be built
-    /// where the themes and brushes can be reached. A missing key gives null, and Thema then
-    /// returns null as well.
-    /// </summary>
-    private object? Ressource(string schluessel) => this.FindResource(schluessel);
-
-    private ControlTheme? Thema(string schluessel) => Ressource(schluessel) as ControlTheme;
 
     private static void SetzeText(AvaloniaObject ziel, AvaloniaProperty eigenschaft, string text)
     {
