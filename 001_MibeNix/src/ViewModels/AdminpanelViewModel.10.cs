@@ -194,7 +194,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
     }
 
     // -- company rules ---------------------------------------------------
-    public IReadOnlyList<int> RegelLohntage { get; } = Lohntagregeln.Alle;
+    public IReadOnlyList<int> RegelLohntage { get; } = Lohntagregeln.Tage;
     public IReadOnlyList<string> RegelKmZeitraeume { get; } = Kmzeitraum.Alle;
     public IReadOnlyList<string> RegelBussgeldarten { get; } = Fahrtkostenregeln.BussgeldRegeln;
     public IReadOnlyList<string> RegelAustrittsarten { get; } = ["0.33", "0.5", "0.66", "1"];
@@ -265,7 +265,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
     /// <summary>
     /// Aus is the closed state; every other value opens the dialog with the title below.
     /// </summary>
-    public bool ZeigeFirmendialog => Firmendialog != Firmendialog.Aus;
+    public bool ZeigeFirmendialog => Firmendialog != Firmendialog.Keiner;
     public string DialogTitel => Firmendialog switch
     {
         Firmendialog.Sperren => FirmaTitel + " sperren",

@@ -529,7 +529,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
     /// <summary>Baut den Verlauf, solange dasselbe Ticket noch offen ist.</summary>
     private async Task BaueVerlaufAsync(Ticket ticket)
     {
-        var zeilen = await Ticketzeile.BaueAsync(_api, ticket, meineMitteilungLinks: true);
+        var zeilen = await Ticketzeile.BaueAsync(_api, ticket, teamSitztRechts: true);
         // The ticket may have changed while the rows were being built; rows for a ticket that is
         // no longer open are dropped so they never land under another ticket.
         if (OffenesTicket?.Id != ticket.Id) { return; }

@@ -24,7 +24,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
         GewaehlteSpedition = ankuendigung.CompanyId is not { } id
             ? null
             : new CompanySummary(id, ankuendigung.Spedition ?? "Spedition",
-                null, null, ankuendigung.Empfaengerzahl);
+                null, null, ankuendigung.Empfaengerzahl, false);
         // Times come in as UTC and are shown in local time. A start is carried over only while the
         // announcement still waits, so a start already past becomes "now" again; an end is dropped
         // once expired, so a reactivated copy gets no end that lies in the past.

@@ -145,7 +145,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
         var frage = Funktionsakte.Rueckfrage;
         // The dialog can be opened by anyone, but only SuperAdmin or higher may send the level.
         // Lower roles leave the pending question untouched.
-        if (frage == null || Rolle < UserRole.SuperAdmin) return;
+        if (frage == null || Rolle < Systemrolle.Superadmin) return;
         // The question is cleared before the await, so a second click during the call finds null
         // and sends nothing twice.
         Funktionsakte.Rueckfrage = null;

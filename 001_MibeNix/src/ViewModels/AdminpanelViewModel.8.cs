@@ -54,7 +54,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
     public Auffaelligbrett Auffaellige { get; } = new();
 
     /// <summary>Die Botverdachtsfälle, geteilt mit dem großen Fenster.</summary>
-    public Botteil Bot { get; } = new();
+    public Botteil Bot { get; }
 
     /// <summary>Welche Prüfansicht die linke Aufgaben-Karte gerade zeigt.</summary>
     // True solange Fahrten gezeigt werden.

@@ -101,7 +101,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
             return;
         }
         // Editing keeps the link to the original, so the button saves instead of sending anew.
-        UebernimmAnkuendigung(ankuendigung, anfassen: true);
+        UebernimmAnkuendigung(ankuendigung, mitZeiten: true);
         AnkuendigungInBearbeitung = ankuendigung;
     }
 
@@ -112,7 +112,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
         {
             return;
         }
-        UebernimmAnkuendigung(ankuendigung, anfassen: false);
+        UebernimmAnkuendigung(ankuendigung, mitZeiten: false);
         // A copy has no original attached, so saving it sends a new announcement.
         AnkuendigungInBearbeitung = null;
         Meldung = "Kopie offen, noch nicht rausgeschickt.";

@@ -85,6 +85,24 @@ namespace MibeNix.ViewModels
     /// <summary>Eine Benutzerakte für die Fensteransicht, schon ausgesprochen.</summary>
     public sealed class Benutzerakte
     {
+        public Benutzerakte(Benutzersteckbrief brief, Systemrolle eigene)
+        {
+            Brief = brief;
+            var jetzt = DateTime.UtcNow;
+            Pruefungen = Aktenregeln.Pruefungen(brief, jetzt);
+            Blicksatz = Aktenregeln.Blicksatz(Pruefungen);
+            // The bot light is the last check, and only there when the file has a bot summary.
+            Pruefkarten = [.. Pruefungen.Select((p, i) => new Pruefkarte(p, brief.Bot is not null && i == Pruefungen.Count - 1, brief.Id))];
+            Schritte = [.. Aktenregeln.Schritte(brief, jetzt).Select(s => new Aktenschrittknopf(s, Benutzereingriffe.Knopf(s.Eingriff, brief, eigene)))];
+            Eingriffe = [.. new[] { Benutzereingriff.NachrichtSchicken, Benutzereingriff.NamenAendern, Benutzereingriff.ZweitenLoginVerbieten,
+                Benutzereingriff.Sperren, Benutzereingriff.Finanzauszug, Benutzereingriff.Verwarnen, Benutzereingriff.Rollenwechsel,
+                Benutzereingriff.TicketOeffnen, Benutzereingriff.LogsOeffnen }.Select(e => Benutzereingriffe.Knopf(e, brief, eigene))];
+            Abos = Aktenregeln.Abos(brief, jetzt);
+            DarfVerwarnungenSehen = Verwarnungsregeln.DarfSehen(eigene);
+            AktiveVerwarnungen = Verwarnungsregeln.AktiveZahl(brief.Verwarnungen, jetzt);
+            DarfTeamnotizen = Teamnotizregeln.DarfSehen(eigene);
+        }
+
         public Benutzersteckbrief Brief { get; }
 
         public int Id => Brief.Id;

@@ -39,7 +39,7 @@ public sealed record Benutzereingriffknopf(
     Benutzereingriff Eingriff,
     string Text,
     bool Darf,
-    string Sperrgrund,
+    string Sperrgrund = "",
     bool Rot = false,
     bool Gruen = false)
 {

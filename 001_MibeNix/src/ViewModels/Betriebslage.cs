@@ -17,7 +17,7 @@ public sealed partial class Betriebslage : ObservableObject
     /// <summary>Der Stand, wie er von der Serverseite kommt.</summary>
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(IstWartung), nameof(IstGeplant), nameof(IstNormal), nameof(Standtitel), nameof(Standtext))]
-    private Wartungsstand _stand = new(false, null, null, false, null, null, 15, 5, null);
+    private Wartungsstand _stand = new() { PlanMinuten = 15, PlanVorwarnung = 5 };
 
     /// <summary>Die Eingaben des Planfelds, bis sie verschickt sind.</summary>
     [ObservableProperty] private string _planDatum = "";
@@ -68,6 +68,10 @@ public sealed partial class Betriebslage : ObservableObject
     /// value of unspecified kind would be treated as local by ToLocalTime.
     /// </summary>
     private static DateTime Ortszeit(DateTime utc) => DateTime.SpecifyKind(utc, DateTimeKind.Utc).ToLocalTime();
+
+    /// <summary>Die erste Zahl, dann jedes Vielfache des Schritts darüber bis zur Grenze.</summary>
+    private static IReadOnlyList<Minutenwahl> MinutenListe(int erste, int schritt, int bis) =>
+        [new(erste), .. Enumerable.Range(erste / schritt + 1, bis / schritt - erste / schritt).Select(n => new Minutenwahl(n * schritt))];
 
     /// <summary>
     /// Der Kasten über den beiden Tabellen: Alles läuft. Etwas ist geplant. Wartung läuft, mit der

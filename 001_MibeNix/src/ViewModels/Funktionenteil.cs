@@ -68,7 +68,7 @@ public sealed partial class Funktionenteil : ObservableObject
             var karte = Gewaehlte;
             if (karte is null) return Array.Empty<Funktionsstufenfeld>();
             var feld = new List<Funktionsstufenfeld>();
-            feld.AddRange(Enum.GetValues<Funktionsstufe>().Select(stufe =>
+            feld.AddRange(Enum.GetValues<Funktionsstufe>().Distinct().Select(stufe =>
                 new Funktionsstufenfeld(stufe, Funktionsregeln.Sehen(stufe, Lage.Alle, Lage.Beta), stufe == karte.Stufe)));
             return feld;
         }
@@ -84,7 +84,7 @@ public sealed partial class Funktionenteil : ObservableObject
             var karte = Gewaehlte;
             if (karte is null) return Array.Empty<Funktionsplanziel>();
             var ziele = new List<Funktionsplanziel>();
-            ziele.AddRange(Enum.GetValues<Funktionsstufe>().Where(stufe => stufe != karte.Stufe)
+            ziele.AddRange(Enum.GetValues<Funktionsstufe>().Distinct().Where(stufe => stufe != karte.Stufe)
                 .Select(stufe => new Funktionsplanziel(stufe)));
             return ziele;
         }

@@ -36,6 +36,9 @@ public sealed partial class Funktionskarte : ObservableObject
               ? $"{Funktionsregeln.Stufenname(ziel)} am {DateTime.SpecifyKind(am, DateTimeKind.Utc).ToLocalTime():dd.MM. HH:mm}"
               : "";
 
+    /// <summary>Ziel und Zeit eines Plans sind gesetzt.</summary>
+    public bool HatPlan => Zeile.PlanZiel is not null && Zeile.PlanAm is not null;
+
     public string Planzeile
         => HatPlan
               ? "geplant: " + Plantext

@@ -282,7 +282,7 @@ public sealed class Firmenniederlassung
     public int Index { get; }
 
     public string Stadt => Zeile.Stadt;
-    public string Spiel => Zeile.Spiel == Firmenspiel.Ats ? "ATS" : "ETS2";
+    public string Spiel => Zeile.Spiel == 1 ? "ATS" : "ETS2";
 
     /// <summary>Ohne zugeordnete Firma steht "keine Firma".</summary>
     public string Firma

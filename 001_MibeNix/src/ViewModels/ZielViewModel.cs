@@ -76,6 +76,9 @@ public sealed partial class ZielViewModel : ObservableObject
     /// <summary>Wer dieses Recht hat, kann dem Ziel einen Bonus mitgeben – sonst gibt es keinen Bonus und keine Bonusstufe.</summary>
     public bool DarfBonus => _sitzung.Darf(Recht.GeldwechselnRecht);
 
+    /// <summary>Den Zielknopf sieht, wer in einer Firma ist: Ziele gehören der Firma.</summary>
+    public bool ZeigeKnopf => _sitzung.User?.CompanyId is not null;
+
     public bool HatZiel => Ansicht.HatZiel;
 
     /// <summary>Für welche Spiele gerade noch ein Ziel angelegt werden darf.</summary>

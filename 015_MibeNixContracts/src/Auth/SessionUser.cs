@@ -37,6 +37,9 @@ namespace MibeNix.Contracts.Auth;
       /// <summary>Der aktive Kontext gehoert zu einem Busunternehmen.</summary>
       public bool ImBusunternehmen => CompanyId.HasValue && Firmenart == Firmenart.Busunternehmen;
 
+      /// <summary>Beide eigenen Betriebe haengen am Konto: der Kontext laesst sich umschalten.</summary>
+      public bool KannUmschalten => SpeditionId.HasValue && BusunternehmenId.HasValue;
+
       /// <summary>Adminpanel-Zugang nach Systemrolle.</summary>
       public bool DarfInsAdminpanel => Systemrollen.DarfInsAdminpanel(Systemrolle);
 

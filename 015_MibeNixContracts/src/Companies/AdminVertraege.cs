@@ -97,6 +97,15 @@ public sealed record Ablehnungswunsch(string Kategorie, string Text);
 /// </summary>
 public sealed record Entzugswunsch(string Kategorie, string Text);
 
+/// <summary>Fertige Gruende zum Ablehnen und Entziehen; der Text geht so als Kategorie an den Server.</summary>
+public static class AblehnungsGruende
+{
+    public const string ZuWenigEinsaetze = "Zu wenige Einsätze", ProfilFehlt = "Profil unvollständig",
+        KeinPlatz = "Gerade kein Platz frei", AndererGrund = "Anderer Grund",
+        LaengererAusfall = "Längere Zeit nicht aktiv", KeineRueckmeldung = "Keine Rückmeldung",
+        RegelnVerstossen = "Gegen die Regeln verstoßen";
+}
+
 /// <summary>
 /// Sternebewertung samt Kommentar. Der Kommentar ist optional; angegeben
 /// wird Sterne (1 bis 5) und ein eventueller Text. Identität und Zeit

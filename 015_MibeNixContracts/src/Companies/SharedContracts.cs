@@ -114,6 +114,9 @@ public sealed class Speditionsbuchung
     /// <summary>Nicht mehrfach zurückbuchen.</summary>
     public bool KannZurueck => Speditionseingriffe.KannZurueckbuchen(Type, Rueckbuchung, RueckbuchungVon);
 
+    /// <summary>Zu dieser Buchung gibt es schon die Rückbuchung.</summary>
+    public bool IstZurueckgebucht => Rueckbuchung is not null;
+
     /// <summary>Die Art auf Deutsch, bei manchen Arten nach dem Vorzeichen des Betrags.</summary>
     public string Artname => Kassenarten.Name(Type, AmountCents);
 }

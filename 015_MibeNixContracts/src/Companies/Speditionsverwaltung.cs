@@ -19,6 +19,9 @@ public static class Kmzeitraum
     /// Any value other than Saison, including unknown or stale values, falls back to Gesamt.
     /// </summary>
     public static int Pruefe(int wert) => wert == Saison ? Saison : Gesamt;
+
+    /// <summary>Die Auswahl in der Reihenfolge der Werte.</summary>
+    public static IReadOnlyList<string> Alle { get; } = ["Gesamt", "Saison"];
 }
 
 /// <summary>

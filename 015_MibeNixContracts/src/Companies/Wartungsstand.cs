@@ -15,6 +15,9 @@ public sealed class Wartungsstand {
     public string Grund { get; init; } = "";
     public string PlanText { get; init; } = "";
 
+    /// <summary>Eine Wartung ist geplant.</summary>
+    public bool HatPlan => PlanAb is not null;
+
     public string Zustand => An ? "Wartung läuft" : "Alles offen";
 
     /// <summary>

@@ -75,6 +75,10 @@ public static class Fahrtkostenregeln
         _ => Anzeigetext.Text("Die Spedition zahlt jedes Bußgeld"),
     };
 
+    /// <summary>Die Regeltexte in der Reihenfolge der Auswahl.</summary>
+    public static IReadOnlyList<string> BussgeldRegeln =>
+        [Regeltext(Bussgeldregel.VonDerSpedition), Regeltext(Bussgeldregel.Fahrer), Regeltext(Bussgeldregel.FahrerNurUnfallUndTempo)];
+
     /// <summary>Höchstbetrag je Bußgeld in Spielgeld.</summary>
     public const decimal HoechsterBetrag = 1_000_000;
 

@@ -32,6 +32,9 @@ namespace MibeNix.Contracts.Telemetrie
         string? Kennzeichenland = null
     )
     {
+        /// <summary>Das gefahrene Fahrzeug ist ein Lkw der Firma.</summary>
+        public bool IstFirmenwagen => LkwId is not null;
+
         /// <summary>
         /// Empty state used when no vehicle is known: LkwId is null, Bezeichnung is an empty string
         /// and all six condition values are zero. Tempogrenze keeps its default of -1 and both
