@@ -1,0 +1,125 @@
+// Stand-in for the program's web service: sign-in, session and phone pairing (api/auth/*, api/handy/*).
+using MibeNix.Contracts.Auth;
+using MibeNix.Contracts.Companies;
+
+namespace MibeNix.Stubs.Dienst.Routen;
+
+public static class Anmeldung
+{
+    public static void Melde(WebApplication app)
+    {
+        app.MapGet("api/auth/config", (Lager l) => new AuthConfig(l.Anmeldung.TermsVersion,
+            Sprachen.Alle.Select(s => s.Kennung).ToArray(), l.Anmeldung.NameMin, l.Anmeldung.NameMax));
+
+        // Die OpenID-Antwort wird nicht beim Anbieter nachgeprüft: die behauptete Kennung öffnet die Sitzung.
+        app.MapPost("api/auth/steam-login", (SteamLoginRequest wunsch, Lager l) =>
+        {
+            var kennung = wunsch.OpenIdParams.GetValueOrDefault("openid.claimed_id") ?? "";
+            var steamId = kennung[(kennung.LastIndexOf('/') + 1)..];
+            if (steamId.Length == 0 || !steamId.All(char.IsAsciiDigit)) throw Fehler.Abgemeldet();
+            var nutzer = l.Nutzer.FirstOrDefault(n => n.SteamId == steamId)
+                         ?? l.NeuerNutzer(steamId, "Fahrer " + steamId[^Math.Min(4, steamId.Length)..]);
+            if (wunsch.HandyGeraet is { } geraet) Koppele(nutzer, geraet);
+            return l.Oeffne(nutzer, wunsch.HandyGeraet is not null);
+        });
+
+        app.MapPost("api/auth/session", (Ich ich) => ich.SessionUser);
+
+        app.MapPost("api/auth/onboarding", (OnboardingRequest wunsch, Ich ich) =>
+        {
+            var name = wunsch.DisplayName.Trim();
+            if (wunsch.TermsVersion != ich.Lager.Anmeldung.TermsVersion) throw Fehler.Ungueltig("terms_outdated");
+            if (name.Length < ich.Lager.Anmeldung.NameMin || name.Length > ich.Lager.Anmeldung.NameMax)
+                throw Fehler.Ungueltig("invalid_name");
+            if (!Sprachen.IstBekannt(wunsch.Language)) throw Fehler.Ungueltig("unknown_language");
+            ich.Nutzer.Name = name;
+            ich.Nutzer.Sprache = Sprachen.Saeubere(wunsch.Language);
+            ich.Nutzer.Eingerichtet = true;
+            return ich.SessionUser;
+        });
+
+        app.MapPost("api/auth/einstellungen", (EinstellungenRequest wunsch, Ich ich) =>
+        {
+            ich.Nutzer.Sprache = Sprachen.Saeubere(wunsch.Sprache);
+            ich.Nutzer.Sprachausgabe = wunsch.Sprachausgabe;
+            return ich.SessionUser;
+        });
+
+        app.MapPost("api/auth/logout", (Ich ich) =>
+        {
+            ich.Lager.Sitzungen.Remove(ich.Sitzung);
+            return Results.NoContent();
+        });
+
+        app.MapPost("api/auth/authcode", (Ich _) => new Authcode(Authcoderegeln.Erzeuge()));
+
+        // — Handy —
+
+        app.MapPost("api/handy/kopplung", (Ich ich) =>
+        {
+            var code = Authcoderegeln.Erzeuge()[Authcoderegeln.Vorsilbe.Length..];
+            var bis = DateTime.UtcNow.AddMinutes(10);
+            ich.Lager.Kopplungen[code] = (ich.Nutzer.Id, bis);
+            return new Handykopplung(code, bis);
+        });
+
+        app.MapPost("api/handy/koppeln", (Handykoppelwunsch wunsch, Lager l) =>
+        {
+            var code = wunsch.Code.Trim().ToUpperInvariant();
+            if (!l.Kopplungen.Remove(code, out var kopplung) || kopplung.Bis < DateTime.UtcNow)
+                throw Fehler.Ungueltig("code_ungueltig", "Der Code ist falsch oder abgelaufen.");
+            var nutzer = l.NutzerMit(kopplung.Nutzer);
+            Koppele(nutzer, wunsch.Geraet);
+            return l.Oeffne(nutzer, handy: true);
+        });
+
+        app.MapPost("api/handy/abmelden", (Ich ich) =>
+        {
+            ich.Lager.Sitzungen.RemoveAll(s => s.NutzerId == ich.Nutzer.Id && s.Handy);
+            ich.Nutzer.Handy = null;
+            ich.Nutzer.GekoppeltAm = null;
+            return Results.NoContent();
+        });
+
+        app.MapGet("api/handy/stand", (Ich ich) => new Handystand(ich.Nutzer.HandyGekauft, ich.Nutzer.HandyProbeBisAm,
+            ich.Nutzer.Handy, ich.Nutzer.GekoppeltAm, ich.Nutzer.HandyFreigegeben));
+
+        app.MapPost("api/handy/geraet", (Handygeraetwunsch wunsch, Ich ich) =>
+        {
+            ich.Nutzer.PushKennung = wunsch.PushKennung;
+            return Results.NoContent();
+        });
+
+        // Apple: das Token wird nicht geprüft; es selbst ist die Kennung des Kontos.
+        app.MapPost("api/handy/apple/anmelden", (Appleanmeldewunsch wunsch, Lager l) =>
+        {
+            var nutzer = l.Nutzer.FirstOrDefault(n => n.AppleKennung == wunsch.IdentityToken)
+                         ?? l.NeuerNutzer("", "Fahrer");
+            nutzer.AppleKennung = wunsch.IdentityToken;
+            Koppele(nutzer, wunsch.Geraet);
+            return l.Oeffne(nutzer, handy: true);
+        });
+
+        app.MapPost("api/handy/apple/verknuepfen", (Appleverknuepfwunsch wunsch, Ich ich) =>
+        {
+            ich.Nutzer.AppleKennung = wunsch.IdentityToken;
+            return Results.NoContent();
+        });
+
+        app.MapPost("api/handy/apple/loesen", (Ich ich) =>
+        {
+            ich.Nutzer.AppleKennung = null;
+            return Results.NoContent();
+        });
+
+        app.MapGet("api/handy/apple/stand", (Ich ich) => new Applestand(ich.Nutzer.AppleKennung is not null));
+
+        app.MapGet("api/handy/apple/konto", (Ich ich) => new Applekonto(ich.Nutzer.AppleToken));
+    }
+
+    private static void Koppele(Nutzer nutzer, string geraet)
+    {
+        nutzer.Handy = geraet;
+        nutzer.GekoppeltAm = DateTime.UtcNow;
+    }
+}

@@ -1,0 +1,130 @@
+// Stand-in for the program's web service: staff and roles (api/mitglieder/*, api/rollen/*, api/rollenwechsel/*).
+using MibeNix.Contracts.Companies;
+
+namespace MibeNix.Stubs.Dienst.Routen;
+
+public static class Personal
+{
+    public static void Melde(WebApplication app)
+    {
+        app.MapGet("api/mitglieder", (Ich ich) => Mitglieder(ich));
+
+        app.MapDelete("api/mitglieder/{userId:int}", (int userId, string? grund, Ich ich, Melder melder) =>
+        {
+            var firma = ich.MeineFirma;
+            if (firma.InhaberId == userId) throw Fehler.Verboten();
+            ich.Lager.Mitglieder.Remove(ich.Lager.MitgliedMit(firma.Id, userId));
+            melder.AnNutzer(userId, "Entlassen", grund ?? "");
+            melder.FahrerGeaendert(firma.Id);
+            return Mitglieder(ich);
+        });
+
+        app.MapPut("api/mitglieder/{userId:int}/tankkarte", (int userId, Tankkartenwunsch wunsch, Ich ich) =>
+        {
+            ich.Lager.MitgliedMit(ich.MeineFirma.Id, userId).Tankkarte = wunsch.An;
+            return Mitglieder(ich);
+        });
+
+        app.MapPut("api/mitglieder/{userId:int}/rolle/{rolleId:int}", (int userId, int rolleId, Ich ich, Melder melder) =>
+        {
+            var firma = ich.MeineFirma;
+            ich.Lager.MitgliedMit(firma.Id, userId).RolleId = ich.Lager.RolleMit(firma.Id, rolleId).Id;
+            melder.AnNutzer(userId, "RechteGeaendert");
+            melder.FahrerGeaendert(firma.Id);
+            return Mitglieder(ich);
+        });
+
+        app.MapGet("api/rollen", (Ich ich) => Rollen(ich));
+
+        app.MapPost("api/rollen", (RolleAnlegenRequest wunsch, Ich ich) =>
+        {
+            var firma = ich.MeineFirma;
+            ich.Lager.Rollen.Add(new Rolle
+            {
+                Id = ich.Lager.NeueId(), FirmaId = firma.Id, Name = wunsch.Name, Farbe = wunsch.Farbe, Rechte = wunsch.Rechte,
+                Bruttolohn = wunsch.Bruttolohn,
+                Reihenfolge = ich.Lager.Rollen.Where(r => r.FirmaId == firma.Id).Select(r => r.Reihenfolge + 1).DefaultIfEmpty(0).Max(),
+            });
+            return Rollen(ich);
+        });
+
+        app.MapPut("api/rollen/reihenfolge", (Rollenreihenfolge wunsch, Ich ich) =>
+        {
+            var firma = ich.MeineFirma;
+            for (var i = 0; i < wunsch.Ids.Length; i++) ich.Lager.RolleMit(firma.Id, wunsch.Ids[i]).Reihenfolge = i;
+            return Rollen(ich);
+        });
+
+        app.MapPut("api/rollen/{id:int}", (int id, RolleAendernRequest wunsch, Ich ich, Melder melder) =>
+        {
+            var rolle = ich.Lager.RolleMit(ich.MeineFirma.Id, id);
+            (rolle.Name, rolle.Farbe, rolle.Rechte, rolle.Bruttolohn) = (wunsch.Name, wunsch.Farbe, wunsch.Rechte, wunsch.Bruttolohn);
+            melder.AnFirma(rolle.FirmaId, "RechteGeaendert");
+            return Rollen(ich);
+        });
+
+        app.MapPut("api/rollen/{id:int}/startrolle", (int id, Ich ich) =>
+        {
+            var firma = ich.MeineFirma;
+            var neu = ich.Lager.RolleMit(firma.Id, id);
+            foreach (var rolle in ich.Lager.Rollen.Where(r => r.FirmaId == firma.Id)) rolle.IstStandard = rolle == neu;
+            return Rollen(ich);
+        });
+
+        app.MapDelete("api/rollen/{id:int}", (int id, Ich ich) =>
+        {
+            var zeile = Rollen(ich).FirstOrDefault(r => r.Id == id) ?? throw Fehler.NichtDa();
+            if (!zeile.Loeschbar) throw Fehler.Ungueltig("rolle_belegt", "Diese Rolle lässt sich nicht löschen.");
+            ich.Lager.Rollen.RemoveAll(r => r.Id == id);
+            return Rollen(ich);
+        });
+
+        app.MapGet("api/rollenwechsel", (Ich ich) => ich.Lager.Rollenwechsel.Where(w => w.FirmaId == ich.FirmaId)
+            .Select(w =>
+            {
+                var mitglied = ich.Lager.Mitglieder.FirstOrDefault(m => m.FirmaId == w.FirmaId && m.NutzerId == w.NutzerId);
+                return new Rollenwechselanfrage
+                {
+                    Id = w.Id, UserId = w.NutzerId, Name = ich.Lager.NutzerMit(w.NutzerId).Name,
+                    AlteRolle = ich.Lager.Rollen.FirstOrDefault(r => r.Id == mitglied?.RolleId)?.Name ?? "",
+                    NeueRolle = ich.Lager.Rollen.FirstOrDefault(r => r.Id == w.RolleId)?.Name ?? "",
+                    Grund = w.Grund, AngefragtVon = w.Von, AngefragtAm = w.Am,
+                };
+            }).ToArray());
+
+        app.MapPost("api/rollenwechsel/{id:int}/entscheiden", (int id, Rollenwechselentscheid entscheid, Ich ich, Melder melder) =>
+        {
+            var wechsel = ich.Lager.Rollenwechsel.FirstOrDefault(w => w.Id == id && w.FirmaId == ich.FirmaId)
+                          ?? throw Fehler.NichtDa();
+            ich.Lager.Rollenwechsel.Remove(wechsel);
+            if (entscheid.Annehmen)
+            {
+                ich.Lager.MitgliedMit(wechsel.FirmaId, wechsel.NutzerId).RolleId = ich.Lager.RolleMit(wechsel.FirmaId, wechsel.RolleId).Id;
+                melder.AnNutzer(wechsel.NutzerId, "RechteGeaendert");
+                melder.FahrerGeaendert(wechsel.FirmaId);
+            }
+            return Results.NoContent();
+        });
+    }
+
+    public static MitgliedRow[] Mitglieder(Ich ich)
+    {
+        var firma = ich.MeineFirma;
+        return ich.Lager.Mitglieder.Where(m => m.FirmaId == firma.Id).Select(m =>
+        {
+            var nutzer = ich.Lager.NutzerMit(m.NutzerId);
+            var rolle = ich.Lager.Rollen.FirstOrDefault(r => r.Id == m.RolleId);
+            return new MitgliedRow(nutzer.Id, nutzer.Name, nutzer.AvatarUrl, rolle?.Id, rolle?.Name ?? "", rolle?.Farbe ?? "",
+                firma.InhaberId == nutzer.Id, m.DabeiSeit, Gehalt: rolle?.Bruttolohn, Tankkarte: m.Tankkarte);
+        }).ToArray();
+    }
+
+    public static RolleRow[] Rollen(Ich ich)
+    {
+        var firma = ich.MeineFirma;
+        return ich.Lager.Rollen.Where(r => r.FirmaId == firma.Id).OrderBy(r => r.Reihenfolge)
+            .Select(r => new RolleRow(r.Id, r.Name, r.Farbe, r.Rechte, r.IstStandard, r.IstInhaberrolle,
+                ich.Lager.Mitglieder.Count(m => m.RolleId == r.Id), r.Bruttolohn, r.Reihenfolge))
+            .ToArray();
+    }
+}
