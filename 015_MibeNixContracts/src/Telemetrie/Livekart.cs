@@ -213,7 +213,7 @@ public static class Livekartenregeln
     public static string Spielname(SpielArt spiel) => spiel == SpielArt.Ats ? "American Truck Simulator" : "Euro Truck Simulator 2";
 
     /// <summary>Ob der Fahrer auf der Karte des Spiels gezeigt werden kann.</summary>
-    public static bool Zeigbar(FahrerStand fahrer, SpielArt spiel) =>
+    public static bool Zeigbar(this FahrerStand fahrer, SpielArt spiel) =>
         fahrer.HatOrt && fahrer.Zustand != TelemetrieZustand.NichtVerbunden && fahrer.Spiel == Spielname(spiel);
 
     /// <summary>Das Spiel, in dem die meisten zeigbaren Fahrer sind, bei Gleichstand ETS2, ohne Fahrer das übergebene.</summary>

@@ -32,6 +32,13 @@ public partial class Auftragsunterschrift : Window
     {
     }
 
+    private Auftragsunterschrift(Zettelformular formular)
+    {
+        _formular = formular;
+        InitializeComponent();
+        KeyDown += AufTasteGedrueckt;
+    }
+
     /// <summary>Der Auftrag wird zur Annahme vorgelegt.</summary>
     public static Auftragsunterschrift ZeigeAnnahme(TelemetrieStand stand, string fahrer, Action angenommen)
     {

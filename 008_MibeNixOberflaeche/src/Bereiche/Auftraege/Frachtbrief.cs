@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Documents;
 using Avalonia.Layout;
 using Avalonia.Media;
+using Avalonia.Styling;
 using MibeNix.Contracts.Jobs;
 using MibeNix.Contracts.Karte;
 
@@ -317,7 +318,7 @@ public static class Frachtbrief
         // free remark is always added last.
         var punkte = Ablieferpunkte.Alle
             .Where(eintrag => protokoll.Punkte.HasFlag(eintrag.Punkt))
-            .Select(eintrag => eintrag.Bezeichnung)
+            .Select(eintrag => eintrag.Wortlaut)
             .ToList();
         if (protokoll.Bemerkung.Length > 0) punkte.Add(protokoll.Bemerkung);
         foreach (var punkt in punkte)

@@ -62,7 +62,7 @@ public partial class Spielkarte : UserControl
         var balken = new ProgressBar {
             Theme = this.FindResource("Zustandsbalken") as ControlTheme,
             Margin = new Thickness(0, 3, 0, 3),
-            [!RangeBase.ValueProperty] = new Binding("Anteil", BindingMode.OneWay),
+            [!RangeBase.ValueProperty] = new Binding("Anteil") { Mode = BindingMode.OneWay },
         };
         // Each level class is set only while Stufe matches the given parameter, so the bar theme
         // can colour it by level.

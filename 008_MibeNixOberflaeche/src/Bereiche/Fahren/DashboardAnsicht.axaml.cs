@@ -4,6 +4,7 @@ using Avalonia.Animation;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Shapes;
+using Path = Avalonia.Controls.Shapes.Path;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
@@ -447,7 +448,7 @@ public partial class DashboardAnsicht : UserControl
             Theme = Ressource("PsSegment") as ControlTheme,
             GroupName = gruppe
         };
-        knopf.Bind(ToggleButton.IsCheckedProperty, new Binding(auswahl, BindingMode.TwoWay));
+        knopf.Bind(ToggleButton.IsCheckedProperty, new Binding(auswahl) { Mode = BindingMode.TwoWay });
         return knopf;
     }
 
@@ -475,7 +476,7 @@ public partial class DashboardAnsicht : UserControl
         // The text extension may hand back a binding rather than a plain string; binding it keeps
         // the label updating when the text source changes.
         object? wert = new TextExtension(text).ProvideValue(null!);
-        if (wert is IBinding bindung)
+        if (wert is BindingBase bindung)
             ziel.Bind(eigenschaft, bindung);
         else
             ziel.SetValue(eigenschaft, wert);

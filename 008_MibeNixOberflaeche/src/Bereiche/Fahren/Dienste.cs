@@ -72,7 +72,7 @@ public static class Dienste
             anbieter.GetRequiredService<ITakt>(),
             anbieter.GetRequiredService<MacLinienanschluss>(),
             null));
-        Seitenmeldung.MeldeSeite<FahrtViewModel>(dienste, Bereich.Fahren);
+        Seitenmeldung.MeldeSeite<FahrtViewModel>(dienste, Bereich.Fahrt);
 
         // DashboardViewModel
         dienste.AddSingleton<IDashboardquelle, Dashboardquelle>();

@@ -45,7 +45,7 @@ public sealed class Lkwbildwahl : IValueConverter
     private static string? Pfad(Lkwbildwunsch wunsch)
     {
         var ordner = Path.Combine(AppContext.BaseDirectory, "Assets", "Fahrzeuge",
-            Fahrzeugbild.Ordner(wunsch.Spiel).Replace('/', Path.DirectorySeparatorChar));
+            Fahrzeugbild.Ordner(wunsch.Spiel, false).Replace('/', Path.DirectorySeparatorChar));
         // The first file that exists wins, so the order of the candidate names sets the priority.
         foreach (var datei in Fahrzeugbild.Dateien(wunsch.Marke, wunsch.Modell))
         {

@@ -1,5 +1,6 @@
 using System;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Media;
 
 namespace MibeNix.Oberflaeche.Bereiche.Fahren;

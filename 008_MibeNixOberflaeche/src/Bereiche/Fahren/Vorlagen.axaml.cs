@@ -8,6 +8,6 @@ public partial class Vorlagen : Avalonia.Controls.Templates.DataTemplates
     public Vorlagen()
     {
         // Loads the templates that map the trip and dashboard view models to their views.
-        InitializeComponent();
+        AvaloniaXamlLoader.Load(this);
     }
 }
