@@ -263,7 +263,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
     public ObservableCollection<Firmenverlauf> SpeditionVerlaufListe { get; } = new();
 
     /// <summary>
-    /// Aus is the closed state; every other value opens the dialog with the title below.
+    /// Keiner is the closed state; every other value opens the dialog with the title below.
     /// </summary>
     public bool ZeigeFirmendialog => Firmendialog != Firmendialog.Keiner;
     public string DialogTitel => Firmendialog switch
