@@ -16,22 +16,11 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto
     /// Code-behind only; the form's fields, validation and continue action come from the
     /// compiled-binding view model declared as x:DataType in the markup.
     /// </summary>
-    public class EinrichtungAnsicht : UserControl
+    public partial class EinrichtungAnsicht : UserControl
     {
         public EinrichtungAnsicht()
         {
             InitializeComponent(true);
-        }
-
-        /// <summary>
-        /// With loadXaml false the markup is not loaded and the control stays empty.
-        /// </summary>
-        public void InitializeComponent(bool loadXaml = true)
-        {
-            if (loadXaml)
-            {
-                AvaloniaXamlLoader.Load(this);
-            }
         }
     }
 }

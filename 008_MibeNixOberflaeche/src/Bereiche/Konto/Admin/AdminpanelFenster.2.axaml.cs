@@ -24,7 +24,7 @@ public partial class AdminpanelFenster : Window
         knopf.Bind(ToolTip.TipProperty, new Binding("Beschreibung"));
         // The command sits on the window's view model, not on the section item, so the binding
         // climbs to the enclosing Window and reads its DataContext.
-        knopf.Bind(Button.CommandProperty, new Binding($"DataContext.{nameof(AdminpanelViewModel.BereichWaehlenCommand)}")
+        knopf.Bind(Button.CommandProperty, new Binding($"DataContext.{nameof(AdminpanelViewModel.WaehleBereichCommand)}")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(Window) }
         });

@@ -39,8 +39,8 @@ public partial class AdminpanelFenster : Avalonia.Controls.Window
         ressourcen.MergedDictionaries.Add(GemeinsameRessourcen());
         // AddDeferred runs the factory only on the first lookup of the key. Building the button
         // styles is postponed until something asks for them.
-        ressourcen.AddDeferred("Bereichsknopf", _ => BaueBereichsknopf());
-        ressourcen.AddDeferred("Postenknopf", _ => BauePostenknopf());
+        ressourcen.AddDeferred("Bereichsknopf", _ => NavigationsKnopfThema());
+        ressourcen.AddDeferred("Postenknopf", _ => KachelKnopfThema());
         Resources = ressourcen;
 
         // Content is built only after Resources is assigned. Every Pinsel, Schrift and Thema call

@@ -2,8 +2,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
-using MibeNix.Gemeinsam.Sprache;
-using MibeNix.Gemeinsam.Themen.Stil;
 using System.Numerics;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;

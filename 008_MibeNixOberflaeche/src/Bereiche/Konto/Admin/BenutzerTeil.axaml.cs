@@ -4,8 +4,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Threading;
-using MibeNix.Gemeinsam.Oberflaeche.Darstellung;
-using MibeNix.Gemeinsam.Oberflaeche.Eingabe;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
 {

@@ -7,7 +7,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 /// Zeigt Übersichtstitel und Kacheln aus dem AdminpanelViewModel. Der Kopfknopf
 /// „Zahlen auffrischen" löst den gebundenen Befehl aus.
 /// </summary>
-public class DashboardTeil : UserControl
+public partial class DashboardTeil : UserControl
 {
     /// <summary>
     /// Needs a public parameterless constructor so the Avalonia XAML loader and designer can create
@@ -16,16 +16,5 @@ public class DashboardTeil : UserControl
     public DashboardTeil()
     {
         this.InitializeComponent(true);
-    }
-
-    /// <summary>
-    /// Passing false skips loading the markup, leaving the control without tiles or button.
-    /// </summary>
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
     }
 }

@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using MibeNix.Contracts.Companies;
-using MibeNix.Oberflaeche.Verwaltungsheim;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
@@ -11,7 +10,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 [SuppressMessage("Trimming", "IL2026", Justification = "CommunityToolkit")]
 [SuppressMessage("Trimming", "IL2091", Justification = "CommunityToolkit")]
 [SuppressMessage("Trimming", "IL2075", Justification = "CommunityToolkit")]
-public class DatenbankTeil : Avalonia.Controls.UserControl
+public partial class DatenbankTeil : Avalonia.Controls.UserControl
 {
     /// <summary>
     /// Loads the XAML with bindings compiled against DatenbankModell. The constructor sets no
