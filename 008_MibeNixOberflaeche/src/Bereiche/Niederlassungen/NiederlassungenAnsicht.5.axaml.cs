@@ -14,7 +14,8 @@ using Avalonia.Styling;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MibeNix.Oberflaeche.Bausteine;
-using MibeNix.Oberflaeche.Bereiche.Niederlassungen.Ansichtsmodell;
+
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 

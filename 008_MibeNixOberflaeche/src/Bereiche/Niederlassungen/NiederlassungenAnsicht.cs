@@ -13,11 +13,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 /// </summary>
 public partial class NiederlassungenAnsicht : UserControl
 {
-    public NiederlassungenAnsicht()
-    {
-        this.InitializeComponent();
-    }
-
     private static Panel BaueErstesUmbruchPanel() => new WrapPanel();
 
     private static Panel BaueZweitesUmbruchPanel() => new WrapPanel();
@@ -83,13 +78,5 @@ public partial class NiederlassungenAnsicht : UserControl
         ort.Bind(TextBlock.TextProperty, new Binding("Ort"));
 
         return rahmen;
-    }
-
-    private void SetzeRessource(AvaloniaObject ziel, AvaloniaProperty eigenschaft, string schluessel)
-    {
-        if (this.TryFindResource(schluessel, out var wert))
-        {
-            ziel.SetValue(eigenschaft, wert);
-        }
     }
 }

@@ -16,8 +16,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 /// </summary>
 public partial class NiederlassungsblattAnsicht : UserControl
 {
-    public NiederlassungsblattAnsicht() { InitializeComponent(); }
-
     private void InitializeComponent() { AvaloniaXamlLoader.Load(this); }
 
     /// <summary>

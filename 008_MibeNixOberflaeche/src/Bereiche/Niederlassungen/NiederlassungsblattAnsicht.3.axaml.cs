@@ -15,11 +15,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
 {
     public partial class NiederlassungsblattAnsicht : UserControl
     {
-        public NiederlassungsblattAnsicht()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// The result is null-forgiven, so a resource key that isn't found surfaces as a cast or
         /// null failure at the point of use, not here.

@@ -15,11 +15,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 /// </summary>
 public partial class NiederlassungsblattAnsicht : UserControl
 {
-    public NiederlassungsblattAnsicht()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     /// <summary>
     /// Resources are read with "as", so a missing key or a resource of another type leaves that
     /// property null instead of throwing.

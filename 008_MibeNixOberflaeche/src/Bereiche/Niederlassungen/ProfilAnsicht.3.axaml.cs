@@ -10,13 +10,8 @@ using MibeNix.Oberflaeche.Bausteine;
 
 namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
 {
-    public class ProfilAnsicht : UserControl
+    public partial class ProfilAnsicht : UserControl
     {
-        public ProfilAnsicht()
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
-
         /// <summary>
         /// Builds one list row in code; every binding is relative to the row's DataContext, which
         /// is expected to carry the item's data under "Daten" plus the per-row commands and state

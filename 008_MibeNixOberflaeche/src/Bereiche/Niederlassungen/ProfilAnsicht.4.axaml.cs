@@ -11,11 +11,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 /// </summary>
 public partial class ProfilAnsicht : UserControl
 {
-    public ProfilAnsicht()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Looks the key up for the app's current theme variant; returns null when there is no
     /// application, the key is missing or the value is not a T.

@@ -13,11 +13,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 
 public partial class DispoAnsicht : UserControl
 {
-    public DispoAnsicht()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Built per item in code so every card gets its own control tree; the type parameter accepts
     /// any item.

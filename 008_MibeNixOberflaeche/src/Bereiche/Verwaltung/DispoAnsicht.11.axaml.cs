@@ -16,11 +16,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 /// </summary>
 public partial class DispoAnsicht : UserControl
 {
-    public DispoAnsicht()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Oeffnet den Zeilen-Sortier-Verlauf fuer die Trailer-Zeile unter der Maus –
     /// entschieden wird in <see cref="DispoViewModel.TrailerzeileWarumGetippt"/>.

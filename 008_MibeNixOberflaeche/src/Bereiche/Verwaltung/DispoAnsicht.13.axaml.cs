@@ -14,11 +14,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 
 public partial class DispoAnsicht : UserControl
 {
-    public DispoAnsicht()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Each template use builds a new card tree; cards are not shared between items, so every bound
     /// control gets the item as its own DataContext.

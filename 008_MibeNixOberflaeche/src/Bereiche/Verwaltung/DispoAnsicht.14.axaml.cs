@@ -11,11 +11,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 
 public partial class DispoAnsicht : UserControl
 {
-    public DispoAnsicht()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Builds one freight group. Every binding here resolves by name against the group's
     /// DataContext, so a renamed property leaves that part at its default instead of throwing.

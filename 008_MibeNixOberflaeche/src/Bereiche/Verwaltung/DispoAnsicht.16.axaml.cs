@@ -9,10 +9,7 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
 using MibeNix.Auftragswache;
 using MibeNix.Dispo;
-using MibeNix.Gemeinsam;
 using MibeNix.Oberflaeche.Bausteine;
-using MibeNix.Oberflaeche.Bereiche.Auftraege;
-using MibeNix.Oberflaeche.Shell;
 
 namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 

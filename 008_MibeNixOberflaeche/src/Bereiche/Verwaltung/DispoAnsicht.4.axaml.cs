@@ -319,17 +319,6 @@ public partial class DispoAnsicht : UserControl
     }
 
     /// <summary>
-    /// Returns null when the key is missing or the resource is not a ControlTheme; the control then
-    /// keeps its default look.
-    /// </summary>
-    ControlTheme? Thema(string schluessel) => this.FindResource(schluessel) as ControlTheme;
-
-    /// <summary>
-    /// Like Thema, a missing key or a non-brush resource gives null and the property is left unset.
-    /// </summary>
-    IBrush? Pinsel(string schluessel) => this.FindResource(schluessel) as IBrush;
-
-    /// <summary>
     /// Every card field binds through the nested order object, for example "Auftrag.Preis".
     /// </summary>
     static Binding Auftrag(string eigenschaft) => new("Auftrag." + eigenschaft);

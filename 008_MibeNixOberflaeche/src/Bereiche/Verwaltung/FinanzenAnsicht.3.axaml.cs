@@ -4,15 +4,9 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Extensions.DependencyInjection;
-using MibeNix.Auftragswache.ViewModels;
 using MibeNix.Finanzen;
-using MibeNix.Lager;
-using MibeNix.Logistik;
 using MibeNix.Oberflaeche;
-using MibeNix.Oberflaeche.Bereiche.Finanzen;
 using MibeNix.Oberflaeche.Dienste;
-using MibeNix.Orga;
-using MibeNix.Uebersetzung;
 
 namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 

@@ -14,9 +14,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 /// <summary>Finanzen und Versicherung – Bereichsansicht.</summary>
 public partial class FinanzenAnsicht : UserControl
 {
-    public FinanzenAnsicht()
-        => AvaloniaXamlLoader.Load(this);
-
     /// <summary>Baut den Eintrag einer Versicherung mit Kopfzeile, Beschreibung und Tarifzeilen.</summary>
     private Control ErstelleVersicherungseintrag()
     {
@@ -99,7 +96,4 @@ public partial class FinanzenAnsicht : UserControl
 
         return eintrag;
     }
-
-    private object? Ressource(string schluessel)
-        => this.FindResource(schluessel);
 }

@@ -13,11 +13,9 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Threading;
-using MibeNix.Gemeinsam.Hilfsmittel;
 using MibeNix.Oberflaeche.Bereiche;
 using MibeNix.Oberflaeche.Bereiche.Verwaltung;
 using MibeNix.Oberflaeche.Dienste;
-using MibeNix.Oberflaeche.Modelle;
 
 namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 

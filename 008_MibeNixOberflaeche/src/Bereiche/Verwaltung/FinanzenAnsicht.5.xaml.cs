@@ -114,13 +114,6 @@ public partial class FinanzenAnsicht : UserControl
             }
         };
     }
-
-    /// <summary>
-    /// Returns null when there is no running application or the key is missing. The "as
-    /// ControlTheme" casts then leave the default theme in place.
-    /// </summary>
-    private static object? Ressource(string schluessel)
-        => Application.Current is { } anwendung && anwendung.TryFindResource(schluessel, out var wert) ? wert : null;
 }
 
 /// Stellt einen Anteil zwischen 0 und 1 als Streckung eines Balkens dar.

@@ -6,17 +6,11 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using MibeNix.Oberflaeche.Bausteine;
-using MibeNix.Oberflaeche.Modelle;
 
 namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 
 public partial class FinanzenAnsicht : UserControl
 {
-    public FinanzenAnsicht()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     /// <summary>
     /// Builds one tariff card; every binding resolves against the tariff item set as DataContext.
     /// </summary>

@@ -8,18 +8,12 @@ using Avalonia.Media;
 using Avalonia.Styling;
 using MibeNix.Auftragswache;
 using MibeNix.Finanzen;
-using MibeNix.Gemeinsam.Finanzen;
 using MibeNix.Oberflaeche.Bausteine;
 
 namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 
 public partial class FinanzenAnsicht : UserControl
 {
-    public FinanzenAnsicht()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Returns null when the key is missing or not a ControlTheme, leaving the control on its
     /// default theme.

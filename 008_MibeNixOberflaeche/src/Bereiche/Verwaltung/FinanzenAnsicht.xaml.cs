@@ -12,11 +12,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 
 public partial class FinanzenAnsicht : UserControl
 {
-    public FinanzenAnsicht()
-    {
-        InitializeComponent();
-    }
-
     // Aufklappbare Abzugsgruppe: Kopfzeile mit Bezeichnung, Hinweis und Summe,
     // darunter die einzelnen Abzugsposten, solange die Gruppe offen ist.
     private Control ErstelleAbzugsgruppe()

@@ -10,11 +10,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 
 public partial class StatistikAnsicht : UserControl
 {
-    public StatistikAnsicht()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     // Baut eine Zeile der Rangliste: Platz, Name, Untertitel, Zahlen und Betrag.
     private Control ErstelleZeile()
     {

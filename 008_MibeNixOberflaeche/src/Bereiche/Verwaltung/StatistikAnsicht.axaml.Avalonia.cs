@@ -116,13 +116,5 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
 
             return stufe;
         }
-
-        /// <summary>
-        /// Binds to the resource observable rather than reading the value once, so theme or
-        /// resource changes reach already built controls; until the key is found the property keeps
-        /// its default.
-        /// </summary>
-        private static void Ressource(Control ziel, AvaloniaProperty eigenschaft, string schluessel) =>
-            ziel.Bind(eigenschaft, ziel.GetResourceObservable(schluessel));
     }
 }
