@@ -9,6 +9,8 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using MibeNix.Oberflaeche.Bausteine;
 
+using Path = Avalonia.Controls.Shapes.Path;
+
 namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 
 public partial class NiederlassungenAnsicht : UserControl

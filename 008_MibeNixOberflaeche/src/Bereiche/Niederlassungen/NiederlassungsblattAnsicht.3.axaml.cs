@@ -11,6 +11,8 @@ using Avalonia.Styling;
 using MibeNix.Niederlassungen;
 using MibeNix.Oberflaeche.Bausteine;
 
+using Path = Avalonia.Controls.Shapes.Path;
+
 namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
 {
     public partial class NiederlassungsblattAnsicht : UserControl

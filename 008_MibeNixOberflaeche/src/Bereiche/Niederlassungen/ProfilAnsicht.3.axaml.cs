@@ -8,6 +8,8 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using MibeNix.Oberflaeche.Bausteine;
 
+using Path = Avalonia.Controls.Shapes.Path;
+
 namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
 {
     public partial class ProfilAnsicht : UserControl

@@ -8,6 +8,8 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Styling;
 
+using Path = Avalonia.Controls.Shapes.Path;
+
 namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 
 public partial class ProfilAnsicht : UserControl

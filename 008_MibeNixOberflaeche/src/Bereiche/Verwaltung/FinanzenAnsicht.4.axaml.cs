@@ -17,6 +17,8 @@ using MibeNix.Oberflaeche.Bereiche;
 using MibeNix.Oberflaeche.Bereiche.Verwaltung;
 using MibeNix.Oberflaeche.Dienste;
 
+using Path = Avalonia.Controls.Shapes.Path;
+
 namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 
 public partial class FinanzenAnsicht : UserControl

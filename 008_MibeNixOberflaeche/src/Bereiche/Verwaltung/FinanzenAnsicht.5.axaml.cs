@@ -15,6 +15,8 @@ using MibeNix.Finanzen;
 using MibeNix.Oberflaeche.Bausteine;
 using MibeNix.Oberflaeche.Dienste;
 
+using Path = Avalonia.Controls.Shapes.Path;
+
 namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 
 public partial class FinanzenAnsicht : UserControl {

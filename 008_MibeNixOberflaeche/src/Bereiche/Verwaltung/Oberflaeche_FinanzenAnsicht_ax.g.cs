@@ -9,6 +9,8 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using MibeNix.Contracts.Companies;
 
+using Path = Avalonia.Controls.Shapes.Path;
+
 namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
 {
     public partial class FinanzenAnsicht : UserControl
