@@ -1,6 +1,6 @@
 using MibeNix.Contracts.Dispo;
 using MibeNix.Fahrt;
-using MibeNix.Frachtbrief;
+using MibeNix.Services;
 
 namespace MibeNix.Services;
 
