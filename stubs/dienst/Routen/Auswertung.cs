@@ -1,0 +1,182 @@
+// Stand-in for the program's web service: statistics (api/statistik/*) and company goals (api/ziel/*), both counted
+// from the delivered jobs in the collection "fahrten".
+using System.Globalization;
+using System.Text.Json;
+using MibeNix.Contracts.Finanzen;
+using MibeNix.Contracts.Jobs;
+using MibeNix.Contracts.Statistik;
+using MibeNix.Contracts.Ziele;
+
+namespace MibeNix.Stubs.Dienst.Routen;
+
+public static class Auswertung
+{
+    public static void Melde(WebApplication app)
+    {
+        app.MapGet("api/statistik/speditionen", (int spiel, string? saison, Ich ich) => Speditionen(ich.Lager, spiel, Saison(saison)));
+
+        app.MapGet("api/statistik/fahrer", (int spiel, string? saison, Ich ich) =>
+            Spieler(ich.Lager, Geliefert(ich.Lager, spiel, Saison(saison)).Where(f => f.Firma == ich.MeineFirma.Id)));
+
+        app.MapGet("api/statistik/spieler", (int spiel, string? saison, Ich ich) =>
+            Spieler(ich.Lager, Geliefert(ich.Lager, spiel, Saison(saison))));
+
+        app.MapGet("api/statistik/speditionsblatt", (int spiel, string? saison, Ich ich) =>
+        {
+            var firma = ich.MeineFirma;
+            var s = Saison(saison);
+            var eigene = Geliefert(ich.Lager, spiel, s).Where(f => f.Firma == firma.Id).ToArray();
+            var rang = Speditionen(ich.Lager, spiel, s);
+            var platz = Array.FindIndex(rang, z => z.Id == firma.Id) + 1;
+            return new Speditionsstatistik(Spieler(ich.Lager, eigene),
+                Summe(Geliefert(ich.Lager, spiel, s.Vorige).Where(f => f.Firma == firma.Id).ToArray()),
+                Wochen(s, eigene), platz == 0 ? rang.Length + 1 : platz, Math.Max(rang.Length, ich.Lager.Firmen.Count));
+        });
+
+        app.MapGet("api/statistik/spieler/{id:int}", (int id, int? spiel, string? saison, Ich ich) =>
+        {
+            var nutzer = ich.Lager.NutzerMit(id);
+            var s = Saison(saison);
+            var alle = Geliefert(ich.Lager, spiel, s).ToArray();
+            var eigene = alle.Where(f => f.Zeile.UserId == id).ToArray();
+            var firma = ich.Lager.AktiveFirma(nutzer);
+            var kopf = Spieler(ich.Lager, eigene).FirstOrDefault() ?? Zeile(ich.Lager, id, []);
+            var rangAlle = Spieler(ich.Lager, alle);
+            var rangFirma = Spieler(ich.Lager, alle.Where(f => f.Firma == firma?.Id));
+            return new Spielerblatt(kopf,
+                eigene.OrderByDescending(f => f.Zeile.FinishedAt).Take(10).Select(f => new Fahrtzeile(f.Zeile.Id, f.Zeile.CargoName,
+                    f.Zeile.SourceCity, f.Zeile.DestinationCity, f.Zeile.StreckenKm, f.Zeile.Nettoerloes, f.Zeile.CargoDamagePercent,
+                    (int)f.Zeile.Game, f.Zeile.FinishedAt, f.Zeile.Busfahrt)).ToArray(),
+                new Spielerextra(Summe(Geliefert(ich.Lager, spiel, s.Vorige).Where(f => f.Zeile.UserId == id).ToArray()),
+                    Wochen(s, eigene), Platz(rangFirma, id), rangFirma.Length, Platz(rangAlle, id), rangAlle.Length));
+        });
+
+        // — Ziele der Firma je Spiel (Sammlung "ziele", Speditionsziel) —
+
+        app.MapGet("api/ziel", (Ich ich) => Ansicht(ich));
+
+        app.MapPost("api/ziel", (Zielanlage anlage, Ich ich) =>
+        {
+            var firma = ich.MeineFirma.Id;
+            var jetzt = DateTime.UtcNow;
+            if (!Zielregeln.ZielGeht(anlage.Ziel)) throw Fehler.Ungueltig("ziel_ungueltig");
+            if (!Zielregeln.FristGeht(anlage.LaeuftBis, jetzt)) throw Fehler.Ungueltig("frist_ungueltig");
+            if (Ziele(ich).Any(z => z.BeendetAm is null && Zielregeln.PasstZumSpiel(z.Spiel, anlage.Spiel)))
+                throw Fehler.Ungueltig("ziel_laeuft", "Für dieses Spiel läuft schon ein Ziel.");
+            var spiel = Waehrung.Normalisiere(anlage.Spiel);
+            ich.Lager.Neu("ziele", new Speditionsziel(0, anlage.Art == Zielart.Kilometer
+                    ? $"{anlage.Ziel:N0} km" : $"{anlage.Ziel:N0} {Waehrung.Zeichen(spiel)}",
+                Zielregeln.AlsCents(anlage.Ziel), 0, spiel, Zielzustand.Laeuft, anlage.Bonusart, anlage.Bonuswert,
+                anlage.NurOhneFrachtschaden, anlage.HoechstSchaden, jetzt, anlage.LaeuftBis, null, anlage.Art), firma);
+            return Ansicht(ich);
+        });
+
+        app.MapDelete("api/ziel/{spiel}", (string spiel, Ich ich) =>
+        {
+            var ziel = Laufendes(ich, spiel);
+            ich.Lager.Setze("ziele", ziel.Id, ziel with { Zustand = Zielzustand.Abgelaufen, BeendetAm = DateTime.UtcNow }, ich.FirmaId);
+            return Ansicht(ich);
+        });
+
+        app.MapPut("api/ziel/{spiel}/ziel", (string spiel, Zielerhoehung erhoehung, Ich ich) =>
+        {
+            var ziel = Laufendes(ich, spiel);
+            if (!Zielregeln.ErhoehungGeht(ziel.ZielCents, erhoehung.Ziel)) throw Fehler.Ungueltig("ziel_ungueltig");
+            ich.Lager.Setze("ziele", ziel.Id, ziel with { ZielCents = Zielregeln.AlsCents(erhoehung.Ziel) }, ich.FirmaId);
+            return Ansicht(ich);
+        });
+    }
+
+    private sealed record Gelieferte(int? Firma, JobRow Zeile);
+
+    private static Saison Saison(string? kennung) =>
+        Saisonregeln.AusKennung(kennung ?? "") ?? Saisonregeln.Aktuell(DateTime.UtcNow);
+
+    /// <summary>Die abgelieferten Fahrten eines Spiels (ohne Spiel: aller) in der Saison, mit ihrer Firma.</summary>
+    private static IEnumerable<Gelieferte> Geliefert(Lager l, int? spiel, Saison saison) =>
+        l.Sammlung(Auftraege.Fahrten).Select(o => new Gelieferte((int?)o[Lager.Firmenfeld], o.Deserialize<JobRow>(Lager.Json)!))
+            .Where(f => f.Zeile.Status == JobStatus.Abgeschlossen && (spiel is null || (int)f.Zeile.Game == spiel)
+                        && f.Zeile.FinishedAt >= saison.Beginn && f.Zeile.FinishedAt < saison.Ende);
+
+    private static Speditionszeile[] Speditionen(Lager l, int spiel, Saison saison) =>
+        Geliefert(l, spiel, saison).Where(f => f.Firma is not null).GroupBy(f => f.Firma!.Value)
+            .Select(g => new Speditionszeile(g.Key, l.Firmen.FirstOrDefault(f => f.Id == g.Key)?.Name ?? "", g.Count(),
+                g.Sum(f => (double)f.Zeile.StreckenKm), g.Sum(f => f.Zeile.Nettoerloes), g.Select(f => f.Zeile.UserId).Distinct().Count(),
+                g.Average(f => (double)f.Zeile.CargoDamagePercent)))
+            .OrderByDescending(z => z.Erloes).ToArray();
+
+    private static Spielerzeile[] Spieler(Lager l, IEnumerable<Gelieferte> fahrten) =>
+        fahrten.GroupBy(f => f.Zeile.UserId).Select(g => Zeile(l, g.Key, g.Select(f => f.Zeile).ToArray()))
+            .OrderByDescending(z => z.Erloes).ToArray();
+
+    private static Spielerzeile Zeile(Lager l, int nutzerId, JobRow[] fahrten)
+    {
+        var nutzer = l.Nutzer.FirstOrDefault(n => n.Id == nutzerId);
+        var firma = nutzer is null ? null : l.AktiveFirma(nutzer);
+        var mitglied = firma is null ? null : l.Mitglieder.FirstOrDefault(m => m.FirmaId == firma.Id && m.NutzerId == nutzerId);
+        var rolle = l.Rollen.FirstOrDefault(r => r.Id == mitglied?.RolleId);
+        return new Spielerzeile(nutzerId, nutzer?.Name ?? fahrten.FirstOrDefault()?.DriverName ?? "", firma?.Name ?? "", fahrten.Length,
+            fahrten.Sum(f => (double)f.StreckenKm), fahrten.Sum(f => f.Nettoerloes),
+            fahrten.Length == 0 ? 0 : fahrten.Average(f => (double)f.CargoDamagePercent), rolle?.Name ?? "", rolle?.Farbe ?? "",
+            fahrten.Max(f => f.FinishedAt));
+    }
+
+    private static int Platz(Spielerzeile[] rang, int id) => Array.FindIndex(rang, z => z.Id == id) + 1;
+
+    private static Statistiksumme Summe(Gelieferte[] fahrten) =>
+        new(fahrten.Length, fahrten.Sum(f => (double)f.Zeile.StreckenKm), fahrten.Sum(f => f.Zeile.Nettoerloes),
+            fahrten.Length == 0 ? 0 : fahrten.Average(f => (double)f.Zeile.CargoDamagePercent),
+            fahrten.Select(f => f.Zeile.UserId).Distinct().Count());
+
+    /// <summary>Die Kalenderwochen der Saison mit ihren Fahrten; kommende Wochen als Zukunft.</summary>
+    private static Statistikwoche[] Wochen(Saison saison, Gelieferte[] fahrten)
+    {
+        var wochen = new List<Statistikwoche>();
+        for (var tag = saison.Beginn; tag < saison.Ende; tag = tag.AddDays(7 - ((int)tag.DayOfWeek + 6) % 7))
+        {
+            int jahr = ISOWeek.GetYear(tag), kw = ISOWeek.GetWeekOfYear(tag);
+            var diese = fahrten.Where(f => f.Zeile.FinishedAt is { } e && ISOWeek.GetYear(e) == jahr && ISOWeek.GetWeekOfYear(e) == kw).ToArray();
+            wochen.Add(new Statistikwoche(jahr, kw, diese.Sum(f => (double)f.Zeile.StreckenKm), diese.Sum(f => f.Zeile.Nettoerloes),
+                diese.Length, tag > DateTime.UtcNow));
+        }
+        return wochen.ToArray();
+    }
+
+    private static Speditionsziel[] Ziele(Ich ich) => ich.Lager.Liste<Speditionsziel>("ziele", ich.MeineFirma.Id);
+
+    private static Speditionsziel Laufendes(Ich ich, string spiel) =>
+        Ziele(ich).FirstOrDefault(z => z.BeendetAm is null && Zielregeln.PasstZumSpiel(z.Spiel, spiel)) ?? throw Fehler.NichtDa();
+
+    /// <summary>Die Ziele der Firma mit dem Erreichten aus den Fahrten seit dem Start; ein erreichtes oder abgelaufenes endet.</summary>
+    private static Zielansicht Ansicht(Ich ich)
+    {
+        var jetzt = DateTime.UtcNow;
+        var firma = ich.MeineFirma.Id;
+        var tafeln = new List<Zieltafel>();
+        foreach (var ziel in Ziele(ich).OrderByDescending(z => z.StartAt))
+        {
+            var bis = ziel.BeendetAm ?? ziel.LaeuftBis;
+            var fahrten = ich.Lager.Liste<JobRow>(Auftraege.Fahrten, firma).Where(j => j.Status == JobStatus.Abgeschlossen
+                && j.FinishedAt >= ziel.StartAt && j.FinishedAt <= bis && Zielregeln.PasstZumSpiel(Auftraege.Spiel(j.Game), ziel.Spiel)
+                && Zielregeln.Zaehlt((decimal)j.CargoDamagePercent, ziel.NurOhneFrachtschaden, ziel.HoechstSchaden)).ToArray();
+            long Wert(JobRow j) => ziel.Art == Zielart.Kilometer ? Zielregeln.AlsCents((decimal)j.StreckenKm) : Geld.Cents(j.Nettoerloes);
+            var beitraege = fahrten.GroupBy(j => j.UserId).Select(g => new Zielbeitrag(g.Key,
+                ich.Lager.Nutzer.FirstOrDefault(n => n.Id == g.Key)?.Name ?? g.First().DriverName,
+                ich.Lager.Nutzer.FirstOrDefault(n => n.Id == g.Key)?.AvatarUrl ?? "", g.Sum(Wert), g.Count(), g.Sum(j => (decimal)j.StreckenKm)))
+                .OrderByDescending(b => b.Cents).ToArray();
+            var erreicht = beitraege.Sum(b => b.Cents);
+            var stand = ziel with { ErreichtCents = erreicht };
+            if (ziel.BeendetAm is null && (erreicht >= ziel.ZielCents || jetzt > ziel.LaeuftBis))
+            {
+                stand = stand with
+                {
+                    Zustand = erreicht >= ziel.ZielCents ? Zielzustand.Erreicht : Zielzustand.Abgelaufen,
+                    BeendetAm = erreicht >= ziel.ZielCents ? jetzt : ziel.LaeuftBis,
+                };
+                ich.Lager.Setze("ziele", ziel.Id, stand, firma);
+            }
+            tafeln.Add(new Zieltafel(stand, beitraege, beitraege.FirstOrDefault(b => b.UserId == ich.Nutzer.Id)?.Cents ?? 0));
+        }
+        return new Zielansicht(tafeln);
+    }
+}

@@ -1,0 +1,182 @@
+// Stand-in for the program's web service: the live state of the drivers (api/fahrt/*, the old version's api/telemetry/*),
+// the plug-in update (api/telemetrie/aktuell), the truck's state and breakdowns (api/fahrzeuglage/*), error reports (api/protokoll).
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using MibeNix.Contracts.Diagnose;
+using MibeNix.Contracts.Jobs;
+using MibeNix.Contracts.Telemetrie;
+using MibeNix.Contracts.Updates;
+
+namespace MibeNix.Stubs.Dienst.Routen;
+
+public static class Fahrt
+{
+    public static void Melde(WebApplication app)
+    {
+        app.MapPost("api/fahrt/stand", (Fahrtmeldung m, Ich ich, Melder melder) =>
+        {
+            Setze(ich.Lager, ich.Nutzer.Id, ich.FirmaId, new Fahrerstand
+            {
+                Game = m.Game, SpeedKmh = m.SpeedKmh, HasJob = m.HasJob, CargoName = m.CargoName, CargoKg = m.CargoMass,
+                SourceCity = m.SourceCity, SourceCompany = m.SourceCompany, DestCity = m.DestCity, DestCompany = m.DestCompany,
+                NavDistKm = m.RestKm, PlannedKm = m.GeplantKm, WearTotal = m.Verschleiss, TrailerWear = m.AnhaengerVerschleiss,
+                FuelPct = m.Tank, CargoDamage = m.CargoDamage, IsPaused = m.IsPaused, HasTruck = m.HasTruck, LkwMarke = m.LkwMarke,
+                LkwName = m.LkwName, HasTrailer = m.HasTrailer, Modus = m.Modus, WeltX = m.X, WeltZ = m.Z, Richtung = m.Richtung,
+                Kette = m.Kette, Anhaengerteile = m.Anhaengerteile ?? [], Busfahrzeug = m.Busfahrzeug, Bus = m.ImBus,
+                NaechsterHalt = m.NaechsterHalt, Fahrgaeste = m.Fahrgaeste, Verspaetung = m.Verspaetung,
+            });
+            melder.FahrerGeaendert(ich.FirmaId);
+            return Results.NoContent();
+        });
+
+        app.MapDelete("api/fahrt/stand", (Ich ich, Melder melder) =>
+        {
+            ich.Lager.Sammlung(Staende).RemoveAll(o => (int?)o["userId"] == ich.Nutzer.Id);
+            melder.FahrerGeaendert(ich.FirmaId);
+            return Results.NoContent();
+        });
+
+        app.MapGet("api/fahrt/spedition", (Ich ich) => Fahrer(ich.Lager, ich.MeineFirma.Id));
+
+        app.MapGet("api/fahrt/letzte-orte", (Ich ich) => Fahrer(ich.Lager, ich.MeineFirma.Id)
+            .Where(f => f.WeltX is not null && f.WeltZ is not null)
+            .Select(f => new LetzterOrt(f.UserId, f.DisplayName, f.Kuerzel, f.Game == "ATS" ? 1 : 0, f.WeltX!.Value, f.WeltZ!.Value,
+                f.Richtung, f.UpdatedAt)).ToArray());
+
+        // Die Alt-Fassung (AltBruecke) meldet denselben Stand unter api/telemetry.
+        app.MapPost("api/telemetry/status", (Fahrerstand stand, Ich ich, Melder melder) =>
+        {
+            Setze(ich.Lager, ich.Nutzer.Id, ich.FirmaId, stand);
+            melder.FahrerGeaendert(ich.FirmaId);
+            return Results.NoContent();
+        });
+
+        app.MapGet("api/telemetry/company/{id:int}", (int id, Ich ich) =>
+            ich.FirmaId == id ? Fahrer(ich.Lager, id) : throw Fehler.Verboten());
+
+        app.MapDelete("api/telemetry/status/{userId:int}", (int userId, Ich ich, Melder melder) =>
+        {
+            if (userId != ich.Nutzer.Id) throw Fehler.Verboten();
+            ich.Lager.Sammlung(Staende).RemoveAll(o => (int?)o["userId"] == userId);
+            melder.FahrerGeaendert(ich.FirmaId);
+            return Results.NoContent();
+        });
+
+        // Die neueste Fassung des Spiel-Plug-ins (Sammlung "telemetrie", TelemetrieInfo); ohne Eintrag 204.
+        app.MapGet("api/telemetrie/aktuell", (Lager l) => Rahmen.Optional(l.Liste<TelemetrieInfo>("telemetrie", null).LastOrDefault()));
+
+        // — Zustand des LKW je Fahrer (Sammlung "fahrzeuglagen", Fahrzeuglage) —
+
+        app.MapGet("api/fahrzeuglage", (int spiel, string? marke, string? modell, Ich ich) =>
+            Lage(ich) ?? Fahrzeuglage.Keine with { Bezeichnung = $"{marke} {modell}".Trim() });
+
+        app.MapPost("api/fahrzeuglage/panne", (Pannenmeldung meldung, Ich ich) =>
+            SetzeLage(ich, meldung.LkwId, l => l with { Panne = Pannenstand.Liegen, Grund = meldung.Grund, PannendienstBis = null }));
+        app.MapPost("api/fahrzeuglage/pannendienst", (Pannenwunsch wunsch, Ich ich) =>
+            SetzeLage(ich, wunsch.LkwId, l => l with { Panne = Pannenstand.Bestellt, PannendienstBis = DateTime.UtcNow.AddMinutes(5) }));
+        foreach (var ende in new[] { "geholfen", "getankt", "abgeschleppt" })
+            app.MapPost("api/fahrzeuglage/" + ende, (Pannenwunsch wunsch, Ich ich) =>
+                SetzeLage(ich, wunsch.LkwId, l => l with { Panne = Pannenstand.Keine, Grund = Pannengrund.Keine, PannendienstBis = null }));
+
+        app.MapPost("api/protokoll", (Fehlermeldung meldung, Ich ich) =>
+        {
+            ich.Lager.Neu("fehlermeldungen", meldung, ich.FirmaId);
+            ich.Lager.Sammlung("fehlermeldungen").Last()["_nutzer"] = ich.Nutzer.Id;
+            return Results.NoContent();
+        });
+    }
+
+    private const string Staende = "fahrerstaende";
+
+    /// <summary>Legt den Stand des Fahrers ab, mit Name, Firma, Rolle und laufendem Auftrag aus dem Lager.</summary>
+    private static void Setze(Lager l, int nutzerId, int? firmaId, Fahrerstand stand)
+    {
+        var nutzer = l.NutzerMit(nutzerId);
+        var firma = firmaId is { } f ? l.FirmaMit(f) : null;
+        var mitglied = firma is null ? null : l.Mitglieder.FirstOrDefault(m => m.FirmaId == firma.Id && m.NutzerId == nutzerId);
+        stand.UserId = nutzerId;
+        stand.CompanyId = firma?.Id ?? 0;
+        stand.DisplayName = nutzer.Name;
+        stand.AvatarUrl = nutzer.AvatarUrl;
+        stand.Kuerzel = firma?.Tag ?? "";
+        stand.LogoUrl = firma?.LogoUrl ?? "";
+        stand.DabeiSeit = mitglied?.DabeiSeit;
+        stand.Rollenfarbe = l.Rollen.FirstOrDefault(r => r.Id == mitglied?.RolleId)?.Farbe ?? "";
+        stand.AuftragId = l.Liste<JobRow>(Auftraege.Fahrten, null).Where(j => j.UserId == nutzerId && j.Status == JobStatus.Laeuft)
+            .Select(j => j.Id).DefaultIfEmpty(0).Max();
+        stand.UpdatedAt = DateTime.UtcNow;
+        var liste = l.Sammlung(Staende);
+        liste.RemoveAll(o => (int?)o["userId"] == nutzerId);
+        liste.Add(JsonSerializer.SerializeToNode(stand, Lager.Json)!.AsObject());
+    }
+
+    private static Fahrerstand[] Fahrer(Lager l, int firma) =>
+        l.Sammlung(Staende).Select(o => o.Deserialize<Fahrerstand>(Lager.Json)!).Where(f => f.CompanyId == firma).ToArray();
+
+    private static Fahrzeuglage? Lage(Ich ich) =>
+        ich.Lager.Sammlung("fahrzeuglagen").FirstOrDefault(o => (int?)o["_nutzer"] == ich.Nutzer.Id)?.Deserialize<Fahrzeuglage>(Lager.Json);
+
+    private static Fahrzeuglage SetzeLage(Ich ich, int lkwId, Func<Fahrzeuglage, Fahrzeuglage> wie)
+    {
+        var neu = wie(Lage(ich) ?? Fahrzeuglage.Keine with { LkwId = lkwId });
+        var liste = ich.Lager.Sammlung("fahrzeuglagen");
+        liste.RemoveAll(o => (int?)o["_nutzer"] == ich.Nutzer.Id);
+        var o = JsonSerializer.SerializeToNode(neu, Lager.Json)!.AsObject();
+        o["_nutzer"] = ich.Nutzer.Id;
+        liste.Add(o);
+        return neu;
+    }
+
+    /// <summary>Was Fahrtdienst.MeldeAsync schickt.</summary>
+    public sealed record Fahrtmeldung(string Game, float SpeedKmh, bool HasJob, string CargoName, float CargoMass, string SourceCity,
+        string SourceCompany, string DestCity, string DestCompany, float RestKm, float GeplantKm, float Verschleiss,
+        float AnhaengerVerschleiss, float Tank, float CargoDamage, bool IsPaused, bool HasTruck, string LkwMarke, string LkwName,
+        bool HasTrailer, string Modus, double? X, double? Z, float Richtung, string Kette, double[]? Anhaengerteile,
+        bool Busfahrzeug, bool ImBus, string NaechsterHalt, int Fahrgaeste, int Verspaetung);
+
+    /// <summary>Eine Zeile der Fahrerliste, in der Form, die Fahrerzeile (und AltFahrer) liest.</summary>
+    public sealed class Fahrerstand
+    {
+        public int UserId { get; set; }
+        public int CompanyId { get; set; }
+        public string? AvatarUrl { get; set; }
+        public DateTime? DabeiSeit { get; set; }
+        public string LogoUrl { get; set; } = "";
+        public string Kuerzel { get; set; } = "";
+        public string DisplayName { get; set; } = "";
+        public string Game { get; set; } = "";
+        public string CargoName { get; set; } = "";
+        public string SourceCity { get; set; } = "";
+        public string DestCity { get; set; } = "";
+        public string SourceCompany { get; set; } = "";
+        public string DestCompany { get; set; } = "";
+        public string LkwMarke { get; set; } = "";
+        public string LkwName { get; set; } = "";
+        public string Rollenfarbe { get; set; } = "";
+        public string Modus { get; set; } = "";
+        public string Kette { get; set; } = "";
+        public double[] Anhaengerteile { get; set; } = [];
+        public bool Bus { get; set; }
+        public bool Busfahrzeug { get; set; }
+        public string NaechsterHalt { get; set; } = "";
+        public int Fahrgaeste { get; set; }
+        public int Verspaetung { get; set; }
+        public float SpeedKmh { get; set; }
+        public bool HasJob { get; set; }
+        public float CargoKg { get; set; }
+        public int AuftragId { get; set; }
+        public float NavDistKm { get; set; }
+        public float PlannedKm { get; set; }
+        public float WearTotal { get; set; }
+        public float TrailerWear { get; set; }
+        public float FuelPct { get; set; }
+        public float CargoDamage { get; set; }
+        public bool IsPaused { get; set; }
+        public bool HasTruck { get; set; }
+        public bool HasTrailer { get; set; }
+        public DateTime UpdatedAt { get; set; }
+        public double? WeltX { get; set; }
+        public double? WeltZ { get; set; }
+        public float Richtung { get; set; }
+    }
+}

@@ -1,0 +1,357 @@
+// Stand-in for the program's web service: accounts and bookings (api/finanzen/*, api/kredite/*, api/steuer/*,
+// api/versicherung/*, api/kilometergeld/*, api/lebenskosten, api/fahrersteuer).
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Finanzen;
+
+namespace MibeNix.Stubs.Dienst.Routen;
+
+/// <summary>
+/// Konten: "firma-{id}" (Speditionskasse) und "nutzer-{id}" (eigenes Konto), je Spiel (ETS2/ATS) getrennt.
+/// Jede Buchung liegt in der Sammlung "buchungen" mit ihrem Konto unter "_konto".
+/// </summary>
+public static class Geld
+{
+    public const string Buchungen = "buchungen";
+
+    public static string Firmenkonto(int firma) => $"firma-{firma}";
+    public static string Privatkonto(int nutzer) => $"nutzer-{nutzer}";
+
+    /// <summary>IBAN eines Kontos: Land nach Spiel, S(pedition) oder P(rivat), die Nummer.</summary>
+    public static string Iban(string konto, string spiel) =>
+        (Waehrung.Normalisiere(spiel) == Waehrung.Ats ? "US00MNX" : "DE00MNX") + (konto.StartsWith("firma") ? "S" : "P")
+        + int.Parse(konto[(konto.IndexOf('-') + 1)..]).ToString("D10");
+
+    /// <summary>Konto und Spiel zu einer IBAN, wenn es sie gibt.</summary>
+    public static (string Konto, string Spiel)? AusIban(Lager l, string iban)
+    {
+        iban = Ueberweisungsregeln.SaeubereIban(iban);
+        if (iban.Length != 18 || !iban[2..7].Equals("00MNX", StringComparison.Ordinal) || !int.TryParse(iban[8..], out var id)) return null;
+        var konto = iban[7] == 'S' && l.Firmen.Any(f => f.Id == id) ? Firmenkonto(id)
+            : iban[7] == 'P' && l.Nutzer.Any(n => n.Id == id) ? Privatkonto(id) : null;
+        return konto is null ? null : (konto, iban.StartsWith("US") ? Waehrung.Ats : Waehrung.Ets2);
+    }
+
+    public static string Inhaber(Lager l, string konto)
+    {
+        var id = int.Parse(konto[(konto.IndexOf('-') + 1)..]);
+        return konto.StartsWith("firma") ? l.FirmaMit(id).Name : l.NutzerMit(id).Name;
+    }
+
+    /// <summary>Die Buchungen eines Kontos, älteste zuerst; ohne Spiel beide Währungen.</summary>
+    public static IEnumerable<Buchung> Auszug(Lager l, string konto, string? spiel = null) =>
+        l.Sammlung(Buchungen).Where(o => (string?)o["_konto"] == konto).Select(o => o.Deserialize<Buchung>(Lager.Json)!)
+            .Where(b => spiel is null || Waehrung.Normalisiere(b.Game) == Waehrung.Normalisiere(spiel));
+
+    public static long Stand(Lager l, string konto, string spiel) => Auszug(l, konto, spiel).Sum(b => b.AmountCents);
+
+    /// <summary>Bucht auf ein Konto; der Stand danach steht in der Buchung.</summary>
+    public static Buchung Buche(Lager l, string konto, string spiel, long cents, string zweck, string von,
+        string? nummer = null, string? vonName = null, string? vonIban = null, string? anName = null, string? anIban = null)
+    {
+        spiel = Waehrung.Normalisiere(spiel);
+        var buchung = new Buchung(l.NeueId(), cents, Stand(l, konto, spiel) + cents, zweck, von, spiel, DateTime.UtcNow,
+            null, nummer!, vonName!, vonIban!, anName!, anIban!);
+        var o = JsonSerializer.SerializeToNode(buchung, Lager.Json)!.AsObject();
+        o["_konto"] = konto;
+        l.Sammlung(Buchungen).Add(o);
+        return buchung;
+    }
+
+    /// <summary>Bucht auf die Kasse einer Firma und meldet SpeditionskasseGeaendert.</summary>
+    public static Buchung BucheFirma(Lager l, Melder melder, int firma, string spiel, long cents, string zweck, string von)
+    {
+        var buchung = Buche(l, Firmenkonto(firma), spiel, cents, zweck, von);
+        melder.AnFirma(firma, "SpeditionskasseGeaendert");
+        return buchung;
+    }
+
+    public static long Cents(decimal betrag) => (long)Math.Round(betrag * 100m, MidpointRounding.AwayFromZero);
+
+    public static Kontoauszug Kontoauszug(Lager l, string konto)
+    {
+        var jetzt = DateTime.UtcNow;
+        var buchungen = Auszug(l, konto).ToArray();
+        Kontosumme Summe(string spiel)
+        {
+            var b = buchungen.Where(x => x.Game == spiel).ToArray();
+            long Ein(DateTime ab) => b.Where(x => x.CreatedAt >= ab && x.AmountCents > 0).Sum(x => x.AmountCents);
+            long Aus(DateTime ab) => -b.Where(x => x.CreatedAt >= ab && x.AmountCents < 0).Sum(x => x.AmountCents);
+            DateTime heute = jetzt.Date, woche = jetzt.Date.AddDays(-(((int)jetzt.DayOfWeek + 6) % 7)), monat = new(jetzt.Year, jetzt.Month, 1);
+            return new Kontosumme(spiel, b.Sum(x => x.AmountCents), Ein(DateTime.MinValue), Aus(DateTime.MinValue),
+                Ein(heute), Aus(heute), Ein(woche), Aus(woche), Ein(monat), Aus(monat));
+        }
+        return new Kontoauszug(Iban(konto, Waehrung.Ets2), Stand(l, konto, Waehrung.Ets2), buchungen.Reverse().ToArray(),
+            Iban(konto, Waehrung.Ats), [Summe(Waehrung.Ets2), Summe(Waehrung.Ats)]);
+    }
+
+    public static void Melde(WebApplication app)
+    {
+        app.MapGet("api/finanzen/eigenes", (Ich ich) => Kontoauszug(ich.Lager, Privatkonto(ich.Nutzer.Id)));
+        app.MapGet("api/finanzen/spedition", (Ich ich) => Kontoauszug(ich.Lager, Firmenkonto(ich.MeineFirma.Id)));
+
+        app.MapGet("api/finanzen/spedition/monat", (int jahr, int monat, string? spiel, Ich ich) =>
+            Auszug(ich.Lager, Firmenkonto(ich.MeineFirma.Id), spiel ?? Waehrung.Ets2)
+                .Where(b => b.CreatedAt.Year == jahr && b.CreatedAt.Month == monat).Reverse().ToArray());
+
+        app.MapGet("api/finanzen/spedition/verlauf", (string? spiel, int? vor, Ich ich) =>
+        {
+            var alle = Auszug(ich.Lager, Firmenkonto(ich.MeineFirma.Id), spiel ?? Waehrung.Ets2).Reverse().ToArray();
+            var seite = alle.Where(b => vor is null || b.Id < vor).ToArray();
+            return new Verlaufseite(seite.Take(50).Select(b => new Verlaufbuchung(b.Id, b.AmountCents, b.BalanceCents,
+                b.Reference, b.FromLabel, b.Game, b.CreatedAt, b.VonName ?? b.FromLabel)).ToArray(), alle.Length, seite.Length > 50);
+        });
+
+        app.MapGet("api/finanzen/empfaenger", (string? mitmir, Ich ich) =>
+            ich.Lager.Firmen.SelectMany(f => new[] { Waehrung.Ets2, Waehrung.Ats }
+                    .Select(s => new Empfaenger(f.Name, Iban(Firmenkonto(f.Id), s), true, s)))
+                .Concat(ich.Lager.Nutzer.Where(n => mitmir == "1" || n.Id != ich.Nutzer.Id)
+                    .Select(n => new Empfaenger(n.Name, Iban(Privatkonto(n.Id), Waehrung.Ets2), false, Waehrung.Ets2)))
+                .ToArray());
+
+        app.MapGet("api/finanzen/ueberweisung/pruefen", (string iban, Kontoart quelle, string? spiel, Ich ich) =>
+        {
+            if (AusIban(ich.Lager, iban) is not { } ziel) return new Ueberweisungspruefung(false, Hinweis: "Diese IBAN gibt es nicht.");
+            var eigenes = ziel.Konto == Quelle(ich, quelle);
+            return new Ueberweisungspruefung(true, Inhaber(ich.Lager, ziel.Konto),
+                ziel.Konto.StartsWith("firma") ? "Spedition" : "Privat", ziel.Spiel, eigenes && Waehrung.Normalisiere(spiel) == ziel.Spiel);
+        });
+
+        app.MapPost("api/finanzen/ueberweisung", (Ueberweisung wunsch, Ich ich, Melder melder) =>
+        {
+            var l = ich.Lager;
+            if (!Ueberweisungsregeln.BetragGeht(wunsch.Betrag)) throw Fehler.Ungueltig("betrag", "Der Betrag geht so nicht.");
+            var ziel = AusIban(l, wunsch.ZielIban) ?? throw Fehler.Ungueltig("iban_unbekannt", "Diese IBAN gibt es nicht.");
+            var quelle = Quelle(ich, wunsch.Quelle);
+            var spiel = Waehrung.Normalisiere(wunsch.Spiel);
+            var cents = Cents(wunsch.Betrag);
+            if (Stand(l, quelle, spiel) < cents) throw Fehler.Ungueltig("nicht_gedeckt", "Das Konto ist nicht gedeckt.");
+            var zweck = Ueberweisungsregeln.SaeubereZweck(wunsch.Zweck);
+            var nummer = Ueberweisungsregeln.Nummer(l.NeueId(), DateTime.UtcNow);
+            var (vonName, vonIban) = (Inhaber(l, quelle), Iban(quelle, spiel));
+            var (anName, anIban) = (Inhaber(l, ziel.Konto), Iban(ziel.Konto, ziel.Spiel));
+            var ab = Buche(l, quelle, spiel, -cents, zweck, anName, nummer, vonName, vonIban, anName, anIban);
+            var zielCents = Waehrung.Rechne(cents, spiel, ziel.Spiel);
+            Buche(l, ziel.Konto, ziel.Spiel, zielCents, zweck, vonName, nummer, vonName, vonIban, anName, anIban);
+            foreach (var konto in new[] { quelle, ziel.Konto }.Where(k => k.StartsWith("firma")))
+                melder.AnFirma(int.Parse(konto[6..]), "SpeditionskasseGeaendert");
+            return new Ueberweisungsbeleg(nummer, ab.CreatedAt, vonName, vonIban, spiel, anName, anIban, ziel.Spiel,
+                ziel.Konto.StartsWith("firma") ? "Spedition" : "Privat", cents, zielCents, zweck, ab.BalanceCents);
+        });
+
+        // — Kredite der Firma (Sammlung "kredite", Kreditzeile) —
+
+        app.Liste<Kreditzeile>("api/kredite", "kredite");
+
+        app.MapPost("api/kredite", (Kreditwunsch wunsch, Ich ich, Melder melder) =>
+        {
+            var firma = ich.MeineFirma.Id;
+            if (wunsch.Summe <= 0) throw Fehler.Ungueltig("betrag");
+            var jetzt = DateTime.UtcNow;
+            var kredit = ich.Lager.Neu("kredite", new Kreditzeile(0, wunsch.Summe, wunsch.Summe, wunsch.Summe,
+                Math.Round(wunsch.Summe / 12, 2), jetzt, jetzt.AddMonths(1), true, wunsch.Ats), firma);
+            BucheFirma(ich.Lager, melder, firma, Steuerregeln.Spiel(wunsch.Ats), Cents(wunsch.Summe), $"Kredit #{kredit.Id}", "Bank");
+            return ich.Lager.Liste<Kreditzeile>("kredite", firma);
+        });
+
+        app.MapPost("api/kredite/tilgen", (Kredittilgung tilgung, Ich ich, Melder melder) =>
+        {
+            var firma = ich.MeineFirma.Id;
+            var kredit = ich.Lager.Eintrag<Kreditzeile>("kredite", tilgung.KreditId, firma) ?? throw Fehler.NichtDa();
+            var spiel = Steuerregeln.Spiel(kredit.Ats);
+            if (Stand(ich.Lager, Firmenkonto(firma), spiel) < Cents(kredit.Rest)) throw Fehler.Ungueltig("nicht_gedeckt", "Das Konto ist nicht gedeckt.");
+            BucheFirma(ich.Lager, melder, firma, spiel, -Cents(kredit.Rest), $"Tilgung Kredit #{kredit.Id}", "Bank");
+            ich.Lager.Setze("kredite", kredit.Id, kredit with { Rest = 0, Laeuft = false }, firma);
+            return ich.Lager.Liste<Kreditzeile>("kredite", firma);
+        });
+
+        // — Steuer der Firma je Spiel: Satz der Rücklage und Bescheide (Sammlung "steuerbescheide") —
+
+        app.MapGet("api/steuer", (bool ats, Ich ich) => Steuerstand(ich, ats));
+
+        app.MapGet("api/steuer/zahlen", (bool ats, DateTime monat, Ich ich) => Steuerzahlen(ich, ats, monat));
+
+        app.MapPost("api/steuer/erklaerung", (Steuerangabe angabe, Ich ich, Melder melder) =>
+        {
+            var monat = angabe.Monat ?? Steuerregeln.OffenerMonat(DateTime.UtcNow) ?? throw Fehler.Ungueltig("kein_offener_monat");
+            var bescheid = Bescheid(ich, angabe, monat, false);
+            var spiel = Steuerregeln.Spiel(angabe.Ats);
+            var firma = ich.MeineFirma.Id;
+            var ruecklage = Math.Min(bescheid.ZuZahlen, Ruecklage(ich, angabe.Ats));
+            bescheid = bescheid with { AusRuecklage = ruecklage, AusKasse = bescheid.ZuZahlen - ruecklage };
+            if (bescheid.AusKasse > 0)
+                BucheFirma(ich.Lager, melder, firma, spiel, -Cents(bescheid.AusKasse), "Steuer " + Steuerregeln.Monatsname(monat), "Finanzamt");
+            ich.Lager.Neu("steuerbescheide", bescheid, firma);
+            ich.Lager.Sammlung("steuerbescheide").Last()["_ruecklage"] = ruecklage;
+            return Steuerstand(ich, angabe.Ats);
+        });
+
+        app.MapPost("api/steuer/uebung", (Steuerangabe angabe, Ich ich) =>
+            Bescheid(ich, angabe, angabe.Monat ?? Steuerregeln.Uebungsmonat(DateTime.UtcNow), true));
+
+        app.MapPost("api/steuer/raten", (Steuerruecklagewunsch wunsch, Ich ich) => Steuerstand(ich, wunsch.Ats));
+
+        app.MapPost("api/steuer/ruecklage", (Steuerruecklagewunsch wunsch, Ich ich) =>
+        {
+            Einstellung(ich, "steuersatz-" + Steuerregeln.Spiel(wunsch.Ats))["prozent"] = Math.Clamp(wunsch.Prozent, 0, Steuerregeln.RuecklageHoechstens);
+            return Steuerstand(ich, wunsch.Ats);
+        });
+
+        // — Versicherung der Firma je Spiel: die gewählte Stufe je Art, Anträge (Sammlung "versicherungsantraege") —
+
+        app.MapGet("api/versicherung", (bool ats, Ich ich) => Versicherungsstand(ich, ats));
+
+        app.MapPost("api/versicherung/abschluss", (Versicherungswunsch wunsch, Ich ich) =>
+        {
+            Einstellung(ich, "versicherung-" + Steuerregeln.Spiel(wunsch.Ats))[wunsch.Art.ToString()] = (int)wunsch.Stufe;
+            return Versicherungsstand(ich, wunsch.Ats);
+        });
+
+        app.MapPost("api/versicherung/antrag", (Schadenmeldung meldung, Ich ich) =>
+        {
+            ich.Lager.Neu("versicherungsantraege", new Versicherungsantrag(0, meldung.Art,
+                Versicherungsregeln.Antragstext(meldung.Art, meldung.Bezug), 0, Antragsstatus.Offen, DateTime.UtcNow.AddDays(1), meldung.Ats), ich.MeineFirma.Id);
+            return Versicherungsstand(ich, meldung.Ats);
+        });
+
+        app.MapPost("api/versicherung/alle", (Versicherungswunsch wunsch, Ich ich) => Versicherungsstand(ich, wunsch.Ats));
+
+        // — Lohn, Fahrzeuggeld, Lebenskosten, Fahrersteuer des Fahrers —
+
+        app.MapGet("api/kilometergeld/gehalt", (Ich ich) =>
+        {
+            var mitglied = ich.Firma is { } f ? ich.Lager.MitgliedMit(f.Id, ich.Nutzer.Id) : null;
+            var lohn = ich.Lager.Rollen.FirstOrDefault(r => r.Id == mitglied?.RolleId)?.Bruttolohn ?? 0;
+            return new Gehaltstand(lohn, Lohntag(ich), mitglied is not null, mitglied is null);
+        });
+
+        app.MapGet("api/kilometergeld/fahrzeuggeld", (Ich ich) =>
+        {
+            var jetzt = DateTime.UtcNow;
+            var fahrten = ich.Lager.Liste<MibeNix.Contracts.Jobs.JobRow>("fahrten", null).Where(j => j.UserId == ich.Nutzer.Id
+                && j.Status == MibeNix.Contracts.Jobs.JobStatus.Abgeschlossen && j.FinishedAt?.Year == jetzt.Year && j.FinishedAt?.Month == jetzt.Month).ToArray();
+            double Km(MibeNix.Contracts.Jobs.SpielArt s) => fahrten.Where(j => j.Game == s).Sum(j => (double)j.StreckenKm);
+            return new Fahrzeuggeldstand(jetzt.Year, jetzt.Month, Km(MibeNix.Contracts.Jobs.SpielArt.Ets2), Km(MibeNix.Contracts.Jobs.SpielArt.Ats),
+                ich.Firma is not null, Lohntag(ich), false, ich.Firma is null);
+        });
+
+        app.MapGet("api/kilometergeld/lohntag", (Ich ich) => new Lohntagstand(Lohntag(ich), ich.Firma?.InhaberId == ich.Nutzer.Id));
+
+        app.MapPost("api/kilometergeld/lohntag", (Lohntagwunsch wunsch, Ich ich) =>
+        {
+            if (ich.MeineFirma.InhaberId != ich.Nutzer.Id) throw Fehler.Verboten();
+            if (wunsch.Tag is < 1 or > 28) throw Fehler.Ungueltig("lohntag");
+            Einstellung(ich, "lohntag")["tag"] = wunsch.Tag;
+            return new Lohntagstand(wunsch.Tag, true);
+        });
+
+        app.MapGet("api/lebenskosten", (Ich ich) =>
+        {
+            var jetzt = DateTime.UtcNow;
+            var konto = Privatkonto(ich.Nutzer.Id);
+            var fahrten = ich.Lager.Liste<MibeNix.Contracts.Jobs.JobRow>("fahrten", null)
+                .Where(j => j.UserId == ich.Nutzer.Id && j.StartedAt.Year == jetzt.Year && j.StartedAt.Month == jetzt.Month).ToArray();
+            return new Lebenskostenstand(jetzt.Year, jetzt.Month, Stand(ich.Lager, konto, Waehrung.Ets2), Stand(ich.Lager, konto, Waehrung.Ats),
+                fahrten.Any(j => j.Game == MibeNix.Contracts.Jobs.SpielArt.Ets2), fahrten.Any(j => j.Game == MibeNix.Contracts.Jobs.SpielArt.Ats));
+        });
+
+        app.MapGet("api/fahrersteuer", (Ich ich) => Fahrersteuerstand(ich));
+
+        app.MapPost("api/fahrersteuer", (Fahrersteuerangabe angabe, Ich ich) =>
+        {
+            var posten = Fahrersteuerposten.Aus(angabe);
+            long summe = posten.FuehrerscheinCents + posten.LkwCents + posten.VersicherungCents + posten.WerkstattCents + posten.SpritCents;
+            var bescheid = new Fahrersteuerbescheid(angabe.Quartal, summe, summe, summe, 0, 0, 0, 0, DateTime.UtcNow);
+            var o = JsonSerializer.SerializeToNode(bescheid, Lager.Json)!.AsObject();
+            o["_konto"] = Privatkonto(ich.Nutzer.Id);
+            o["_posten"] = JsonSerializer.SerializeToNode(posten, Lager.Json);
+            ich.Lager.Sammlung("fahrersteuerbescheide").Add(o);
+            return Fahrersteuerstand(ich);
+        });
+    }
+
+    private static string Quelle(Ich ich, Kontoart art) =>
+        art == Kontoart.Privat ? Privatkonto(ich.Nutzer.Id) : Firmenkonto(ich.MeineFirma.Id);
+
+    /// <summary>Ein Satz Einstellungen der Firma (Sammlung "einstellungen", je Firma und Name).</summary>
+    private static JsonObject Einstellung(Ich ich, string name)
+    {
+        var firma = ich.MeineFirma.Id;
+        var liste = ich.Lager.Sammlung("einstellungen");
+        var o = liste.FirstOrDefault(e => (int?)e[Lager.Firmenfeld] == firma && (string?)e["name"] == name);
+        if (o is null) liste.Add(o = new JsonObject { ["id"] = ich.Lager.NeueId(), [Lager.Firmenfeld] = firma, ["name"] = name });
+        return o;
+    }
+
+    private static int Lohntag(Ich ich) => ich.Firma is null ? 1 : (int?)Einstellung(ich, "lohntag")["tag"] ?? 1;
+
+    private static decimal Ruecklage(Ich ich, bool ats)
+    {
+        var spiel = Steuerregeln.Spiel(ats);
+        var prozent = (int?)Einstellung(ich, "steuersatz-" + spiel)["prozent"] ?? 0;
+        var einnahmen = Auszug(ich.Lager, Firmenkonto(ich.MeineFirma.Id), spiel).Where(b => b.AmountCents > 0).Sum(b => b.AmountCents);
+        var verbraucht = ich.Lager.Eintraege("steuerbescheide", ich.FirmaId).Sum(o => (decimal?)o["_ruecklage"] ?? 0);
+        return Steuerregeln.RuecklageCents(einnahmen, prozent) / 100m - verbraucht;
+    }
+
+    private static Steuerzahlen Steuerzahlen(Ich ich, bool ats, DateTime monat)
+    {
+        monat = Steuerregeln.Monatsanfang(monat);
+        var b = Auszug(ich.Lager, Firmenkonto(ich.MeineFirma.Id), Steuerregeln.Spiel(ats))
+            .Where(x => Steuerregeln.Monatsanfang(x.CreatedAt) == monat).ToArray();
+        return new Steuerzahlen(monat, ats, b.Where(x => x.AmountCents > 0).Sum(x => x.AmountCents) / 100m,
+            -b.Where(x => x.AmountCents < 0).Sum(x => x.AmountCents) / 100m);
+    }
+
+    private static Steuerbescheidzeile Bescheid(Ich ich, Steuerangabe angabe, DateTime monat, bool uebung)
+    {
+        var zahlen = Steuerzahlen(ich, angabe.Ats, monat);
+        var spiel = angabe.Ats ? 1 : 0;
+        var echt = Steuerregeln.Rechne(Cents(zahlen.Umsatz), Cents(zahlen.Ausgaben), spiel);
+        var angegeben = Steuerregeln.Rechne(Cents(angabe.Umsatz), Cents(angabe.Ausgaben), spiel);
+        var bescheid = Steuerregeln.Bescheid(echt, angegeben);
+        return new Steuerbescheidzeile(0, zahlen.Monat, angabe.Ats, zahlen.Umsatz, zahlen.Ausgaben,
+            echt.ZuVersteuernCents / 100m, bescheid.EchteSteuerCents / 100m, bescheid.AngegebeneSteuerCents / 100m,
+            bescheid.StrafeCents / 100m, (bescheid.EchteSteuerCents + bescheid.StrafeCents) / 100m, 0, 0, 0,
+            Steuerregeln.IstProbemonat(zahlen.Monat, DateTime.MinValue), bescheid.Geschaetzt, bescheid.Hinterzogen, uebung);
+    }
+
+    private static Steuerstand Steuerstand(Ich ich, bool ats)
+    {
+        var jetzt = DateTime.UtcNow;
+        var offen = Steuerregeln.OffenerMonat(jetzt);
+        var bescheide = ich.Lager.Liste<Steuerbescheidzeile>("steuerbescheide", ich.MeineFirma.Id).Where(b => b.Ats == ats)
+            .OrderByDescending(b => b.Monat).ToArray();
+        return new Steuerstand(ats, (int?)Einstellung(ich, "steuersatz-" + Steuerregeln.Spiel(ats))["prozent"] ?? 0, Ruecklage(ich, ats),
+            offen, offen is { } m ? Steuerregeln.Fristende(m) : null, offen is { } o && bescheide.Any(b => b.Monat == o),
+            0, Steuerregeln.Uebungsmonat(jetzt), bescheide);
+    }
+
+    private static Versicherungsstand Versicherungsstand(Ich ich, bool ats)
+    {
+        var wahl = Einstellung(ich, "versicherung-" + Steuerregeln.Spiel(ats));
+        var bereiche = new[] { Versicherungsart.Gueter, Versicherungsart.Werkstatt, Versicherungsart.LkwKasko, Versicherungsart.AufliegerKasko }
+            .Select(art =>
+            {
+                var aktuell = (Versicherungsstufe?)(int?)wahl[art.ToString()] ?? Versicherungsstufe.Ohne;
+                return new Versicherungsbereichszeile(art, Versicherungsregeln.Titel(art), Versicherungsregeln.Erklaerung(art), aktuell,
+                    Versicherungsregeln.Faktortext(1m), Versicherungsregeln.Tarife.Where(t => t.Art == art).Select(t =>
+                        new Tarifzeile(art, t.Stufe, t.Name, Versicherungsregeln.BeitragCents(t, 1, 1m, ats),
+                            Versicherungsregeln.Beitragsrechnung(t, 1, 1m, ats), Versicherungsregeln.Punkte(t, ats),
+                            t.Stufe == aktuell, false, ats)).ToArray());
+            }).ToArray();
+        var antraege = ich.Lager.Liste<Versicherungsantrag>("versicherungsantraege", ich.MeineFirma.Id).Where(a => a.Ats == ats).ToArray();
+        return new Versicherungsstand(bereiche, [], antraege, 0, 0, 0, ats);
+    }
+
+    private static Fahrersteuerstand Fahrersteuerstand(Ich ich)
+    {
+        var konto = Privatkonto(ich.Nutzer.Id);
+        var eigene = ich.Lager.Sammlung("fahrersteuerbescheide").Where(o => (string?)o["_konto"] == konto).ToArray();
+        var offen = Fahrersteuerregeln.Offen(DateOnly.FromDateTime(DateTime.UtcNow));
+        var gebucht = eigene.LastOrDefault(o => (int?)o["quartal"] == offen)?["_posten"]?.Deserialize<Fahrersteuerposten>(Lager.Json);
+        return new Fahrersteuerstand(offen, gebucht is not null, gebucht ?? new Fahrersteuerposten(0, 0, 0, 0, 0),
+            eigene.Select(o => o.Deserialize<Fahrersteuerbescheid>(Lager.Json)!).ToArray());
+    }
+}
