@@ -11,15 +11,12 @@ using Avalonia.Styling;
 using MibeNix.Niederlassungen;
 using MibeNix.Oberflaeche.Bausteine;
 
+using Path = Avalonia.Controls.Shapes.Path;
+
 namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
 {
     public partial class NiederlassungsblattAnsicht : UserControl
     {
-        public NiederlassungsblattAnsicht()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// The result is null-forgiven, so a resource key that isn't found surfaces as a cast or
         /// null failure at the point of use, not here.
