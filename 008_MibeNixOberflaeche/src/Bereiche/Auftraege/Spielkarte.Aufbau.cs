@@ -1,5 +1,6 @@
 using System;
 using Avalonia.Controls;
+using MibeNix.Oberflaeche.Bereiche.Fahren;
 using MibeNix.Services;
 
 namespace MibeNix.Oberflaeche.Bereiche.Auftraege;
@@ -41,12 +42,6 @@ public partial class Spielkarte : UserControl
 
     /// <summary>Nur Orte mit Namen kommen als Stadt auf die Karte.</summary>
     private static bool Sammelortschlichter(Spielort ort) => !string.IsNullOrWhiteSpace(ort.Name);
-
-    /// <summary>Der Ort, an dem die Oberfläche gebaut wird: gibt die Karte selbst heraus.</summary>
-    private sealed class Bauort(Spielkarte karte) : IServiceProvider
-    {
-        public object? GetService(Type art) => art.IsInstanceOfType(karte) ? karte : null;
-    }
 
     /// <summary>Die Vorlagen, die der Bau der Oberfläche aus der Karte nimmt.</summary>
     private static class XamlClosure_5
