@@ -37,6 +37,7 @@ public static class Dienste
         dienste.AddSingleton<Etappenwache>();
         dienste.AddSingleton<IDispoplanquelle, Dispoplanquelle>();
         dienste.AddSingleton<MacLinienanschluss>();
+        dienste.AddSingleton<ILinienleger>(anbieter => anbieter.GetRequiredService<MacLinienanschluss>());
         dienste.AddSingleton<IFahrzeugeinblendung, MacFahrzeugeinblendung>();
         dienste.AddSingleton<Fahrzeugwaechter>();
         // Forwarding to the registered Fahrzeugwaechter keeps IPannenhilfe and the background
