@@ -1,0 +1,286 @@
+// Stand-in for the program's web service: the admin panel, part 1 (api/admin/*: overview, inbox, situation, tickets,
+// users, system roles, announcements, surveys). Each area answers 403 below the rank Adminbereiche gives it.
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using MibeNix.Contracts.Companies;
+
+namespace MibeNix.Stubs.Dienst.Routen;
+
+public static class Admin
+{
+    /// <summary>Die Routen unter api/admin/{pfad}; wer unter der Stufe des Bereichs steht, bekommt 403.</summary>
+    public static RouteGroupBuilder Bereich(this WebApplication app, string pfad, Adminbereich bereich) =>
+        app.MapGroup("api/admin/" + pfad).AddEndpointFilter(async (c, weiter) =>
+            Adminbereiche.Darf((await Ich.BindAsync(c.HttpContext))!.Nutzer.Systemrolle, bereich)
+                ? await weiter(c) : throw Fehler.Verboten());
+
+    public static void Melde(WebApplication app)
+    {
+        var start = app.Bereich("", Adminbereich.Dashboard);
+        start.MapGet("uebersicht", (Ich ich) => new Adminuebersicht
+        {
+            LogsOffen = Fehlerzahl(ich.Lager, 0), LogsInArbeit = Fehlerzahl(ich.Lager, 1),
+            OffeneTickets = Tickets(ich.Lager).Count(t => t.IstOffen && t.WartetAufTeam),
+            OffeneAntraege = Antraege(ich.Lager),
+        });
+        start.MapGet("eingang", (Ich ich) => new Eingang
+            { Antraege = Antraege(ich.Lager), Tickets = Tickets(ich.Lager).Count(t => t.IstOffen && t.WartetAufTeam), Fehler = Fehlerzahl(ich.Lager, 0) });
+        start.MapGet("eingang/posten", (Ich ich) => new Eingangsliste
+        {
+            Auffaellig = ich.Lager.Sammlung("auffaellig").Count(o => (int?)o["stand"] is null or 0),
+            Bewerbungen = ich.Lager.Sammlung("betabewerbungen").Count(o => (int?)o["status"] == 0),
+            Posten = Tickets(ich.Lager).Where(t => t.IstOffen && t.WartetAufTeam)
+                .Select(t => new Eingangsposten(Adminbereich.Tickets, t.Kartentitel, Kachelton.Hinweis, t.Geaendert)).ToArray(),
+        });
+        start.MapPost("eingang/gelesen", (Eingangsquittung _, Ich ich, Melder melder) =>
+        {
+            melder.AnNutzer(ich.Nutzer.Id, "EingangGeaendert");
+            return Results.NoContent();
+        });
+
+        app.Bereich("lage", Adminbereich.Lage).MapGet("", (Ich ich) => new Lagebild
+        {
+            Online = ich.Lager.Sitzungen.Select(s => s.NutzerId).Distinct().Count(), Benutzer = ich.Lager.Nutzer.Count,
+            Gesperrte = ich.Lager.Sammlung("akten").Count(o => (bool?)o["gesperrt"] == true), Speditionen = ich.Lager.Firmen.Count,
+            LaufendeFahrten = ich.Lager.Sammlung("fahrten").Count(o => (int?)o["status"] == 0), Stand = DateTime.UtcNow,
+        });
+
+        // — Tickets —
+        var tickets = app.Bereich("tickets", Adminbereich.Tickets);
+        tickets.MapGet("", (bool? offen, Ich ich) => Tickets(ich.Lager).Where(t => offen is null || t.IstOffen == offen).Reverse());
+        tickets.MapGet("{id:int}", (int id, Ich ich) => ich.Lager.Zeile("tickets", id).Als<Ticket>());
+        tickets.MapPost("{id:int}/antwort", (int id, Ticketantwort antwort, Ich ich, Melder melder) =>
+        {
+            var ticket = ich.Lager.Zeile("tickets", id);
+            if ((int?)ticket["bearbeiterId"] is null) ticket.Setze(new { bearbeiterId = ich.Nutzer.Id, bearbeiter = ich.Nutzer.Name });
+            Postfach.Schreibe(ich.Lager, ticket, ich.Nutzer, antwort.Text, null, true,
+                antwort.Schliessen ? Ticketzustand.Geschlossen : Ticketzustand.InArbeit);
+            var fahrer = (int)ticket["userId"]!;
+            Zeilen.Post(ich.Lager, melder, fahrer, "Ticket", $"Antwort auf Ticket {ticket.Als<Ticket>().Kartentitel}", antwort.Text, id);
+            melder.AnNutzer(fahrer, "Ticketantwort", id);
+            Zeilen.AnTeam(ich.Lager, melder, Adminbereich.Tickets, "TicketGeaendert");
+            return Results.NoContent();
+        });
+        tickets.MapPost("{id:int}/spalte", (int id, Ticketspaltenwunsch wunsch, Ich ich, Melder melder) =>
+        {
+            var ticket = ich.Lager.Zeile("tickets", id).Setze(new { zustand = Ticketregeln.Zustand(wunsch.Spalte), geaendert = DateTime.UtcNow });
+            if (wunsch.Spalte == Ticketspalte.Neu) ticket.Setze(new { bearbeiterId = (int?)null, bearbeiter = (string?)null });
+            if (wunsch.Spalte == Ticketspalte.InArbeit) ticket.Setze(new { bearbeiterId = ich.Nutzer.Id, bearbeiter = ich.Nutzer.Name });
+            Zeilen.AnTeam(ich.Lager, melder, Adminbereich.Tickets, "TicketGeaendert");
+            return Results.NoContent();
+        });
+
+        // — Benutzer —
+        var benutzer = app.Bereich("benutzer", Adminbereich.Benutzer);
+        benutzer.MapGet("", (string? q, bool? gesperrt, Ich ich) => ich.Lager.Nutzer
+            .Where(n => (string.IsNullOrWhiteSpace(q) || n.Name.Contains(q.Trim(), StringComparison.OrdinalIgnoreCase) || n.SteamId == q.Trim())
+                        && (gesperrt is null || ((bool?)ich.Lager.Akte(n.Id)["gesperrt"] ?? false) == gesperrt))
+            .Select(n => Zeile(ich.Lager, n)));
+        benutzer.MapGet("{id:int}", (int id, Ich ich) => Steckbrief(ich.Lager, ich.Lager.NutzerMit(id)));
+        benutzer.MapGet("{id:int}/finanzen", (int id, Ich ich) =>
+        {
+            var konto = Geld.Privatkonto(ich.Lager.NutzerMit(id).Id);
+            return new MibeNix.Contracts.Finanzen.Kontoauszug(Geld.Iban(konto, "ETS2"), Geld.Stand(ich.Lager, konto, "ETS2"),
+                Geld.Auszug(ich.Lager, konto).Reverse().ToArray(), Geld.Iban(konto, "ATS"));
+        });
+        benutzer.MapGet("{id:int}/fehler", (int id, Ich ich) => Adminbetrieb.Fehlerzeilen(ich.Lager).Where(f => f.UserId == id));
+        benutzer.MapGet("{id:int}/rollen", (int id, Ich ich) => ich.Lager.AktiveFirma(ich.Lager.NutzerMit(id)) is { } firma
+            ? ich.Lager.Rollen.Where(r => r.FirmaId == firma.Id).Select(r => new Rollenwahl { Id = r.Id, Name = r.Name }) : []);
+        benutzer.MapPost("{id:int}/rollenwechsel", (int id, Rollenwechselwunsch wunsch, Ich ich) =>
+        {
+            var firma = ich.Lager.AktiveFirma(ich.Lager.NutzerMit(id)) ?? throw Fehler.NichtDa();
+            ich.Lager.Rollenwechsel.Add(new Rollenwechsel
+                { Id = ich.Lager.NeueId(), FirmaId = firma.Id, NutzerId = id, RolleId = ich.Lager.RolleMit(firma.Id, wunsch.RolleId).Id, Grund = wunsch.Grund, Von = ich.Nutzer.Name });
+            Zeilen.Vermerke(ich, "benutzer", id, "rollenwechsel", null, wunsch.RolleId, id);
+            return Results.NoContent();
+        });
+        benutzer.MapPut("{id:int}/sperre", (int id, Sperrwunsch wunsch, Ich ich, Melder melder) =>
+        {
+            ich.Lager.NutzerMit(id);
+            ich.Lager.Akte(id).Setze(new { gesperrt = wunsch.Sperren, sperrGrund = wunsch.Grund, sperrBis = wunsch.Bis, gesperrtVon = ich.Nutzer.Name });
+            if (wunsch.Sperren)
+            {
+                ich.Lager.Sitzungen.RemoveAll(s => s.NutzerId == id);
+                melder.AnNutzer(id, "Rausgeworfen", wunsch.Grund);
+            }
+            Zeilen.Vermerke(ich, "benutzer", id, "gesperrt", !wunsch.Sperren, wunsch.Sperren, id);
+            return Results.NoContent();
+        });
+        benutzer.MapPut("{id:int}/name", (int id, Namensaenderung wunsch, Ich ich) =>
+        {
+            var nutzer = ich.Lager.NutzerMit(id);
+            Zeilen.Vermerke(ich, "benutzer", id, "name", nutzer.Name, wunsch.Name, id);
+            nutzer.Name = wunsch.Name;
+            return Results.NoContent();
+        });
+        benutzer.MapPut("{id:int}/zweitfenster", (int id, Zweitfensterwunsch wunsch, Ich ich) =>
+            Ok(ich.Lager.Akte(ich.Lager.NutzerMit(id).Id)["zweitfenster"] = wunsch.An));
+        benutzer.MapPost("{id:int}/nachricht", (int id, Nachrichtenwunsch wunsch, Ich ich, Melder melder) =>
+            Ok(() => Zeilen.Post(ich.Lager, melder, ich.Lager.NutzerMit(id).Id, "Team", wunsch.Titel, wunsch.Text)));
+        benutzer.MapPost("{id:int}/teamnotiz", (int id, Teamnotizwunsch wunsch, Ich ich) =>
+            Ok(() => Liste(ich.Lager.Akte(ich.Lager.NutzerMit(id).Id), "teamnotizen",
+                new Teamnotiz { Zeitpunkt = DateTime.UtcNow, Von = ich.Nutzer.Name, Text = wunsch.Text })));
+        benutzer.MapPost("{id:int}/verwarnung", (int id, Verwarnungswunsch wunsch, Ich ich, Melder melder) => Ok(() =>
+        {
+            Liste(ich.Lager.Akte(ich.Lager.NutzerMit(id).Id), "verwarnungen", new Verwarnung
+                { Id = ich.Lager.NeueId(), UserId = id, FahrtId = wunsch.FahrtId, Von = ich.Nutzer.Name, Text = wunsch.Text, Zeitpunkt = DateTime.UtcNow });
+            Zeilen.Post(ich.Lager, melder, id, "Verwarnung", "Verwarnung", wunsch.Text);
+        }));
+
+        // — Systemrollen —
+        var rollen = app.Bereich("", Adminbereich.Systemrollen);
+        rollen.MapGet("rollen", (Ich ich) => ich.Lager.Nutzer.Where(n => n.Systemrolle > Systemrolle.Keine).Select(n => Rollenzeile(ich.Lager, n)));
+        rollen.MapGet("suche", (string? q, Ich ich) => ich.Lager.Nutzer
+            .Where(n => !string.IsNullOrWhiteSpace(q) && n.Name.Contains(q.Trim(), StringComparison.OrdinalIgnoreCase)).Select(n => Rollenzeile(ich.Lager, n)));
+        rollen.MapPut("rolle", (Systemrollenwunsch wunsch, Ich ich, Melder melder) =>
+        {
+            var nutzer = ich.Lager.NutzerMit(wunsch.UserId);
+            Zeilen.Vermerke(ich, "benutzer", nutzer.Id, "systemrolle", nutzer.Systemrolle, wunsch.Rolle, nutzer.Id);
+            nutzer.Systemrolle = wunsch.Rolle;
+            ich.Lager.Akte(nutzer.Id).Setze(new { rolleSeit = DateTime.UtcNow, rolleVon = ich.Nutzer.Name });
+            melder.AnNutzer(nutzer.Id, "RechteGeaendert");
+            return Results.NoContent();
+        });
+
+        // — Ankündigungen —
+        var ankuendigungen = app.Bereich("ankuendigungen", Adminbereich.Ankuendigungen);
+        ankuendigungen.MapGet("", (Ich ich) => ich.Lager.Alle<Ankuendigung>("ankuendigungen").Reverse());
+        ankuendigungen.MapGet("empfaenger", (Ich ich) => new Ankuendigungsempfaenger(ich.Lager.Nutzer.Count,
+            ich.Lager.Sammlung("akten").Count(o => (bool?)o["openBeta"] == true)));
+        ankuendigungen.MapGet("speditionen", (string? q, Ich ich) => ich.Lager.Firmen
+            .Where(f => string.IsNullOrWhiteSpace(q) || f.Name.Contains(q.Trim(), StringComparison.OrdinalIgnoreCase) || f.Tag.Contains(q.Trim(), StringComparison.OrdinalIgnoreCase))
+            .Select(f => new CompanySummary(f.Id, f.Name, f.Tag, f.Beschreibung, ich.Lager.Mitglieder.Count(m => m.FirmaId == f.Id),
+                f.NimmtBewerbungen, f.LogoUrl, f.Art)));
+        ankuendigungen.MapPost("", (Ankuendigungswunsch wunsch, Ich ich, Melder melder) =>
+        {
+            var neu = ich.Lager.Neu("ankuendigungen", new Ankuendigung
+            {
+                Stufe = wunsch.Stufe, Titel = wunsch.Titel, Text = wunsch.Text, Von = ich.Nutzer.Name, Erstellt = DateTime.UtcNow,
+                Bis = wunsch.Bis, Sichtbar = true, Empfaengerzahl = ich.Lager.Nutzer.Count,
+            });
+            Zeilen.Vermerke(ich, "ankuendigungen", (int)neu["id"]!, "titel", null, wunsch.Titel);
+            melder.AnAlle("AnkuendigungGeaendert");
+            return Results.NoContent();
+        });
+        ankuendigungen.MapPatch("{id:int}", (int id, Ankuendigungsaenderung a, Ich ich, Melder melder) =>
+        {
+            ich.Lager.Zeile("ankuendigungen", id).Setze(new
+            {
+                a.Titel, a.Text, a.Stufe, a.Ab, a.Bis, a.CompanyId, a.Sichtbar,
+                Spedition = a.CompanyId is { } f ? ich.Lager.FirmaMit(f).Name : null,
+                Empfaengerzahl = a.CompanyId is { } g ? ich.Lager.Mitglieder.Count(m => m.FirmaId == g) : ich.Lager.Nutzer.Count,
+            });
+            Zeilen.Vermerke(ich, "ankuendigungen", id, "sichtbar", null, a.Sichtbar);
+            melder.AnAlle("AnkuendigungGeaendert");
+            return Results.NoContent();
+        });
+
+        // — Umfragen —
+        var umfragen = app.Bereich("umfragen", Adminbereich.Umfragen);
+        umfragen.MapGet("", (Ich ich) => ich.Lager.Sammlung("umfragen").Select(o => new Umfragezeile((int)o["id"]!, (string)o["titel"]!,
+            (bool?)o["_aktiv"] == true, (DateTime)o["_erstellt"]!, Antwortende(ich.Lager, (int)o["id"]!).Count())).Reverse());
+        umfragen.MapPost("", (Umfragewunsch wunsch, Ich ich) =>
+        {
+            var fragen = wunsch.Fragen.Select((f, i) => new Umfragefrage(ich.Lager.NeueId(), i + 1, f.Text, f.Art)).ToArray();
+            var neu = ich.Lager.Neu("umfragen", new Umfrage(0, wunsch.Titel, wunsch.Einleitung, fragen)).Setze(new { _aktiv = true, _erstellt = DateTime.UtcNow });
+            Zeilen.Vermerke(ich, "umfragen", (int)neu["id"]!, "titel", null, wunsch.Titel);
+            return Results.NoContent();
+        });
+        umfragen.MapPost("{id:int}/schliessen", (int id, Ich ich) => Ok(ich.Lager.Zeile("umfragen", id)["_aktiv"] = false));
+        umfragen.MapGet("{id:int}/auswertung", (int id, Ich ich) =>
+        {
+            var o = ich.Lager.Zeile("umfragen", id);
+            var umfrage = o.Als<Umfrage>();
+            var werte = ich.Lager.Sammlung("umfragewerte").Where(w => (int?)w["_umfrage"] == id).ToList();
+            return new Umfrageauswertung(id, umfrage.Titel, umfrage.Einleitung ?? "", (bool?)o["_aktiv"] == true, Antwortende(ich.Lager, id).Count(),
+                umfrage.Fragen.Select(f =>
+                {
+                    var zu = werte.Where(w => (int?)w["frageId"] == f.Id).ToList();
+                    var sterne = zu.Select(w => (int?)w["sterne"]).OfType<int>().ToList();
+                    return new Umfragefrageauswertung(f.Id, f.Nummer, f.Text, f.Art, zu.Count, sterne.Count == 0 ? 0 : (decimal)sterne.Average(),
+                        Enumerable.Range(1, 5).Select(s => sterne.Count(x => x == s)).ToArray(),
+                        zu.Where(w => !string.IsNullOrWhiteSpace((string?)w["text"])).Select(w => new Umfragetext((string?)w["von"] ?? "",
+                            (DateTime?)w["am"] ?? default, (string)w["text"]!, (int?)w["userId"] ?? 0, (int)w["id"]!,
+                            (Umfrageeinordnung)((int?)w["einordnung"] ?? 0), (string?)w["antwort"])).ToArray());
+                }).ToArray(), ich.Lager.Nutzer.Count);
+        });
+        umfragen.MapPost("werte/{id:int}/einordnung", (int id, Umfrageeinordnungswunsch wunsch, Ich ich) =>
+            Ok(ich.Lager.Zeile("umfragewerte", id)["einordnung"] = (int)wunsch.Einordnung));
+        umfragen.MapPost("werte/{id:int}/antwort", (int id, Nachrichtenwunsch wunsch, Ich ich, Melder melder) => Ok(() =>
+        {
+            var wert = ich.Lager.Zeile("umfragewerte", id).Setze(new { antwort = wunsch.Text });
+            Zeilen.Post(ich.Lager, melder, (int)wert["userId"]!, "Umfrage", wunsch.Titel, wunsch.Text);
+        }));
+        umfragen.MapPost("werte/{id:int}/ticket", (int id, Ich ich, Melder melder) =>
+        {
+            var wert = ich.Lager.Zeile("umfragewerte", id);
+            var umfrage = ich.Lager.Zeile("umfragen", (int)wert["_umfrage"]!);
+            var ticket = Postfach.NeuesTicket(ich.Lager, ich.Lager.NutzerMit((int)wert["userId"]!), "Umfrage: " + umfrage["titel"], (string?)wert["text"] ?? "");
+            Zeilen.AnTeam(ich.Lager, melder, Adminbereich.Tickets, "TicketGeaendert");
+            return new Umfrageticketergebnis((int)ticket["id"]!);
+        });
+    }
+
+    // — Hilfen —
+
+    public static IResult Ok(object? _) => Results.NoContent();
+
+    public static IResult Ok(Action tun)
+    {
+        tun();
+        return Results.NoContent();
+    }
+
+    /// <summary>Hängt den Wert an die Liste im Feld an.</summary>
+    public static void Liste(JsonObject o, string feld, object wert) =>
+        (o[feld] ??= new JsonArray()).AsArray().Add(System.Text.Json.JsonSerializer.SerializeToNode(wert, Lager.Json));
+
+    private static Ticket[] Tickets(Lager l) => l.Alle<Ticket>("tickets");
+
+    private static int Antraege(Lager l) => l.Sammlung("namensantraege").Count(o => (int?)o["zustand"] is null or 0);
+
+    private static int Fehlerzahl(Lager l, int zustand) => Adminbetrieb.Fehlerzeilen(l).Count(f => f.Zustand == zustand);
+
+    private static IEnumerable<int> Antwortende(Lager l, int umfrage) =>
+        l.Sammlung("umfragewerte").Where(w => (int?)w["_umfrage"] == umfrage).Select(w => (int)w["userId"]!).Distinct();
+
+    public static Benutzerzeile Zeile(Lager l, Nutzer n) => new()
+    {
+        Id = n.Id, Name = n.Name, AvatarUrl = n.AvatarUrl, Spedition = l.AktiveFirma(n)?.Name, Systemrolle = n.Systemrolle,
+        Gesperrt = (bool?)l.Akte(n.Id)["gesperrt"] ?? false, Online = l.Sitzungen.Any(s => s.NutzerId == n.Id),
+    };
+
+    private static Systemrollenzeile Rollenzeile(Lager l, Nutzer n) => new()
+    {
+        UserId = n.Id, Name = n.Name, AvatarUrl = n.AvatarUrl, Rolle = n.Systemrolle, Spedition = l.AktiveFirma(n)?.Name,
+        RolleSeit = (DateTime?)l.Akte(n.Id)["rolleSeit"], RolleVon = (string?)l.Akte(n.Id)["rolleVon"],
+    };
+
+    private static Benutzersteckbrief Steckbrief(Lager l, Nutzer n)
+    {
+        var akte = l.Akte(n.Id);
+        var firma = l.AktiveFirma(n);
+        var sitzung = l.Sitzungsnutzer(n);
+        var fahrten = l.Sammlung("fahrten").Where(o => (int?)o["userId"] == n.Id).ToList();
+        var overlay = Postfach.Overlaystand(l, n.Id);
+        var wechsel = l.Rollenwechsel.LastOrDefault(w => w.NutzerId == n.Id);
+        return new Benutzersteckbrief
+        {
+            Id = n.Id, Name = n.Name, AvatarUrl = n.AvatarUrl, SteamId = n.SteamId, Spedition = firma?.Name, SpeditionId = firma?.Id,
+            Rolle = sitzung.RoleName, Systemrolle = n.Systemrolle, Rechte = sitzung.Permissions,
+            Gesperrt = (bool?)akte["gesperrt"] ?? false, SperrGrund = (string?)akte["sperrGrund"], SperrBis = (DateTime?)akte["sperrBis"],
+            GesperrtVon = (string?)akte["gesperrtVon"], Zweitfenster = (bool?)akte["zweitfenster"] ?? false, AppVersion = null,
+            Fahrten = fahrten.Count, OffeneFahrten = fahrten.Count(o => (int?)o["status"] == 0), AbgebrocheneFahrten = fahrten.Count(o => (int?)o["status"] == 2),
+            GefahreneKm = (long)fahrten.Sum(o => (double?)o["actualDistanceKm"] ?? 0),
+            Overlaystatus = overlay.Status, OverlayProbeBis = overlay.ProbeBisAm, OverlayGueltigBis = overlay.GueltigBisAm,
+            Online = l.Sitzungen.Any(s => s.NutzerId == n.Id), AufOpenBeta = (bool?)akte["openBeta"] ?? false,
+            HandyFreigabe = n.HandyFreigegeben, HandyGeraet = n.Handy, HandyProbeBis = n.HandyProbeBisAm,
+            Rollenwechsel = wechsel is null ? null : new Rollenwechselanfrage
+                { Id = wechsel.Id, UserId = n.Id, Name = n.Name, NeueRolle = l.Rollen.FirstOrDefault(r => r.Id == wechsel.RolleId)?.Name ?? "", Grund = wechsel.Grund, AngefragtVon = wechsel.Von, AngefragtAm = wechsel.Am },
+            OffeneTickets = l.Alle<Ticket>("tickets", o => (int?)o["userId"] == n.Id).Where(t => t.IstOffen)
+                .Select(t => new Steckbriefticket { Id = t.Id, Betreff = t.Betreff }).ToArray(),
+            Teamnotizen = akte["teamnotizen"]?.Deserialize<Teamnotiz[]>(Lager.Json) ?? [],
+            Verwarnungen = akte["verwarnungen"]?.Deserialize<Verwarnung[]>(Lager.Json) ?? [],
+        };
+    }
+}

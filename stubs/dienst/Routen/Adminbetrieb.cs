@@ -1,0 +1,741 @@
+// Stand-in for the program's web service: the admin panel, part 2 (api/admin/*: companies and their fleet, jobs, fleet,
+// beta testers, features, subscriptions, product keys, operations, conspicuous jobs, bots, error logs, requests, phone
+// release, database, log, updates).
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Jobs;
+using MibeNix.Contracts.Niederlassungen;
+
+namespace MibeNix.Stubs.Dienst.Routen;
+
+public static class Adminbetrieb
+{
+    public static void Melde(WebApplication app)
+    {
+        Speditionen(app.Bereich("speditionen", Adminbereich.Speditionen));
+        Fahrten(app.Bereich("fahrten", Adminbereich.Fahrten));
+        Betatester(app.Bereich("betatester", Adminbereich.BetaTester));
+        Funktionen(app.Bereich("funktionen", Adminbereich.Funktionen), app.Bereich("handy", Adminbereich.Funktionen));
+        Betrieb(app.Bereich("betrieb", Adminbereich.Betrieb));
+        Fehler(app.Bereich("fehler", Adminbereich.Fehler));
+
+        // — Fuhrpark: die Fahrzeuge in den Niederlassungen —
+        var fuhrpark = app.Bereich("fuhrpark", Adminbereich.Speditionen);
+        fuhrpark.MapGet("", (string? suche, Ich ich) => Fahrzeuge(ich.Lager).Select(f => f.Fahrzeug)
+            .Where(f => string.IsNullOrWhiteSpace(suche) || $"{f.Kennzeichen} {f.CustomName} {f.Spedition} {f.Fahrer} {f.Bezeichnung}".Contains(suche.Trim(), StringComparison.OrdinalIgnoreCase)));
+        Fahrzeugroute<Kennzeichenwunsch>(fuhrpark, "kennzeichen", w => w.IstAnhaenger, w => new { kennzeichen = w.Kennzeichen });
+        Fahrzeugroute<Fahrzeugeingriff>(fuhrpark, "werkstatt-raus", w => w.IstAnhaenger, _ => new { inWerkstattSeit = (DateTime?)null, werkstattauftrag = (object?)null });
+        Fahrzeugroute<Fahrzeugeingriff>(fuhrpark, "zuweisung-loesen", w => w.IstAnhaenger, _ => new { fahrerId = (int?)null, fahrer = (string?)null });
+
+        // — Auffälliges und Bot-Verdacht: Listen mit Stand —
+        var auffaellig = app.Bereich("", Adminbereich.Auffaellig);
+        auffaellig.MapGet("auffaellig", (Ich ich) => ich.Lager.Alle<Auffaellig>("auffaellig", o => (int?)o["stand"] is null or 0 && o["bearbeiter"] is null));
+        auffaellig.MapGet("auffaellig/faelle", (Ich ich) => ich.Lager.Alle<Auffaellig>("auffaellig", o => o["bearbeiter"] is not null || (int?)o["stand"] > 0));
+        Stand(auffaellig, "auffaellig/{id:int}/geprueft", "auffaellig", "id", _ => new { stand = Auffaelligstand.Ok });
+        Stand(auffaellig, "auffaellig/{id:int}/offen", "auffaellig", "id", _ => new { stand = Auffaelligstand.Offen, bearbeiter = (string?)null, bearbeiterId = 0 });
+        Stand(auffaellig, "auffaellig/{id:int}/uebernehmen", "auffaellig", "id", ich => new { bearbeiter = ich.Nutzer.Name, bearbeiterId = ich.Nutzer.Id });
+        Stand(auffaellig, "auffaellig/{id:int}/abgeben", "auffaellig", "id", _ => new { bearbeiter = (string?)null, bearbeiterId = 0 });
+        auffaellig.MapPost("auffaellig/{id:int}/notiz", (int id, Auffaellignotiz notiz, Ich ich) => Admin.Ok(ich.Lager.Zeile("auffaellig", id)["notiz"] = notiz.Text));
+        auffaellig.MapGet("bot", (Ich ich) => ich.Lager.Alle<Botverdachtzeile>("botverdacht"));
+        auffaellig.MapGet("bot/{id:int}", (int id, Ich ich) => (ich.Lager.Zeile("botverdacht", "userId", id) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa()).Als<Botkonto>());
+        Stand(auffaellig, "bot/{id:int}/inordnung", "botverdacht", "userId", ich => new { stand = Botstand.InOrdnung, von = ich.Nutzer.Name, zeitpunkt = DateTime.UtcNow });
+        Stand(auffaellig, "bot/{id:int}/bestaetigt", "botverdacht", "userId", ich => new { stand = Botstand.Bestaetigt, von = ich.Nutzer.Name, zeitpunkt = DateTime.UtcNow });
+
+        // — Namensanträge —
+        var antraege = app.Bereich("antraege", Adminbereich.Antraege);
+        antraege.MapGet("", (bool? offen, Ich ich) => ich.Lager.Alle<Namensantrag>("namensantraege")
+            .Where(a => offen is null || (a.Zustand == Antragszustand.Offen) == offen));
+        antraege.MapGet("{id:int}/verlauf", (int id, Ich ich) => ich.Lager.Alle<Namensantrag>("namensantraege",
+            o => (int?)o["userId"] == (int?)ich.Lager.Zeile("namensantraege", id)["userId"]));
+        antraege.MapPut("{id:int}", (int id, Antragsentscheidung wunsch, Ich ich, Melder melder) => Entscheide(ich, melder, id,
+            wunsch.Annehmen ? Antragszustand.Angenommen : Antragszustand.Abgelehnt, wunsch.Grund));
+        antraege.MapPost("{id:int}/rueckgaengig", (int id, Ich ich, Melder melder) => Entscheide(ich, melder, id, Antragszustand.Offen, null));
+
+        // — Abos und Produktschlüssel: nur, was Kauf- und Einlöseroute und Admins eingetragen haben —
+        var abos = app.Bereich("abos", Adminbereich.Abos);
+        abos.MapGet("", (Ich ich) => ich.Lager.Nutzer.Select(n => Abozeile(ich.Lager, n)));
+        abos.MapGet("{id:int}", (int id, Ich ich) => new
+        {
+            Zeile = Abozeile(ich.Lager, ich.Lager.NutzerMit(id)),
+            Ereignisse = ich.Lager.Sammlung("adminprotokoll").Where(o => (string?)o["tabelle"] == "abos" && (int?)o["eintragId"] == id)
+                .Select(o => new { Zeitpunkt = (DateTime)o["zeitpunkt"]!, Art = (string?)o["spalte"], Text = $"{o["nachher"]} ({o["wer"]})" }),
+        });
+        abos.MapPost("{id:int}/verlaengern", (int id, Abowunsch wunsch, Ich ich, Melder melder) =>
+        {
+            var akte = ich.Lager.Akte(ich.Lager.NutzerMit(id).Id);
+            var ab = (DateTime?)akte["gueltigBisAm"] is { } bis && bis > DateTime.UtcNow ? bis : DateTime.UtcNow;
+            akte["gueltigBisAm"] = ab.AddDays(wunsch.Tage);
+            Zeilen.Vermerke(ich, "abos", id, "verlaengert", null, $"{wunsch.Tage} Tage: {wunsch.Grund}", id);
+            melder.AnNutzer(id, "OverlaystandGeaendert");
+            return Results.NoContent();
+        });
+        abos.MapPost("{id:int}/zuruecksetzen", (int id, Abowunsch wunsch, Ich ich, Melder melder) =>
+        {
+            ich.Lager.Akte(ich.Lager.NutzerMit(id).Id).Setze(new { probeBisAm = (DateTime?)null, gueltigBisAm = (DateTime?)null });
+            Zeilen.Vermerke(ich, "abos", id, "zurueckgesetzt", null, wunsch.Grund, id);
+            melder.AnNutzer(id, "OverlaystandGeaendert");
+            return Results.NoContent();
+        });
+        abos.MapPost("{id:int}/ip", (int id, Ich _) => new { ip = "" });
+        var schluessel = app.Bereich("overlay/schluessel", Adminbereich.Produktschluessel);
+        schluessel.MapGet("", (string? suche, Ich ich) => ich.Lager.Alle<Produktschluesselzeile>("produktschluessel",
+            o => string.IsNullOrWhiteSpace(suche) || o.ToJsonString().Contains(suche.Trim(), StringComparison.OrdinalIgnoreCase)));
+        schluessel.MapGet("{text}", (string text, Ich ich) => ich.Lager.Zeile("produktschluessel", "schluessel", text.Trim().ToUpperInvariant()) is { } o
+            ? new { Gefunden = true, Daten = o.Als<Produktschluesselzeile>() } : new { Gefunden = false, Daten = (Produktschluesselzeile?)null });
+        var geschenke = app.Bereich("overlay/geschenke", Adminbereich.Abos);
+        geschenke.MapGet("", (Ich ich) => ich.Lager.Alle<Produktschluesselzeile>("produktschluessel", o => o["erzeugtVon"] is not null));
+        geschenke.MapPost("", (Geschenkwunsch wunsch, Ich ich) =>
+        {
+            var neu = ich.Lager.Neu("produktschluessel", new Produktschluesselzeile
+            {
+                Schluessel = string.Join("-", Enumerable.Range(0, 4).Select(_ => Lager.Zufall(2).ToUpperInvariant())), Paket = (int)wunsch.Paket,
+                ErstelltAm = DateTime.UtcNow, ErzeugtVon = ich.Nutzer.Name, Fuer = wunsch.Fuer, Anlass = (int)wunsch.Anlass,
+            });
+            Zeilen.Vermerke(ich, "produktschluessel", (int)neu["id"]!, "geschenk", null, wunsch.Fuer);
+            return neu.Als<Produktschluesselzeile>();
+        });
+
+        // — Leitung: Updates, Protokoll, Datenbank —
+        app.Bereich("updates", Adminbereich.Updates).MapGet("", (Ich ich) => new Updateuebersicht
+        {
+            Stabil = ich.Lager.Update is { } s ? new Fassungszeile { Version = s.Version, IstStabil = true } : null,
+            Beta = ich.Lager.Vorabupdate is { } b ? new Fassungszeile { Version = b.Version, IstBeta = true } : null,
+            OpenBeta = ich.Lager.Sammlung("akten").Count(o => (bool?)o["openBeta"] == true),
+        });
+        app.Bereich("protokoll", Adminbereich.Protokoll).MapGet("", (Protokollbereich bereich, Protokollzeitraum zeitraum, int person, string? suche, int vor, Ich ich) =>
+        {
+            var ab = zeitraum switch { Protokollzeitraum.Heute => DateTime.UtcNow.Date, Protokollzeitraum.Woche => DateTime.UtcNow.AddDays(-7), Protokollzeitraum.Monat => DateTime.UtcNow.AddMonths(-1), _ => DateTime.MinValue };
+            var alle = ich.Lager.Alle<Protokolleintrag>("adminprotokoll").Reverse()
+                .Where(e => e.Zeitpunkt >= ab && (person == 0 || e.UserId == person) && (vor == 0 || e.Id < vor)
+                            && (bereich == Protokollbereich.Alle || e.Tabelle.Equals(bereich.ToString(), StringComparison.OrdinalIgnoreCase))
+                            && (string.IsNullOrWhiteSpace(suche) || $"{e.Wer} {e.Spalte} {e.Vorher} {e.Nachher} {e.Zielname}".Contains(suche.Trim(), StringComparison.OrdinalIgnoreCase)))
+                .ToList();
+            return new Protokollseite
+            {
+                Eintraege = alle.Take(50).ToArray(), MehrDa = alle.Count > 50,
+                Personen = alle.GroupBy(e => e.UserId).Select(g => new Protokollperson { UserId = g.Key, Name = g.First().Wer ?? "" }).ToArray(),
+            };
+        });
+        var datenbank = app.Bereich("datenbank", Adminbereich.Datenbank);
+        datenbank.MapGet("", (Ich ich) => new Datenbankueberblick
+        {
+            Tabellen = ich.Lager.Sammlungen.Select(s => new Tabellenzeile { Name = s.Key, Zeilen = s.Value.Count, Bytes = s.Value.Sum(o => o.ToJsonString().Length) }).ToArray(),
+            Tabellenzahl = ich.Lager.Sammlungen.Count, GesamtBytes = ich.Lager.Sammlungen.Values.Sum(l => l.Sum(o => (long)o.ToJsonString().Length)),
+        });
+        datenbank.MapGet("{tabelle}", (string tabelle, string? suche, Ich ich) =>
+        {
+            var zeilen = (ich.Lager.Sammlungen.GetValueOrDefault(tabelle) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa())
+                .Where(o => string.IsNullOrWhiteSpace(suche) || o.ToJsonString().Contains(suche.Trim(), StringComparison.OrdinalIgnoreCase)).ToList();
+            var spalten = zeilen.SelectMany(o => o.Select(p => p.Key)).Distinct().ToList();
+            return new Datenblatt(tabelle, spalten.Select(s => new Spalte { Name = s, Typ = "json", Schluessel = s == "id" }).ToArray(),
+                zeilen.Select(o => (IReadOnlyList<string>)spalten.Select(s => o[s]?.ToJsonString() ?? "").ToArray()).ToArray(), zeilen.Count, 1, zeilen.Count);
+        });
+    }
+
+    // — Speditionen —
+
+    private static void Speditionen(RouteGroupBuilder g)
+    {
+        g.MapGet("", (string? q, string? sort, Ich ich) => ich.Lager.Firmen
+            .Where(f => string.IsNullOrWhiteSpace(q) || $"{f.Name} {f.Tag}".Contains(q.Trim(), StringComparison.OrdinalIgnoreCase))
+            .Select(f => Speditionszeile(ich.Lager, f)));
+        g.MapGet("kennzahlen", (Ich ich) =>
+        {
+            var zeilen = ich.Lager.Firmen.Select(f => Speditionszeile(ich.Lager, f)).ToList();
+            return new Speditionskennzahlen
+            {
+                AnzahlSpeditionen = zeilen.Count, DurchschnittlicheGroesse = zeilen.Select(z => (double)z.MemberCount).DefaultIfEmpty(0).Average(),
+                GesamtkasseCents = zeilen.Sum(z => z.KasseCents), GesamtkasseEts2Cents = zeilen.Sum(z => z.KasseEts2Cents),
+                GesamtkasseAtsCents = zeilen.Sum(z => z.KasseAtsCents), GesperrteSpeditionen = zeilen.Count(z => z.Locked),
+            };
+        });
+        g.MapGet("{id:int}", (int id, Ich ich) =>
+        {
+            var f = ich.Lager.FirmaMit(id);
+            var akte = Firmenakte(ich.Lager, id);
+            var z = Speditionszeile(ich.Lager, f);
+            return new Speditionsdetails
+            {
+                Id = id, Name = f.Name, Tag = f.Tag, Description = f.Beschreibung, MemberCount = z.MemberCount, OwnerId = f.InhaberId,
+                OwnerName = ich.Lager.NutzerMit(f.InhaberId).Name, KasseCents = z.KasseCents, KasseEts2Cents = z.KasseEts2Cents, KasseAtsCents = z.KasseAtsCents,
+                AcceptsApplications = f.NimmtBewerbungen, Locked = z.Locked, LockedReason = (string?)akte["grund"], LockedAt = (DateTime?)akte["am"],
+            };
+        });
+        g.MapPost("{id:int}/sperren", (int id, Speditionssperrwunsch w, Ich ich) => Firmenaenderung(ich, id, "gesperrt", new { gesperrt = true, grund = w.Grund, am = DateTime.UtcNow, von = ich.Nutzer.Name }));
+        g.MapPost("{id:int}/entsperren", (int id, Ich ich) => Firmenaenderung(ich, id, "gesperrt", new { gesperrt = false, grund = (string?)null }));
+        g.MapPatch("{id:int}", (int id, Speditionsverwaltungswunsch w, Ich ich, Melder melder) =>
+        {
+            var f = ich.Lager.FirmaMit(id);
+            Zeilen.Vermerke(ich, "speditionen", id, "name", f.Name, w.Name ?? f.Name);
+            (f.Name, f.Tag, f.Beschreibung) = (w.Name ?? f.Name, w.Tag ?? f.Tag, w.Description ?? f.Beschreibung);
+            melder.AnFirma(id, "RechteGeaendert");
+            return Results.NoContent();
+        });
+        g.MapGet("{id:int}/mitarbeiter", (int id, Ich ich) => Mitglieder(ich.Lager, id).Select(m =>
+        {
+            var n = ich.Lager.NutzerMit(m.NutzerId);
+            var r = ich.Lager.Rollen.FirstOrDefault(r => r.Id == m.RolleId);
+            return new MitgliedRow(n.Id, n.Name, n.AvatarUrl, r?.Id, r?.Name ?? "", r?.Farbe ?? "", ich.Lager.FirmaMit(id).InhaberId == n.Id, m.DabeiSeit,
+                Gehalt: r?.Bruttolohn, Tankkarte: m.Tankkarte);
+        }));
+        g.MapGet("{id:int}/finanzen", (int id, Ich ich) => Geld.Auszug(ich.Lager, Geld.Firmenkonto(ich.Lager.FirmaMit(id).Id)).Reverse()
+            .Select(b => new Speditionsbuchungszeile { Id = b.Id, AmountCents = b.AmountCents, BalanceCents = b.BalanceCents, Reference = b.Reference, FromLabel = b.FromLabel, Game = b.Game, CreatedAt = b.CreatedAt }));
+        g.MapPost("{id:int}/finanzen/buchung", (int id, Speditionsbuchungswunsch w, Ich ich, Melder melder) => Buche(ich, melder, id, w.Cents, false, w.Zweck));
+        g.MapPost("{id:int}/kasse/teambuchung", (int id, Teambuchung w, Ich ich, Melder melder) => Buche(ich, melder, id, w.Cents, w.Ats, w.Grund));
+        g.MapPost("{id:int}/kasse/{buchung:int}/zurueckbuchen", (int id, int buchung, Speditionsgrund w, Ich ich, Melder melder) =>
+        {
+            var alt = Geld.Auszug(ich.Lager, Geld.Firmenkonto(id)).FirstOrDefault(b => b.Id == buchung) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa();
+            return Buche(ich, melder, id, -alt.AmountCents, alt.Game == "ATS", $"Rückbuchung: {w.Grund}");
+        });
+        g.MapGet("{id:int}/kasse", (int id, int tage, bool ats, Ich ich) =>
+        {
+            var konto = Geld.Firmenkonto(ich.Lager.FirmaMit(id).Id);
+            var buchungen = Geld.Auszug(ich.Lager, konto, ats ? "ATS" : "ETS2").Where(b => b.CreatedAt >= DateTime.UtcNow.AddDays(-tage)).Reverse().ToList();
+            return new Speditionskasse
+            {
+                Ats = ats, Tage = tage, StandCents = Geld.Stand(ich.Lager, konto, ats ? "ATS" : "ETS2"),
+                Arten = buchungen.GroupBy(b => b.FromLabel ?? "").Select(a => new Kassenartzeile { Art = a.Key, Cents = a.Sum(b => b.AmountCents) }).ToArray(),
+                Buchungen = buchungen.Select(b => new Speditionsbuchung { Id = b.Id, AmountCents = b.AmountCents, Reference = b.Reference, Type = b.FromLabel, CreatedAt = b.CreatedAt }).ToArray(),
+            };
+        });
+        g.MapGet("{id:int}/fuhrpark", (int id, Ich ich) => ich.Lager.Liste<Niederlassungszeile>("niederlassungen", ich.Lager.FirmaMit(id).Id));
+        g.MapGet("{id:int}/niederlassungen/{n:int}/firmen", (int id, int n, Ich ich) => Array.Empty<Kauffirma>());
+        g.MapPost("{id:int}/niederlassungen/firma", (int id, Firmennachtrag w, Ich ich) => Niederlassung(ich, id, w.Id, "firma", new { firma = w.Firma }));
+        g.MapPost("{id:int}/niederlassungen/{n:int}/ausbauten", (int id, int n, Ausbaukorrektur w, Ich ich) => Niederlassung(ich, id, n, w.Grund,
+            new { w.Lkwplaetze, w.Anhaengerplaetze, w.Werkstattplaetze, w.Lagerstufen, tankGroesseLiter = w.Tankstelle ? 10000 : 0 }));
+        g.MapPost("{id:int}/fuhrpark/zuweisen", (int id, Fahrerzuweisung w, Ich ich) =>
+            Fahrzeugaenderung(ich, id, w.FahrzeugId, w.IstAnhaenger, w.Grund, new { fahrerId = w.FahrerId, fahrer = ich.Lager.NutzerMit(w.FahrerId).Name }));
+        g.MapPost("{id:int}/fuhrpark/panne", (int id, Pannenbehebung w, Ich ich) =>
+            Fahrzeugaenderung(ich, id, w.FahrzeugId, w.IstAnhaenger, w.Grund, new { schaeden = new JsonArray() }));
+        g.MapPost("{id:int}/fuhrpark/werkstatt", (int id, Werkstattwunsch w, Ich ich) => Admin.Ok(
+            Fahrzeugaenderung(ich, id, w.FahrzeugId, w.IstAnhaenger, "werkstatt", new { inWerkstattSeit = w.Hinein ? DateTime.UtcNow : (DateTime?)null })));
+        g.MapGet("{id:int}/partnerschaften", (int id, Ich ich) => ich.Lager.Liste<Partnerzeile>("partnerschaften", ich.Lager.FirmaMit(id).Id));
+        g.MapGet("{id:int}/bewerbungen", (int id, Ich ich) => ich.Lager.Bewerbungen.Where(b => b.FirmaId == id).Select(b =>
+            ich.Lager.NutzerMit(b.NutzerId) is var n ? new IncomingApplication(b.Id, n.Id, n.Name, n.AvatarUrl, b.Nachricht, b.Stand, b.Am) : null));
+        g.MapGet("{id:int}/verlauf", (int id, Ich ich) => ich.Lager.Alle<Protokolleintrag>("adminprotokoll",
+            o => (string?)o["tabelle"] == "speditionen" && (int?)o["eintragId"] == id).Reverse()
+            .Select(e => new Speditionsprotokollzeile { Id = e.Id, Von = e.Wer ?? "", Spalte = e.Spalte, Vorher = e.Vorher, Nachher = e.Nachher, Zeitpunkt = e.Zeitpunkt }));
+        g.MapGet("{id:int}/seite", (int id, Ich ich) =>
+        {
+            var f = ich.Lager.FirmaMit(id);
+            var z = Speditionszeile(ich.Lager, f);
+            return new Speditionsseite
+            {
+                Id = id, Name = f.Name, Tag = f.Tag, Beschreibung = f.Beschreibung, OwnerId = f.InhaberId, Inhaber = ich.Lager.NutzerMit(f.InhaberId).Name,
+                Mitglieder = z.MemberCount, IstBus = f.Art == Firmenart.Busunternehmen, KasseEts2Cents = z.KasseEts2Cents, KasseAtsCents = z.KasseAtsCents,
+                Locked = z.Locked, LockedReason = (string?)Firmenakte(ich.Lager, id)["grund"] ?? "", GesperrtVon = (string?)Firmenakte(ich.Lager, id)["von"] ?? "",
+                Rollen = ich.Lager.Rollen.Where(r => r.FirmaId == id).Select(r => new Speditionsrolle { Id = r.Id, Name = r.Name, Gehalt = r.Bruttolohn, IstInhaberrolle = r.IstInhaberrolle, Reihenfolge = r.Reihenfolge }).ToArray(),
+                Mitgliederliste = Mitglieder(ich.Lager, id).Select(m => new Adminmitglied
+                {
+                    UserId = m.NutzerId, RolleId = m.RolleId, Rolle = ich.Lager.Rollen.FirstOrDefault(r => r.Id == m.RolleId)?.Name ?? "",
+                    Name = ich.Lager.NutzerMit(m.NutzerId).Name, IstInhaber = f.InhaberId == m.NutzerId,
+                }).ToArray(),
+            };
+        });
+        g.MapPost("{id:int}/regeln", (int id, Speditionsregelwunsch w, Ich ich) => Firmenaenderung(ich, id, "regeln", new { regeln = w }));
+        g.MapPost("{id:int}/mitglieder/{userId:int}/rolle", (int id, int userId, Adminrollenwahl w, Ich ich, Melder melder) =>
+        {
+            ich.Lager.MitgliedMit(id, userId).RolleId = ich.Lager.RolleMit(id, w.RolleId).Id;
+            Zeilen.Vermerke(ich, "speditionen", id, "rolle", null, w.RolleId, userId);
+            melder.AnNutzer(userId, "RechteGeaendert");
+            melder.FahrerGeaendert(id);
+            return Results.NoContent();
+        });
+        g.MapPost("{id:int}/mitglieder/{userId:int}/entfernen", (int id, int userId, Speditionsgrund w, Ich ich, Melder melder) =>
+        {
+            if (ich.Lager.FirmaMit(id).InhaberId == userId) throw MibeNix.Stubs.Dienst.Fehler.Verboten();
+            ich.Lager.Mitglieder.Remove(ich.Lager.MitgliedMit(id, userId));
+            Zeilen.Vermerke(ich, "speditionen", id, "mitglied", userId, null, userId);
+            melder.AnNutzer(userId, "Entlassen", w.Grund);
+            melder.FahrerGeaendert(id);
+            return Results.NoContent();
+        });
+        g.MapPost("{id:int}/inhaber", (int id, Inhaberwahl w, Ich ich, Melder melder) =>
+        {
+            var f = ich.Lager.FirmaMit(id);
+            ich.Lager.MitgliedMit(id, w.UserId);
+            Zeilen.Vermerke(ich, "speditionen", id, "inhaber", f.InhaberId, w.UserId, w.UserId);
+            f.InhaberId = w.UserId;
+            melder.AnFirma(id, "RechteGeaendert");
+            return Results.NoContent();
+        });
+        g.MapPost("{id:int}/aufloesen", (int id, Aufloesewunsch w, Ich ich, Melder melder) =>
+        {
+            var f = ich.Lager.FirmaMit(id);
+            if (w.Name != f.Name) throw MibeNix.Stubs.Dienst.Fehler.Ungueltig("name_falsch", "Der Name stimmt nicht.");
+            foreach (var m in Mitglieder(ich.Lager, id).ToList())
+            {
+                ich.Lager.Mitglieder.Remove(m);
+                melder.AnNutzer(m.NutzerId, "Entlassen", w.Grund);
+            }
+            ich.Lager.Firmen.Remove(f);
+            ich.Lager.Rollen.RemoveAll(r => r.FirmaId == id);
+            Zeilen.Vermerke(ich, "speditionen", id, "aufgeloest", f.Name, w.Grund);
+            return Results.NoContent();
+        });
+        g.MapGet("{id:int}/xp", (int id, Ich ich) => Xp(ich.Lager, id));
+        g.MapPost("{id:int}/xp", (int id, Xpeingriff w, Ich ich) =>
+        {
+            var akte = Firmenakte(ich.Lager, id);
+            akte["xp"] = Math.Max(0, w.Aktion == "setzen" ? w.Xp : ((long?)akte["xp"] ?? 0) + (w.Aktion == "abziehen" ? -w.Xp : w.Xp));
+            Zeilen.Vermerke(ich, "speditionen", id, "xp", w.Aktion, w.Xp);
+            return Xp(ich.Lager, id);
+        });
+    }
+
+    private static Xpstand Xp(Lager l, int id)
+    {
+        var f = l.FirmaMit(id);
+        var xp = (long?)Firmenakte(l, id)["xp"] ?? 0;
+        return new Xpstand(true, f.Art == Firmenart.Busunternehmen, true, xp, 0, 0, 0, 0, 0, null!, [], [], [], []);
+    }
+
+    private static JsonObject Firmenakte(Lager l, int firma) => l.Zeile("speditionsakten", "_firma", firma, neu: true)!;
+
+    private static IEnumerable<Mitglied> Mitglieder(Lager l, int firma) => l.Mitglieder.Where(m => m.FirmaId == l.FirmaMit(firma).Id);
+
+    private static IResult Firmenaenderung(Ich ich, int id, string spalte, object felder)
+    {
+        ich.Lager.FirmaMit(id);
+        Firmenakte(ich.Lager, id).Setze(felder);
+        Zeilen.Vermerke(ich, "speditionen", id, spalte, null, JsonSerializer.Serialize(felder, Lager.Json));
+        return Results.NoContent();
+    }
+
+    private static IResult Buche(Ich ich, Melder melder, int id, long cents, bool ats, string zweck)
+    {
+        Geld.Buche(ich.Lager, Geld.Firmenkonto(ich.Lager.FirmaMit(id).Id), ats ? "ATS" : "ETS2", cents, zweck, "Team");
+        Zeilen.Vermerke(ich, "speditionen", id, "kasse", null, $"{cents} ({zweck})");
+        melder.AnFirma(id, "SpeditionskasseGeaendert");
+        return Results.NoContent();
+    }
+
+    private static Speditionsadminzeile Speditionszeile(Lager l, Firma f)
+    {
+        var konto = Geld.Firmenkonto(f.Id);
+        long ets = Geld.Stand(l, konto, "ETS2"), ats = Geld.Stand(l, konto, "ATS");
+        var fahrzeuge = Fahrzeuge(l).Where(z => z.Fahrzeug.CompanyId == f.Id).Select(z => z.Fahrzeug).ToList();
+        return new Speditionsadminzeile
+        {
+            Id = f.Id, Name = f.Name, Tag = f.Tag, Besitzer = l.Nutzer.FirstOrDefault(n => n.Id == f.InhaberId)?.Name ?? "",
+            MemberCount = l.Mitglieder.Count(m => m.FirmaId == f.Id), KasseCents = ets + ats, KasseEts2Cents = ets, KasseAtsCents = ats,
+            AcceptsApplications = f.NimmtBewerbungen, OffeneBewerbungen = l.Bewerbungen.Count(b => b.FirmaId == f.Id && b.Stand == ApplicationState.Pending),
+            Locked = (bool?)Firmenakte(l, f.Id)["gesperrt"] ?? false,
+            Lkw = fahrzeuge.Count(z => !z.IstAnhaenger), Anhaenger = fahrzeuge.Count(z => z.IstAnhaenger),
+            MitFahrer = fahrzeuge.Count(z => z.FahrerId is not null), OhneFahrer = fahrzeuge.Count(z => z.FahrerId is null),
+        };
+    }
+
+    // — Niederlassungen und Fahrzeuge (Sammlung "niederlassungen", Fahrzeuge in "lkws" und "anhaengerliste") —
+
+    private static IResult Niederlassung(Ich ich, int firma, int id, string grund, object felder)
+    {
+        var n = ich.Lager.Sammlung("niederlassungen").FirstOrDefault(o => (int?)o["id"] == id && (int?)o[Lager.Firmenfeld] == firma)
+                ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa();
+        n.Setze(felder);
+        Zeilen.Vermerke(ich, "speditionen", firma, "niederlassung", id, grund);
+        return Results.Json(ich.Lager.Liste<Niederlassungszeile>("niederlassungen", firma), Lager.Json);
+    }
+
+    private static IEnumerable<(JsonObject Zeile, Adminfahrzeug Fahrzeug)> Fahrzeuge(Lager l) =>
+        l.Sammlung("niederlassungen").SelectMany(n => new[] { ("lkws", false), ("anhaengerliste", true) }
+            .SelectMany(liste => (n[liste.Item1] as JsonArray ?? []).OfType<JsonObject>().Select(z =>
+            {
+                var firma = (int?)n[Lager.Firmenfeld];
+                var kopie = z.DeepClone().AsObject().Setze(new
+                {
+                    istAnhaenger = liste.Item2, companyId = firma, spedition = l.Firmen.FirstOrDefault(f => f.Id == firma)?.Name,
+                    standort = (string?)n["stadt"], stadt = (string?)n["stadt"], bezeichnung = $"{z["marke"] ?? z["brand"]} {z["modell"] ?? z["name"]}".Trim(),
+                });
+                return (z, kopie.Als<Adminfahrzeug>());
+            })));
+
+    private static IResult Fahrzeugaenderung(Ich ich, int? firma, int id, bool anhaenger, string grund, object felder)
+    {
+        var (zeile, fahrzeug) = Fahrzeuge(ich.Lager).FirstOrDefault(z => z.Fahrzeug.Id == id && z.Fahrzeug.IstAnhaenger == anhaenger
+            && (firma is null || z.Fahrzeug.CompanyId == firma));
+        if (zeile is null) throw MibeNix.Stubs.Dienst.Fehler.NichtDa();
+        zeile.Setze(felder);
+        Zeilen.Vermerke(ich, "fuhrpark", id, grund, null, JsonSerializer.Serialize(felder, Lager.Json));
+        return firma is { } f ? Results.Json(ich.Lager.Liste<Niederlassungszeile>("niederlassungen", f), Lager.Json) : Results.NoContent();
+    }
+
+    private static void Fahrzeugroute<T>(RouteGroupBuilder g, string pfad, Func<T, bool> anhaenger, Func<T, object> felder) =>
+        g.MapPost("{id:int}/" + pfad, (int id, T wunsch, Ich ich) => Fahrzeugaenderung(ich, null, id, anhaenger(wunsch), pfad, felder(wunsch)));
+
+    /// <summary>POST pfad mit {id}: setzt Felder am Eintrag, der in <paramref name="feld"/> die Nummer trägt.</summary>
+    private static void Stand(RouteGroupBuilder g, string pfad, string sammlung, string feld, Func<Ich, object> felder) =>
+        g.MapPost(pfad, (int id, Ich ich) =>
+        {
+            (ich.Lager.Zeile(sammlung, feld, id) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa()).Setze(felder(ich));
+            Zeilen.Vermerke(ich, sammlung, id, pfad[(pfad.LastIndexOf('/') + 1)..], null, JsonSerializer.Serialize(felder(ich), Lager.Json));
+            return Results.NoContent();
+        });
+
+    // — Fahrten (Sammlung "fahrten" als JobRow; gelöschte tragen "_geloescht") —
+
+    private static void Fahrten(RouteGroupBuilder g)
+    {
+        g.MapGet("", (string? suche, int? zustand, Fahrtenfilter? filter, Ich ich) => Adminfahrten(ich.Lager, suche)
+            .Where(f => f.GeloeschtAm is null && (zustand is null || f.Status == zustand) && Passt(f, filter ?? Fahrtenfilter.Alle)));
+        g.MapGet("papierkorb", (string? suche, Ich ich) => Adminfahrten(ich.Lager, suche).Where(f => f.GeloeschtAm is not null));
+        g.MapGet("zahlen", (string? suche, Ich ich) =>
+        {
+            var alle = Adminfahrten(ich.Lager, suche).ToList();
+            int Zahl(Fahrtenfilter f) => alle.Count(a => (f == Fahrtenfilter.Papierkorb) == (a.GeloeschtAm is not null) && Passt(a, f));
+            return new Fahrtenzahlen
+            {
+                Alle = Zahl(Fahrtenfilter.Alle), Laufend = Zahl(Fahrtenfilter.Laufend), Liegt = Zahl(Fahrtenfilter.Liegt), Abgeliefert = Zahl(Fahrtenfilter.Abgeliefert),
+                Abgebrochen = Zahl(Fahrtenfilter.Abgebrochen), Auffaellig = Zahl(Fahrtenfilter.Auffaellig), Papierkorb = Zahl(Fahrtenfilter.Papierkorb),
+            };
+        });
+        g.MapGet("{id:int}/ereignisse", (int id, Ich ich) => Array.Empty<Fahrtereigniszeile>());
+        g.MapGet("{id:int}/verlauf", (int id, Ich ich) => ich.Lager.Alle<Protokolleintrag>("adminprotokoll",
+            o => (string?)o["tabelle"] == "fahrten" && (int?)o["eintragId"] == id).Reverse()
+            .Select(e => new Fahrtverlaufzeile { Id = e.Id, Spalte = e.Spalte, Vorher = e.Vorher, Nachher = e.Nachher, Von = e.Wer ?? "", Zeitpunkt = e.Zeitpunkt }));
+        g.MapPost("{id:int}/aendern", (int id, Fahrtaenderung w, Ich ich, Melder melder) => Fahrtaenderung(ich, melder, id, w.Grund, new
+        {
+            status = w.Status, actualDistanceKm = w.StreckeKm, cargoName = w.Fracht, sourceCity = w.VonStadt, destinationCity = w.NachStadt,
+            cargoMassKg = w.GewichtKg, cargoDamagePercent = w.FrachtSchadenProzent, trailerDamagePercent = w.AnhaengerSchadenProzent,
+        }));
+        g.MapPost("{id:int}/loeschen", (int id, Fahrtloeschung w, Ich ich, Melder melder) =>
+            Fahrtaenderung(ich, melder, id, w.Grund, new { _geloescht = DateTime.UtcNow, _grund = w.Grund, _von = ich.Nutzer.Name }));
+        g.MapPost("{id:int}/abbrechen", async (int id, HttpRequest anfrage, Ich ich, Melder melder) =>
+        {
+            var grund = anfrage.ContentLength > 0 ? (await anfrage.ReadFromJsonAsync<Fahrtloeschung>(Lager.Json))?.Grund : null;
+            return Fahrtaenderung(ich, melder, id, grund ?? "", new { status = JobStatus.Abgebrochen, finishedAt = DateTime.UtcNow });
+        });
+        g.MapPost("papierkorb/{id:int}/zurueckholen", (int id, Ich ich, Melder melder) =>
+            Fahrtaenderung(ich, melder, id, "zurückgeholt", new { _geloescht = (DateTime?)null }));
+    }
+
+    private static IResult Fahrtaenderung(Ich ich, Melder melder, int id, string grund, object felder)
+    {
+        var fahrt = ich.Lager.Zeile("fahrten", id);
+        foreach (var (name, wert) in JsonSerializer.SerializeToNode(felder, Lager.Json)!.AsObject())
+            if (fahrt[name]?.ToJsonString() != wert?.ToJsonString())
+                Zeilen.Vermerke(ich, "fahrten", id, name, fahrt[name]?.ToString(), $"{wert} ({grund})", (int?)fahrt["userId"]);
+        fahrt.Setze(felder);
+        melder.AnFirma((int?)fahrt[Lager.Firmenfeld], "AuftragGeaendert");
+        return Results.NoContent();
+    }
+
+    private static bool Passt(Adminfahrt f, Fahrtenfilter filter) => filter switch
+    {
+        Fahrtenfilter.Laufend => f.Status == (int)JobStatus.Laeuft,
+        Fahrtenfilter.Liegt => f.Status == (int)JobStatus.Abgeschlossen && !f.Abgerechnet,
+        Fahrtenfilter.Abgeliefert => f.Status == (int)JobStatus.Abgeschlossen,
+        Fahrtenfilter.Abgebrochen => f.Status == (int)JobStatus.Abgebrochen,
+        Fahrtenfilter.Auffaellig => false,
+        _ => true,
+    };
+
+    private static IEnumerable<Adminfahrt> Adminfahrten(Lager l, string? suche) => l.Sammlung("fahrten").Select(o => (o, j: o.Als<JobRow>()))
+        .Where(x => string.IsNullOrWhiteSpace(suche) || $"{x.j.Id} {x.j.DriverName} {x.j.CargoName} {x.j.SourceCity} {x.j.DestinationCity}".Contains(suche.Trim(), StringComparison.OrdinalIgnoreCase))
+        .Select(x => new Adminfahrt
+        {
+            Id = x.j.Id, UserId = x.j.UserId, Fahrer = x.j.DriverName ?? "", Spedition = l.Firmen.FirstOrDefault(f => f.Id == (int?)x.o[Lager.Firmenfeld])?.Name!,
+            Status = (int)x.j.Status, Abgerechnet = x.j.IsSettled, StreckeKm = (float)x.j.ActualDistanceKm, GefahrenKm = (float)x.j.ActualDistanceKm,
+            Gestartet = x.j.StartedAt, Beendet = x.j.FinishedAt, Fracht = x.j.CargoName, VonStadt = x.j.SourceCity, NachStadt = x.j.DestinationCity,
+            PlanKm = (float)x.j.PlannedDistanceKm, GewichtKg = (float)x.j.CargoMassKg, FrachtSchadenProzent = (float)x.j.CargoDamagePercent,
+            Erloes = (decimal)x.j.GrossIncome, Lkw = $"{x.j.TruckBrand} {x.j.TruckName}".Trim(), Spiel = (int)x.j.Game,
+            GeloeschtAm = (DateTime?)x.o["_geloescht"], Loeschgrund = (string?)x.o["_grund"]!, GeloeschtVon = (string?)x.o["_von"]!,
+        });
+
+    // — Beta-Tester —
+
+    private static void Betatester(RouteGroupBuilder g)
+    {
+        g.MapGet("bewerbungen", (int? status, Ich ich) => ich.Lager.Alle<Betabewerbungszeile>("betabewerbungen", o => status is null || (int?)o["status"] == status).Reverse());
+        g.MapPost("bewerbungen/{id:int}/annehmen", (int id, Ich ich, Melder melder) => Bewerbung(ich, melder, id, 1, null, null));
+        g.MapPost("bewerbungen/{id:int}/ablehnen", (int id, Ablehnungswunsch w, Ich ich, Melder melder) => Bewerbung(ich, melder, id, 2, w.Kategorie, w.Text));
+        g.MapPost("bewerbungen/sammelablehnen", (Sammelablehnungwunsch w, Ich ich, Melder melder) =>
+        {
+            foreach (var id in w.BewerbungIds) Bewerbung(ich, melder, id, 2, w.Kategorie, w.Text);
+            return new { Abgelehnt = w.BewerbungIds.Count };
+        });
+        g.MapGet("", (Ich ich) => ich.Lager.Sammlung("betatester").Select(o => Testerzeile(ich.Lager, o)));
+        foreach (var (pfad, status) in new[] { ("entziehen", 0), ("deaktivieren", 2), ("loeschen", -1) })
+            g.MapPost("{id:int}/" + pfad, (int id, Entzugswunsch w, Ich ich, Melder melder) => Testerstatus(ich, melder, id, status, w.Text));
+        g.MapPost("{id:int}/reaktivieren", (int id, Ich ich, Melder melder) => Testerstatus(ich, melder, id, 1, "Reaktiviert"));
+        g.MapGet("feedbacks", (Ich ich) => ich.Lager.Alle<Sternebewertungszeile>("sternebewertungen").Reverse());
+        g.MapPost("feedbacks/{id:int}/gelesen", (int id, Ich ich) => Admin.Ok(ich.Lager.Zeile("sternebewertungen", id)["gelesen"] = true));
+        g.MapPost("feedbacks/{id:int}/antworten", (int id, Sternantwortwunsch w, Ich ich, Melder melder) => Admin.Ok(() =>
+        {
+            var o = ich.Lager.Zeile("sternebewertungen", id).Setze(new { antwortText = w.Text, antwortVon = ich.Nutzer.Name, antwortAm = DateTime.UtcNow, gelesen = true });
+            Zeilen.Post(ich.Lager, melder, (int)o["userId"]!, "Beta", "Antwort auf deine Bewertung", w.Text);
+        }));
+        g.MapGet("{id:int}/profil", (int id, Ich ich) =>
+        {
+            var o = ich.Lager.Zeile("betatester", "userId", id) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa();
+            var z = Testerzeile(ich.Lager, o);
+            var bewerbungen = ich.Lager.Alle<Betabewerbungszeile>("betabewerbungen", b => (int?)b["userId"] == id);
+            return new Betatesterprofil
+            {
+                UserId = id, Wer = z.Wer, Status = z.Status, SeitAm = z.SeitAm, Notiz = z.Notiz, NotizVon = (string?)o["notizVon"], NotizAm = (DateTime?)o["notizAm"],
+                LetzteBewerbung = bewerbungen.LastOrDefault(), AlleBewerbungen = bewerbungen,
+                Sterne = ich.Lager.Alle<Sternebewertungszeile>("sternebewertungen", s => (int?)s["userId"] == id),
+                Rollenverlauf = ich.Lager.Alle<Betarollenzeile>("betarollen", r => (int?)r["_nutzer"] == id),
+            };
+        });
+        g.MapPost("{id:int}/notiz", (int id, Betanotizwunsch w, Ich ich) => Admin.Ok((ich.Lager.Zeile("betatester", "userId", id)
+            ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa()).Setze(new { notiz = w.Text, notizVon = ich.Nutzer.Name, notizAm = DateTime.UtcNow })));
+        g.MapGet("statistik", (Ich ich) => new Betatesterstatistik());
+        g.MapGet("einstellungen", (Ich ich) => Postfach.Betaregeln(ich.Lager));
+        g.MapPost("einstellungen", (Betatestereinstellungenwunsch w, Ich ich) =>
+        {
+            var neu = Postfach.Betaregeln(ich.Lager) with
+            {
+                MindestAuftraege = w.MindestAuftraege, MindestKontoTage = w.MindestKontoTage, SperreNachAblehnungTage = w.SperreNachAblehnungTage,
+                EntzugNachTagenOhneBewertung = w.EntzugNachTagenOhneBewertung, WarnungAbTagen = w.WarnungAbTagen,
+            };
+            ich.Lager.Sammlung("betaeinstellungen").Clear();
+            ich.Lager.Neu("betaeinstellungen", neu);
+            Zeilen.Vermerke(ich, "betatester", 0, "einstellungen", null, JsonSerializer.Serialize(w, Lager.Json));
+            return neu;
+        });
+        g.MapGet("entzugsvorschau", (Ich ich) => Array.Empty<Betaentzugsvorschauzeile>());
+        g.MapPost("erinnerung", (Sammelerinnerungwunsch w, Ich ich, Melder melder) =>
+        {
+            foreach (var id in w.UserIds) Zeilen.Post(ich.Lager, melder, id, "Beta", "Erinnerung", "Bitte bewerte die Beta in der App.");
+            return new { Versendet = w.UserIds.Count };
+        });
+        g.MapGet("{id:int}/rollenverlauf", (int id, Ich ich) => ich.Lager.Alle<Betarollenzeile>("betarollen", r => (int?)r["_nutzer"] == id));
+        g.MapPost("{id:int}/rolle-anstossen", (int id, Rolleanstosswunsch w, Ich ich) =>
+            Admin.Ok(ich.Lager.Neu("betarollen", new Betarollenzeile { SollRolle = w.SollRolle, ErstelltAm = DateTime.UtcNow })["_nutzer"] = id));
+    }
+
+    private static Betatesterzeile Testerzeile(Lager l, JsonObject o)
+    {
+        var id = (int)o["userId"]!;
+        var bewerbung = l.Sammlung("betabewerbungen").LastOrDefault(b => (int?)b["userId"] == id);
+        return o.DeepClone().AsObject().Setze(new
+        {
+            wer = l.Nutzer.FirstOrDefault(n => n.Id == id)?.Name ?? "", bewerbungId = (int?)bewerbung?["id"] ?? 0, bewerbungStatus = (int?)bewerbung?["status"] ?? 0,
+            motivation = (string?)bewerbung?["motivation"] ?? "", neueSterne = l.Sammlung("sternebewertungen").Count(s => (int?)s["userId"] == id && (bool?)s["gelesen"] != true),
+        }).Als<Betatesterzeile>();
+    }
+
+    private static IResult Bewerbung(Ich ich, Melder melder, int id, int status, string? kategorie, string? text)
+    {
+        var b = ich.Lager.Zeile("betabewerbungen", id).Setze(new
+            { status, ablehnungsgrundKategorie = kategorie, ablehnungsgrundText = text, entschiedenAm = DateTime.UtcNow });
+        var nutzer = (int)b["userId"]!;
+        if (status == 1) ich.Lager.Zeile("betatester", "userId", nutzer, neu: true)!.Setze(new { status = 1, seitAm = DateTime.UtcNow });
+        Zeilen.Vermerke(ich, "betatester", id, "bewerbung", null, status, nutzer);
+        Zeilen.Post(ich.Lager, melder, nutzer, "Beta", status == 1 ? "Willkommen als Beta-Tester" : "Beta-Bewerbung abgelehnt", text ?? "");
+        melder.AnNutzer(nutzer, "OverlaystandGeaendert");
+        return Results.NoContent();
+    }
+
+    private static IResult Testerstatus(Ich ich, Melder melder, int id, int status, string text)
+    {
+        var o = ich.Lager.Zeile("betatester", "userId", id) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa();
+        if (status < 0) ich.Lager.Sammlung("betatester").Remove(o);
+        else o["status"] = status;
+        Zeilen.Vermerke(ich, "betatester", id, "status", null, status, id);
+        melder.AnNutzer(id, "OverlaystandGeaendert");
+        return Results.NoContent();
+    }
+
+    // — Funktionen und Handyfreigabe —
+
+    private static void Funktionen(RouteGroupBuilder g, RouteGroupBuilder handy)
+    {
+        g.MapGet("", (Ich ich) => ich.Lager.Funktionen);
+        g.MapGet("lage", (Ich ich) => new Funktionslage(ich.Lager.Funktionen.Count, ich.Lager.Funktionen.Count(f => !f.IsStable() && !f.IstAus),
+            ich.Lager.Funktionen.Where(f => f.IsStable()).Select(f => f.Schluessel).ToArray()));
+        g.MapPost("{schluessel}/umschalten", (string schluessel, Ich ich, Melder melder) =>
+            Stufe(ich, melder, schluessel, Funktion(ich, schluessel).IstStable ? Funktionsstufe.Beta : Funktionsstufe.Alle));
+        g.MapPost("{schluessel}/abschalten", (string schluessel, Ich ich, Melder melder) => Stufe(ich, melder, schluessel, Funktionsstufe.Aus));
+        g.MapPost("{schluessel}/stufe", (string schluessel, Funktionsstufewunsch w, Ich ich, Melder melder) => Stufe(ich, melder, schluessel, w.Stufe));
+        g.MapGet("{schluessel}/verlauf", (string schluessel, Ich ich) => ich.Lager.Alle<Protokolleintrag>("adminprotokoll",
+                o => (string?)o["tabelle"] == "funktionen" && (string?)o["spalte"] == schluessel).Reverse()
+            .Select(e => new Funktionsverlaufzeile { Am = e.Zeitpunkt, Vorher = e.Vorher ?? "", Nachher = e.Nachher ?? "", Wer = e.Wer ?? "" }));
+        g.MapPost("{schluessel}/plan", (string schluessel, Funktionsplanwunsch w, Ich ich) =>
+            Ersetze(ich, schluessel, new { planZiel = w.Ziel, planAm = w.Am, planVon = ich.Nutzer.Name }));
+        g.MapPost("{schluessel}/plan/loeschen", (string schluessel, Ich ich) =>
+            Ersetze(ich, schluessel, new { planZiel = (Funktionsstufe?)null, planAm = (DateTime?)null, planVon = (string?)null }));
+
+        handy.MapGet("", (Ich ich) => Handyfreigabe(ich.Lager));
+        handy.MapPost("stufe", (Handystufewunsch w, Ich ich) =>
+        {
+            Zeilen.Vermerke(ich, "funktionen", 0, "handy", null, w.Stufe);
+            ich.Lager.Akte(0)["handystufe"] = (int)w.Stufe;
+            return Handyfreigabe(ich.Lager);
+        });
+        handy.MapPost("freigaben", (Handyfreigabewunsch w, Ich ich) =>
+        {
+            var nutzer = ich.Lager.Nutzer.FirstOrDefault(n => n.Name.Equals(w.Konto.Trim(), StringComparison.OrdinalIgnoreCase) || n.SteamId == w.Konto.Trim())
+                         ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa();
+            nutzer.HandyFreigegeben = true;
+            ich.Lager.Akte(nutzer.Id)["handyFreigabeAm"] = DateTime.UtcNow;
+            return Handyfreigabe(ich.Lager);
+        });
+        handy.MapPost("freigaben/{id:int}/entfernen", (int id, Ich ich) =>
+        {
+            ich.Lager.NutzerMit(id).HandyFreigegeben = false;
+            return Handyfreigabe(ich.Lager);
+        });
+    }
+
+    private static bool IsStable(this Funktionszeile f) => f.IstStable && !f.IstAus;
+
+    private static Handyfreigabestand Handyfreigabe(Lager l) => new((Handystufe)((int?)l.Akte(0)["handystufe"] ?? 0),
+        l.Nutzer.Where(n => n.HandyFreigegeben).Select(n => new Handyfreigabezeile { UserId = n.Id, Name = n.Name, Am = (DateTime?)l.Akte(n.Id)["handyFreigabeAm"] ?? default }).ToArray());
+
+    private static Funktionszeile Funktion(Ich ich, string schluessel) =>
+        ich.Lager.Funktionen.FirstOrDefault(f => f.Schluessel == schluessel) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa();
+
+    private static IResult Ersetze(Ich ich, string schluessel, object felder)
+    {
+        var i = ich.Lager.Funktionen.IndexOf(Funktion(ich, schluessel));
+        ich.Lager.Funktionen[i] = JsonSerializer.SerializeToNode(ich.Lager.Funktionen[i], Lager.Json)!.AsObject().Setze(felder).Als<Funktionszeile>();
+        return Results.NoContent();
+    }
+
+    private static IResult Stufe(Ich ich, Melder melder, string schluessel, Funktionsstufe stufe)
+    {
+        var alt = Funktion(ich, schluessel);
+        var vorher = alt.IstAus ? Funktionsstufe.Aus : alt.IstStable ? Funktionsstufe.Alle : Funktionsstufe.Beta;
+        Ersetze(ich, schluessel, new { istAus = stufe == Funktionsstufe.Aus, istStable = stufe == Funktionsstufe.Alle, umgeschaltetVon = ich.Nutzer.Name, umgeschaltetAm = DateTime.UtcNow });
+        Zeilen.Vermerke(ich, "funktionen", 0, schluessel, vorher, stufe);
+        melder.AnAlle("OverlaystandGeaendert");
+        return Results.NoContent();
+    }
+
+    // — Betrieb: Wartung, Steam-Sperren, Namensfilter —
+
+    private static void Betrieb(RouteGroupBuilder g)
+    {
+        g.MapGet("wartung", (Ich ich) => Wartung(ich.Lager).Als<Wartungsstand>());
+        g.MapPost("wartung", (Wartungswunsch w, Ich ich) => Wartung(ich, new { an = w.An, grund = w.Grund, seit = w.An ? DateTime.UtcNow : (DateTime?)null, von = ich.Nutzer.Name }));
+        g.MapPost("wartung/plan", (Wartungsplanwunsch w, Ich ich) => Wartung(ich, new { planAb = w.Beginn, planMinuten = w.Minuten, planVorwarnung = w.Vorwarnung, planText = w.Text, planVon = ich.Nutzer.Name }));
+        g.MapPost("wartung/plan/absagen", (object _, Ich ich) => Wartung(ich, new { planAb = (DateTime?)null, planMinuten = 0, planVorwarnung = 0, planText = "", planVon = (string?)null }));
+        g.MapGet("steamname/{steamId}", (string steamId, Ich ich) =>
+        {
+            var konto = ich.Lager.Nutzer.FirstOrDefault(n => n.SteamId == steamId);
+            return new Steamvorschau { SteamId = steamId, SteamName = konto?.Name ?? "", KontoName = konto?.Name ?? "", SchonGesperrt = ich.Lager.Zeile("steamsperren", "steamId", steamId) is not null };
+        });
+        g.MapGet("steamsperren", (Ich ich) => ich.Lager.Alle<Steamsperre>("steamsperren"));
+        g.MapPost("steamsperren", (Steamsperrwunsch w, Ich ich) =>
+        {
+            ich.Lager.Zeile("steamsperren", "steamId", w.SteamId, neu: true)!.Setze(new
+                { name = ich.Lager.Nutzer.FirstOrDefault(n => n.SteamId == w.SteamId)?.Name ?? "", grund = w.Grund, gesperrt = DateTime.UtcNow, von = ich.Nutzer.Name });
+            Zeilen.Vermerke(ich, "betrieb", 0, "steamsperre", null, w.SteamId);
+            return Results.NoContent();
+        });
+        g.MapPost("steamsperren/{steamId}/aufheben", (string steamId, Ich ich) =>
+        {
+            ich.Lager.Sammlung("steamsperren").Remove(ich.Lager.Zeile("steamsperren", "steamId", steamId) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa());
+            Zeilen.Vermerke(ich, "betrieb", 0, "steamsperre", steamId, null);
+            return Results.NoContent();
+        });
+        g.MapGet("filter", (Ich ich) => ich.Lager.Alle<Filterwort>("filterwoerter"));
+        g.MapPost("filter", (Filterwunsch w, Ich ich) =>
+        {
+            ich.Lager.Zeile("filterwoerter", "wort", w.Wort.Trim(), neu: true)!.Setze(new { angelegt = DateTime.UtcNow, von = ich.Nutzer.Name });
+            Zeilen.Vermerke(ich, "betrieb", 0, "filter", null, w.Wort);
+            return new Filterergebnis(ich.Lager.Nutzer.Count(n => n.Name.Contains(w.Wort.Trim(), StringComparison.OrdinalIgnoreCase)));
+        });
+        g.MapPost("filter/entfernen", (Filterwunsch w, Ich ich) =>
+        {
+            ich.Lager.Sammlung("filterwoerter").Remove(ich.Lager.Zeile("filterwoerter", "wort", w.Wort.Trim()) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa());
+            Zeilen.Vermerke(ich, "betrieb", 0, "filter", w.Wort, null);
+            return Results.NoContent();
+        });
+    }
+
+    private static JsonObject Wartung(Lager l) => l.Sammlung("wartung").FirstOrDefault() ?? l.Neu("wartung", new Wartungsstand());
+
+    private static Wartungsstand Wartung(Ich ich, object felder)
+    {
+        Zeilen.Vermerke(ich, "betrieb", 0, "wartung", null, JsonSerializer.Serialize(felder, Lager.Json));
+        return Wartung(ich.Lager).Setze(felder).Als<Wartungsstand>();
+    }
+
+    // — Ereignislogs: die Fehlermeldungen der Apps (Sammlung "fehlermeldungen", api/protokoll) —
+
+    public static Fehlerzeile[] Fehlerzeilen(Lager l) => l.Sammlung("fehlermeldungen").Select(o => o.DeepClone().AsObject().Setze(new
+    {
+        userId = (int?)o["_nutzer"] ?? 0, wer = l.Nutzer.FirstOrDefault(n => n.Id == (int?)o["_nutzer"])?.Name ?? "",
+        zustand = (int?)o["_zustand"] ?? 0, notiz = (string?)o["_notiz"] ?? "", zeitpunkt = (DateTime?)o["_am"] ?? DateTime.UtcNow.Date,
+        art = (string?)o["art"] ?? "Fehler",
+    }).Als<Fehlerzeile>()).ToArray();
+
+    private static string Regel(Fehlerzeile f) => $"{f.Bereich}/{f.Aktion}";
+
+    private static void Fehler(RouteGroupBuilder g)
+    {
+        g.MapGet("", (int? userId, int? zustand, Ich ich) =>
+        {
+            var alle = Fehlerzeilen(ich.Lager).Where(f => (userId is null || f.UserId == userId) && (zustand is null || f.Zustand == zustand)).ToList();
+            return new Fehlerbild
+            {
+                Tag = alle.Count(f => f.Zeitpunkt >= DateTime.UtcNow.AddDays(-1)), Woche = alle.Count(f => f.Zeitpunkt >= DateTime.UtcNow.AddDays(-7)),
+                Neueste = alle.AsEnumerable().Reverse().Take(50).ToArray(),
+                Haeufigste = alle.GroupBy(f => (f.Bereich, f.Aktion, f.Art)).Select(h => new Fehlergruppe
+                    { Bereich = h.Key.Bereich, Aktion = h.Key.Aktion, Art = h.Key.Art, Anzahl = h.Count(), Betroffene = h.Select(f => f.UserId).Distinct().Count(), Zuletzt = h.Max(f => f.Zeitpunkt) }).ToArray(),
+            };
+        });
+        g.MapGet("lage", (Ich ich) => new Ereignislage { Stand = DateTime.UtcNow, Gruppen = Gruppen(ich.Lager).ToArray() });
+        g.MapGet("gruppe", (string regel, Ich ich) => new Ereignisdetail
+        {
+            Gruppe = Gruppen(ich.Lager).FirstOrDefault(r => r.Regel == regel) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa(), DarfGefixt = true,
+            Roh = string.Join("\n", Fehlerzeilen(ich.Lager).Where(f => Regel(f) == regel).Select(f => f.Meldung)),
+        });
+        g.MapPut("gruppe/zustand", (Ereignisgruppenwunsch w, Ich ich) => Fehlerzustand(ich, f => Regel(f) == $"{w.Bereich}/{w.Aktion}", w.Zustand, w.Notiz));
+        g.MapPost("gruppe/gefixt", (Ereignisgruppenwunsch w, Ich ich) => Fehlerzustand(ich, f => Regel(f) == $"{w.Bereich}/{w.Aktion}", 2, w.Notiz));
+        g.MapPut("{id:int}/zustand", (int id, Fehlerzustandswunsch w, Ich ich) => Fehlerzustand(ich, f => f.Id == id, w.Zustand, w.Notiz));
+        g.MapPost("gefixt", (Fehlerbuendel w, Ich ich) => Fehlerzustand(ich, f => w.Ids.Contains(f.Id), 2, null));
+        g.MapDelete("{id:int}", (int id, Ich ich) => Fehlerzustand(ich, f => f.Id == id, 2, null));
+    }
+
+    private static IEnumerable<Ereignisgruppe> Gruppen(Lager l) => Fehlerzeilen(l).GroupBy(Regel).Select(h => new Ereignisgruppe
+    {
+        Regel = h.Key, Bereich = h.First().Bereich, Aktion = h.First().Aktion, Art = h.First().Art, Titel = h.First().Meldung, Anzahl = h.Count(),
+        Fahrer = h.Select(f => f.UserId).Distinct().Count(), Zustand = h.Min(f => f.Zustand), Zuletzt = h.Max(f => f.Zeitpunkt), Notiz = h.Last().Notiz,
+    });
+
+    private static IResult Fehlerzustand(Ich ich, Func<Fehlerzeile, bool> welche, int zustand, string? notiz)
+    {
+        var ids = Fehlerzeilen(ich.Lager).Where(welche).Select(f => f.Id).ToHashSet();
+        foreach (var o in ich.Lager.Sammlung("fehlermeldungen").Where(o => ids.Contains((int)o["id"]!)))
+            o.Setze(new { _zustand = zustand, _notiz = notiz ?? (string?)o["_notiz"] });
+        Zeilen.Vermerke(ich, "fehlerberichte", 0, "zustand", null, $"{ids.Count} → {zustand}");
+        return Results.NoContent();
+    }
+
+    // — Anträge, Abos —
+
+    private static IResult Entscheide(Ich ich, Melder melder, int id, Antragszustand zustand, string? grund)
+    {
+        var o = ich.Lager.Zeile("namensantraege", id);
+        var antrag = o.Als<Namensantrag>();
+        var name = zustand == Antragszustand.Angenommen ? antrag.NeuerName : antrag.AlterName;
+        if (antrag.Art == Antragsart.Benutzer) ich.Lager.NutzerMit(antrag.UserId).Name = name;
+        if (antrag.Art == Antragsart.Speditionsname && antrag.CompanyId is { } f) ich.Lager.FirmaMit(f).Name = name;
+        o.Setze(new { zustand, grund, entschieden = zustand == Antragszustand.Offen ? (DateTime?)null : DateTime.UtcNow, entschiedenVon = ich.Nutzer.Name });
+        Zeilen.Vermerke(ich, "antraege", id, "zustand", antrag.Zustand, zustand, antrag.UserId);
+        if (zustand != Antragszustand.Offen)
+            Zeilen.Post(ich.Lager, melder, antrag.UserId, "Antrag", zustand == Antragszustand.Angenommen ? "Antrag angenommen" : "Antrag abgelehnt", grund ?? "");
+        Zeilen.AnTeam(ich.Lager, melder, Adminbereich.Antraege, "EingangGeaendert");
+        return Results.NoContent();
+    }
+
+    private static Abozeile Abozeile(Lager l, Nutzer n)
+    {
+        var stand = Postfach.Overlaystand(l, n.Id);
+        var (text, farbe) = (OverlayAboStatus)stand.Status switch
+        {
+            OverlayAboStatus.Aktiv => ($"aktiv bis {stand.GueltigBisAm:dd.MM.yyyy}", Aktenfarbe.Gruen),
+            OverlayAboStatus.Probezeit => ($"Probezeit bis {stand.ProbeBisAm:dd.MM.yyyy}", Aktenfarbe.Cyan),
+            OverlayAboStatus.Abgelaufen => ("abgelaufen", Aktenfarbe.Rot),
+            _ => ("kein Abo", Aktenfarbe.Grau),
+        };
+        return new Abozeile($"Overlay · {n.Name}", text, farbe);
+    }
+
+    private sealed record Abowunsch(int Tage, string Grund);
+}
