@@ -102,7 +102,7 @@ public interface IProfiloberflaeche
 
 public enum Profilbereich { Konto, Einstellungen, Postfach, Ticket, OpenBeta, Shop, Uebersicht, Start = Uebersicht, Post = Postfach }
 
-public enum Profildatei { Bildschirmfoto, Hintergrund, TruckersMp }
+public enum Profildatei { Bildschirmfoto, Hintergrund, TruckersMp, Bild = Bildschirmfoto, HintergrundBild = Hintergrund }
 
 public enum Profilteil { Uebersicht, Fahrstil, Papiere, Konto, Profil = Uebersicht }
 

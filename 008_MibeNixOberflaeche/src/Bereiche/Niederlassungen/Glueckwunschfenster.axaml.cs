@@ -40,7 +40,7 @@ public partial class Glueckwunschfenster : Window
 
     /// <summary>Liefert den Pinsel eines Themenschlüssels, hell bei fehlendem Wert.</summary>
     private IBrush Pinsel(string schluessel) =>
-        TryFindResource(schluessel, ActualThemeVariant, out var eintrag) &&
+        this.TryFindResource(schluessel, ActualThemeVariant, out var eintrag) &&
         eintrag is IBrush pinsel
             ? pinsel
             : Brushes.White;

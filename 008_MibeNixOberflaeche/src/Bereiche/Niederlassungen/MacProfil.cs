@@ -3,6 +3,7 @@ using MibeNix.Contracts.Telemetrie;
 using MibeNix.Oberflaeche.Bereiche.Fahren;
 using MibeNix.Profil;
 using Avalonia.Media.Imaging;
+using Avalonia.Platform.Storage;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

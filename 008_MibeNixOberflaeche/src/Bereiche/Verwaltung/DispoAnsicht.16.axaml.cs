@@ -119,7 +119,7 @@ public partial class DispoAnsicht
     /// </summary>
     private static void SetzeInhalt(ContentControl ziel, object? wert)
     {
-        if (wert is IBinding bindung)
+        if (wert is BindingBase bindung)
             ziel.Bind(ContentControl.ContentProperty, bindung);
         else
             ziel.Content = wert;

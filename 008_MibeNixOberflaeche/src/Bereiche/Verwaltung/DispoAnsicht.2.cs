@@ -78,7 +78,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
             kaestchen.Margin = new Thickness(0, 4, 0, 4);
             kaestchen.Bind(ContentControl.ContentProperty, new Binding("Bezeichnung"));
             // TwoWay writes the tick back into IstAusgewaehlt.
-            kaestchen.Bind(CheckBox.IsCheckedProperty, new Binding("IstAusgewaehlt", BindingMode.TwoWay));
+            kaestchen.Bind(CheckBox.IsCheckedProperty, new Binding("IstAusgewaehlt") { Mode = BindingMode.TwoWay });
             return kaestchen;
         }
 

@@ -1,0 +1,135 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Layout;
+using Avalonia.Markup.Xaml;
+using Avalonia.Markup.Xaml.MarkupExtensions;
+using Avalonia.Markup.Xaml.XamlIl.Runtime;
+using Avalonia.Styling;
+using MibeNix.Dispo;
+
+namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
+
+/// <summary>Die Bausteine der Dispo, die die Teile rufen, und das Einhängen der Vorlagen in die Ansicht.</summary>
+public partial class DispoAnsicht
+{
+    protected override void OnInitialized()
+    {
+        base.OnInitialized();
+        var kontext = new Baukontext(this);
+        Resources["Streckenlinie"] = XamlClosure_60.Build_38(kontext);
+        Resources["Streckenfracht"] = XamlClosure_60.Build_39(kontext);
+        Resources["Marktchip"] = KnopfThema();
+        Resources["Wahlkarte"] = KnopfThema();
+        Resources["Kachelknopf"] = ErstelleFeldKnopfThema();
+        Resources["Zielknopf"] = ErstelleFeldKnopfThema();
+        Resources["Karte"] = ErstelleKartenThema();
+        Resources["Planstandtext"] = ErstelleStatusTextThema();
+        Resources["Frachtkarte"] = MarktkartenVorlage();
+        Planungsliste.ItemTemplate = ErzeugePlanungszeilenVorlage();
+        Gruppenliste.ItemTemplate = new FuncDataTemplate<Marktgruppe>((_, _) => BaueFrachtGruppe());
+        Trailerliste.ItemTemplate = new FuncDataTemplate<Trailerzeile>((_, _) => BaueTrailerzeile(kontext));
+    }
+
+    /// <summary>Eine Zeile je Anhänger: Kennzeichen, Fahrer, Stand und die Kette seiner Fahrten.</summary>
+    private Control BaueTrailerzeile(IServiceProvider kontext)
+    {
+        var kopf = new TextBlock { Theme = Thema("PsBody"), FontWeight = Avalonia.Media.FontWeight.SemiBold };
+        kopf.Bind(TextBlock.TextProperty, new Binding("Anhaengertext"));
+        var stand = new TextBlock { Theme = Thema("Messname") };
+        stand.Bind(TextBlock.TextProperty, new Binding("Standtext"));
+        var kette = new ItemsControl { ItemsPanel = ErzeugeWaagerechtesZeilenPanel(), ItemTemplate = (IDataTemplate)XamlClosure_60.Build_40(kontext) };
+        kette.Bind(ItemsControl.ItemsSourceProperty, new Binding("Kette"));
+        var rolle = new ScrollViewer { Content = kette, HorizontalScrollBarVisibility = Avalonia.Controls.Primitives.ScrollBarVisibility.Auto };
+        rolle.Classes.Add("kette");
+        rolle.ScrollChanged += KetteGewachsen;
+        var ziele = new ItemsControl { ItemsPanel = ErzeugeWaagerechtesZeilenPanel(), ItemTemplate = ZielknopfVorlage() };
+        ziele.Bind(ItemsControl.ItemsSourceProperty, new Binding("Ziele"));
+        var leer = new ItemsControl { ItemsPanel = ErzeugeWaagerechtesZeilenPanel(), ItemTemplate = LeerzielknopfVorlage() };
+        leer.Bind(ItemsControl.ItemsSourceProperty, new Binding("Leerziele"));
+        return new Border { Theme = Thema("Karte"), Child = new StackPanel { Children = { kopf, stand, rolle, ziele, leer } } };
+    }
+
+    private Button BaueLeerzielknopf()
+    {
+        var knopf = new Button { Theme = Thema("Wahlkarte") };
+        knopf.Bind(IsEnabledProperty, new Binding("Waehlbar"));
+        knopf.Bind(ToolTip.TipProperty, new Binding("Hinweis"));
+        knopf.Bind(Button.CommandProperty, ViewModelBefehl("LeerfahrtWaehlenCommand"));
+        knopf.Bind(Button.CommandParameterProperty, new Binding());
+        var stadt = new TextBlock { Theme = Thema("Messname") };
+        stadt.Bind(TextBlock.TextProperty, new Binding("Stadt") { Converter = Bausteine.Anzeige.Stadt });
+        var firma = new TextBlock { Theme = Thema("Messname"), FontSize = 12 };
+        firma.Bind(TextBlock.TextProperty, new Binding("Firmatext"));
+        knopf.Content = new StackPanel { Children = { stadt, firma } };
+        return knopf;
+    }
+
+    private Control ErzeugePlanungszeilenInhalt(Planungszeile zeile)
+    {
+        var titel = new TextBlock { Theme = Thema("PsBody"), FontWeight = Avalonia.Media.FontWeight.SemiBold };
+        titel.Bind(TextBlock.TextProperty, new Binding("Frachttext"));
+        var strecke = new TextBlock { Theme = Thema("Messname") };
+        strecke.Bind(TextBlock.TextProperty, new Binding("Strecke"));
+        var stand = new TextBlock { Theme = Thema("Planstandtext") };
+        stand.Bind(TextBlock.TextProperty, new Binding("Planstandtext"));
+        var angaben = new TextBlock { Theme = Thema("Messname") };
+        angaben.Bind(TextBlock.TextProperty, new MultiBinding { StringFormat = "{0} · {1} · {2}", Bindings = { new Binding("Kmtext"), new Binding("Preistext"), new Binding("Faelligtext") } });
+        return new Border { Theme = Thema("Karte"), Child = new StackPanel { Children = { titel, strecke, angaben, stand } } };
+    }
+
+    private Control MarktkarteAufbauen() => MarktkarteBauen();
+
+    private static IControlTemplate ErstelleFeldKnopfVorlage() => new FuncControlTemplate<Button>((knopf, namensraum) =>
+    {
+        var inhalt = new Avalonia.Controls.Presenters.ContentPresenter { Name = "PART_ContentPresenter" };
+        namensraum.Register("PART_ContentPresenter", inhalt);
+        inhalt.Bind(Avalonia.Controls.Presenters.ContentPresenter.ContentProperty, new TemplateBinding(ContentControl.ContentProperty));
+        inhalt.Bind(Avalonia.Controls.Presenters.ContentPresenter.ContentTemplateProperty, new TemplateBinding(ContentControl.ContentTemplateProperty));
+        var feld = new Border { Name = "Feld", CornerRadius = new CornerRadius(6), Child = inhalt };
+        namensraum.Register("Feld", feld);
+        feld.Bind(Border.BackgroundProperty, new TemplateBinding(Avalonia.Controls.Primitives.TemplatedControl.BackgroundProperty));
+        feld.Bind(Decorator.PaddingProperty, new TemplateBinding(Avalonia.Controls.Primitives.TemplatedControl.PaddingProperty));
+        return feld;
+    });
+
+    private static Control BaueZuladeknopf(IServiceProvider dienste)
+    {
+        var knopf = new Button();
+        Setze(knopf, StyledElement.ThemeProperty, Ressource(dienste, "PsQuietButton"));
+        knopf.Margin = new Thickness(0, 2, 0, 0);
+        knopf.Bind(ContentControl.ContentProperty, new Binding("Text"));
+        knopf.Bind(ToolTip.TipProperty, new Binding("Hinweis"));
+        knopf.Bind(Button.CommandProperty, Ansichtsbefehl("ZuladenCommand"));
+        knopf.Bind(Button.CommandParameterProperty, new Binding());
+        return knopf;
+    }
+
+    private static Control FrachtangebotZeile(IResourceHost ressourcen)
+    {
+        var zeile = new Grid { ColumnDefinitions = new ColumnDefinitions("2*,2*,*,*,*") };
+        string[] pfade = ["Von", "Nach", "Fracht", "Kmtext", "Preistext"];
+        for (var spalte = 0; spalte < pfade.Length; spalte++)
+        {
+            var zelle = new TextBlock { Theme = Vorlagen.ZeilenText(ressourcen) };
+            Grid.SetColumn(zelle, spalte);
+            zelle.Bind(TextBlock.TextProperty, new Binding(pfade[spalte]));
+            zeile.Children.Add(zelle);
+        }
+        return zeile;
+    }
+
+    private static IServiceProvider CreateContext(IServiceProvider dienste) => dienste;
+
+    private static object Build_41(IServiceProvider dienste) => BaueFirmenkachel(dienste);
+
+    /// <summary>Der Dienstanbieter, den die Bauteile sonst vom XAML-Lader bekämen: Eltern für die Ressourcen, die Ansicht als Wurzel.</summary>
+    private sealed class Baukontext(DispoAnsicht ansicht) : IServiceProvider, IAvaloniaXamlIlParentStackProvider, IRootObjectProvider
+    {
+        public IEnumerable<object> Parents => [ansicht];
+        public object RootObject => ansicht;
+        public object IntermediateRootObject => ansicht;
+        public object? GetService(Type art) => art.IsInstanceOfType(this) ? this : null;
+    }
+}
