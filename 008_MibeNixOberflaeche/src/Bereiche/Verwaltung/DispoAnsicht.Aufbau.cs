@@ -123,13 +123,13 @@ public partial class DispoAnsicht
     private static IServiceProvider CreateContext(IServiceProvider dienste) => dienste;
 
     private static object Build_41(IServiceProvider dienste) => BaueFirmenkachel(dienste);
+}
 
-    /// <summary>Der Dienstanbieter, den die Bauteile sonst vom XAML-Lader bekämen: Eltern für die Ressourcen, die Ansicht als Wurzel.</summary>
-    private sealed class Baukontext(DispoAnsicht ansicht) : IServiceProvider, IAvaloniaXamlIlParentStackProvider, IRootObjectProvider
-    {
-        public IEnumerable<object> Parents => [ansicht];
-        public object RootObject => ansicht;
-        public object IntermediateRootObject => ansicht;
-        public object? GetService(Type art) => art.IsInstanceOfType(this) ? this : null;
-    }
+/// <summary>Der Dienstanbieter, den die Bauteile sonst vom XAML-Lader bekämen: die Ansicht als Elter für die Ressourcen und als Wurzel.</summary>
+internal sealed class Baukontext(Control ansicht) : IServiceProvider, IAvaloniaXamlIlParentStackProvider, IRootObjectProvider
+{
+    public IEnumerable<object> Parents => [ansicht];
+    public object RootObject => ansicht;
+    public object IntermediateRootObject => ansicht;
+    public object? GetService(Type art) => art.IsInstanceOfType(this) ? this : null;
 }
