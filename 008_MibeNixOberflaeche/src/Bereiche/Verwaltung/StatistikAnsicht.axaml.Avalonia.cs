@@ -12,7 +12,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
 {
     public partial class StatistikAnsicht : UserControl
     {
-        internal static IDataTemplate TreppchenVorlage { get; } =
+        public static IDataTemplate TreppchenVorlage { get; } =
             new FuncDataTemplate<StatistikViewModel>((_, _) => ErstelleTreppchen());
 
         /// <summary>

@@ -14,7 +14,7 @@ public partial class StatistikAnsicht : UserControl
     /// <summary>
     /// Vorlage für eine Zeile der Statistik-Rangliste.
     /// </summary>
-    internal static readonly FuncDataTemplate<object> Zeilenvorlage = new((_, _) => BaueZeile());
+    public static readonly FuncDataTemplate<object> Zeilenvorlage = new((_, _) => BaueZeile());
 
     public StatistikAnsicht()
     {

@@ -1,0 +1,44 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Layout;
+using MibeNix.Oberflaeche.Bereiche.Verwaltung;
+
+namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen;
+
+/// <summary>Die Bausteine der Niederlassungenseite, die der Aufbau ruft.</summary>
+public partial class NiederlassungenAnsicht
+{
+    /// <summary>Die Nl-Schlüssel der Seite; was fehlt, lässt die Bausteine beim Grundaussehen.</summary>
+    private static ResourceDictionary Ressourcenwoerterbuch() => new();
+
+    private static Panel BaueStandortPanel() => new StackPanel();
+
+    private Control BaueStandortkarte() => BaueNiederlassungsEintrag();
+
+    private Control BaueFahrzeugzeile() => BaueFahrzeugKachel(new Baukontext(this));
+
+    private Control BaueFreierPlatz()
+    {
+        var titel = new TextBlock { FontWeight = Avalonia.Media.FontWeight.SemiBold };
+        titel.Bind(TextBlock.TextProperty, new Binding("Titel"));
+        var untertitel = new TextBlock { FontSize = 11.5, TextWrapping = Avalonia.Media.TextWrapping.Wrap };
+        untertitel.Bind(TextBlock.TextProperty, new Binding("Untertitel"));
+        var platz = new Border { Theme = Ressource("NlFeld") as Avalonia.Styling.ControlTheme, Child = new StackPanel { Margin = new Thickness(12), Children = { titel, untertitel } } };
+        platz.Bind(IsEnabledProperty, new Binding("Klickbar"));
+        return platz;
+    }
+
+    /// <summary>Die gewählte Niederlassung: Ort, Firma, Plätze, Lager und Tank.</summary>
+    private Control BaueNiederlassungsdetail()
+    {
+        var detail = new StackPanel { Spacing = 6 };
+        foreach (var pfad in new[] { "Ort", "Firmenzeile", "GekauftText", "LkwPlatzzeile", "AnhaengerPlatzzeile", "WerkstattPlatzzeile", "Lagertext", "Tanktext", "Teiletext" })
+        {
+            var zeile = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap, HorizontalAlignment = HorizontalAlignment.Left };
+            zeile.Bind(TextBlock.TextProperty, new Binding(pfad));
+            detail.Children.Add(zeile);
+        }
+        return detail;
+    }
+}
