@@ -8,17 +8,20 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Styling;
+using MibeNix.ViewModels;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
 {
     public partial class AbosTeil : UserControl
     {
+        private void InitializeComponent() => BaueOberflaeche();
+
         private void BaueOberflaeche()
         {
             // Assigning a new dictionary replaces anything already in Resources, so the admin
             // styles are merged in here rather than added afterwards.
             var ressourcen = new ResourceDictionary();
-            ressourcen.MergedDictionaries.Add(AdminRessourcen());
+            ressourcen.MergedDictionaries.Add(AdminStile.Laden());
             ressourcen["Abooverlaychip"] = OverlaychipVorlage();
             ressourcen["Abohandychip"] = HandychipVorlage();
             ressourcen["Aboresttext"] = ResttextVorlage();
@@ -36,7 +39,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             var schleier = new Border
             {
                 Background = Pinsel("PsBrushSchleier"),
-                [!Visual.IsVisibleProperty] = new Binding("AkteOffen"),
+                [!Visual.IsVisibleProperty] = new Binding("ZeigeAboSchublade"),
             };
             // Direct and Bubble are both registered so that a click on the veil itself, or on
             // anything inside it, reaches AufSchleierGeklickt.
@@ -84,17 +87,17 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             kacheln.Children.Add(Kachel("Kachel", "Aktive Abos", new TextBlock
             {
                 Theme = Thema("PsDisplay"),
-                [!TextBlock.TextProperty] = new Binding("AktiveAbos"),
+                [!TextBlock.TextProperty] = new Binding("AboAktivAnzahl"),
             }));
             kacheln.Children.Add(Kachel("Kachel", "Probezeit 14 Tage", new TextBlock
             {
                 Theme = Thema("PsDisplay"),
-                [!TextBlock.TextProperty] = new Binding("ProbezeitAbos"),
+                [!TextBlock.TextProperty] = new Binding("AboProbeAnzahl"),
             }));
             kacheln.Children.Add(Kachel("Kachel", "Nicht eingelöst", new TextBlock
             {
                 Theme = Thema("PsDisplay"),
-                [!TextBlock.TextProperty] = new Binding("NichtEingeloesteAbos"),
+                [!TextBlock.TextProperty] = new Binding("AboWartetAnzahl"),
             }));
             // The price tile uses the "Tafel" theme and fixed text, so it does not update from the
             // view model.
@@ -119,7 +122,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 HorizontalAlignment = HorizontalAlignment.Left,
                 Padding = new Thickness(10, 8),
                 MaxLength = 80,
-                [!TextBox.TextProperty] = new Binding("AboSuche", BindingMode.TwoWay),
+                [!TextBox.TextProperty] = new Binding("Abosuche") { Mode = BindingMode.TwoWay },
             };
             ToolTip.SetTip(suche, "Name oder Zahlungs-ID");
             Grid.SetRow(suche, 0);
@@ -128,9 +131,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             var filter = new ItemsControl
             {
                 Margin = new Thickness(0, 10, 0, 4),
-                ItemsPanel = FilterchipLeiste(),
-                ItemTemplate = FilterchipVorlage(),
-                [!ItemsControl.ItemsSourceProperty] = new Binding("AboFilter"),
+                ItemsPanel = ErstelleKachelFlaeche(),
+                ItemTemplate = ErstelleSchalterVorlage(),
+                [!ItemsControl.ItemsSourceProperty] = new Binding("Abofilterliste"),
             };
             Grid.SetRow(filter, 1);
             liste.Children.Add(filter);
@@ -157,14 +160,14 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             var treffer = new Grid();
             Grid.SetRow(treffer, 3);
             var niemand = LeiserText(12.5, new Thickness(8, 10), "Niemand passt.");
-            niemand[!Visual.IsVisibleProperty] = new Binding("KeineAbokarten");
+            niemand[!Visual.IsVisibleProperty] = new Binding("AbosLeer");
             treffer.Children.Add(niemand);
 
             var karten = new ListBox
             {
                 Theme = Thema("PsPlainList"),
-                ItemTemplate = AbokartenVorlage(),
-                [!ItemsControl.ItemsSourceProperty] = new Binding("Abokarten"),
+                ItemTemplate = new FuncDataTemplate<Abokarte>((_, _) => BaueAboZeile()),
+                [!ItemsControl.ItemsSourceProperty] = new Binding("Aboliste"),
             };
             // Item padding is zeroed so that the card template alone controls spacing between
             // rows.
@@ -196,7 +199,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 BorderThickness = new Thickness(1, 0, 0, 0),
                 Background = Pinsel("PsBrushSurfaceDicht"),
                 BorderBrush = Pinsel("PsBrushBorder"),
-                [!Visual.IsVisibleProperty] = new Binding("AkteOffen"),
+                [!Visual.IsVisibleProperty] = new Binding("ZeigeAboSchublade"),
                 Child = new ScrollViewer
                 {
                     VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
@@ -207,12 +210,12 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             // From here down, DataContext is the opened record (OffeneAkte), not the page's view
             // model. Plain bindings below therefore read record properties, and page commands have
             // to go through AnsichtsBindung.
-            var kopfdaten = new StackPanel { [!DataContextProperty] = new Binding("OffeneAkte") };
+            var kopfdaten = new StackPanel { [!DataContextProperty] = new Binding("AboOffeneKarte") };
 
             var titelzeile = new DockPanel();
             var schliessen = KleinerKnopf("Schließen");
             schliessen.VerticalAlignment = VerticalAlignment.Top;
-            schliessen[!Button.CommandProperty] = AnsichtsBindung("AkteSchliessenCommand");
+            schliessen[!Button.CommandProperty] = AnsichtsBindung("SchliesseAboakteCommand");
             DockPanel.SetDock(schliessen, Dock.Right);
             titelzeile.Children.Add(schliessen);
             titelzeile.Children.Add(new TextBlock
@@ -250,12 +253,12 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 Margin = new Thickness(0, 2, 0, 0),
                 ContentTemplate = (IDataTemplate?)Ressource("Aboresttext"),
                 [!ContentControl.ContentProperty] = new Binding(),
-                [!Visual.IsVisibleProperty] = new Binding("HatRestlaufzeit"),
+                [!Visual.IsVisibleProperty] = new Binding("HatResttext"),
             });
             var aktionen = new WrapPanel { Margin = new Thickness(0, 8, 0, 0) };
             var verlaengern = KleinerKnopf("Verlängern");
             verlaengern.Margin = new Thickness(0, 0, 6, 0);
-            verlaengern[!Button.CommandProperty] = AnsichtsBindung("VerlaengernOeffnenCommand");
+            verlaengern[!Button.CommandProperty] = AnsichtsBindung("FrageAboVerlaengernCommand");
             // An empty Binding passes the current DataContext, which is the open record, so the
             // command knows which driver to extend.
             verlaengern[!Button.CommandParameterProperty] = new Binding();
@@ -263,7 +266,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             aktionen.Children.Add(verlaengern);
             var zuruecksetzen = KleinerKnopf("Zurücksetzen");
             zuruecksetzen.Foreground = Pinsel("PsBrushDanger");
-            zuruecksetzen[!Button.CommandProperty] = AnsichtsBindung("ZuruecksetzenOeffnenCommand");
+            zuruecksetzen[!Button.CommandProperty] = AnsichtsBindung("FrageAboZuruecksetzenCommand");
             // As with Verlängern, the record itself is the command parameter.
             zuruecksetzen[!Button.CommandParameterProperty] = new Binding();
             zuruecksetzen[!Visual.IsVisibleProperty] = new Binding("KannZuruecksetzen");
@@ -280,8 +283,8 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 [!ContentControl.ContentProperty] = new Binding(),
             });
             var handyHinweis = LeiserText(12.5, new Thickness(0, 2, 0, 0));
-            handyHinweis[!TextBlock.TextProperty] = new Binding("HandyHinweis");
-            handyHinweis[!Visual.IsVisibleProperty] = new Binding("HatHandyHinweis");
+            handyHinweis[!TextBlock.TextProperty] = new Binding("Handyprobetext");
+            handyHinweis[!Visual.IsVisibleProperty] = new Binding("HandyInProbe");
             handy.Children.Add(handyHinweis);
             produkte.Children.Add(Produktkarte(2, handy));
 
@@ -295,13 +298,13 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             var nichts = LeiserText(12.5, new Thickness(0, 6, 0, 0), "Noch nichts passiert.");
             // Shown only while KeineAkteSchritte is true. The list below simply stays empty in
             // that case.
-            nichts[!Visual.IsVisibleProperty] = new Binding("KeineAkteSchritte");
+            nichts[!Visual.IsVisibleProperty] = new Binding("AboschritteLeer");
             inhalt.Children.Add(nichts);
 
             inhalt.Children.Add(new ItemsControl
             {
-                ItemTemplate = SchrittVorlage(),
-                [!ItemsControl.ItemsSourceProperty] = new Binding("AkteSchritte"),
+                ItemTemplate = new FuncDataTemplate<Aboschritt>((_, _) => BaueSchrittZeile()),
+                [!ItemsControl.ItemsSourceProperty] = new Binding("Aboschritte"),
             });
 
             var ipHinweis = LeiserText(11.5, new Thickness(0, 12, 0, 0), "IP-Adressen nur aufklappen, wenn es nötig ist, zum Beispiel bei einem Widerruf. Das Aufklappen steht im Verlauf.");
@@ -335,18 +338,18 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 Theme = Thema("PsTextBox"),
                 Padding = new Thickness(10, 8),
                 MaxLength = 3,
-                [!TextBox.TextProperty] = new Binding("VerlaengernTage", BindingMode.TwoWay),
+                [!TextBox.TextProperty] = new Binding("AboTage") { Mode = BindingMode.TwoWay },
             });
             inhalt.Children.Add(Feldname("Grund (Pflicht)"));
             inhalt.Children.Add(Grundfeld());
             inhalt.Children.Add(Fehlertext());
 
             var knoepfe = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 12, 0, 0) };
-            knoepfe.Children.Add(Aktionsknopf("PsPrimaryButton", "Verlängern", "VerlaengernCommand"));
+            knoepfe.Children.Add(Aktionsknopf("PsPrimaryButton", "Verlängern", "FuehreAboVerlaengernAusCommand"));
             knoepfe.Children.Add(Abbrechenknopf());
             inhalt.Children.Add(knoepfe);
 
-            return Dialog("VerlaengernOffen", inhalt);
+            return Dialog("ZeigeAboVerlaengern", inhalt);
         }
 
         private Border BaueZuruecksetzenDialog()
@@ -359,11 +362,11 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             inhalt.Children.Add(Fehlertext());
 
             var knoepfe = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 12, 0, 0) };
-            knoepfe.Children.Add(Aktionsknopf("PsGefahrButton", "Zurücksetzen", "ZuruecksetzenCommand"));
+            knoepfe.Children.Add(Aktionsknopf("PsGefahrButton", "Zurücksetzen", "FuehreAboZuruecksetzenAusCommand"));
             knoepfe.Children.Add(Abbrechenknopf());
             inhalt.Children.Add(knoepfe);
 
-            return Dialog("ZuruecksetzenOffen", inhalt);
+            return Dialog("ZeigeAboZuruecksetzen", inhalt);
         }
 
         /// <summary>
@@ -452,7 +455,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 FontWeight = FontWeight.SemiBold,
                 Foreground = Pinsel("PsBrushTextPrimary"),
                 TextWrapping = TextWrapping.Wrap,
-                [!TextBlock.TextProperty] = new Binding("DialogTitel"),
+                [!TextBlock.TextProperty] = new Binding("AboDialogtitel"),
             };
         }
 
@@ -484,7 +487,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 AcceptsReturn = true,
                 TextWrapping = TextWrapping.Wrap,
                 VerticalContentAlignment = VerticalAlignment.Top,
-                [!TextBox.TextProperty] = new Binding("DialogGrund", BindingMode.TwoWay),
+                [!TextBox.TextProperty] = new Binding("AboGrund") { Mode = BindingMode.TwoWay },
             };
         }
 
@@ -497,7 +500,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 Foreground = Pinsel("PsBrushDanger"),
                 TextWrapping = TextWrapping.Wrap,
                 Margin = new Thickness(0, 8, 0, 0),
-                [!TextBlock.TextProperty] = new Binding("DialogFehler"),
+                [!TextBlock.TextProperty] = new Binding("AboDialogfehler"),
             };
         }
 
@@ -517,7 +520,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             var knopf = KleinerKnopf(text);
             // The dialogs hang directly under the root grid, so their DataContext is the page's
             // view model. A plain binding finds TageWaehlenCommand there without AnsichtsBindung.
-            knopf[!Button.CommandProperty] = new Binding("TageWaehlenCommand");
+            knopf[!Button.CommandProperty] = new Binding("WaehleAboTageCommand");
             // The parameter is passed as a string ("7", "14", "30"), not a number. The command
             // receives it as text.
             knopf.CommandParameter = tage;
@@ -537,7 +540,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
 
         private Button Abbrechenknopf()
         {
-            var knopf = Aktionsknopf("Adminknopf", "Abbrechen", "DialogAbbrechenCommand");
+            var knopf = Aktionsknopf("Adminknopf", "Abbrechen", "VerwirfAboEingriffCommand");
             knopf.Margin = new Thickness(8, 0, 0, 0);
             return knopf;
         }
@@ -545,7 +548,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
         /// <summary>
         /// Reaches the view model by climbing to the nearest UserControl ancestor and reading its
         /// DataContext. Elements whose own DataContext is a record use this to call page commands.
-        /// For example, "AkteSchliessenCommand" becomes the path
+        /// For example, "SchliesseAboakteCommand" becomes the path
         /// "DataContext.AkteSchliessenCommand".
         /// </summary>
         private static Binding AnsichtsBindung(string pfad)

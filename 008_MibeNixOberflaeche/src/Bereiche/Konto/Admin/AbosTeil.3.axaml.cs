@@ -13,12 +13,10 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 /// </summary>
 public partial class AbosTeil : UserControl
 {
-    public AbosTeil() => this.InitialisiereKomponent();
-
     /// <summary>
     /// The factory ignores its arguments and builds a fresh grid per card.
     /// </summary>
-    private IDataTemplate ErstelleAbokartenVorlage() =>
+    private IDataTemplate OverlaychipVorlage() =>
         new FuncDataTemplate<Abokarte>((_, _) =>
         {
             var raster = new Grid
@@ -28,14 +26,29 @@ public partial class AbosTeil : UserControl
             };
             // All four badges share the one grid cell and each binds IsVisible to its own flag, so
             // only badges whose flag is true show; if several flags are true they overlap.
-            raster.Children.Add(ErstelleStatusmarke("PsBrushFahrtRand", "PsBrushFahrt", "IstAktiv"));
-            raster.Children.Add(ErstelleStatusmarke("PsBrushAccent", "PsBrushAccentBright", "IstProbe"));
-            raster.Children.Add(ErstelleStatusmarke("PsBrushPauseRand", "PsBrushPause", "IstPausiert"));
-            raster.Children.Add(ErstelleStatusmarke("PsBrushBorder", "PsBrushTextQuiet", "IstGekuendigt"));
+            raster.Children.Add(ErstelleStatusmarke("PsBrushFahrtRand", "PsBrushFahrt", "OverlayGruen"));
+            raster.Children.Add(ErstelleStatusmarke("PsBrushAccent", "PsBrushAccentBright", "OverlayCyan"));
+            raster.Children.Add(ErstelleStatusmarke("PsBrushPauseRand", "PsBrushPause", "OverlayGelb"));
+            raster.Children.Add(ErstelleStatusmarke("PsBrushBorder", "PsBrushTextQuiet", "OverlayGrau"));
             return raster;
         });
 
-    private Border ErstelleStatusmarke(string randSchluessel, string textSchluessel, string sichtbarPfad)
+    /// <summary>Der Handychip: fünf Marken in einer Zelle, je nach Handyart leuchtet eine.</summary>
+    private IDataTemplate HandychipVorlage() =>
+        new FuncDataTemplate<Abokarte>((_, _) => new Grid
+        {
+            HorizontalAlignment = HorizontalAlignment.Left,
+            Children =
+            {
+                ErstelleStatusmarke("PsBrushFahrtRand", "PsBrushFahrt", "HandyGruen", "Handytext"),
+                ErstelleStatusmarke("PsBrushAccent", "PsBrushAccentBright", "HandyCyan", "Handytext"),
+                ErstelleStatusmarke("PsBrushPauseRand", "PsBrushPause", "HandyGelb", "Handytext"),
+                ErstelleStatusmarke("PsBrushDangerRand", "PsBrushDanger", "HandyRot", "Handytext"),
+                ErstelleStatusmarke("PsBrushBorder", "PsBrushTextQuiet", "HandyGrau", "Handytext")
+            }
+        });
+
+    private Border ErstelleStatusmarke(string randSchluessel, string textSchluessel, string sichtbarPfad, string textPfad = "Overlaytext")
     {
         var marke = new Border
         {
@@ -57,7 +70,7 @@ public partial class AbosTeil : UserControl
             text.Foreground = vordergrund;
         // Every badge binds the same StatusText, so the visible badge differs only by colour, not
         // by text.
-        text.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+        text.Bind(TextBlock.TextProperty, new Binding(textPfad));
 
         marke.Child = text;
         return marke;

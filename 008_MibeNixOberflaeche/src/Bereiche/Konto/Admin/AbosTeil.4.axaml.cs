@@ -10,20 +10,15 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 public partial class AbosTeil : UserControl
 {
-    /// <summary>
-    /// Returns null when the key is missing; casts on the result then yield a null brush or theme.
-    /// </summary>
-    private object? Ressource(string schluessel) => this.FindResource(schluessel);
-
-    private IDataTemplate ErstelleAbokartenVorlage()
+    private IDataTemplate ResttextVorlage()
     {
         return new FuncDataTemplate<Abokarte>((_, _) =>
         {
             var raster = new Grid();
             // Both hints bind the same Zusammenfassung text and stack in one Grid cell; only the
             // colour differs, and IstLaufend and IstPausiert decide which one shows.
-            raster.Children.Add(ErstelleHinweis("PsBrushTextQuiet", "IstLaufend"));
-            raster.Children.Add(ErstelleHinweis("PsBrushPause", "IstPausiert"));
+            raster.Children.Add(ErstelleHinweis("PsBrushTextQuiet", "RestNormal"));
+            raster.Children.Add(ErstelleHinweis("PsBrushPause", "RestGelb"));
             return raster;
         });
     }
@@ -37,7 +32,7 @@ public partial class AbosTeil : UserControl
             Foreground = (IBrush?)Ressource(vordergrund),
             TextWrapping = TextWrapping.Wrap
         };
-        hinweis.Bind(TextBlock.TextProperty, new Binding("Zusammenfassung"));
+        hinweis.Bind(TextBlock.TextProperty, new Binding("Resttext"));
         hinweis.Bind(Visual.IsVisibleProperty, new Binding(sichtbarkeit));
         return hinweis;
     }
@@ -60,7 +55,7 @@ public partial class AbosTeil : UserControl
             // The binding climbs to the nearest UserControl ancestor because the button's own
             // DataContext is the item, not the panel's view model; every button thus runs the one
             // shared WaehleCommand.
-            schalter.Bind(Button.CommandProperty, new Binding("DataContext.WaehleCommand")
+            schalter.Bind(Button.CommandProperty, new Binding("DataContext.WaehleAbofilterCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {
@@ -69,15 +64,15 @@ public partial class AbosTeil : UserControl
             });
             // The item's Wert is passed as the parameter, so the command learns which choice was
             // clicked.
-            schalter.Bind(Button.CommandParameterProperty, new Binding("Wert"));
+            schalter.Bind(Button.CommandParameterProperty, new Binding("Filter"));
 
             var raster = new Grid();
             schalter.Content = raster;
             // Two overlapping Borders in one cell give the selected and unselected looks;
             // IstNichtGewaehlt and IstGewaehlt pick which is visible instead of restyling one
             // Border.
-            raster.Children.Add(ErstelleReiter("PsBrushBorder", null, "PsBrushTextQuiet", "IstNichtGewaehlt"));
-            raster.Children.Add(ErstelleReiter("PsBrushAccent", "PsBrushReiterAktiv", "PsBrushAccentBright", "IstGewaehlt"));
+            raster.Children.Add(ErstelleReiter("PsBrushBorder", null, "PsBrushTextQuiet", "Ungewaehlt"));
+            raster.Children.Add(ErstelleReiter("PsBrushAccent", "PsBrushReiterAktiv", "PsBrushAccentBright", "Gewaehlt"));
             return schalter;
         });
     }
@@ -104,7 +99,7 @@ public partial class AbosTeil : UserControl
             FontSize = 12,
             Foreground = (IBrush?)Ressource(vordergrund)
         };
-        beschriftung.Bind(TextBlock.TextProperty, new Binding("Bezeichnung"));
+        beschriftung.Bind(TextBlock.TextProperty, new Binding("Text"));
         reiter.Child = beschriftung;
         return reiter;
     }

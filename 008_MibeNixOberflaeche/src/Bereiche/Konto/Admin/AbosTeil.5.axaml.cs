@@ -43,7 +43,7 @@ public partial class AbosTeil : UserControl
         ToolTip.SetTip(zeile, "Akte öffnen");
         // Clicking anywhere on the row runs the panel's open command; the row's own item is passed
         // as parameter through the empty binding below.
-        zeile.Bind(Button.CommandProperty, PanelBindung("AkteOeffnenCommand"));
+        zeile.Bind(Button.CommandProperty, PanelBindung("OeffneAboCommand"));
         zeile.Bind(Button.CommandParameterProperty, new Binding());
 
         var rahmen = new Border
@@ -97,7 +97,7 @@ public partial class AbosTeil : UserControl
         Ressource(rest, ContentControl.ContentTemplateProperty, "Aboresttext");
         // Hidden when the item reports no remaining time, so the chip stack does not reserve space
         // for it.
-        rest.Bind(Visual.IsVisibleProperty, new Binding("HatRestzeit"));
+        rest.Bind(Visual.IsVisibleProperty, new Binding("HatResttext"));
         chips.Children.Add(rest);
 
         var handy = new ContentControl
@@ -118,7 +118,7 @@ public partial class AbosTeil : UserControl
         Grid.SetColumn(ablauf, 3);
         Ressource(ablauf, TextBlock.FontFamilyProperty, "PsFont");
         Ressource(ablauf, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
-        ablauf.Bind(TextBlock.TextProperty, new Binding("Ablauf"));
+        ablauf.Bind(TextBlock.TextProperty, new Binding("Zuletzttext"));
         raster.Children.Add(ablauf);
 
         // The extend button sits inside the row button and runs its own command, with the same
@@ -133,7 +133,7 @@ public partial class AbosTeil : UserControl
         };
         Grid.SetColumn(verlaengern, 4);
         Ressource(verlaengern, StyledElement.ThemeProperty, "Adminknopf");
-        verlaengern.Bind(Button.CommandProperty, PanelBindung("VerlaengernCommand"));
+        verlaengern.Bind(Button.CommandProperty, PanelBindung("FrageAboVerlaengernCommand"));
         verlaengern.Bind(Button.CommandParameterProperty, new Binding());
         // Shown only when renewal is allowed for this item.
         verlaengern.Bind(Visual.IsVisibleProperty, new Binding("KannVerlaengern"));

@@ -12,13 +12,8 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 /// <summary>Abos-Überblick: je Tarif eine Zeile mit Tarifbezeichnung, farbiger Status-Plakette und Beschreibung. Ist eine IP hinterlegt, steht sie samt „Zeigen"-Schaltfläche darunter; ist eine Zahlungs-ID hinterlegt, steht sie samt „Kopieren"-Schaltfläche darunter.</summary>
 public partial class AbosTeil : UserControl
 {
-    public AbosTeil()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>Baut eine Abo-Zeile: Tarif links, rechts Status-Plaketten, Beschreibung, IP und Zahlungs-ID.</summary>
-    private static Control BaueAboZeile()
+    private static Control BaueSchrittZeile()
     {
         var tarif = new TextBlock { FontSize = 12.5 };
         Grid.SetColumn(tarif, 0);
@@ -26,7 +21,7 @@ public partial class AbosTeil : UserControl
         // theme switch does not restyle rows already built.
         Setze(tarif, TextBlock.FontFamilyProperty, "PsFont");
         Setze(tarif, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
-        tarif.Bind(TextBlock.TextProperty, new Binding("Tarif"));
+        tarif.Bind(TextBlock.TextProperty, new Binding("Zeittext"));
 
         var plaketten = new Grid
         {
@@ -37,16 +32,16 @@ public partial class AbosTeil : UserControl
         // All five badges share one Grid cell and bind the same Status text; only the one whose
         // flag is true is meant to show, so the flags must stay mutually exclusive or badges
         // overlap.
-        plaketten.Children.Add(Plakette("PsBrushFahrtRand", "PsBrushFahrt", "IstAktiv"));
-        plaketten.Children.Add(Plakette("PsBrushAccent", "PsBrushAccentBright", "IstNeu"));
-        plaketten.Children.Add(Plakette("PsBrushPauseRand", "PsBrushPause", "IstPausiert"));
-        plaketten.Children.Add(Plakette("PsBrushDangerRand", "PsBrushDanger", "IstGekuendigt"));
-        plaketten.Children.Add(Plakette("PsBrushUeberfaelligRand", "PsBrushUeberfaellig", "IstUeberfaellig"));
+        plaketten.Children.Add(Plakette("PsBrushFahrtRand", "PsBrushFahrt", "ChipGruen"));
+        plaketten.Children.Add(Plakette("PsBrushAccent", "PsBrushAccentBright", "ChipCyan"));
+        plaketten.Children.Add(Plakette("PsBrushPauseRand", "PsBrushPause", "ChipGelb"));
+        plaketten.Children.Add(Plakette("PsBrushDangerRand", "PsBrushDanger", "ChipRot"));
+        plaketten.Children.Add(Plakette("PsBrushUeberfaelligRand", "PsBrushUeberfaellig", "ChipLila"));
 
         var beschreibung = new TextBlock { FontSize = 13, TextWrapping = TextWrapping.Wrap };
         Setze(beschreibung, TextBlock.FontFamilyProperty, "PsFont");
         Setze(beschreibung, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
-        beschreibung.Bind(TextBlock.TextProperty, new Binding("Beschreibung"));
+        beschreibung.Bind(TextBlock.TextProperty, new Binding("Text"));
 
         var kopf = new DockPanel();
         // The badge grid is docked left and added first, so the description fills the remaining
@@ -54,16 +49,16 @@ public partial class AbosTeil : UserControl
         kopf.Children.Add(plaketten);
         kopf.Children.Add(beschreibung);
 
-        var zeigen = Adminknopf("Zeigen", "IpZeigenCommand");
+        var zeigen = Adminknopf("Zeigen", "ZeigeAboIpCommand");
         // The reveal button only shows while the address is hidden; once IpVerborgen turns false
         // it disappears and the value stays shown.
-        zeigen.Bind(Visual.IsVisibleProperty, new Binding("IpVerborgen"));
+        zeigen.Bind(Visual.IsVisibleProperty, new Binding("KannIpZeigen"));
 
         var rechts = new StackPanel();
         Grid.SetColumn(rechts, 1);
         rechts.Children.Add(kopf);
-        rechts.Children.Add(Wertzeile("IP ", "Ip", "HatIp", zeigen));
-        rechts.Children.Add(Wertzeile("Zahlungs-ID ", "ZahlungsId", "HatZahlungsId", Adminknopf("Kopieren", "ZahlungsIdKopierenCommand")));
+        rechts.Children.Add(Wertzeile("IP ", "Iptext", "HatIp", zeigen));
+        rechts.Children.Add(Wertzeile("Zahlungs-ID ", "Zahlungsid", "HatZahlungsid", Adminknopf("Kopieren", "KopiereAboZahlungsidCommand")));
 
         var raster = new Grid
         {
@@ -91,7 +86,7 @@ public partial class AbosTeil : UserControl
         var text = new TextBlock { FontSize = 11 };
         Setze(text, TextBlock.FontFamilyProperty, "PsFont");
         Setze(text, TextBlock.ForegroundProperty, textSchluessel);
-        text.Bind(TextBlock.TextProperty, new Binding("Status"));
+        text.Bind(TextBlock.TextProperty, new Binding("Artname"));
 
         var plakette = new Border
         {

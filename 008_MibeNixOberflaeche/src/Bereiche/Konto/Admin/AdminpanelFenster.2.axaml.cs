@@ -20,8 +20,8 @@ public partial class AdminpanelFenster : Window
         {
             Theme = (ControlTheme)this.FindResource("Bereichsknopf")!
         };
-        knopf.BindClass("gewaehlt", new Binding("IstGewaehlt"), null);
-        knopf.Bind(ToolTip.TipProperty, new Binding("Beschreibung"));
+        knopf.BindClass("gewaehlt", new Binding("Gewaehlt"), null);
+        knopf.Bind(ToolTip.TipProperty, new Binding("Erklaerung"));
         // The command sits on the window's view model, not on the section item, so the binding
         // climbs to the enclosing Window and reads its DataContext.
         knopf.Bind(Button.CommandProperty, new Binding($"DataContext.{nameof(AdminpanelViewModel.WaehleBereichCommand)}")
@@ -68,7 +68,7 @@ public partial class AdminpanelFenster : Window
             TextTrimming = TextTrimming.CharacterEllipsis
         };
         Grid.SetColumn(titel, 1);
-        titel.Bind(TextBlock.TextProperty, new Binding("Titel"));
+        titel.Bind(TextBlock.TextProperty, new Binding("Name"));
         titel.Bind(TextBlock.ForegroundProperty, KnopfVordergrund());
         raster.Children.Add(titel);
 
@@ -80,9 +80,9 @@ public partial class AdminpanelFenster : Window
         Grid.SetColumn(zaehlerFeld, 2);
         // All three counters share one panel cell and overlap; each shows only while its flag is
         // true, so the item's flags decide which colour appears.
-        zaehlerFeld.Children.Add(BaueZaehler("PsBrushDangerZart", "PsBrushDanger", "HatFehler"));
-        zaehlerFeld.Children.Add(BaueZaehler("PsBrushPauseZart", "PsBrushPause", "HatPausierte"));
-        zaehlerFeld.Children.Add(BaueZaehler("PsBrushInputBg", "PsBrushTextQuiet", "HatOffene"));
+        zaehlerFeld.Children.Add(BaueZaehler("PsBrushDangerZart", "PsBrushDanger", "ZeigeRot"));
+        zaehlerFeld.Children.Add(BaueZaehler("PsBrushPauseZart", "PsBrushPause", "ZeigeGelb"));
+        zaehlerFeld.Children.Add(BaueZaehler("PsBrushInputBg", "PsBrushTextQuiet", "ZeigeGrau"));
         raster.Children.Add(zaehlerFeld);
 
         return knopf;
@@ -110,7 +110,7 @@ public partial class AdminpanelFenster : Window
             HorizontalAlignment = HorizontalAlignment.Center,
             Foreground = (IBrush?)this.FindResource(vordergrund)
         };
-        anzahl.Bind(TextBlock.TextProperty, new Binding("Anzahl"));
+        anzahl.Bind(TextBlock.TextProperty, new Binding("Wartetext"));
         rahmen.Child = anzahl;
 
         return rahmen;

@@ -137,10 +137,10 @@ public partial class AdminpanelFenster : Avalonia.Controls.Window
                                         Margin = new Thickness(0, 2, 0, 0),
                                         Children =
                                         {
-                                            Rollenschild("PsBrushAccent", "PsBrushAccentBright", "ZeigeRolleAkzent"),
-                                            Rollenschild("PsBrushPauseRand", "PsBrushPause", "ZeigeRollePause"),
-                                            Rollenschild("PsBrushUeberfaelligRand", "PsBrushUeberfaellig", "ZeigeRolleUeberfaellig"),
-                                            Rollenschild("PsBrushFahrtRand", "PsBrushFahrt", "ZeigeRolleFahrt")
+                                            Rollenschild("PsBrushAccent", "PsBrushAccentBright", "StufeCyan"),
+                                            Rollenschild("PsBrushPauseRand", "PsBrushPause", "StufeGelb"),
+                                            Rollenschild("PsBrushUeberfaelligRand", "PsBrushUeberfaellig", "StufeLila"),
+                                            Rollenschild("PsBrushFahrtRand", "PsBrushFahrt", "StufeGruen")
                                         }
                                     }
                                 }
@@ -155,7 +155,7 @@ public partial class AdminpanelFenster : Avalonia.Controls.Window
                     VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
                     Content = new ItemsControl
                     {
-                        [!ItemsControl.ItemsSourceProperty] = new Binding("Navigruppen"),
+                        [!ItemsControl.ItemsSourceProperty] = new Binding("Gruppen"),
                         ItemTemplate = new FuncDataTemplate<Navigruppe>((_, _) => BaueNavigruppe())
                     }
                 }
@@ -180,7 +180,7 @@ public partial class AdminpanelFenster : Avalonia.Controls.Window
             FontFamily = Schrift("PsFont"),
             FontSize = 11,
             Foreground = Pinsel(textPinsel),
-            [!TextBlock.TextProperty] = new Binding("Rollenname")
+            [!TextBlock.TextProperty] = new Binding("Stufenname")
         }
     };
 
@@ -215,7 +215,7 @@ public partial class AdminpanelFenster : Avalonia.Controls.Window
                             FontFamily = Schrift("PsFont"),
                             FontSize = 12.5,
                             Foreground = Pinsel("PsBrushTextQuiet"),
-                            [!TextBlock.TextProperty] = new Binding("Stand")
+                            [!TextBlock.TextProperty] = new Binding("Standzeile")
                         },
                         new WrapPanel
                         {
@@ -230,20 +230,20 @@ public partial class AdminpanelFenster : Avalonia.Controls.Window
                                     Margin = new Thickness(0, 0, 18, 0),
                                     Children =
                                     {
-                                        Statuspunkt("PsBrushFahrt", "IstVerbunden"),
-                                        Statuspunkt("PsBrushDanger", "IstGetrennt"),
+                                        Statuspunkt("PsBrushFahrt", "ApiLaeuft"),
+                                        Statuspunkt("PsBrushDanger", "ApiStoerung"),
                                         new TextBlock
                                         {
                                             FontFamily = Schrift("PsFont"),
                                             FontSize = 12.5,
                                             Foreground = Pinsel("PsBrushTextQuiet"),
-                                            [!TextBlock.TextProperty] = new Binding("Verbindungstext")
+                                            [!TextBlock.TextProperty] = new Binding("Apizeile")
                                         }
                                     }
                                 },
-                                Zaehler("HatNutzerInApp", "NutzerInApp", " in der App"),
-                                Zaehler("HatFahrende", "Fahrende", " fahren"),
-                                Zaehler(null, "Wartende", " warten auf euch")
+                                Zaehler("ZeigeInDerApp", "InDerApp", " in der App"),
+                                Zaehler("ZeigeFahren", "Fahren", " fahren"),
+                                Zaehler(null, "Wartend", " warten auf euch")
                             }
                         }
                     }
@@ -261,7 +261,7 @@ public partial class AdminpanelFenster : Avalonia.Controls.Window
                         // falls back to its default theme. FontSize is set here either way.
                         Theme = Thema("PsHeading"),
                         FontSize = 21,
-                        [!TextBlock.TextProperty] = new Binding("Seitentitel")
+                        [!TextBlock.TextProperty] = new Binding("Titel")
                     },
                     new TextBlock
                     {
@@ -269,7 +269,7 @@ public partial class AdminpanelFenster : Avalonia.Controls.Window
                         FontSize = 12.5,
                         Foreground = Pinsel("PsBrushTextQuiet"),
                         TextWrapping = TextWrapping.Wrap,
-                        [!TextBlock.TextProperty] = new Binding("Seitenbeschreibung")
+                        [!TextBlock.TextProperty] = new Binding("Bereichserklaerung")
                     }
                 }
             },
@@ -279,36 +279,36 @@ public partial class AdminpanelFenster : Avalonia.Controls.Window
                 Margin = new Thickness(22, 12, 22, 22),
                 Children =
                 {
-                    Tafel("KeinZugang", "Kein Zugang", new TextBlock
+                    Tafel("Gesperrt", "Kein Zugang", new TextBlock
                     {
                         Theme = Thema("PsBody"),
-                        [!TextBlock.TextProperty] = new Binding("KeinZugangGrund")
+                        [!TextBlock.TextProperty] = new Binding("Sperrgrund")
                     }),
-                    Tafel("NichtGebaut", "Noch nicht gebaut", new TextBlock
+                    Tafel("IstPlatzhalter", "Noch nicht gebaut", new TextBlock
                     {
                         Theme = Thema("PsBody"),
                         Text = "Folgt im nächsten Schritt"
                     }),
-                    new DashboardTeil { [!IsVisibleProperty] = new Binding("ZeigeDashboard") },
-                    new EreignisseTeil { [!IsVisibleProperty] = new Binding("ZeigeEreignisse") },
-                    new TicketsTeil { [!IsVisibleProperty] = new Binding("ZeigeTickets") },
-                    new BenutzerTeil { [!IsVisibleProperty] = new Binding("ZeigeBenutzer") },
-                    new AntraegeTeil { [!IsVisibleProperty] = new Binding("ZeigeAntraege") },
-                    new LageTeil { [!IsVisibleProperty] = new Binding("ZeigeLage") },
-                    new SystemrollenTeil { [!IsVisibleProperty] = new Binding("ZeigeSystemrollen") },
-                    new AnkuendigungenTeil { [!IsVisibleProperty] = new Binding("ZeigeAnkuendigungen") },
-                    new UmfragenTeil { [!IsVisibleProperty] = new Binding("ZeigeUmfragen") },
-                    new SpeditionenTeil { [!IsVisibleProperty] = new Binding("ZeigeSpeditionen") },
-                    new BetatesterTeil { [!IsVisibleProperty] = new Binding("ZeigeBetatester") },
-                    new FahrtenTeil { [!IsVisibleProperty] = new Binding("ZeigeFahrten") },
-                    new BetriebTeil { [!IsVisibleProperty] = new Binding("ZeigeBetrieb") },
-                    new DatenbankTeil { [!IsVisibleProperty] = new Binding("ZeigeDatenbank") },
-                    new ProtokollTeil { [!IsVisibleProperty] = new Binding("ZeigeProtokoll") },
-                    new UpdatesTeil { [!IsVisibleProperty] = new Binding("ZeigeUpdates") },
-                    new AuffaelligTeil { [!IsVisibleProperty] = new Binding("ZeigeAuffaellig") },
-                    new FunktionenTeil { [!IsVisibleProperty] = new Binding("ZeigeFunktionen") },
-                    new ProduktschluesselTeil { [!IsVisibleProperty] = new Binding("ZeigeProduktschluessel") },
-                    new AbosTeil { [!IsVisibleProperty] = new Binding("ZeigeAbos") }
+                    new DashboardTeil { [!IsVisibleProperty] = new Binding("IstDashboard") },
+                    new EreignisseTeil { [!IsVisibleProperty] = new Binding("IstEreignisse") },
+                    new TicketsTeil { [!IsVisibleProperty] = new Binding("IstTickets") },
+                    new BenutzerTeil { [!IsVisibleProperty] = new Binding("IstBenutzer") },
+                    new AntraegeTeil { [!IsVisibleProperty] = new Binding("IstAntraege") },
+                    new LageTeil { [!IsVisibleProperty] = new Binding("IstLage") },
+                    new SystemrollenTeil { [!IsVisibleProperty] = new Binding("IstSystemrollen") },
+                    new AnkuendigungenTeil { [!IsVisibleProperty] = new Binding("IstAnkuendigungen") },
+                    new UmfragenTeil { [!IsVisibleProperty] = new Binding("IstUmfragen") },
+                    new SpeditionenTeil { [!IsVisibleProperty] = new Binding("IstSpeditionen") },
+                    new BetatesterTeil { [!IsVisibleProperty] = new Binding("IstBetaTester") },
+                    new FahrtenTeil { [!IsVisibleProperty] = new Binding("IstFahrten") },
+                    new BetriebTeil { [!IsVisibleProperty] = new Binding("IstBetrieb") },
+                    new DatenbankTeil { [!IsVisibleProperty] = new Binding("IstDatenbank") },
+                    new ProtokollTeil { [!IsVisibleProperty] = new Binding("IstProtokoll") },
+                    new UpdatesTeil { [!IsVisibleProperty] = new Binding("IstUpdates") },
+                    new AuffaelligTeil { [!IsVisibleProperty] = new Binding("IstAuffaellig") },
+                    new FunktionenTeil { [!IsVisibleProperty] = new Binding("IstFunktionen") },
+                    new ProduktschluesselTeil { [!IsVisibleProperty] = new Binding("IstProduktschluessel") },
+                    new AbosTeil { [!IsVisibleProperty] = new Binding("IstAbos") }
                 }
             }
         }
@@ -452,8 +452,8 @@ public partial class AdminpanelFenster : Avalonia.Controls.Window
         MaxWidth = 360,
         Children =
         {
-            Meldung("PsBrushBorder", "PsBrushFahrt", "HatHinweis", "Hinweis"),
-            Meldung("PsBrushDangerRand", "PsBrushDanger", "HatFehler", "Fehler")
+            Meldung("PsBrushBorder", "PsBrushFahrt", "ZeigeMeldung", "Meldung"),
+            Meldung("PsBrushDangerRand", "PsBrushDanger", "ZeigeFehler", "Fehler")
         }
     };
 

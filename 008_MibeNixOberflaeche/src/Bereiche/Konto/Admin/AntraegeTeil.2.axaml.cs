@@ -16,11 +16,13 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 // Antrag mit Vorher/Nachher, Prüfungen und früheren Änderungen, darüber der Dialog zum Ablehnen.
 public partial class AntraegeTeil : UserControl
 {
+    private void InitializeComponent() => OberflaecheAufbauen();
+
     private void OberflaecheAufbauen()
     {
         // The admin dictionary has to be merged before any Ressource call below, or keys such as
         // "Tafel" and "Adminknopf" are looked up too early and come back as default.
-        Resources = new ResourceDictionary { MergedDictionaries = { Adminressourcen() } };
+        Resources = new ResourceDictionary { MergedDictionaries = { AdminStile.Laden() } };
 
         var schrift = Ressource<FontFamily>("PsFont");
         var leise = Ressource<IBrush>("PsBrushTextQuiet");
@@ -50,8 +52,8 @@ public partial class AntraegeTeil : UserControl
             [Grid.RowProperty] = 1,
             Margin = new Thickness(0, 0, 0, 12),
             [!ItemsControl.ItemsSourceProperty] = new Binding("Antragsreiter"),
-            ItemsPanel = new FuncTemplate<Panel?>(() => ReiterleisteBauen()),
-            ItemTemplate = new FuncDataTemplate<Antragsreiterchip>((_, _) => ReiterchipBauen())
+            ItemsPanel = FilterLeiste,
+            ItemTemplate = new FuncDataTemplate<Antragsreiterchip>((_, _) => ErzeugeFilterKnopf())
         };
 
         // Hint text and list share one grid cell. "ZeigtListenHinweis" decides whether the hint
@@ -80,7 +82,7 @@ public partial class AntraegeTeil : UserControl
                     {
                         Theme = Ressource<ControlTheme>("PsPlainList"),
                         [!ItemsControl.ItemsSourceProperty] = new Binding("AntraegeImReiter"),
-                        [!SelectingItemsControl.SelectedItemProperty] = new Binding("GewaehlterAntrag", BindingMode.TwoWay),
+                        [!SelectingItemsControl.SelectedItemProperty] = new Binding("GewaehlterAntrag") { Mode = BindingMode.TwoWay },
                         Styles =
                         {
                             new Style(s => s.OfType<ListBoxItem>())
@@ -88,7 +90,7 @@ public partial class AntraegeTeil : UserControl
                                 Setters = { new Setter(TemplatedControl.PaddingProperty, new Thickness(10)) }
                             }
                         },
-                        ItemTemplate = new FuncDataTemplate<Namensantrag>((_, _) => AntragszeileBauen())
+                        ItemTemplate = new FuncDataTemplate<Namensantrag>((_, _) => BaueAntragZeile())
                     }
                 }
             }
@@ -252,7 +254,7 @@ public partial class AntraegeTeil : UserControl
                 new ItemsControl
                 {
                     [!ItemsControl.ItemsSourceProperty] = VomPanel("FruehereAenderungen"),
-                    ItemTemplate = new FuncDataTemplate<Namensantrag>((_, _) => FruehereAenderungBauen())
+                    ItemTemplate = new FuncDataTemplate<Namensantrag>((_, _) => (Control)XamlClosure_15.Build_5(null!))
                 },
                 new WrapPanel
                 {
@@ -439,8 +441,8 @@ public partial class AntraegeTeil : UserControl
                     {
                         Margin = new Thickness(0, 10, 0, 4),
                         [!ItemsControl.ItemsSourceProperty] = new Binding("Gruende"),
-                        ItemsPanel = new FuncTemplate<Panel?>(() => GruendeleisteBauen()),
-                        ItemTemplate = new FuncDataTemplate<string>((_, _) => GrundBauen())
+                        ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_15.Build_6(null!)),
+                        ItemTemplate = new FuncDataTemplate<string>((_, _) => (Control)XamlClosure_15.Build_7(null!))
                     },
                     new TextBlock
                     {
@@ -502,8 +504,9 @@ public partial class AntraegeTeil : UserControl
     /// request and find nothing.
     /// </summary>
     private static Binding VomPanel(string pfad, BindingMode modus = BindingMode.Default) =>
-        new Binding("DataContext." + pfad, modus)
+        new Binding("DataContext." + pfad)
         {
+            Mode = modus,
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
         };
 

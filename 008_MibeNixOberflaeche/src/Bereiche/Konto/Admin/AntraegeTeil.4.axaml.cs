@@ -10,9 +10,7 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
-using MibeNix.Gemeinsam.Datenbank.Meinung.Sammlung;
 using MibeNix.Oberflaeche.Bereiche.Konto.Admin;
-using MibeNix.Oberflaeche.Bereiche.Konto.Teil;
 using MibeNix.Oberflaeche.Bausteine;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;

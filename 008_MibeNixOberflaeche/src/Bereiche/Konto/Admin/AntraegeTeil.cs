@@ -10,13 +10,11 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 public partial class AntraegeTeil : UserControl
 {
-    public AntraegeTeil() => AvaloniaXamlLoader.Load(this);
-
     /// <summary>
     /// Zeile eines Antrags: Status-Punkt (genehmigt, offen, abgelehnt) und
     /// die Bezeichnung mit einer leiseren Zusatzangabe.
     /// </summary>
-    private Control BaueAntragZeile()
+    private Control PruefpunktBauen()
     {
         var zeile = new Grid
         {
@@ -32,9 +30,9 @@ public partial class AntraegeTeil : UserControl
             VerticalAlignment = VerticalAlignment.Top,
         };
         Grid.SetColumn(statusFeld, 0);
-        statusFeld.Children.Add(BaueStatusPunkt("PsBrushFahrtZart", "PsBrushFahrt", "✓", "IstGenehmigt"));
-        statusFeld.Children.Add(BaueStatusPunkt("PsBrushPauseZart", "PsBrushPause", "!", "IstOffen"));
-        statusFeld.Children.Add(BaueStatusPunkt("PsBrushDangerZart", "PsBrushDanger", "×", "IstAbgelehnt"));
+        statusFeld.Children.Add(BaueStatusPunkt("PsBrushFahrtZart", "PsBrushFahrt", "✓", "IstGut"));
+        statusFeld.Children.Add(BaueStatusPunkt("PsBrushPauseZart", "PsBrushPause", "!", "IstWarnung"));
+        statusFeld.Children.Add(BaueStatusPunkt("PsBrushDangerZart", "PsBrushDanger", "×", "IstSchlecht"));
         zeile.Children.Add(statusFeld);
 
         var text = new TextBlock
@@ -47,7 +45,7 @@ public partial class AntraegeTeil : UserControl
         Grid.SetColumn(text, 1);
 
         var titel = new Run { FontWeight = FontWeight.SemiBold };
-        titel.Bind(Run.TextProperty, new Binding("Titel", BindingMode.OneWay));
+        titel.Bind(Run.TextProperty, new Binding("Titel") { Mode = BindingMode.OneWay });
         text.Inlines!.Add(titel);
 
         // A plain space Run keeps the bold title and the detail from running together while
@@ -59,7 +57,7 @@ public partial class AntraegeTeil : UserControl
             FontSize = 12.5,
             Foreground = Ressource<IBrush>("PsBrushTextQuiet"),
         };
-        detail.Bind(Run.TextProperty, new Binding("Detail", BindingMode.OneWay));
+        detail.Bind(Run.TextProperty, new Binding("Text") { Mode = BindingMode.OneWay });
         text.Inlines.Add(detail);
 
         zeile.Children.Add(text);
@@ -90,10 +88,4 @@ public partial class AntraegeTeil : UserControl
         punkt.Bind(Visual.IsVisibleProperty, new Binding(sichtbarWenn));
         return punkt;
     }
-
-    /// <summary>
-    /// The cast throws when the key is missing or holds another type, so every key used here must
-    /// resolve from this control's resources.
-    /// </summary>
-    private T Ressource<T>(string schluessel) => (T)this.FindResource(schluessel)!;
 }

@@ -7,11 +7,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 public partial class AuffaelligTeil : UserControl
 {
-    public AuffaelligTeil()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     private static Panel ErstelleErsteKachelflaeche()
     {
         return new WrapPanel();

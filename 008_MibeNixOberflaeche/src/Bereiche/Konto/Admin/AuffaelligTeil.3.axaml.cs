@@ -8,11 +8,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 public partial class AuffaelligTeil : UserControl
 {
-    public AuffaelligTeil()
-    {
-        InitializeComponent();
-    }
-
     // Filterknopf: inaktiv mit schlichtem Rahmen, aktiv mit Akzentfarbe hinterlegt
     private Button BaueFilterKnopf()
     {

@@ -13,11 +13,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 /// <summary>Eine Fahrt mit ihren Auffälligkeiten.</summary>
 public partial class AuffaelligTeil : UserControl
 {
-    public AuffaelligTeil()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>Karte eines Falls: Kopf mit Stufe, Gründe, Messwerte, Notiz und Aktionen.</summary>
     private Control BaueFall()
     {

@@ -12,8 +12,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
 {
     public partial class AuffaelligTeil : UserControl
     {
-        public AuffaelligTeil() => AvaloniaXamlLoader.Load(this);
-
         internal static readonly FuncDataTemplate<object> Befundvorlage = new FuncDataTemplate<object>((_, _) =>
         {
             var kopf = new DockPanel();

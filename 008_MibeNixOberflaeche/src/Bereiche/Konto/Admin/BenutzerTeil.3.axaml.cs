@@ -64,7 +64,7 @@ public partial class BenutzerTeil : UserControl {
         botKnopf.Bind(Visual.IsVisibleProperty, new Binding("HatBot"));
         // The command lives on the view model of the enclosing UserControl, not on the row item,
         // so the binding climbs to the nearest UserControl ancestor and reads its DataContext.
-        botKnopf.Bind(Button.CommandProperty, new Binding("DataContext." + nameof(AdminpanelViewModel.BotDetailOeffnenCommand)) {
+        botKnopf.Bind(Button.CommandProperty, new Binding("DataContext." + nameof(AdminpanelViewModel.OeffneBotdetailCommand)) {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
         });
         // An empty binding passes the row item itself, so the command knows which user's bot to

@@ -12,8 +12,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 /// </summary>
 public partial class BetatesterTeil : UserControl
 {
-  public BetatesterTeil() => InitializeComponent();
-
   /// <summary>
   /// Vorlage f&#252;r einen Eintrag: Kopfzeile mit Absender, Zeitpunkt und &#8222;neu&#8220;-Marke,
   /// darunter der Text, eine hervorgehobene Anmerkung und die Knöpfe.

@@ -9,11 +9,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 public partial class BetatesterTeil : UserControl
 {
-    public BetatesterTeil()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Builds one badge per status and stacks them in the same grid cell; each badge's visibility
     /// binds to its own flag, so only flags that are true show. If several are true at once the

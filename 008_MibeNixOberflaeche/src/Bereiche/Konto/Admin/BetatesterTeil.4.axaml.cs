@@ -7,11 +7,6 @@ using MibeNix.ViewModels;
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 public partial class BetatesterTeil : UserControl
 {
-    public BetatesterTeil()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Builds the card template by code: it applies only to items of type Betatesterkarte, so each
     /// tester's view model gets its own card.
@@ -24,7 +19,7 @@ public partial class BetatesterTeil : UserControl
         {
             DataType = typeof(Betatesterkarte),
             Content = (Func<IServiceProvider?, object?>)(_ =>
-                new TemplateResult<Control>(ErstelleBetatesterkartenInhalt(), new NameScope()))
+                new TemplateResult<Control>((Control)XamlClosure_18.Build_11(null!), new NameScope()))
         };
     }
 }

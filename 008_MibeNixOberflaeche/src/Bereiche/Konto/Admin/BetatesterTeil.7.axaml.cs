@@ -15,8 +15,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 /// </summary>
 public partial class BetatesterTeil : UserControl
 {
-    public BetatesterTeil() => AvaloniaXamlLoader.Load(this);
-
     private static WrapPanel BaueAktionsleiste()
     {
         var leiste = new WrapPanel();

@@ -14,11 +14,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 /// </summary>
 public partial class BetatesterTeil : UserControl
 {
-    public BetatesterTeil()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// One row with four columns gives every group card the same width, so the groups sit side by
     /// side; a fifth group would have no free cell.
@@ -85,7 +80,7 @@ public partial class BetatesterTeil : UserControl
 
         var karten = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<Betatesterkarte>((_, _) => ErstelleTesterKarte())
+            ItemTemplate = new FuncDataTemplate<Betatesterkarte>((_, _) => (Control)XamlClosure_18.Build_11(null!))
         };
         karten.Bind(ItemsControl.ItemsSourceProperty, new Binding("Karten"));
 

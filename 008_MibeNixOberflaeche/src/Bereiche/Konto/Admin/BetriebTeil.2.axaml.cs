@@ -17,10 +17,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 // Wartung planen, gesperrte Steam-IDs und gesperrte Wörter.
 public partial class BetriebTeil : UserControl
 {
-    public BetriebTeil()
-    {
-        InitializeComponent();
-    }
+    private void InitializeComponent() => Aufbauen(this);
 
     // Oben die Lage, dann Wartung planen und Name prüfen/sperren nebeneinander,
     // darunter die Liste der Sperren.
@@ -196,7 +193,7 @@ public partial class BetriebTeil : UserControl
 
         // The merged admin resources have to be set before any helper below calls R, or their keys
         // would not be found on the control.
-        teil.Resources = new ResourceDictionary { MergedDictionaries = { AdminRessourcen() } };
+        teil.Resources = new ResourceDictionary { MergedDictionaries = { AdminStile.Laden() } };
         // Buttons carrying the "aktiv" class get the primary text colour and the input background.
         // The values are resolved once here, so they do not follow a later theme switch.
         teil.Styles.Add(new Style(x => x.OfType<Button>().Class("aktiv"))
@@ -457,7 +454,7 @@ public partial class BetriebTeil : UserControl
         // reached through the DataContext bindings inside the row.
         var liste = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<Sperrzeile>((_, _) => SperrzeileAufbauen()),
+            ItemTemplate = new FuncDataTemplate<Sperrzeile>((_, _) => (Control)XamlClosure_19.Build_1(null!)),
         };
         liste.Bind(ItemsControl.ItemsSourceProperty, B("Betrieb.Zeilen"));
 

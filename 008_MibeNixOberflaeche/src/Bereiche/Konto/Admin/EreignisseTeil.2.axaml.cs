@@ -13,8 +13,4 @@ public partial class EreignisseTeil : UserControl
    private static readonly ITemplate<Panel?> EreignisPanelVorlage =
       new FuncTemplate<Panel?>(() => new UniformGrid { Rows = 1, Columns = 6 });
 
-   public EreignisseTeil()
-   {
-      AvaloniaXamlLoader.Load(this);
-   }
 }

@@ -10,16 +10,6 @@ using Avalonia.Styling;
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
     public partial class FahrtenTeil : UserControl
     {
-      public FahrtenTeil()
-      {
-        InitializeComponent();
-      }
-
-      private void InitializeComponent()
-      {
-        AvaloniaXamlLoader.Load(this);
-      }
-
       /// <summary>
       /// Each read builds a new template, so every tile is rebuilt from scratch rather than shared.
       /// </summary>

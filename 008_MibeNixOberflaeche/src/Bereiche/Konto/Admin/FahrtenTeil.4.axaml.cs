@@ -10,11 +10,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 public partial class FahrtenTeil : UserControl
 {
-	public FahrtenTeil()
-	{
-		InitializeComponent();
-	}
-
 	/// <summary>
 	/// This returns null when the key is missing, so the property is set to null rather than to a
 	/// fallback.

@@ -25,15 +25,5 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
 				vm.VerwirfFahrtdialogCommand.Execute(null);
 			}
 		}
-
-		[GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.4.0")]
-		[ExcludeFromCodeCoverage]
-		public void InitializeComponent(bool loadXaml = true)
-		{
-			if (loadXaml)
-			{
-				global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-			}
-		}
 	}
 }

@@ -9,11 +9,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 public partial class FunktionenTeil : UserControl
 {
-    public FunktionenTeil()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// A new template instance is built on each get, and each card's controls are created per item,
     /// so nothing is shared between cards.

@@ -18,8 +18,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 /// </summary>
 public partial class FunktionenTeil : UserControl
 {
-    public FunktionenTeil() => AvaloniaXamlLoader.Load(this);
-
     /// <summary>
     /// Builds one tile. Its data context is expected to be a single function, so every plain
     /// binding path below resolves against that function, not against the admin view model.

@@ -20,7 +20,7 @@ public partial class LageTeil : UserControl
     private void InitializeComponent()
     {
         var ressourcen = new ResourceDictionary();
-        ressourcen.MergedDictionaries.Add(GemeinsameRessourcen());
+        ressourcen.MergedDictionaries.Add(AdminStile.Laden());
         Resources = ressourcen;
 
         var wurzel = new Grid();
@@ -114,7 +114,7 @@ public partial class LageTeil : UserControl
         // bindings take their values from the item through the DataContext.
         var unterwegs = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<Lagezeile>((zeile, _) => LagezeileVorlage())
+            ItemTemplate = new FuncDataTemplate<Lagezeile>((zeile, _) => BaueLageZeile())
         };
         unterwegs.Bind(ItemsControl.ItemsSourceProperty, new Binding("Unterwegs"));
 
@@ -173,7 +173,7 @@ public partial class LageTeil : UserControl
 
         var liegengeblieben = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<Liegengeblieben>((fahrt, _) => LiegengebliebenVorlage())
+            ItemTemplate = new FuncDataTemplate<Liegengeblieben>((fahrt, _) => BaueZeile())
         };
         liegengeblieben.Bind(ItemsControl.ItemsSourceProperty, new Binding("Liegengeblieben"));
 
@@ -219,11 +219,11 @@ public partial class LageTeil : UserControl
         Setze(titel, TextElement.ForegroundProperty, "PsBrushTextPrimary");
         // OneWay is stated explicitly here. A Run's Text is a writable property, and the banner
         // should never write back to the view model.
-        titel.Bind(Run.TextProperty, new Binding("MeldungTitel", BindingMode.OneWay));
+        titel.Bind(Run.TextProperty, new Binding("MeldungTitel") { Mode = BindingMode.OneWay });
 
         var zeile = new Run { FontSize = 12.5 };
         Setze(zeile, TextElement.ForegroundProperty, "PsBrushTextQuiet");
-        zeile.Bind(Run.TextProperty, new Binding("MeldungText", BindingMode.OneWay));
+        zeile.Bind(Run.TextProperty, new Binding("MeldungText") { Mode = BindingMode.OneWay });
 
         // Inlines is assumed to exist on a fresh TextBlock, hence the null-forgiving operator. The
         // literal space keeps the title and the body text apart when the line wraps.

@@ -1,6 +1,6 @@
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
-using ViewModels;
+using MibeNix.ViewModels;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;

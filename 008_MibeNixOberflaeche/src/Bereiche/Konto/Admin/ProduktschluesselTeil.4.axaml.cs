@@ -67,11 +67,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             return text;
         });
 
-        public ProduktschluesselTeil()
-        {
-            this.InitializeComponent();
-        }
-
         /// Markiert die Datei mit dem eingetragenen Schluessel als benoetigt.
         /// Der Schluesselname wird auf Grossbuchstaben getrimmt.
         private void Setzen(object? sender, RoutedEventArgs e)

@@ -13,13 +13,4 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 /// </summary>
 public partial class ProduktschluesselTeil : UserControl
 {
-    /// <summary>
-    /// Has no code-behind logic; every shown value comes from bindings in the XAML, so the row's
-    /// DataContext must supply them.
-    /// </summary>
-    public ProduktschluesselTeil()
-    {
-        // Must run first, since it loads the XAML that builds the grid and its bindings.
-        InitializeComponent();
-    }
 }

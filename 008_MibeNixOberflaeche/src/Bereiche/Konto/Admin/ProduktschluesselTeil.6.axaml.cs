@@ -19,11 +19,6 @@ public partial class ProduktschluesselTeil : UserControl
     private static readonly FuncDataTemplate<object> SchluesselZeile =
         new FuncDataTemplate<object>((_, _) => ErzeugeSchluesselZeile());
 
-    public ProduktschluesselTeil()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     /// <summary>
     /// Builds a fresh control tree for every row; controls cannot be shared between rows.
     /// </summary>

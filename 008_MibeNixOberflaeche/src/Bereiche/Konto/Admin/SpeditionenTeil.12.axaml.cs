@@ -16,11 +16,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 /// </summary>
 public partial class SpeditionenTeil : UserControl
 {
-    public SpeditionenTeil()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Baut eine Zeile der Spediteurliste: Code, Name, Status (aktiv oder
     /// gesperrt eingefärbt) sowie Rolle mit Firma in Klammern.

@@ -206,15 +206,4 @@ public partial class SpeditionenTeil : UserControl
         SetzeRessource(beschriftung, StyledElement.ThemeProperty, "Leise");
         return beschriftung;
     }
-
-    private void SetzeRessource(AvaloniaObject ziel, AvaloniaProperty eigenschaft, string schluessel)
-    {
-        // Looks the key up once, when the card is built, and copies the value in; a later theme or
-        // resource change does not reach cards already built. A missing key leaves the property at
-        // its default without any error.
-        if (this.TryFindResource(schluessel, out var wert))
-        {
-            ziel.SetValue(eigenschaft, wert);
-        }
-    }
 }

@@ -12,8 +12,6 @@ using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using MibeNix.Contracts.Companies;
-using MibeNix.Gemeinsam;
-using MibeNix.Oberflaeche.Bereiche.Firmen;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
 {
@@ -113,7 +111,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
 
                 var liste = new ItemsControl
                 {
-                    ItemTemplate = new FuncDataTemplate<Ticket>((_, _) => (Control)Build_5(serviceProvider))
+                    ItemTemplate = new FuncDataTemplate<Ticket>((_, _) => BaueTicketKarte())
                 };
                 liste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Tickets"));
                 rollbereich.Content = liste;

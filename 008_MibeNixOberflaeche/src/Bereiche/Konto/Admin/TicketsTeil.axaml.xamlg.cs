@@ -16,6 +16,8 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
 {
     public partial class TicketsTeil : UserControl
     {
+        private void InitializeComponent() => InhaltAufbauen(null!, this);
+
         /// <summary>
         /// Builds the whole ticket board in code: resources first, then the layout, then the name
         /// scope. Every binding here resolves against the DataContext, so the view model must
@@ -88,8 +90,8 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                         VerticalAlignment = VerticalAlignment.Top,
                                         Margin = new Thickness(16, 0, 0, 0),
                                         [!ItemsControl.ItemsSourceProperty] = new Binding("FilterChips"),
-                                        ItemsPanel = new FuncTemplate<Panel?>(FilterleistenPanel),
-                                        ItemTemplate = new FuncDataTemplate<Ticketfilterchip>((_, _) => FilterchipVorlage())
+                                        ItemsPanel = FilterLeiste,
+                                        ItemTemplate = new FuncDataTemplate<Ticketfilterchip>((_, _) => ErzeugeFilterKnopf())
                                     },
                                     new TextBlock
                                     {
@@ -220,8 +222,8 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                             {
                                 [Grid.RowProperty] = 2,
                                 [!ItemsControl.ItemsSourceProperty] = new Binding("Spalten"),
-                                ItemsPanel = new FuncTemplate<Panel?>(SpaltenPanel),
-                                ItemTemplate = new FuncDataTemplate<Ticketspaltenblock>((_, _) => SpaltenVorlage())
+                                ItemsPanel = KartenLeiste,
+                                ItemTemplate = new FuncDataTemplate<Ticketspaltenblock>((_, _) => (Control)XamlClosure_30.Build_4(null!))
                             },
                             new TextBlock
                             {

@@ -1,4 +1,5 @@
 using Avalonia;
+using Avalonia.Input;
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
 using Avalonia.Controls.Primitives;
@@ -22,7 +23,7 @@ public partial class UmfragenTeil: UserControl
 	void InitializeComponent()
 	{
 		var ressourcen = new ResourceDictionary();
-		ressourcen.MergedDictionaries.Add(AdminRessourcen());
+		ressourcen.MergedDictionaries.Add(AdminStile.Laden());
 		Resources = ressourcen;
 
 		var wurzel = new Grid();
@@ -51,7 +52,7 @@ public partial class UmfragenTeil: UserControl
 			Width = 320,
 			VerticalAlignment = VerticalAlignment.Center,
 			[!ItemsControl.ItemsSourceProperty] = new Binding("Umfragen"),
-			[!SelectingItemsControl.SelectedItemProperty] = new Binding("GewaehlteUmfrage", BindingMode.TwoWay),
+			[!SelectingItemsControl.SelectedItemProperty] = new Binding("GewaehlteUmfrage") { Mode = BindingMode.TwoWay },
 			ItemTemplate = new FuncDataTemplate<Umfragezeile>((_, _) => BaueUmfragezeile()),
 		});
 
@@ -115,7 +116,7 @@ public partial class UmfragenTeil: UserControl
 			[!ItemsControl.ItemsSourceProperty] = new Binding("Frageauswertungen"),
 			[!Visual.IsVisibleProperty] = new Binding("HatFrageauswertungen"),
 			ItemsPanel = new FuncTemplate<Panel?>(BaueAuswertungsPanel),
-			ItemTemplate = new FuncDataTemplate<Umfragefrageauswertung>((_, _) => BaueFrageauswertung()),
+			ItemTemplate = new FuncDataTemplate<Umfragefrageauswertung>((_, _) => Vorlagen.BaueUmfrageKarte()),
 		};
 		Grid.SetRow(auswertungen, 2);
 		inhalt.Children.Add(auswertungen);
@@ -124,8 +125,8 @@ public partial class UmfragenTeil: UserControl
 		var spalten = new ItemsControl
 		{
 			[!ItemsControl.ItemsSourceProperty] = new Binding("Spaltenbloecke"),
-			ItemsPanel = new FuncTemplate<Panel?>(BaueSpaltenPanel),
-			ItemTemplate = new FuncDataTemplate<Umfragespaltenblock>((_, _) => BaueSpaltenblock()),
+			ItemsPanel = new FuncTemplate<Panel?>(BaueSpaltenleiste),
+			ItemTemplate = new FuncDataTemplate<Umfragespaltenblock>((_, _) => BaueSpalte()),
 		};
 		Grid.SetRow(spalten, 3);
 		inhalt.Children.Add(spalten);
@@ -220,7 +221,7 @@ public partial class UmfragenTeil: UserControl
 		// TextBlock's Inlines collection, hence the null-forgiving operator on the first use.
 		hinweis.Inlines!.Add(new Run("\""));
 		// OneWay because a Run cannot write the title back, and the default mode could be TwoWay.
-		hinweis.Inlines.Add(new Run { [!Run.TextProperty] = new Binding("ZuSchliessendeUmfrage.Titel", BindingMode.OneWay) });
+		hinweis.Inlines.Add(new Run { [!Run.TextProperty] = new Binding("ZuSchliessendeUmfrage.Titel") { Mode = BindingMode.OneWay } });
 		hinweis.Inlines.Add(new Run("\" kommt dann bei keinem Fahrer mehr. Die Antworten bleiben, die Auswertung auch. Wieder öffnen geht nicht, dafür eine neue anlegen."));
 		feld.Children.Add(hinweis);
 
@@ -354,7 +355,7 @@ public partial class UmfragenTeil: UserControl
 		Theme = Vorlage("PsTextBox"),
 		Padding = new Thickness(10, 8),
 		MaxLength = laenge,
-		[!TextBox.TextProperty] = new Binding(pfad, BindingMode.TwoWay),
+		[!TextBox.TextProperty] = new Binding(pfad) { Mode = BindingMode.TwoWay },
 	};
 
 	/// <summary>

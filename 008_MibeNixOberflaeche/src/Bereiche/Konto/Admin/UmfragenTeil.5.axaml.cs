@@ -13,11 +13,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 public partial class UmfragenTeil : UserControl
 {
-	public UmfragenTeil ()
-	{
-		AvaloniaXamlLoader.Load (this);
-	}
-
 	private static Panel BaueSpaltenleiste ()
 	{
 		// One row of five equal columns.
