@@ -1,0 +1,366 @@
+// Stand-in for the program's web service: dispatch (api/dispo/*).
+using System.Text.Json;
+using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Dispo;
+using MibeNix.Contracts.Niederlassungen;
+
+namespace MibeNix.Stubs.Dienst.Routen;
+
+/// <summary>
+/// Sammlungen: "dispo" (Fahrauftrag), "frachtangebote" (Frachtangebot), "leerfahrten" (Dispoleerfahrt),
+/// "buslinien" (Buslinienplan), "kartendlcs" (Kartendlc), "spielstrecken" (Spielstrecke, Spiel unter "spiel"),
+/// "stadtkuerzel" (Stadtkuerzel, Spiel unter "spiel"). Jede Änderung meldet DispoGeaendert an die Firma.
+/// </summary>
+public static class Dispo
+{
+    private const string Auftraege = "dispo";
+
+    public static void Melde(WebApplication app)
+    {
+        app.MapGet("api/dispo", (string? markt, Ich ich) => Ansicht(ich, markt));
+
+        app.MapGet("api/dispo/angebote", (int spiel, string? suche, string? von, string? vonFirma, string? nach, string? fracht,
+            Ladungsart? ladung, int? heute, int? gross, int? weitere, Ich ich) =>
+        {
+            var alle = Angebote(ich, spiel).ToArray();
+            var passend = alle.Where(a => Passt(a.VonStadt, von) && Passt(a.VonFirma, vonFirma) && Passt(a.NachStadt, nach)
+                                          && Passt(a.Fracht, fracht) && (ladung is null || a.Ladung == ladung)
+                                          && (string.IsNullOrWhiteSpace(suche) || $"{a.VonStadt} {a.VonFirma} {a.NachStadt} {a.NachFirma} {a.Fracht}"
+                                              .Contains(suche.Trim(), StringComparison.OrdinalIgnoreCase))).ToArray();
+            var bisHeute = DateTime.UtcNow.Date.AddDays(1);
+            var h = passend.Where(a => a.GueltigBis < bisHeute).ToArray();
+            var g = passend.Where(a => a.GueltigBis >= bisHeute && a.Tonnen >= 20).ToArray();
+            var w = passend.Except(h).Except(g).ToArray();
+            return new Marktseite(h.Take(heute ?? 20).ToArray(), g.Take(gross ?? 20).ToArray(), w.Take(weitere ?? 20).ToArray(),
+                h.Length, g.Length, w.Length, passend.Length, alle.Select(a => a.VonStadt).Distinct().Order().ToArray(),
+                alle.Select(a => a.NachStadt).Distinct().Order().ToArray(), alle.Select(a => a.Fracht).Distinct().Order().ToArray(),
+                alle.GroupBy(a => a.Ladung).Select(x => new Marktzahl(x.Key, x.Count())).ToArray());
+        });
+
+        app.MapPost("api/dispo", (string? markt, Fahrauftragswunsch w, Ich ich, Melder melder) =>
+        {
+            var auftrag = ich.Lager.Neu(Auftraege, Neu(ich, w.Spiel, w.VonStadt ?? "", w.VonFirma ?? "", w.NachStadt ?? "", w.NachFirma ?? "",
+                w.Fracht ?? "", w.Tonnen, null, w.Ladung) with { Bemerkung = w.Bemerkung ?? "", FaelligAm = w.FaelligAm }, ich.MeineFirma.Id);
+            if (w.FahrerId is { } fahrer) Setze(ich, auftrag with { Zuteilungen = [Zuteilung(ich, auftrag, fahrer, null)] });
+            return Geaendert(ich, melder, markt);
+        });
+
+        app.MapPost("api/dispo/{id:int}/zuteilen/{fahrerId:int}/{anhaengerId:int}", (int id, int fahrerId, int anhaengerId, string? markt,
+            Ich ich, Melder melder) =>
+        {
+            var auftrag = Auftrag(ich, id);
+            Setze(ich, auftrag with
+            {
+                Zustand = Fahrauftragszustand.Uebernommen,
+                Zuteilungen = [.. auftrag.Zuteilungen.Where(z => z.FahrerId != fahrerId), Zuteilung(ich, auftrag, fahrerId, anhaengerId)],
+            });
+            return Geaendert(ich, melder, markt);
+        });
+
+        app.MapDelete("api/dispo/{id:int}/zuteilung/{fahrerId:int}", (int id, int fahrerId, string? markt, Ich ich, Melder melder) =>
+        {
+            var auftrag = Auftrag(ich, id);
+            var rest = auftrag.Zuteilungen.Where(z => z.FahrerId != fahrerId).ToArray();
+            Setze(ich, auftrag with { Zuteilungen = rest, Zustand = rest.Length == 0 ? Fahrauftragszustand.Offen : auftrag.Zustand });
+            return Geaendert(ich, melder, markt);
+        });
+
+        app.MapPost("api/dispo/{id:int}/zuladen/{etappeId:int}", (int id, int etappeId, string? markt, Ich ich, Melder melder) =>
+        {
+            var auftrag = Auftrag(ich, id);
+            var angebot = ich.Lager.Eintrag<Frachtangebot>("frachtangebote", etappeId, null) ?? throw Fehler.NichtDa();
+            ich.Lager.Entferne("frachtangebote", angebot.Id, null);
+            Setze(ich, auftrag with
+            {
+                Zuteilungen = auftrag.Zuteilungen.Select(z => z with
+                {
+                    Etappen = [.. z.Etappen, new Etappe(ich.Lager.NeueId(), z.Etappen.Length + 1, Etappenart.Beladen, angebot.VonStadt,
+                        angebot.NachStadt, angebot.Tonnen, false, angebot.VonFirma, angebot.NachFirma, angebot.Km, angebot.Fracht, z.FahrerId, z.Fahrer)],
+                }).ToArray(),
+            });
+            return Geaendert(ich, melder, markt);
+        });
+
+        app.MapPost("api/dispo/{id:int}/etappen/{fahrerId:int}", (int id, int fahrerId, string? markt, Etappenplanwunsch plan, Ich ich,
+            Melder melder) =>
+        {
+            var auftrag = Auftrag(ich, id);
+            var zuteilung = auftrag.Zuteilungen.FirstOrDefault(z => z.FahrerId == fahrerId) ?? Zuteilung(ich, auftrag, fahrerId, null);
+            var etappen = plan.Etappen.Select((e, i) => new Etappe(ich.Lager.NeueId(), i + 1, e.Art, e.Von, e.Nach, e.Tonnen, false,
+                e.VonFirma, e.NachFirma, FahrerId: e.FahrerId ?? fahrerId, Fahrer: ich.Lager.NutzerMit(e.FahrerId ?? fahrerId).Name)).ToArray();
+            Setze(ich, auftrag with
+            {
+                Zustand = Fahrauftragszustand.Uebernommen,
+                Zuteilungen = [.. auftrag.Zuteilungen.Where(z => z.FahrerId != fahrerId), zuteilung with { Etappen = etappen }],
+            });
+            melder.AnNutzer(fahrerId, "DispoGeaendert");
+            return Geaendert(ich, melder, markt);
+        });
+
+        app.MapPost("api/dispo/angebote/{id:int}/uebernehmen", (int id, decimal? tonnen, string? markt, Ich ich, Melder melder) =>
+        {
+            var a = ich.Lager.Eintrag<Frachtangebot>("frachtangebote", id, null) ?? throw Fehler.NichtDa();
+            ich.Lager.Entferne("frachtangebote", id, null);
+            ich.Lager.Neu(Auftraege, Neu(ich, a.Spiel, a.VonStadt, a.VonFirma, a.NachStadt, a.NachFirma, a.Fracht, tonnen ?? a.Tonnen,
+                a.Km, a.Ladung) with { PreisCents = a.PreisCents, Preisart = a.Preisart, FaelligAm = a.GueltigBis }, ich.MeineFirma.Id);
+            return Geaendert(ich, melder, markt);
+        });
+
+        app.MapPost("api/dispo/dlcs", (string? markt, Kartendlcwunsch w, Ich ich, Melder melder) =>
+        {
+            var firma = ich.MeineFirma.Id;
+            var alt = ich.Lager.Eintraege("kartendlcs", firma).FirstOrDefault(o => (int?)o["spiel"] == w.Spiel && (string?)o["schluessel"] == w.Schluessel);
+            if (alt is null) ich.Lager.Neu("kartendlcs", new Kartendlc(w.Spiel, w.Schluessel, w.Schluessel, w.An), firma);
+            else alt["an"] = w.An;
+            return Geaendert(ich, melder, markt);
+        });
+
+        app.MapPost("api/dispo/spielstrecken", (Spielstreckenmeldung m, Ich ich) =>
+        {
+            var bekannt = ich.Lager.Sammlung("spielstrecken");
+            var neu = 0;
+            foreach (var s in m.Strecken.DistinctBy(s => (s.Von, s.Nach)))
+            {
+                if (bekannt.Any(o => (int?)o["spiel"] == m.Spiel && (string?)o["von"] == s.Von && (string?)o["nach"] == s.Nach)) continue;
+                ich.Lager.Neu("spielstrecken", s, null);
+                bekannt.Last()["spiel"] = m.Spiel;
+                neu++;
+            }
+            return new Spielstreckenantwort(neu);
+        });
+
+        app.MapGet("api/dispo/meinplan", (Ich ich) => Plan(ich));
+
+        app.MapGet("api/dispo/firmen", (int spiel, string stadt, Ich ich) => Orte(ich, spiel)
+            .Where(o => string.Equals(o.Stadt, stadt, StringComparison.OrdinalIgnoreCase)).Select(o => o.Firma)
+            .Where(f => f.Length > 0).Distinct().Order().ToArray());
+
+        app.MapGet("api/dispo/staedte", (int spiel, Ich ich) => Orte(ich, spiel).Select(o => o.Stadt).Distinct().Order().ToArray());
+
+        app.MapGet("api/dispo/busstaedte", (Ich ich) => Orte(ich, 0).Select(o => o.Stadt).Distinct().Order().ToArray());
+
+        app.MapGet("api/dispo/stadtkuerzel", (int spiel, Ich ich) => ich.Lager.Sammlung("stadtkuerzel")
+            .Where(o => (int?)o["spiel"] == spiel).Select(o => o.Deserialize<Stadtkuerzel>(Lager.Json)!).ToArray());
+
+        app.MapGet("api/dispo/etappen/{id:int}/spielstand", (int id, Ich ich) =>
+            Meine(ich).FirstOrDefault(p => p.Etappe.Id == id) is { Auftrag: not null } p ? Spielstand(p.Auftrag, p.Etappe) : throw Fehler.NichtDa());
+
+        app.MapGet("api/dispo/meinplan/spielstand", (Ich ich) => new Spielstandpaket(Meine(ich)
+            .Where(p => !p.Etappe.Erledigt && p.Etappe.Art == Etappenart.Beladen).Select(p => Spielstand(p.Auftrag, p.Etappe)).ToArray(), 0));
+
+        app.MapPost("api/dispo/etappen/{id:int}/beginn", (int id, Etappenbeginn _, Ich ich, Melder melder) =>
+        {
+            AendereEtappe(ich, id, e => e with { Faehrt = true });
+            melder.AnFirma(ich.FirmaId, "DispoGeaendert");
+            return Results.NoContent();
+        });
+
+        app.MapPost("api/dispo/etappen/{id:int}/ankunft", (int id, Ankunftsmeldung _, Ich ich, Melder melder) =>
+        {
+            AendereEtappe(ich, id, e => e with { Faehrt = false, Erledigt = true });
+            melder.AnFirma(ich.FirmaId, "DispoGeaendert");
+            return new Ankunftsergebnis(true, "");
+        });
+
+        app.MapGet("api/dispo/eigenfracht/{anhaengerId:int}", (int anhaengerId, Ich ich) =>
+        {
+            var a = Anhaenger(ich).FirstOrDefault(x => x.Id == anhaengerId) ?? throw Fehler.NichtDa();
+            return new Frachtabhier(a.Id, a.Spiel, a.Stadt, a.Firma, a.Kapazitaet, []);
+        });
+
+        app.MapPost("api/dispo/eigenfracht", (string? markt, Frachtabhierwunsch w, Ich ich, Melder melder) =>
+        {
+            var a = Anhaenger(ich).FirstOrDefault(x => x.Id == w.AnhaengerId) ?? throw Fehler.NichtDa();
+            var auftrag = ich.Lager.Neu(Auftraege, Neu(ich, a.Spiel, a.Stadt, w.VonFirma, w.NachStadt, w.NachFirma, w.Fracht, a.Kapazitaet,
+                null, a.Ladung) with { NurAnhaengerId = a.Id }, ich.MeineFirma.Id);
+            Setze(ich, auftrag with { Zustand = Fahrauftragszustand.Uebernommen, Zuteilungen = [Zuteilung(ich, auftrag, w.FahrerId, a.Id)] });
+            return Geaendert(ich, melder, markt);
+        });
+
+        app.MapGet("api/dispo/{id:int}/rueckfracht/{anhaengerId:int}", (int id, int anhaengerId, Ich ich) =>
+        {
+            var hin = Auftrag(ich, id);
+            var a = Anhaenger(ich).FirstOrDefault(x => x.Id == anhaengerId) ?? throw Fehler.NichtDa();
+            return new Rueckfrachtauswahl(hin.Id, hin.Spiel, hin.NachStadt, hin.VonStadt, a.Kapazitaet, hin.Km ?? 0, 0, []);
+        });
+
+        app.MapPost("api/dispo/{id:int}/rueckfracht", (int id, string? markt, Rueckfrachtwunsch w, Ich ich, Melder melder) =>
+        {
+            var hin = Auftrag(ich, id);
+            var a = Anhaenger(ich).FirstOrDefault(x => x.Id == w.AnhaengerId) ?? throw Fehler.NichtDa();
+            ich.Lager.Neu(Auftraege, Neu(ich, hin.Spiel, hin.NachStadt, w.VonFirma, hin.VonStadt, w.NachFirma, w.Fracht, a.Kapazitaet,
+                hin.Km, a.Ladung) with { RueckfrachtZu = hin.Id, NurAnhaengerId = a.Id }, ich.MeineFirma.Id);
+            return Geaendert(ich, melder, markt);
+        });
+
+        app.MapPost("api/dispo/{id:int}/aufschub/{tage:int}", (int id, int tage, string? markt, Ich ich, Melder melder) =>
+        {
+            var auftrag = Auftrag(ich, id);
+            Setze(ich, auftrag with { AufschubTage = auftrag.AufschubTage + tage, FaelligAm = auftrag.FaelligAm?.AddDays(tage) });
+            return Geaendert(ich, melder, markt);
+        });
+
+        app.MapDelete("api/dispo/{id:int}", (int id, string? markt, Ich ich, Melder melder) =>
+        {
+            var auftrag = Auftrag(ich, id);
+            ich.Lager.Entferne(Auftraege, id, ich.FirmaId);
+            foreach (var z in auftrag.Zuteilungen) melder.AnNutzer(z.FahrerId, "DispoGeaendert");
+            return Geaendert(ich, melder, markt);
+        });
+
+        // — Leerfahrten —
+
+        app.MapPost("api/dispo/leerfahrten", (string? markt, Leerfahrtwunsch w, Ich ich, Melder melder) =>
+        {
+            var a = Anhaenger(ich).FirstOrDefault(x => x.Id == w.AnhaengerId) ?? throw Fehler.NichtDa();
+            ich.Lager.Neu("leerfahrten", new Dispoleerfahrt(0, a.Id, w.FahrerId, ich.Lager.NutzerMit(w.FahrerId).Name, a.Spiel, 0, a.Stadt,
+                a.Firma, w.NachStadt, w.NachFirma, false), ich.MeineFirma.Id);
+            melder.AnNutzer(w.FahrerId, "DispoGeaendert");
+            return Geaendert(ich, melder, markt);
+        });
+
+        app.MapDelete("api/dispo/leerfahrten/{id:int}", (int id, string? markt, Ich ich, Melder melder) =>
+        {
+            ich.Lager.Entferne("leerfahrten", id, ich.MeineFirma.Id);
+            return Geaendert(ich, melder, markt);
+        });
+
+        app.MapPost("api/dispo/leerfahrten/{id:int}/beginn", (int id, Etappenbeginn _, Ich ich, Melder melder) =>
+        {
+            var fahrt = ich.Lager.Eintrag<Dispoleerfahrt>("leerfahrten", id, ich.MeineFirma.Id) ?? throw Fehler.NichtDa();
+            ich.Lager.Setze("leerfahrten", id, fahrt with { Begonnen = true }, ich.FirmaId);
+            melder.AnFirma(ich.FirmaId, "DispoGeaendert");
+            return Results.NoContent();
+        });
+
+        app.MapPost("api/dispo/leerfahrten/{id:int}/ankunft", (int id, Ankunftsmeldung _, Ich ich, Melder melder) =>
+        {
+            var fahrt = ich.Lager.Eintrag<Dispoleerfahrt>("leerfahrten", id, ich.MeineFirma.Id) ?? throw Fehler.NichtDa();
+            ich.Lager.Entferne("leerfahrten", id, ich.FirmaId);
+            var zweige = ich.Lager.Sammlung("niederlassungen").Where(o => (int?)o[Lager.Firmenfeld] == ich.FirmaId);
+            foreach (var f in zweige.SelectMany(o => o["anhaengerliste"]?.AsArray() ?? []).OfType<System.Text.Json.Nodes.JsonObject>()
+                         .Where(f => (int?)f["id"] == fahrt.AnhaengerId))
+                (f["abstellstadt"], f["abstellfirma"], f["abgestelltAm"]) = (fahrt.NachStadt, fahrt.NachFirma, DateTime.UtcNow);
+            melder.AnFirma(ich.FirmaId, "DispoGeaendert");
+            melder.AnFirma(ich.FirmaId, "AnhaengerGeaendert");
+            return new Ankunftsergebnis(true, "");
+        });
+
+        // — Buslinien —
+
+        app.Liste<Buslinienplan>("api/dispo/buslinien", "buslinien");
+
+        app.MapPost("api/dispo/buslinien", (Buslinienwunsch w, Ich ich, Melder melder) =>
+        {
+            ich.Lager.Neu("buslinien", new Buslinienplan(0, w.FahrerId, ich.Lager.NutzerMit(w.FahrerId).Name, w.VonStadt, w.NachStadt,
+                DateTime.UtcNow.AddDays(Math.Max(1, w.Tage)), w.Notiz, Buslinienstatus.Offen, w.Halte), ich.MeineFirma.Id);
+            melder.AnFirma(ich.FirmaId, "DispoGeaendert");
+            return ich.Lager.Liste<Buslinienplan>("buslinien", ich.FirmaId);
+        });
+
+        app.Entfernen<Buslinienplan>("api/dispo/buslinien/{id:int}", "buslinien");
+    }
+
+    public static Dispoansicht Ansicht(Ich ich, string? markt)
+    {
+        var firma = ich.MeineFirma;
+        var zweige = Niederlassungen.Meine(ich);
+        var anhaenger = Anhaenger(ich);
+        return new Dispoansicht(ich.Lager.Liste<Fahrauftrag>(Auftraege, firma.Id), markt == "nein" ? [] : Angebote(ich, null).ToArray(),
+            Personal.Mitglieder(ich).Select(m =>
+            {
+                var a = anhaenger.FirstOrDefault(x => x.FahrerId == m.UserId);
+                return new Dispofahrer(m.UserId, m.Name, a?.Name ?? "", a?.Kapazitaet ?? 0);
+            }).ToArray(),
+            anhaenger,
+            Rechtekatalog.Erlaubt(ich.SessionUser.Permissions, Recht.Disposition),
+            zweige.Select(n => new Disponiederlassung(n.Spiel, n.Stadt, n.Firma, n.Firma.Length > 0)).ToArray(),
+            ich.Lager.Liste<Dispoleerfahrt>("leerfahrten", firma.Id),
+            ich.Lager.Liste<Kartendlc>("kartendlcs", firma.Id),
+            Angebote(ich, null).GroupBy(a => (a.Spiel, a.VonStadt, a.VonFirma, a.Ladung))
+                .Select(g => new Angebotsstelle(g.Key.Spiel, g.Key.VonStadt, g.Key.VonFirma, g.Key.Ladung, g.Count())).ToArray());
+    }
+
+    private static Dispoansicht Geaendert(Ich ich, Melder melder, string? markt)
+    {
+        melder.AnFirma(ich.FirmaId, "DispoGeaendert");
+        return Ansicht(ich, markt);
+    }
+
+    private static IEnumerable<Frachtangebot> Angebote(Ich ich, int? spiel) => ich.Lager.Liste<Frachtangebot>("frachtangebote", ich.FirmaId)
+        .Where(a => (spiel is null || a.Spiel == spiel) && a.GueltigBis > DateTime.UtcNow);
+
+    private static bool Passt(string wert, string? filter) =>
+        string.IsNullOrWhiteSpace(filter) || string.Equals(wert, filter.Trim(), StringComparison.OrdinalIgnoreCase);
+
+    private static Dispoanhaenger[] Anhaenger(Ich ich) => Niederlassungen.Meine(ich).SelectMany(n => (n.Anhaengerliste ?? [])
+        .Select(f => new Dispoanhaenger(f.Id, n.Spiel, f.Eigenname, f.Kennzeichen ?? "",
+            ich.Lager.Liste<Kauffahrzeug>("fahrzeugmarkt", null).FirstOrDefault(k => k.IstAnhaenger && k.Marke == f.Marke && k.Modell == f.Modell)?.Tonnage is { } t and > 0 ? (decimal)t : 24m,
+            ich.Lager.Liste<Kauffahrzeug>("fahrzeugmarkt", null).Any(k => k.IstAnhaenger && k.Marke == f.Marke && k.Modell == f.Modell && k.Kuehl) ? Ladungsart.Kuehl : Ladungsart.Plane,
+            f.Abstellstadt ?? n.Stadt, f.FahrerId, f.Fahrer, f.Abstellfirma ?? n.Firma, n.Land))).ToArray();
+
+    private static Fahrauftrag Auftrag(Ich ich, int id) =>
+        ich.Lager.Eintrag<Fahrauftrag>(Auftraege, id, ich.MeineFirma.Id) ?? throw Fehler.NichtDa();
+
+    private static void Setze(Ich ich, Fahrauftrag auftrag) => ich.Lager.Setze(Auftraege, auftrag.Id, auftrag, ich.FirmaId);
+
+    private static Fahrauftrag Neu(Ich ich, int spiel, string von, string vonFirma, string nach, string nachFirma, string fracht,
+        decimal? tonnen, int? km, Ladungsart ladung) =>
+        new(0, spiel, von, vonFirma, nach, nachFirma, fracht, tonnen, km, null, ladung, "", null, Fahrauftragszustand.Offen, 0, 0, 0, 0, [],
+            ich.Nutzer.Id, ich.Nutzer.Name, DateTime.UtcNow);
+
+    private static Fahrauftragszuteilung Zuteilung(Ich ich, Fahrauftrag auftrag, int fahrerId, int? anhaengerId)
+    {
+        var fahrer = ich.Lager.MitgliedMit(ich.MeineFirma.Id, fahrerId);
+        var a = Anhaenger(ich).FirstOrDefault(x => x.Id == anhaengerId);
+        var name = ich.Lager.NutzerMit(fahrer.NutzerId).Name;
+        return new Fahrauftragszuteilung(fahrerId, name, a?.Id ?? 0, a?.Name ?? "", a?.Kapazitaet ?? 0, a?.Stadt ?? "", 0, 0,
+            [new Etappe(ich.Lager.NeueId(), 1, Etappenart.Beladen, auftrag.VonStadt, auftrag.NachStadt, auftrag.Tonnen ?? a?.Kapazitaet ?? 0,
+                false, auftrag.VonFirma, auftrag.NachFirma, auftrag.Km, "", fahrerId, name)],
+            a?.Firma ?? "", a?.Kennzeichen ?? "", ZuteilungId: ich.Lager.NeueId());
+    }
+
+    /// <summary>Die Etappen des Anrufers in den Aufträgen seiner Firma, in der Reihenfolge des Plans.</summary>
+    private static IEnumerable<(Fahrauftrag Auftrag, Etappe Etappe)> Meine(Ich ich) => ich.FirmaId is null
+        ? []
+        : ich.Lager.Liste<Fahrauftrag>(Auftraege, ich.FirmaId).Where(a => a.Zustand != Fahrauftragszustand.Abgebrochen)
+            .SelectMany(a => a.Zuteilungen.Where(z => z.FahrerId == ich.Nutzer.Id).SelectMany(z => z.Etappen).OrderBy(e => e.Nummer)
+                .Select(e => (a, e)));
+
+    private static Dispoplan Plan(Ich ich)
+    {
+        var offen = Meine(ich).Where(p => !p.Etappe.Erledigt).ToList();
+        if (offen.Count == 0) return Dispoplan.Keiner;
+        var (auftrag, jetzt) = offen[0];
+        var danach = offen.Skip(1).FirstOrDefault(p => p.Auftrag.Id == auftrag.Id).Etappe;
+        return new Dispoplan(auftrag.Id, auftrag.Spiel, auftrag.Fracht, $"{auftrag.VonStadt} → {auftrag.NachStadt}", jetzt, danach,
+            auftrag.TonnenGefahren, auftrag.Tonnen, auftrag.FaelligAm, jetzt.Faehrt || Meine(ich).Any(p => p.Auftrag.Id == auftrag.Id && p.Etappe.Erledigt), [],
+            Kette: offen.Where(p => p.Auftrag.Id == auftrag.Id)
+                .Select(p => new Planfahrt(p.Etappe.Art, p.Etappe.Von, p.Etappe.VonFirma, p.Etappe.Nach, p.Etappe.NachFirma, p.Etappe.Tonnen, auftrag.Fracht)).ToArray());
+    }
+
+    private static void AendereEtappe(Ich ich, int id, Func<Etappe, Etappe> wie)
+    {
+        var (auftrag, _) = Meine(ich).FirstOrDefault(p => p.Etappe.Id == id);
+        if (auftrag is null) throw Fehler.NichtDa();
+        Setze(ich, auftrag with
+        {
+            Zuteilungen = auftrag.Zuteilungen.Select(z => z with { Etappen = z.Etappen.Select(e => e.Id == id ? wie(e) : e).ToArray() }).ToArray(),
+        });
+    }
+
+    /// <summary>Was der Spielstand-Schreiber braucht; die Kennungen des Spiels sind die Namen in Kleinschrift.</summary>
+    private static Spielstandauftrag Spielstand(Fahrauftrag a, Etappe e) => new(e.Id, a.Spiel, a.Ladung, a.Fracht, Kennung(a.Fracht),
+        e.VonFirma, e.Von, Kennung(e.VonFirma), Kennung(e.Von), e.NachFirma, e.Nach, Kennung(e.NachFirma), Kennung(e.Nach), e.Km ?? a.Km ?? 0,
+        Tonnen: e.Tonnen);
+
+    private static string Kennung(string name) => name.Trim().ToLowerInvariant().Replace(' ', '_');
+
+    /// <summary>Städte und Firmen, die der Dienst kennt: Kaufstädte, Frachtbörse, Niederlassungen.</summary>
+    private static IEnumerable<(string Stadt, string Firma)> Orte(Ich ich, int spiel) =>
+        ich.Lager.Liste<Kaufstadt>("kaufstaedte", null).Where(s => s.Spiel == spiel)
+            .SelectMany(s => (ich.Lager.Sammlung("kaufstaedte").First(o => (int?)o["id"] == s.Id)["firmen"]?.AsArray() ?? [])
+                .Select(f => (s.Stadt, (string?)f?["name"] ?? "")).Append((s.Stadt, "")))
+            .Concat(Angebote(ich, spiel).SelectMany(a => new[] { (a.VonStadt, a.VonFirma), (a.NachStadt, a.NachFirma) }))
+            .Concat(ich.FirmaId is null ? [] : Niederlassungen.Meine(ich).Where(n => n.Spiel == spiel).Select(n => (n.Stadt, n.Firma)));
+}

@@ -1,0 +1,268 @@
+// Stand-in for the program's web service: branches and their fleet (api/niederlassungen/*, api/wartung/*,
+// api/werkstatt/*, api/lager/*).
+using System.Text.Json;
+using MibeNix.Contracts.Finanzen;
+using MibeNix.Contracts.Niederlassungen;
+using MibeNix.Contracts.Wartung;
+
+namespace MibeNix.Stubs.Dienst.Routen;
+
+/// <summary>
+/// Sammlungen: "niederlassungen" (Niederlassungszeile, die Fahrzeuge darin), "kaufstaedte" (Kaufstadt, ihre Firmen
+/// unter "firmen" als Kauffirma[]), "fahrzeugmarkt" (Kauffahrzeug), "werkstattauftraege", "teilebestellungen".
+/// </summary>
+public static class Niederlassungen
+{
+    private const string Zweige = "niederlassungen";
+
+    public static void Melde(WebApplication app)
+    {
+        app.MapGet("api/niederlassungen", (int spiel, Ich ich) => new Niederlassungsblatt(
+            Meine(ich).Where(n => n.Spiel == spiel).ToArray(),
+            ich.Lager.Liste<Kaufstadt>("kaufstaedte", null).Where(s => s.Spiel == spiel).ToArray(),
+            Guthaben(ich.Lager, ich.MeineFirma.Id, spiel)));
+
+        app.MapGet("api/niederlassungen/firmen", (int spiel, string stadt, Ich ich) =>
+            ich.Lager.Sammlung("kaufstaedte").FirstOrDefault(o => (int?)o["spiel"] == spiel
+                                                                  && string.Equals((string?)o["stadt"], stadt, StringComparison.OrdinalIgnoreCase))
+                ?["firmen"]?.Deserialize<Kauffirma[]>(Lager.Json) ?? []);
+
+        app.MapGet("api/niederlassungen/markt", (int spiel, Ich ich) =>
+        {
+            var markt = ich.Lager.Liste<Kauffahrzeug>("fahrzeugmarkt", null).Where(f => f.Spiel == spiel).ToArray();
+            return new Fahrzeugmarkt(markt.Where(f => !f.IstAnhaenger).ToArray(), markt.Where(f => f.IstAnhaenger).ToArray(),
+                Guthaben(ich.Lager, ich.MeineFirma.Id, spiel));
+        });
+
+        app.MapGet("api/niederlassungen/fahrer", (Ich ich) =>
+            Personal.Mitglieder(ich).Select(m => new Fahrerwahl(m.UserId, m.Name)).ToArray());
+
+        app.MapPost("api/niederlassungen", (Niederlassungkauf kauf, Ich ich, Melder melder) =>
+        {
+            var stadt = ich.Lager.Eintrag<Kaufstadt>("kaufstaedte", kauf.StadtId, null) ?? throw Fehler.NichtDa();
+            if (Niederlassungsregeln.SchonDa(Meine(ich), stadt, kauf.Firma ?? "")) throw Fehler.Ungueltig("schon_da", Niederlassungsregeln.Belegthinweis);
+            ich.Lager.Neu(Zweige, new Niederlassungszeile(0, stadt.Stadt, stadt.Land, stadt.Spiel, kauf.Firma ?? "", 1, 1, 1, 0, 0,
+                DateTime.UtcNow, [], [], 1, []), ich.MeineFirma.Id);
+            melder.AnFirma(ich.FirmaId, "DispoGeaendert");
+            return Meine(ich);
+        });
+
+        app.MapPost("api/niederlassungen/firma", (Firmennachtrag nachtrag, Ich ich) =>
+            Aendere(ich, nachtrag.Id, n => n with { Firma = nachtrag.Firma.Trim() }));
+
+        app.MapDelete("api/niederlassungen/{id:int}", (int id, Ich ich, Melder melder) =>
+        {
+            ich.Lager.Entferne(Zweige, id, ich.MeineFirma.Id);
+            melder.AnFirma(ich.FirmaId, "DispoGeaendert");
+            return Meine(ich);
+        });
+
+        app.MapPost("api/niederlassungen/ausbauen", (Ausbauwunsch w, Ich ich) => Aendere(ich, w.NiederlassungId, n => w.Art switch
+        {
+            Ausbauart.Lagerplatz => n with { Lagerstufen = n.Lagerstufen + 1 },
+            Ausbauart.Lkwplatz => n with { Lkwplaetze = n.Lkwplaetze + 1 },
+            Ausbauart.Anhaengerplatz => n with { Anhaengerplaetze = n.Anhaengerplaetze + 1 },
+            Ausbauart.Werkstattplatz => n with { Werkstattplaetze = n.Werkstattplaetze + 1 },
+            _ => n with { TankGroesseLiter = Tankstellenregeln.TankGroesseLiter },
+        }));
+
+        app.MapPost("api/niederlassungen/diesel", (Dieselbestellung b, Ich ich) => Aendere(ich, b.NiederlassungId,
+            n => n with { TankLiter = n.TankLiter + Tankstellenregeln.Bestellbar(n.TankGroesseLiter, n.TankLiter, b.Liter) }));
+
+        app.MapGet("api/niederlassungen/karte", (Ich ich) =>
+        {
+            var l = ich.Lager;
+            var firma = ich.MeineFirma;
+            var freie = Partner.Partnerschaften(l, firma.Id).Where(p => p.KartePartnerFrei).Select(p => p.SpeditionId).Append(firma.Id);
+            return freie.SelectMany(f => l.Liste<Niederlassungszeile>(Zweige, f).Select(n => new Kartenniederlassung(n.Id, n.Spiel,
+                n.Stadt, n.Firma, l.FirmaMit(f).Name, l.FirmaMit(f).Tag, f == firma.Id))).ToArray();
+        });
+
+        // — Fahrzeuge —
+
+        app.MapGet("api/niederlassungen/schilder", (Ich ich) => Meine(ich).SelectMany(n => n.AlleFahrzeuge)
+            .Where(f => !string.IsNullOrEmpty(f.Kennzeichen))
+            .Select(f => new Fuhrparkschild(f.Spiel, f.Marke, f.Modell, f.Kennzeichen!, f.Land ?? "")).ToArray());
+
+        app.MapPost("api/niederlassungen/fahrzeug", (Fahrzeugkauf kauf, Ich ich, Melder melder) =>
+        {
+            var modell = ich.Lager.Eintrag<Kauffahrzeug>("fahrzeugmarkt", kauf.DefinitionId, null) ?? throw Fehler.NichtDa();
+            var zweig = Zweig(ich, kauf.NiederlassungId);
+            var fahrzeug = new Fahrzeugzeile(ich.Lager.NeueId(), modell.Marke, modell.Modell, kauf.Eigenname ?? modell.Modell,
+                kauf.FuerMich ? ich.Nutzer.Name : "", 0, DateTime.UtcNow, kauf.Anhaenger, kauf.Kennzeichen, zweig.Spiel, zweig.Land,
+                modell.PreisCents, IstMiete: kauf.AlsMiete, NiederlassungId: zweig.Id, FahrerId: kauf.FuerMich ? ich.Nutzer.Id : null);
+            return Fahrzeugwechsel(ich, melder, kauf.Anhaenger, () => Setze(ich, Mit(zweig, fahrzeug, hinzu: true)));
+        });
+
+        app.MapPost("api/niederlassungen/fahrzeug/aufnehmen", (Fahrzeugaufnahme a, Ich ich) =>
+            ich.Lager.Liste<Kauffahrzeug>("fahrzeugmarkt", null).FirstOrDefault(f => f.Spiel == a.Spiel && !f.IstAnhaenger
+                && string.Equals(f.Marke, a.Marke, StringComparison.OrdinalIgnoreCase) && string.Equals(f.Modell, a.Modell, StringComparison.OrdinalIgnoreCase))
+            ?? ich.Lager.Neu("fahrzeugmarkt", new Kauffahrzeug(0, a.Spiel, a.Marke, a.Modell, "", 0, false, IstMod: true), null));
+
+        app.MapPost("api/niederlassungen/fahrzeug/verschieben", (Fahrzeugumzug u, Ich ich, Melder melder) =>
+            Fahrzeugwechsel(ich, melder, u.Anhaenger, () =>
+            {
+                var (zweig, fahrzeug) = Fahrzeug(ich, u.FahrzeugId, u.Anhaenger);
+                Setze(ich, Mit(zweig, fahrzeug, hinzu: false));
+                return Setze(ich, Mit(Zweig(ich, u.NiederlassungId), fahrzeug with { NiederlassungId = u.NiederlassungId }, hinzu: true));
+            }));
+
+        app.MapPost("api/niederlassungen/fahrzeug/verkaufen", (Fahrzeugverkauf v, Ich ich, Melder melder) =>
+            Fahrzeugwechsel(ich, melder, v.Anhaenger, () =>
+            {
+                var (zweig, fahrzeug) = Fahrzeug(ich, v.FahrzeugId, v.Anhaenger);
+                return Setze(ich, Mit(zweig, fahrzeug, hinzu: false));
+            }));
+
+        app.MapPost("api/niederlassungen/fahrzeug/abloesen", (Mietabloese a, Ich ich) =>
+            AendereFahrzeug(ich, a.FahrzeugId, null, f => f with { IstMiete = false }));
+
+        app.MapPost("api/niederlassungen/fahrzeug/zuweisen", (Fahrzeugzuweisung z, Ich ich, Melder melder) =>
+            Fahrzeugwechsel(ich, melder, z.Anhaenger, () => AendereFahrzeug(ich, z.FahrzeugId, z.Anhaenger, f => f with
+            {
+                FahrerId = z.FahrerId, Fahrer = z.FahrerId is { } id ? ich.Lager.NutzerMit(id).Name : "",
+                Kennzeichen = z.Kennzeichen ?? f.Kennzeichen, Eigenname = z.Eigenname ?? f.Eigenname,
+            })));
+
+        app.MapGet("api/niederlassungen/abgestellt", (int spiel, Ich ich) => Meine(ich).Where(n => n.Spiel == spiel)
+            .SelectMany(n => n.Anhaengerliste ?? []).Where(f => f.Abstellstadt is not null)
+            .Select(f => new Kartenanhaenger(f.Id, f.Kennzeichen ?? "", f.Eigenname, 0, 0, f.Abstellstadt, f.Abstellfirma,
+                f.AbgestelltAm ?? f.Gekauft)).ToArray());
+
+        app.MapPost("api/niederlassungen/fahrzeug/werkstatt", (Werkstattwunsch w, Ich ich) =>
+            AendereFahrzeug(ich, w.FahrzeugId, w.IstAnhaenger, f => f with { InWerkstattSeit = w.Hinein ? DateTime.UtcNow : null }));
+
+        // — Wartung —
+
+        app.MapPost("api/wartung/reparieren", (Reparaturwunsch w, Ich ich) =>
+        {
+            var fahrzeug = Meine(ich).SelectMany(n => n.AlleFahrzeuge)
+                .FirstOrDefault(f => f.Schadensliste?.Any(s => s.Id == w.SchadenId) == true) ?? throw Fehler.NichtDa();
+            return AendereFahrzeug(ich, fahrzeug.Id, fahrzeug.IstAnhaenger, f => f with
+            {
+                Schadensliste = f.Schadensliste!.Select(s => s.Id == w.SchadenId ? s with { Behoben = DateTime.UtcNow } : s).ToArray(),
+            });
+        });
+
+        app.MapPost("api/wartung/alle-reparieren", (Sammelreparaturwunsch w, Ich ich) =>
+            AendereFahrzeug(ich, w.FahrzeugId, w.IstAnhaenger, f => f with
+            {
+                Schadensliste = (f.Schadensliste ?? []).Select(s => s with { Behoben = s.Behoben ?? DateTime.UtcNow }).ToArray(),
+            }));
+
+        app.MapPost("api/wartung/pruefen", (Pruefwunsch w, Ich ich) => AendereFahrzeug(ich, w.FahrzeugId, w.IstAnhaenger,
+            f => w.Art == Pruefart.Hauptuntersuchung ? f with { HuGeprueftAm = DateTime.UtcNow } : f with { SpGeprueftAm = DateTime.UtcNow }));
+
+        // — Werkstattaufträge —
+
+        app.Liste<Werkstattauftrag>("api/werkstatt/auftraege", "werkstattauftraege");
+
+        app.MapPost("api/werkstatt/auftraege", (Werkstattauftragswunsch w, Ich ich) =>
+        {
+            var (zweig, fahrzeug) = Fahrzeug(ich, w.FahrzeugId, w.IstAnhaenger);
+            var posten = w.Posten.Select((p, i) => new Werkstattposten(i + 1, p.Art,
+                p.SchadenId is { } s ? fahrzeug.Schadensliste?.FirstOrDefault(x => x.Id == s)?.Teil.ToString() ?? p.Art.ToString() : p.Art.ToString(),
+                1, 0, false, SchadenId: p.SchadenId)).ToArray();
+            var auftrag = ich.Lager.Neu("werkstattauftraege", new Werkstattauftrag(0, zweig.Id, zweig.Ort,
+                w.IstAnhaenger ? Fahrzeugart.Anhaenger : Fahrzeugart.Lkw, fahrzeug.Id, fahrzeug.Marke + " " + fahrzeug.Modell,
+                fahrzeug.Kennzeichen ?? "", w.Extern, Werkstattzustand.Offen, ich.Nutzer.Name, DateTime.UtcNow, "", null, null, null,
+                posten.Sum(p => p.Stunden), 0, zweig.Spiel, posten), ich.MeineFirma.Id);
+            return AendereFahrzeug(ich, fahrzeug.Id, w.IstAnhaenger, f => f with { InWerkstattSeit = DateTime.UtcNow, Werkstattauftrag = auftrag });
+        });
+
+        app.MapPost("api/werkstatt/auftraege/{id:int}/uebernehmen", (int id, Ich ich) =>
+        {
+            var auftrag = ich.Lager.Eintrag<Werkstattauftrag>("werkstattauftraege", id, ich.MeineFirma.Id) ?? throw Fehler.NichtDa();
+            ich.Lager.Setze("werkstattauftraege", id, auftrag with
+                { Zustand = Werkstattzustand.InArbeit, Mechaniker = ich.Nutzer.Name, UebernommenAm = DateTime.UtcNow }, ich.FirmaId);
+            return ich.Lager.Liste<Werkstattauftrag>("werkstattauftraege", ich.FirmaId);
+        });
+
+        app.MapDelete("api/werkstatt/auftraege/{id:int}", (int id, Ich ich) =>
+        {
+            var auftrag = ich.Lager.Eintrag<Werkstattauftrag>("werkstattauftraege", id, ich.MeineFirma.Id) ?? throw Fehler.NichtDa();
+            ich.Lager.Entferne("werkstattauftraege", id, ich.FirmaId);
+            AendereFahrzeug(ich, auftrag.FahrzeugId, auftrag.Fahrzeugart == Fahrzeugart.Anhaenger,
+                f => f with { InWerkstattSeit = null, Werkstattauftrag = null });
+            return ich.Lager.Liste<Werkstattauftrag>("werkstattauftraege", ich.FirmaId);
+        });
+
+        // — Teilelager —
+
+        app.MapGet("api/lager/{niederlassung:int}", (int niederlassung, Ich ich) => Zweig(ich, niederlassung).Lager);
+
+        app.Liste<Teilebestellung>("api/lager/bestellungen", "teilebestellungen");
+
+        app.MapPost("api/lager/bestellen", (Bestellwunsch w, Ich ich) =>
+        {
+            if (w.Menge <= 0) throw Fehler.Ungueltig("menge");
+            var zweig = Zweig(ich, w.NiederlassungId);
+            ich.Lager.Neu("teilebestellungen", new Teilebestellung(0, zweig.Id, zweig.Ort, w.Teil, w.Menge, w.Weg,
+                Bestellzustand.WirdZusammengestellt, 0, DateTime.UtcNow, null, w.VonStadt ?? "", w.VonFirma ?? "", zweig.Spiel == 1), ich.FirmaId);
+            return ich.Lager.Liste<Teilebestellung>("teilebestellungen", ich.FirmaId);
+        });
+
+        app.MapPost("api/lager/umlagern", (Umlagerwunsch w, Ich ich) =>
+        {
+            var von = Zweig(ich, w.VonNiederlassungId);
+            var nach = Zweig(ich, w.NachNiederlassungId);
+            var karte = von.Lager.FirstOrDefault(k => k.Teil == w.Teil);
+            if (w.Menge <= 0 || karte is null || karte.Bestand < w.Menge) throw Fehler.Ungueltig("menge", "So viele Teile liegen dort nicht.");
+            Setze(ich, von with { Lager = von.Lager.Select(k => k.Teil == w.Teil ? k with { Bestand = k.Bestand - w.Menge } : k).Where(k => k.Bestand > 0).ToArray() });
+            ich.Lager.Neu("teilebestellungen", new Teilebestellung(0, nach.Id, nach.Ort, w.Teil, w.Menge, w.Weg,
+                Bestellzustand.WirdZusammengestellt, 0, DateTime.UtcNow, null, von.Stadt, von.Firma, nach.Spiel == 1, Umlagerung: true), ich.FirmaId);
+            return ich.Lager.Liste<Teilebestellung>("teilebestellungen", ich.FirmaId);
+        });
+
+        app.Entfernen<Teilebestellung>("api/lager/bestellungen/{id:int}", "teilebestellungen");
+    }
+
+    public static Niederlassungszeile[] Meine(Ich ich) => ich.Lager.Liste<Niederlassungszeile>(Zweige, ich.MeineFirma.Id)
+        .Select(n => n with { Lkw = (n.Lkws ?? []).Length, Anhaenger = (n.Anhaengerliste ?? []).Length }).ToArray();
+
+    /// <summary>Die Kasse der Firma in der Währung des Spiels: die Summe der Buchungen auf "firma-{id}".</summary>
+    public static decimal Guthaben(Lager l, int firma, int spiel) => l.Sammlung("buchungen")
+        .Where(o => (string?)o["_konto"] == $"firma-{firma}" && Waehrung.Normalisiere((string?)o["game"]) == (spiel == 1 ? Waehrung.Ats : Waehrung.Ets2))
+        .Sum(o => (long?)o["amountCents"] ?? 0) / 100m;
+
+    private static Niederlassungszeile Zweig(Ich ich, int id) => Meine(ich).FirstOrDefault(n => n.Id == id) ?? throw Fehler.NichtDa();
+
+    private static Niederlassungszeile[] Setze(Ich ich, Niederlassungszeile zweig)
+    {
+        ich.Lager.Setze(Zweige, zweig.Id, zweig with { Lkw = (zweig.Lkws ?? []).Length, Anhaenger = (zweig.Anhaengerliste ?? []).Length }, ich.FirmaId);
+        return Meine(ich);
+    }
+
+    private static Niederlassungszeile[] Aendere(Ich ich, int id, Func<Niederlassungszeile, Niederlassungszeile> wie) => Setze(ich, wie(Zweig(ich, id)));
+
+    /// <summary>Der Zweig mit dem Fahrzeug und das Fahrzeug; ohne Art (null) zählt die Nummer allein.</summary>
+    private static (Niederlassungszeile, Fahrzeugzeile) Fahrzeug(Ich ich, int id, bool? anhaenger) =>
+        Meine(ich).SelectMany(n => n.AlleFahrzeuge.Select(f => (n, f)))
+            .FirstOrDefault(p => p.f.Id == id && (anhaenger is null || p.f.IstAnhaenger == anhaenger)) is { f: not null } paar
+            ? paar
+            : throw Fehler.NichtDa();
+
+    private static Niederlassungszeile Mit(Niederlassungszeile zweig, Fahrzeugzeile fahrzeug, bool hinzu)
+    {
+        Fahrzeugzeile[] Neu(Fahrzeugzeile[]? liste) => hinzu ? [.. liste ?? [], fahrzeug] : (liste ?? []).Where(f => f.Id != fahrzeug.Id).ToArray();
+        return fahrzeug.IstAnhaenger ? zweig with { Anhaengerliste = Neu(zweig.Anhaengerliste) } : zweig with { Lkws = Neu(zweig.Lkws) };
+    }
+
+    private static Niederlassungszeile[] AendereFahrzeug(Ich ich, int id, bool? anhaenger, Func<Fahrzeugzeile, Fahrzeugzeile> wie)
+    {
+        var (zweig, fahrzeug) = Fahrzeug(ich, id, anhaenger);
+        var neu = wie(fahrzeug);
+        return Setze(ich, fahrzeug.IstAnhaenger
+            ? zweig with { Anhaengerliste = zweig.Anhaengerliste!.Select(f => f.Id == id ? neu : f).ToArray() }
+            : zweig with { Lkws = zweig.Lkws!.Select(f => f.Id == id ? neu : f).ToArray() });
+    }
+
+    /// <summary>Fuhrpark geändert: die Dispo der Firma, bei Anhängern auch die Karten.</summary>
+    private static Niederlassungszeile[] Fahrzeugwechsel(Ich ich, Melder melder, bool anhaenger, Func<Niederlassungszeile[]> tun)
+    {
+        var zeilen = tun();
+        melder.AnFirma(ich.FirmaId, "DispoGeaendert");
+        if (anhaenger) melder.AnFirma(ich.FirmaId, "AnhaengerGeaendert");
+        return zeilen;
+    }
+}

@@ -1,0 +1,283 @@
+// Stand-in for the program's web service: partnerships, shared tours and the job agency
+// (api/partnerschaften/*, api/spedition/partner/*, api/jobagentur/*).
+using MibeNix.Contracts.Companies;
+using System.Text.Json;
+using MibeNix.Contracts.Dispo;
+
+namespace MibeNix.Stubs.Dienst.Routen;
+
+/// <summary>
+/// Sammlungen: "partnerschaften" (<see cref="Bund"/>), "partnernachrichten" (Partnernachricht, Absender unter "von"),
+/// "geteilt" (GeteilteTour aus Sicht des Gebers), "kibewerber" (Kibewerber), "kifahrer" (Kifahrer).
+/// </summary>
+public static class Partner
+{
+    public static void Melde(WebApplication app)
+    {
+        app.MapGet("api/partnerschaften", (Ich ich) => Lage(ich));
+
+        app.MapGet("api/partnerschaften/suche", (string? q, Ich ich) =>
+        {
+            var firma = ich.MeineFirma;
+            var belegt = Buende(ich.Lager, firma.Id).Select(b => b.Andere(firma.Id)).ToHashSet();
+            return ich.Lager.Firmen.Where(f => f.Id != firma.Id && f.Art == firma.Art && !belegt.Contains(f.Id)
+                                               && (f.Name.Contains(q ?? "", StringComparison.OrdinalIgnoreCase) || f.Tag.Contains(q ?? "", StringComparison.OrdinalIgnoreCase)))
+                .Select(f => Firmen.Zusammenfassung(ich.Lager, f)).ToArray();
+        });
+
+        app.MapPost("api/partnerschaften", (Partnerwunsch w, Ich ich, Melder melder) =>
+        {
+            var firma = ich.MeineFirma;
+            var ziel = ich.Lager.FirmaMit(w.SpeditionId);
+            if (ziel.Id == firma.Id || Buende(ich.Lager, firma.Id).Any(b => b.Andere(firma.Id) == ziel.Id)) throw Fehler.Ungueltig("schon_da");
+            var bund = ich.Lager.Neu("partnerschaften", new Bund { A = firma.Id, B = ziel.Id, Nachricht = w.Nachricht, Gestellt = DateTime.UtcNow }, null);
+            Melde(melder, bund);
+            return Results.NoContent();
+        });
+
+        app.MapPost("api/partnerschaften/{id:int}/annehmen", (int id, Ich ich, Melder melder) =>
+            Aendere(ich, melder, id, b => b.B == ich.FirmaId && b.Seit is null, b => b.Seit = DateTime.UtcNow));
+
+        app.MapPost("api/partnerschaften/{id:int}/ablehnen", (int id, Ich ich, Melder melder) => Loese(ich, melder, id, nurAnfrage: true));
+
+        app.MapDelete("api/partnerschaften/{id:int}", (int id, Ich ich, Melder melder) => Loese(ich, melder, id, nurAnfrage: false));
+
+        app.MapPost("api/partnerschaften/{id:int}/karte", (int id, Kartenfreigabe f, Ich ich, Melder melder) =>
+            Aendere(ich, melder, id, b => b.Seit is not null, b =>
+            {
+                if (b.A == ich.FirmaId) b.KarteA = f.Frei;
+                else b.KarteB = f.Frei;
+            }));
+
+        // Anteil am Gewinn: einer schlägt vor, der andere nimmt an oder lehnt ab.
+        app.MapPost("api/spedition/partner/{id:int}/{schritt}", async (int id, string schritt, HttpRequest anfrage, Ich ich, Melder melder) =>
+        {
+            var prozent = anfrage.ContentLength > 0 ? (await anfrage.ReadFromJsonAsync<Anteilwunsch>(Lager.Json))?.Prozent ?? 0 : 0;
+            var firma = ich.MeineFirma.Id;
+            return Aendere(ich, melder, id, b => b.Seit is not null, b =>
+            {
+                switch (schritt)
+                {
+                    case "vorschlagen": (b.Vorschlag, b.VorschlagVon) = (Math.Clamp(prozent, 0, 100), firma); break;
+                    case "annehmen" when b.VorschlagVon is { } von && von != firma: (b.Anteil, b.Vorschlag, b.VorschlagVon) = (b.Vorschlag, 0, null); break;
+                    case "ablehnen" or "zurueckziehen": (b.Vorschlag, b.VorschlagVon) = (0, null); break;
+                    case "beenden": (b.Anteil, b.Vorschlag, b.VorschlagVon) = (0, 0, null); break;
+                    default: throw Fehler.Ungueltig("schritt");
+                }
+            });
+        });
+
+        app.MapGet("api/partnerschaften/{id:int}/nachrichten", (int id, Ich ich) => Briefe(ich, Von(ich, id)));
+
+        app.MapPost("api/partnerschaften/{id:int}/nachrichten", (int id, Partnernachrichtwunsch w, Ich ich, Melder melder) =>
+        {
+            var bund = Von(ich, id);
+            if (w.Text.Trim().Length == 0) throw Fehler.Ungueltig("leer");
+            ich.Lager.Neu("partnernachrichten", new Partnernachricht(0, id, ich.MeineFirma.Name, ich.Nutzer.Name, false, w.Text.Trim(), DateTime.UtcNow), null);
+            ich.Lager.Sammlung("partnernachrichten").Last()["von"] = ich.FirmaId;
+            melder.AnFirma(bund.A, "PartnergespraechGeaendert", id);
+            melder.AnFirma(bund.B, "PartnergespraechGeaendert", id);
+            return Briefe(ich, bund);
+        });
+
+        // — Geteilte Touren —
+
+        app.MapGet("api/partnerschaften/geteilt", (Ich ich) =>
+        {
+            var touren = ich.Lager.Liste<GeteilteTour>("geteilt", null);
+            var firma = ich.MeineFirma.Id;
+            return new Teilenlage(Buende(ich.Lager, firma).Any(b => b.Seit is not null),
+                touren.Where(t => t.AnCompanyId == firma).Select(t => t with { Eingehend = true }).ToArray(),
+                touren.Where(t => t.VonCompanyId == firma).Select(t => t with { Eingehend = false }).ToArray());
+        });
+
+        app.MapGet("api/partnerschaften/teilbar", (Ich ich) => ich.Lager.Liste<Fahrauftrag>("dispo", ich.MeineFirma.Id)
+            .Where(a => a.Zustand == Fahrauftragszustand.Offen)
+            .Select(a => new Teilquelle(a.Id, null, $"{a.Fracht}: {a.VonStadt} → {a.NachStadt}", Teilart.Tour))
+            .Concat(Niederlassungen.Meine(ich).SelectMany(n => n.AlleFahrzeuge).Select(f => new Teilquelle(null, null,
+                $"{f.Marke} {f.Modell} {f.Kennzeichen}".Trim(), f.IstAnhaenger ? Teilart.Trailer : Teilart.Lkw, f.Id)))
+            .ToArray());
+
+        app.MapGet("api/partnerschaften/{id:int}/fahrer", (int id, Ich ich) =>
+        {
+            var partner = Von(ich, id).Andere(ich.MeineFirma.Id);
+            return ich.Lager.Mitglieder.Where(m => m.FirmaId == partner)
+                .Select(m => new GeteilterFahrer(m.NutzerId, ich.Lager.NutzerMit(m.NutzerId).Name)).ToArray();
+        });
+
+        app.MapPost("api/partnerschaften/geteilt", (Teilanfrage a, Ich ich, Melder melder) =>
+        {
+            var l = ich.Lager;
+            var firma = ich.MeineFirma;
+            var bund = Von(ich, a.PartnerschaftId);
+            if (bund.Seit is null) throw Fehler.Verboten();
+            var an = l.FirmaMit(bund.Andere(firma.Id));
+            var titel = a.FahrauftragId is { } auftrag && l.Eintrag<Fahrauftrag>("dispo", auftrag, firma.Id) is { } fa
+                ? $"{fa.Fracht}: {fa.VonStadt} → {fa.NachStadt}"
+                : Niederlassungen.Meine(ich).SelectMany(n => n.AlleFahrzeuge).FirstOrDefault(f => f.Id == (a.AnhaengerId ?? a.LkwId)) is { } f
+                    ? $"{f.Marke} {f.Modell}" : a.Art.ToString();
+            var tour = l.Neu("geteilt", new GeteilteTour(0, bund.Id, firma.Id, firma.Name, an.Id, an.Name, a.Art, Teilstand.Angeboten, titel,
+                a.AnteilPartnerProzent, a.SchadenZahlt,
+                a.FahrerIds.Select(i => new GeteilterFahrer(i, l.NutzerMit(i).Name)).ToArray(), null, "", DateTime.UtcNow, null, false), null);
+            Geteilt(melder, tour);
+            return tour;
+        });
+
+        app.MapPost("api/partnerschaften/geteilt/{id:int}/annehmen", (int id, Teilantwort antwort, Ich ich, Melder melder) =>
+            Entscheide(ich, melder, id, eingehend: true, t => t with
+            {
+                Stand = Teilstand.Angenommen, FahrerId = antwort.FahrerId,
+                FahrerName = antwort.FahrerId is { } f ? ich.Lager.NutzerMit(f).Name : "", Entschieden = DateTime.UtcNow, Eingehend = true,
+            }));
+
+        app.MapPost("api/partnerschaften/geteilt/{id:int}/ablehnen", (int id, Ich ich, Melder melder) =>
+        {
+            Entscheide(ich, melder, id, eingehend: true, t => t with { Stand = Teilstand.Abgelehnt, Entschieden = DateTime.UtcNow });
+            return Results.NoContent();
+        });
+
+        app.MapPost("api/partnerschaften/geteilt/{id:int}/zurueckziehen", (int id, Ich ich, Melder melder) =>
+        {
+            Entscheide(ich, melder, id, eingehend: false, t => t with { Stand = Teilstand.Zurueckgezogen, Entschieden = DateTime.UtcNow });
+            return Results.NoContent();
+        });
+
+        // — Jobagentur: KI-Fahrer —
+
+        app.MapGet("api/jobagentur", (Ich ich) => Jobagentur(ich));
+
+        app.MapPost("api/jobagentur/einstellen", (Einstellungswunsch w, Ich ich, Melder melder) =>
+        {
+            var l = ich.Lager;
+            var firma = ich.MeineFirma;
+            var bewerber = l.Eintrag<Kibewerber>("kibewerber", w.BewerberId, null) ?? throw Fehler.NichtDa();
+            l.Entferne("kibewerber", bewerber.Id, null);
+            var nutzer = l.NeuerNutzer("", bewerber.Name);
+            nutzer.Eingerichtet = true;
+            var start = l.Rollen.Where(r => r.FirmaId == firma.Id).OrderBy(r => !r.IstStandard).First();
+            l.Mitglieder.Add(new Mitglied { NutzerId = nutzer.Id, FirmaId = firma.Id, RolleId = start.Id });
+            l.Neu("kifahrer", new Kifahrer(nutzer.Id, bewerber.Name, bewerber.Erfahrung, bewerber.Schadensneigung, bewerber.Monatsbrutto,
+                "", false, "", null), firma.Id);
+            melder.FahrerGeaendert(firma.Id);
+            melder.AnFirma(firma.Id, "DispoGeaendert");
+            return Jobagentur(ich);
+        });
+
+        app.MapDelete("api/jobagentur/fahrer/{userId:int}", (int userId, Ich ich, Melder melder) =>
+        {
+            var l = ich.Lager;
+            var firma = ich.MeineFirma;
+            var eintrag = l.Eintraege("kifahrer", firma.Id).FirstOrDefault(o => (int?)o["userId"] == userId) ?? throw Fehler.NichtDa();
+            l.Sammlung("kifahrer").Remove(eintrag);
+            l.Mitglieder.RemoveAll(m => m.FirmaId == firma.Id && m.NutzerId == userId);
+            melder.FahrerGeaendert(firma.Id);
+            melder.AnFirma(firma.Id, "DispoGeaendert");
+            return Results.NoContent();
+        });
+    }
+
+    /// <summary>Eine Partnerschaft zweier Firmen: A fragte an, B antwortet; ohne Seit ist sie noch eine Anfrage.</summary>
+    public sealed class Bund
+    {
+        public int Id { get; set; }
+        public int A { get; set; }
+        public int B { get; set; }
+        public string Nachricht { get; set; } = "";
+        public DateTime Gestellt { get; set; }
+        public DateTime? Seit { get; set; }
+        public bool KarteA { get; set; }
+        public bool KarteB { get; set; }
+        public int Anteil { get; set; }
+        public int Vorschlag { get; set; }
+        public int? VorschlagVon { get; set; }
+
+        public int Andere(int firma) => firma == A ? B : A;
+    }
+
+    /// <summary>Die bestehenden Partnerschaften der Firma, aus ihrer Sicht.</summary>
+    public static Partnerzeile[] Partnerschaften(Lager l, int firma) => Buende(l, firma).Where(b => b.Seit is not null).Select(b =>
+    {
+        var andere = l.FirmaMit(b.Andere(firma));
+        return new Partnerzeile(b.Id, andere.Id, andere.Name, andere.Tag, l.Mitglieder.Count(m => m.FirmaId == andere.Id), b.Seit!.Value,
+            firma == b.A ? b.KarteA : b.KarteB, firma == b.A ? b.KarteB : b.KarteA, andere.LogoUrl, b.Anteil, b.Vorschlag, b.VorschlagVon == firma);
+    }).ToArray();
+
+    private static IEnumerable<Bund> Buende(Lager l, int firma) =>
+        l.Liste<Bund>("partnerschaften", null).Where(b => b.A == firma || b.B == firma);
+
+    private static Bund Von(Ich ich, int id) =>
+        Buende(ich.Lager, ich.MeineFirma.Id).FirstOrDefault(b => b.Id == id) ?? throw Fehler.NichtDa();
+
+    private static Partnerlage Lage(Ich ich)
+    {
+        var l = ich.Lager;
+        var firma = ich.MeineFirma.Id;
+        Partneranfrage Anfrage(Bund b)
+        {
+            var andere = l.FirmaMit(b.Andere(firma));
+            return new Partneranfrage(b.Id, andere.Id, andere.Name, andere.Tag, l.Mitglieder.Count(m => m.FirmaId == andere.Id),
+                b.Nachricht, b.Gestellt, andere.LogoUrl);
+        }
+        var offen = Buende(l, firma).Where(b => b.Seit is null).ToList();
+        return new Partnerlage(Partnerschaften(l, firma), offen.Where(b => b.B == firma).Select(Anfrage).ToArray(),
+            offen.Where(b => b.A == firma).Select(Anfrage).ToArray());
+    }
+
+    private static void Melde(Melder melder, Bund bund)
+    {
+        melder.AnFirma(bund.A, "PartnergespraechGeaendert", bund.Id);
+        melder.AnFirma(bund.B, "PartnergespraechGeaendert", bund.Id);
+    }
+
+    private static IResult Aendere(Ich ich, Melder melder, int id, Func<Bund, bool> darf, Action<Bund> wie)
+    {
+        var bund = Von(ich, id);
+        if (!darf(bund)) throw Fehler.Verboten();
+        wie(bund);
+        ich.Lager.Setze("partnerschaften", id, bund, null);
+        Melde(melder, bund);
+        return Results.NoContent();
+    }
+
+    private static IResult Loese(Ich ich, Melder melder, int id, bool nurAnfrage)
+    {
+        var bund = Von(ich, id);
+        if (nurAnfrage && bund.Seit is not null) throw Fehler.Verboten();
+        ich.Lager.Entferne("partnerschaften", id, null);
+        ich.Lager.Sammlung("partnernachrichten").RemoveAll(o => (int?)o["partnerschaftId"] == id);
+        Melde(melder, bund);
+        return Results.NoContent();
+    }
+
+    private static Partnernachricht[] Briefe(Ich ich, Bund bund) => ich.Lager.Sammlung("partnernachrichten")
+        .Where(o => (int?)o["partnerschaftId"] == bund.Id)
+        .Select(o => o.Deserialize<Partnernachricht>(Lager.Json)! with { VonUns = (int?)o["von"] == ich.FirmaId })
+        .OrderBy(n => n.Geschrieben).ToArray();
+
+    private static void Geteilt(Melder melder, GeteilteTour tour)
+    {
+        melder.AnFirma(tour.VonCompanyId, "GeteiltGeaendert");
+        melder.AnFirma(tour.AnCompanyId, "GeteiltGeaendert");
+    }
+
+    private static GeteilteTour Entscheide(Ich ich, Melder melder, int id, bool eingehend, Func<GeteilteTour, GeteilteTour> wie)
+    {
+        var tour = ich.Lager.Eintrag<GeteilteTour>("geteilt", id, null);
+        if (tour is null || (eingehend ? tour.AnCompanyId : tour.VonCompanyId) != ich.MeineFirma.Id) throw Fehler.NichtDa();
+        if (tour.Stand != Teilstand.Angeboten) throw Fehler.Ungueltig("schon_entschieden");
+        var neu = ich.Lager.Setze("geteilt", id, wie(tour) with { Eingehend = false }, null);
+        Geteilt(melder, neu);
+        return neu with { Eingehend = eingehend };
+    }
+
+    private static Jobagenturblatt Jobagentur(Ich ich)
+    {
+        var firma = ich.MeineFirma;
+        return new Jobagenturblatt(ich.Lager.Liste<Kibewerber>("kibewerber", null), ich.Lager.Liste<Kifahrer>("kifahrer", firma.Id),
+            Niederlassungen.Guthaben(ich.Lager, firma.Id, 0));
+    }
+
+    private sealed record Teilenlage(bool Aktiv, GeteilteTour[] Eingehend, GeteilteTour[] Ausgehend);
+
+    private sealed record Teilantwort(int? FahrerId);
+}

@@ -1,0 +1,335 @@
+// Stand-in for the program's web service: the own company (api/spedition/*, api/antraege/*, api/logo/*,
+// api/applications/{id}/nachrichten).
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using MibeNix.Contracts.Companies;
+
+namespace MibeNix.Stubs.Dienst.Routen;
+
+/// <summary>
+/// Sammlungen: "speditionen" (SpeditionRow, Nummer = Firma), "aussehen" (Aussehenwunsch, Nummer = Firma),
+/// "xp" (Xpeintrag), "inhaberwechsel", "uebertragungen" (Uebertragungsanfrage, Auswahl unter "_auswahl"),
+/// "mitteilungen", "antraege" (Namensantrag), "logos" (Datei unter "_inhalt"), "bewerbungsnachrichten".
+/// </summary>
+public static class Spedition
+{
+    public static void Melde(WebApplication app)
+    {
+        app.MapGet("api/spedition", (Ich ich) => Blatt(ich.Lager, ich.MeineFirma));
+
+        app.MapPut("api/spedition", (SpeditionAendernRequest w, Ich ich) =>
+        {
+            var firma = ich.MeineFirma;
+            if (w.Name.Trim().Length == 0 || w.Tag.Trim().Length == 0) throw Fehler.Ungueltig("invalid_name");
+            (firma.Name, firma.Tag, firma.Beschreibung, firma.NimmtBewerbungen) = (w.Name.Trim(), w.Tag.Trim(), w.Beschreibung, w.NimmtBewerbungen);
+            var alt = Blatt(ich.Lager, firma);
+            return ich.Lager.Setze("speditionen", firma.Id, alt with
+            {
+                Name = firma.Name, Tag = firma.Tag, Beschreibung = firma.Beschreibung, NimmtBewerbungen = firma.NimmtBewerbungen,
+                DiscordWebhook = w.DiscordWebhook, DiscordBewerbungsWebhook = w.DiscordBewerbungsWebhook ?? alt.DiscordBewerbungsWebhook,
+                SpesenProTag = w.SpesenProTag, MaxLkwProFahrer = w.MaxLkwProFahrer, HoechstTempoEts2 = w.HoechstTempoEts2,
+                HoechstTempoAts = w.HoechstTempoAts, SchadensberichtAb = w.SchadensberichtAb, AbkuehlungProKm = w.AbkuehlungProKm,
+                Mietpreis = w.Mietpreis, Stornogebuehr = w.Stornogebuehr, MautZahltFahrer = w.MautZahltFahrer, BussgeldRegel = w.BussgeldRegel,
+                KmZeitraum = w.KmZeitraum ?? alt.KmZeitraum, Lohntag = w.Lohntag ?? alt.Lohntag, LkwDarlehen = w.LkwDarlehen ?? alt.LkwDarlehen,
+                Darlehensaustritt = w.Darlehensaustritt ?? alt.Darlehensaustritt,
+            }, firma.Id);
+        });
+
+        app.MapDelete("api/spedition", (string? name, Ich ich, Melder melder) =>
+        {
+            var l = ich.Lager;
+            var firma = ich.MeineFirma;
+            if (firma.InhaberId != ich.Nutzer.Id) throw Fehler.Verboten();
+            if (name?.Trim() != firma.Name) throw Fehler.Ungueltig("name_falsch", "Der Name stimmt nicht.");
+            foreach (var m in l.Mitglieder.Where(m => m.FirmaId == firma.Id && m.NutzerId != ich.Nutzer.Id))
+                melder.AnNutzer(m.NutzerId, "Entlassen", "Die Spedition wurde aufgelöst.");
+            l.Mitglieder.RemoveAll(m => m.FirmaId == firma.Id);
+            l.Rollen.RemoveAll(r => r.FirmaId == firma.Id);
+            l.Bewerbungen.RemoveAll(b => b.FirmaId == firma.Id);
+            l.Firmen.Remove(firma);
+            foreach (var liste in l.Sammlungen.Values) liste.RemoveAll(o => (int?)o[Lager.Firmenfeld] == firma.Id);
+            return l.Sitzungsnutzer(ich.Nutzer);
+        });
+
+        app.MapPost("api/spedition/mitteilung", (Speditionsmitteilung m, Ich ich, Melder melder) =>
+        {
+            if (m.Titel.Trim().Length == 0 || m.Text.Trim().Length == 0) throw Fehler.Ungueltig("leer");
+            ich.Lager.Neu("mitteilungen", m, ich.MeineFirma.Id);
+            ich.Lager.Sammlung("mitteilungen").Last()["von"] = ich.Nutzer.Name;
+            melder.AnFirma(ich.FirmaId, "PostfachGeaendert");
+            return Results.NoContent();
+        });
+
+        // — Inhaberwechsel: einer je Firma —
+
+        app.MapGet("api/spedition/inhaberwechsel", (Ich ich) => Rahmen.Optional(Wechsel(ich)));
+
+        app.MapPost("api/spedition/inhaberwechsel", (Inhaberwechselwunsch w, Ich ich, Melder melder) =>
+        {
+            var firma = ich.MeineFirma;
+            if (firma.InhaberId != ich.Nutzer.Id) throw Fehler.Verboten();
+            ich.Lager.MitgliedMit(firma.Id, w.AnUserId);
+            ich.Lager.Sammlung("inhaberwechsel").RemoveAll(o => (int?)o[Lager.Firmenfeld] == firma.Id);
+            melder.AnNutzer(w.AnUserId, "PostfachGeaendert");
+            return ich.Lager.Neu("inhaberwechsel", new Inhaberwechsel(ich.Nutzer.Id, ich.Nutzer.Name, w.AnUserId,
+                ich.Lager.NutzerMit(w.AnUserId).Name, DateTime.UtcNow), firma.Id);
+        });
+
+        app.MapPost("api/spedition/inhaberwechsel/annehmen", (Ich ich, Melder melder) =>
+        {
+            var l = ich.Lager;
+            var firma = ich.MeineFirma;
+            var wechsel = Wechsel(ich);
+            if (wechsel is null || wechsel.AnUserId != ich.Nutzer.Id) throw Fehler.NichtDa();
+            var leitung = l.Rollen.First(r => r.FirmaId == firma.Id && r.IstInhaberrolle);
+            var start = l.Rollen.Where(r => r.FirmaId == firma.Id).OrderBy(r => !r.IstStandard).First(r => !r.IstInhaberrolle);
+            if (l.Mitglieder.FirstOrDefault(m => m.FirmaId == firma.Id && m.NutzerId == firma.InhaberId) is { } alt) alt.RolleId = start.Id;
+            l.MitgliedMit(firma.Id, ich.Nutzer.Id).RolleId = leitung.Id;
+            melder.AnNutzer(firma.InhaberId, "RechteGeaendert");
+            firma.InhaberId = ich.Nutzer.Id;
+            l.Sammlung("inhaberwechsel").RemoveAll(o => (int?)o[Lager.Firmenfeld] == firma.Id);
+            melder.FahrerGeaendert(firma.Id);
+            return l.Sitzungsnutzer(ich.Nutzer, ich.Art);
+        });
+
+        app.MapDelete("api/spedition/inhaberwechsel", (Ich ich) =>
+        {
+            ich.Lager.Sammlung("inhaberwechsel").RemoveAll(o => (int?)o[Lager.Firmenfeld] == ich.MeineFirma.Id);
+            return Results.NoContent();
+        });
+
+        // — Übertragung an eine andere Firma derselben Art —
+
+        app.MapGet("api/spedition/uebertragung/angebot", (Ich ich) =>
+        {
+            var l = ich.Lager;
+            var firma = ich.MeineFirma;
+            var zweige = l.Liste<MibeNix.Contracts.Niederlassungen.Niederlassungszeile>("niederlassungen", firma.Id);
+            return new Uebertragungsangebot
+            {
+                Art = (int)firma.Art, Name = firma.Name,
+                Niederlassungen = zweige.Select(n => new Uebertragungsposten(n.Id, n.Ort, n.Firma, Spiel: n.SpielKurz)).ToArray(),
+                Lkw = zweige.SelectMany(n => n.Lkws ?? []).Select(f => new Uebertragungsposten(f.Id, f.Marke + " " + f.Modell, f.Kennzeichen ?? "", Bezug: f.NiederlassungId)).ToArray(),
+                Anhaenger = zweige.SelectMany(n => n.Anhaengerliste ?? []).Select(f => new Uebertragungsposten(f.Id, f.Eigenname, f.Kennzeichen ?? "", Bezug: f.NiederlassungId, Anhaenger: true)).ToArray(),
+                Mitglieder = Personal.Mitglieder(ich).Where(m => !m.IstInhaber).Select(m => new Uebertragungsposten(m.UserId, m.Name, m.Rolle)).ToArray(),
+                Rollen = Personal.Rollen(ich).Where(r => !r.IstInhaberrolle).Select(r => new Uebertragungsposten(r.Id, r.Name)).ToArray(),
+                HatApiZugang = firma.Zugang is not null,
+            };
+        });
+
+        app.MapGet("api/spedition/uebertragung/ziele", (string? suche, Ich ich) =>
+        {
+            var firma = ich.MeineFirma;
+            return ich.Lager.Firmen.Where(f => f.Id != firma.Id && f.Art == firma.Art
+                                               && (f.Name.Contains(suche ?? "", StringComparison.OrdinalIgnoreCase) || f.Tag.Contains(suche ?? "", StringComparison.OrdinalIgnoreCase)))
+                .Select(f => new Uebertragungsziel(f.Id, f.Name, f.Tag)).ToArray();
+        });
+
+        app.MapGet("api/spedition/uebertragung", (Ich ich) => Uebertragungen(ich).Select(Als).ToArray());
+
+        app.MapPost("api/spedition/uebertragung", (Uebertragungswunsch w, Ich ich, Melder melder) =>
+        {
+            var firma = ich.MeineFirma;
+            var ziel = ich.Lager.FirmaMit(w.ZielId);
+            if (firma.InhaberId != ich.Nutzer.Id || ziel.Art != firma.Art) throw Fehler.Verboten();
+            if (w.Name.Trim() != firma.Name) throw Fehler.Ungueltig("name_falsch", "Der Name stimmt nicht.");
+            var anfrage = ich.Lager.Neu("uebertragungen", new Uebertragungsanfrage
+            {
+                VonId = firma.Id, VonName = firma.Name, NachId = ziel.Id, NachName = ziel.Name, Starter = ich.Nutzer.Name,
+                Zustand = Uebertragungszustand.Wartet, Erstellt = DateTime.UtcNow, Verfaellt = DateTime.UtcNow.AddDays(7),
+                Pruefwert = Lager.Zufall(8),
+            }, null);
+            ich.Lager.Sammlung("uebertragungen").Last()["_auswahl"] = JsonSerializer.SerializeToNode(w.Auswahl, Lager.Json);
+            melder.AnNutzer(ziel.InhaberId, "PostfachGeaendert");
+            return anfrage;
+        });
+
+        app.MapPost("api/spedition/uebertragung/{id:int}/zusage", (int id, Uebertragungszusage zusage, Ich ich, Melder melder) =>
+        {
+            var l = ich.Lager;
+            var o = Uebertragung(ich, id, eingehend: true);
+            var anfrage = Als(o);
+            if (zusage.Pruefwert != anfrage.Pruefwert) throw Fehler.Ungueltig("pruefwert", "Die Übertragung hat sich geändert.");
+            var auswahl = o["_auswahl"]?.Deserialize<Uebertragungsauswahl>(Lager.Json) ?? new Uebertragungsauswahl();
+            foreach (var zweig in l.Sammlung("niederlassungen").Where(n => (int?)n[Lager.Firmenfeld] == anfrage.VonId
+                                                                            && auswahl.Niederlassungen.Contains((int?)n["id"] ?? 0)))
+                zweig[Lager.Firmenfeld] = anfrage.NachId;
+            var start = l.Rollen.Where(r => r.FirmaId == anfrage.NachId).OrderBy(r => !r.IstStandard).First();
+            foreach (var m in l.Mitglieder.Where(m => m.FirmaId == anfrage.VonId && auswahl.Mitglieder.Contains(m.NutzerId)))
+                (m.FirmaId, m.RolleId) = (anfrage.NachId, start.Id);
+            l.Sammlung("uebertragungen").Remove(o);
+            melder.FahrerGeaendert(anfrage.VonId);
+            melder.FahrerGeaendert(anfrage.NachId);
+            return anfrage;
+        });
+
+        app.MapPost("api/spedition/uebertragung/{id:int}/ablehnen", (int id, Ich ich) =>
+        {
+            ich.Lager.Sammlung("uebertragungen").Remove(Uebertragung(ich, id, eingehend: true));
+            return Results.NoContent();
+        });
+
+        app.MapPost("api/spedition/uebertragung/{id:int}/zurueckziehen", (int id, Ich ich) =>
+        {
+            ich.Lager.Sammlung("uebertragungen").Remove(Uebertragung(ich, id, eingehend: false));
+            return Results.NoContent();
+        });
+
+        // — Werte und Aussehen —
+
+        app.MapGet("api/spedition/xp", (Ich ich) => Xp(ich));
+
+        app.MapPost("api/spedition/aussehen", (Aussehenwunsch w, Ich ich) =>
+        {
+            var firma = ich.MeineFirma;
+            var stand = Xp(ich);
+            if (!stand.DarfAendern) throw Fehler.Verboten();
+            if (Xpregeln.Aussehenfehler(w, stand.HoechstesLevel, stand.Freischaltungen ?? []) is { } fehler) throw Fehler.Ungueltig("aussehen", fehler);
+            ich.Lager.Sammlung("aussehen").RemoveAll(o => (int?)o["id"] == firma.Id);
+            var o = JsonSerializer.SerializeToNode(Xpregeln.Bereinigt(w), Lager.Json)!.AsObject();
+            o["id"] = firma.Id;
+            o[Lager.Firmenfeld] = firma.Id;
+            ich.Lager.Sammlung("aussehen").Add(o);
+            return Xp(ich);
+        });
+
+        // — Anträge: Namen und Logo —
+
+        app.MapGet("api/antraege/eigene", (Ich ich) => Antraege(ich, a => a.Art != Antragsart.Speditionslogo));
+
+        app.MapPost("api/antraege/benutzername", (Antragswunsch w, Ich ich, Melder melder) =>
+            Beantrage(ich, melder, Antragsart.Benutzer, ich.Nutzer.Name, w.Name, null));
+
+        app.MapPost("api/antraege/spedition", (Antragswunsch w, Ich ich, Melder melder) =>
+            Beantrage(ich, melder, Antragsart.Speditionsname, ich.MeineFirma.Name, w.Name, ich.FirmaId));
+
+        app.MapGet("api/antraege/logo", (Ich ich) => Logo(ich));
+
+        app.MapPost("api/antraege/logo", async (HttpRequest anfrage, Ich ich, Melder melder) =>
+        {
+            var firma = ich.MeineFirma;
+            var form = await anfrage.ReadFormAsync();
+            var datei = form.Files.GetFile("datei") ?? throw Fehler.Ungueltig("datei_fehlt");
+            if (datei.Length > Logoregeln.HoechstensBytes) throw Fehler.Ungueltig("zu_gross", "Das Bild ist zu groß.");
+            using var puffer = new MemoryStream();
+            await datei.CopyToAsync(puffer);
+            var endung = Logoregeln.Endung(puffer.ToArray()) ?? throw Fehler.Ungueltig("kein_bild", "Nur PNG oder JPEG.");
+            var name = Lager.Zufall(16) + endung;
+            ich.Lager.Sammlung("logos").Add(new JsonObject { ["id"] = ich.Lager.NeueId(), ["datei"] = name, ["_inhalt"] = Convert.ToBase64String(puffer.ToArray()) });
+            ich.Lager.Sammlung("antraege").RemoveAll(o => (int?)o["art"] == (int)Antragsart.Speditionslogo && (int?)o["companyId"] == firma.Id
+                                                         && (int?)o["zustand"] == (int)Antragszustand.Offen);
+            Beantrage(ich, melder, Antragsart.Speditionslogo, firma.LogoUrl ?? "", Logoregeln.Adresse(name), firma.Id);
+            return Logo(ich);
+        });
+
+        app.MapPost("api/spedition/logo/entfernen", (Ich ich, Melder melder) =>
+        {
+            var firma = ich.MeineFirma;
+            var alt = firma.LogoUrl ?? "";
+            firma.LogoUrl = null;
+            ich.Lager.Sammlung("speditionen").RemoveAll(o => (int?)o["id"] == firma.Id);
+            melder.AnAlle("LogoGeaendert", firma.Id, "", alt);
+            return Logo(ich);
+        });
+
+        app.MapGet("api/logo/{datei}", (string datei, Lager l) =>
+            l.Sammlung("logos").FirstOrDefault(o => (string?)o["datei"] == datei) is { } o
+                ? Results.Bytes(Convert.FromBase64String((string)o["_inhalt"]!), datei.EndsWith(".png") ? "image/png" : "image/jpeg")
+                : Results.NotFound());
+
+        // — Briefverkehr einer Bewerbung —
+
+        app.MapGet("api/applications/{id:int}/nachrichten", (int id, Ich ich) => Briefe(ich, Bewerbung(ich, id)));
+
+        app.MapPost("api/applications/{id:int}/nachrichten", (int id, Bewerbungsnachrichtwunsch w, Ich ich, Melder melder) =>
+        {
+            var bewerbung = Bewerbung(ich, id);
+            if (w.Text.Trim().Length == 0) throw Fehler.Ungueltig("leer");
+            var vonSpedition = bewerbung.NutzerId != ich.Nutzer.Id;
+            ich.Lager.Neu("bewerbungsnachrichten", new Bewerbungsnachricht(0, id, ich.Nutzer.Id, ich.Nutzer.Name,
+                ich.Nutzer.AvatarUrl, vonSpedition, w.Text.Trim(), DateTime.UtcNow), null);
+            melder.AnNutzer(bewerbung.NutzerId, "BewerbungsgespraechGeaendert", id);
+            melder.AnFirma(bewerbung.FirmaId, "BewerbungsgespraechGeaendert", id);
+            return Briefe(ich, bewerbung);
+        });
+    }
+
+    /// <summary>Der Steckbrief der Firma; beim ersten Lesen aus der Firma angelegt.</summary>
+    public static SpeditionRow Blatt(Lager l, Firma firma)
+    {
+        var zeile = l.Eintrag<SpeditionRow>("speditionen", firma.Id, firma.Id) ?? l.Neu("speditionen", new SpeditionRow(firma.Id,
+            firma.Name, firma.Tag, firma.Beschreibung, "", "DE00MNXS" + firma.Id.ToString("D10"), 0,
+            l.Mitglieder.Where(m => m.FirmaId == firma.Id).Select(m => m.DabeiSeit).DefaultIfEmpty(DateTime.UtcNow).Min(),
+            "", "", 0, 1, 90, 65, 5, 0, 0, 0, firma.NimmtBewerbungen), firma.Id);
+        return zeile with
+        {
+            Name = firma.Name, Tag = firma.Tag, Beschreibung = firma.Beschreibung, LogoUrl = firma.LogoUrl ?? "",
+            NimmtBewerbungen = firma.NimmtBewerbungen, Mitglieder = l.Mitglieder.Count(m => m.FirmaId == firma.Id),
+        };
+    }
+
+    private static Inhaberwechsel? Wechsel(Ich ich) => ich.Lager.Liste<Inhaberwechsel>("inhaberwechsel", ich.MeineFirma.Id).FirstOrDefault();
+
+    private static IEnumerable<JsonObject> Uebertragungen(Ich ich)
+    {
+        var firma = ich.MeineFirma.Id;
+        return ich.Lager.Sammlung("uebertragungen").Where(o => (int?)o["vonId"] == firma || (int?)o["nachId"] == firma);
+    }
+
+    private static JsonObject Uebertragung(Ich ich, int id, bool eingehend) =>
+        Uebertragungen(ich).FirstOrDefault(o => (int?)o["id"] == id
+                                                && (int?)o[eingehend ? "nachId" : "vonId"] == ich.FirmaId) ?? throw Fehler.NichtDa();
+
+    private static Uebertragungsanfrage Als(JsonObject o) => o.Deserialize<Uebertragungsanfrage>(Lager.Json)!;
+
+    private static Xpstand Xp(Ich ich)
+    {
+        var firma = ich.MeineFirma;
+        var eintraege = ich.Lager.Liste<Xpeintrag>("xp", firma.Id);
+        var xp = eintraege.Sum(e => (long)e.Xp);
+        var level = Xpregeln.LevelAusXp(xp);
+        var auswahl = ich.Lager.Eintrag<Aussehenwunsch>("aussehen", firma.Id, firma.Id) ?? new Aussehenwunsch();
+        var rechte = ich.SessionUser.Permissions;
+        return new Xpstand(true, firma.Art == Firmenart.Busunternehmen, firma.InhaberId == ich.Nutzer.Id || rechte == Rechtekatalog.Alle,
+            xp, level, level, Xpregeln.Schwelle(level), Xpregeln.Schwelle(level + 1), Xpregeln.XpBisNaechstesLevel(xp), auswahl,
+            eintraege.OrderByDescending(e => e.Zeitpunkt).Take(20).ToArray(), [], Xpregeln.Freigeschaltetes(level, []),
+            Xpregeln.Katalog.ToArray());
+    }
+
+    private static IResult Beantrage(Ich ich, Melder melder, Antragsart art, string alt, string neu, int? firma)
+    {
+        var name = neu.Trim();
+        if (name.Length == 0) throw Fehler.Ungueltig("invalid_name");
+        if (Antraege(ich, a => a.Art == art).Offener is not null) throw Fehler.Ungueltig("antrag_laeuft", "Es läuft schon ein Antrag.");
+        ich.Lager.Neu("antraege", new Namensantrag
+        {
+            Antragsteller = ich.Nutzer.Name, UserId = ich.Nutzer.Id, CompanyId = firma,
+            Firma = firma is null ? null : ich.Lager.FirmaMit(firma.Value).Name, Art = art, AlterName = alt, NeuerName = name,
+            Zustand = Antragszustand.Offen, Eingereicht = DateTime.UtcNow,
+        }, null);
+        melder.AnAlle("EingangGeaendert");
+        return Results.NoContent();
+    }
+
+    private static Antragsstand Antraege(Ich ich, Func<Namensantrag, bool> welche)
+    {
+        var eigene = ich.Lager.Liste<Namensantrag>("antraege", null).Where(welche)
+            .Where(a => a.UserId == ich.Nutzer.Id || (a.CompanyId is { } f && f == ich.FirmaId)).OrderBy(a => a.Eingereicht).ToList();
+        return new Antragsstand
+        {
+            Offener = eigene.LastOrDefault(a => a.Zustand == Antragszustand.Offen),
+            Letzter = eigene.LastOrDefault(a => a.Zustand != Antragszustand.Offen),
+        };
+    }
+
+    private static Logostand Logo(Ich ich) => new(ich.MeineFirma.LogoUrl,
+        Antraege(ich, a => a.Art == Antragsart.Speditionslogo).Offener?.NeuerName);
+
+    private static Bewerbung Bewerbung(Ich ich, int id) =>
+        ich.Lager.Bewerbungen.FirstOrDefault(b => b.Id == id && (b.NutzerId == ich.Nutzer.Id || b.FirmaId == ich.FirmaId))
+        ?? throw Fehler.NichtDa();
+
+    private static Bewerbungsnachricht[] Briefe(Ich ich, Bewerbung bewerbung) =>
+        ich.Lager.Liste<Bewerbungsnachricht>("bewerbungsnachrichten", null).Where(n => n.BewerbungId == bewerbung.Id)
+            .OrderBy(n => n.Geschrieben).ToArray();
+}
