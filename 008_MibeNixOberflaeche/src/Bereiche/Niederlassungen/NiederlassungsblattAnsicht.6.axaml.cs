@@ -7,6 +7,8 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Styling;
 
+using Path = Avalonia.Controls.Shapes.Path;
+
 namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 
 /// <summary>
@@ -15,11 +17,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 /// </summary>
 public partial class NiederlassungsblattAnsicht : UserControl
 {
-    public NiederlassungsblattAnsicht()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     /// <summary>
     /// Resources are read with "as", so a missing key or a resource of another type leaves that
     /// property null instead of throwing.
