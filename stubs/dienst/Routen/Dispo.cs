@@ -17,7 +17,7 @@ public static class Dispo
 
     public static void Melde(WebApplication app)
     {
-        app.MapGet("api/dispo", (string? markt, Ich ich) => Ansicht(ich, markt));
+        app.MapGet("api/dispo", (string? markt, Ich ich) => Results.Json(Ansicht(ich, markt), Genau));
 
         app.MapGet("api/dispo/angebote", (int spiel, string? suche, string? von, string? vonFirma, string? nach, string? fracht,
             Ladungsart? ladung, int? heute, int? gross, int? weitere, Ich ich) =>
@@ -39,7 +39,7 @@ public static class Dispo
 
         app.MapPost("api/dispo", (string? markt, Fahrauftragswunsch w, Ich ich, Melder melder) =>
         {
-            var auftrag = ich.Lager.Neu(Auftraege, Neu(ich, w.Spiel, w.VonStadt ?? "", w.VonFirma ?? "", w.NachStadt ?? "", w.NachFirma ?? "",
+            var auftrag = NeuerAuftrag(ich, Neu(ich, w.Spiel, w.VonStadt ?? "", w.VonFirma ?? "", w.NachStadt ?? "", w.NachFirma ?? "",
                 w.Fracht ?? "", w.Tonnen, null, w.Ladung) with { Bemerkung = w.Bemerkung ?? "", FaelligAm = w.FaelligAm }, ich.MeineFirma.Id);
             if (w.FahrerId is { } fahrer) Setze(ich, auftrag with { Zuteilungen = [Zuteilung(ich, auftrag, fahrer, null)] });
             return Geaendert(ich, melder, markt);
@@ -101,7 +101,7 @@ public static class Dispo
         {
             var a = ich.Lager.Eintrag<Frachtangebot>("frachtangebote", id, null) ?? throw Fehler.NichtDa();
             ich.Lager.Entferne("frachtangebote", id, null);
-            ich.Lager.Neu(Auftraege, Neu(ich, a.Spiel, a.VonStadt, a.VonFirma, a.NachStadt, a.NachFirma, a.Fracht, tonnen ?? a.Tonnen,
+            NeuerAuftrag(ich, Neu(ich, a.Spiel, a.VonStadt, a.VonFirma, a.NachStadt, a.NachFirma, a.Fracht, tonnen ?? a.Tonnen,
                 a.Km, a.Ladung) with { PreisCents = a.PreisCents, Preisart = a.Preisart, FaelligAm = a.GueltigBis }, ich.MeineFirma.Id);
             return Geaendert(ich, melder, markt);
         });
@@ -171,7 +171,7 @@ public static class Dispo
         app.MapPost("api/dispo/eigenfracht", (string? markt, Frachtabhierwunsch w, Ich ich, Melder melder) =>
         {
             var a = Anhaenger(ich).FirstOrDefault(x => x.Id == w.AnhaengerId) ?? throw Fehler.NichtDa();
-            var auftrag = ich.Lager.Neu(Auftraege, Neu(ich, a.Spiel, a.Stadt, w.VonFirma, w.NachStadt, w.NachFirma, w.Fracht, a.Kapazitaet,
+            var auftrag = NeuerAuftrag(ich, Neu(ich, a.Spiel, a.Stadt, w.VonFirma, w.NachStadt, w.NachFirma, w.Fracht, a.Kapazitaet,
                 null, a.Ladung) with { NurAnhaengerId = a.Id }, ich.MeineFirma.Id);
             Setze(ich, auftrag with { Zustand = Fahrauftragszustand.Uebernommen, Zuteilungen = [Zuteilung(ich, auftrag, w.FahrerId, a.Id)] });
             return Geaendert(ich, melder, markt);
@@ -188,7 +188,7 @@ public static class Dispo
         {
             var hin = Auftrag(ich, id);
             var a = Anhaenger(ich).FirstOrDefault(x => x.Id == w.AnhaengerId) ?? throw Fehler.NichtDa();
-            ich.Lager.Neu(Auftraege, Neu(ich, hin.Spiel, hin.NachStadt, w.VonFirma, hin.VonStadt, w.NachFirma, w.Fracht, a.Kapazitaet,
+            NeuerAuftrag(ich, Neu(ich, hin.Spiel, hin.NachStadt, w.VonFirma, hin.VonStadt, w.NachFirma, w.Fracht, a.Kapazitaet,
                 hin.Km, a.Ladung) with { RueckfrachtZu = hin.Id, NurAnhaengerId = a.Id }, ich.MeineFirma.Id);
             return Geaendert(ich, melder, markt);
         });
@@ -261,12 +261,12 @@ public static class Dispo
         app.Entfernen<Buslinienplan>("api/dispo/buslinien/{id:int}", "buslinien");
     }
 
-    public static Dispoansicht Ansicht(Ich ich, string? markt)
+    private static Dispoansicht Ansicht(Ich ich, string? markt)
     {
         var firma = ich.MeineFirma;
         var zweige = Niederlassungen.Meine(ich);
         var anhaenger = Anhaenger(ich);
-        return new Dispoansicht(ich.Lager.Liste<Fahrauftrag>(Auftraege, firma.Id), markt == "nein" ? [] : Angebote(ich, null).ToArray(),
+        return new Dispoansicht(Liste(ich.Lager, firma.Id), markt == "nein" ? [] : Angebote(ich, null).ToArray(),
             Personal.Mitglieder(ich).Select(m =>
             {
                 var a = anhaenger.FirstOrDefault(x => x.FahrerId == m.UserId);
@@ -281,10 +281,10 @@ public static class Dispo
                 .Select(g => new Angebotsstelle(g.Key.Spiel, g.Key.VonStadt, g.Key.VonFirma, g.Key.Ladung, g.Count())).ToArray());
     }
 
-    private static Dispoansicht Geaendert(Ich ich, Melder melder, string? markt)
+    private static IResult Geaendert(Ich ich, Melder melder, string? markt)
     {
         melder.AnFirma(ich.FirmaId, "DispoGeaendert");
-        return Ansicht(ich, markt);
+        return Results.Json(Ansicht(ich, markt), Genau);
     }
 
     private static IEnumerable<Frachtangebot> Angebote(Ich ich, int? spiel) => ich.Lager.Liste<Frachtangebot>("frachtangebote", ich.FirmaId)
@@ -299,10 +299,33 @@ public static class Dispo
             ich.Lager.Liste<Kauffahrzeug>("fahrzeugmarkt", null).Any(k => k.IstAnhaenger && k.Marke == f.Marke && k.Modell == f.Modell && k.Kuehl) ? Ladungsart.Kuehl : Ladungsart.Plane,
             f.Abstellstadt ?? n.Stadt, f.FahrerId, f.Fahrer, f.Abstellfirma ?? n.Firma, n.Land))).ToArray();
 
-    private static Fahrauftrag Auftrag(Ich ich, int id) =>
-        ich.Lager.Eintrag<Fahrauftrag>(Auftraege, id, ich.MeineFirma.Id) ?? throw Fehler.NichtDa();
+    /// <summary>
+    /// Fahrauftragszuteilung trägt die Schlüssel "e" und "E" (und "h", "H"): die Aufträge gehen darum ohne
+    /// PropertyNameCaseInsensitive hinein und hinaus, sonst stoßen die Namen zusammen.
+    /// </summary>
+    public static readonly JsonSerializerOptions Genau = new(JsonSerializerDefaults.Web) { PropertyNameCaseInsensitive = false };
 
-    private static void Setze(Ich ich, Fahrauftrag auftrag) => ich.Lager.Setze(Auftraege, auftrag.Id, auftrag, ich.FirmaId);
+    public static Fahrauftrag[] Liste(Lager l, int? firma) => l.Eintraege(Auftraege, firma).Select(o => o.Deserialize<Fahrauftrag>(Genau)!).ToArray();
+
+    private static Fahrauftrag Auftrag(Ich ich, int id) =>
+        Liste(ich.Lager, ich.MeineFirma.Id).FirstOrDefault(a => a.Id == id) ?? throw Fehler.NichtDa();
+
+    private static Fahrauftrag NeuerAuftrag(Ich ich, Fahrauftrag auftrag, int firma)
+    {
+        var o = JsonSerializer.SerializeToNode(auftrag with { Id = ich.Lager.NeueId() }, Genau)!.AsObject();
+        o[Lager.Firmenfeld] = firma;
+        ich.Lager.Sammlung(Auftraege).Add(o);
+        return o.Deserialize<Fahrauftrag>(Genau)!;
+    }
+
+    private static void Setze(Ich ich, Fahrauftrag auftrag)
+    {
+        var liste = ich.Lager.Sammlung(Auftraege);
+        var alt = ich.Lager.Eintraege(Auftraege, ich.MeineFirma.Id).First(o => (int?)o["id"] == auftrag.Id);
+        var o = JsonSerializer.SerializeToNode(auftrag, Genau)!.AsObject();
+        o[Lager.Firmenfeld] = alt[Lager.Firmenfeld]?.DeepClone();
+        liste[liste.IndexOf(alt)] = o;
+    }
 
     private static Fahrauftrag Neu(Ich ich, int spiel, string von, string vonFirma, string nach, string nachFirma, string fracht,
         decimal? tonnen, int? km, Ladungsart ladung) =>
@@ -323,7 +346,7 @@ public static class Dispo
     /// <summary>Die Etappen des Anrufers in den Aufträgen seiner Firma, in der Reihenfolge des Plans.</summary>
     private static IEnumerable<(Fahrauftrag Auftrag, Etappe Etappe)> Meine(Ich ich) => ich.FirmaId is null
         ? []
-        : ich.Lager.Liste<Fahrauftrag>(Auftraege, ich.FirmaId).Where(a => a.Zustand != Fahrauftragszustand.Abgebrochen)
+        : Liste(ich.Lager, ich.FirmaId).Where(a => a.Zustand != Fahrauftragszustand.Abgebrochen)
             .SelectMany(a => a.Zuteilungen.Where(z => z.FahrerId == ich.Nutzer.Id).SelectMany(z => z.Etappen).OrderBy(e => e.Nummer)
                 .Select(e => (a, e)));
 

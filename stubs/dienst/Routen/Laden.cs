@@ -26,7 +26,8 @@ public static class Laden
 
         // Der Link führt in den Shop im Browser; bezahlt wird dort, und dort ist nichts.
         app.MapPost("api/shop/link", (Shoplinkwunsch w, Ich ich) =>
-            new Shoplink(Shopregeln.Adresse + (w.Produkt is { } p ? $"?produkt={p}" : "") + (w.EmpfaengerId is { } e ? $"&an={e}" : "")));
+            new Shoplink(QueryString.Create(new Dictionary<string, string?> { ["produkt"] = w.Produkt?.ToString(), ["an"] = w.EmpfaengerId?.ToString() }
+                .Where(t => t.Value is not null)).ToUriComponent() is var q && q.Length > 0 ? Shopregeln.Adresse + q : Shopregeln.Adresse));
 
         // — Privatshop: Schmuck —
 
@@ -120,17 +121,13 @@ public static class Laden
 
     private static JsonObject Wagen(Ich ich, int id) => Eigene(ich, "privatwagen").FirstOrDefault(o => (int?)o["id"] == id) ?? throw Fehler.NichtDa();
 
-    private static long Privatguthaben(Lager l, int nutzer, string spiel) => l.Sammlung("buchungen")
-        .Where(o => (string?)o["_konto"] == $"nutzer-{nutzer}" && MibeNix.Contracts.Finanzen.Waehrung.Normalisiere((string?)o["game"]) == spiel)
-        .Sum(o => (long?)o["amountCents"] ?? 0);
-
     private static Privatshopstand Privatshop(Ich ich)
     {
         var besitz = Eigene(ich, "schmuck").Select(Als<Schmuckbesitz>).ToArray();
         int Getragen(Schmuckart art) => besitz.FirstOrDefault(b => b.Art == art && b.Getragen)?.Wert ?? 0;
         return new Privatshopstand(new Schmuck(Getragen(Schmuckart.Rahmen), Getragen(Schmuckart.Effekt), Getragen(Schmuckart.Titel)), besitz,
-            Privatguthaben(ich.Lager, ich.Nutzer.Id, MibeNix.Contracts.Finanzen.Waehrung.Ets2),
-            Privatguthaben(ich.Lager, ich.Nutzer.Id, MibeNix.Contracts.Finanzen.Waehrung.Ats));
+            Geld.Stand(ich.Lager, Geld.Privatkonto(ich.Nutzer.Id), MibeNix.Contracts.Finanzen.Waehrung.Ets2),
+            Geld.Stand(ich.Lager, Geld.Privatkonto(ich.Nutzer.Id), MibeNix.Contracts.Finanzen.Waehrung.Ats));
     }
 
     private static Privatlkwstand Privatlkw(Ich ich) => new(ich.Lager.Liste<Privatkatalogwagen>("privatkatalog", null),

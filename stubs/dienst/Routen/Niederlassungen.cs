@@ -41,6 +41,7 @@ public static class Niederlassungen
         {
             var stadt = ich.Lager.Eintrag<Kaufstadt>("kaufstaedte", kauf.StadtId, null) ?? throw Fehler.NichtDa();
             if (Niederlassungsregeln.SchonDa(Meine(ich), stadt, kauf.Firma ?? "")) throw Fehler.Ungueltig("schon_da", Niederlassungsregeln.Belegthinweis);
+            Zahle(ich, melder, stadt.Spiel, stadt.PreisCents, "Niederlassung " + stadt.Stadt);
             ich.Lager.Neu(Zweige, new Niederlassungszeile(0, stadt.Stadt, stadt.Land, stadt.Spiel, kauf.Firma ?? "", 1, 1, 1, 0, 0,
                 DateTime.UtcNow, [], [], 1, []), ich.MeineFirma.Id);
             melder.AnFirma(ich.FirmaId, "DispoGeaendert");
@@ -88,6 +89,7 @@ public static class Niederlassungen
         {
             var modell = ich.Lager.Eintrag<Kauffahrzeug>("fahrzeugmarkt", kauf.DefinitionId, null) ?? throw Fehler.NichtDa();
             var zweig = Zweig(ich, kauf.NiederlassungId);
+            if (!kauf.AlsMiete) Zahle(ich, melder, zweig.Spiel, modell.PreisCents, $"{modell.Marke} {modell.Modell}");
             var fahrzeug = new Fahrzeugzeile(ich.Lager.NeueId(), modell.Marke, modell.Modell, kauf.Eigenname ?? modell.Modell,
                 kauf.FuerMich ? ich.Nutzer.Name : "", 0, DateTime.UtcNow, kauf.Anhaenger, kauf.Kennzeichen, zweig.Spiel, zweig.Land,
                 modell.PreisCents, IstMiete: kauf.AlsMiete, NiederlassungId: zweig.Id, FahrerId: kauf.FuerMich ? ich.Nutzer.Id : null);
@@ -220,10 +222,16 @@ public static class Niederlassungen
     public static Niederlassungszeile[] Meine(Ich ich) => ich.Lager.Liste<Niederlassungszeile>(Zweige, ich.MeineFirma.Id)
         .Select(n => n with { Lkw = (n.Lkws ?? []).Length, Anhaenger = (n.Anhaengerliste ?? []).Length }).ToArray();
 
-    /// <summary>Die Kasse der Firma in der Währung des Spiels: die Summe der Buchungen auf "firma-{id}".</summary>
-    public static decimal Guthaben(Lager l, int firma, int spiel) => l.Sammlung("buchungen")
-        .Where(o => (string?)o["_konto"] == $"firma-{firma}" && Waehrung.Normalisiere((string?)o["game"]) == (spiel == 1 ? Waehrung.Ats : Waehrung.Ets2))
-        .Sum(o => (long?)o["amountCents"] ?? 0) / 100m;
+    /// <summary>Die Kasse der Firma in der Währung des Spiels.</summary>
+    public static decimal Guthaben(Lager l, int firma, int spiel) =>
+        Geld.Stand(l, Geld.Firmenkonto(firma), spiel == 1 ? Waehrung.Ats : Waehrung.Ets2) / 100m;
+
+    /// <summary>Bucht einen Kauf mit Spielgeld von der Kasse der Firma ab.</summary>
+    private static void Zahle(Ich ich, Melder melder, int spiel, long cents, string zweck)
+    {
+        if (Guthaben(ich.Lager, ich.MeineFirma.Id, spiel) * 100 < cents) throw Fehler.Ungueltig("guthaben", "Dafür reicht das Guthaben nicht.");
+        Geld.BucheFirma(ich.Lager, melder, ich.MeineFirma.Id, spiel == 1 ? Waehrung.Ats : Waehrung.Ets2, -cents, zweck, ich.Nutzer.Name);
+    }
 
     private static Niederlassungszeile Zweig(Ich ich, int id) => Meine(ich).FirstOrDefault(n => n.Id == id) ?? throw Fehler.NichtDa();
 

@@ -91,7 +91,7 @@ public static class Partner
                 touren.Where(t => t.VonCompanyId == firma).Select(t => t with { Eingehend = false }).ToArray());
         });
 
-        app.MapGet("api/partnerschaften/teilbar", (Ich ich) => ich.Lager.Liste<Fahrauftrag>("dispo", ich.MeineFirma.Id)
+        app.MapGet("api/partnerschaften/teilbar", (Ich ich) => Dispo.Liste(ich.Lager, ich.MeineFirma.Id)
             .Where(a => a.Zustand == Fahrauftragszustand.Offen)
             .Select(a => new Teilquelle(a.Id, null, $"{a.Fracht}: {a.VonStadt} → {a.NachStadt}", Teilart.Tour))
             .Concat(Niederlassungen.Meine(ich).SelectMany(n => n.AlleFahrzeuge).Select(f => new Teilquelle(null, null,
@@ -112,7 +112,7 @@ public static class Partner
             var bund = Von(ich, a.PartnerschaftId);
             if (bund.Seit is null) throw Fehler.Verboten();
             var an = l.FirmaMit(bund.Andere(firma.Id));
-            var titel = a.FahrauftragId is { } auftrag && l.Eintrag<Fahrauftrag>("dispo", auftrag, firma.Id) is { } fa
+            var titel = a.FahrauftragId is { } auftrag && Dispo.Liste(l, firma.Id).FirstOrDefault(x => x.Id == auftrag) is { } fa
                 ? $"{fa.Fracht}: {fa.VonStadt} → {fa.NachStadt}"
                 : Niederlassungen.Meine(ich).SelectMany(n => n.AlleFahrzeuge).FirstOrDefault(f => f.Id == (a.AnhaengerId ?? a.LkwId)) is { } f
                     ? $"{f.Marke} {f.Modell}" : a.Art.ToString();
