@@ -10,7 +10,7 @@ namespace MibeNix.Services;
 
 public sealed partial class ApiClient
 {
-  private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web);
+  private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web) { PropertyNameCaseInsensitive = false };
 
   public static readonly string EigeneFassung = LiesFassung();
 
