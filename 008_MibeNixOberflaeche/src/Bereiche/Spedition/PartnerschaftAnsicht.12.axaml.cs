@@ -13,11 +13,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 
 public partial class PartnerschaftAnsicht : UserControl
 {
-    public PartnerschaftAnsicht()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// These properties build a new template on every read, so every access yields a fresh instance
     /// rather than a shared one.

@@ -10,12 +10,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 
 public partial class PartnerschaftAnsicht : UserControl
 {
-    /// <summary>Erstellt das Panel; InitializeComponent baut den Baum aus dem XAML-Baustein.</summary>
-    public PartnerschaftAnsicht()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>Thema fuer den Statuspunkt; mit der Klasse "frei" in der Fahrtfarbe.</summary>
     private ControlTheme ErzeugeStatuspunktThema()
     {

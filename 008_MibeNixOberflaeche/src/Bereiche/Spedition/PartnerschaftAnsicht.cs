@@ -18,11 +18,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 /// </summary>
 public partial class PartnerschaftAnsicht : UserControl
 {
-    public PartnerschaftAnsicht()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>Baut die Karte einer Partnerschaft; ihr Datenkontext ist die Partnerschaft.</summary>
     private Control Partnerschaftskarte()
     {

@@ -1,16 +1,12 @@
 using System;
 using Avalonia.Controls;
 using MibeNix.Contracts.Companies;
-using MibeNix.Gemeinsam;
+using MibeNix;
 
 namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 
 public partial class SpeditionsausweisAnsicht : UserControl
 {
-    public SpeditionsausweisAnsicht()
-    {
-        InitializeComponent();
-    }
 }
 
 
