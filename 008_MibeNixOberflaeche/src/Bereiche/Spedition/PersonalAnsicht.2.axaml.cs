@@ -10,9 +10,8 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Styling;
-using MibeNix.Oberflaeche.Dienste.Anmeldung;
-using MibeNix.Oberflaeche.Dienste.Veranstaltung;
-using MibeNix.Oberflaeche.Oberflaechen;
+using MibeNix.Fahrt;
+using MibeNix.Services;
 
 namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 
@@ -22,9 +21,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 /// </summary>
 public partial class PersonalAnsicht : UserControl
 {
-    private readonly IDispositionsDienst _dispo;
-    private readonly IAnmeldungsDienst _anmeldung;
-    private readonly IVeranstaltungsDienst _veranstaltung;
+    private readonly IDispoplanquelle _dispo;
+    private readonly SteamLoginFlow _anmeldung;
+    private readonly Ereignismelder _veranstaltung;
 
     private sealed class TagsSpalte
     {
@@ -40,9 +39,9 @@ public partial class PersonalAnsicht : UserControl
     public PersonalAnsicht() : this(null!, null!, null!) { }
 
     public PersonalAnsicht(
-        IDispositionsDienst dispo,
-        IAnmeldungsDienst anmeldung,
-        IVeranstaltungsDienst veranstaltung)
+        IDispoplanquelle dispo,
+        SteamLoginFlow anmeldung,
+        Ereignismelder veranstaltung)
     {
         InitializeComponent();
         _dispo = dispo;

@@ -15,11 +15,6 @@ using Avalonia.Media;
 using Avalonia.Media.Transformation;
 using Avalonia.Styling;
 using MibeNix.Contracts.Companies;
-using MibeNix.Gemeinsam.Apps;
-using MibeNix.Gemeinsam.Diagnose;
-using MibeNix.Gemeinsam.KI;
-using MibeNix.Gemeinsam.Konto;
-using MibeNix.KI;
 using MibeNix.Oberflaeche.Bausteine;
 
 namespace MibeNix.Oberflaeche.Bereiche.Spedition;

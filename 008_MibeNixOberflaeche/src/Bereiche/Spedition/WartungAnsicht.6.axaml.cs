@@ -4,9 +4,7 @@ using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Styling;
-using MibeNix.Gemeinsam;
 using MibeNix.Oberflaeche.Bausteine;
-using MibeNix.Oberflaeche.Uebergreifend;
 using MibeNix.Spedition;
 
 namespace MibeNix.Oberflaeche.Bereiche.Spedition;
