@@ -53,7 +53,7 @@ public partial class PartnerschaftAnsicht : UserControl
         // TextExtension may return either a binding or a plain value; both cases are handled so
         // the caption works either way.
         var text = new TextExtension(schluessel).ProvideValue(null!);
-        if (text is IBinding bindung)
+        if (text is BindingBase bindung)
             ziel.Bind(ContentControl.ContentProperty, bindung);
         else
             ziel.Content = text;

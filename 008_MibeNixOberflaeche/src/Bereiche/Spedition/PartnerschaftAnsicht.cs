@@ -8,6 +8,7 @@ using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Media;
 using MibeNix.Oberflaeche.Bausteine;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 
@@ -88,8 +89,8 @@ public partial class PartnerschaftAnsicht : UserControl
         fahrerSchalter.Bind(ToolTip.TipProperty, Vom("Sichtbarkeitshinweis"));
         // OneWay, so the box shows the model value but never writes it; a click only runs the
         // toggle command, and the tick follows once ZeigtEigeneFahrer changes on the partnership.
-        fahrerSchalter.Bind(CheckBox.IsCheckedProperty, new Binding("ZeigtEigeneFahrer", BindingMode.OneWay));
-        fahrerSchalter.Bind(InputElement.IsEnabledProperty, VonAnsicht("DarfVerwalten"));
+        fahrerSchalter.Bind(CheckBox.IsCheckedProperty, new Binding("ZeigtEigeneFahrer") { Mode = BindingMode.OneWay });
+        fahrerSchalter.Bind(Avalonia.Input.InputElement.IsEnabledProperty, VonAnsicht("DarfVerwalten"));
         fahrerSchalter.Bind(Button.CommandProperty, VonAnsicht("FahrerZeigenUmschaltenCommand"));
         // An empty binding passes the card's own data context, so the toggle command learns which
         // partnership was clicked.
@@ -420,7 +421,7 @@ public partial class PartnerschaftAnsicht : UserControl
         beendenFrageText.Inlines!.Add(vorName);
         beendenFrageText.Inlines.Add(" ");
         var nameImSatz = new Run();
-        nameImSatz.Bind(Run.TextProperty, new Binding("PartnerName", BindingMode.OneWay));
+        nameImSatz.Bind(Run.TextProperty, new Binding("PartnerName") { Mode = BindingMode.OneWay });
         beendenFrageText.Inlines.Add(nameImSatz);
         beendenFrageText.Inlines.Add(" ");
         var nachName = new Run();
@@ -464,6 +465,12 @@ public partial class PartnerschaftAnsicht : UserControl
         Setze(element, StyledElement.ThemeProperty, Ressource(schluessel));
         return element;
     }
+
+    /// <summary>
+    /// Looked up from this control, so the keys must be reachable from here; a missing key gives
+    /// null and Setze then clears the property.
+    /// </summary>
+    private object? Ressource(string schluessel) => this.FindResource(schluessel);
 
     /// <summary>
     /// ProvideValue gets null as its service provider, so translated text is resolved once here,

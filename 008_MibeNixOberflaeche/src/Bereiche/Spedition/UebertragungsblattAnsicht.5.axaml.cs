@@ -8,6 +8,7 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Styling;
 using MibeNix.Oberflaeche.Bausteine;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 
@@ -141,7 +142,7 @@ public partial class UebertragungsblattAnsicht : UserControl
         {
             // A value that comes back as a binding is bound, so the button text keeps following
             // its source. Any other value is set once as plain content.
-            if (wert is IBinding bindung)
+            if (wert is BindingBase bindung)
             {
                 ziel.Bind(ContentControl.ContentProperty, bindung);
             }

@@ -15,6 +15,6 @@ public partial class Vorlagen : DataTemplates
     public Vorlagen()
     {
         // Loads the paired XAML file; without it this collection holds no templates.
-        InitializeComponent();
+        AvaloniaXamlLoader.Load(this);
     }
 }

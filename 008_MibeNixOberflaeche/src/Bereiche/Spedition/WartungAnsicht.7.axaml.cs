@@ -6,6 +6,7 @@ using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Styling;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 
