@@ -8,15 +8,12 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using MibeNix.Oberflaeche.Bausteine;
 
+using Path = Avalonia.Controls.Shapes.Path;
+
 namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
 {
-    public class ProfilAnsicht : UserControl
+    public partial class ProfilAnsicht : UserControl
     {
-        public ProfilAnsicht()
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
-
         /// <summary>
         /// Builds one list row in code; every binding is relative to the row's DataContext, which
         /// is expected to carry the item's data under "Daten" plus the per-row commands and state

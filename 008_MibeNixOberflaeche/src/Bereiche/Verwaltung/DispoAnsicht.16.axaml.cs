@@ -9,10 +9,7 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
 using MibeNix.Auftragswache;
 using MibeNix.Dispo;
-using MibeNix.Gemeinsam;
 using MibeNix.Oberflaeche.Bausteine;
-using MibeNix.Oberflaeche.Bereiche.Auftraege;
-using MibeNix.Oberflaeche.Shell;
 
 namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 
@@ -122,7 +119,7 @@ public partial class DispoAnsicht
     /// </summary>
     private static void SetzeInhalt(ContentControl ziel, object? wert)
     {
-        if (wert is IBinding bindung)
+        if (wert is BindingBase bindung)
             ziel.Bind(ContentControl.ContentProperty, bindung);
         else
             ziel.Content = wert;
