@@ -13,11 +13,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 
 public partial class PartnerschaftAnsicht : UserControl
 {
-    public PartnerschaftAnsicht()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// These properties build a new template on every read, so every access yields a fresh instance
     /// rather than a shared one.
@@ -58,7 +53,7 @@ public partial class PartnerschaftAnsicht : UserControl
         // TextExtension may return either a binding or a plain value; both cases are handled so
         // the caption works either way.
         var text = new TextExtension(schluessel).ProvideValue(null!);
-        if (text is IBinding bindung)
+        if (text is BindingBase bindung)
             ziel.Bind(ContentControl.ContentProperty, bindung);
         else
             ziel.Content = text;
