@@ -34,14 +34,14 @@ public static class Platzhalter
     public static string Titel(Enum ziel) => ziel switch
     {
         Bereich.Dashboard => Uebersetzung.Text("Dashboard"),
-        Bereich.Arbeiten => Uebersetzung.Text("Fahrt"),
-        Bereich.Fuhrpark => Uebersetzung.Text("Aufträge"),
-        Bereich.Geldwaesche => Uebersetzung.Text("Finanzen"),
+        Bereich.Fahrt => Uebersetzung.Text("Fahrt"),
+        Bereich.Auftraege => Uebersetzung.Text("Aufträge"),
+        Bereich.Finanzen => Uebersetzung.Text("Finanzen"),
         Bereich.Spedition => Uebersetzung.Text("Spedition"),
         Bereich.Profil => Uebersetzung.Text("Profil"),
         Bereich.Statistik => Uebersetzung.Text("Statistik"),
         Bereich.Dispo => Uebersetzung.Text("Dispo"),
-        Bereich.Modmanager => Uebersetzung.Text("Savegame-Manager"),
+        Bereich.Savegame => Uebersetzung.Text("Savegame-Manager"),
         Zugang.Anmeldung => Uebersetzung.Text("Anmeldung"),
         Zugang.Einrichtung => Uebersetzung.Text("Einrichtung"),
         Zugang.Speditionswahl => Uebersetzung.Text("Spedition wählen"),

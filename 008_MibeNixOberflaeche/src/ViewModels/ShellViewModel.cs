@@ -699,7 +699,7 @@ public sealed partial class ShellViewModel : Shellgrundlage
     /// </summary>
     private async Task<IProfilseite?> HoleProfilAsync()
     {
-        Bereich = Bereich.PostfachES;
+        Bereich = Bereich.Profil;
         // This waits up to 20 yields for the profile page to appear. If it never does, the result
         // is null and the callers do nothing.
         for (int versuch = 0; versuch < 20; versuch++)

@@ -1,7 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using MibeNix.Gemeinsam;
+using MibeNix.ViewModels;
 using MibeNix.ViewModels;
 
 namespace MibeNix.Oberflaeche.Views;
