@@ -1,7 +1,7 @@
 using System;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
-using MibeNix.Oberflaeche.ViewModels;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace MibeNix.Oberflaeche;
 
@@ -29,6 +29,6 @@ public class ViewLocator : IDataTemplate
 
     public bool Match(object? data)
     {
-        return data is ViewModelBase;
+        return data is ObservableObject;
     }
 }

@@ -101,7 +101,7 @@ public sealed partial class ShellViewModel : Shellgrundlage
         // Die Ereignisse des Fahrtdienstes laufen auf dem Oberflächenfaden.
         fahrtdienst.Rausgeworfen += grund => AufOberflaeche(() => WirfHinaus(grund));
         fahrtdienst.Entlassen += grund => AufOberflaeche(() => AufEntlassung(grund));
-        fahrtdienst.BewerbungEingegangen += (_, __) => AufOberflaeche(() => _ = HoleZaehlerAsync());
+        fahrtdienst.BewerbungEingegangen += (_, _) => AufOberflaeche(() => _ = HoleZaehlerAsync());
         fahrtdienst.ZaehlerGeaendert += () => AufOberflaeche(() => _ = HoleZaehlerAsync());
         // Funktionen wurden freigegeben oder entzogen.
         fahrtdienst.OverlaystandGeaendert += () => AufOberflaeche(() => _ = LadeFunktionenAsync());

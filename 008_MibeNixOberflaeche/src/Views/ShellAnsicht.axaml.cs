@@ -4,6 +4,7 @@ using Avalonia.Data.Converters;
 using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Threading;
+using Avalonia;
 using MibeNix.Oberflaeche.ViewModels;
 
 namespace MibeNix.Oberflaeche.Views
