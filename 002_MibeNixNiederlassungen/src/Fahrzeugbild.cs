@@ -1,4 +1,4 @@
-using MibeNix.Gemeinsam.Werkstatt;
+using MibeNix.Niederlassungen;
 
 using System.Collections.Concurrent;
 using System.IO;

@@ -19,7 +19,7 @@ public sealed class Kartenquelle : IKartenquelle
 
 	public async Task<Kartenaufbau?> HoleAufbauAsync(string ordner)
 	{
-		Karteninhalt? inhalt = await kartendienst.HoleAnsichtAsync(ordner);
+		Kartenblatt? inhalt = await kartendienst.HoleAnsichtAsync(ordner);
 		// Yields null when the service returns no view for the folder.
 		return inhalt?.Aufbau;
 	}

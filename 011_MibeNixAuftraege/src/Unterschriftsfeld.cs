@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
+using Path = System.Windows.Shapes.Path;
 
 namespace MibeNix.Auftraege;
 

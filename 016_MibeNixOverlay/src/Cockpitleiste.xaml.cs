@@ -117,7 +117,7 @@ public sealed class Cockpitwerte
     {
         // Every state other than KeinSpiel counts as running, so a paused game still shows speed
         // and damage.
-        Laeuft = stand.Zustand != Spielzustand.KeinSpiel;
+        Laeuft = stand.Zustand != TelemetrieZustand.KeinSpiel;
 
         // Empty parts are dropped so a missing make or name leaves no stray space, e.g. "" and
         // "T680" give "T680".
@@ -133,16 +133,16 @@ public sealed class Cockpitwerte
         ZeigeTacho = stand.TachoKm > 0;
         Tacho = $"{stand.TachoKm:N0} km";
         // Tank and range share the Sprit switch, but each also needs its own value above zero.
-        ZeigeTank = Hat(felder, Fahrtoverlayfeld.Sprit, stand.TankGroesse > 0);
+        ZeigeTank = Hat(felder, Fahrtoverlayfeld.Tank, stand.TankGroesse > 0);
         Tank = $"{stand.TankLiter:N0} / {stand.TankGroesse:N0} l";
-        ZeigeReichweite = Hat(felder, Fahrtoverlayfeld.Sprit, stand.ReichweiteKm > 0);
+        ZeigeReichweite = Hat(felder, Fahrtoverlayfeld.Tank, stand.ReichweiteKm > 0);
         Reichweite = $"{stand.ReichweiteKm:N0} km";
         // Truck damage has no data check beyond a running game, so 0 % is shown too.
         ZeigeLkwSchaden = Hat(felder, Fahrtoverlayfeld.LkwSchaden, Laeuft);
         LkwSchaden = $"{stand.VerschleissAerger:P0}";
         // Trailer damage needs a trailer attached and a known wear value; otherwise a stale or
         // missing value could show.
-        ZeigeAnhaengerschaden = Hat(felder, Fahrtoverlayfeld.AnhaengerSchaden, stand.AnhaengerDran && stand.AnhaengerVerschleissBekannt);
+        ZeigeAnhaengerschaden = Hat(felder, Fahrtoverlayfeld.Anhaengerschaden, stand.AnhaengerDran && stand.AnhaengerVerschleissBekannt);
         Anhaengerschaden = $"{stand.VerschleissAnhaenger:P0}";
 
         Gang = Fahrtoverlayregeln.Gang(stand.Gang);
@@ -159,9 +159,9 @@ public sealed class Cockpitwerte
         Auftrag = stand.AufAuftrag;
         // With the company-picture switch off, an empty company is passed, so only the city name
         // is shown.
-        var mitFirma = felder.HasFlag(Fahrtoverlayfeld.Firmenbilder);
+        var mitFirma = felder.HasFlag(Fahrtoverlayfeld.Firma);
         ZeigeFracht = Hat(felder, Fahrtoverlayfeld.Fracht, stand.Fracht.Length > 0);
-        ZeigeGewicht = Hat(felder, Fahrtoverlayfeld.Gewicht, stand.FrachtTonnen > 0);
+        ZeigeGewicht = Hat(felder, Fahrtoverlayfeld.Tonnage, stand.FrachtTonnen > 0);
         Fracht = stand.Fracht;
         Gewicht = $"{stand.FrachtTonnen:N1} t";
         ZeigeStart = Hat(felder, Fahrtoverlayfeld.Strecke, stand.VonStadt.Length > 0);
@@ -170,9 +170,9 @@ public sealed class Cockpitwerte
         Ziel = Ort(Stadtanzeige.Name(stand.NachStadt), mitFirma ? stand.NachFirma : "");
         // The remaining distance shows on planned kilometres above zero, not on remaining ones, so
         // 0 km can be shown at arrival.
-        ZeigeRest = Hat(felder, Fahrtoverlayfeld.Reststrecke, stand.GeplantKm > 0);
+        ZeigeRest = Hat(felder, Fahrtoverlayfeld.Fortschritt, stand.GeplantKm > 0);
         Rest = $"{stand.RestKm:N0} km";
-        ZeigeAnkunft = Hat(felder, Fahrtoverlayfeld.Ankunft, ankunft.Length > 0);
+        ZeigeAnkunft = Hat(felder, Fahrtoverlayfeld.Ankunftszeit, ankunft.Length > 0);
         Ankunft = ankunft;
         ZeigeErloes = Hat(felder, Fahrtoverlayfeld.Erloes, stand.Erloes > 0);
         // The currency follows the game: dollar in ATS, euro otherwise, e.g. 12500 gives "12,500

@@ -162,10 +162,10 @@ public partial class Fahrtoverlaykonfiguration : Window
 
         // One row per known field, ticked if its flag is set in the incoming selection.
         foreach (var eintrag in Fahrtoverlayfelder.Alle)
-            FuegeZeileHinzu(eintrag.Feld, eintrag.Text, eintrag.Erklaerung, felder.HasFlag(eintrag.Feld));
+            FuegeZeileHinzu(eintrag.Feld, eintrag.Name, eintrag.Erklaerung, felder.HasFlag(eintrag.Feld));
 
         foreach (var eintrag in Fahrtoverlaylagen.Alle)
-            FuegeLageHinzu(eintrag.Lage, eintrag.Text, eintrag.Erklaerung);
+            FuegeLageHinzu(eintrag.Lage, eintrag.Name, eintrag.Erklaerung);
         // Marks exactly one placement row; if lage matches no entry, none is marked.
         MarkiereLage(lage);
 

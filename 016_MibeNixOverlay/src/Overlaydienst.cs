@@ -38,7 +38,7 @@ public sealed class Overlaydienst
 
     /// <summary>Nichts zu zeigen, wenn die App schliesst oder das Overlay verborgen ist.</summary>
     private bool KannNicht =>
-        AppGehtZu || _regeln.Platz == Einblendplatz.Verborgen;
+        AppGehtZu || _regeln.Platz == Einblendplatz.Aus;
 
     /// <summary>
     /// Legt das Overlay-Fenster vorsorglich an, sobald die Anwendung Zeit hat — ist es beim

@@ -39,7 +39,7 @@ public partial class Overlayfenster : Window
     /// <summary>Abstand vom oberen bzw. unteren Rand des Ziels, als Anteil seiner Hoehe.</summary>
     private const double Randabstand = 0.03;
 
-    private Einblendplatz _platz = Einblendplatz.Unten | Einblendplatz.Mitte;
+    private Einblendplatz _platz = Einblendplatz.UntenMitte;
     private int _bildschirm;
 
     /// <summary>Liefert das Fensterhandle des Spiels, oder null, wenn keines da ist.</summary>
@@ -58,7 +58,7 @@ public partial class Overlayfenster : Window
     public void Ruecke(Einblendplatz platz, int bildschirm)
     {
         // Verborgen leaves the last position and monitor untouched and does not move the window.
-        if (platz == Einblendplatz.Verborgen)
+        if (platz == Einblendplatz.Aus)
             return;
 
         _platz = platz;
