@@ -138,7 +138,7 @@ public sealed class WpfProfil : IProfilanschluss, IProfiloberflaeche
     /// <summary>
     /// Der Name zu einem Tastenkuerzel.
     /// </summary>
-    public string Tastenname(Tastenkuerzel kuerzel) => Tastenbild.Anzeige(kuerzel);
+    public string Tastenname(Tastenkuerzel kuerzel) => kuerzel.Anzeige;
 
     /// <summary>
     /// Kopiert Text in die Zwischenablage.
@@ -161,7 +161,7 @@ public sealed class WpfProfil : IProfilanschluss, IProfiloberflaeche
         var (titel, filter) = art switch
         {
             Profildatei.Bildschirmfoto => ("Bildschirmfoto auswählen", "Bilder|*.png;*.jpg;*.jpeg"),
-            Profildatei.Hintergrundbild => ("Eigenes Hintergrundbild wählen", "Bilder|*.png;*.jpg;*.jpeg;*.bmp|Alle Dateien|*.*"),
+            Profildatei.Hintergrund => ("Eigenes Hintergrundbild wählen", "Bilder|*.png;*.jpg;*.jpeg;*.bmp|Alle Dateien|*.*"),
             _ => ("TruckersMP-Launcher auswählen", "TruckersMP-Launcher|*Launcher*.exe|Programme|*.exe")
         };
         // CheckFileExists makes the dialog reject typed names of files that do not exist.

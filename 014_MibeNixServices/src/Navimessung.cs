@@ -25,4 +25,22 @@ public static class Navimessung
 
     /// <summary>Ein Anfang einer Messung, als Zeitstempel der Stoppuhr.</summary>
     public static long Start() => Stopwatch.GetTimestamp();
+
+    /// <summary>Schreibt eine Messung ab <see cref="Grenze"/> Millisekunden in die Datei; wird sie zu groß, beginnt sie neu.</summary>
+    public static void Melde(string was, long ab, string zusatz)
+    {
+        var dauer = (long)Stopwatch.GetElapsedTime(ab).TotalMilliseconds;
+        if (dauer < Grenze) return;
+        lock (Sperre)
+        {
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Pfad)!);
+                if (File.Exists(Pfad) && new FileInfo(Pfad).Length > Hoechstgroesse) File.Delete(Pfad);
+                File.AppendAllText(Pfad, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {was}: {dauer} ms, {zusatz}{Environment.NewLine}");
+            }
+            catch (IOException) { }
+            catch (UnauthorizedAccessException) { }
+        }
+    }
 }

@@ -262,7 +262,7 @@ public sealed class Navianschluss : INavi, IDisposable
         _plan = Plan(punkte, hinweise, ausKreuzung);
         return new Navistand(_linie, hinweise, naechster.Restmeter,
             naechster.Restsekunden,
-            true);
+            true, "");
     }
 
     /// <summary>
@@ -271,7 +271,7 @@ public sealed class Navianschluss : INavi, IDisposable
     /// </summary>
     async Task<Navistand> EigeneAsync(Strassennetz netz, TelemetrieStand stand, string hinweis)
     {
-        var ziel = netz.Ort(Ortsart.Ort, stand.NachStadtKennung, null);
+        var ziel = netz.Ort(Ortsart.Stadt, stand.NachStadtKennung, null);
         if (ziel is null)
         {
             _eigenesZiel = "";
