@@ -8,8 +8,12 @@ public static class Zweitfenster
 {
     public const string Schalter = "--zweitkonto";
 
-    public static bool An { get; } = Environment.GetCommandLineArgs()
+    public static bool An { get; private set; } = Environment.GetCommandLineArgs()
         .Any(a => string.Equals(a, Schalter, StringComparison.OrdinalIgnoreCase));
+
+    /// <summary>Liest den Schalter aus den Startargumenten; jeder Aufruf stellt ihn neu.</summary>
+    public static void LiesAus(string[] argumente) =>
+        An = argumente.Any(a => string.Equals(a, Schalter, StringComparison.OrdinalIgnoreCase));
 
     public static string Datei(string name) => Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MibeNix", An ? "Zweitkonto" : "", name);

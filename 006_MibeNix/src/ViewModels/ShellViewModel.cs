@@ -687,9 +687,9 @@ public sealed partial class ShellViewModel : Shellgrundlage
         Bereich.Spedition => CurrentPage is SpeditionViewModel,
         Bereich.Statistik => CurrentPage is StatistikViewModel,
         Bereich.Dispo => CurrentPage is DispoViewModel,
-        Bereich.Savegamemanager => CurrentPage is SavegamemanagerViewModel,
-        Bereich.Firma => CurrentPage is ProfilViewModel,
-        Bereich.Start => CurrentPage is DashboardViewModel,
+        Bereich.Savegame => CurrentPage is SavegamemanagerViewModel,
+        Bereich.Profil => CurrentPage is ProfilViewModel,
+        Bereich.Dashboard => CurrentPage is DashboardViewModel,
         _ => CurrentPage is FahrtViewModel
     };
 
@@ -745,19 +745,19 @@ public sealed partial class ShellViewModel : Shellgrundlage
             return;
         }
 
-        if (Bereich == Bereich.Savegamemanager)
+        if (Bereich == Bereich.Savegame)
         {
             CurrentPage = _services.GetRequiredService<SavegamemanagerViewModel>();
             return;
         }
 
-        if (Bereich == Bereich.Firma)
+        if (Bereich == Bereich.Profil)
         {
             CurrentPage = _services.GetRequiredService<ProfilViewModel>();
             return;
         }
 
-        if (Bereich == Bereich.Start)
+        if (Bereich == Bereich.Dashboard)
         {
             var startseite = _services.GetRequiredService<DashboardViewModel>();
             CurrentPage = startseite;
@@ -773,7 +773,7 @@ public sealed partial class ShellViewModel : Shellgrundlage
     /// </summary>
     private async Task<ProfilViewModel?> HoleProfilAsync()
     {
-        Bereich = Bereich.Firma;
+        Bereich = Bereich.Profil;
         // Setting Bereich switches the page through ZeigeBereich, which may finish later; up to 20
         // yields give it time, and null comes back if the profile page still is not there.
         for (var versuch = 0; versuch < 20; versuch++)
