@@ -303,6 +303,9 @@ public partial class App : Application
             _host.Services.GetRequiredService<Fahrzeugwaechter>();
             _host.Services.GetRequiredService<Tastenmesser>();
             _host.Services.GetRequiredService<Botmelder>();
+            _host.Services.GetRequiredService<Overlaydienst>();
+            _host.Services.GetRequiredService<Fahrtoverlaydienst>();
+            _host.Services.GetRequiredService<Ansager>();
             // Repair runs in the background so the UI start is not held up.
             Task.Run(_host.Services.GetRequiredService<Spielstandleger>().Repariere);
         }
