@@ -26,8 +26,8 @@ public sealed class MacAuftragsbuehne : IAuftragsbuehne
 
     public MacAuftragsbuehne(MacProfileinstellungen einstellungen) => _einstellungen = einstellungen;
 
-    /// <summary>Die Ansagestimme zur Schlüsselnummer: <c>Flo</c> für ihre Nummer, sonst <c>Anna</c>.</summary>
-    private string Stimme => Ansagestimmen.AusNummer(_einstellungen.Ansagestimmenummer) is not Ansagestimme.Flo
+    /// <summary>Die Ansagestimme zur Schlüsselnummer: <c>Flo</c> für die männliche, sonst <c>Anna</c>.</summary>
+    private string Stimme => Ansagestimmen.AusNummer(_einstellungen.Ansagestimmenummer) is not Ansagestimme.Maennlich
         ? "Anna" : "Flo (Deutsch (Deutschland))";
 
     public void ZeigeAnnahme(TelemetrieStand stand, string fahrer, Action annehmen) =>
