@@ -1,0 +1,40 @@
+using MibeNix.Auftragswache;
+using MibeNix.Contracts.Jobs;
+using MibeNix.Services;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace MibeNix.Tests.Auftraege;
+
+[Collection(Dienstsammlung.Name)]
+public class AuftragsberichtTests(Dienststandin dienst)
+{
+	[Fact]
+	public async Task Abgelieferter_Auftrag_steht_in_Liste_Statistik_und_Kasse()
+	{
+		var ct = TestContext.Current.CancellationToken;
+		using var dienste = await dienst.AngemeldetAsync(Dienststandin.Anna);
+		var api = dienste.GetRequiredService<ApiClient>();
+		// Das Auftragsbuch ist die Stelle, über die der Auftragswächter Start und Ende meldet.
+		var buch = dienste.GetRequiredService<IAuftragsbuch>();
+		var fahrtenVorher = (await api.StatistikSpeditionenAsync(0, "", ct)).SingleOrDefault(z => z.Id == 1)?.Fahrten ?? 0;
+		var fracht = "Bericht " + Guid.NewGuid().ToString("N")[..6];
+
+		var laufend = await buch.StarteAsync(new Auftragsstart(fracht, "Berlin", "Hamburg", "Bauer Schwerlast", "Hafenlager Nord",
+			290, 18000, 12400, "Scania", "R", 0, 1), ct);
+		Assert.Equal(laufend.Id, (await buch.LaufenderAsync(ct))?.Id);
+		var ergebnis = await buch.BeendeAsync(laufend.Id, new Auftragsende(12400, 295, 0, 0, 1.5f, 0, 86, "Scania", "R",
+			"Berlin", "Hamburg", "Bauer Schwerlast", "Hafenlager Nord", 18000), ct);
+		Assert.Equal(12400m, ergebnis?.Erloes);
+		Assert.Null(await buch.LaufenderAsync(ct));
+
+		// Die Liste der offenen (nicht abgerechneten) Aufträge von heute, wie die Auftragsseite sie holt.
+		var seite = await api.AuftraegeAsync(SpielArt.Ets2, DateTime.Today, DateTime.Today, nurOffene: true, ab: 0, ct);
+		var zeile = Assert.Single(seite.Zeilen, j => j.CargoName == fracht);
+		Assert.Equal((JobStatus.Abgeschlossen, 295f, "Anna Brandt"), (zeile.Status, zeile.ActualDistanceKm, zeile.DriverName));
+		Assert.True(zeile.Abrechenbar);
+		Assert.Equal(fahrtenVorher + 1, (await api.StatistikSpeditionenAsync(0, "", ct)).Single(z => z.Id == 1).Fahrten);
+		var buchung = Assert.Single((await api.SpeditionskontoAsync(ct)).Buchungen, b => b.Reference.StartsWith($"Auftrag #{laufend.Id}:"));
+		Assert.Equal((long)(zeile.Nettoerloes * 100), buchung.AmountCents);
+	}
+}

@@ -1,0 +1,61 @@
+using MibeNix.Contracts.Companies;
+using MibeNix.Services;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace MibeNix.Tests.Postfach;
+
+[Collection(Dienstsammlung.Name)]
+public class PostfachTests(Dienststandin dienst)
+{
+	[Fact]
+	public async Task Antwort_des_Teams_auf_ein_Ticket_landet_im_Postfach()
+	{
+		var ct = TestContext.Current.CancellationToken;
+		using var fahrer = await dienst.AngemeldetAsync(Dienststandin.Ben);
+		using var team = await dienst.AngemeldetAsync(Dienststandin.Anna);
+		var ben = fahrer.GetRequiredService<ApiClient>();
+		var anna = team.GetRequiredService<ApiClient>();
+		var betreff = "Tacho " + Guid.NewGuid().ToString("N")[..6];
+
+		await ben.TicketAnlegenAsync(new Ticketwunsch(betreff, "Der Tacho zeigt nichts."), ct);
+		var ticket = Assert.Single(await ben.TicketsAsync(ct), t => t.Betreff == betreff);
+		Assert.Contains(await anna.AdminTicketsAsync(offen: true, ct), t => t.Id == ticket.Id);
+		var ungelesen = (await ben.PostfachstandAsync(ct)).Ungelesen;
+		await anna.AdminTicketAntwortAsync(ticket.Id, new Ticketantwort("Bitte die Erweiterung neu prüfen.", false), ct);
+
+		var post = Assert.Single(await ben.PostfachAsync(ct), z => z.BezugId == ticket.Id);
+		Assert.Equal(("Ticket", "Bitte die Erweiterung neu prüfen.", false), (post.Art, post.Text, post.Gelesen));
+		Assert.Equal(ungelesen + 1, (await ben.PostfachstandAsync(ct)).Ungelesen);
+		Assert.Contains((await ben.TicketAsync(ticket.Id, ct)).Verlauf, n => n.VomTeam);
+		// Wer keine Stufe im Team hat, darf nicht antworten.
+		var verboten = await Assert.ThrowsAsync<ApiException>(() => ben.AdminTicketAntwortAsync(ticket.Id, new Ticketantwort("?", false), ct));
+		Assert.Equal("forbidden", verboten.Code);
+	}
+
+	private static readonly Postfachzeile[] Zeilen =
+	[
+		new() { Art = "Ticket", Titel = "Antwort auf Ticket", Text = "Der Tacho geht wieder." },
+		new() { Art = "ticket", Titel = "Tacho", Text = "Erledigt.", Gelesen = true },
+		new() { Art = "System", Titel = "Lohn", Text = "Dein Lohn ist da." },
+		new() { Titel = "Ohne Art", Text = "", Gelesen = true },
+	];
+
+	/// <summary>Welche Nachrichten ein Ordner mit einer Suche zeigt.</summary>
+	[Theory]
+	[InlineData("Alle", "", 4)]
+	[InlineData("", "", 4)]
+	[InlineData("Ungelesen", "", 2)]
+	[InlineData("TICKET", "", 2)]
+	[InlineData("Alle", "  tacho ", 2)]
+	[InlineData("Ungelesen", "lohn", 1)]
+	[InlineData("System", "Tacho", 0)]
+	public void Ordner_und_Suche_teilen_das_Postfach(string ordner, string suche, int treffer)
+		=> Assert.Equal(treffer, Zeilen.Count(z => Postfachregeln.Passt(z, ordner, suche)));
+
+	/// <summary>Die Ordnerleiste: Alle, Ungelesen, dann je Art ein Ordner ohne Rücksicht auf Groß und klein; ohne Art keiner.</summary>
+	[Fact]
+	public void Ordnerleiste_hat_je_Art_einen_Ordner()
+		=> Assert.Equal(["Alle:4:False", "Ungelesen:2:False", "Ticket:2:True", "System:1:False"],
+			Postfachregeln.Ordner(Zeilen, "Ticket").Select(o => $"{o.Name}:{o.Anzahl}:{o.Gewaehlt}"));
+}
