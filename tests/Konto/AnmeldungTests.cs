@@ -9,20 +9,20 @@ using Xunit;
 namespace MibeNix.Tests.Konto;
 
 [Collection(Dienstsammlung.Name)]
-public class AnmeldungTests(Dienststandin dienst)
+public class AnmeldungTests
 {
 	[Fact]
 	public async Task Anmeldung_mit_Steam_bleibt_ueber_einen_Neustart()
 	{
 		var ct = TestContext.Current.CancellationToken;
-		var pfad = Environment.GetEnvironmentVariable("PATH");
+		var (pfad, konfig) = (Environment.GetEnvironmentVariable("PATH"), Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"));
 		// Die Ablage liegt unter ApplicationData, auf Linux XDG_CONFIG_HOME: nicht in der echten.
 		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("mibenix-").FullName);
 		// SteamLoginFlow öffnet die Zwischenseite mit dem Öffner des Systems: xdg-open aus stubs/anmeldung.
 		Environment.SetEnvironmentVariable("PATH", Standin.Ordner("anmeldung") + ":" + pfad);
-		int nutzer;
 		try
 		{
+			int nutzer;
 			// Wie AnmeldungViewModel.AnmeldenAsync: Nachweis, steam-login, ablegen.
 			using (var dienste = Programmdienste.Baue())
 			{
@@ -33,18 +33,19 @@ public class AnmeldungTests(Dienststandin dienst)
 				dienste.GetRequiredService<Sitzungsablage>().Speichere(new StoredSession(antwort.UserId, antwort.SessionKey));
 				nutzer = antwort.UserId;
 			}
+
+			// Der Neustart, wie ShellViewModel ihn beginnt: Ablage lesen, Sitzung geben, fortsetzen.
+			using var neu = Programmdienste.Baue();
+			var api = neu.GetRequiredService<ApiClient>();
+			api.UseSession(neu.GetRequiredService<Sitzungsablage>().Lade());
+			Assert.True(api.HasSession);
+			Assert.Equal(nutzer, (await api.ResumeSessionAsync(ct))!.Id);
 		}
 		finally
 		{
 			Environment.SetEnvironmentVariable("PATH", pfad);
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", konfig);
 		}
-
-		// Der Neustart, wie ShellViewModel ihn beginnt: Ablage lesen, Sitzung geben, fortsetzen.
-		using var neu = Programmdienste.Baue();
-		var api = neu.GetRequiredService<ApiClient>();
-		api.UseSession(neu.GetRequiredService<Sitzungsablage>().Lade());
-		Assert.True(api.HasSession);
-		Assert.Equal(nutzer, (await api.ResumeSessionAsync(ct))!.Id);
 	}
 
 	/// <summary>Eine Rückkehr, die nicht zu dieser Anmeldung gehört, endet ohne Nachweis.</summary>

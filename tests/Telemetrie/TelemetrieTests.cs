@@ -38,7 +38,8 @@ public class TelemetrieTests
 		await spiel.Ende.WaitAsync(TimeSpan.FromSeconds(20), TestContext.Current.CancellationToken);
 		await Task.Delay(500, TestContext.Current.CancellationToken);
 
-		var mitAuftrag = Assert.Single(staende.Where(s => s.Fracht == fracht).Take(1));
+		var mitAuftrag = staende.FirstOrDefault(s => s.Fracht == fracht);
+		Assert.NotNull(mitAuftrag);
 		Assert.Equal((TelemetrieZustand.Fahrt, "Euro Truck Simulator 2", "Volvo", "FH16", "Berlin", "Hamburg", 12400L, 18000f),
 			(mitAuftrag.Zustand, mitAuftrag.Spiel, mitAuftrag.LkwMarke, mitAuftrag.LkwName, mitAuftrag.VonStadt, mitAuftrag.NachStadt,
 				mitAuftrag.Erloes, mitAuftrag.FrachtKg));
