@@ -1,4 +1,5 @@
 using MibeNix.Auftragswache;
+using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Jobs;
 using MibeNix.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -36,5 +37,18 @@ public class AuftragsberichtTests(Dienststandin dienst)
 		Assert.Equal(fahrtenVorher + 1, (await api.StatistikSpeditionenAsync(0, "", ct)).Single(z => z.Id == 1).Fahrten);
 		var buchung = Assert.Single((await api.SpeditionskontoAsync(ct)).Buchungen, b => b.Reference.StartsWith($"Auftrag #{laufend.Id}:"));
 		Assert.Equal((long)(zeile.Nettoerloes * 100), buchung.AmountCents);
+	}
+
+	/// <summary>Ohne passende Firma sperrt der Dienst den Start; der Wächter zeigt dann den festen Grund.</summary>
+	[Theory]
+	[InlineData("76561198000000099", false)]
+	[InlineData(Dienststandin.Anna, true)]
+	public async Task Start_ohne_passende_Firma_ist_gesperrt(string steamId, bool busfahrt)
+	{
+		using var dienste = await dienst.AngemeldetAsync(steamId);
+		var gesperrt = await Assert.ThrowsAsync<AuftragsstartGesperrtException>(() => dienste.GetRequiredService<IAuftragsbuch>()
+			.StarteAsync(new Auftragsstart("Linie 7", "Berlin", "Hamburg", "", "", 290, 0, 0, "MAN", "Lion's City", 0, 2) { Busfahrt = busfahrt },
+				TestContext.Current.CancellationToken));
+		Assert.Equal(busfahrt ? Firmenarten.OhneBusunternehmen : Firmenarten.OhneSpedition, gesperrt.Message);
 	}
 }

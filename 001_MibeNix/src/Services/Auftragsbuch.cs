@@ -34,7 +34,7 @@ public sealed class Auftragsbuch : IAuftragsbuch
     private static string Sperrtext(ApiException ex) => ex.Code switch
     {
         "no_company" => Firmenarten.OhneSpedition,
-        "kein_busunternehmen" => Firmenarten.OhneBusunternehmen,
+        "no_bus_company" => Firmenarten.OhneBusunternehmen,
         // Das Spiel sagt den Grund schon in seiner Sprache, der wird übernommen.
         _ when !string.IsNullOrWhiteSpace(ex.Message) => ex.Message,
         "lkw_passt_nicht" => "Du fährst nicht mit dem LKW, der dir zugewiesen ist.",
