@@ -69,10 +69,4 @@ public partial class HandyAnsicht : UserControl
 
         return zeile;
     }
-
-    /// <summary>
-    /// Returns null when the key is missing or is not a ControlTheme, and the text block then falls
-    /// back to its default theme.
-    /// </summary>
-    private ControlTheme? Thema(string schluessel) => this.FindResource(schluessel) as ControlTheme;
 }

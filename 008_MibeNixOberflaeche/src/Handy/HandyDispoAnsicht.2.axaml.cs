@@ -20,19 +20,6 @@ namespace MibeNix.Oberflaeche.Handy;
 /// </summary>
 public partial class HandyDispoAnsicht : UserControl
 {
-	public HandyDispoAnsicht()
-	{
-		InitializeComponent();
-#if DEBUG
-		this.AttachDevTools();
-#endif
-	}
-
-	private void InitializeComponent()
-	{
-		AvaloniaXamlLoader.Load(this);
-	}
-
 	private object? Ressource(string schluessel) =>
 		this.FindResource(schluessel) ?? Application.Current?.FindResource(schluessel);
 

@@ -239,12 +239,6 @@ public partial class HandyDispoAnsicht : UserControl
     };
 
     /// <summary>
-    /// The lookup runs from this control, so resources defined on the view or higher up are found.
-    /// A missing key yields null, which Setze then writes as the value.
-    /// </summary>
-    private object? Ressource(string schluessel) => this.FindResource(schluessel);
-
-    /// <summary>
     /// The null service provider is passed as is. The result may be a binding, which Setze handles.
     /// </summary>
     private static object? Uebersetzung(string text) => new TextExtension(text).ProvideValue(null!);

@@ -7,7 +7,6 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Styling;
 using MibeNix.Dispo;
-using MibeNix.Gemeinsam;
 using MibeNix.Oberflaeche;
 
 namespace MibeNix.Oberflaeche.Handy;
@@ -17,11 +16,6 @@ namespace MibeNix.Oberflaeche.Handy;
 /// </summary>
 public partial class HandyDispoAnsicht : UserControl
 {
-    public HandyDispoAnsicht()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     private Button ErstelleZielSchaltflaeche()
     {
         var knopf = new Button

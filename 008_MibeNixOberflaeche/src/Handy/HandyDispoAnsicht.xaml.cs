@@ -12,9 +12,6 @@ using Avalonia.Platform;
 using Avalonia.Platform.Storage;
 using Avalonia.Styling;
 using MibeNix.Dispo;
-using MibeNix.Gemeinsam;
-using MibeNix.Mauer;
-using static MibeNix.Gemeinsam.Uebersetzer.Uebersetzer;
 
 namespace MibeNix.Oberflaeche.Handy;
 

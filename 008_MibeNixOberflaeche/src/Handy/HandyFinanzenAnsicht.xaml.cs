@@ -132,15 +132,6 @@ namespace MibeNix.Oberflaeche.Handy
         }
 
         /// <summary>
-        /// Returns null when the key is missing or the resource has another type, and the property
-        /// then keeps its default.
-        /// </summary>
-        private T? Ressource<T>(string schluessel) where T : class
-        {
-            return this.FindResource(schluessel) as T;
-        }
-
-        /// <summary>
         /// Binds when the value is a BindingBase and otherwise sets it directly, so translated
         /// texts work either way.
         /// </summary>

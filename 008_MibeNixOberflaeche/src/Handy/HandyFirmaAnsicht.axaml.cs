@@ -1,5 +1,4 @@
 using Avalonia.Controls;
-using MibeNix.Gemeinsam;
 
 namespace MibeNix.Oberflaeche.Handy;
 

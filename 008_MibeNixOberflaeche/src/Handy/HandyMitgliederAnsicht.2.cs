@@ -8,9 +8,6 @@ using Avalonia.Styling;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using MibeNix.Gemeinsam.Kern;
-using MibeNix.Gemeinsam.Knoten;
-using MibeNix.Oberflaeche.Modelle;
 
 namespace MibeNix.Oberflaeche.Handy
 {

@@ -302,19 +302,4 @@ public partial class HandyWerkstattAnsicht : UserControl
 	{
 		return this.FindResource(schluessel) as T;
 	}
-
-	/// <summary>
-	/// Sets a fixed text through TextExtension. It is called with no service provider, so the
-	/// result may be a binding or a plain value, and both cases are handled.
-	/// </summary>
-	private static void SetzeText(AvaloniaObject ziel, AvaloniaProperty eigenschaft, string text)
-	{
-		var wert = new TextExtension(text).ProvideValue(null!);
-		// A binding result is bound so the text can follow changes. Any other result is set once
-		// as a value.
-		if (wert is IBinding bindung)
-			ziel.Bind(eigenschaft, bindung);
-		else
-			ziel.SetValue(eigenschaft, wert);
-	}
 }

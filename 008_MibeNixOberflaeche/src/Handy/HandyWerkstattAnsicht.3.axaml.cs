@@ -12,18 +12,6 @@ using MibeNix.Oberflaeche.Bereiche.Spedition;
 
 namespace MibeNix.Oberflaeche.Handy {
     public partial class HandyWerkstattAnsicht : UserControl {
-        /// <summary>
-        /// Looks up the control's own resources first, then the application's. A missing key throws
-        /// here, while the theme is being built, instead of leaving an unset brush.
-        /// </summary>
-        private object Ressource(string schluessel) {
-            if (this.TryFindResource(schluessel, out var wert))
-                return wert;
-            if (Application.Current != null && Application.Current.TryFindResource(schluessel, out wert))
-                return wert;
-            throw new KeyNotFoundException($"Static resource '{schluessel}' not found.");
-        }
-
         private Teilebild TeilebildErzeugen() {
             return new Teilebild();
         }

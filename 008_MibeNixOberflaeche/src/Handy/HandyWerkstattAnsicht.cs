@@ -26,11 +26,6 @@ namespace MibeNix.Oberflaeche.Handy
     /// </summary>
     public partial class HandyWerkstattAnsicht : UserControl
     {
-        public HandyWerkstattAnsicht()
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
-
         /// <summary>
         /// Builds one order card in code; all plain bindings resolve against the order set as the
         /// card's DataContext.
