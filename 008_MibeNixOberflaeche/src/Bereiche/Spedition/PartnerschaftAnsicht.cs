@@ -8,6 +8,7 @@ using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Media;
 using MibeNix.Oberflaeche.Bausteine;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 
@@ -18,11 +19,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 /// </summary>
 public partial class PartnerschaftAnsicht : UserControl
 {
-    public PartnerschaftAnsicht()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>Baut die Karte einer Partnerschaft; ihr Datenkontext ist die Partnerschaft.</summary>
     private Control Partnerschaftskarte()
     {
@@ -93,8 +89,8 @@ public partial class PartnerschaftAnsicht : UserControl
         fahrerSchalter.Bind(ToolTip.TipProperty, Vom("Sichtbarkeitshinweis"));
         // OneWay, so the box shows the model value but never writes it; a click only runs the
         // toggle command, and the tick follows once ZeigtEigeneFahrer changes on the partnership.
-        fahrerSchalter.Bind(CheckBox.IsCheckedProperty, new Binding("ZeigtEigeneFahrer", BindingMode.OneWay));
-        fahrerSchalter.Bind(InputElement.IsEnabledProperty, VonAnsicht("DarfVerwalten"));
+        fahrerSchalter.Bind(CheckBox.IsCheckedProperty, new Binding("ZeigtEigeneFahrer") { Mode = BindingMode.OneWay });
+        fahrerSchalter.Bind(Avalonia.Input.InputElement.IsEnabledProperty, VonAnsicht("DarfVerwalten"));
         fahrerSchalter.Bind(Button.CommandProperty, VonAnsicht("FahrerZeigenUmschaltenCommand"));
         // An empty binding passes the card's own data context, so the toggle command learns which
         // partnership was clicked.
@@ -425,7 +421,7 @@ public partial class PartnerschaftAnsicht : UserControl
         beendenFrageText.Inlines!.Add(vorName);
         beendenFrageText.Inlines.Add(" ");
         var nameImSatz = new Run();
-        nameImSatz.Bind(Run.TextProperty, new Binding("PartnerName", BindingMode.OneWay));
+        nameImSatz.Bind(Run.TextProperty, new Binding("PartnerName") { Mode = BindingMode.OneWay });
         beendenFrageText.Inlines.Add(nameImSatz);
         beendenFrageText.Inlines.Add(" ");
         var nachName = new Run();
