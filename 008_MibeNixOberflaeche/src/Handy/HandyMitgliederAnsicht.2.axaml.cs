@@ -123,7 +123,7 @@ namespace MibeNix.Oberflaeche.Handy
             // TextExtension may return either a binding or a plain value, so both cases are
             // handled below; a binding lets the label follow later changes.
             var inhalt = new TextExtension(text).ProvideValue(null);
-            if (inhalt is IBinding textBindung)
+            if (inhalt is BindingBase textBindung)
             {
                 knopf.Bind(ContentControl.ContentProperty, textBindung);
             }

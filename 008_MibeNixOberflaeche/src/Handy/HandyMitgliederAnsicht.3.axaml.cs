@@ -89,13 +89,13 @@ public partial class HandyMitgliederAnsicht : UserControl
             Setze(kennzahlen, StyledElement.ThemeProperty, Ressource(dienste, "Klein"));
             kennzahlen.Margin = new Thickness(0, 2, 0, 0);
             var anzahl = new Run();
-            anzahl.Bind(Run.TextProperty, new Binding("AnzahlText", BindingMode.OneWay));
+            anzahl.Bind(Run.TextProperty, new Binding("AnzahlText") { Mode = BindingMode.OneWay });
             // A TextBlock's Inlines collection is never null, hence the null-forgiving operator;
             // the two counts share one line, separated by a fixed middle dot.
             kennzahlen.Inlines!.Add(anzahl);
             kennzahlen.Inlines.Add(new Run { Text = " · " });
             var gehaltKurz = new Run();
-            gehaltKurz.Bind(Run.TextProperty, new Binding("GehaltText", BindingMode.OneWay));
+            gehaltKurz.Bind(Run.TextProperty, new Binding("GehaltText") { Mode = BindingMode.OneWay });
             kennzahlen.Inlines.Add(gehaltKurz);
             titel.Children.Add(kennzahlen);
 
@@ -157,7 +157,7 @@ public partial class HandyMitgliederAnsicht : UserControl
             Setze(nameEingabe, StyledElement.ThemeProperty, Ressource(dienste, "PsTextBox"));
             // Two-way on Name means the title above changes while the user types, before Speichern
             // is pressed.
-            nameEingabe.Bind(TextBox.TextProperty, new Binding("Name", BindingMode.TwoWay));
+            nameEingabe.Bind(TextBox.TextProperty, new Binding("Name") { Mode = BindingMode.TwoWay });
             editor.Children.Add(nameEingabe);
 
             var gehaltBereich = new StackPanel();
@@ -178,8 +178,9 @@ public partial class HandyMitgliederAnsicht : UserControl
             // Updating on lost focus keeps the N2 format from rewriting the text mid-typing; with
             // per-keystroke updates, typing "12" would be reformatted to "12.00" at once. N2 also
             // adds group separators by culture, e.g. 2500 becomes "2,500.00".
-            gehaltEingabe.Bind(TextBox.TextProperty, new Binding("Gehalt", BindingMode.TwoWay)
+            gehaltEingabe.Bind(TextBox.TextProperty, new Binding("Gehalt")
             {
+                Mode = BindingMode.TwoWay,
                 StringFormat = "{0:N2}",
                 UpdateSourceTrigger = UpdateSourceTrigger.LostFocus,
             });
@@ -223,7 +224,7 @@ public partial class HandyMitgliederAnsicht : UserControl
             // Seven characters is exactly a hash plus six hex digits, as in the example of the
             // label; an eight-digit colour with alpha cannot be entered.
             farbeEingabe.MaxLength = 7;
-            farbeEingabe.Bind(TextBox.TextProperty, new Binding("Farbe", BindingMode.TwoWay));
+            farbeEingabe.Bind(TextBox.TextProperty, new Binding("Farbe") { Mode = BindingMode.TwoWay });
             farbzeile.Children.Add(farbeEingabe);
 
             var rechteKnopf = new Button();

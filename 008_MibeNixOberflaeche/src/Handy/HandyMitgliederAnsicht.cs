@@ -194,7 +194,7 @@ namespace MibeNix.Oberflaeche.Handy
         {
             // A TextExtension may hand back a binding rather than a fixed string, so the binding
             // is attached; any other value, including null, is set directly.
-            if (wert is IBinding bindung)
+            if (wert is BindingBase bindung)
                 ziel.Bind(eigenschaft, bindung);
             else
                 ziel.SetValue(eigenschaft, wert);

@@ -8,6 +8,7 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Styling;
+using Avalonia.Input;
 using MibeNix.Oberflaeche.Bausteine;
 
 namespace MibeNix.Oberflaeche.Handy;

@@ -9,6 +9,7 @@ using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Styling;
+using Avalonia.Input;
 using MibeNix.Contracts.Companies;
 using MibeNix.Oberflaeche.Bausteine;
 using MibeNix.Spedition;
@@ -343,7 +344,7 @@ namespace MibeNix.Oberflaeche.Handy
         private static void SetzeText(AvaloniaObject ziel, AvaloniaProperty eigenschaft, string text, IServiceProvider dienste)
         {
             var wert = new TextExtension(text).ProvideValue(dienste);
-            if (wert is IBinding bindung)
+            if (wert is BindingBase bindung)
                 ziel.Bind(eigenschaft, bindung);
             else
                 ziel.SetValue(eigenschaft, wert);
