@@ -18,6 +18,7 @@ public partial class DispoAnsicht
     {
         base.OnInitialized();
         var kontext = new Baukontext(this);
+        Resources["Messname"] = this.FindResource("PsMessname");
         Resources["Streckenlinie"] = XamlClosure_60.Build_38(kontext);
         Resources["Streckenfracht"] = XamlClosure_60.Build_39(kontext);
         Resources["Marktchip"] = KnopfThema();
@@ -120,7 +121,7 @@ public partial class DispoAnsicht
         return zeile;
     }
 
-    private static IServiceProvider CreateContext(IServiceProvider dienste) => dienste;
+    private static Bauzusammenhang CreateContext(IServiceProvider dienste) => new(dienste);
 
     private static object Build_41(IServiceProvider dienste) => BaueFirmenkachel(dienste);
 }
@@ -128,7 +129,7 @@ public partial class DispoAnsicht
 /// <summary>Der Dienstanbieter, den die Bauteile sonst vom XAML-Lader bekämen: die Ansicht als Elter für die Ressourcen und als Wurzel.</summary>
 internal sealed class Baukontext(Control ansicht) : IServiceProvider, IAvaloniaXamlIlParentStackProvider, IRootObjectProvider
 {
-    public IEnumerable<object> Parents => [ansicht];
+    public IEnumerable<object> Parents => Application.Current is { } anwendung ? [ansicht, anwendung] : [ansicht];
     public object RootObject => ansicht;
     public object IntermediateRootObject => ansicht;
     public object? GetService(Type art) => art.IsInstanceOfType(this) ? this : null;

@@ -113,7 +113,7 @@ public partial class FinanzenAnsicht : UserControl
         titel.FontWeight = FontWeight.SemiBold;
         SetzeRessource(titel, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
         titel.Opacity = 0.8;
-        titel.Bind(TextBlock.TextProperty, new Binding("Titel"));
+        titel.Bind(TextBlock.TextProperty, new Binding("Art"));
         titelStapel.Children.Add(titel);
 
         var unterzeile = new TextBlock();
@@ -123,7 +123,7 @@ public partial class FinanzenAnsicht : UserControl
         unterzeile.TextTrimming = TextTrimming.CharacterEllipsis;
         unterzeile.MaxWidth = 220;
         unterzeile.HorizontalAlignment = HorizontalAlignment.Left;
-        unterzeile.Bind(TextBlock.TextProperty, new Binding("Unterzeile"));
+        unterzeile.Bind(TextBlock.TextProperty, new Binding("Spielname"));
         titelStapel.Children.Add(unterzeile);
 
         var marke = new Border
@@ -137,7 +137,7 @@ public partial class FinanzenAnsicht : UserControl
         marke.BorderThickness = new Thickness(1);
         SetzeRessource(marke, Border.BorderBrushProperty, "PsBrushBorder");
         // The badge is hidden unless ZeigeMarke is true, and it takes no space when hidden.
-        marke.Bind(Visual.IsVisibleProperty, new Binding("ZeigeMarke"));
+        marke.Bind(Visual.IsVisibleProperty, new Binding("HatMarke"));
         kopf.Children.Add(marke);
 
         var markenText = new TextBlock();
@@ -167,7 +167,7 @@ public partial class FinanzenAnsicht : UserControl
         betrag.FontWeight = FontWeight.SemiBold;
         SetzeRessource(betrag, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
         betrag.TextTrimming = TextTrimming.CharacterEllipsis;
-        betrag.Bind(TextBlock.TextProperty, new Binding("Kontostand"));
+        betrag.Bind(TextBlock.TextProperty, new Binding("Standtext"));
         inhalt.Children.Add(betrag);
 
         // Both footer lines sit in one cell, one aligned left and one aligned right, so long texts
@@ -193,7 +193,7 @@ public partial class FinanzenAnsicht : UserControl
         fussRechts.HorizontalAlignment = HorizontalAlignment.Right;
         SetzeRessource(fussRechts, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
         fussRechts.Opacity = 0.85;
-        fussRechts.Bind(TextBlock.TextProperty, new Binding("Stand"));
+        fussRechts.Bind(TextBlock.TextProperty, new Binding("Ibankurz"));
         fuss.Children.Add(fussRechts);
 
         return karte;
