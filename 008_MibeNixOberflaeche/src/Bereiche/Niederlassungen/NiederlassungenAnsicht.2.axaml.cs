@@ -70,8 +70,8 @@ public partial class NiederlassungenAnsicht : UserControl
 
         var detail = new ContentControl { Focusable = false };
         Grid.SetColumn(detail, 2);
-        detail.Bind(ContentControl.ContentProperty, new Binding("Ausgewaehlt"));
-        detail.Bind(IsVisibleProperty, new Binding("HatAuswahl"));
+        detail.Bind(ContentControl.ContentProperty, new Binding("Gewaehlte"));
+        detail.Bind(IsVisibleProperty, new Binding("HatGewaehlte"));
         detail.ContentTemplate = new FuncDataTemplate<Niederlassungskarte>((_, _) => BaueNiederlassungsdetail());
         raster.Children.Add(detail);
 
@@ -109,14 +109,14 @@ public partial class NiederlassungenAnsicht : UserControl
         SetzeThema(stand, "PsMessname");
         stand.FontSize = 12.5;
         var anzahl = new Run();
-        anzahl.Bind(Run.TextProperty, new Binding("AnzahlText") { Mode = BindingMode.OneWay });
+        anzahl.Bind(Run.TextProperty, new Binding("Zaehlertext") { Mode = BindingMode.OneWay });
         // The "!" asserts that Inlines is not null on a newly created TextBlock.
         stand.Inlines!.Add(anzahl);
         stand.Inlines.Add(" ");
         stand.Inlines.Add(new Run { Text = "·" });
         stand.Inlines.Add(" ");
         var geld = new Run();
-        geld.Bind(Run.TextProperty, new Binding("GeldText") { Mode = BindingMode.OneWay });
+        geld.Bind(Run.TextProperty, new Binding("Guthabentext") { Mode = BindingMode.OneWay });
         stand.Inlines.Add(geld);
         links.Children.Add(stand);
 
@@ -129,7 +129,7 @@ public partial class NiederlassungenAnsicht : UserControl
         kaufen.Height = 40;
         // This header button shares its command and KannKaufen visibility with the dashed button
         // in the location column, so both appear and disappear together.
-        kaufen.Bind(Button.CommandProperty, new Binding("NiederlassungKaufenCommand"));
+        kaufen.Bind(Button.CommandProperty, new Binding("OeffneKaufCommand"));
         kaufen.Bind(IsVisibleProperty, new Binding("KannKaufen"));
 
         var inhalt = new StackPanel { Orientation = Orientation.Horizontal };
@@ -162,18 +162,18 @@ public partial class NiederlassungenAnsicht : UserControl
         var liste = new ListBox();
         SetzeThema(liste, "NlWahlliste");
         liste.ItemContainerTheme = Ressource("NlStandort") as ControlTheme;
-        liste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Niederlassungen"));
+        liste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Meine"));
         // This is two-way and bound to the same Ausgewaehlt that fills the detail pane. Picking a
         // card changes the detail view, and setting Ausgewaehlt in the view model moves the list
         // selection.
-        liste.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("Ausgewaehlt") { Mode = BindingMode.TwoWay });
+        liste.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("Gewaehlte") { Mode = BindingMode.TwoWay });
         liste.ItemsPanel = new FuncTemplate<Panel?>(() => BaueStandortPanel());
         liste.ItemTemplate = new FuncDataTemplate<Niederlassungskarte>((_, _) => BaueStandortkarte());
         spalte.Children.Add(liste);
 
         var neu = new Button();
         SetzeThema(neu, "NlFlach");
-        neu.Bind(Button.CommandProperty, new Binding("NiederlassungKaufenCommand"));
+        neu.Bind(Button.CommandProperty, new Binding("OeffneKaufCommand"));
         neu.Bind(IsVisibleProperty, new Binding("KannKaufen"));
 
         var flaeche = new Panel { Height = 50 };
@@ -223,7 +223,7 @@ public partial class NiederlassungenAnsicht : UserControl
         leer.TextWrapping = TextWrapping.Wrap;
         SetzeThema(leer, "PsMessname");
         leer.FontSize = 12;
-        leer.Bind(IsVisibleProperty, new Binding("IstLeer"));
+        leer.Bind(IsVisibleProperty, new Binding("KeineNiederlassungen"));
         spalte.Children.Add(leer);
 
         return spalte;

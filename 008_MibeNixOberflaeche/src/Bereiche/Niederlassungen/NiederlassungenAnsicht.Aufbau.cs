@@ -39,6 +39,22 @@ public partial class NiederlassungenAnsicht
             zeile.Bind(TextBlock.TextProperty, new Binding(pfad));
             detail.Children.Add(zeile);
         }
+        foreach (var liste in new[] { "Zeile.Lkws", "Zeile.Anhaengerliste" })
+        {
+            var fahrzeuge = new ItemsControl { ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<MibeNix.Contracts.Niederlassungen.Fahrzeugzeile>((_, _) => BaueFahrzeugknopf()) };
+            fahrzeuge.Bind(ItemsControl.ItemsSourceProperty, new Binding(liste));
+            detail.Children.Add(fahrzeuge);
+        }
         return detail;
+    }
+
+    /// <summary>Ein Fahrzeug der gewählten Niederlassung; der Klick öffnet sein Blatt.</summary>
+    private static Button BaueFahrzeugknopf()
+    {
+        var knopf = new Button { Margin = new Thickness(0, 4, 0, 0) };
+        knopf.Bind(ContentControl.ContentProperty, new Binding());
+        knopf.Bind(Button.CommandProperty, new Binding("DataContext.OeffneFahrzeugCommand") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(NiederlassungenAnsicht) } });
+        knopf.Bind(Button.CommandParameterProperty, new Binding());
+        return knopf;
     }
 }
