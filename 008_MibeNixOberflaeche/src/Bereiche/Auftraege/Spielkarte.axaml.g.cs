@@ -87,11 +87,6 @@ public partial class Spielkarte : global::Avalonia.Controls.UserControl
         blatt.SetValue(Border.BackgroundProperty, HoleRessource(blatt, "PsBrushSurface"));
         blatt.SetValue(Border.BorderBrushProperty, HoleRessource(blatt, "PsBrushBorder"));
 
-        var blattRessourcen = new ResourceDictionary();
-        var resUri = new Uri("avares://MibeNix.Oberflaeche/App.axaml", UriKind.RelativeOrAbsolute);
-        blattRessourcen.MergedDictionaries.Add(new ResourceInclude(resUri) { Source = resUri });
-        blatt.Resources = blattRessourcen;
-
         var rolle = new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
         blatt.Child = rolle;
 
