@@ -35,7 +35,7 @@ public partial class AuftraegeAnsicht : UserControl
             // The command lives on the view's DataContext, not on the item, so the binding climbs
             // to the nearest UserControl ancestor; if the tile ends up inside another UserControl,
             // that one is found first.
-            knopf[!Button.CommandProperty] = new Binding("DataContext.OeffnenCommand")
+            knopf[!Button.CommandProperty] = new Binding("DataContext.OeffneCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) },
             };
@@ -69,12 +69,12 @@ public partial class AuftraegeAnsicht : UserControl
             var startKuerzel = new TextBlock { FontSize = 24, FontWeight = FontWeight.Bold };
             Ressource(startKuerzel, TextBlock.FontFamilyProperty, "PsFontDisplay");
             Ressource(startKuerzel, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
-            startKuerzel[!TextBlock.TextProperty] = new Binding("StartKuerzel");
+            startKuerzel[!TextBlock.TextProperty] = new Binding("VonKuerzel");
             start.Children.Add(startKuerzel);
 
             var startStadt = new TextBlock { TextTrimming = TextTrimming.CharacterEllipsis };
             Ressource(startStadt, StyledElement.ThemeProperty, "PsMessname");
-            startStadt[!TextBlock.TextProperty] = new Binding("Auftrag.Startort") { Converter = Anzeige.Stadt };
+            startStadt[!TextBlock.TextProperty] = new Binding("Zeile.SourceCity") { Converter = Anzeige.Stadt };
             start.Children.Add(startStadt);
 
             var fahrzeug = new Path
@@ -89,7 +89,7 @@ public partial class AuftraegeAnsicht : UserControl
             fahrzeug.Classes.Add("fahrzeugart");
             // The icon geometry comes from styles that match the fahrzeugart and bus classes; the
             // Path has no Data of its own.
-            fahrzeug.BindClass("bus", new Binding("Auftrag.IstBus"), null!);
+            fahrzeug.BindClass("bus", new Binding("Zeile.Busfahrt"), null!);
             Ressource(fahrzeug, Shape.FillProperty, "PsBrushTextQuiet");
             strecke.Children.Add(fahrzeug);
 
@@ -105,7 +105,7 @@ public partial class AuftraegeAnsicht : UserControl
             };
             Ressource(zielKuerzel, TextBlock.FontFamilyProperty, "PsFontDisplay");
             Ressource(zielKuerzel, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
-            zielKuerzel[!TextBlock.TextProperty] = new Binding("ZielKuerzel");
+            zielKuerzel[!TextBlock.TextProperty] = new Binding("NachKuerzel");
             ziel.Children.Add(zielKuerzel);
 
             var zielStadt = new TextBlock
@@ -114,7 +114,7 @@ public partial class AuftraegeAnsicht : UserControl
                 TextTrimming = TextTrimming.CharacterEllipsis,
             };
             Ressource(zielStadt, StyledElement.ThemeProperty, "PsMessname");
-            zielStadt[!TextBlock.TextProperty] = new Binding("Auftrag.Zielort") { Converter = Anzeige.Stadt };
+            zielStadt[!TextBlock.TextProperty] = new Binding("Zeile.DestinationCity") { Converter = Anzeige.Stadt };
             ziel.Children.Add(zielStadt);
 
             var eckdaten = new TextBlock
@@ -124,13 +124,13 @@ public partial class AuftraegeAnsicht : UserControl
                 TextTrimming = TextTrimming.CharacterEllipsis,
                 Inlines = new InlineCollection
                 {
-                    new Run { [!Run.TextProperty] = new Binding("Auftrag.Nummer") },
+                    new Run { [!Run.TextProperty] = new Binding("Nummer") },
                     " ",
                     new Run { Text = "·" },
                     " ",
                     new Run
                     {
-                        [!Run.TextProperty] = new Binding("Auftrag.Kilometer")
+                        [!Run.TextProperty] = new Binding("Zeile.StreckenKm")
                         {
                             StringFormat = (string)new TextExtension("{0:N0} km").ProvideValue(dienste),
                         },
@@ -138,7 +138,7 @@ public partial class AuftraegeAnsicht : UserControl
                     " ",
                     new Run { Text = "·" },
                     " ",
-                    new Run { [!Run.TextProperty] = new Binding("Auftrag.Kunde") },
+                    new Run { [!Run.TextProperty] = new Binding("Zeile.SourceCompany") },
                 },
             };
             Ressource(eckdaten, StyledElement.ThemeProperty, "PsMessname");
@@ -191,7 +191,7 @@ public partial class AuftraegeAnsicht : UserControl
             // Only the status text gets a paused class; the stub keeps its default look in that
             // state.
             Zustandsklasse(zustand, "pausiert", "Pausiert");
-            zustand[!TextBlock.TextProperty] = new Binding("Auftrag.Zustand") { Converter = Anzeige.Wort };
+            zustand[!TextBlock.TextProperty] = new Binding("Zeile.Zustand") { Converter = Anzeige.Wort };
             stummelInhalt.Children.Add(zustand);
 
             var preis = new TextBlock
@@ -205,14 +205,14 @@ public partial class AuftraegeAnsicht : UserControl
             Ressource(preis, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
             // N0 rounds the price to whole units, so cents are never shown, for example 1234.6
             // becomes "1,235 €" in an English culture.
-            preis[!TextBlock.TextProperty] = new Binding("Auftrag.Preis") { StringFormat = "{0:N0} €" };
+            preis[!TextBlock.TextProperty] = new Binding("Zeile.GrossIncome") { StringFormat = "{0:N0} €" };
             stummelInhalt.Children.Add(preis);
 
             var datum = new TextBlock { HorizontalAlignment = HorizontalAlignment.Center };
             Ressource(datum, StyledElement.ThemeProperty, "PsMessname");
             // The day.month pattern omits the year, so orders from different years on the same
             // date look identical.
-            datum[!TextBlock.TextProperty] = new Binding("Auftrag.Datum") { StringFormat = "{0:dd.MM.}" };
+            datum[!TextBlock.TextProperty] = new Binding("Zeile.StartedAt") { StringFormat = "{0:dd.MM.}" };
             stummelInhalt.Children.Add(datum);
 
             return knopf;
@@ -229,6 +229,6 @@ public partial class AuftraegeAnsicht : UserControl
         /// The class is on while the state equals the parameter and off otherwise.
         /// </summary>
         private static void Zustandsklasse(StyledElement ziel, string klasse, string zustand)
-            => ziel.BindClass(klasse, new Binding("Auftrag.Zustand") { Converter = Gleich.Wert, ConverterParameter = zustand }, null!);
+            => ziel.BindClass(klasse, new Binding("Zeile.Zustand") { Converter = Gleich.Wert, ConverterParameter = zustand }, null!);
     }
 }

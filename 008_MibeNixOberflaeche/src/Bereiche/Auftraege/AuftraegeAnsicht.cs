@@ -27,7 +27,7 @@ public partial class AuftraegeAnsicht : UserControl
         };
         // The tile sits inside a data template, so its own DataContext is the order item; the
         // command is looked up on the enclosing UserControl's DataContext instead.
-        knopf.Bind(Button.CommandProperty, new Binding("DataContext.AuftragOeffnenCommand")
+        knopf.Bind(Button.CommandProperty, new Binding("DataContext.OeffneCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
         });
@@ -58,13 +58,13 @@ public partial class AuftraegeAnsicht : UserControl
             Margin = new Thickness(0.0, 0.0, 100.0, 0.0)
         };
         kopf.Children.Add(kennung);
-        kennung.Inlines!.Add(Lauf(new Binding("Auftrag.Nummer")));
+        kennung.Inlines!.Add(Lauf(new Binding("Nummer")));
         kennung.Inlines.Add(" ");
         kennung.Inlines.Add(new Run { Text = "·" });
         kennung.Inlines.Add(" ");
-        kennung.Inlines.Add(Lauf(new Binding("Auftrag.Kunde")));
+        kennung.Inlines.Add(Lauf(new Binding("Zeile.SourceCompany")));
         kennung.Inlines.Add(" ");
-        kennung.Inlines.Add(Lauf(new Binding("Auftrag.Fahrzeug")));
+        kennung.Inlines.Add(Lauf(new Binding("Zeile.TruckName")));
 
         var marke = new Border
         {
@@ -80,7 +80,7 @@ public partial class AuftraegeAnsicht : UserControl
         };
         marke.Child = zustandstext;
         BindeZustandsklassen(zustandstext);
-        zustandstext.Bind(TextBlock.TextProperty, new Binding("Auftrag.Zustand") { Converter = Anzeige.Wort });
+        zustandstext.Bind(TextBlock.TextProperty, new Binding("Zeile.Zustand") { Converter = Anzeige.Wort });
 
         var strecke = new TextBlock
         {
@@ -92,7 +92,7 @@ public partial class AuftraegeAnsicht : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis
         };
         stapel.Children.Add(strecke);
-        strecke.Inlines!.Add(Lauf(new Binding("Auftrag.Start") { Converter = Anzeige.Stadt }));
+        strecke.Inlines!.Add(Lauf(new Binding("Zeile.SourceCity") { Converter = Anzeige.Stadt }));
         strecke.Inlines.Add(" ");
         var nach = new Run();
         // The "nach" text may come back as a binding (localized, changing with language) or as a
@@ -106,7 +106,7 @@ public partial class AuftraegeAnsicht : UserControl
         nach.FontSize = 15.0;
         strecke.Inlines.Add(nach);
         strecke.Inlines.Add(" ");
-        strecke.Inlines.Add(Lauf(new Binding("Auftrag.Ziel") { Converter = Anzeige.Stadt }));
+        strecke.Inlines.Add(Lauf(new Binding("Zeile.DestinationCity") { Converter = Anzeige.Stadt }));
 
         var balken = new ProgressBar
         {
@@ -116,7 +116,7 @@ public partial class AuftraegeAnsicht : UserControl
         };
         stapel.Children.Add(balken);
         // When no Fahrt is present the bar falls back to 0 instead of keeping a stale value.
-        balken.Bind(ProgressBar.ValueProperty, new Binding("Fahrt.Fortschritt") { FallbackValue = "0" });
+        balken.Bind(ProgressBar.ValueProperty, new Binding("Live.Fortschritt") { FallbackValue = "0" });
 
         var fuss = new Grid
         {
@@ -132,11 +132,11 @@ public partial class AuftraegeAnsicht : UserControl
             Margin = new Thickness(0.0, 0.0, 160.0, 0.0)
         };
         fuss.Children.Add(besatzung);
-        besatzung.Inlines!.Add(Lauf(new Binding("Auftrag.Fahrer")));
+        besatzung.Inlines!.Add(Lauf(new Binding("Fahrer")));
         besatzung.Inlines.Add(" ");
         besatzung.Inlines.Add(new Run { Text = "·" });
         besatzung.Inlines.Add(" ");
-        besatzung.Inlines.Add(Lauf(new Binding("Auftrag.Ladung")));
+        besatzung.Inlines.Add(Lauf(new Binding("Zeile.CargoName")));
 
         var zeiten = new TextBlock
         {
@@ -146,9 +146,9 @@ public partial class AuftraegeAnsicht : UserControl
         };
         fuss.Children.Add(zeiten);
         // Empty fallbacks keep the time texts blank when no Fahrt is present.
-        zeiten.Inlines!.Add(Lauf(new Binding("Fahrt.Restzeit") { FallbackValue = "" }));
+        zeiten.Inlines!.Add(Lauf(new Binding("Live.Reststrecke") { FallbackValue = "" }));
         zeiten.Inlines.Add(" ");
-        zeiten.Inlines.Add(Lauf(new Binding("Fahrt.Ankunft") { FallbackValue = "" }));
+        zeiten.Inlines.Add(Lauf(new Binding("Live.EtaText") { FallbackValue = "" }));
 
         return knopf;
     }
@@ -185,5 +185,5 @@ public partial class AuftraegeAnsicht : UserControl
     }
 
     private static Binding ZustandIst(string zustand)
-        => new Binding("Auftrag.Zustand") { Converter = Gleich.Wert, ConverterParameter = zustand };
+        => new Binding("Zeile.Zustand") { Converter = Gleich.Wert, ConverterParameter = zustand };
 }
