@@ -101,7 +101,7 @@ public sealed partial class ShellViewModel : Shellgrundlage
         // Die Ereignisse des Fahrtdienstes laufen auf dem Oberflächenfaden.
         fahrtdienst.Rausgeworfen += grund => AufOberflaeche(() => WirfHinaus(grund));
         fahrtdienst.Entlassen += grund => AufOberflaeche(() => AufEntlassung(grund));
-        fahrtdienst.BewerbungEingegangen += (_, __) => AufOberflaeche(() => _ = HoleZaehlerAsync());
+        fahrtdienst.BewerbungEingegangen += (_, _) => AufOberflaeche(() => _ = HoleZaehlerAsync());
         fahrtdienst.ZaehlerGeaendert += () => AufOberflaeche(() => _ = HoleZaehlerAsync());
         // Funktionen wurden freigegeben oder entzogen.
         fahrtdienst.OverlaystandGeaendert += () => AufOberflaeche(() => _ = LadeFunktionenAsync());
@@ -699,7 +699,7 @@ public sealed partial class ShellViewModel : Shellgrundlage
     /// </summary>
     private async Task<IProfilseite?> HoleProfilAsync()
     {
-        Bereich = Bereich.PostfachES;
+        Bereich = Bereich.Profil;
         // This waits up to 20 yields for the profile page to appear. If it never does, the result
         // is null and the callers do nothing.
         for (int versuch = 0; versuch < 20; versuch++)
