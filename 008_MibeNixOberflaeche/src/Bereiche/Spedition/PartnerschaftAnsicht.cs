@@ -467,12 +467,6 @@ public partial class PartnerschaftAnsicht : UserControl
     }
 
     /// <summary>
-    /// Looked up from this control, so the keys must be reachable from here; a missing key gives
-    /// null and Setze then clears the property.
-    /// </summary>
-    private object? Ressource(string schluessel) => this.FindResource(schluessel);
-
-    /// <summary>
     /// ProvideValue gets null as its service provider, so translated text is resolved once here,
     /// outside any markup context.
     /// </summary>

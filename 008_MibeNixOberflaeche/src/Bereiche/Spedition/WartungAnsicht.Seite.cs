@@ -1,0 +1,246 @@
+using System.Collections.Generic;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Data.Converters;
+using Avalonia.Layout;
+using Avalonia.Media;
+using Avalonia.Styling;
+using MibeNix.Oberflaeche.Bausteine;
+
+namespace MibeNix.Oberflaeche.Bereiche.Spedition;
+
+/// <summary>
+/// Der Aufbau des Reiters Wartung aus seinen Bausteinen: Werkstatt (Aufträge nach Status, der gewählte
+/// Auftrag, Werkstattplätze) und Lager, beide vom <see cref="MibeNix.Spedition.WartungViewModel"/>.
+/// </summary>
+public partial class WartungAnsicht
+{
+    protected override void OnInitialized()
+    {
+        base.OnInitialized();
+        Resources["WaWahl"] = Resources["HintergrundItemStil"];
+        Resources["WaChipwahl"] = BuildChipItemTheme();
+        Resources["WaKartenknopf"] = BuildCardButtonTheme();
+        Content = BaueSeite();
+    }
+
+    private Control BaueSeite()
+    {
+        var seite = new StackPanel { Spacing = 12 };
+
+        var reiter = new WrapPanel();
+        reiter.Children.Add(Reiter("Werkstatt", "IstWerkstatt", XamlVorlagen.ErstelleWerkzeugSymbol()));
+        reiter.Children.Add(Reiter("Lager", "IstLager", XamlVorlagen.ErstelleTabellenSymbol()));
+        var spiele = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(16, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
+        spiele.Bind(IsVisibleProperty, new Binding("ZeigeSpielwahl"));
+        spiele.Children.Add(Wahl("ETS 2", "IstEts2"));
+        spiele.Children.Add(Wahl("ATS", "IstAts"));
+        reiter.Children.Add(spiele);
+        seite.Children.Add(reiter);
+
+        seite.Children.Add(Zeile("Fehler", "PsError", sichtbar: new Binding("Fehler") { Converter = StringConverters.IsNotNullOrEmpty }));
+
+        var werkstatt = new Grid { ColumnDefinitions = new ColumnDefinitions("*,16,360") };
+        werkstatt.Bind(IsVisibleProperty, new Binding("IstWerkstatt"));
+        werkstatt.Children.Add(BaueAuftragsliste());
+        var rechts = BaueAuftragsdetail();
+        Grid.SetColumn(rechts, 2);
+        werkstatt.Children.Add(rechts);
+        seite.Children.Add(werkstatt);
+
+        seite.Children.Add(BaueLager());
+        return new ScrollViewer { Content = seite };
+    }
+
+    private Control BaueAuftragsliste()
+    {
+        var liste = new StackPanel();
+        liste.Children.Add(Zeile("Zaehlertext", "PsMessname"));
+        var filter = new WrapPanel { Margin = new Thickness(0, 8, 0, 4) };
+        filter.Children.Add(Wahl("Alle", "FilterAlle"));
+        filter.Children.Add(Wahl("Wartet", "FilterWartet"));
+        filter.Children.Add(Wahl("In Arbeit", "FilterInArbeit"));
+        filter.Children.Add(Wahl("Abholbereit", "FilterFertig"));
+        liste.Children.Add(filter);
+        liste.Children.Add(Hinweis("Keine Werkstattaufträge.", "KeineAuftraege"));
+        liste.Children.Add(Hinweis("Kein Auftrag in diesem Status.", "FilterLeer"));
+
+        var zeilenvorlage = BuildOrderLineTemplate();
+        var abschnitt = BuildSectionLabelTheme();
+        foreach (var (titel, quelle, sichtbar) in new[] { ("Wartendetitel", "Wartende", "ZeigeWartende"), ("Laufendetitel", "Laufende", "ZeigeLaufende"), ("Erledigtetitel", "Erledigte", "ZeigeErledigte") })
+        {
+            var gruppe = new StackPanel();
+            gruppe.Bind(IsVisibleProperty, new Binding(sichtbar));
+            var kopf = new TextBlock { Theme = abschnitt };
+            kopf.Bind(TextBlock.TextProperty, new Binding(titel));
+            gruppe.Children.Add(kopf);
+            var zeilen = new ItemsControl { ItemTemplate = zeilenvorlage };
+            zeilen.Bind(ItemsControl.ItemsSourceProperty, new Binding(quelle));
+            gruppe.Children.Add(zeilen);
+            liste.Children.Add(gruppe);
+        }
+        return liste;
+    }
+
+    private Control BaueAuftragsdetail()
+    {
+        var spalte = new StackPanel { Spacing = 12 };
+
+        var auftrag = new StackPanel { Spacing = 4 };
+        auftrag.Children.Add(Zeile("Gewaehlt.Fahrzeug", "PsHeading"));
+        foreach (var pfad in new[] { "Gewaehlt.Kennzeichen", "Gewaehlt.Niederlassung", "Gewaehlt.Werkstatttext", "Gewaehlt.Postentext", "Gewaehlt.Stundentext", "Gewaehlt.Kostentext", "Gewaehlt.Mechanikertext", "Gewaehlt.Erteilttext" })
+        {
+            auftrag.Children.Add(Zeile(pfad, "PsMessname"));
+        }
+        auftrag.Children.Add(Zeile("Uebernehmenhinweis", "PsBody", new Binding("ZeigeUebernehmenhinweis")));
+        var knoepfe = new WrapPanel { Margin = new Thickness(0, 6, 0, 0) };
+        knoepfe.Bind(IsVisibleProperty, new Binding("KeineFrage"));
+        knoepfe.Children.Add(Knopf("Übernehmen", "PsPrimaryButton", "UebernimmAuftragCommand", "ZeigeUebernehmen", "KannUebernehmen"));
+        knoepfe.Children.Add(Knopf("Auf den Hof", "PsPrimaryButton", "HoleAufDenHofCommand", "ZeigeAufDenHof", "KannAufDenHof"));
+        knoepfe.Children.Add(Knopf("Abbrechen", "PsQuietButton", "FrageAbbruchCommand", "ZeigeAbbrechen", "KannAbbrechen"));
+        auftrag.Children.Add(knoepfe);
+        var frage = new WrapPanel();
+        frage.Bind(IsVisibleProperty, new Binding("FrageAbbrechen"));
+        frage.Children.Add(new TextBlock { Text = Uebersetzung.Text("Auftrag wirklich abbrechen?"), VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 8, 0) });
+        frage.Children.Add(Knopf("Ja, abbrechen", "PsGefahrButton", "BrichAbCommand", null, null));
+        frage.Children.Add(Knopf("Lassen", "PsQuietButton", "LassenCommand", null, null));
+        auftrag.Children.Add(frage);
+        spalte.Children.Add(Karte(auftrag, "ZeigeAuftrag"));
+
+        var plaetze = new StackPanel { Spacing = 6 };
+        plaetze.Children.Add(new TextBlock { Theme = BuildSectionLabelTheme(), Text = Uebersetzung.Text("Werkstattplätze") });
+        var orte = new ItemsControl();
+        orte.Bind(ItemsControl.ItemsSourceProperty, new Binding("Plaetze"));
+        orte.ItemTemplate = new FuncDataTemplate<MibeNix.Spedition.Werkstattplatzzeile>((_, _) =>
+        {
+            var ort = new StackPanel { Margin = new Thickness(0, 0, 0, 6) };
+            ort.Children.Add(Zeile("Stadt", "PsBody", konverter: Anzeige.Stadt));
+            ort.Children.Add(Zeile("Belegttext", "PsMessname"));
+            return ort;
+        });
+        plaetze.Children.Add(orte);
+        var ziel = new ListBox { Theme = BuildChipListTheme() };
+        ziel.Bind(ItemsControl.ItemsSourceProperty, new Binding("WerkstattNiederlassungen"));
+        ziel.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("WerkstattZiel") { Mode = BindingMode.TwoWay });
+        ziel.ItemTemplate = new FuncDataTemplate<object>((_, _) => Zeile("Anzeige", "PsBody"));
+        plaetze.Children.Add(ziel);
+        plaetze.Children.Add(Zeile("Werkstattplatztext", "PsMessname"));
+        var ausbau = Knopf(null, "PsQuietButton", "BaueWerkstattplatzCommand", "DarfWerkstattAusbauen", "WerkstattAusbaubar");
+        ausbau.Bind(ContentControl.ContentProperty, new Binding("Werkstattausbautext"));
+        plaetze.Children.Add(ausbau);
+        spalte.Children.Add(Karte(plaetze, null));
+        return spalte;
+    }
+
+    private Control BaueLager()
+    {
+        var lager = new StackPanel { Spacing = 8 };
+        lager.Bind(DataContextProperty, new Binding("Lager"));
+        lager.Bind(IsVisibleProperty, new Binding("DataContext.IstLager")
+        {
+            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(WartungAnsicht) }
+        });
+        var ziel = new ComboBox { MinWidth = 240 };
+        SetzeRessource(ziel, StyledElement.ThemeProperty, "PsComboBox");
+        ziel.Bind(ItemsControl.ItemsSourceProperty, new Binding("Niederlassungen"));
+        ziel.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("Ziel") { Mode = BindingMode.TwoWay });
+        ziel.ItemTemplate = new FuncDataTemplate<object>((_, _) => Zeile("Anzeige", "PsBody"));
+        lager.Children.Add(ziel);
+        lager.Children.Add(Zeile("Guthabentext", "PsMessname"));
+        lager.Children.Add(Zeile("Kartentext", "PsMessname"));
+        lager.Children.Add(Zeile("Fehler", "PsError", new Binding("Fehler") { Converter = StringConverters.IsNotNullOrEmpty }));
+
+        var teile = new ItemsControl();
+        teile.Bind(ItemsControl.ItemsSourceProperty, new Binding("Teile"));
+        teile.ItemTemplate = new FuncDataTemplate<object>((_, _) => Eintrag("Name", "Bestandstext", "Gewichtstext"));
+        lager.Children.Add(Karte(teile, "ZeigeLager"));
+
+        lager.Children.Add(new TextBlock { Theme = BuildSectionLabelTheme(), Text = Uebersetzung.Text("Bestellungen") });
+        lager.Children.Add(Hinweis("Keine Bestellungen.", "KeineBestellungen"));
+        var bestellungen = new ItemsControl();
+        bestellungen.Bind(ItemsControl.ItemsSourceProperty, new Binding("Bestellungen"));
+        bestellungen.ItemTemplate = new FuncDataTemplate<object>((_, _) => Eintrag("Mengentext", "Niederlassung", "Kostentext"));
+        lager.Children.Add(bestellungen);
+        return lager;
+    }
+
+    private Control Eintrag(string titel, string mitte, string rechts)
+    {
+        var raster = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto"), Margin = new Thickness(0, 0, 0, 6) };
+        var texte = new StackPanel();
+        texte.Children.Add(Zeile(titel, "PsBody"));
+        texte.Children.Add(Zeile(mitte, "PsMessname"));
+        raster.Children.Add(texte);
+        var wert = Zeile(rechts, "PsMessname");
+        Grid.SetColumn(wert, 1);
+        raster.Children.Add(wert);
+        return raster;
+    }
+
+    private TextBlock Zeile(string pfad, string thema, BindingBase? sichtbar = null, IValueConverter? konverter = null)
+    {
+        var text = new TextBlock { TextWrapping = TextWrapping.Wrap };
+        SetzeRessource(text, StyledElement.ThemeProperty, thema);
+        text.Bind(TextBlock.TextProperty, new Binding(pfad) { Converter = konverter });
+        if (sichtbar is not null)
+        {
+            text.Bind(IsVisibleProperty, sichtbar);
+        }
+        return text;
+    }
+
+    private TextBlock Hinweis(string text, string sichtbar)
+    {
+        var hinweis = new TextBlock { Text = Uebersetzung.Text(text), Margin = new Thickness(0, 6, 0, 0) };
+        SetzeRessource(hinweis, StyledElement.ThemeProperty, "PsMessname");
+        hinweis.Bind(IsVisibleProperty, new Binding(sichtbar));
+        return hinweis;
+    }
+
+    private Button Knopf(string? text, string thema, string befehl, string? sichtbar, string? moeglich)
+    {
+        var knopf = new Button { Content = text is null ? null : Uebersetzung.Text(text), Margin = new Thickness(0, 0, 8, 6) };
+        SetzeRessource(knopf, StyledElement.ThemeProperty, thema);
+        knopf.Bind(Button.CommandProperty, new Binding(befehl));
+        if (sichtbar is not null)
+        {
+            knopf.Bind(IsVisibleProperty, new Binding(sichtbar));
+        }
+        if (moeglich is not null)
+        {
+            knopf.Bind(IsEnabledProperty, new Binding(moeglich));
+        }
+        return knopf;
+    }
+
+    private Border Karte(Control inhalt, string? sichtbar)
+    {
+        var karte = new Border { Theme = XamlVorlagen.ErstelleKartenThema(), Child = inhalt };
+        if (sichtbar is not null)
+        {
+            karte.Bind(IsVisibleProperty, new Binding(sichtbar));
+        }
+        return karte;
+    }
+
+    private RadioButton Reiter(string text, string pfad, Geometry symbol)
+    {
+        var reiter = new RadioButton { Theme = XamlVorlagen.ErstelleReiterThema() };
+        var inhalt = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
+        inhalt.Children.Add(new Avalonia.Controls.Shapes.Path { Data = symbol, Theme = XamlVorlagen.ErstelleSymbolThema() });
+        inhalt.Children.Add(new TextBlock { Text = Uebersetzung.Text(text), VerticalAlignment = VerticalAlignment.Center });
+        reiter.Content = inhalt;
+        reiter.Bind(ToggleButton.IsCheckedProperty, new Binding(pfad) { Mode = BindingMode.TwoWay });
+        return reiter;
+    }
+
+    private RadioButton Wahl(string text, string pfad)
+    {
+        var wahl = new RadioButton { Content = Uebersetzung.Text(text), Theme = Resources["WartungTab"] as ControlTheme };
+        wahl.Bind(ToggleButton.IsCheckedProperty, new Binding(pfad) { Mode = BindingMode.TwoWay });
+        return wahl;
+    }
+}
