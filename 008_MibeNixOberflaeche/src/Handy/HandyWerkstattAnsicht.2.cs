@@ -8,6 +8,7 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Styling;
+using Avalonia.Input;
 using MibeNix.Oberflaeche.Bausteine;
 
 namespace MibeNix.Oberflaeche.Handy;
@@ -301,20 +302,5 @@ public partial class HandyWerkstattAnsicht : UserControl
 	private T? Ressource<T>(string schluessel) where T : class
 	{
 		return this.FindResource(schluessel) as T;
-	}
-
-	/// <summary>
-	/// Sets a fixed text through TextExtension. It is called with no service provider, so the
-	/// result may be a binding or a plain value, and both cases are handled.
-	/// </summary>
-	private static void SetzeText(AvaloniaObject ziel, AvaloniaProperty eigenschaft, string text)
-	{
-		var wert = new TextExtension(text).ProvideValue(null!);
-		// A binding result is bound so the text can follow changes. Any other result is set once
-		// as a value.
-		if (wert is IBinding bindung)
-			ziel.Bind(eigenschaft, bindung);
-		else
-			ziel.SetValue(eigenschaft, wert);
 	}
 }
