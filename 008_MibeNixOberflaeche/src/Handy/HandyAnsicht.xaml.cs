@@ -31,7 +31,7 @@ public partial class HandyAnsicht : UserControl
         kreis.Classes.Add("stufe");
         // Toggles the "hier" class on the badge from the row's IstHier value, so styles that
         // target that class mark the current step.
-        kreis.BindClass("hier", new Binding("IstHier"), null);
+        kreis.BindClass("hier", new Binding("Hier"), null);
         zeile.Children.Add(kreis);
 
         var nummer = new TextBlock
