@@ -23,7 +23,6 @@ public enum Adminbereich
     Updates,
     Protokoll,
     Datenbank,
-    Suche,
 
     Ereignisse = Fehler,
     Fehlerberichte = Fehler,
@@ -32,6 +31,7 @@ public enum Adminbereich
     Fahrer = Benutzer,
     Profil = Benutzer,
     Firmen = Speditionen,
+    Suche = Speditionen,
     Betatester = BetaTester,
     Botverdacht = Auffaellig,
     System = Auffaellig,
