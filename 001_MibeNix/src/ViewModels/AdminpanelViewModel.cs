@@ -86,7 +86,11 @@ namespace MibeNix.ViewModels
         /// differently from them.
         /// </summary>
         private static readonly Adminbereich[] Fertig =
-            { Adminbereich.Dashboard, Adminbereich.Protokoll, Adminbereich.Updates, Adminbereich.Datenbank };
+            { Adminbereich.Dashboard, Adminbereich.Protokoll, Adminbereich.Updates, Adminbereich.Datenbank,
+              Adminbereich.Lage, Adminbereich.Fehler, Adminbereich.Tickets, Adminbereich.Benutzer, Adminbereich.Produktschluessel,
+              Adminbereich.Fahrten, Adminbereich.Antraege, Adminbereich.Speditionen, Adminbereich.BetaTester, Adminbereich.Funktionen,
+              Adminbereich.Abos, Adminbereich.Auffaellig, Adminbereich.Betrieb, Adminbereich.Ankuendigungen, Adminbereich.Umfragen,
+              Adminbereich.Systemrollen };
 
         /// <summary>
         /// The injected services are readonly and are set once for the lifetime of the view model.

@@ -54,9 +54,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 // All three badges share one grid cell and show the same count; the three flags
                 // are expected to be mutually exclusive, otherwise badges stack on top of each
                 // other.
-                marken.Children.Add(Marke("PsBrushDangerRand", "PsBrushDanger", "IstKritisch"));
-                marken.Children.Add(Marke("PsBrushFahrtRand", "PsBrushFahrt", "IstAktiv"));
-                marken.Children.Add(Marke("PsBrushBorder", "PsBrushTextQuiet", "IstRuhig"));
+                marken.Children.Add(Marke("PsBrushDangerRand", "PsBrushDanger", "ZahlRot"));
+                marken.Children.Add(Marke("PsBrushFahrtRand", "PsBrushFahrt", "ZahlGruen"));
+                marken.Children.Add(Marke("PsBrushBorder", "PsBrushTextQuiet", "ZahlGrau"));
 
                 var titel = new TextBlock
                 {
@@ -78,7 +78,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 Grid.SetRow(beschreibung, 1);
                 Ressource(beschreibung, TextBlock.FontFamilyProperty, "PsFont");
                 Ressource(beschreibung, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
-                beschreibung.Bind(TextBlock.TextProperty, new Binding("Beschreibung"));
+                beschreibung.Bind(TextBlock.TextProperty, new Binding("Erklaerung"));
                 raster.Children.Add(beschreibung);
 
                 var leer = new Border
@@ -92,7 +92,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 // the list.
                 Grid.SetRow(leer, 2);
                 Ressource(leer, Border.BorderBrushProperty, "PsBrushBorder");
-                leer.Bind(Visual.IsVisibleProperty, new Binding("IstLeer"));
+                leer.Bind(Visual.IsVisibleProperty, new Binding("Leer"));
                 var leerText = new TextBlock
                 {
                     FontSize = 12,
@@ -113,7 +113,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 {
                     ItemTemplate = new FuncDataTemplate<Ticket>((_, _) => BaueTicketKarte())
                 };
-                liste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Tickets"));
+                liste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Karten"));
                 rollbereich.Content = liste;
 
                 return spalte;

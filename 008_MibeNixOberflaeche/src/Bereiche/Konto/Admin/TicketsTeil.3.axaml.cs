@@ -30,7 +30,7 @@ public partial class TicketsTeil : UserControl
         ToolTip.SetTip(karte, "Ticket öffnen");
         // The command lives on the inbox model, not on the ticket, so it is reached through the
         // enclosing UserControl rather than the ticket's data context.
-        karte.Bind(Button.CommandProperty, Befehl("TicketOeffnenCommand"));
+        karte.Bind(Button.CommandProperty, Befehl("OeffneTicketCommand"));
         // An empty binding passes the card's own data context, the ticket, as parameter, so the
         // inbox command knows which ticket to open.
         karte.Bind(Button.CommandParameterProperty, new Binding());
@@ -69,7 +69,7 @@ public partial class TicketsTeil : UserControl
 
         var vorschau = Text(12.5, "PsBrushTextQuiet");
         vorschau.TextTrimming = TextTrimming.CharacterEllipsis;
-        vorschau.Bind(TextBlock.TextProperty, new Binding("Vorschau"));
+        vorschau.Bind(TextBlock.TextProperty, new Binding("Kartenzeile"));
         inhalt.Children.Add(vorschau);
 
         var fuss = new DockPanel { Margin = new Thickness(0, 8, 0, 0) };
@@ -80,17 +80,17 @@ public partial class TicketsTeil : UserControl
         // child fills the remaining space; reversed, the buttons would have no room.
         DockPanel.SetDock(aktionen, Dock.Right);
         aktionen.Children.Add(Knopf("Übernehmen", new Thickness(10, 4, 10, 4), new Thickness(6, 0, 0, 0),
-            "TicketUebernehmenCommand", "KannUebernehmen", null));
+            "UebernimmTicketCommand", "IstNeu", null));
         aktionen.Children.Add(Knopf("Wieder öffnen", new Thickness(10, 4, 10, 4), new Thickness(6, 0, 0, 0),
-            "TicketWiederOeffnenCommand", "IstGeloest", null));
+            "OeffneTicketWiederCommand", "IstGeloest", null));
         // The arrow buttons have a tooltip because their symbols alone do not say what they do;
         // the text buttons pass null and get none.
         aktionen.Children.Add(Knopf("←", new Thickness(8, 4, 8, 4), new Thickness(6, 0, 0, 0),
-            "TicketNachLinksCommand", "KannNachLinks", "Eine Spalte nach links"));
+            "SchiebeTicketLinksCommand", "IstOffen", "Eine Spalte nach links"));
         // The right arrow uses a smaller left margin (4 instead of 6) so the two arrows read as
         // one pair.
         aktionen.Children.Add(Knopf("→", new Thickness(8, 4, 8, 4), new Thickness(4, 0, 0, 0),
-            "TicketNachRechtsCommand", "KannNachRechts", "Eine Spalte nach rechts"));
+            "SchiebeTicketRechtsCommand", "IstOffen", "Eine Spalte nach rechts"));
         fuss.Children.Add(aktionen);
 
         // Handler, closing hint and "gelöst" sit in one grid cell on top of each other, so at most
@@ -113,7 +113,7 @@ public partial class TicketsTeil : UserControl
         kuerzel.FontWeight = FontWeight.SemiBold;
         kuerzel.HorizontalAlignment = HorizontalAlignment.Center;
         kuerzel.VerticalAlignment = VerticalAlignment.Center;
-        kuerzel.Bind(TextBlock.TextProperty, new Binding("BearbeiterKuerzel"));
+        kuerzel.Bind(TextBlock.TextProperty, new Binding("Kuerzel"));
         kreis.Child = kuerzel;
         bearbeiter.Children.Add(kreis);
 
@@ -121,7 +121,7 @@ public partial class TicketsTeil : UserControl
         name.VerticalAlignment = VerticalAlignment.Center;
         name.Margin = new Thickness(6, 0, 0, 0);
         name.TextTrimming = TextTrimming.CharacterEllipsis;
-        name.Bind(TextBlock.TextProperty, new Binding("BearbeiterName"));
+        name.Bind(TextBlock.TextProperty, new Binding("Bearbeiter"));
         bearbeiter.Children.Add(name);
         unten.Children.Add(bearbeiter);
 
@@ -129,7 +129,7 @@ public partial class TicketsTeil : UserControl
         schliesst.TextTrimming = TextTrimming.CharacterEllipsis;
         // The three days are fixed text here and do not follow any value from the ticket model.
         schliesst.Text = "schließt nach 3 Tagen";
-        schliesst.Bind(Visual.IsVisibleProperty, new Binding("SchliesstBald"));
+        schliesst.Bind(Visual.IsVisibleProperty, new Binding("IstBeiFahrer"));
         unten.Children.Add(schliesst);
 
         var geloest = Text(12.5, "PsBrushTextQuiet");

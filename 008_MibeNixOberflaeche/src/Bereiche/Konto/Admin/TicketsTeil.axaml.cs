@@ -39,17 +39,17 @@ public partial class TicketsTeil : UserControl
         knopf.Bind(StyledElement.ThemeProperty, knopf.GetResourceObservable("PsHuelle"));
         // The item's DataContext is the filter entry, so the command is taken from the enclosing
         // UserControl's DataContext, and the entry's Schluessel becomes its parameter.
-        knopf.Bind(Button.CommandProperty, new Binding("DataContext.FilterWaehlenCommand")
+        knopf.Bind(Button.CommandProperty, new Binding("DataContext.WaehleTicketfilterCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) },
         });
-        knopf.Bind(Button.CommandParameterProperty, new Binding("Schluessel"));
+        knopf.Bind(Button.CommandParameterProperty, new Binding("Filter"));
 
         // Both looks are stacked in one cell; IstInaktiv and IstAktiv decide which frame shows, so
         // the button keeps the same size when its state switches.
         var raster = new Grid();
-        raster.Children.Add(ErzeugeFilterRahmen("PsBrushBorder", null, "PsBrushTextQuiet", "IstInaktiv"));
-        raster.Children.Add(ErzeugeFilterRahmen("PsBrushAccent", "PsBrushReiterAktiv", "PsBrushAccentBright", "IstAktiv"));
+        raster.Children.Add(ErzeugeFilterRahmen("PsBrushBorder", null, "PsBrushTextQuiet", "Ungewaehlt"));
+        raster.Children.Add(ErzeugeFilterRahmen("PsBrushAccent", "PsBrushReiterAktiv", "PsBrushAccentBright", "Gewaehlt"));
         knopf.Content = raster;
         return knopf;
     }
@@ -73,7 +73,7 @@ public partial class TicketsTeil : UserControl
         var text = new TextBlock { FontSize = 12 };
         text.Bind(TextBlock.FontFamilyProperty, text.GetResourceObservable("PsFont"));
         text.Bind(TextBlock.ForegroundProperty, text.GetResourceObservable(textPinsel));
-        text.Bind(TextBlock.TextProperty, new Binding("Titel"));
+        text.Bind(TextBlock.TextProperty, new Binding("Text"));
         rahmen.Child = text;
 
         return rahmen;

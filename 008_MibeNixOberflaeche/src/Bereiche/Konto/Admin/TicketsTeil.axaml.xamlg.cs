@@ -50,7 +50,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             var schleier = new Border
             {
                 Background = (IBrush?)rootInstance.FindResource("PsBrushSchleier"),
-                [!Visual.IsVisibleProperty] = new Binding("VerlaufOffen")
+                [!Visual.IsVisibleProperty] = new Binding("ZeigeTicket")
             };
             // Registered with AddHandler rather than an event property so the handler also runs
             // for presses that bubble up from inside the veil; clicking outside the panel is meant
@@ -89,7 +89,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                         [DockPanel.DockProperty] = Dock.Right,
                                         VerticalAlignment = VerticalAlignment.Top,
                                         Margin = new Thickness(16, 0, 0, 0),
-                                        [!ItemsControl.ItemsSourceProperty] = new Binding("FilterChips"),
+                                        [!ItemsControl.ItemsSourceProperty] = new Binding("Ticketfilterliste"),
                                         ItemsPanel = FilterLeiste,
                                         ItemTemplate = new FuncDataTemplate<Ticketfilterchip>((_, _) => ErzeugeFilterKnopf())
                                     },
@@ -128,7 +128,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                                 FontSize = 22,
                                                 FontWeight = FontWeight.SemiBold,
                                                 Foreground = (IBrush?)rootInstance.FindResource("PsBrushTextPrimary"),
-                                                [!TextBlock.TextProperty] = new Binding("OffenAnzahl")
+                                                [!TextBlock.TextProperty] = new Binding("TicketsOffen")
                                             },
                                             new TextBlock
                                             {
@@ -155,7 +155,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                                 FontSize = 22,
                                                 FontWeight = FontWeight.SemiBold,
                                                 Foreground = (IBrush?)rootInstance.FindResource("PsBrushDanger"),
-                                                [!TextBlock.TextProperty] = new Binding("WarteAnzahl")
+                                                [!TextBlock.TextProperty] = new Binding("TicketsLange")
                                             },
                                             new TextBlock
                                             {
@@ -179,7 +179,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                                 FontSize = 22,
                                                 FontWeight = FontWeight.SemiBold,
                                                 Foreground = (IBrush?)rootInstance.FindResource("PsBrushTextPrimary"),
-                                                [!TextBlock.TextProperty] = new Binding("BeiDirAnzahl")
+                                                [!TextBlock.TextProperty] = new Binding("TicketsBeiDir")
                                             },
                                             new TextBlock
                                             {
@@ -205,7 +205,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                                 FontSize = 22,
                                                 FontWeight = FontWeight.SemiBold,
                                                 Foreground = (IBrush?)rootInstance.FindResource("PsBrushTextPrimary"),
-                                                [!TextBlock.TextProperty] = new Binding("DichUnbeachtetAnzahl")
+                                                [!TextBlock.TextProperty] = new Binding("TicketsGeloest")
                                             },
                                             new TextBlock
                                             {
@@ -221,7 +221,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                             new ItemsControl
                             {
                                 [Grid.RowProperty] = 2,
-                                [!ItemsControl.ItemsSourceProperty] = new Binding("Spalten"),
+                                [!ItemsControl.ItemsSourceProperty] = new Binding("Ticketspalten"),
                                 ItemsPanel = KartenLeiste,
                                 ItemTemplate = new FuncDataTemplate<Ticketspaltenblock>((_, _) => (Control)XamlClosure_30.Build_4(null!))
                             },
@@ -245,7 +245,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                         BorderThickness = new Thickness(1, 0, 0, 0),
                         Background = (IBrush?)rootInstance.FindResource("PsBrushSurfaceDicht"),
                         BorderBrush = (IBrush?)rootInstance.FindResource("PsBrushBorder"),
-                        [!Visual.IsVisibleProperty] = new Binding("VerlaufOffen"),
+                        [!Visual.IsVisibleProperty] = new Binding("ZeigeTicket"),
                         Child = new Grid
                         {
                             Margin = new Thickness(22, 20, 22, 20),
@@ -271,7 +271,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                             Padding = new Thickness(12, 6, 12, 6),
                                             VerticalAlignment = VerticalAlignment.Top,
                                             Content = "Schließen",
-                                            [!Button.CommandProperty] = new Binding("VerlaufSchließen")
+                                            [!Button.CommandProperty] = new Binding("SchliesseTicketansichtCommand")
                                         },
                                         new Button
                                         {
@@ -281,7 +281,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                             Margin = new Thickness(0, 0, 8, 0),
                                             VerticalAlignment = VerticalAlignment.Top,
                                             Content = "Alles kopieren",
-                                            [!Button.CommandProperty] = new Binding("VerlaufKopieren")
+                                            [!Button.CommandProperty] = new Binding("KopiereTicketCommand")
                                         },
                                         new StackPanel
                                         {
@@ -295,7 +295,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                                     Theme = (ControlTheme?)rootInstance.FindResource("PsLabel"),
                                                     FontSize = 11,
                                                     Margin = new Thickness(0, 0, 0, 0),
-                                                    [!TextBlock.TextProperty] = new Binding("Verlauf.Kennung")
+                                                    [!TextBlock.TextProperty] = new Binding("OffenesTicket.Schubladenkopf")
                                                 },
                                                 new SelectableTextBlock
                                                 {
@@ -303,7 +303,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                                     FontSize = 19,
                                                     Margin = new Thickness(0, 4, 0, 6),
                                                     TextWrapping = TextWrapping.Wrap,
-                                                    [!TextBlock.TextProperty] = new Binding("Verlauf.Überschrift")
+                                                    [!TextBlock.TextProperty] = new Binding("OffenesTicket.Betreff")
                                                 },
                                                 new SelectableTextBlock
                                                 {
@@ -311,7 +311,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                                     Foreground = (IBrush?)rootInstance.FindResource("PsBrushTextQuiet"),
                                                     FontSize = 12.5,
                                                     TextWrapping = TextWrapping.Wrap,
-                                                    [!TextBlock.TextProperty] = new Binding("Verlauf.Text")
+                                                    [!TextBlock.TextProperty] = new Binding("OffenesTicket.Schubladenzeile")
                                                 }
                                             }
                                         }
@@ -323,7 +323,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                     VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
                                     Content = new ItemsControl
                                     {
-                                        [!ItemsControl.ItemsSourceProperty] = new Binding("VerlaufEinträge"),
+                                        [!ItemsControl.ItemsSourceProperty] = new Binding("Verlauf"),
                                         ItemTemplate = (IDataTemplate?)rootInstance.FindResource("Ticketblase")
                                     }
                                 },
@@ -331,7 +331,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                 {
                                     [Grid.RowProperty] = 2,
                                     Margin = new Thickness(0, 12, 0, 0),
-                                    [!Visual.IsVisibleProperty] = new Binding("KannAntworten"),
+                                    [!Visual.IsVisibleProperty] = new Binding("DarfAntworten"),
                                     Children =
                                     {
                                         new TextBox
@@ -363,8 +363,8 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                                     Theme = (ControlTheme?)rootInstance.FindResource("PsPrimaryButton"),
                                                     Padding = new Thickness(16, 9, 16, 9),
                                                     Margin = new Thickness(0, 0, 8, 0),
-                                                    Content = "Antworten",
-                                                    [!Button.CommandProperty] = new Binding("Antworten")
+                                                    Content = "AntworteCommand",
+                                                    [!Button.CommandProperty] = new Binding("AntworteCommand")
                                                 },
                                                 new Button
                                                 {
@@ -373,7 +373,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                                     Margin = new Thickness(0, 0, 8, 0),
                                                     VerticalAlignment = VerticalAlignment.Center,
                                                     Content = "Antworten und schließen",
-                                                    [!Button.CommandProperty] = new Binding("AntwortenUndSchließen")
+                                                    [!Button.CommandProperty] = new Binding("AntworteUndSchliesseCommand")
                                                 }
                                             }
                                         }
@@ -387,8 +387,8 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                     Margin = new Thickness(0, 12, 0, 0),
                                     HorizontalAlignment = HorizontalAlignment.Left,
                                     Content = "Wieder öffnen",
-                                    [!Button.CommandProperty] = new Binding("TicketWiederÖffnen"),
-                                    [!Visual.IsVisibleProperty] = new Binding("Verlauf.IstGeschlossen") { FallbackValue = false }
+                                    [!Button.CommandProperty] = new Binding("OeffneTicketWiederCommand"),
+                                    [!Visual.IsVisibleProperty] = new Binding("OffenesTicket.IstGeloest") { FallbackValue = false }
                                 }
                             }
                         }

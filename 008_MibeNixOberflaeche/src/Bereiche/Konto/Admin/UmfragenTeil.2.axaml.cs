@@ -51,17 +51,17 @@ public partial class UmfragenTeil: UserControl
 			Theme = Vorlage("PsComboBox"),
 			Width = 320,
 			VerticalAlignment = VerticalAlignment.Center,
-			[!ItemsControl.ItemsSourceProperty] = new Binding("Umfragen"),
+			[!ItemsControl.ItemsSourceProperty] = new Binding("Umfrageliste"),
 			[!SelectingItemsControl.SelectedItemProperty] = new Binding("GewaehlteUmfrage") { Mode = BindingMode.TwoWay },
 			ItemTemplate = new FuncDataTemplate<Umfragezeile>((_, _) => BaueUmfragezeile()),
 		});
 
-		var auffrischen = Knopf("Adminknopf", new Thickness(12, 6), "Auffrischen", "AuffrischenCommand");
+		var auffrischen = Knopf("Adminknopf", new Thickness(12, 6), "Auffrischen", "LadeUmfragenCommand");
 		auffrischen.Margin = new Thickness(8, 0, 0, 0);
 		auffrischen.VerticalAlignment = VerticalAlignment.Center;
 		knopfleiste.Children.Add(auffrischen);
 
-		var neueUmfrage = Knopf("PsPrimaryButton", new Thickness(16, 8), "Neue Umfrage", "NeueUmfrageCommand");
+		var neueUmfrage = Knopf("PsPrimaryButton", new Thickness(16, 8), "Neue Umfrage", "OeffneNeueUmfrageCommand");
 		neueUmfrage.Margin = new Thickness(8, 0, 0, 0);
 		neueUmfrage.VerticalAlignment = VerticalAlignment.Center;
 		knopfleiste.Children.Add(neueUmfrage);
@@ -87,34 +87,34 @@ public partial class UmfragenTeil: UserControl
 		var zustand = new DockPanel
 		{
 			Margin = new Thickness(0, 0, 0, 14),
-			[!Visual.IsVisibleProperty] = new Binding("HatGewaehlteUmfrage"),
+			[!Visual.IsVisibleProperty] = new Binding("ZeigeAuswertung"),
 		};
 		Grid.SetRow(zustand, 1);
 		inhalt.Children.Add(zustand);
 
-		var schliessen = Knopf("PsGefahrButton", new Thickness(12, 6), "Umfrage schließen", "SchliessenFragenCommand");
+		var schliessen = Knopf("PsGefahrButton", new Thickness(12, 6), "Umfrage schließen", "FrageUmfrageSchliessenCommand");
 		schliessen.VerticalAlignment = VerticalAlignment.Center;
 		schliessen[!Button.CommandParameterProperty] = new Binding("GewaehlteUmfrage");
-		schliessen[!Visual.IsVisibleProperty] = new Binding("GewaehlteIstOffen");
+		schliessen[!Visual.IsVisibleProperty] = new Binding("KannUmfrageSchliessen");
 		DockPanel.SetDock(schliessen, Dock.Right);
 		zustand.Children.Add(schliessen);
 
 		var zustandszeile = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center };
 		zustand.Children.Add(zustandszeile);
-		zustandszeile.Children.Add(Marke("PsBrushFahrtRand", "PsBrushFahrt", "Auswertung.IstOffen"));
-		zustandszeile.Children.Add(Marke("PsBrushBorder", "PsBrushTextQuiet", "!Auswertung.IstOffen"));
+		zustandszeile.Children.Add(Marke("PsBrushFahrtRand", "PsBrushFahrt", "Auswertung.Aktiv"));
+		zustandszeile.Children.Add(Marke("PsBrushBorder", "PsBrushTextQuiet", "!Auswertung.Aktiv"));
 
 		var antwortenzahl = Beschriftung("PsFont", 12.5, "PsBrushTextQuiet");
 		antwortenzahl.VerticalAlignment = VerticalAlignment.Center;
-		antwortenzahl[!TextBlock.TextProperty] = new Binding("Auswertung.AntwortenText");
+		antwortenzahl[!TextBlock.TextProperty] = new Binding("Auswertung.Ruecklauftext");
 		zustandszeile.Children.Add(antwortenzahl);
 
 		// Sterne je Frage
 		var auswertungen = new ItemsControl
 		{
 			Margin = new Thickness(0, 0, 0, 4),
-			[!ItemsControl.ItemsSourceProperty] = new Binding("Frageauswertungen"),
-			[!Visual.IsVisibleProperty] = new Binding("HatFrageauswertungen"),
+			[!ItemsControl.ItemsSourceProperty] = new Binding("Umfragekacheln"),
+			[!Visual.IsVisibleProperty] = new Binding("HatUmfragekacheln"),
 			ItemsPanel = new FuncTemplate<Panel?>(BaueAuswertungsPanel),
 			ItemTemplate = new FuncDataTemplate<Umfragefrageauswertung>((_, _) => Vorlagen.BaueUmfrageKarte()),
 		};
@@ -124,7 +124,7 @@ public partial class UmfragenTeil: UserControl
 		// Freitext-Antworten in Spalten
 		var spalten = new ItemsControl
 		{
-			[!ItemsControl.ItemsSourceProperty] = new Binding("Spaltenbloecke"),
+			[!ItemsControl.ItemsSourceProperty] = new Binding("Umfragespalten"),
 			ItemsPanel = new FuncTemplate<Panel?>(BaueSpaltenleiste),
 			ItemTemplate = new FuncDataTemplate<Umfragespaltenblock>((_, _) => BaueSpalte()),
 		};
@@ -135,7 +135,7 @@ public partial class UmfragenTeil: UserControl
 		var schleier = new Border
 		{
 			Background = Pinsel("PsBrushSchleier"),
-			[!Visual.IsVisibleProperty] = new Binding("SchleierSichtbar"),
+			[!Visual.IsVisibleProperty] = new Binding("ZeigeUmfragedialog"),
 		};
 		schleier.PointerPressed += AufSchleierGeklickt;
 		wurzel.Children.Add(schleier);
@@ -151,7 +151,7 @@ public partial class UmfragenTeil: UserControl
 	/// </summary>
 	Border BaueNeueUmfrageDialog()
 	{
-		var dialog = Dialog(600, "NeueUmfrageOffen");
+		var dialog = Dialog(600, "ZeigeNeueUmfrage");
 		var feld = new StackPanel();
 		dialog.Child = new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = feld };
 
@@ -164,12 +164,12 @@ public partial class UmfragenTeil: UserControl
 		feld.Children.Add(hinweis);
 
 		feld.Children.Add(Feldtitel("Titel"));
-		feld.Children.Add(Eingabe(140, "NeuerTitel"));
+		feld.Children.Add(Eingabe(140, "NeueUmfrageTitel"));
 
 		feld.Children.Add(Feldtitel("Einleitung, ein bis zwei Sätze"));
 		// MaxLength caps typing at 1000 characters, and the title field at 140. The binding sets
 		// no limit of its own.
-		var einleitung = Eingabe(1000, "NeueEinleitung");
+		var einleitung = Eingabe(1000, "NeueUmfrageEinleitung");
 		einleitung.Height = 80;
 		Mehrzeilig(einleitung);
 		feld.Children.Add(einleitung);
@@ -189,26 +189,26 @@ public partial class UmfragenTeil: UserControl
 		});
 
 		var fragenzeile = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 8, 0, 0) };
-		var frageDazu = Knopf("Adminknopf", new Thickness(12, 6), "Frage dazu", "FrageDazuCommand");
+		var frageDazu = Knopf("Adminknopf", new Thickness(12, 6), "Frage dazu", "FrageHinzufuegenCommand");
 		frageDazu[!InputElement.IsEnabledProperty] = new Binding("KannFrageDazu");
 		fragenzeile.Children.Add(frageDazu);
 		var fragenhinweis = Beschriftung("PsFont", 12.5, "PsBrushTextQuiet");
 		fragenhinweis.Margin = new Thickness(10, 0, 0, 0);
 		fragenhinweis.VerticalAlignment = VerticalAlignment.Center;
-		fragenhinweis[!TextBlock.TextProperty] = new Binding("FragenHinweis");
+		fragenhinweis[!TextBlock.TextProperty] = new Binding("Fragenzahltext");
 		fragenzeile.Children.Add(fragenhinweis);
 		feld.Children.Add(fragenzeile);
 
 		feld.Children.Add(Fusszeile(
-			Abbrechen("NeueUmfrageAbbrechenCommand"),
-			Knopf("PsPrimaryButton", new Thickness(16, 8), "Umfrage starten", "UmfrageStartenCommand")));
+			Abbrechen("VerwirfNeueUmfrageCommand"),
+			Knopf("PsPrimaryButton", new Thickness(16, 8), "Umfrage starten", "UmfrageAnlegenCommand")));
 
 		return dialog;
 	}
 
 	Border BaueSchliessenDialog()
 	{
-		var dialog = Dialog(480, "SchliessenOffen");
+		var dialog = Dialog(480, "ZeigeUmfrageschliessfrage");
 		var feld = new StackPanel();
 		dialog.Child = feld;
 
@@ -226,22 +226,22 @@ public partial class UmfragenTeil: UserControl
 		feld.Children.Add(hinweis);
 
 		feld.Children.Add(Fusszeile(
-			Abbrechen("SchliessenAbbrechenCommand"),
-			Knopf("PsGefahrButton", new Thickness(16, 8), "Schließen", "SchliessenBestaetigenCommand")));
+			Abbrechen("VerwirfUmfrageSchliessenCommand"),
+			Knopf("PsGefahrButton", new Thickness(16, 8), "Schließen", "UmfrageSchliessenCommand")));
 
 		return dialog;
 	}
 
 	Border BaueAntwortDialog()
 	{
-		var dialog = Dialog(520, "AntwortOffen");
+		var dialog = Dialog(520, "ZeigeUmfrageantwort");
 		var feld = new StackPanel();
 		dialog.Child = new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = feld };
 
 		// Null leaves Text unset, so the binding below supplies the title, for example "Antwort an
 		// " followed by the driver's name.
 		var titel = Dialogtitel(null);
-		titel[!TextBlock.TextProperty] = new Binding("AntwortKarte.Fahrername") { StringFormat = "Antwort an {0}" };
+		titel[!TextBlock.TextProperty] = new Binding("UmfrageantwortZiel.Von") { StringFormat = "Antwort an {0}" };
 		feld.Children.Add(titel);
 
 		var karte = new StackPanel();
@@ -257,7 +257,7 @@ public partial class UmfragenTeil: UserControl
 		});
 
 		var frage = Beschriftung("PsFont", 11.5, "PsBrushTextQuiet");
-		frage[!TextBlock.TextProperty] = new Binding("AntwortKarte.Frage");
+		frage[!TextBlock.TextProperty] = new Binding("UmfrageantwortZiel.Kopf");
 		karte.Children.Add(frage);
 
 		var antwort = Beschriftung("PsFont", 13, "PsBrushTextPrimary");
@@ -267,21 +267,21 @@ public partial class UmfragenTeil: UserControl
 		antwort.MaxHeight = 72;
 		antwort.TextWrapping = TextWrapping.Wrap;
 		antwort.TextTrimming = TextTrimming.CharacterEllipsis;
-		antwort[!TextBlock.TextProperty] = new Binding("AntwortKarte.Text");
+		antwort[!TextBlock.TextProperty] = new Binding("UmfrageantwortZiel.Text");
 		karte.Children.Add(antwort);
 
 		feld.Children.Add(Feldtitel("Titel"));
-		feld.Children.Add(Eingabe(140, "AntwortTitel"));
+		feld.Children.Add(Eingabe(140, "UmfrageantwortTitel"));
 
 		feld.Children.Add(Feldtitel("Deine Antwort, kommt ins Postfach des Fahrers"));
-		var text = Eingabe(4000, "AntwortText");
+		var text = Eingabe(4000, "UmfrageantwortText");
 		text.MinHeight = 96;
 		Mehrzeilig(text);
 		feld.Children.Add(text);
 
 		feld.Children.Add(Fusszeile(
-			Abbrechen("AntwortAbbrechenCommand"),
-			Knopf("PsPrimaryButton", new Thickness(16, 8), "Senden", "AntwortSendenCommand")));
+			Abbrechen("VerwirfUmfrageantwortCommand"),
+			Knopf("PsPrimaryButton", new Thickness(16, 8), "Senden", "SendeUmfrageantwortCommand")));
 
 		return dialog;
 	}
@@ -312,7 +312,7 @@ public partial class UmfragenTeil: UserControl
 	Border Marke(string rand, string schrift, string sichtbar)
 	{
 		var text = Beschriftung("PsFont", 11, schrift);
-		text[!TextBlock.TextProperty] = new Binding("Auswertung.Status");
+		text[!TextBlock.TextProperty] = new Binding("Auswertung.Standtext");
 		return new Border
 		{
 			CornerRadius = new CornerRadius(4),

@@ -40,7 +40,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                     TextWrapping = TextWrapping.Wrap,
                     MinHeight = 34.0
                 };
-                titel.Bind(TextBlock.TextProperty, new Binding("Titel"));
+                titel.Bind(TextBlock.TextProperty, new Binding("Text"));
                 inhalt.Children.Add(titel);
 
                 var zeile = new StackPanel
@@ -58,7 +58,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                     Foreground = Ressource("PsBrushTextPrimary") as IBrush,
                     VerticalAlignment = VerticalAlignment.Bottom
                 };
-                wert.Bind(TextBlock.TextProperty, new Binding("Wert"));
+                wert.Bind(TextBlock.TextProperty, new Binding("Schnittzahl"));
                 zeile.Children.Add(wert);
 
                 var zusatz = new TextBlock
@@ -69,7 +69,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                     Margin = new Thickness(8.0, 0.0, 0.0, 5.0),
                     VerticalAlignment = VerticalAlignment.Bottom
                 };
-                zusatz.Bind(TextBlock.TextProperty, new Binding("Zusatz"));
+                zusatz.Bind(TextBlock.TextProperty, new Binding("Sternzeile"));
                 zeile.Children.Add(zusatz);
 
                 // Bottom alignment and the 5 bottom margin match zusatz, so the badge sits on the
@@ -84,9 +84,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 // All three badges share one Grid cell, so they stack on top of each other; each
                 // is shown only when its own flag is true, and all three show the same StatusText
                 // in different colours.
-                abzeichen.Children.Add(BaueAbzeichen("PsBrushFahrtRand", "PsBrushFahrt", "IstLaufend"));
-                abzeichen.Children.Add(BaueAbzeichen("PsBrushPauseRand", "PsBrushPause", "IstPausiert"));
-                abzeichen.Children.Add(BaueAbzeichen("PsBrushDangerRand", "PsBrushDanger", "IstKritisch"));
+                abzeichen.Children.Add(BaueAbzeichen("PsBrushFahrtRand", "PsBrushFahrt", "IstGut"));
+                abzeichen.Children.Add(BaueAbzeichen("PsBrushPauseRand", "PsBrushPause", "IstGehtSo"));
+                abzeichen.Children.Add(BaueAbzeichen("PsBrushDangerRand", "PsBrushDanger", "IstSchwach"));
 
                 var hinweis = new TextBlock
                 {
@@ -95,7 +95,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                     Foreground = Ressource("PsBrushTextQuiet") as IBrush,
                     Margin = new Thickness(0.0, 4.0, 0.0, 0.0)
                 };
-                hinweis.Bind(TextBlock.TextProperty, new Binding("Hinweis"));
+                hinweis.Bind(TextBlock.TextProperty, new Binding("Bewertungstext"));
                 inhalt.Children.Add(hinweis);
 
                 return karte;
@@ -122,7 +122,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                     FontSize = 11.0,
                     Foreground = Ressource(textSchluessel) as IBrush
                 };
-                text.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+                text.Bind(TextBlock.TextProperty, new Binding("Einstufungstext"));
                 rahmen.Child = text;
 
                 return rahmen;

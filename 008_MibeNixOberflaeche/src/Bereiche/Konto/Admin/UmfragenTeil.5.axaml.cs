@@ -77,7 +77,7 @@ public partial class UmfragenTeil : UserControl
 		SetzeRessource (leerHinweis, Border.BorderBrushProperty, "PsBrushBorder");
 		// Shares row 1 with the scroll area and sits above nothing else; only the bound "IstLeer"
 		// flag decides whether the hint or an empty list is seen.
-		leerHinweis.Bind (Visual.IsVisibleProperty, new Binding ("IstLeer"));
+		leerHinweis.Bind (Visual.IsVisibleProperty, new Binding ("Leer"));
 		raster.Children.Add (leerHinweis);
 
 		var leerText = new TextBlock {
