@@ -47,6 +47,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
     /// Speichert die Ankündigung im Formular: eine bestehende wird geändert, sonst wird eine neue angelegt.
     /// Danach wird das Formular geleert und die Liste neu geladen.
     /// </summary>
+    [RelayCommand]
     private async Task VeroeffentlicheAnkuendigungAsync()
     {
         if (!DarfAnkuendigen)
