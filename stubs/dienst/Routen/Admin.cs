@@ -47,7 +47,7 @@ public static class Admin
 
         // — Tickets —
         var tickets = app.Bereich("tickets", Adminbereich.Tickets);
-        tickets.MapGet("", (bool? offen, Ich ich) => Tickets(ich.Lager).Where(t => offen is null || t.IstOffen == offen).Reverse());
+        tickets.MapGet("", (bool? offen, Ich ich) => Tickets(ich.Lager).Where(t => offen != true || t.IstOffen).Reverse());
         tickets.MapGet("{id:int}", (int id, Ich ich) => ich.Lager.Zeile("tickets", id).Als<Ticket>());
         tickets.MapPost("{id:int}/antwort", (int id, Ticketantwort antwort, Ich ich, Melder melder) =>
         {

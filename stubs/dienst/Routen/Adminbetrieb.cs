@@ -45,7 +45,7 @@ public static class Adminbetrieb
         // — Namensanträge —
         var antraege = app.Bereich("antraege", Adminbereich.Antraege);
         antraege.MapGet("", (bool? offen, Ich ich) => ich.Lager.Alle<Namensantrag>("namensantraege")
-            .Where(a => offen is null || (a.Zustand == Antragszustand.Offen) == offen));
+            .Where(a => offen != true || a.Zustand == Antragszustand.Offen));
         antraege.MapGet("{id:int}/verlauf", (int id, Ich ich) => ich.Lager.Alle<Namensantrag>("namensantraege",
             o => (int?)o["userId"] == (int?)ich.Lager.Zeile("namensantraege", id)["userId"]));
         antraege.MapPut("{id:int}", (int id, Antragsentscheidung wunsch, Ich ich, Melder melder) => Entscheide(ich, melder, id,

@@ -363,7 +363,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                                     Theme = (ControlTheme?)rootInstance.FindResource("PsPrimaryButton"),
                                                     Padding = new Thickness(16, 9, 16, 9),
                                                     Margin = new Thickness(0, 0, 8, 0),
-                                                    Content = "AntworteCommand",
+                                                    Content = "Antworten",
                                                     [!Button.CommandProperty] = new Binding("AntworteCommand")
                                                 },
                                                 new Button
