@@ -33,20 +33,20 @@ public partial class DashboardAnsicht : UserControl
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(Grid) }
             });
-            spalten.Bindings.Add(new Binding("FahrtReihenMass"));
+            spalten.Bindings.Add(new Binding("Kachelspalten"));
             raster.Bind(UniformGrid.ColumnsProperty, spalten);
 
             raster.Children.Add(Kachel(serviceProvider, "Fahrten heute", "PsBrushAccentBright",
-                "HeuteFahrtenAnzahl", "HeuteTagesZielFortschritt"));
+                "FahrtenHeute", "FahrtenVergleich"));
             raster.Children.Add(Kachel(serviceProvider, "Kilometer heute", "PsBrushFahrt",
-                "HeuteKilometerText", "HeuteKilometerZielFortschritt"));
+                "KmHeuteText", "KmVergleich"));
             raster.Children.Add(Kachel(serviceProvider, "Erlös heute", "PsBrushPause",
-                "HeuteErloesText", "HeuteErloesZielFortschritt"));
+                "ErloesHeuteText", "ErloesVergleich"));
 
             // This is the only tile whose visibility is bound; it is hidden unless
             // ZeigeTankhinweis is true.
             var tankKachel = new Border { Theme = Ressource(serviceProvider, "Kachel") as ControlTheme };
-            tankKachel.Bind(Visual.IsVisibleProperty, new Binding("ZeigeTankhinweis"));
+            tankKachel.Bind(Visual.IsVisibleProperty, new Binding("ZeigeGehalt"));
             var tankStapel = new StackPanel();
             tankKachel.Child = tankStapel;
 
@@ -54,21 +54,21 @@ public partial class DashboardAnsicht : UserControl
             // The path goes through TankhinweisKopf. While that is null, the binding yields no
             // value and the line stays empty.
             tankKopf.Bind(TextBlock.TextProperty,
-                new Binding("TankhinweisKopf.TankProzentText") { Mode = BindingMode.OneWay });
+                new Binding("Gehalt.Kopf") { Mode = BindingMode.OneWay });
             tankStapel.Children.Add(tankKopf);
 
             var tankStatus = Textzeile(serviceProvider, "Kachelwert");
             tankStatus.Foreground = Ressource(serviceProvider, "PsBrushAccent") as IBrush;
             tankStatus.TextWrapping = TextWrapping.Wrap;
             tankStatus.Bind(TextBlock.TextProperty,
-                new Binding("TankhinweisKopf.TankStatusText") { Mode = BindingMode.OneWay });
+                new Binding("Gehalt.Betragtext") { Mode = BindingMode.OneWay });
             tankStapel.Children.Add(tankStatus);
 
             var tankHinweis = Textzeile(serviceProvider, "PsMessname");
             tankHinweis.Margin = new Thickness(0, 4, 0, 0);
             tankHinweis.TextWrapping = TextWrapping.Wrap;
             tankHinweis.Bind(TextBlock.TextProperty,
-                new Binding("TankhinweisKopf.TankhinweisText") { Mode = BindingMode.OneWay });
+                new Binding("Gehalt.Zeile") { Mode = BindingMode.OneWay });
             tankStapel.Children.Add(tankHinweis);
 
             raster.Children.Add(tankKachel);

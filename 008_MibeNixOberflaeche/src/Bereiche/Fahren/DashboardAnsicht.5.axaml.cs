@@ -36,10 +36,10 @@ public partial class DashboardAnsicht : UserControl
         };
         // From here on every binding without its own source reads from the telemetry object, not
         // the driver card around it. This includes Rolle on the next line.
-        karte.Bind(StyledElement.DataContextProperty, new Binding("Telemetrie"));
+        karte.Bind(StyledElement.DataContextProperty, new Binding("Stand"));
         // When Rolle is null, or the converter resource is missing or fails, the border falls back
         // to the normal border brush.
-        karte.Bind(Border.BorderBrushProperty, new Binding("Rolle")
+        karte.Bind(Border.BorderBrushProperty, new Binding("Rollenfarbe")
         {
             Converter = this.FindResource("PsRollenrand") as IValueConverter,
             FallbackValue = Pinsel("PsBrushBorder"),
@@ -56,7 +56,7 @@ public partial class DashboardAnsicht : UserControl
         // Aufgeklappt lives on the outer item in the ContentPresenter's DataContext, beyond the
         // telemetry DataContext, so it has to be reached through the ancestor. TwoWay writes a
         // click back there, so the open state belongs to the item and not to this control.
-        kopf.Bind(ToggleButton.IsCheckedProperty, new Binding("DataContext.Aufgeklappt")
+        kopf.Bind(ToggleButton.IsCheckedProperty, new Binding("DataContext.Offen")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ContentPresenter) },
             Mode = BindingMode.TwoWay,
@@ -64,7 +64,7 @@ public partial class DashboardAnsicht : UserControl
         kopf.Classes.Add("fahrerkopf");
         // Without data the header cannot be clicked, so the card stays closed; the arrow is hidden
         // under the same condition.
-        kopf.Bind(InputElement.IsEnabledProperty, new Binding("HatDaten"));
+        kopf.Bind(InputElement.IsEnabledProperty, new Binding("ZeigeMesswerte"));
         stapel.Children.Add(kopf);
 
         // Five columns in this order: initials, beta tag, name taking the remaining width,
@@ -87,7 +87,7 @@ public partial class DashboardAnsicht : UserControl
         // look.
         kuerzel.BindClass("partner", new Binding("IstPartner"), null);
         // Without initials the whole tag, border included, collapses.
-        kuerzel.Bind(Visual.IsVisibleProperty, new Binding("HatKuerzel"));
+        kuerzel.Bind(Visual.IsVisibleProperty, new Binding("ZeigeKuerzel"));
         var kuerzelText = new TextBlock
         {
             FontFamily = Schrift("PsFont"),
@@ -116,7 +116,7 @@ public partial class DashboardAnsicht : UserControl
             },
         };
         Grid.SetColumn(beta, 1);
-        beta.Bind(Visual.IsVisibleProperty, new Binding("IstBeta"));
+        beta.Bind(Visual.IsVisibleProperty, new Binding("IstBetaTester"));
         kopfzeile.Children.Add(beta);
 
         var name = new Schmuckname
@@ -178,7 +178,7 @@ public partial class DashboardAnsicht : UserControl
             FontSize = 11,
             Foreground = Pinsel("PsBrushTextQuiet"),
         };
-        modellText.Bind(TextBlock.TextProperty, new Binding("Fahrzeug"));
+        modellText.Bind(TextBlock.TextProperty, new Binding("Lkw"));
         modell.Child = modellText;
         fahrzeug.Children.Add(modell);
 
@@ -222,7 +222,7 @@ public partial class DashboardAnsicht : UserControl
         };
         aufklapp.Classes.Add("aufklapp");
         aufklapp.BindClass("offen", new Binding("IsChecked") { Source = kopf }, null);
-        aufklapp.Bind(Visual.IsVisibleProperty, new Binding("HatDaten"));
+        aufklapp.Bind(Visual.IsVisibleProperty, new Binding("ZeigeMesswerte"));
         zustandLeiste.Children.Add(aufklapp);
 
         // Aufgeklappter Teil: Ladung, Route und Schaden
@@ -267,7 +267,7 @@ public partial class DashboardAnsicht : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis,
             Foreground = Pinsel("PsBrushTextPrimary"),
         };
-        ladungName.Bind(TextBlock.TextProperty, new Binding("Ladung"));
+        ladungName.Bind(TextBlock.TextProperty, new Binding("Fracht"));
         ladung.Children.Add(ladungName);
 
         var ladungDetail = new TextBlock
@@ -277,7 +277,7 @@ public partial class DashboardAnsicht : UserControl
             Margin = new Thickness(0, 4, 0, 0),
             Foreground = Pinsel("PsBrushTextQuiet"),
         };
-        ladungDetail.Bind(TextBlock.TextProperty, new Binding("LadungDetail"));
+        ladungDetail.Bind(TextBlock.TextProperty, new Binding("FrachtGewichtText"));
         ladung.Children.Add(ladungDetail);
 
         var hinweis = new Border
@@ -290,14 +290,14 @@ public partial class DashboardAnsicht : UserControl
             BorderThickness = new Thickness(1),
             BorderBrush = Pinsel("PsBrushBorder"),
         };
-        hinweis.Bind(Visual.IsVisibleProperty, new Binding("HatLadungHinweis"));
+        hinweis.Bind(Visual.IsVisibleProperty, new Binding("ZeigeAuftragId"));
         var hinweisText = new TextBlock
         {
             FontFamily = Schrift("PsFont"),
             FontSize = 11,
             Foreground = Pinsel("PsBrushAccent"),
         };
-        hinweisText.Bind(TextBlock.TextProperty, new Binding("LadungHinweis"));
+        hinweisText.Bind(TextBlock.TextProperty, new Binding("AuftragText"));
         hinweis.Child = hinweisText;
         ladung.Children.Add(hinweis);
 
@@ -345,7 +345,7 @@ public partial class DashboardAnsicht : UserControl
             Foreground = Pinsel("PsBrushTextMuted"),
         };
         Grid.SetColumn(start, 2);
-        start.Bind(TextBlock.TextProperty, new Binding("Start"));
+        start.Bind(TextBlock.TextProperty, new Binding("VonZeile"));
         strecke.Children.Add(start);
 
         var linie = new Rectangle
@@ -376,13 +376,14 @@ public partial class DashboardAnsicht : UserControl
         };
         Grid.SetRow(ziel, 2);
         Grid.SetColumn(ziel, 2);
-        ziel.Bind(TextBlock.TextProperty, new Binding("Ziel"));
+        ziel.Bind(TextBlock.TextProperty, new Binding("NachZeile"));
         strecke.Children.Add(ziel);
 
         var fortschritt = new ProgressBar
         {
             Theme = this.FindResource("PsWertBalken") as ControlTheme,
             Margin = new Thickness(0, 14, 0, 0),
+            Maximum = 1,
         };
         // OneWay keeps the bar from writing its own value back to the telemetry, for example after
         // clamping it to its range.
@@ -396,7 +397,7 @@ public partial class DashboardAnsicht : UserControl
             Margin = new Thickness(0, 7, 0, 0),
             Foreground = Pinsel("PsBrushTextQuiet"),
         };
-        restweg.Bind(TextBlock.TextProperty, new Binding("Restweg"));
+        restweg.Bind(TextBlock.TextProperty, new Binding("Reststrecke"));
         route.Children.Add(restweg);
 
         // The damage column has no visibility binding and is shown even without an order.
@@ -413,7 +414,7 @@ public partial class DashboardAnsicht : UserControl
             ItemsPanel = new FuncTemplate<Panel?>(() => BaueSchadenLeiste(dienste)),
             ItemTemplate = new FuncDataTemplate<Messwert>((_, _) => BaueMesswert(dienste)),
         };
-        schadenListe.Bind(ItemsControl.ItemsSourceProperty, new Binding("Schaeden"));
+        schadenListe.Bind(ItemsControl.ItemsSourceProperty, new Binding("Messwerte"));
         schaden.Children.Add(schadenListe);
 
         return karte;

@@ -190,13 +190,13 @@ public partial class DashboardAnsicht : UserControl
         Grid.SetRow(firmenwahl, 0);
         firmenwahl.Bind(Grid.ColumnProperty, Wahl("wahl:0:0:2:0:2"));
         firmenwahl.Bind(Grid.ColumnSpanProperty, Wahl("wahl:3:3:1:3:1"));
-        firmenwahl.Bind(IsVisibleProperty, new Binding("ZeigtFirmenwahl"));
+        firmenwahl.Bind(IsVisibleProperty, new Binding("HatFirmenreiter"));
 
-        var spedition = Segment("DashboardSpedition", "SpeditionGewaehlt");
+        var spedition = Segment("DashboardSpedition", "IstSpeditionsreiter");
         SetzeText(spedition, ContentControl.ContentProperty, "Spedition");
         firmenwahl.Children.Add(spedition);
 
-        var busunternehmen = Segment("DashboardBusunternehmen", "BusunternehmenGewaehlt");
+        var busunternehmen = Segment("DashboardBusunternehmen", "IstBusreiter");
         SetzeText(busunternehmen, ContentControl.ContentProperty, "Busunternehmen");
         firmenwahl.Children.Add(busunternehmen);
 
@@ -208,7 +208,7 @@ public partial class DashboardAnsicht : UserControl
         Grid.SetRow(firmenkacheln, 1);
         firmenkacheln.Bind(Grid.ColumnProperty, Wahl("wahl:0:0:2:0:2"));
         firmenkacheln.Bind(Grid.ColumnSpanProperty, Wahl("wahl:3:3:1:3:1"));
-        firmenkacheln.Bind(ContentControl.ContentProperty, new Binding("Firma"));
+        firmenkacheln.Bind(ContentControl.ContentProperty, new Binding("Gewaehlt"));
 
         var touren = new Border
         {
@@ -265,7 +265,7 @@ public partial class DashboardAnsicht : UserControl
 
         var kopfleiste = new DockPanel { Margin = new Thickness(0, 0, 0, 6) };
         Grid.SetRow(kopfleiste, 0);
-        kopfleiste.Bind(DataContextProperty, new Binding("Abwesenheit"));
+        kopfleiste.Bind(DataContextProperty, new Binding("Fahrt"));
         fahrerbereich.Children.Add(kopfleiste);
 
         var abwesenheitKnopf = new Button
@@ -278,9 +278,9 @@ public partial class DashboardAnsicht : UserControl
             BorderThickness = new Thickness(0)
         };
         DockPanel.SetDock(abwesenheitKnopf, Dock.Right);
-        abwesenheitKnopf.Bind(ToolTip.TipProperty, new Binding("Hinweis"));
-        abwesenheitKnopf.Bind(Button.CommandProperty, new Binding("UmschaltenCommand"));
-        abwesenheitKnopf.Bind(IsVisibleProperty, new Binding("IstSichtbar"));
+        abwesenheitKnopf.Bind(ToolTip.TipProperty, new Binding("AntiAfkHinweis"));
+        abwesenheitKnopf.Bind(Button.CommandProperty, new Binding("SchalteAntiAfkCommand"));
+        abwesenheitKnopf.Bind(IsVisibleProperty, new Binding("ZeigeAntiAfk"));
         kopfleiste.Children.Add(abwesenheitKnopf);
 
         var abwesenheitRahmen = new Border
@@ -303,7 +303,7 @@ public partial class DashboardAnsicht : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         lampe.Classes.Add("afkLampe");
-        lampe.BindClass("laeuft", new Binding("Laeuft"), null);
+        lampe.BindClass("laeuft", new Binding("AntiAfkLaeuft"), null);
         abwesenheitInhalt.Children.Add(lampe);
 
         var abwesenheitText = new TextBlock
@@ -312,7 +312,7 @@ public partial class DashboardAnsicht : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             Theme = Ressource("PsMessname") as ControlTheme
         };
-        abwesenheitText.Bind(TextBlock.TextProperty, new Binding("Text"));
+        abwesenheitText.Bind(TextBlock.TextProperty, new Binding("AntiAfkText"));
         abwesenheitInhalt.Children.Add(abwesenheitText);
 
         var auswahlleiste = new WrapPanel();
@@ -337,11 +337,11 @@ public partial class DashboardAnsicht : UserControl
         ansichtswahl.Bind(DataContextProperty, Vorfahr("DataContext"));
         auswahlleiste.Children.Add(ansichtswahl);
 
-        var fahrerkarten = Segment("DashboardFahrerkarten", "FahrerkartenGewaehlt");
+        var fahrerkarten = Segment("DashboardFahrerkarten", "IstFahrerkarten");
         SetzeText(fahrerkarten, ContentControl.ContentProperty, "Fahrerkarten");
         ansichtswahl.Children.Add(fahrerkarten);
 
-        var livekarteWahl = Segment("DashboardLivekarte", "LivekarteGewaehlt");
+        var livekarteWahl = Segment("DashboardLivekarte", "IstLivekarte");
         SetzeText(livekarteWahl, ContentControl.ContentProperty, "Live-Karte");
         ansichtswahl.Children.Add(livekarteWahl);
 
@@ -352,14 +352,14 @@ public partial class DashboardAnsicht : UserControl
             Margin = new Thickness(0, 0, 10, 6)
         };
         spielwahl.Bind(DataContextProperty, Vorfahr("DataContext"));
-        spielwahl.Bind(IsVisibleProperty, new Binding("ZeigtSpielwahl"));
+        spielwahl.Bind(IsVisibleProperty, new Binding("ZeigeKartenwerkzeuge"));
         auswahlleiste.Children.Add(spielwahl);
 
-        var ets2 = Segment("DashboardEts2", "Ets2Gewaehlt");
+        var ets2 = Segment("DashboardEts2", "IstEts2");
         ets2.Content = "Euro Truck Simulator 2";
         spielwahl.Children.Add(ets2);
 
-        var ats = Segment("DashboardAts", "AtsGewaehlt");
+        var ats = Segment("DashboardAts", "IstAts");
         ats.Content = "American Truck Simulator";
         spielwahl.Children.Add(ats);
 
@@ -372,8 +372,8 @@ public partial class DashboardAnsicht : UserControl
         };
         SetzeText(eigenesFenster, ContentControl.ContentProperty, "Als eigenes Fenster");
         eigenesFenster.Bind(DataContextProperty, Vorfahr("DataContext"));
-        eigenesFenster.Bind(Button.CommandProperty, new Binding("EigenesFensterCommand"));
-        eigenesFenster.Bind(IsVisibleProperty, new Binding("ZeigtSpielwahl"));
+        eigenesFenster.Bind(Button.CommandProperty, new Binding("OeffneLivekartenfensterCommand"));
+        eigenesFenster.Bind(IsVisibleProperty, new Binding("ZeigeKartenwerkzeuge"));
         auswahlleiste.Children.Add(eigenesFenster);
 
         var kartenscroller = new ScrollViewer
@@ -382,8 +382,8 @@ public partial class DashboardAnsicht : UserControl
             HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled
         };
         Grid.SetRow(kartenscroller, 1);
-        kartenscroller.Bind(IsVisibleProperty, Vorfahr("DataContext.FahrerkartenGewaehlt"));
-        kartenscroller.Bind(DataContextProperty, new Binding("Abwesenheit"));
+        kartenscroller.Bind(IsVisibleProperty, Vorfahr("DataContext.IstFahrerkarten"));
+        kartenscroller.Bind(DataContextProperty, new Binding("Fahrt"));
         fahrerbereich.Children.Add(kartenscroller);
 
         var karten = new ItemsControl
@@ -391,12 +391,12 @@ public partial class DashboardAnsicht : UserControl
             ItemsPanel = new FuncTemplate<Panel>(ErstelleKartenPanel),
             ItemTemplate = new FuncDataTemplate<Fahrerkarte>((_, bereich) => ErstelleFahrerkarte(bereich))
         };
-        karten.Bind(ItemsControl.ItemsSourceProperty, Vorfahr("DataContext.Fahrerkarten"));
+        karten.Bind(ItemsControl.ItemsSourceProperty, Vorfahr("DataContext.Firmenfahrer"));
         kartenscroller.Content = karten;
 
         var leerbereich = new Panel();
         Grid.SetRow(leerbereich, 1);
-        leerbereich.Bind(IsVisibleProperty, Vorfahr("DataContext.FahrerkartenGewaehlt"));
+        leerbereich.Bind(IsVisibleProperty, Vorfahr("DataContext.IstFahrerkarten"));
         fahrerbereich.Children.Add(leerbereich);
 
         var leerhinweis = new Border
@@ -409,8 +409,8 @@ public partial class DashboardAnsicht : UserControl
             BorderThickness = new Thickness(1),
             BorderBrush = Ressource("PsBrushBorder") as IBrush
         };
-        leerhinweis.Bind(DataContextProperty, new Binding("Abwesenheit"));
-        leerhinweis.Bind(IsVisibleProperty, Vorfahr("DataContext.NiemandUnterwegs"));
+        leerhinweis.Bind(DataContextProperty, new Binding("Fahrt"));
+        leerhinweis.Bind(IsVisibleProperty, Vorfahr("DataContext.KeineFirmenfahrer"));
         leerbereich.Children.Add(leerhinweis);
 
         var leerinhalt = new StackPanel();
@@ -429,12 +429,12 @@ public partial class DashboardAnsicht : UserControl
         leertext.Theme = Ressource("PsMessname") as ControlTheme;
         leertext.Margin = new Thickness(0, 6, 0, 0);
         leertext.TextAlignment = TextAlignment.Center;
-        leertext.Bind(IsVisibleProperty, Vorfahr("DataContext.SpeditionGewaehlt"));
+        leertext.Bind(IsVisibleProperty, Vorfahr("DataContext.IstSpeditionsreiter"));
         leerinhalt.Children.Add(leertext);
 
         var livekarte = new Livekarte();
         Grid.SetRow(livekarte, 1);
-        livekarte.Bind(IsVisibleProperty, new Binding("LivekarteGewaehlt"));
+        livekarte.Bind(IsVisibleProperty, new Binding("IstLivekarte"));
         fahrerbereich.Children.Add(livekarte);
 
         NameScope.SetNameScope(this, namen);
@@ -456,7 +456,7 @@ public partial class DashboardAnsicht : UserControl
     /// Falls back to "False" when no ShellAnsicht ancestor or trip state is reachable, so the
     /// dashboard keeps its normal margins instead of the pause layout.
     /// </summary>
-    private static Binding PauseBindung() => new Binding("DataContext.Fahrtzustand.Pausiert")
+    private static Binding PauseBindung() => new Binding("DataContext.Pausen.Sichtbar")
     {
         RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ShellAnsicht) },
         FallbackValue = "False"

@@ -48,17 +48,17 @@ namespace MibeNix.Oberflaeche.Bereiche.Fahren
                 var bogen = new Ringbogen();
                 ring.Children.Add(bogen);
                 bogen.Bind(StyledElement.ThemeProperty, bogen.GetResourceObservable("Messring"));
-                bogen.BindClass("Mittel", new ReflectionBinding("Zustand")
+                bogen.BindClass("Mittel", new ReflectionBinding("Stufe")
                 {
                     Converter = Gleich.Wert,
                     ConverterParameter = "Mittel",
                 }, null);
-                bogen.BindClass("Schlecht", new ReflectionBinding("Zustand")
+                bogen.BindClass("Schlecht", new ReflectionBinding("Stufe")
                 {
                     Converter = Gleich.Wert,
                     ConverterParameter = "Schlecht",
                 }, null);
-                bogen.BindClass("unbekannt", new ReflectionBinding("PS_IsUnknown"), null);
+                bogen.BindClass("unbekannt", new ReflectionBinding("Unbekannt"), null);
                 bogen.Bind(Ringbogen.AnteilProperty, new ReflectionBinding("Anteil")
                 {
                     Mode = BindingMode.OneWay,
@@ -67,30 +67,30 @@ namespace MibeNix.Oberflaeche.Bereiche.Fahren
                 var symbol = new Path();
                 ring.Children.Add(symbol);
                 symbol.Bind(StyledElement.ThemeProperty, symbol.GetResourceObservable("Messsymbol"));
-                symbol.BindClass("Tank", new ReflectionBinding("Fahrzeugart")
+                symbol.BindClass("Tank", new ReflectionBinding("Name")
                 {
                     Converter = Gleich.Wert,
                     ConverterParameter = "Tank",
                 }, null);
-                symbol.BindClass("Lkw", new ReflectionBinding("Fahrzeugart")
+                symbol.BindClass("Lkw", new ReflectionBinding("Name")
                 {
                     Converter = Gleich.Wert,
                     ConverterParameter = "LKW",
                 }, null);
-                symbol.BindClass("Anhaenger", new ReflectionBinding("Fahrzeugart")
+                symbol.BindClass("Anhaenger", new ReflectionBinding("Name")
                 {
                     Converter = Gleich.Wert,
                     ConverterParameter = "Anhänger",
                 }, null);
-                symbol.BindClass("unbekannt", new ReflectionBinding("PS_IsUnknown"), null);
+                symbol.BindClass("unbekannt", new ReflectionBinding("Unbekannt"), null);
 
                 var wert = new TextBlock();
                 stapel.Children.Add(wert);
-                wert.Bind(TextBlock.TextProperty, new ReflectionBinding("LatestFormat"));
+                wert.Bind(TextBlock.TextProperty, new ReflectionBinding("Text"));
                 wert.Bind(StyledElement.ThemeProperty, wert.GetResourceObservable("Messwertzahl"));
-                wert.BindClass("unbekannt", new ReflectionBinding("PS_IsUnknown"), null);
+                wert.BindClass("unbekannt", new ReflectionBinding("Unbekannt"), null);
                 wert.Margin = new Thickness(0, 5, 0, 0);
-                wert.Bind(ToolTip.TipProperty, new ReflectionBinding("Fahrzeugart"));
+                wert.Bind(ToolTip.TipProperty, new ReflectionBinding("Name"));
 
                 return stapel;
             }

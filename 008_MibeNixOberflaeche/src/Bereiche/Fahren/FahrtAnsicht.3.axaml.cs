@@ -46,7 +46,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Fahren
 			}
 			// The pill stays in the header grid even when hidden; right alignment keeps it clear
 			// of the title on the left.
-			pille.Bind(Visual.IsVisibleProperty, new Binding("UeberLimit"));
+			pille.Bind(Visual.IsVisibleProperty, new Binding("ZeigeTempowarnung"));
 			kopf.Children.Add(pille);
 
 			var pillenInhalt = new StackPanel
@@ -70,7 +70,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Fahren
 				Theme = Thema("Cockpitpillentext"),
 				Foreground = (IBrush?)Ressource("PsBrushDanger")
 			};
-			pillenText.Bind(TextBlock.TextProperty, new Binding("WarnText"));
+			pillenText.Bind(TextBlock.TextProperty, new Binding("Tempowarnung"));
 			pillenInhalt.Children.Add(pillenText);
 
 			var koerper = new Grid
@@ -94,25 +94,25 @@ namespace MibeNix.Oberflaeche.Bereiche.Fahren
 			// first, then speed, then the limit marker on top.
 			var spur = new Ringbogen { Theme = Thema("RuhigBogen") };
 			spur.Classes.Add("spur");
-			spur.BindClass("leer", new Binding("KeinSpiel"), null);
+			spur.BindClass("leer", new Binding("!ZeigeSpiel"), null);
 			anzeige.Children.Add(spur);
 
 			var tempo = new Ringbogen { Theme = Thema("RuhigBogen") };
 			tempo.Classes.Add("tempo");
-			tempo.BindClass("warn", new Binding("UeberLimit"), null);
+			tempo.BindClass("warn", new Binding("ZeigeTempowarnung"), null);
 			// The converter parameter carries the full-scale speed: with "bogenkurz:160", a speed
 			// of 80 fills half of the ring.
-			tempo.Bind(Ringbogen.AnteilProperty, MassBindung("Fahrt.Tempo", "bogenkurz:160"));
+			tempo.Bind(Ringbogen.AnteilProperty, MassBindung("Stand.Tempo", "bogenkurz:160"));
 			anzeige.Children.Add(tempo);
 
 			var marke = new Ringbogen { Theme = Thema("RuhigBogen") };
 			marke.Classes.Add("marke");
 			// The marker starts at the angle that matches the limit on the same 160 scale as the
 			// speed arc, so both arcs must use the same full-scale value.
-			marke.Bind(Ringbogen.StartwinkelProperty, MassBindung("Fahrt.Limit", "winkelkurz:160"));
+			marke.Bind(Ringbogen.StartwinkelProperty, MassBindung("Stand.TempoLimit", "winkelkurz:160"));
 			// The "marke" parameter gives only the short length of the marker, not a share of the
 			// speed, so the marker keeps the same size at any limit.
-			marke.Bind(Ringbogen.AnteilProperty, MassBindung("Fahrt.Limit", "marke"));
+			marke.Bind(Ringbogen.AnteilProperty, MassBindung("Stand.TempoLimit", "marke"));
 			anzeige.Children.Add(marke);
 
 			var mitte = new StackPanel
@@ -124,8 +124,8 @@ namespace MibeNix.Oberflaeche.Bereiche.Fahren
 			anzeige.Children.Add(mitte);
 
 			var zahl = new TextBlock { Theme = Thema("RuhigZahl") };
-			zahl.BindClass("warn", new Binding("UeberLimit"), null);
-			zahl.Bind(TextBlock.TextProperty, new Binding("Fahrt.Tempo"));
+			zahl.BindClass("warn", new Binding("ZeigeTempowarnung"), null);
+			zahl.Bind(TextBlock.TextProperty, new Binding("Stand.Tempo"));
 			mitte.Children.Add(zahl);
 
 			var einheit = new TextBlock
@@ -135,9 +135,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Fahren
 				HorizontalAlignment = HorizontalAlignment.Center,
 				Text = "km/h"
 			};
-			// The unit and the "kein Spiel" text are bound to opposite values of KeinSpiel, so
+			// The unit and the "kein Spiel" text are bound to opposite values of ZeigeSpiel, so
 			// exactly one of them is shown below the number.
-			einheit.Bind(Visual.IsVisibleProperty, new Binding("!KeinSpiel"));
+			einheit.Bind(Visual.IsVisibleProperty, new Binding("ZeigeSpiel"));
 			mitte.Children.Add(einheit);
 
 			var keinSpiel = new TextBlock
@@ -147,7 +147,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Fahren
 				HorizontalAlignment = HorizontalAlignment.Center
 			};
 			SetzeText(keinSpiel, "kein Spiel");
-			keinSpiel.Bind(Visual.IsVisibleProperty, new Binding("KeinSpiel"));
+			keinSpiel.Bind(Visual.IsVisibleProperty, new Binding("!ZeigeSpiel"));
 			mitte.Children.Add(keinSpiel);
 
 			var werte = new StackPanel
@@ -158,12 +158,12 @@ namespace MibeNix.Oberflaeche.Bereiche.Fahren
 			Grid.SetColumn(werte, 1);
 			koerper.Children.Add(werte);
 
-			werte.Children.Add(BaueMesszeile("LimitText", "Limit", null, false));
+			werte.Children.Add(BaueMesszeile("Limittext", "Limit", null, false));
 			werte.Children.Add(BaueMesszeile("GangText", "Gang", null, false));
 			// Only the cruise control row passes a flag path, so only its value gets the
 			// "tempomat" class.
-			werte.Children.Add(BaueMesszeile("TempomatText", "Tempomat", "TempomatAn", false));
-			werte.Children.Add(BaueMesszeile("FaehreText", "Fähre", null, true));
+			werte.Children.Add(BaueMesszeile("Tempomattext", "Tempomat", "ZeigeTempomat", false));
+			werte.Children.Add(BaueMesszeile("Faehretext", "Fähre", null, true));
 
 			return kachel;
 		}

@@ -42,9 +42,9 @@ public partial class FahrtAnsicht : UserControl
         stapel.Children.Add(ueberschrift);
 
         var liste = new ItemsControl();
-        // Rows come from the view model's Verschleisszeilen, and each row's template binds against
+        // Rows come from the view model's Verschleiss, and each row's template binds against
         // one Verschleisszeile.
-        liste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Verschleisszeilen"));
+        liste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Verschleiss"));
         liste.ItemTemplate = new FuncDataTemplate<Verschleisszeile>((_, _) => BaueVerschleisszeile());
         stapel.Children.Add(liste);
 
@@ -78,7 +78,8 @@ public partial class FahrtAnsicht : UserControl
         var balken = new ProgressBar
         {
             Theme = this.FindResource("RuhigBalken") as ControlTheme,
-            Margin = new Thickness(12, 0, 12, 0)
+            Margin = new Thickness(12, 0, 12, 0),
+            Maximum = 1
         };
         Grid.SetColumn(balken, 1);
         // Each class is switched on only while the item's Stufe equals this text, so exactly one
@@ -87,7 +88,7 @@ public partial class FahrtAnsicht : UserControl
         balken.BindClass("Mittel", StufenBindung("Mittel"), null!);
         balken.BindClass("Schlecht", StufenBindung("Schlecht"), null!);
         balken.BindClass("Unbekannt", StufenBindung("Unbekannt"), null!);
-        balken.Bind(ProgressBar.ValueProperty, new Binding("Prozent") { Mode = BindingMode.OneWay });
+        balken.Bind(ProgressBar.ValueProperty, new Binding("Heil") { Mode = BindingMode.OneWay });
         raster.Children.Add(balken);
 
         var prozent = new TextBlock
@@ -99,7 +100,7 @@ public partial class FahrtAnsicht : UserControl
         // look here while the bar still gets the Unbekannt class.
         prozent.BindClass("Mittel", StufenBindung("Mittel"), null!);
         prozent.BindClass("Schlecht", StufenBindung("Schlecht"), null!);
-        prozent.Bind(TextBlock.TextProperty, new Binding("ProzentText"));
+        prozent.Bind(TextBlock.TextProperty, new Binding("Prozenttext"));
         raster.Children.Add(prozent);
 
         return raster;

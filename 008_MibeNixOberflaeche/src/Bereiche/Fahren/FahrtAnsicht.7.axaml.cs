@@ -51,7 +51,7 @@ public partial class FahrtAnsicht : UserControl
         bild.Stretch = Stretch.Uniform;
         // The converter is taken from resources and cast; if the key resolves to something that is
         // not an IValueConverter, the cast throws.
-        bild.Bind(Image.SourceProperty, new Binding("FahrzeugBild")
+        bild.Bind(Image.SourceProperty, new Binding("Lkwbild")
         {
             Converter = (IValueConverter?)Ressource(dienste, "FahrtLkwbild")
         });
@@ -62,7 +62,7 @@ public partial class FahrtAnsicht : UserControl
         fahrzeugName.Margin = new Thickness(0, 6, 0, 0);
         fahrzeugName.FontSize = 18;
         fahrzeugName.TextTrimming = TextTrimming.CharacterEllipsis;
-        fahrzeugName.Bind(TextBlock.TextProperty, new Binding("FahrzeugName"));
+        fahrzeugName.Bind(TextBlock.TextProperty, new Binding("LkwZeile"));
 
         var schildZeile = new Grid();
         stapel.Children.Add(schildZeile);
@@ -77,10 +77,10 @@ public partial class FahrtAnsicht : UserControl
         schild.HorizontalAlignment = HorizontalAlignment.Left;
         schild.Schildhoehe = 28;
         schild.Bind(Kennzeichenschild.KennzeichenProperty, new Binding("Kennzeichen"));
-        schild.Bind(Kennzeichenschild.LandProperty, new Binding("KennzeichenLand"));
+        schild.Bind(Kennzeichenschild.LandProperty, new Binding("Kennzeichenland"));
         // When there is no plate the column collapses to zero width and the odometer moves to the
         // left edge of the row.
-        schild.Bind(Visual.IsVisibleProperty, new Binding("HatKennzeichen"));
+        schild.Bind(Visual.IsVisibleProperty, new Binding("ZeigeKennzeichen"));
 
         var tacho = new TextBlock();
         schildZeile.Children.Add(tacho);
@@ -90,7 +90,7 @@ public partial class FahrtAnsicht : UserControl
         tacho.VerticalAlignment = VerticalAlignment.Center;
         tacho.TextAlignment = TextAlignment.Right;
         tacho.TextTrimming = TextTrimming.CharacterEllipsis;
-        tacho.Bind(TextBlock.TextProperty, new Binding("Kilometerstand"));
+        tacho.Bind(TextBlock.TextProperty, new Binding("Tachostandtext"));
         Setze(tacho, ToolTip.TipProperty, new TextExtension("Kilometer auf dem Tacho").ProvideValue(dienste));
         tacho.Bind(Visual.IsVisibleProperty, new Binding("HatKilometerstand"));
 
@@ -101,7 +101,7 @@ public partial class FahrtAnsicht : UserControl
         kaufZeile.ColumnDefinitions = new ColumnDefinitions("*,Auto");
         // Hides the note and the button together; the row's top margin stays only while it is
         // visible.
-        kaufZeile.Bind(Visual.IsVisibleProperty, new Binding("KauflisteSichtbar"));
+        kaufZeile.Bind(Visual.IsVisibleProperty, new Binding("ZeigeAufnahme"));
 
         var kaufText = new TextBlock();
         kaufZeile.Children.Add(kaufText);
@@ -109,9 +109,9 @@ public partial class FahrtAnsicht : UserControl
         Setze(kaufText, StyledElement.ThemeProperty, Ressource(dienste, "PsMessname"));
         kaufText.VerticalAlignment = VerticalAlignment.Center;
         kaufText.TextTrimming = TextTrimming.CharacterEllipsis;
-        kaufText.Bind(TextBlock.TextProperty, new Binding("KauflisteText"));
+        kaufText.Bind(TextBlock.TextProperty, new Binding("Aufnahmetext"));
         // The note and the button share one tooltip binding, so the hint reads the same on both.
-        kaufText.Bind(ToolTip.TipProperty, new Binding("KauflisteHinweis"));
+        kaufText.Bind(ToolTip.TipProperty, new Binding("Aufnahmehinweis"));
 
         var kaufKnopf = new Button();
         kaufZeile.Children.Add(kaufKnopf);
@@ -121,8 +121,8 @@ public partial class FahrtAnsicht : UserControl
         kaufKnopf.Padding = new Thickness(12, 6, 12, 6);
         kaufKnopf.Height = 32;
         Setze(kaufKnopf, ContentControl.ContentProperty, new TextExtension("In die Kaufliste").ProvideValue(dienste));
-        kaufKnopf.Bind(ToolTip.TipProperty, new Binding("KauflisteHinweis"));
-        kaufKnopf.Bind(Button.CommandProperty, new Binding("InKauflisteCommand"));
+        kaufKnopf.Bind(ToolTip.TipProperty, new Binding("Aufnahmehinweis"));
+        kaufKnopf.Bind(Button.CommandProperty, new Binding("AufnehmenCommand"));
 
         return kachel;
     }

@@ -57,12 +57,12 @@ public partial class FahrtAnsicht : UserControl
         };
         // The pill is shown only when a plan exists, so the header title stays alone when there is
         // no plan.
-        pille.Bind(Visual.IsVisibleProperty, new Binding("HatDispoPlan"));
+        pille.Bind(Visual.IsVisibleProperty, new Binding("ZeigeDispoplan"));
         kopfLeiste.Children.Add(pille);
 
         var pillentext = new TextBlock { Theme = Thema("Cockpitpillentext") };
         var abschnitte = new Run();
-        abschnitte.Bind(Run.TextProperty, new Binding("DispoAbschnitte"));
+        abschnitte.Bind(Run.TextProperty, new Binding("Dispofortschritt"));
         // Inlines is assumed to be present on a newly created TextBlock. The pill reads as the
         // section count, a middle dot, then the duration, for example "3 · 45 min".
         pillentext.Inlines!.Add(abschnitte);
@@ -70,7 +70,7 @@ public partial class FahrtAnsicht : UserControl
         pillentext.Inlines.Add(new Run { Text = "·" });
         pillentext.Inlines.Add(" ");
         var dauer = new Run();
-        dauer.Bind(Run.TextProperty, new Binding("DispoDauer"));
+        dauer.Bind(Run.TextProperty, new Binding("Dispofaellig"));
         pillentext.Inlines.Add(dauer);
         pille.Child = pillentext;
 
@@ -82,10 +82,10 @@ public partial class FahrtAnsicht : UserControl
             Tag = Ressource("PsIconRunter"),
         };
         SetzeText(einklappen, ToolTip.TipProperty, "Dispo-Plan einklappen");
-        // Fold and unfold are two buttons bound to opposite values of DispoPlanEingeklappt, so
+        // Fold and unfold are two buttons bound to opposite values of DispokarteZu, so
         // exactly one is visible at a time. Both run the same toggle command.
-        einklappen.Bind(Visual.IsVisibleProperty, new Binding("!DispoPlanEingeklappt"));
-        einklappen.Bind(Button.CommandProperty, new Binding("DispoPlanUmschaltenCommand"));
+        einklappen.Bind(Visual.IsVisibleProperty, new Binding("!DispokarteZu"));
+        einklappen.Bind(Button.CommandProperty, new Binding("KlappeDispokarteCommand"));
         kopfLeiste.Children.Add(einklappen);
 
         var ausklappen = new Button
@@ -96,15 +96,15 @@ public partial class FahrtAnsicht : UserControl
             Tag = Ressource("PsIconHoch"),
         };
         SetzeText(ausklappen, ToolTip.TipProperty, "Dispo-Plan ausklappen");
-        ausklappen.Bind(Visual.IsVisibleProperty, new Binding("DispoPlanEingeklappt"));
-        ausklappen.Bind(Button.CommandProperty, new Binding("DispoPlanUmschaltenCommand"));
+        ausklappen.Bind(Visual.IsVisibleProperty, new Binding("DispokarteZu"));
+        ausklappen.Bind(Button.CommandProperty, new Binding("KlappeDispokarteCommand"));
         kopfLeiste.Children.Add(ausklappen);
 
         var inhalt = new Grid();
         Grid.SetRow(inhalt, 1);
         // This binds to the same negated flag as the fold button, so the content and that button
         // are always shown or hidden together.
-        inhalt.Bind(Visual.IsVisibleProperty, new Binding("!DispoPlanEingeklappt"));
+        inhalt.Bind(Visual.IsVisibleProperty, new Binding("!DispokarteZu"));
         raster.Children.Add(inhalt);
 
         // keinPlan, bustour and plan all sit in the same cell of the inner grid and overlap. Their
@@ -118,7 +118,7 @@ public partial class FahrtAnsicht : UserControl
             Foreground = Ressource("PsBrushTextQuiet") as IBrush,
         };
         SetzeText(keinPlan, TextBlock.TextProperty, "Kein Dispo-Plan für diese Fahrt");
-        keinPlan.Bind(Visual.IsVisibleProperty, new Binding("OhneDispoPlan"));
+        keinPlan.Bind(Visual.IsVisibleProperty, new Binding("KeinPlan"));
         inhalt.Children.Add(keinPlan);
 
         var bustour = new StackPanel
@@ -126,7 +126,7 @@ public partial class FahrtAnsicht : UserControl
             Margin = new Thickness(0, 10, 0, 0),
             VerticalAlignment = VerticalAlignment.Center,
         };
-        bustour.Bind(Visual.IsVisibleProperty, new Binding("IstBustour"));
+        bustour.Bind(Visual.IsVisibleProperty, new Binding("ZeigeBustour"));
         inhalt.Children.Add(bustour);
 
         var bustourKopf = new TextBlock { Theme = Thema("PsMessname") };
@@ -140,7 +140,7 @@ public partial class FahrtAnsicht : UserControl
             FontSize = 15,
             TextWrapping = TextWrapping.Wrap,
         };
-        bustourTitel.Bind(TextBlock.TextProperty, new Binding("BustourTitel"));
+        bustourTitel.Bind(TextBlock.TextProperty, new Binding("Bustourstrecke"));
         bustour.Children.Add(bustourTitel);
 
         var bustourDetails = new TextBlock
@@ -148,7 +148,7 @@ public partial class FahrtAnsicht : UserControl
             Theme = Thema("PsMessname"),
             Margin = new Thickness(0, 2, 0, 0),
         };
-        bustourDetails.Bind(TextBlock.TextProperty, new Binding("BustourDetails"));
+        bustourDetails.Bind(TextBlock.TextProperty, new Binding("Bustourfrist"));
         bustour.Children.Add(bustourDetails);
 
         var tourLegen = new Button
@@ -163,7 +163,7 @@ public partial class FahrtAnsicht : UserControl
         // Visibility here is set once from Systemwahl when the tile is built, not bound. It does
         // not follow later changes.
         tourLegen.IsVisible = Systemwahl.TourLegenMoeglich;
-        tourLegen.Bind(Button.CommandProperty, new Binding("TourInsSpielLegenCommand"));
+        tourLegen.Bind(Button.CommandProperty, new Binding("BustourInsSpielCommand"));
         bustour.Children.Add(tourLegen);
 
         var tourMeldung = new TextBlock
@@ -172,12 +172,12 @@ public partial class FahrtAnsicht : UserControl
             Margin = new Thickness(0, 8, 0, 0),
             TextWrapping = TextWrapping.Wrap,
         };
-        tourMeldung.Bind(TextBlock.TextProperty, new Binding("TourLegenMeldung"));
-        tourMeldung.Bind(Visual.IsVisibleProperty, new Binding("HatTourLegenMeldung"));
+        tourMeldung.Bind(TextBlock.TextProperty, new Binding("Bustourmeldung"));
+        tourMeldung.Bind(Visual.IsVisibleProperty, new Binding("HatBustourmeldung"));
         bustour.Children.Add(tourMeldung);
 
         var plan = new DockPanel { Margin = new Thickness(0, 10, 0, 0) };
-        plan.Bind(Visual.IsVisibleProperty, new Binding("HatDispoPlan"));
+        plan.Bind(Visual.IsVisibleProperty, new Binding("ZeigeDispoplan"));
         inhalt.Children.Add(plan);
 
         var zusammenfassung = new TextBlock
@@ -190,7 +190,7 @@ public partial class FahrtAnsicht : UserControl
         // footer must be added before the scroll area, so that the last child fills the remaining
         // space.
         DockPanel.SetDock(zusammenfassung, Dock.Top);
-        zusammenfassung.Bind(TextBlock.TextProperty, new Binding("DispoZusammenfassung"));
+        zusammenfassung.Bind(TextBlock.TextProperty, new Binding("Dispofracht"));
         plan.Children.Add(zusammenfassung);
 
         var fuss = new StackPanel();
@@ -207,12 +207,12 @@ public partial class FahrtAnsicht : UserControl
         // The class "erkannt" is added or removed as DispoErkannt changes, so styles can tell
         // detected and undetected notes apart while sharing the "dispoerkennung" base class.
         erkennung.BindClass("erkannt", new Binding("DispoErkannt"), null);
-        erkennung.Bind(TextBlock.TextProperty, new Binding("DispoErkennungText"));
-        erkennung.Bind(Visual.IsVisibleProperty, new Binding("HatDispoErkennung"));
+        erkennung.Bind(TextBlock.TextProperty, new Binding("Dispoerkennung"));
+        erkennung.Bind(Visual.IsVisibleProperty, new Binding("ZeigeDispoerkennung"));
         fuss.Children.Add(erkennung);
 
         var fahrtLegenBereich = new StackPanel { Margin = new Thickness(24, 8, 0, 0) };
-        fahrtLegenBereich.Bind(Visual.IsVisibleProperty, new Binding("KannFahrtLegen"));
+        fahrtLegenBereich.Bind(Visual.IsVisibleProperty, new Binding("ZeigeInsSpielLegen"));
         fuss.Children.Add(fahrtLegenBereich);
 
         var fahrtLegen = new Button
@@ -223,7 +223,7 @@ public partial class FahrtAnsicht : UserControl
         };
         SetzeText(fahrtLegen, ContentControl.ContentProperty, "Ins Spiel legen");
         SetzeText(fahrtLegen, ToolTip.TipProperty, "Legt die Fahrt sofort in dein laufendes Spiel, ohne Speichern und Laden. Mit eigenem Anhänger steht sie bei der Startfirma im Frachtmarkt, ohne Anhänger unter den Aufträgen mit Firmenanhänger.");
-        fahrtLegen.Bind(Button.CommandProperty, new Binding("FahrtInsSpielLegenCommand"));
+        fahrtLegen.Bind(Button.CommandProperty, new Binding("SofortLegenCommand"));
         fahrtLegenBereich.Children.Add(fahrtLegen);
 
         var fahrtMeldung = new TextBlock
@@ -232,7 +232,7 @@ public partial class FahrtAnsicht : UserControl
             Margin = new Thickness(0, 8, 0, 0),
             TextWrapping = TextWrapping.Wrap,
         };
-        fahrtMeldung.Bind(TextBlock.TextProperty, new Binding("FahrtLegenMeldung"));
+        fahrtMeldung.Bind(TextBlock.TextProperty, new Binding("Spielstandmeldung"));
         fahrtLegenBereich.Children.Add(fahrtMeldung);
 
         var hinweis = new TextBlock
@@ -263,7 +263,7 @@ public partial class FahrtAnsicht : UserControl
         {
             ItemTemplate = new FuncDataTemplate<Planabschnitt>((abschnitt, _) => BaueAbschnittZeile()),
         };
-        abschnittsliste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Planabschnitte"));
+        abschnittsliste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Planstrecke"));
         rollbereich.Content = abschnittsliste;
 
         return kachel;
