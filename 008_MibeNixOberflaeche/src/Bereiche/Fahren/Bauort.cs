@@ -12,7 +12,17 @@ namespace MibeNix.Oberflaeche.Bereiche.Fahren;
 /// </summary>
 public sealed class Bauort(StyledElement ort) : IServiceProvider, IAvaloniaXamlIlParentStackProvider, IProvideValueTarget
 {
-    public IEnumerable<object> Parents => [ort];
+    /// <summary>Die Ansicht, ihre Vorfahren und zuletzt die Anwendung: dort liegen Themen und Pinsel.</summary>
+    public IEnumerable<object> Parents
+    {
+        get
+        {
+            for (StyledElement? stufe = ort; stufe is not null; stufe = stufe.Parent)
+                yield return stufe;
+            if (Application.Current is { } anwendung)
+                yield return anwendung;
+        }
+    }
 
     public object TargetObject => ort;
 
