@@ -13,13 +13,19 @@ public sealed class Fahrtkachel : IDataTemplate
     /// <summary>Welche Kachel: Tempo, Tank, Zustand, Fahrzeug, Auftrag oder Dispo.</summary>
     public string Teil { get; set; } = "";
 
+    /// <summary>Die Ansicht, für die sie zuletzt gebaut hat: im abgetrennten Fahrtfenster steht die Kachel nicht mehr unter ihr.</summary>
+    private FahrtAnsicht? _ansicht;
+
     public Control? Build(object? daten)
     {
         var platz = new Decorator();
         platz.AttachedToLogicalTree += (_, _) =>
         {
-            if (platz.Child is null && platz.FindLogicalAncestorOfType<FahrtAnsicht>() is { } ansicht)
+            if (platz.Child is null && (platz.FindLogicalAncestorOfType<FahrtAnsicht>() ?? _ansicht) is { } ansicht)
+            {
+                _ansicht = ansicht;
                 platz.Child = ansicht.BaueTeil(Teil);
+            }
         };
         return platz;
     }
