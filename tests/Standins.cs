@@ -128,6 +128,7 @@ public sealed class Dienststandin : IAsyncLifetime
 		_dienst = new Standin(Standin.Programm("dienst", "dienst"), "Application started", port.ToString());
 		await _dienst.Bereit;
 		Environment.SetEnvironmentVariable("MIBENIX_API_URL", $"http://127.0.0.1:{port}");
+		Environment.SetEnvironmentVariable("MIBENIX_KARTEN_URL", $"http://127.0.0.1:{port}/karte");
 	}
 
 	/// <summary>Die Dienste eines Programms, dessen ApiClient über api/auth/steam-login angemeldet ist, mit der Kennung, die der Anbieter bestätigt.</summary>
