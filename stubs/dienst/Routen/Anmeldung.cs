@@ -57,8 +57,8 @@ public static class Anmeldung
 
         app.MapPost("api/handy/kopplung", (Ich ich) =>
         {
-            var code = Authcoderegeln.Erzeuge()[Authcoderegeln.Vorsilbe.Length..];
-            var bis = DateTime.UtcNow.AddMinutes(10);
+            var code = Handyregeln.NeuerCode(Random.Shared.Next);
+            var bis = DateTime.UtcNow + Handyregeln.CodeGueltig;
             ich.Lager.Kopplungen[code] = (ich.Nutzer.Id, bis);
             return new Handykopplung(code, bis);
         });
