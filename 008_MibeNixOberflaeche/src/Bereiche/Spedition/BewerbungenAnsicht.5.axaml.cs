@@ -29,7 +29,7 @@ public partial class BewerbungenAnsicht : UserControl
         // The command lives on the view's model, not on the item, so it is looked up on the
         // enclosing BewerbungenAnsicht through the logical tree. The card must therefore sit
         // inside this view when it is attached, or the command stays unbound.
-        karte.Bind(Button.CommandProperty, new Binding("DataContext.AnsehenCommand")
+        karte.Bind(Button.CommandProperty, new Binding("DataContext.OeffneCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {
@@ -87,7 +87,7 @@ public partial class BewerbungenAnsicht : UserControl
             TextWrapping = TextWrapping.Wrap,
         };
         SetzeRessource(untertitel, StyledElement.ThemeProperty, "PsMessname");
-        untertitel.Bind(TextBlock.TextProperty, new Binding("Untertitel"));
+        untertitel.Bind(TextBlock.TextProperty, new Binding("Fahrtzeile"));
         titelBlock.Children.Add(untertitel);
 
         var ring = new ContentControl { Width = 62, Height = 62, Focusable = false };
@@ -118,14 +118,14 @@ public partial class BewerbungenAnsicht : UserControl
         // "stufenfarbe" styling.
         foreach (var wert in new[] { "0", "1", "2", "3" })
         {
-            stufe.BindClass("stufe" + wert, new Binding("Stufe")
+            stufe.BindClass("stufe" + wert, new Binding("Farbstufe")
             {
                 Converter = Gleich.Wert,
                 ConverterParameter = wert,
             }, null!);
         }
         SetzeRessource(stufe, TextBlock.FontFamilyProperty, "PsFont");
-        stufe.Bind(TextBlock.TextProperty, new Binding("StufenName"));
+        stufe.Bind(TextBlock.TextProperty, new Binding("Stufentext"));
         stufenSchild.Child = stufe;
 
         var erfahrung = new TextBlock
@@ -134,7 +134,7 @@ public partial class BewerbungenAnsicht : UserControl
             VerticalAlignment = VerticalAlignment.Center,
         };
         SetzeRessource(erfahrung, StyledElement.ThemeProperty, "PsMessname");
-        erfahrung.Bind(TextBlock.TextProperty, new Binding("Erfahrung"));
+        erfahrung.Bind(TextBlock.TextProperty, new Binding("Kurztext"));
         stufenZeile.Children.Add(erfahrung);
 
         // The fixed height of 36 equals two lines at LineHeight 18, so cards keep the same height
@@ -178,7 +178,7 @@ public partial class BewerbungenAnsicht : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis,
         };
         SetzeRessource(eingang, StyledElement.ThemeProperty, "PsMessname");
-        eingang.Bind(TextBlock.TextProperty, new Binding("Eingang"));
+        eingang.Bind(TextBlock.TextProperty, new Binding("Eingegangen"));
         fussRaster.Children.Add(eingang);
 
         var ansehenRahmen = new Border

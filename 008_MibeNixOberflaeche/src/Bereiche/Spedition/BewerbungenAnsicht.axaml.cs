@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
@@ -11,6 +12,8 @@ public partial class BewerbungenAnsicht : UserControl
     public BewerbungenAnsicht()
     {
         AvaloniaXamlLoader.Load(this);
+        Resources["Kartenknopf"] = Baue();
+        this.Get<ItemsControl>("Kartenliste").ItemTemplate = new FuncDataTemplate<BewerbungkarteViewModel>((_, _) => BaueBewerbungskarte());
     }
 
     private void AufSchleier(object sender, PointerPressedEventArgs e)
