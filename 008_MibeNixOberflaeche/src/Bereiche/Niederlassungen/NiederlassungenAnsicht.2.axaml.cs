@@ -130,7 +130,7 @@ public partial class NiederlassungenAnsicht : UserControl
         // This header button shares its command and KannKaufen visibility with the dashed button
         // in the location column, so both appear and disappear together.
         kaufen.Bind(Button.CommandProperty, new Binding("OeffneKaufCommand"));
-        kaufen.Bind(IsVisibleProperty, new Binding("KannKaufen"));
+        kaufen.Bind(IsVisibleProperty, new Binding("DarfAnlegen"));
 
         var inhalt = new StackPanel { Orientation = Orientation.Horizontal };
         var plus = new Path();
@@ -174,7 +174,7 @@ public partial class NiederlassungenAnsicht : UserControl
         var neu = new Button();
         SetzeThema(neu, "NlFlach");
         neu.Bind(Button.CommandProperty, new Binding("OeffneKaufCommand"));
-        neu.Bind(IsVisibleProperty, new Binding("KannKaufen"));
+        neu.Bind(IsVisibleProperty, new Binding("DarfAnlegen"));
 
         var flaeche = new Panel { Height = 50 };
         var rahmen = new Rectangle
