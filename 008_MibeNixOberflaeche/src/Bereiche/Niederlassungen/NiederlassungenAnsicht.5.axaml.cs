@@ -51,16 +51,16 @@ public partial class NiederlassungenAnsicht : UserControl
         firmenschild.Theme = Ressource<ControlTheme>("PsFirmenschild");
         // The "bus" class is bound on both the border and its text so each theme can restyle its
         // own part.
-        firmenschild.BindClass("bus", new Binding("IstBus"), null);
+        firmenschild.BindClass("bus", new Binding("Busunternehmen"), null);
         // The badge is hidden entirely when there is no short name, so the city takes the full
         // width of the header.
-        firmenschild.Bind(IsVisibleProperty, new Binding("HatFirmenkuerzel"));
+        firmenschild.Bind(IsVisibleProperty, new Binding("ZeigeFirmenschild"));
 
         var firmenkuerzel = new TextBlock();
         firmenschild.Child = firmenkuerzel;
         firmenkuerzel.Theme = Ressource<ControlTheme>("PsFirmenschildText");
-        firmenkuerzel.BindClass("bus", new Binding("IstBus"), null);
-        firmenkuerzel.Bind(TextBlock.TextProperty, new Binding("Firmenkuerzel"));
+        firmenkuerzel.BindClass("bus", new Binding("Busunternehmen"), null);
+        firmenkuerzel.Bind(TextBlock.TextProperty, new Binding("Firmenschild"));
 
         var ort = new TextBlock();
         kopf.Children.Add(ort);
@@ -88,15 +88,15 @@ public partial class NiederlassungenAnsicht : UserControl
         bestand.Orientation = Orientation.Horizontal;
         bestand.Margin = new Thickness(0, 5, 0, 0);
         // The whole count row is hidden when there are no counts, rather than showing zeros.
-        bestand.Bind(IsVisibleProperty, new Binding("HatBestand"));
+        bestand.Bind(IsVisibleProperty, new Binding("!Leer"));
 
         bestand.Children.Add(BaueSymbol("NlBildLkw"));
-        bestand.Children.Add(BaueAnzahl("AnzahlLkw", new Thickness(4, 0, 10, 0)));
+        bestand.Children.Add(BaueAnzahl("LkwPlatztext", new Thickness(4, 0, 10, 0)));
         bestand.Children.Add(BaueSymbol("NlBildAnhaenger"));
-        bestand.Children.Add(BaueAnzahl("AnzahlAnhaenger", new Thickness(4, 0, 10, 0)));
+        bestand.Children.Add(BaueAnzahl("AnhaengerPlatztext", new Thickness(4, 0, 10, 0)));
         bestand.Children.Add(BaueSymbol("NlBildWerkzeug"));
         // The last count has no right margin because nothing follows it.
-        bestand.Children.Add(BaueAnzahl("AnzahlWerkzeuge", new Thickness(4, 0, 0, 0)));
+        bestand.Children.Add(BaueAnzahl("Werkstattplatztext", new Thickness(4, 0, 0, 0)));
 
         return zeile;
     }

@@ -34,7 +34,7 @@ public partial class DispoAnsicht : UserControl
         zielknopf.Margin = new Thickness(0);
         zielknopf.VerticalAlignment = VerticalAlignment.Top;
         Setze(zielknopf, ToolTip.TipProperty, Text(dienste, "Frachten ab dieser Firma anzeigen"));
-        zielknopf.Bind(Visual.IsVisibleProperty, new Binding("KannAnzeigen"));
+        zielknopf.Bind(Visual.IsVisibleProperty, new Binding("IstOrt"));
         zielknopf.Bind(Button.CommandProperty, Ansichtsbefehl("FrachtenAbFirmaAnzeigenCommand"));
         // The empty binding passes the tile's item itself, so the command knows which firm is
         // meant.
@@ -63,7 +63,7 @@ public partial class DispoAnsicht : UserControl
         ort.TextTrimming = TextTrimming.CharacterEllipsis;
         // City and firm name are cut off with an ellipsis, because the button keeps a fixed width
         // of 140.
-        ort.Bind(TextBlock.TextProperty, new Binding("Ort") { Converter = Anzeige.Stadt });
+        ort.Bind(TextBlock.TextProperty, new Binding("Stadt") { Converter = Anzeige.Stadt });
 
         var firma = new TextBlock();
         zielinhalt.Children.Add(firma);
@@ -81,8 +81,8 @@ public partial class DispoAnsicht : UserControl
         // Both the target button and the route panel sit in the one Grid cell, since no rows or
         // columns are defined; their visibility flags decide which of them shows.
         kachel.Children.Add(strecke);
-        strecke.Bind(ToolTip.TipProperty, new Binding("Streckenhinweis"));
-        strecke.Bind(Visual.IsVisibleProperty, new Binding("HatStrecke"));
+        strecke.Bind(ToolTip.TipProperty, new Binding("Infotext"));
+        strecke.Bind(Visual.IsVisibleProperty, new Binding("IstFahrt"));
 
         var frachtzeile = new StackPanel
         {
@@ -99,34 +99,34 @@ public partial class DispoAnsicht : UserControl
             VerticalAlignment = VerticalAlignment.Center,
         };
         frachtzeile.Children.Add(frachtbild);
-        frachtbild.Bind(FrachtBild.FrachtProperty, new Binding("Frachtart"));
+        frachtbild.Bind(FrachtBild.FrachtProperty, new Binding("Frachtname"));
 
         var frachtart = new TextBlock();
         frachtzeile.Children.Add(frachtart);
         Setze(frachtart, StyledElement.ThemeProperty, Ressource(dienste, "Streckenfracht"));
         // The classes beladen and faehrt let the Streckenfracht, Streckenlinie and similar themes
         // restyle text and line by load and driving state without any code here.
-        frachtart.BindClass("beladen", new Binding("IstBeladen"), null);
+        frachtart.BindClass("beladen", new Binding("Beladen"), null);
         frachtart.BindClass("faehrt", new Binding("Faehrt"), null);
         frachtart.Margin = new Thickness(6, 0, 0, 0);
         frachtart.VerticalAlignment = VerticalAlignment.Center;
-        frachtart.Bind(TextBlock.TextProperty, new Binding("Frachtart"));
+        frachtart.Bind(TextBlock.TextProperty, new Binding("Frachtname"));
 
         var ladung = new TextBlock();
         frachtzeile.Children.Add(ladung);
         Setze(ladung, StyledElement.ThemeProperty, Ressource(dienste, "Streckenfracht"));
-        ladung.BindClass("beladen", new Binding("IstBeladen"), null);
+        ladung.BindClass("beladen", new Binding("Beladen"), null);
         ladung.BindClass("faehrt", new Binding("Faehrt"), null);
         ladung.Margin = new Thickness(6, 0, 0, 0);
         ladung.VerticalAlignment = VerticalAlignment.Center;
-        ladung.Bind(TextBlock.TextProperty, new Binding("Ladung"));
+        ladung.Bind(TextBlock.TextProperty, new Binding("Tonnentext"));
         // The load text appears only for a loaded trip; the freight type stays visible either way.
-        ladung.Bind(Visual.IsVisibleProperty, new Binding("IstBeladen"));
+        ladung.Bind(Visual.IsVisibleProperty, new Binding("Beladen"));
 
         var linie = new Line();
         strecke.Children.Add(linie);
         Setze(linie, StyledElement.ThemeProperty, Ressource(dienste, "Streckenlinie"));
-        linie.BindClass("beladen", new Binding("IstBeladen"), null);
+        linie.BindClass("beladen", new Binding("Beladen"), null);
         linie.BindClass("faehrt", new Binding("Faehrt"), null);
         // The line runs the full 230 width of the route panel at y = 6, which is the middle of its
         // height of 12, so it stays level with the panel's edges.
@@ -141,7 +141,7 @@ public partial class DispoAnsicht : UserControl
         streckentext.FontSize = 12;
         streckentext.Margin = new Thickness(0, 4, 0, 0);
         streckentext.HorizontalAlignment = HorizontalAlignment.Center;
-        streckentext.Bind(TextBlock.TextProperty, new Binding("Streckentext"));
+        streckentext.Bind(TextBlock.TextProperty, new Binding("Infotext"));
 
         var faehrtGerade = new TextBlock();
         strecke.Children.Add(faehrtGerade);
@@ -170,8 +170,8 @@ public partial class DispoAnsicht : UserControl
             HorizontalAlignment = HorizontalAlignment.Center,
         };
         strecke.Children.Add(zuladeknoepfe);
-        zuladeknoepfe.Bind(ItemsControl.ItemsSourceProperty, new Binding("Zuladeknoepfe"));
-        zuladeknoepfe.Bind(Visual.IsVisibleProperty, new Binding("HatZuladeknoepfe"));
+        zuladeknoepfe.Bind(ItemsControl.ItemsSourceProperty, new Binding("Zuladungen"));
+        zuladeknoepfe.Bind(Visual.IsVisibleProperty, new Binding("HatZuladungen"));
         // Each load button gets its controls from its own template instance; the shared service
         // provider is captured for resource lookups.
         zuladeknoepfe.ItemTemplate = new FuncDataTemplate<Zuladeknopf>((_, _) => BaueZuladeknopf(dienste));
