@@ -1,56 +1,76 @@
 using System.Diagnostics;
+using System.Reflection;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using MibeNix.Auftragswache;
-using MibeNix.Oberflaeche.Dienste;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using MibeNix.Oberflaeche;
 using MibeNix.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using Xunit.v3;
+
+[assembly: AvaloniaTestApplication(typeof(MibeNix.Tests.Programm))]
 
 namespace MibeNix.Tests;
 
-/// <summary>Die Dienste, die ein Test braucht, so eingetragen wie App.BaueDienste und Bereiche/Fahren/Dienste.cs sie eintragen.</summary>
-static class Programmdienste
+/// <summary>
+/// Das Programm, wie Program.BaueApp es baut, nur kopflos: App mit der Lebensdauer eines Desktops, in einer Klasse mit
+/// [Handy] der eines Handys; App baut dann in OnFrameworkInitializationCompleted ihre Dienste und ihr Fenster selbst.
+/// </summary>
+public static class Programm
 {
-	public static ServiceProvider Baue()
+	public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>()
+		.UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = true })
+		.WithInterFont()
+		// Wie SetupWithLifetime: die Lebensdauer steht, bevor App entsteht (danach lässt Avalonia sie nicht mehr setzen).
+		.AfterPlatformServicesSetup(app => typeof(AppBuilder).GetField("_lifetime", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(app,
+			TestContext.Current.TestClass is IXunitTestClass { Class: var klasse } && klasse.IsDefined(typeof(HandyAttribute), false)
+				? new Handywirt() : new ClassicDesktopStyleApplicationLifetime()));
+
+	/// <summary>Die Dienste, die App beim Start gebaut hat (App.BaueDienste).</summary>
+	public static ServiceProvider Dienste =>
+		(ServiceProvider)typeof(App).GetField("_dienste", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(Application.Current)!;
+
+	/// <summary>Ein eigener Satz der Dienste von App, für einen Test ohne Oberfläche oder ein zweites Programm.</summary>
+	public static ServiceProvider Baue() =>
+		(ServiceProvider)typeof(App).GetMethod("BaueDienste", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, null)!;
+
+	/// <summary>Zeigt das Hauptfenster, wie ClassicDesktopStyleApplicationLifetime.Start es tut.</summary>
+	public static Window Zeige()
 	{
-		var dienste = new ServiceCollection();
-		Webzugang.MitEntpacken(dienste.AddHttpClient("ApiClient"));
-		dienste.AddSingleton<ApiClient>();
-		dienste.AddSingleton<SessionState>();
-		dienste.AddSingleton<SteamLoginFlow>();
-		dienste.AddSingleton<Sitzungsablage>();
-		dienste.AddTransient<ITakt, Uhrtakt>();
-		dienste.AddSingleton<TelemetrieDienst>();
-		dienste.AddSingleton<TelemetrieLeser>();
-		dienste.AddSingleton<IAuftragsbuch, Auftragsbuch>();
-		return dienste.BuildServiceProvider();
+		var fenster = ((IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).MainWindow!;
+		fenster.Show();
+		return fenster;
 	}
+
+	/// <summary>Wartet, während die Oberfläche weiterläuft, bis die Bedingung gilt (höchstens 10 s); prüfen tut der Test.</summary>
+	public static async Task WarteAsync(Func<bool> bis)
+	{
+		for (var i = 0; i < 500 && !bis(); i++) await Task.Delay(20);
+	}
+
+	/// <summary>Die Elemente im Bild des Fensters.</summary>
+	public static IEnumerable<Visual> Bild(Visual wurzel) => wurzel.GetVisualDescendants();
+
+	/// <summary>Alle Texte, die im Bild stehen.</summary>
+	public static IEnumerable<string> Texte(Visual wurzel) =>
+		wurzel.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text ?? "");
 }
 
-/// <summary>Der Takt ohne Avalonia (AvaloniaTakt braucht den UI-Thread): ein Schritt nach dem anderen.</summary>
-sealed class Uhrtakt : ITakt
+/// <summary>Die Tests einer so markierten Klasse starten App unter der Lebensdauer eines Handys.</summary>
+[AttributeUsage(AttributeTargets.Class)]
+public sealed class HandyAttribute : Attribute;
+
+/// <summary>Der Rahmen eines Handys (wie stubs/handy): eine Ansicht, die App setzt; der Test zeigt sie in einem Fenster.</summary>
+sealed class Handywirt : ISingleViewApplicationLifetime
 {
-	private CancellationTokenSource? _halt;
-
-	public void Starte(TimeSpan abstand, Action schritt)
-	{
-		Stoppe();
-		var halt = _halt = new CancellationTokenSource();
-		_ = Task.Run(async () =>
-		{
-			using var uhr = new PeriodicTimer(abstand);
-			try { while (await uhr.WaitForNextTickAsync(halt.Token)) schritt(); }
-			catch (OperationCanceledException) { }
-		});
-	}
-
-	public void Stoppe()
-	{
-		_halt?.Cancel();
-		_halt = null;
-	}
+	public Control? MainView { get; set; }
 }
 
 /// <summary>Ein gestarteter Stand-in (stubs/): gebaut mit den Tests, beendet mit Dispose.</summary>
@@ -129,16 +149,28 @@ public sealed class Dienststandin : IAsyncLifetime
 		await _dienst.Bereit;
 		Environment.SetEnvironmentVariable("MIBENIX_API_URL", $"http://127.0.0.1:{port}");
 		Environment.SetEnvironmentVariable("MIBENIX_KARTEN_URL", $"http://127.0.0.1:{port}/karte");
+		// Die Ablage der Sitzung und die Einstellungen liegen unter XDG_CONFIG_HOME: nicht in der echten.
+		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("mibenix-").FullName);
 	}
 
 	/// <summary>Die Dienste eines Programms, dessen ApiClient über api/auth/steam-login angemeldet ist, mit der Kennung, die der Anbieter bestätigt.</summary>
 	public async Task<ServiceProvider> AngemeldetAsync(string steamId)
 	{
-		var dienste = Programmdienste.Baue();
+		var dienste = Programm.Baue();
+		await AnmeldenAsync(dienste, steamId);
+		return dienste;
+	}
+
+	/// <summary>Meldet das Programm an wie AnmeldungViewModel: steam-login, die Sitzung an den ApiClient, dann an SessionState.</summary>
+	public static async Task AnmeldenAsync(IServiceProvider dienste, string steamId)
+	{
 		var api = dienste.GetRequiredService<ApiClient>();
 		var antwort = await api.SteamLoginAsync(new() { ["openid.claimed_id"] = "https://steamcommunity.com/openid/id/" + steamId });
-		api.UseSession(new StoredSession(antwort!.UserId, antwort.SessionKey));
-		return dienste;
+		var sitzung = new StoredSession(antwort!.UserId, antwort.SessionKey);
+		api.UseSession(sitzung);
+		var zustand = dienste.GetRequiredService<SessionState>();
+		zustand.MerkeSchluessel(sitzung);
+		zustand.Set(antwort.User);
 	}
 
 	public ValueTask DisposeAsync()

@@ -9,21 +9,12 @@ namespace MibeNix.Tests.Karte;
 [Collection(Dienstsammlung.Name)]
 public class KartendienstTests(Dienststandin dienst)
 {
-	private sealed class Ablage : IKartenwahlablage
-	{
-		public string Kartenwahl { get; set; } = "";
-	}
-
 	/// <summary>Das Blatt der Grundkarte, wie die Spielkarte es holt: Grenzen, Orte und Aufbau vom Kartenserver.</summary>
 	[Fact]
 	public async Task Blatt_der_Grundkarte_kommt_vom_Kartenserver()
 	{
 		_ = dienst; // startet den Stand-in und setzt MIBENIX_KARTEN_URL
-		var dienste = new ServiceCollection();
-		Webzugang.MitEntpacken(dienste.AddHttpClient("Kartendienst"));
-		dienste.AddSingleton<IKartenwahlablage, Ablage>();
-		dienste.AddSingleton<Kartendienst>();
-		using var anbieter = dienste.BuildServiceProvider();
+		using var anbieter = Programm.Baue();
 		var karte = anbieter.GetRequiredService<Kartendienst>();
 
 		var blatt = await karte.HoleAnsichtAsync(karte.Wahl.Ordner(SpielArt.Ets2));

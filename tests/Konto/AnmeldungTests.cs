@@ -24,7 +24,7 @@ public class AnmeldungTests
 		{
 			int nutzer;
 			// Wie AnmeldungViewModel.AnmeldenAsync: Nachweis, steam-login, ablegen.
-			using (var dienste = Programmdienste.Baue())
+			using (var dienste = Programm.Baue())
 			{
 				var nachweis = await dienste.GetRequiredService<SteamLoginFlow>().CaptureAsync(ct);
 				Assert.NotNull(nachweis);
@@ -35,7 +35,7 @@ public class AnmeldungTests
 			}
 
 			// Der Neustart, wie ShellViewModel ihn beginnt: Ablage lesen, Sitzung geben, fortsetzen.
-			using var neu = Programmdienste.Baue();
+			using var neu = Programm.Baue();
 			var api = neu.GetRequiredService<ApiClient>();
 			api.UseSession(neu.GetRequiredService<Sitzungsablage>().Lade());
 			Assert.True(api.HasSession);

@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using Avalonia.Headless.XUnit;
 using MibeNix.Contracts.Telemetrie;
 using MibeNix.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -6,9 +7,11 @@ using Xunit;
 
 namespace MibeNix.Tests.Telemetrie;
 
+[Collection(Dienstsammlung.Name)]
 public class TelemetrieTests
 {
-	[Fact]
+	/// <summary>App startet den Leser selbst (OnFrameworkInitializationCompleted); das Spiel kommt danach dazu.</summary>
+	[AvaloniaFact]
 	public async Task Lkw_Auftrag_und_Ereignisse_aus_dem_Spiel_kommen_beim_Leser_an()
 	{
 		// Eine eigene Fracht je Lauf: ein liegengebliebener Speicher eines früheren Laufs zählt nicht.
@@ -26,15 +29,16 @@ public class TelemetrieTests
 			""");
 		using var spiel = new Standin(Standin.Programm("spiel", "eurotrucks2"), "Speicher", szenario);
 		await spiel.Bereit;
+		// Spielwache prüft höchstens alle 3 s, und der Leser von App fragt schon seit dem Start.
+		await Programm.WarteAsync(() => Spielwache.SpielLaeuft);
 		Assert.True(Spielwache.SpielLaeuft);
 
-		using var dienste = Programmdienste.Baue();
+		var dienste = Programm.Dienste;
 		var telemetrie = dienste.GetRequiredService<TelemetrieDienst>();
 		var staende = new ConcurrentQueue<TelemetrieStand>();
 		var ereignisse = new ConcurrentQueue<Spielereignis>();
 		telemetrie.Geaendert += staende.Enqueue;
 		telemetrie.Ereignis += ereignisse.Enqueue;
-		dienste.GetRequiredService<TelemetrieLeser>().Starte();
 		await spiel.Ende.WaitAsync(TimeSpan.FromSeconds(20), TestContext.Current.CancellationToken);
 		await Task.Delay(500, TestContext.Current.CancellationToken);
 
