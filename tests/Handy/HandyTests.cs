@@ -1,0 +1,32 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using MibeNix.Oberflaeche.Handy;
+using Xunit;
+
+namespace MibeNix.Tests.Handy;
+
+[Handy]
+[Collection(Dienstsammlung.Name)]
+public class HandyTests
+{
+	/// <summary>
+	/// Unter der Lebensdauer eines Handys zeigt App die Handyansicht; StarteAsync führt ohne Sitzung zur Anmeldung,
+	/// nach der Anmeldung mit Steam sperrt das Handy, denn die Saat hat die Handy-App für Anna nicht gekauft.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Handy_startet_auf_der_Anmeldung_und_sperrt_ohne_Kauf()
+	{
+		var ansicht = Assert.IsType<HandyAnsicht>(((Handywirt)Avalonia.Application.Current!.ApplicationLifetime!).MainView);
+		new Window { Content = ansicht }.Show();
+		var modell = Assert.IsType<HandyViewModel>(ansicht.DataContext);
+		await Programm.WarteAsync(() => modell.Zustand == Handyzustand.Anmeldung);
+		Assert.Equal(Handyzustand.Anmeldung, modell.Zustand);
+
+		// SteamLoginFlow öffnet die Zwischenseite mit dem Öffner des Systems: xdg-open aus stubs/anmeldung.
+		var pfad = Environment.GetEnvironmentVariable("PATH");
+		Environment.SetEnvironmentVariable("PATH", Standin.Ordner("anmeldung") + ":" + pfad);
+		try { await modell.SteamAnmeldenCommand.ExecuteAsync(null); }
+		finally { Environment.SetEnvironmentVariable("PATH", pfad); }
+		Assert.Equal((Handyzustand.NichtFrei, ""), (modell.Zustand, modell.Fehler));
+	}
+}
