@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Headless.XUnit;
 using MibeNix.Oberflaeche.Bereiche.Auftraege;
+using MibeNix.Oberflaeche.Bereiche.Fahren;
 using MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 using MibeNix.Oberflaeche.Bereiche.Spedition;
 using MibeNix.Oberflaeche.Bereiche.Verwaltung;
@@ -16,6 +17,8 @@ public class BereicheTests
 {
 	/// <summary>Angemeldet öffnet die Hülle jeden Bereich, wie ihr Menü ihn wählt, mit Daten aus dem Dienst (Saat: stubs/dienst/saat.json).</summary>
 	[AvaloniaTheory]
+	[InlineData(Bereich.Dashboard, typeof(DashboardAnsicht), "€ brutto", null)]
+	[InlineData(Bereich.Fahrt, typeof(FahrtAnsicht), "Keine Verbindung", null)]
 	[InlineData(Bereich.Auftraege, typeof(AuftraegeAnsicht), " offen", null)]
 	[InlineData(Bereich.Spedition, typeof(SpeditionAnsicht), "06.01.2025", null)]
 	[InlineData(Bereich.Finanzen, typeof(FinanzenAnsicht), "[NLL] Anna Brandt", null)]
