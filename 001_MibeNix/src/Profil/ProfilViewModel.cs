@@ -123,7 +123,7 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
 
     private int _firmenlauf;
 
-    private readonly IReadOnlyList<Shopkachel> _shopkacheln;
+    private readonly IReadOnlyList<Shopkachel> _shopkacheln = Shopregeln.Artikel.Select(artikel => new Shopkachel(artikel)).ToList();
 
-    private readonly IReadOnlyList<Schmuckkachel> _schmuckkacheln;
+    private readonly IReadOnlyList<Schmuckkachel> _schmuckkacheln = Schmuckregeln.Angebot.Select(stueck => new Schmuckkachel(stueck)).ToList();
 }

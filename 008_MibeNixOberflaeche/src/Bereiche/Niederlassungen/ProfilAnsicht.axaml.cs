@@ -12,6 +12,7 @@ public partial class ProfilAnsicht : UserControl
     public ProfilAnsicht()
     {
         InitializeComponent();
+        BaueListen();
 
         // Bereits behandelte Tastenereignisse erreichen einen normalen Bubble-Handler
         // nicht — der Button schluckt etwa die Leertaste als Aktivierung. Daher den
