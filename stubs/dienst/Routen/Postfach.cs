@@ -17,7 +17,7 @@ public static class Postfach
 
         app.MapPost("api/tickets", (Ticketwunsch wunsch, HttpRequest anfrage, Ich ich, Melder melder) =>
         {
-            NeuesTicket(ich.Lager, ich.Nutzer, wunsch.Betreff, wunsch.Text, anfrage.Headers["X-App-Version"].ToString());
+            NeuesTicket(ich.Lager, ich.Nutzer, wunsch.Betreff is { Length: > 0 } ? wunsch.Betreff : Ticketregeln.BetreffAus(wunsch.Text), wunsch.Text, anfrage.Headers["X-App-Version"].ToString());
             Zeilen.AnTeam(ich.Lager, melder, Adminbereich.Tickets, "TicketGeaendert");
             return Results.NoContent();
         });
