@@ -86,7 +86,7 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
     /// The folder starts on the inbox until another choice is made.
     /// </summary>
     [ObservableProperty]
-    private string _ordnerwahl = "posteingang";
+    private string _ordnerwahl = Postfachregeln.Alle;
 
     [ObservableProperty]
     private string _postfachsuche = "";
