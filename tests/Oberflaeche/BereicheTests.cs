@@ -24,7 +24,7 @@ public class BereicheTests
 	[InlineData(Bereich.Finanzen, typeof(FinanzenAnsicht), "[NLL] Anna Brandt", null)]
 	[InlineData(Bereich.Statistik, typeof(StatistikAnsicht), "Letzte 15 Fahrten", null)]
 	[InlineData(Bereich.Dispo, typeof(DispoAnsicht), "Tradeaux, Berlin → Sellplan, Dresden", null)]
-	[InlineData(Bereich.Profil, typeof(ProfilAnsicht), "Strg + Alt + A", null)]
+	[InlineData(Bereich.Profil, typeof(ProfilAnsicht), "Anna Brandt", null)]
 	[InlineData(Bereich.Spedition, typeof(NiederlassungenAnsicht), "Hamburg, Deutschland", Speditionsbereich.Niederlassungen)]
 	public async Task Seite_des_Bereichs_oeffnet_mit_Daten_des_Dienstes(Bereich bereich, Type ansicht, string wert, Speditionsbereich? reiter)
 	{
