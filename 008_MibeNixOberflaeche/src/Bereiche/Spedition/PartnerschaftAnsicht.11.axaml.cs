@@ -12,6 +12,7 @@ using Avalonia.Media;
 using CompiledAvaloniaXaml;
 using MibeNix.Oberflaeche.Bausteine;
 using MibeNix.Spedition;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 

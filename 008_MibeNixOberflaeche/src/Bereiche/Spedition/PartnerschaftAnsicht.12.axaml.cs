@@ -84,18 +84,17 @@ public partial class PartnerschaftAnsicht : UserControl
             }
         });
 
-        // Visibility follows the view model's KannZurueckziehen, so both buttons in this row hide
-        // together.
+        // Withdrawing is offered on sent letters only; the talk button shows on both.
         var aktionen = new StackPanel
         {
             Orientation = Orientation.Horizontal,
-            Margin = new Thickness(0, 12, 0, 0),
-            [!Visual.IsVisibleProperty] = AnsichtBindung("KannZurueckziehen")
+            Margin = new Thickness(0, 12, 0, 0)
         };
 
         var zurueckziehen = new Button { Theme = Ressource<ControlTheme>("PsQuietButton") };
         SetzeText(zurueckziehen, "Zurückziehen");
-        zurueckziehen[!Button.CommandProperty] = AnsichtBindung("ZurueckziehenCommand");
+        zurueckziehen[!Button.CommandProperty] = AnsichtBindung("ZiehZurueckCommand");
+        zurueckziehen[!Visual.IsVisibleProperty] = new Binding("!Eingehend");
         // The letter itself is passed so the shared command knows which letter to withdraw.
         zurueckziehen[!Button.CommandParameterProperty] = new Binding();
         aktionen.Children.Add(zurueckziehen);
@@ -106,8 +105,8 @@ public partial class PartnerschaftAnsicht : UserControl
         {
             Theme = Ressource<ControlTheme>("PsQuietButton"),
             Margin = new Thickness(8, 0, 0, 0),
-            [!ContentControl.ContentProperty] = new Binding("AktionText"),
-            [!Button.CommandProperty] = new Binding("AktionCommand")
+            [!ContentControl.ContentProperty] = new Binding("Gespraechsknopf"),
+            [!Button.CommandProperty] = new Binding("KlappGespraechCommand")
         });
         inhalt.Children.Add(aktionen);
 

@@ -23,7 +23,7 @@ public partial class PartnerschaftAnsicht : UserControl
             Theme = Thema("Reihe"),
             Cursor = new Cursor(StandardCursorType.Hand)
         };
-        reihe.Bind(ToolTip.TipProperty, new Binding("Beschreibung"));
+        reihe.Bind(ToolTip.TipProperty, new Binding("Description"));
         // Direct plus Bubble lets clicks on the row itself and on its children reach
         // Treffer_Gedrueckt.
         reihe.AddHandler(InputElement.PointerPressedEvent, Treffer_Gedrueckt,
@@ -69,7 +69,7 @@ public partial class PartnerschaftAnsicht : UserControl
             Theme = Thema("Siegeltext")
         };
         siegelRaster.Children.Add(siegeltext);
-        siegeltext.Bind(TextBlock.TextProperty, new Binding("Kuerzel"));
+        siegeltext.Bind(TextBlock.TextProperty, new Binding("Tag"));
         // Exact opposite of the logo's visibility test, so only one of the two shows at a time.
         siegeltext.Bind(Visual.IsVisibleProperty, new Binding("LogoUrl")
         {
@@ -98,7 +98,7 @@ public partial class PartnerschaftAnsicht : UserControl
         };
         angaben.Children.Add(mitglieder);
         // With Mitgliederzahl 12 the text reads "12 Mitglieder".
-        mitglieder.Bind(TextBlock.TextProperty, new Binding("Mitgliederzahl")
+        mitglieder.Bind(TextBlock.TextProperty, new Binding("MemberCount")
         {
             StringFormat = (string)new TextExtension("{0} Mitglieder").ProvideValue(null!)
         });

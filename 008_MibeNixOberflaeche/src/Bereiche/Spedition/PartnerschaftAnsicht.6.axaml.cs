@@ -25,19 +25,19 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
         };
         // The whole section, notice, list, input and error, hides together when
         // NachrichtenSichtbar is false.
-        bereich.Bind(Visual.IsVisibleProperty, new Binding("NachrichtenSichtbar"));
+        bereich.Bind(Visual.IsVisibleProperty, new Binding("GespraechOffen"));
 
         var hinweis = new TextBlock
         {
             Theme = this.FindResource("PsMessname") as ControlTheme,
             TextWrapping = TextWrapping.Wrap
         };
-        hinweis.Bind(TextBlock.TextProperty, new Binding("NachrichtenHinweis"));
-        hinweis.Bind(Visual.IsVisibleProperty, new Binding("HatNachrichtenHinweis"));
+        hinweis.Bind(TextBlock.TextProperty, new Binding("Leertext"));
+        hinweis.Bind(Visual.IsVisibleProperty, new Binding("KeinVerlauf"));
         bereich.Children.Add(hinweis);
 
         var nachrichten = new ItemsControl();
-        nachrichten.Bind(ItemsControl.ItemsSourceProperty, new Binding("Nachrichten"));
+        nachrichten.Bind(ItemsControl.ItemsSourceProperty, new Binding("Verlauf"));
         // Items that are not Partnernachricht do not match this template and are not built by
         // NachrichtenEintragBauen.
         nachrichten.ItemTemplate = new FuncDataTemplate<Partnernachricht>((nachricht, _) => NachrichtenEintragBauen(nachricht));
@@ -60,8 +60,8 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
         DockPanel.SetDock(sendenKnopf, Dock.Right);
         // The button can be disabled through KannSenden as well as through the command's own
         // CanExecute.
-        sendenKnopf.Bind(InputElement.IsEnabledProperty, new Binding("KannSenden"));
-        sendenKnopf.Bind(Button.CommandProperty, new Binding("SendenCommand"));
+        sendenKnopf.Bind(InputElement.IsEnabledProperty, new Binding("KannSchreiben"));
+        sendenKnopf.Bind(Button.CommandProperty, new Binding("SchreibeCommand"));
         eingabeZeile.Children.Add(sendenKnopf);
 
         var eingabe = new TextBox
@@ -70,9 +70,9 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             Padding = new Thickness(10, 8, 10, 8),
             TextWrapping = TextWrapping.Wrap
         };
-        eingabe.Bind(TextBox.MaxLengthProperty, new Binding("NachrichtMaxLaenge"));
+        eingabe.Bind(TextBox.MaxLengthProperty, new Binding("TextMaximum"));
         // Two-way so that typed text reaches NachrichtEntwurf for the send command.
-        eingabe.Bind(TextBox.TextProperty, new Binding("NachrichtEntwurf") { Mode = BindingMode.TwoWay });
+        eingabe.Bind(TextBox.TextProperty, new Binding("Entwurf") { Mode = BindingMode.TwoWay });
         eingabeZeile.Children.Add(eingabe);
 
         bereich.Children.Add(eingabeZeile);
@@ -84,8 +84,8 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             TextWrapping = TextWrapping.Wrap,
             Foreground = this.FindResource("PsBrushDanger") as IBrush
         };
-        fehler.Bind(TextBlock.TextProperty, new Binding("NachrichtFehler"));
-        fehler.Bind(Visual.IsVisibleProperty, new Binding("HatNachrichtFehler"));
+        fehler.Bind(TextBlock.TextProperty, new Binding("Gespraechsfehler"));
+        fehler.Bind(Visual.IsVisibleProperty, new Binding("ZeigeGespraechsfehler"));
         bereich.Children.Add(fehler);
 
         return bereich;

@@ -10,6 +10,7 @@ public partial class PartnerschaftAnsicht : UserControl
     public PartnerschaftAnsicht()
     {
         InitializeComponent();
+        Verbinde();
     }
 
     private void Treffer_Gedrueckt(object? sender, PointerPressedEventArgs e)

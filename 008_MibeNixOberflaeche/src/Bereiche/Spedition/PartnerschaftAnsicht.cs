@@ -52,7 +52,7 @@ public partial class PartnerschaftAnsicht : UserControl
         eigenesSiegelFeld.Children.Add(eigenesLogo);
 
         var eigenesKuerzel = Thema(new TextBlock { FontSize = 15 }, "Siegeltext");
-        eigenesKuerzel.Bind(TextBlock.TextProperty, VonAnsicht("EigenesKuerzel"));
+        eigenesKuerzel.Bind(TextBlock.TextProperty, VonAnsicht("EigenerTag"));
         // The short name shows only while the own logo address is null or empty. The own logo
         // itself has no visibility binding, unlike the partner logo below.
         var ohneEigenesLogo = VonAnsicht("EigenesLogo");
@@ -66,7 +66,7 @@ public partial class PartnerschaftAnsicht : UserControl
             HorizontalAlignment = HorizontalAlignment.Center,
             FontSize = 13
         }, "Briefname");
-        eigenerName.Bind(TextBlock.TextProperty, VonAnsicht("EigenerName"));
+        eigenerName.Bind(TextBlock.TextProperty, VonAnsicht("Spedition"));
         eigeneSpalte.Children.Add(eigenerName);
 
         var schalterZeile = new StackPanel
@@ -86,12 +86,12 @@ public partial class PartnerschaftAnsicht : UserControl
         schalterZeile.Children.Add(schalterText);
 
         var fahrerSchalter = Thema(new CheckBox(), "Kippschalter");
-        fahrerSchalter.Bind(ToolTip.TipProperty, Vom("Sichtbarkeitshinweis"));
+        fahrerSchalter.Bind(ToolTip.TipProperty, Vom("Kartentext"));
         // OneWay, so the box shows the model value but never writes it; a click only runs the
         // toggle command, and the tick follows once ZeigtEigeneFahrer changes on the partnership.
-        fahrerSchalter.Bind(CheckBox.IsCheckedProperty, new Binding("ZeigtEigeneFahrer") { Mode = BindingMode.OneWay });
+        fahrerSchalter.Bind(CheckBox.IsCheckedProperty, new Binding("KarteEigeneFrei") { Mode = BindingMode.OneWay });
         fahrerSchalter.Bind(Avalonia.Input.InputElement.IsEnabledProperty, VonAnsicht("DarfVerwalten"));
-        fahrerSchalter.Bind(Button.CommandProperty, VonAnsicht("FahrerZeigenUmschaltenCommand"));
+        fahrerSchalter.Bind(Button.CommandProperty, VonAnsicht("SchalteKarteCommand"));
         // An empty binding passes the card's own data context, so the toggle command learns which
         // partnership was clicked.
         fahrerSchalter.Bind(Button.CommandParameterProperty, new Binding());
@@ -125,7 +125,7 @@ public partial class PartnerschaftAnsicht : UserControl
             HorizontalAlignment = HorizontalAlignment.Center,
             FontSize = 11
         }, "PsMessname");
-        var beginnText = Vom("Beginn");
+        var beginnText = Vom("Seit");
         // The format is translated first and then used as StringFormat, so a translation must keep
         // the {0:dd.MM.yyyy} placeholder; the cast fails if the translation yields something other
         // than a string.
@@ -149,19 +149,19 @@ public partial class PartnerschaftAnsicht : UserControl
 
         var partnerLogo = Thema(new Image { Margin = new Thickness(7) }, "Logobild");
         Bildquelle.SetBreite(partnerLogo, 120);
-        var partnerLogoAdresse = Vom("PartnerLogo");
+        var partnerLogoAdresse = Vom("LogoUrl");
         partnerLogoAdresse.Converter = Partnerschaftswandler.Logoadresse;
         partnerLogo.Bind(Bildquelle.AdresseProperty, partnerLogoAdresse);
         // Logo and short name use the opposite converters on the same path, so exactly one of the
         // two shows in the seal.
-        var mitPartnerLogo = Vom("PartnerLogo");
+        var mitPartnerLogo = Vom("LogoUrl");
         mitPartnerLogo.Converter = StringConverters.IsNotNullOrEmpty;
         partnerLogo.Bind(Visual.IsVisibleProperty, mitPartnerLogo);
         partnerSiegelFeld.Children.Add(partnerLogo);
 
         var partnerKuerzel = Thema(new TextBlock { FontSize = 15 }, "Siegeltext");
-        partnerKuerzel.Bind(TextBlock.TextProperty, Vom("PartnerKuerzel"));
-        var ohnePartnerLogo = Vom("PartnerLogo");
+        partnerKuerzel.Bind(TextBlock.TextProperty, Vom("Tag"));
+        var ohnePartnerLogo = Vom("LogoUrl");
         ohnePartnerLogo.Converter = StringConverters.IsNullOrEmpty;
         partnerKuerzel.Bind(Visual.IsVisibleProperty, ohnePartnerLogo);
         partnerSiegelFeld.Children.Add(partnerKuerzel);
@@ -172,7 +172,7 @@ public partial class PartnerschaftAnsicht : UserControl
             HorizontalAlignment = HorizontalAlignment.Center,
             FontSize = 13
         }, "Briefname");
-        partnerName.Bind(TextBlock.TextProperty, Vom("PartnerName"));
+        partnerName.Bind(TextBlock.TextProperty, Vom("Name"));
         partnerSpalte.Children.Add(partnerName);
 
         var partnerZeile = new StackPanel
@@ -191,18 +191,18 @@ public partial class PartnerschaftAnsicht : UserControl
             VerticalAlignment = VerticalAlignment.Center
         }, "Partnerpunkt");
         // The null fallback is passed straight through to BindClass.
-        partnerPunkt.BindClass("frei", Vom("ZeigtPartnerFahrer"), null!);
+        partnerPunkt.BindClass("frei", Vom("KartePartnerFrei"), null!);
         partnerZeile.Children.Add(partnerPunkt);
 
         var partnerZeigt = Thema(new TextBlock { VerticalAlignment = VerticalAlignment.Center }, "PsMessname");
         Setze(partnerZeigt, TextBlock.TextProperty, Uebersetzt("zeigt Fahrer"));
-        partnerZeigt.Bind(Visual.IsVisibleProperty, Vom("ZeigtPartnerFahrer"));
+        partnerZeigt.Bind(Visual.IsVisibleProperty, Vom("KartePartnerFrei"));
         partnerZeile.Children.Add(partnerZeigt);
 
         var partnerZeigtNicht = Thema(new TextBlock { VerticalAlignment = VerticalAlignment.Center }, "PsMessname");
         Setze(partnerZeigtNicht, TextBlock.TextProperty, Uebersetzt("zeigt keine Fahrer"));
         // The leading exclamation mark negates the value, so exactly one of the two texts shows.
-        partnerZeigtNicht.Bind(Visual.IsVisibleProperty, Vom("!ZeigtPartnerFahrer"));
+        partnerZeigtNicht.Bind(Visual.IsVisibleProperty, Vom("!KartePartnerFrei"));
         partnerZeile.Children.Add(partnerZeigtNicht);
 
         // Kartenmarke und Mitglieder
@@ -212,15 +212,15 @@ public partial class PartnerschaftAnsicht : UserControl
         var marke = Thema(new Border(), "Kartenmarke");
         // The three class bindings can hold together; when both sides show drivers, eigene,
         // partner and beide are all set at once, so the styles must order them so that beide wins.
-        marke.BindClass("eigene", Vom("ZeigtEigeneFahrer"), null!);
-        marke.BindClass("partner", Vom("ZeigtPartnerFahrer"), null!);
-        marke.BindClass("beide", Vom("BeideZeigen"), null!);
+        marke.BindClass("eigene", Vom("KarteEigeneFrei"), null!);
+        marke.BindClass("partner", Vom("KartePartnerFrei"), null!);
+        marke.BindClass("beide", Vom("KarteBeideFrei"), null!);
         markenZeile.Children.Add(marke);
 
         var markenText = Thema(new TextBlock(), "Kartenmarkentext");
-        markenText.BindClass("eigene", Vom("ZeigtEigeneFahrer"), null!);
-        markenText.BindClass("partner", Vom("ZeigtPartnerFahrer"), null!);
-        markenText.BindClass("beide", Vom("BeideZeigen"), null!);
+        markenText.BindClass("eigene", Vom("KarteEigeneFrei"), null!);
+        markenText.BindClass("partner", Vom("KartePartnerFrei"), null!);
+        markenText.BindClass("beide", Vom("KarteBeideFrei"), null!);
         marke.Child = markenText;
 
         var mitglieder = Thema(new TextBlock
@@ -228,7 +228,7 @@ public partial class PartnerschaftAnsicht : UserControl
             HorizontalAlignment = HorizontalAlignment.Right,
             VerticalAlignment = VerticalAlignment.Center
         }, "PsMessname");
-        var mitgliederText = Vom("Mitgliederzahl");
+        var mitgliederText = Vom("Mitglieder");
         // Same rule as the start date: the translated format must keep {0} and be a plain string.
         mitgliederText.StringFormat = (string)Uebersetzt("{0} Mitglieder")!;
         mitglieder.Bind(TextBlock.TextProperty, mitgliederText);
@@ -239,7 +239,7 @@ public partial class PartnerschaftAnsicht : UserControl
             Margin = new Thickness(0, 10, 0, 0),
             TextWrapping = TextWrapping.Wrap
         }, "PsMessname");
-        hinweis.Bind(TextBlock.TextProperty, Vom("Sichtbarkeitshinweis"));
+        hinweis.Bind(TextBlock.TextProperty, Vom("Kartentext"));
         karte.Children.Add(hinweis);
 
         // Partneranteil
@@ -278,7 +278,7 @@ public partial class PartnerschaftAnsicht : UserControl
             Margin = new Thickness(0, 6, 0, 0),
             TextWrapping = TextWrapping.Wrap
         }, "PsBody");
-        vorschlagText.Bind(TextBlock.TextProperty, Vom("Vorschlagstext"));
+        vorschlagText.Bind(TextBlock.TextProperty, Vom("Vorschlagtext"));
         vorschlagText.Bind(Visual.IsVisibleProperty, Vom("HatVorschlag"));
         anteilSpalte.Children.Add(vorschlagText);
 
@@ -300,7 +300,7 @@ public partial class PartnerschaftAnsicht : UserControl
             Padding = new Thickness(10, 7),
             MaxLength = 3
         }, "PsTextBox");
-        var eingabeBindung = VonAnsicht("AnteilEingabe");
+        var eingabeBindung = VonAnsicht("AnteilVorschlagText");
         eingabeBindung.Mode = BindingMode.TwoWay;
         anteilEingabe.Bind(TextBox.TextProperty, eingabeBindung);
         vorschlagZeile.Children.Add(anteilEingabe);
@@ -313,7 +313,7 @@ public partial class PartnerschaftAnsicht : UserControl
         }, "PsMessname");
         vorschlagZeile.Children.Add(prozent);
 
-        var vorschlagen = Knopf("PsPrimaryButton", "Vorschlagen", "AnteilVorschlagenCommand", true);
+        var vorschlagen = Knopf("PsPrimaryButton", "Vorschlagen", "SchlageAnteilVorCommand", true);
         vorschlagen.Margin = new Thickness(12, 0, 0, 0);
         vorschlagen.Padding = new Thickness(16, 7);
         vorschlagZeile.Children.Add(vorschlagen);
@@ -323,21 +323,21 @@ public partial class PartnerschaftAnsicht : UserControl
             Orientation = Orientation.Horizontal,
             Margin = new Thickness(0, 10, 0, 0)
         };
-        antwortZeile.Bind(Visual.IsVisibleProperty, Vom("KannAnnehmen"));
+        antwortZeile.Bind(Visual.IsVisibleProperty, Vom("KannAntworten"));
         anteilSpalte.Children.Add(antwortZeile);
 
-        var annehmen = Knopf("PsPrimaryButton", "Annehmen", "VorschlagAnnehmenCommand", true);
+        var annehmen = Knopf("PsPrimaryButton", "Annehmen", "NimmAnteilAnCommand", true);
         annehmen.Padding = new Thickness(16, 7);
         antwortZeile.Children.Add(annehmen);
 
-        var ablehnen = Knopf("PsQuietButton", "Ablehnen", "VorschlagAblehnenCommand", true);
+        var ablehnen = Knopf("PsQuietButton", "Ablehnen", "LehneAnteilAbCommand", true);
         ablehnen.Margin = new Thickness(8, 0, 0, 0);
         antwortZeile.Children.Add(ablehnen);
 
-        var zurueckziehen = Knopf("PsQuietButton", "Zurückziehen", "VorschlagZurueckziehenCommand", true);
+        var zurueckziehen = Knopf("PsQuietButton", "Zurückziehen", "ZieheAnteilZurueckCommand", true);
         zurueckziehen.Margin = new Thickness(0, 10, 0, 0);
         zurueckziehen.HorizontalAlignment = HorizontalAlignment.Left;
-        zurueckziehen.Bind(Visual.IsVisibleProperty, Vom("KannZurueckziehen"));
+        zurueckziehen.Bind(Visual.IsVisibleProperty, Vom("KannVorschlagZurueckziehen"));
         anteilSpalte.Children.Add(zurueckziehen);
 
         var anteilEnde = new StackPanel { Margin = new Thickness(0, 10, 0, 0) };
@@ -347,16 +347,16 @@ public partial class PartnerschaftAnsicht : UserControl
 
         // Opening the question takes no parameter, while the confirming Beenden button below does;
         // the page model must therefore keep which card's question is open.
-        var anteilBeendenFragen = Knopf("PsQuietButton", "Anteil beenden", "AnteilBeendenFragenCommand", false);
+        var anteilBeendenFragen = Knopf("PsQuietButton", "Anteil beenden", "FrageAnteilendeCommand", false);
         anteilBeendenFragen.HorizontalAlignment = HorizontalAlignment.Left;
-        anteilBeendenFragen.Bind(Visual.IsVisibleProperty, VonAnsicht("AnteilBeendenAnbieten"));
+        anteilBeendenFragen.Bind(Visual.IsVisibleProperty, VonAnsicht("ZeigeAnteilBeendenknopf"));
         anteilEnde.Children.Add(anteilBeendenFragen);
 
         var anteilFrage = new Border { Padding = new Thickness(14, 12), CornerRadius = new CornerRadius(12) };
         Setze(anteilFrage, Border.BackgroundProperty, Ressource("PsBrushDangerZart"));
         // The question and its offer button are two separate page flags, so the page model decides
         // that only one of them shows at a time.
-        anteilFrage.Bind(Visual.IsVisibleProperty, VonAnsicht("AnteilBeendenFrageOffen"));
+        anteilFrage.Bind(Visual.IsVisibleProperty, VonAnsicht("FragtAnteilende"));
         anteilEnde.Children.Add(anteilFrage);
 
         var anteilFrageSpalte = new StackPanel();
@@ -374,9 +374,9 @@ public partial class PartnerschaftAnsicht : UserControl
         };
         anteilFrageSpalte.Children.Add(anteilFrageKnoepfe);
 
-        anteilFrageKnoepfe.Children.Add(Knopf("PsQuietButton", "Abbrechen", "AnteilBeendenAbbrechenCommand", false));
+        anteilFrageKnoepfe.Children.Add(Knopf("PsQuietButton", "Abbrechen", "LassAnteilendeCommand", false));
 
-        var anteilBeenden = Knopf("PsGefahrButton", "Beenden", "AnteilBeendenCommand", true);
+        var anteilBeenden = Knopf("PsGefahrButton", "Beenden", "BeendeAnteilCommand", true);
         anteilBeenden.Margin = new Thickness(8, 0, 0, 0);
         anteilBeenden.Padding = new Thickness(18, 7);
         anteilFrageKnoepfe.Children.Add(anteilBeenden);
@@ -388,7 +388,7 @@ public partial class PartnerschaftAnsicht : UserControl
         }, "PsMessname");
         // One message on the page model is shown under every card, not just under the card it
         // belongs to.
-        anteilMeldung.Bind(TextBlock.TextProperty, VonAnsicht("Anteilmeldung"));
+        anteilMeldung.Bind(TextBlock.TextProperty, VonAnsicht("Anteilregeltext"));
         anteilSpalte.Children.Add(anteilMeldung);
 
         // Partnerschaft beenden
@@ -399,14 +399,14 @@ public partial class PartnerschaftAnsicht : UserControl
 
         // Same two-step pattern as ending the share: the first click only opens the question, and
         // only Beenden carries the partnership to the command.
-        var beendenFragen = Knopf("PsQuietButton", "Partnerschaft beenden", "PartnerschaftBeendenFragenCommand", false);
+        var beendenFragen = Knopf("PsQuietButton", "Partnerschaft beenden", "FrageBeendenCommand", false);
         beendenFragen.HorizontalAlignment = HorizontalAlignment.Left;
-        beendenFragen.Bind(Visual.IsVisibleProperty, VonAnsicht("PartnerschaftBeendenAnbieten"));
+        beendenFragen.Bind(Visual.IsVisibleProperty, VonAnsicht("ZeigeBeendenknopf"));
         partnerschaftEnde.Children.Add(beendenFragen);
 
         var beendenFrage = new Border { Padding = new Thickness(14, 12), CornerRadius = new CornerRadius(12) };
         Setze(beendenFrage, Border.BackgroundProperty, Ressource("PsBrushDangerZart"));
-        beendenFrage.Bind(Visual.IsVisibleProperty, VonAnsicht("PartnerschaftBeendenFrageOffen"));
+        beendenFrage.Bind(Visual.IsVisibleProperty, VonAnsicht("FragtBeenden"));
         partnerschaftEnde.Children.Add(beendenFrage);
 
         var beendenFrageSpalte = new StackPanel();
@@ -421,7 +421,7 @@ public partial class PartnerschaftAnsicht : UserControl
         beendenFrageText.Inlines!.Add(vorName);
         beendenFrageText.Inlines.Add(" ");
         var nameImSatz = new Run();
-        nameImSatz.Bind(Run.TextProperty, new Binding("PartnerName") { Mode = BindingMode.OneWay });
+        nameImSatz.Bind(Run.TextProperty, new Binding("Name") { Mode = BindingMode.OneWay });
         beendenFrageText.Inlines.Add(nameImSatz);
         beendenFrageText.Inlines.Add(" ");
         var nachName = new Run();
@@ -436,9 +436,9 @@ public partial class PartnerschaftAnsicht : UserControl
         };
         beendenFrageSpalte.Children.Add(beendenFrageKnoepfe);
 
-        beendenFrageKnoepfe.Children.Add(Knopf("PsQuietButton", "Abbrechen", "PartnerschaftBeendenAbbrechenCommand", false));
+        beendenFrageKnoepfe.Children.Add(Knopf("PsQuietButton", "Abbrechen", "LassBeendenCommand", false));
 
-        var beenden = Knopf("PsGefahrButton", "Beenden", "PartnerschaftBeendenCommand", true);
+        var beenden = Knopf("PsGefahrButton", "Beenden", "LoeseCommand", true);
         beenden.Margin = new Thickness(8, 0, 0, 0);
         beenden.Padding = new Thickness(18, 7);
         beendenFrageKnoepfe.Children.Add(beenden);

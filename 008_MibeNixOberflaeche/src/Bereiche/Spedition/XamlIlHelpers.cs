@@ -1,10 +1,13 @@
+using System;
 using Avalonia.Data.Core;
+using Avalonia.Markup.Xaml.MarkupExtensions;
+using MibeNix.Contracts.Companies;
 using MibeNix.Spedition;
 
 namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 
 /// <summary>Die Eigenschaftsangaben, die die kompilierten Vorlagen dieses Bereichs für ihre Bindungen rufen.</summary>
-internal static class XamlIlHelpers
+internal class XamlIlHelpers
 {
     public static IPropertyInfo svh() => new ClrPropertyInfo("Erklaerung", haken => ((RechtHaken)haken).Erklaerung, null, typeof(string));
 
@@ -15,4 +18,24 @@ internal static class XamlIlHelpers
     public static IPropertyInfo svp() => new ClrPropertyInfo("Sichtbar", haken => ((RechtHaken)haken).Sichtbar, null, typeof(bool));
 
     public static IPropertyInfo svr() => new ClrPropertyInfo("Name", haken => ((RechtHaken)haken).Name, null, typeof(string));
+
+    public static IPropertyInfo sao() => new ClrPropertyInfo("LogoUrl", karte => ((PartneranfragekarteViewModel)karte).LogoUrl, null, typeof(string));
+
+    public static IPropertyInfo saq() => new ClrPropertyInfo("Tag", karte => ((PartneranfragekarteViewModel)karte).Tag, null, typeof(string));
+
+    public static IPropertyInfo sas() => new ClrPropertyInfo("Name", karte => ((PartneranfragekarteViewModel)karte).Name, null, typeof(string));
+
+    public static IPropertyInfo sau() => new ClrPropertyInfo("Mitglieder", karte => ((PartneranfragekarteViewModel)karte).Mitglieder, null, typeof(int));
+
+    public static IPropertyInfo saw() => new ClrPropertyInfo("Anfrage", karte => ((PartneranfragekarteViewModel)karte).Anfrage, null, typeof(Partneranfrage));
+
+    public static IPropertyInfo saz() => new ClrPropertyInfo("Gestellt", anfrage => ((Partneranfrage)anfrage).Gestellt, null, typeof(DateTime));
+
+    public static IPropertyInfo sdt() => new ClrPropertyInfo("EigenesLogo", seite => ((PartnerschaftViewModel)seite).EigenesLogo, null, typeof(string));
+
+    public static IPropertyInfo sdv() => new ClrPropertyInfo("EigenerTag", seite => ((PartnerschaftViewModel)seite).EigenerTag, null, typeof(string));
+
+    public static IPropertyInfo ses() => new ClrPropertyInfo("Spedition", seite => ((PartnerschaftViewModel)seite).Spedition, null, typeof(string));
+
+    public static IPropertyInfo irf() => new ClrPropertyInfo("StringFormat", bindung => ((CompiledBindingExtension)bindung).StringFormat, (bindung, wert) => ((CompiledBindingExtension)bindung).StringFormat = (string?)wert, typeof(string));
 }
