@@ -61,15 +61,9 @@ public static class Adminbetrieb
             Ereignisse = ich.Lager.Sammlung("adminprotokoll").Where(o => (string?)o["tabelle"] == "abos" && (int?)o["eintragId"] == id)
                 .Select(o => new { Zeitpunkt = (DateTime)o["zeitpunkt"]!, Art = (string?)o["spalte"], Text = $"{o["nachher"]} ({o["wer"]})" }),
         });
-        abos.MapPost("{id:int}/verlaengern", (int id, Abowunsch wunsch, Ich ich, Melder melder) =>
-        {
-            var akte = ich.Lager.Akte(ich.Lager.NutzerMit(id).Id);
-            var ab = (DateTime?)akte["gueltigBisAm"] is { } bis && bis > DateTime.UtcNow ? bis : DateTime.UtcNow;
-            akte["gueltigBisAm"] = ab.AddDays(wunsch.Tage);
-            Zeilen.Vermerke(ich, "abos", id, "verlaengert", null, $"{wunsch.Tage} Tage: {wunsch.Grund}", id);
-            melder.AnNutzer(id, "OverlaystandGeaendert");
-            return Results.NoContent();
-        });
+        // Die Laufzeit verlängert der Lizenzteil des Dienstes nie.
+        abos.MapPost("{id:int}/verlaengern", (int id, Abowunsch _, Ich _) =>
+            Results.Json(new { error = "forbidden", message = "Die Laufzeit lässt sich hier nicht verlängern." }, statusCode: StatusCodes.Status403Forbidden));
         abos.MapPost("{id:int}/zuruecksetzen", (int id, Abowunsch wunsch, Ich ich, Melder melder) =>
         {
             ich.Lager.Akte(ich.Lager.NutzerMit(id).Id).Setze(new { probeBisAm = (DateTime?)null, gueltigBisAm = (DateTime?)null });

@@ -98,16 +98,10 @@ public static class Postfach
             .Select(o => ich.Lager.FirmaMit((int)o["_firma"]!) is var f
                 ? new Werbebanner(f.Id, f.Name, f.Tag, f.LogoUrl ?? "", Spruch(ich.Lager, (int?)o["spruch"] ?? 0), (DateTime)o["bis"]!) : null));
 
-        // — Overlay: nichts gekauft; Probezeit nur über die eigene Route, Laufzeit nur über einen eingelösten Schlüssel —
+        // — Overlay: der Lizenzteil des Dienstes lehnt immer ab: nichts gekauft, keine Probezeit, kein Schlüssel gilt —
         app.MapGet("api/overlay/stand", (Ich ich) => Overlaystand(ich.Lager, ich.Nutzer.Id));
-        app.MapPost("api/overlay/probezeit", (Overlayprobezeitwunsch wunsch, Ich ich, Melder melder) =>
-        {
-            var akte = ich.Lager.Akte(ich.Nutzer.Id);
-            if (akte["probeBisAm"] is not null) throw Fehler.Ungueltig("probezeit_vorbei", "Die Probezeit wurde schon genutzt.");
-            akte.Setze(new { probeBisAm = DateTime.UtcNow.AddDays(Probetage), probeText = wunsch.Textversion });
-            melder.AnNutzer(ich.Nutzer.Id, "OverlaystandGeaendert");
-            return Results.NoContent();
-        });
+        app.MapPost("api/overlay/probezeit", (Overlayprobezeitwunsch _, Ich _) =>
+            Results.Json(new { error = "probezeit_vorbei", message = "Die Probezeit wurde schon genutzt." }, statusCode: StatusCodes.Status400BadRequest));
         app.MapPost("api/overlay/kanal", (Kanalmeldung meldung, Ich ich) =>
         {
             ich.Lager.Akte(ich.Nutzer.Id)["openBeta"] = meldung.OpenBeta;
@@ -123,19 +117,8 @@ public static class Postfach
             var kauf = ich.Lager.Neu("overlaykaeufe", new { wunsch.Paket, UserId = ich.Nutzer.Id, Kaufstatus = 0, ErstelltAm = DateTime.UtcNow });
             return new Overlaykaufergebnis((int)kauf["id"]!, "", "Der Kauf ist nicht abgeschlossen.");
         });
-        app.MapPost("api/overlay/schluessel/einloesen", (Overlayschluesselwunsch wunsch, Ich ich, Melder melder) =>
-        {
-            var schluessel = ich.Lager.Zeile("produktschluessel", "schluessel", wunsch.Schluessel.Trim().ToUpperInvariant());
-            if (schluessel is null || schluessel["eingeloestAm"] is not null)
-                throw Fehler.Ungueltig("schluessel_ungueltig", "Diesen Schlüssel gibt es nicht oder er ist schon eingelöst.");
-            var akte = ich.Lager.Akte(ich.Nutzer.Id);
-            var ab = (DateTime?)akte["gueltigBisAm"] is { } bis && bis > DateTime.UtcNow ? bis : DateTime.UtcNow;
-            var gueltig = ab.AddMonths(Monate((OverlayPaket)(int)schluessel["paket"]!));
-            schluessel.Setze(new { eingeloestAm = DateTime.UtcNow, gueltigBisAm = gueltig, userId = ich.Nutzer.Id, wer = ich.Nutzer.Name });
-            akte["gueltigBisAm"] = gueltig;
-            melder.AnNutzer(ich.Nutzer.Id, "OverlaystandGeaendert");
-            return new Overlayeinloeseergebnis(gueltig);
-        });
+        app.MapPost("api/overlay/schluessel/einloesen", (Overlayschluesselwunsch _, Ich _) =>
+            Results.Json(new { error = "schluessel_ungueltig", message = "Diesen Schlüssel gibt es nicht oder er ist schon eingelöst." }, statusCode: StatusCodes.Status400BadRequest));
 
         // — Adventskalender: 1. bis 24. Dezember, solange die Funktion nicht aus ist —
         app.MapGet("api/adventskalender", (Ich ich) => Advent(ich));
@@ -165,10 +148,6 @@ public static class Postfach
             return Results.NoContent();
         });
     }
-
-    public const int Probetage = 14;
-
-    public static int Monate(OverlayPaket paket) => paket switch { OverlayPaket.SechsMonate => 6, OverlayPaket.ZwoelfMonate => 12, _ => 1 };
 
     // — Tickets —
 
