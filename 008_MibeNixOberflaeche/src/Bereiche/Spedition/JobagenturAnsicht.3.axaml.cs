@@ -25,6 +25,7 @@ public partial class JobagenturAnsicht : UserControl
         {
             FuegeRessourcenHinzu(resources);
         }
+        VerbindeBewerber();
     }
 
     private void FuegeRessourcenHinzu(ResourceDictionary resources)

@@ -66,7 +66,7 @@ public partial class JobagenturAnsicht : UserControl
 
             var titel = new TextBlock();
             namen.Children.Add(titel);
-            titel.Bind(TextBlock.TextProperty, new Binding("TenantSchritteText"));
+            titel.Bind(TextBlock.TextProperty, new Binding("Name"));
             titel.SetValue(TextBlock.FontFamilyProperty, new StaticResourceExtension("PsFont").ProvideValue(serviceProvider));
             titel.FontSize = 13.5D;
             titel.FontWeight = FontWeight.SemiBold;
@@ -80,7 +80,7 @@ public partial class JobagenturAnsicht : UserControl
             namen.Children.Add(untertitel);
             untertitel.SetValue(StyledElement.ThemeProperty, new StaticResourceExtension("PsMessname").ProvideValue(serviceProvider));
             untertitel.TextTrimming = TextTrimming.CharacterEllipsis;
-            untertitel.Bind(TextBlock.TextProperty, new Binding("TenantNameMitParameter"));
+            untertitel.Bind(TextBlock.TextProperty, new Binding("Kurzzeile"));
 
             var fahrstil = new ContentControl();
             kopf.Children.Add(fahrstil);
@@ -105,11 +105,11 @@ public partial class JobagenturAnsicht : UserControl
             aktion.Margin = new Thickness(0, 12, 0, 0);
             aktion.Padding = new Thickness(16, 6, 16, 6);
             aktion.HorizontalAlignment = HorizontalAlignment.Right;
-            aktion.Bind(ContentControl.ContentProperty, new Binding("TenantParameterText"));
-            aktion.Bind(Button.CommandProperty, new Binding("TenantParameterBefehl"));
+            aktion.Bind(ContentControl.ContentProperty, new Binding("Knopftext"));
+            aktion.Bind(Button.CommandProperty, new Binding("FrageCommand"));
             // The action button is hidden unless the item reports TenantNameMitParameterSichtbar;
             // its text and command come from the same item.
-            aktion.Bind(Visual.IsVisibleProperty, new Binding("TenantNameMitParameterSichtbar"));
+            aktion.Bind(Visual.IsVisibleProperty, new Binding("ZeigeKnopf"));
 
             var schrittMenue = new Border
             {
@@ -123,7 +123,7 @@ public partial class JobagenturAnsicht : UserControl
             schrittMenue.SetValue(Border.BorderBrushProperty, new StaticResourceExtension("PsBrushFahrtRand").ProvideValue(serviceProvider));
             // The step panel is shown only while TenantSchrittMenueSichtbar is true, so the cancel
             // and hire buttons are unreachable otherwise.
-            schrittMenue.Bind(Visual.IsVisibleProperty, new Binding("TenantSchrittMenueSichtbar"));
+            schrittMenue.Bind(Visual.IsVisibleProperty, new Binding("Fragt"));
 
             var menueInhalt = new StackPanel();
             schrittMenue.Child = menueInhalt;
@@ -138,7 +138,7 @@ public partial class JobagenturAnsicht : UserControl
             menueText.SetValue(TextBlock.FontFamilyProperty, new StaticResourceExtension("PsFont").ProvideValue(serviceProvider));
             menueText.FontSize = 12.5D;
             menueText.SetValue(TextBlock.ForegroundProperty, new StaticResourceExtension("PsBrushTextPrimary").ProvideValue(serviceProvider));
-            menueText.Bind(TextBlock.TextProperty, new Binding("TenantSchrittMenue"));
+            menueText.Bind(TextBlock.TextProperty, new Binding("Fragetext"));
 
             var knoepfe = new StackPanel
             {
@@ -149,11 +149,11 @@ public partial class JobagenturAnsicht : UserControl
 
             var abbrechen = new Button();
             knoepfe.Children.Add(abbrechen);
-            abbrechen.SetValue(StyledElement.ThemeProperty, new StaticResourceExtension("JaKnopf").ProvideValue(serviceProvider));
+            abbrechen.SetValue(StyledElement.ThemeProperty, new StaticResourceExtension("PsQuietButton").ProvideValue(serviceProvider));
             abbrechen.Content = new TextExtension("Abbrechen").ProvideValue(serviceProvider);
             // Cancel is bound to the candidate's TenantStart command, so leaving the step panel is
             // handled by the item itself and never reaches the screen.
-            abbrechen.Bind(Button.CommandProperty, new Binding("TenantStart"));
+            abbrechen.Bind(Button.CommandProperty, new Binding("LassEsCommand"));
 
             var einstellen = new Button();
             knoepfe.Children.Add(einstellen);
@@ -166,7 +166,7 @@ public partial class JobagenturAnsicht : UserControl
             // The hire command lives on the screen's view model, not on the candidate, so the
             // binding climbs to the enclosing JobagenturAnsicht and reads its DataContext; if the
             // card is hosted outside that control, the button has no command.
-            einstellen.Bind(Button.CommandProperty, new Binding("DataContext.Einstellen")
+            einstellen.Bind(Button.CommandProperty, new Binding("DataContext.StelleEinCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {
@@ -175,7 +175,7 @@ public partial class JobagenturAnsicht : UserControl
             });
             // The parameter comes from the card's own item, so the screen's command receives the
             // selection of this card rather than of the whole screen.
-            einstellen.Bind(Button.CommandParameterProperty, new Binding("TenantAuswahl"));
+            einstellen.Bind(Button.CommandParameterProperty, new Binding("Bewerber"));
 
             return karte;
         }

@@ -90,16 +90,16 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition
                 // Each level class is toggled by its own binding, so "stufe1" and "stufe0" switch
                 // independently as "Stufe" changes.
                 StyledElementExtensions.BindClass(pille, "stufe1",
-                    new ReflectionBinding("Stufe") { Converter = Gleich.Wert, ConverterParameter = "1" }, null);
+                    new ReflectionBinding("Fahrstilstufe") { Converter = Gleich.Wert, ConverterParameter = "1" }, null);
                 StyledElementExtensions.BindClass(pille, "stufe0",
-                    new ReflectionBinding("Stufe") { Converter = Gleich.Wert, ConverterParameter = "0" }, null);
+                    new ReflectionBinding("Fahrstilstufe") { Converter = Gleich.Wert, ConverterParameter = "0" }, null);
 
                 var text = new TextBlock
                 {
                     FontSize = 11,
                     FontWeight = FontWeight.SemiBold
                 };
-                text.Bind(TextBlock.TextProperty, new ReflectionBinding("StufenText"));
+                text.Bind(TextBlock.TextProperty, new ReflectionBinding("Fahrstiltext"));
                 Ressource(text, TextBlock.FontFamilyProperty, "PsFont");
                 pille.Child = text;
 
