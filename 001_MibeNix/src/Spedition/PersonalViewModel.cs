@@ -48,6 +48,7 @@ public sealed partial class PersonalViewModel : ObservableObject, ISeitenabschie
     public PersonalViewModel(ApiClient api, SessionState sitzung, Meldungsdienst meldungen)
     {
         _api = api; _sitzung = sitzung; _meldungen = meldungen;
+        _sitzung.Changed += AufRechte;
     }
 
     public bool HatMitglied => GewaehltesMitglied is not null;

@@ -77,16 +77,16 @@ namespace MibeNix.Oberflaeche.Handy
                 FontWeight = FontWeight.SemiBold,
                 TextWrapping = TextWrapping.Wrap
             };
-            name.Bind(TextBlock.TextProperty, new Binding("Anzeigename"));
+            name.Bind(TextBlock.TextProperty, new Binding("Ueberschrift"));
 
             var hinweis = new TextBlock
             {
                 Theme = Thema("Klein")
             };
-            hinweis.Bind(TextBlock.TextProperty, new Binding("Hinweis"));
+            hinweis.Bind(TextBlock.TextProperty, new Binding("Untertitel"));
 
-            var annehmen = BaueKnopf("PsPrimaryButton", "Annehmen", "AnnehmenCommand");
-            var ablehnen = BaueKnopf("PsQuietButton", "Ablehnen", "AblehnenCommand");
+            var annehmen = BaueKnopf("PsPrimaryButton", "Annehmen", "NimmAnfrageAnCommand");
+            var ablehnen = BaueKnopf("PsQuietButton", "Ablehnen", "LehneAnfrageAbCommand");
             // Column 1 is a fixed 10-pixel gap, and the two star columns give both buttons equal
             // width.
             Grid.SetColumn(ablehnen, 2);

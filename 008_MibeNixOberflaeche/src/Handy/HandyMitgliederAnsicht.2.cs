@@ -27,7 +27,7 @@ namespace MibeNix.Oberflaeche.Handy
             };
             // Bindings use relative paths, so the row takes its values from whatever DataContext
             // it inherits; IstSichtbar false removes the whole row, checkbox included.
-            zeile.Bind(Visual.IsVisibleProperty, new Binding("IstSichtbar"));
+            zeile.Bind(Visual.IsVisibleProperty, new Binding("Sichtbar"));
 
             // Column 0 takes the remaining width for the wrapping texts, column 1 only as much as
             // the checkbox needs.
@@ -48,7 +48,7 @@ namespace MibeNix.Oberflaeche.Handy
                 Theme = this.FindResource("PsRechtname") as ControlTheme,
                 TextWrapping = TextWrapping.Wrap
             };
-            rechtname.Bind(TextBlock.TextProperty, new Binding("Bezeichnung"));
+            rechtname.Bind(TextBlock.TextProperty, new Binding("Name"));
             texte.Children.Add(rechtname);
 
             var erklaerung = new TextBlock
@@ -69,10 +69,10 @@ namespace MibeNix.Oberflaeche.Handy
             Grid.SetColumn(schalter, 1);
             // Two-way, so ticking or unticking the box writes straight back to IstErteilt on the
             // row's data context; no separate command is needed to grant or withdraw.
-            schalter.Bind(ToggleButton.IsCheckedProperty, new Binding("IstErteilt") { Mode = BindingMode.TwoWay });
+            schalter.Bind(ToggleButton.IsCheckedProperty, new Binding("Gesetzt") { Mode = BindingMode.TwoWay });
             // Hiding only the checkbox keeps name and explanation visible, so a permission that
             // cannot be changed is still shown as read-only text.
-            schalter.Bind(Visual.IsVisibleProperty, new Binding("IstAenderbar"));
+            schalter.Bind(Visual.IsVisibleProperty, new Binding("Aenderbar"));
             raster.Children.Add(schalter);
 
             return zeile;

@@ -75,7 +75,7 @@ public partial class HandyMitgliederAnsicht : UserControl
                 VerticalAlignment = VerticalAlignment.Center,
                 Background = new ImmutableSolidColorBrush(0x2632C8C8),
             };
-            geschuetzt.Bind(Visual.IsVisibleProperty, new Binding("IstGeschuetzt"));
+            geschuetzt.Bind(Visual.IsVisibleProperty, new Binding("IstInhaberrolle"));
             namenszeile.Children.Add(geschuetzt);
 
             var geschuetztText = new TextBlock();
@@ -89,13 +89,13 @@ public partial class HandyMitgliederAnsicht : UserControl
             Setze(kennzahlen, StyledElement.ThemeProperty, Ressource(dienste, "Klein"));
             kennzahlen.Margin = new Thickness(0, 2, 0, 0);
             var anzahl = new Run();
-            anzahl.Bind(Run.TextProperty, new Binding("AnzahlText") { Mode = BindingMode.OneWay });
+            anzahl.Bind(Run.TextProperty, new Binding("Mitgliedertext") { Mode = BindingMode.OneWay });
             // A TextBlock's Inlines collection is never null, hence the null-forgiving operator;
             // the two counts share one line, separated by a fixed middle dot.
             kennzahlen.Inlines!.Add(anzahl);
             kennzahlen.Inlines.Add(new Run { Text = " · " });
             var gehaltKurz = new Run();
-            gehaltKurz.Bind(Run.TextProperty, new Binding("GehaltText") { Mode = BindingMode.OneWay });
+            gehaltKurz.Bind(Run.TextProperty, new Binding("Nettolohn") { Mode = BindingMode.OneWay });
             kennzahlen.Inlines.Add(gehaltKurz);
             titel.Children.Add(kennzahlen);
 
@@ -113,14 +113,14 @@ public partial class HandyMitgliederAnsicht : UserControl
             Setze(leer, TextBlock.TextProperty, Uebersetzt(dienste, "Niemand in dieser Rolle."));
             // The empty hint is shown by its own flag and not derived from the member list, so the
             // view model must keep IstLeer in step with Mitglieder.
-            leer.Bind(Visual.IsVisibleProperty, new Binding("IstLeer"));
+            leer.Bind(Visual.IsVisibleProperty, new Binding("KeineMitglieder"));
             inhalt.Children.Add(leer);
 
             var bearbeitenKnopf = new Button();
             Setze(bearbeitenKnopf, StyledElement.ThemeProperty, Ressource(dienste, "PsKlappzeile"));
             bearbeitenKnopf.Margin = new Thickness(0, 12, 0, 0);
-            bearbeitenKnopf.Bind(Visual.IsVisibleProperty, new Binding("DarfBearbeiten"));
-            bearbeitenKnopf.Bind(Button.CommandProperty, new Binding("BearbeitenUmschaltenCommand"));
+            bearbeitenKnopf.Bind(Visual.IsVisibleProperty, new Binding("Aenderbar"));
+            bearbeitenKnopf.Bind(Button.CommandProperty, new Binding("KlappCommand"));
             inhalt.Children.Add(bearbeitenKnopf);
 
             var bearbeitenZeile = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,*") };
@@ -130,7 +130,7 @@ public partial class HandyMitgliederAnsicht : UserControl
             Setze(bearbeitenPfeil, StyledElement.ThemeProperty, Ressource(dienste, "PsKlapppfeil"));
             // Toggling the "offen" class lets the arrow's theme rotate it; the arrow and the
             // editor both follow BearbeitenOffen, so they cannot drift apart.
-            bearbeitenPfeil.BindClass("offen", new Binding("BearbeitenOffen"), null!);
+            bearbeitenPfeil.BindClass("offen", new Binding("Offen"), null!);
             bearbeitenPfeil.Margin = new Thickness(0, 0, 10, 0);
             bearbeitenZeile.Children.Add(bearbeitenPfeil);
 
@@ -145,7 +145,7 @@ public partial class HandyMitgliederAnsicht : UserControl
             var editor = new StackPanel();
             // The editor is only hidden, not removed, so its bindings stay live and unsaved
             // entries survive collapsing and reopening.
-            editor.Bind(Visual.IsVisibleProperty, new Binding("BearbeitenOffen"));
+            editor.Bind(Visual.IsVisibleProperty, new Binding("Offen"));
             inhalt.Children.Add(editor);
 
             var nameFeld = new TextBlock();
@@ -178,7 +178,7 @@ public partial class HandyMitgliederAnsicht : UserControl
             // Updating on lost focus keeps the N2 format from rewriting the text mid-typing; with
             // per-keystroke updates, typing "12" would be reformatted to "12.00" at once. N2 also
             // adds group separators by culture, e.g. 2500 becomes "2,500.00".
-            gehaltEingabe.Bind(TextBox.TextProperty, new Binding("Gehalt")
+            gehaltEingabe.Bind(TextBox.TextProperty, new Binding("Bruttolohn")
             {
                 Mode = BindingMode.TwoWay,
                 StringFormat = "{0:N2}",
@@ -189,13 +189,13 @@ public partial class HandyMitgliederAnsicht : UserControl
             var gehaltHinweis = new TextBlock();
             Setze(gehaltHinweis, StyledElement.ThemeProperty, Ressource(dienste, "Klein"));
             Setze(gehaltHinweis, TextBlock.ForegroundProperty, Ressource(dienste, "PsBrushAccent"));
-            gehaltHinweis.Bind(TextBlock.TextProperty, new Binding("GehaltHinweis"));
+            gehaltHinweis.Bind(TextBlock.TextProperty, new Binding("Nettolohn"));
             gehaltBereich.Children.Add(gehaltHinweis);
 
             var gehaltErklaerung = new TextBlock();
             Setze(gehaltErklaerung, StyledElement.ThemeProperty, Ressource(dienste, "Klein"));
             gehaltErklaerung.TextWrapping = TextWrapping.Wrap;
-            gehaltErklaerung.Bind(TextBlock.TextProperty, new Binding("GehaltErklaerung"));
+            gehaltErklaerung.Bind(TextBlock.TextProperty, new Binding("Gehaltshinweis"));
             gehaltBereich.Children.Add(gehaltErklaerung);
 
             var farbeFeld = new TextBlock();
@@ -230,7 +230,7 @@ public partial class HandyMitgliederAnsicht : UserControl
             var rechteKnopf = new Button();
             Setze(rechteKnopf, StyledElement.ThemeProperty, Ressource(dienste, "PsKlappzeile"));
             rechteKnopf.Margin = new Thickness(0, 14, 0, 0);
-            rechteKnopf.Bind(Button.CommandProperty, new Binding("RechteUmschaltenCommand"));
+            rechteKnopf.Bind(Button.CommandProperty, new Binding("KlappRechteCommand"));
             editor.Children.Add(rechteKnopf);
 
             // The third Auto column keeps the counter chip at the right edge while the label takes
@@ -259,11 +259,11 @@ public partial class HandyMitgliederAnsicht : UserControl
 
             var zaehlertext = new TextBlock();
             Setze(zaehlertext, StyledElement.ThemeProperty, Ressource(dienste, "PsZaehlertext"));
-            zaehlertext.Bind(TextBlock.TextProperty, new Binding("RechteZaehler"));
+            zaehlertext.Bind(TextBlock.TextProperty, new Binding("Rechtezaehler"));
             zaehlerchip.Child = zaehlertext;
 
             var rechtGruppen = new ItemsControl();
-            rechtGruppen.Bind(ItemsControl.ItemsSourceProperty, new Binding("RechtGruppen"));
+            rechtGruppen.Bind(ItemsControl.ItemsSourceProperty, new Binding("Rechtegruppen"));
             // The permission groups hide with RechteOffen, which is independent of
             // BearbeitenOffen, so the list keeps its own open state inside the editor.
             rechtGruppen.Bind(Visual.IsVisibleProperty, new Binding("RechteOffen"));
@@ -277,7 +277,7 @@ public partial class HandyMitgliederAnsicht : UserControl
             Setze(fuehrungHinweis, TextBlock.TextProperty, Uebersetzt(dienste, "Name, Lohn und Farbe kannst du ändern. Die Rechte bleiben bei der Geschäftsführung immer vollständig."));
             // The management note is only informational; whether permission toggles are blocked
             // for that role rests with the view model, not this card.
-            fuehrungHinweis.Bind(Visual.IsVisibleProperty, new Binding("IstGeschaeftsfuehrung"));
+            fuehrungHinweis.Bind(Visual.IsVisibleProperty, new Binding("ZeigeInhaberhinweis"));
             editor.Children.Add(fuehrungHinweis);
 
             // Star columns on both sides of a fixed 10 gap give delete and save equal widths on
@@ -291,11 +291,11 @@ public partial class HandyMitgliederAnsicht : UserControl
             loeschen.HorizontalAlignment = HorizontalAlignment.Stretch;
             loeschen.HorizontalContentAlignment = HorizontalAlignment.Center;
             Setze(loeschen, TemplatedControl.ForegroundProperty, Ressource(dienste, "PsBrushDanger"));
-            loeschen.Bind(ContentControl.ContentProperty, new Binding("LoeschenText"));
+            loeschen.Bind(ContentControl.ContentProperty, new Binding("Loeschknopftext"));
             // Delete is disabled rather than hidden, so the button's position and text stay
             // constant; its caption comes from the view model so it can vary per role.
-            loeschen.Bind(InputElement.IsEnabledProperty, new Binding("KannLoeschen"));
-            loeschen.Bind(Button.CommandProperty, new Binding("LoeschenCommand"));
+            loeschen.Bind(InputElement.IsEnabledProperty, new Binding("Loeschbar"));
+            loeschen.Bind(Button.CommandProperty, new Binding("LoescheCommand"));
             knopfzeile.Children.Add(loeschen);
 
             var speichern = new Button();
@@ -307,7 +307,7 @@ public partial class HandyMitgliederAnsicht : UserControl
             // Save always shows a fixed translated caption and stays enabled unless its command
             // reports otherwise.
             Setze(speichern, ContentControl.ContentProperty, Uebersetzt(dienste, "Speichern"));
-            speichern.Bind(Button.CommandProperty, new Binding("SpeichernCommand"));
+            speichern.Bind(Button.CommandProperty, new Binding("SpeichereCommand"));
             knopfzeile.Children.Add(speichern);
 
             return karte;

@@ -44,7 +44,7 @@ namespace MibeNix.Oberflaeche.Handy
             // UniformToFill fills the square frame and crops any overflow, so non-square pictures
             // are not distorted.
             var bild = new Image { Stretch = Stretch.UniformToFill };
-            bild.Bind(Bildquelle.AdresseProperty, new Binding("BildAdresse"));
+            bild.Bind(Bildquelle.AdresseProperty, new Binding("AvatarUrl"));
             // The width 72 is twice the 36-pixel frame.
             Bildquelle.SetBreite(bild, 72);
             bildRahmen.Child = bild;
@@ -64,12 +64,12 @@ namespace MibeNix.Oberflaeche.Handy
 
             var rolle = new TextBlock();
             NimmRessource(rolle, StyledElement.ThemeProperty, "Klein");
-            rolle.Bind(TextBlock.TextProperty, new Binding("RolleText"));
+            rolle.Bind(TextBlock.TextProperty, new Binding("Rollenname"));
             angaben.Children.Add(rolle);
 
             // Rolle aendern
             var rollenBox = new StackPanel();
-            rollenBox.Bind(Visual.IsVisibleProperty, new Binding("KannRolleAendern"));
+            rollenBox.Bind(Visual.IsVisibleProperty, new Binding("Verschiebbar"));
             stapel.Children.Add(rollenBox);
 
             var rollenTitel = new TextBlock();
@@ -82,13 +82,13 @@ namespace MibeNix.Oberflaeche.Handy
 
             var rollenAuswahl = new ComboBox
             {
-                DisplayMemberBinding = new Binding("Bezeichnung")
+                DisplayMemberBinding = new Binding("Name")
             };
             NimmRessource(rollenAuswahl, StyledElement.ThemeProperty, "PsComboBox");
-            rollenAuswahl.Bind(ItemsControl.ItemsSourceProperty, new Binding("RollenAuswahl"));
+            rollenAuswahl.Bind(ItemsControl.ItemsSourceProperty, new Binding("Ziele"));
             // TwoWay writes the user's choice back into NeueRolle, which also drives the hint's
             // visibility below.
-            rollenAuswahl.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("NeueRolle") { Mode = BindingMode.TwoWay });
+            rollenAuswahl.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("Ziel") { Mode = BindingMode.TwoWay });
             auswahlFlaeche.Children.Add(rollenAuswahl);
 
             var hinweis = new TextBlock
@@ -102,7 +102,7 @@ namespace MibeNix.Oberflaeche.Handy
             // The hint sits in the same Panel as the ComboBox, so it overlays the box and shows
             // only while no new role is selected; IsHitTestVisible false lets taps reach the
             // ComboBox beneath it.
-            hinweis.Bind(Visual.IsVisibleProperty, new Binding("NeueRolle") { Converter = ObjectConverters.IsNull });
+            hinweis.Bind(Visual.IsVisibleProperty, new Binding("Ziel") { Converter = ObjectConverters.IsNull });
             SetzeText(hinweis, TextBlock.TextProperty, new TextExtension("Neue Rolle wählen").ProvideValue(dienste));
             auswahlFlaeche.Children.Add(hinweis);
 
@@ -116,7 +116,7 @@ namespace MibeNix.Oberflaeche.Handy
             NimmRessource(entlassen, StyledElement.ThemeProperty, "PsQuietButton");
             NimmRessource(entlassen, TemplatedControl.ForegroundProperty, "PsBrushDanger");
             SetzeText(entlassen, ContentControl.ContentProperty, new TextExtension("Entlassen").ProvideValue(dienste));
-            entlassen.Bind(Button.CommandProperty, new Binding("EntlassenCommand"));
+            entlassen.Bind(Button.CommandProperty, new Binding("FrageNachCommand"));
             // The dismiss button hides while the confirmation area is open, so the row never shows
             // both the button and the reason box at once; "!EntlassenOffen" negates the value
             // inside the binding path.
@@ -125,14 +125,14 @@ namespace MibeNix.Oberflaeche.Handy
                 Converter = BoolConverters.And,
                 Bindings =
                 {
-                    new Binding("KannEntlassen"),
-                    new Binding("!EntlassenOffen")
+                    new Binding("Entlassbar"),
+                    new Binding("!FragtNach")
                 }
             });
             stapel.Children.Add(entlassen);
 
             var entlassBox = new StackPanel();
-            entlassBox.Bind(Visual.IsVisibleProperty, new Binding("EntlassenOffen"));
+            entlassBox.Bind(Visual.IsVisibleProperty, new Binding("FragtNach"));
             stapel.Children.Add(entlassBox);
 
             var grundTitel = new TextBlock();
@@ -147,7 +147,7 @@ namespace MibeNix.Oberflaeche.Handy
                 TextWrapping = TextWrapping.Wrap
             };
             NimmRessource(grund, StyledElement.ThemeProperty, "PsTextBox");
-            grund.Bind(TextBox.TextProperty, new Binding("EntlassGrund") { Mode = BindingMode.TwoWay });
+            grund.Bind(TextBox.TextProperty, new Binding("Grund") { Mode = BindingMode.TwoWay });
             entlassBox.Children.Add(grund);
 
             var knopfLeiste = new Grid
@@ -164,7 +164,7 @@ namespace MibeNix.Oberflaeche.Handy
             };
             NimmRessource(abbrechen, StyledElement.ThemeProperty, "PsQuietButton");
             SetzeText(abbrechen, ContentControl.ContentProperty, new TextExtension("Abbrechen").ProvideValue(dienste));
-            abbrechen.Bind(Button.CommandProperty, new Binding("EntlassenAbbrechenCommand"));
+            abbrechen.Bind(Button.CommandProperty, new Binding("LassEsCommand"));
             knopfLeiste.Children.Add(abbrechen);
 
             var bestaetigen = new Button
@@ -176,7 +176,7 @@ namespace MibeNix.Oberflaeche.Handy
             NimmRessource(bestaetigen, StyledElement.ThemeProperty, "PsQuietButton");
             NimmRessource(bestaetigen, TemplatedControl.ForegroundProperty, "PsBrushDanger");
             SetzeText(bestaetigen, ContentControl.ContentProperty, new TextExtension("Wirklich entlassen").ProvideValue(dienste));
-            bestaetigen.Bind(Button.CommandProperty, new Binding("EntlassenBestaetigenCommand"));
+            bestaetigen.Bind(Button.CommandProperty, new Binding("EntlasseCommand"));
             knopfLeiste.Children.Add(bestaetigen);
 
             return rahmen;

@@ -83,18 +83,18 @@ public partial class HandyWerkstattAnsicht : UserControl
         kopf.Children.Add(Textzeile("PsLabel", new Thickness(0, 0, 0, 6), "Niederlassung"));
         // The workshop picker is hidden while KeineNiederlassung is true, and the hint below takes
         // its place.
-        kopf.Children.Add(Niederlassungsauswahl("Niederlassungen", "GewaehlteNiederlassung", new Binding("!KeineNiederlassung"),
+        kopf.Children.Add(Niederlassungsauswahl("WerkstattNiederlassungen", "WerkstattZiel", new Binding("!KeineWerkstattNiederlassung"),
             new FuncDataTemplate<Niederlassungszeile>((_, _) => ErstelleNiederlassungsvorlage())));
 
         var ohneNiederlassung = Textzeile("Klein", null,
             "In diesem Spiel steht noch keine Niederlassung. Kauf zuerst eine, dort steht die Werkstatt.");
-        ohneNiederlassung.Bind(Visual.IsVisibleProperty, new Binding("KeineNiederlassung"));
+        ohneNiederlassung.Bind(Visual.IsVisibleProperty, new Binding("KeineWerkstattNiederlassung"));
         kopf.Children.Add(ohneNiederlassung);
 
         // The grid has two columns, with the label filling the remaining width and the value sized
         // to its content on the right.
         var plaetze = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto"), Margin = new Thickness(0, 10, 0, 0) };
-        plaetze.Bind(Visual.IsVisibleProperty, new Binding("!KeineNiederlassung"));
+        plaetze.Bind(Visual.IsVisibleProperty, new Binding("!KeineWerkstattNiederlassung"));
         var plaetzeName = new TextBlock
         {
             Theme = Thema("PsBody"),
@@ -111,7 +111,7 @@ public partial class HandyWerkstattAnsicht : UserControl
         };
         // Because of this column setting the value sits in the right-hand Auto column.
         Grid.SetColumn(plaetzeWert, 1);
-        plaetzeWert.Bind(TextBlock.TextProperty, new Binding("Werkstattplaetze"));
+        plaetzeWert.Bind(TextBlock.TextProperty, new Binding("Werkstattplatztext"));
         plaetze.Children.Add(plaetzeName);
         plaetze.Children.Add(plaetzeWert);
         kopf.Children.Add(plaetze);
@@ -119,9 +119,9 @@ public partial class HandyWerkstattAnsicht : UserControl
         var kaufen = new StackPanel { Margin = new Thickness(0, 10, 0, 0) };
         // The whole buy block, including its explanatory line, disappears when KannPlatzKaufen is
         // false.
-        kaufen.Bind(Visual.IsVisibleProperty, new Binding("KannPlatzKaufen"));
+        kaufen.Bind(Visual.IsVisibleProperty, new Binding("WerkstattAusbaubar"));
         var kaufText = new TextBlock { TextWrapping = TextWrapping.Wrap, TextAlignment = TextAlignment.Center };
-        kaufText.Bind(TextBlock.TextProperty, new Binding("PlatzKaufenText"));
+        kaufText.Bind(TextBlock.TextProperty, new Binding("Werkstattausbautext"));
         var kaufKnopf = new Button
         {
             Theme = Thema("PsQuietButton"),
@@ -133,7 +133,7 @@ public partial class HandyWerkstattAnsicht : UserControl
         // The buy button cannot be pressed while Laedt is true, and the command binding stays in
         // place.
         kaufKnopf.Bind(InputElement.IsEnabledProperty, new Binding("!Laedt"));
-        kaufKnopf.Bind(Button.CommandProperty, new Binding("PlatzKaufenCommand"));
+        kaufKnopf.Bind(Button.CommandProperty, new Binding("BaueWerkstattplatzCommand"));
         kaufen.Children.Add(kaufKnopf);
         kaufen.Children.Add(Textzeile("Klein", new Thickness(4, 6, 0, 0), "Ein Werkstattplatz mehr, bezahlt aus der Speditionskasse."));
         kopf.Children.Add(kaufen);
@@ -146,7 +146,7 @@ public partial class HandyWerkstattAnsicht : UserControl
         var auftragsZahl = Textzeile("Klein", null);
         Grid.SetColumn(auftragsZahl, 1);
         auftragsZahl.VerticalAlignment = VerticalAlignment.Center;
-        auftragsZahl.Bind(TextBlock.TextProperty, new Binding("AuftraegeZusammenfassung"));
+        auftragsZahl.Bind(TextBlock.TextProperty, new Binding("Zaehlertext"));
         auftragskopf.Children.Add(auftragsTitel);
         auftragskopf.Children.Add(auftragsZahl);
 
@@ -178,7 +178,7 @@ public partial class HandyWerkstattAnsicht : UserControl
         bereich.Children.Add(auftragsHinweis);
         // The selection is bound two-way to GewaehlterAuftrag, so the view model sees each tap on
         // an order card.
-        bereich.Children.Add(Kartenliste("Auftraege", "GewaehlterAuftrag",
+        bereich.Children.Add(Kartenliste("Auftraege", "Gewaehlt",
             new FuncDataTemplate<Werkstattauftragszeile>((_, _) => ErstelleAuftragsvorlage())));
         return bereich;
     }
@@ -267,8 +267,8 @@ public partial class HandyWerkstattAnsicht : UserControl
         var fehler = Textzeile("PsError", new Thickness(4, 0, 0, 8));
         fehler.TextWrapping = TextWrapping.Wrap;
         // The error line is hidden when Fehlermeldung is null or empty.
-        fehler.Bind(Visual.IsVisibleProperty, new Binding("Fehlermeldung") { Converter = StringConverters.IsNotNullOrEmpty });
-        fehler.Bind(TextBlock.TextProperty, new Binding("Fehlermeldung"));
+        fehler.Bind(Visual.IsVisibleProperty, new Binding("Fehler") { Converter = StringConverters.IsNotNullOrEmpty });
+        fehler.Bind(TextBlock.TextProperty, new Binding("Fehler"));
         return fehler;
     }
 

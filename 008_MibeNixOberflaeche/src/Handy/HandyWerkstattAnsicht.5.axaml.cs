@@ -187,8 +187,8 @@ public partial class HandyWerkstattAnsicht : UserControl {
                         },
                         new TextBlock { Theme = (Avalonia.Styling.ControlTheme)this.FindResource("PsError"),
                                         Margin = new Avalonia.Thickness(0, 6, 0, 0), TextWrapping = Avalonia.Media.TextWrapping.Wrap,
-                                        [!Avalonia.Visual.IsVisibleProperty] = AnsichtBindung("Fehlermeldung", Avalonia.Data.Converters.StringConverters.IsNotNullOrEmpty),
-                                        [!TextBlock.TextProperty] = AnsichtBindung("Fehlermeldung")
+                                        [!Avalonia.Visual.IsVisibleProperty] = AnsichtBindung("Fehler", Avalonia.Data.Converters.StringConverters.IsNotNullOrEmpty),
+                                        [!TextBlock.TextProperty] = AnsichtBindung("Fehler")
                         },
 
                         MitText(new Button { Theme = (Avalonia.Styling.ControlTheme)this.FindResource("PsPrimaryButton"),

@@ -80,7 +80,7 @@ namespace MibeNix.Oberflaeche.Handy
             inhalt.Children.Add(keinZugriff);
             // The "!" in the path negates the bool, so this line appears exactly when the other
             // sections bound to IstAnmelden stay hidden.
-            keinZugriff.Bind(Visual.IsVisibleProperty, new Binding("!IstAnmelden"));
+            keinZugriff.Bind(Visual.IsVisibleProperty, new Binding("!DarfSehen"));
             SetzeText(keinZugriff, TextBlock.TextProperty, "Deine Rolle darf die Mitglieder nicht sehen.", dienste);
 
             var hinweis = new TextBlock
@@ -91,8 +91,8 @@ namespace MibeNix.Oberflaeche.Handy
             };
             inhalt.Children.Add(hinweis);
             // Visible only for a non-empty string. Both null and "" hide the block.
-            hinweis.Bind(Visual.IsVisibleProperty, new Binding("Hinweis") { Converter = StringConverters.IsNotNullOrEmpty });
-            hinweis.Bind(TextBlock.TextProperty, new Binding("Hinweis"));
+            hinweis.Bind(Visual.IsVisibleProperty, new Binding("Fehler") { Converter = StringConverters.IsNotNullOrEmpty });
+            hinweis.Bind(TextBlock.TextProperty, new Binding("Fehler"));
 
             var meldung = new TextBlock
             {
@@ -102,8 +102,8 @@ namespace MibeNix.Oberflaeche.Handy
                 Foreground = Pinsel(ansicht, "PsBrushFahrt"),
             };
             inhalt.Children.Add(meldung);
-            meldung.Bind(Visual.IsVisibleProperty, new Binding("Feldname") { Converter = StringConverters.IsNotNullOrEmpty });
-            meldung.Bind(TextBlock.TextProperty, new Binding("Feldname"));
+            meldung.Bind(Visual.IsVisibleProperty, new Binding("Meldung") { Converter = StringConverters.IsNotNullOrEmpty });
+            meldung.Bind(TextBlock.TextProperty, new Binding("Meldung"));
 
             var anfragenKarte = new Border
             {
@@ -145,7 +145,7 @@ namespace MibeNix.Oberflaeche.Handy
 
             var rollenBereich = new StackPanel();
             inhalt.Children.Add(rollenBereich);
-            rollenBereich.Bind(Visual.IsVisibleProperty, new Binding("EditorAktiv"));
+            rollenBereich.Bind(Visual.IsVisibleProperty, new Binding("DarfVerwalten"));
             rollenBereich.Margin = new Thickness(0, 0, 0, 10);
 
             var neueRolle = new Button
@@ -158,8 +158,8 @@ namespace MibeNix.Oberflaeche.Handy
             SetzeText(neueRolle, ContentControl.ContentProperty, "Neue Rolle anlegen", dienste);
             // Disabled while loading, so a new role cannot be started against a list that is still
             // being replaced.
-            neueRolle.Bind(InputElement.IsEnabledProperty, new Binding("!IstLaden"));
-            neueRolle.Bind(Button.CommandProperty, new Binding("AntwortTappenCommand"));
+            neueRolle.Bind(InputElement.IsEnabledProperty, new Binding("!Laedt"));
+            neueRolle.Bind(Button.CommandProperty, new Binding("LegeAnCommand"));
 
             var reihenfolgeHinweis = new TextBlock
             {
@@ -171,7 +171,7 @@ namespace MibeNix.Oberflaeche.Handy
 
             var mitteilungBereich = new StackPanel();
             inhalt.Children.Add(mitteilungBereich);
-            mitteilungBereich.Bind(Visual.IsVisibleProperty, new Binding("DarfMitteilen"));
+            mitteilungBereich.Bind(Visual.IsVisibleProperty, new Binding("DarfMitteilung"));
             mitteilungBereich.Margin = new Thickness(0, 0, 0, 10);
 
             var mitteilungOeffnen = new Button
@@ -185,7 +185,7 @@ namespace MibeNix.Oberflaeche.Handy
             // This button and the card below are bound to the same flag with opposite sense, so
             // exactly one of them is visible at a time.
             mitteilungOeffnen.Bind(Visual.IsVisibleProperty, new Binding("!MitteilungOffen"));
-            mitteilungOeffnen.Bind(Button.CommandProperty, new Binding("MitteilungTappenCommand"));
+            mitteilungOeffnen.Bind(Button.CommandProperty, new Binding("OeffneMitteilungCommand"));
 
             var mitteilungKarte = new Border
             {
@@ -213,7 +213,7 @@ namespace MibeNix.Oberflaeche.Handy
                 MaxLength = 80,
             };
             mitteilungInhalt.Children.Add(titelFeld);
-            titelFeld.Bind(TextBox.TextProperty, new Binding("MitteilungText") { Mode = BindingMode.TwoWay });
+            titelFeld.Bind(TextBox.TextProperty, new Binding("MitteilungTitel") { Mode = BindingMode.TwoWay });
 
             var textName = new TextBlock { Theme = Thema(ansicht, "Feldname") };
             mitteilungInhalt.Children.Add(textName);
@@ -235,7 +235,7 @@ namespace MibeNix.Oberflaeche.Handy
             // With a fixed height, top alignment keeps the first line at the top instead of
             // centred in the box.
             textFeld.VerticalContentAlignment = VerticalAlignment.Top;
-            textFeld.Bind(TextBox.TextProperty, new Binding("MitteilungZiel") { Mode = BindingMode.TwoWay });
+            textFeld.Bind(TextBox.TextProperty, new Binding("MitteilungText") { Mode = BindingMode.TwoWay });
 
             var mitteilungFehler = new TextBlock
             {
@@ -264,8 +264,8 @@ namespace MibeNix.Oberflaeche.Handy
             };
             knopfleiste.Children.Add(senden);
             SetzeText(senden, ContentControl.ContentProperty, "Senden", dienste);
-            senden.Bind(InputElement.IsEnabledProperty, new Binding("!MitteilungBereit"));
-            senden.Bind(Button.CommandProperty, new Binding("MitteilungSendenCommand"));
+            senden.Bind(InputElement.IsEnabledProperty, new Binding("!MitteilungSendet"));
+            senden.Bind(Button.CommandProperty, new Binding("SendeMitteilungCommand"));
 
             var abbrechen = new Button();
             knopfleiste.Children.Add(abbrechen);
@@ -274,7 +274,7 @@ namespace MibeNix.Oberflaeche.Handy
             abbrechen.HorizontalAlignment = HorizontalAlignment.Stretch;
             abbrechen.HorizontalContentAlignment = HorizontalAlignment.Center;
             SetzeText(abbrechen, ContentControl.ContentProperty, "Abbrechen", dienste);
-            abbrechen.Bind(Button.CommandProperty, new Binding("MitteilungAbbrechenCommand"));
+            abbrechen.Bind(Button.CommandProperty, new Binding("BrichMitteilungAbCommand"));
 
             var keineRollen = new TextBlock
             {
@@ -292,15 +292,15 @@ namespace MibeNix.Oberflaeche.Handy
                 Converter = BoolConverters.And,
                 Bindings =
                 {
-                    new Binding("IstAnmelden"),
-                    new Binding("!IstLaden"),
-                    new Binding("!Rollen.Count"),
+                    new Binding("DarfSehen"),
+                    new Binding("!Laedt"),
+                    new Binding("!Karten.Count"),
                 },
             });
 
             var rollenListe = new ItemsControl();
             inhalt.Children.Add(rollenListe);
-            rollenListe.Bind(ItemsControl.ItemsSourceProperty, new Binding("Rollen"));
+            rollenListe.Bind(ItemsControl.ItemsSourceProperty, new Binding("Karten"));
             // Rebuilt per role item. Only RollenkarteViewModel items get a card.
             rollenListe.ItemTemplate = new FuncDataTemplate<RollenkarteViewModel>((_, _) => (Control)XamlClosure_75.Build_5(dienste));
 

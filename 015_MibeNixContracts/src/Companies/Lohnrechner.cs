@@ -55,8 +55,8 @@ public static class Lohnrechner
         // The search assumes three times the target net is always enough gross to reach it. The
         // lower bound starts at the net itself.
         decimal lauf = netto, gelandet = netto * 3m;
-        // Bisection stops once the bracket is narrower than half a cent.
-        while (gelandet - lauf > 0.005m)
+        // Bisection stops once the bracket is one cent wide: a midpoint rounded to cents cannot narrow it further.
+        while (gelandet - lauf > 0.01m)
         {
             var mitte = Math.Round((lauf + gelandet) / 2m, 2);
             if (Netto(mitte) >= netto) gelandet = mitte;
