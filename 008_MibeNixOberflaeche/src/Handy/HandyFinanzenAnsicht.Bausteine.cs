@@ -23,38 +23,31 @@ public partial class HandyFinanzenAnsicht
 
     private static partial class FinanzKarte
     {
-        /// <summary>Eine Buchung: Zweck und Gegenseite links, Betrag und Zeit rechts.</summary>
-        private static Control ErstelleBuchungszeile(Control quelle)
-        {
-            var zeile = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto"), Margin = new Thickness(0, 4, 0, 4) };
-            var links = new StackPanel { Margin = new Thickness(0, 0, 10, 0) };
-            var zweck = new TextBlock { Theme = quelle.FindResource("PsBody") as ControlTheme, TextWrapping = TextWrapping.Wrap };
-            zweck.Bind(TextBlock.TextProperty, new Binding("Buchung.Reference"));
-            var gegenseite = new TextBlock { Theme = quelle.FindResource("Klein") as ControlTheme };
-            gegenseite.Bind(TextBlock.TextProperty, new Binding("Buchung.FromLabel"));
-            links.Children.Add(zweck);
-            links.Children.Add(gegenseite);
-            zeile.Children.Add(links);
-
-            var rechts = new StackPanel { HorizontalAlignment = HorizontalAlignment.Right };
-            Grid.SetColumn(rechts, 1);
-            var betrag = new TextBlock { Theme = quelle.FindResource("PsBody") as ControlTheme, HorizontalAlignment = HorizontalAlignment.Right };
-            betrag.Bind(TextBlock.TextProperty, new MultiBinding
-            {
-                StringFormat = "{0:N2} {1}",
-                Bindings = { new Binding("Buchung.Betrag"), new Binding("Buchung.Zeichen") }
-            });
-            var zeit = new TextBlock { Theme = quelle.FindResource("Klein") as ControlTheme, HorizontalAlignment = HorizontalAlignment.Right };
-            zeit.Bind(TextBlock.TextProperty, new Binding("Buchung.CreatedAt") { StringFormat = "{0:dd.MM.yyyy HH:mm}" });
-            rechts.Children.Add(betrag);
-            rechts.Children.Add(zeit);
-            zeile.Children.Add(rechts);
-            return zeile;
-        }
+        /// <summary>Eine Buchung: die Zeile der übersetzten Form, bei Lohn aufklappbar mit den Abzügen.</summary>
+        private static Control ErstelleBuchungszeile(Control quelle) => (Control)XamlClosure_71.Build_8(null!);
     }
 
     private partial class XamlClosure_71
     {
+        /// <summary>Ein Abzug der Lohnabrechnung: Name und wofür links, Betrag rechts.</summary>
+        public static object Build_9(IServiceProvider dienste)
+        {
+            var zeile = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto"), Margin = new Thickness(0, 2, 0, 2) };
+            var links = new StackPanel { Margin = new Thickness(0, 0, 10, 0) };
+            var name = new TextBlock { Theme = Ressource("PsBody") as ControlTheme, TextWrapping = TextWrapping.Wrap };
+            name.Bind(TextBlock.TextProperty, new Binding("Name"));
+            var wofuer = new TextBlock { Theme = Ressource("PsMessname") as ControlTheme, TextWrapping = TextWrapping.Wrap };
+            wofuer.Bind(TextBlock.TextProperty, new Binding("Wofuer"));
+            links.Children.Add(name);
+            links.Children.Add(wofuer);
+            zeile.Children.Add(links);
+            var betrag = new TextBlock { Theme = Ressource("PsBody") as ControlTheme, VerticalAlignment = VerticalAlignment.Center };
+            Grid.SetColumn(betrag, 1);
+            betrag.Bind(TextBlock.TextProperty, new Binding("Betrag") { StringFormat = "{0:N2} €" });
+            zeile.Children.Add(betrag);
+            return zeile;
+        }
+
         /// <summary>Ein Abzugsposten: was und wo links, Betrag rechts.</summary>
         public static object Build_11(IServiceProvider dienste)
         {

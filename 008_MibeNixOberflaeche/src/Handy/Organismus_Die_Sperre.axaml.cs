@@ -40,7 +40,7 @@ namespace MibeNix.Oberflaeche.Handy {
                     HorizontalAlignment = HorizontalAlignment.Stretch,
                     HorizontalContentAlignment = HorizontalAlignment.Stretch
                 };
-                kopf.Bind(Button.CommandProperty, new Binding("UmschaltenCommand"));
+                kopf.Bind(Button.CommandProperty, new Binding("KlappCommand"));
                 inhalt.Children.Add(kopf);
 
                 // The description column takes the remaining width while the amount and arrow keep
@@ -61,7 +61,7 @@ namespace MibeNix.Oberflaeche.Handy {
                     FontSize = 13.5,
                     TextWrapping = TextWrapping.Wrap
                 };
-                beschreibung.Bind(TextBlock.TextProperty, new Binding("Buchung.Beschreibung"));
+                beschreibung.Bind(TextBlock.TextProperty, new Binding("Buchung.Zweck"));
                 texte.Children.Add(beschreibung);
 
                 var zusatz = new TextBlock { Theme = Ressource("Klein") as ControlTheme };
@@ -70,11 +70,11 @@ namespace MibeNix.Oberflaeche.Handy {
                 var zeit = new Run();
                 // OneWay because a Run's text is never edited here; the time shows as hours and
                 // minutes only.
-                zeit.Bind(Run.TextProperty, new Binding("Buchung.Zeitpunkt") { StringFormat = "{0:HH:mm}", Mode = BindingMode.OneWay });
+                zeit.Bind(Run.TextProperty, new Binding("Buchung.CreatedAt") { StringFormat = "{0:HH:mm}", Mode = BindingMode.OneWay });
                 zusatz.Inlines!.Add(zeit);
                 zusatz.Inlines.Add(new Run(" · "));
                 var kategorie = new Run();
-                kategorie.Bind(Run.TextProperty, new Binding("Buchung.Kategorie") { Mode = BindingMode.OneWay });
+                kategorie.Bind(Run.TextProperty, new Binding("Buchung.Gegenseite") { Mode = BindingMode.OneWay });
                 zusatz.Inlines.Add(kategorie);
 
                 var betrag = new TextBlock
@@ -103,7 +103,7 @@ namespace MibeNix.Oberflaeche.Handy {
                     Bindings =
                     {
                         new Binding("Buchung.Betrag"),
-                        new Binding("Buchung.Waehrung")
+                        new Binding("Buchung.Zeichen")
                     }
                 });
 
@@ -115,28 +115,28 @@ namespace MibeNix.Oberflaeche.Handy {
                 };
                 raster.Children.Add(pfeil);
                 Grid.SetColumn(pfeil, 2);
-                pfeil.BindClass("offen", new Binding("IstOffen"), null);
+                pfeil.BindClass("offen", new Binding("Offen"), null);
                 // The arrow is hidden when there are no deductions, yet tapping still runs the
                 // toggle command.
-                pfeil.Bind(Visual.IsVisibleProperty, new Binding("HatAbzuege"));
+                pfeil.Bind(Visual.IsVisibleProperty, new Binding("Aufklappbar"));
 
                 var details = new StackPanel { Margin = new Thickness(0, 0, 0, 10) };
                 inhalt.Children.Add(details);
                 // The details panel follows IstOffen, which also drives the arrow's "offen" class,
                 // so both stay in step.
-                details.Bind(Visual.IsVisibleProperty, new Binding("IstOffen"));
+                details.Bind(Visual.IsVisibleProperty, new Binding("Offen"));
 
                 var hinweis = new TextBlock
                 {
                     Theme = Ressource("Klein") as ControlTheme,
                     Margin = new Thickness(0, 0, 0, 6)
                 };
-                hinweis.Bind(TextBlock.TextProperty, new Binding("Buchung.Hinweis"));
+                hinweis.Bind(TextBlock.TextProperty, new Binding("Buchung.Lohnkurz"));
                 details.Children.Add(hinweis);
 
                 var abzuege = new ItemsControl();
                 details.Children.Add(abzuege);
-                abzuege.Bind(ItemsControl.ItemsSourceProperty, new Binding("Buchung.Abzuege"));
+                abzuege.Bind(ItemsControl.ItemsSourceProperty, new Binding("Buchung.Aufschluesselung"));
                 // Each deduction item is built by Build_9 with the same service provider; the
                 // items are expected to be Abzug instances.
                 abzuege.ItemTemplate = new FuncDataTemplate<Abzug>((_, _) => (Control)Build_9(prov));
