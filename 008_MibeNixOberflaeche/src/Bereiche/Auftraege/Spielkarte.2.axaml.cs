@@ -24,7 +24,7 @@ public partial class Spielkarte : UserControl
         var thema = new ControlTheme(typeof(Button));
         thema.Setters.Add(new Setter(Layoutable.WidthProperty, 32d));
         thema.Setters.Add(new Setter(Layoutable.HeightProperty, 32d));
-        thema.Setters.Add(new Setter(TemplatedControl.FontFamilyProperty, this.FindResource("PsFont")));
+        thema.Setters.Add(new Setter(TemplatedControl.FontFamilyProperty, HoleRessource(this, "PsFont")));
         thema.Setters.Add(new Setter(TemplatedControl.FontSizeProperty, 17d));
         thema.Setters.Add(new Setter(TemplatedControl.FontWeightProperty, FontWeight.SemiBold));
         thema.Setters.Add(new Setter(TemplatedControl.ForegroundProperty, new ImmutableSolidColorBrush(0xFFEDF4F7)));

@@ -12,7 +12,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Fahren;
 /// </summary>
 public sealed class Bauort(StyledElement ort) : IServiceProvider, IAvaloniaXamlIlParentStackProvider, IProvideValueTarget
 {
-    public IEnumerable<object> Parents => [ort];
+    public IEnumerable<object> Parents => Application.Current is { } app ? [ort, app] : [ort];
 
     public object TargetObject => ort;
 
