@@ -109,7 +109,7 @@ public partial class FinanzenAnsicht : UserControl {
             Bindings =
             {
                 new Binding("Saldo"),
-                new Binding("Waehrung"),
+                new Binding("Zeichen"),
             },
         });
         kopfzeile.Children.Add(saldo);

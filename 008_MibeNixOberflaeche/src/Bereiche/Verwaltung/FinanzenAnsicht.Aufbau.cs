@@ -19,7 +19,12 @@ public partial class FinanzenAnsicht
     {
         base.OnInitialized();
         var kontext = new Baukontext(this);
-        Kartenliste.ItemTemplate = new FuncDataTemplate<Kontokarte>((_, _) => BaueKontokarte());
+        Kartenliste.ItemTemplate = new FuncDataTemplate<Kontokarte>((_, _) =>
+        {
+            var karte = BaueKontokarte();
+            karte.Tapped += (_, _) => (DataContext as FinanzenViewModel)?.WaehleKarteCommand.Execute(karte.DataContext as Kontokarte);
+            return karte;
+        });
         Tagesliste.ItemTemplate = new FuncDataTemplate<Buchungstag>((_, _) => ErstelleTagesgruppe(kontext));
         Abzugsliste.ItemTemplate = new FuncDataTemplate<Abzugsgruppenzeile>((_, _) => ErstelleAbzugsgruppe());
     }

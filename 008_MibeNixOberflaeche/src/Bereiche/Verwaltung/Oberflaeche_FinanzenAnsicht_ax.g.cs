@@ -75,7 +75,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
                     TextTrimming = TextTrimming.CharacterEllipsis
                 };
                 titelzeile.Bind(StyledElement.ThemeProperty, new DynamicResourceExtension("PsBody"));
-                titelzeile.Bind(TextBlock.TextProperty, new Binding("Buchung.Titel"));
+                titelzeile.Bind(TextBlock.TextProperty, new Binding("Buchung.Zweck"));
                 titelblock.Children.Add(titelzeile);
 
                 var untertitel = new TextBlock
@@ -84,7 +84,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
                     TextTrimming = TextTrimming.CharacterEllipsis
                 };
                 untertitel.Bind(StyledElement.ThemeProperty, new DynamicResourceExtension("PsMessname"));
-                untertitel.Bind(TextBlock.TextProperty, new Binding("Buchung.Untertitel"));
+                untertitel.Bind(TextBlock.TextProperty, new Binding("Buchung.Gegenseite"));
                 titelblock.Children.Add(untertitel);
 
                 var wertfeld = new StackPanel
@@ -110,7 +110,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
                     Bindings =
                     {
                         new Binding("Buchung.Betrag"),
-                        new Binding("Buchung.Waehrung")
+                        new Binding("Buchung.Zeichen")
                     }
                 });
                 wertfeld.Children.Add(betrag);
@@ -120,7 +120,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
                     HorizontalAlignment = HorizontalAlignment.Right
                 };
                 uhr.Bind(StyledElement.ThemeProperty, new DynamicResourceExtension("PsMessname"));
-                uhr.Bind(TextBlock.TextProperty, new Binding("Buchung.Zeitpunkt") { StringFormat = "{0:HH:mm} Uhr" });
+                uhr.Bind(TextBlock.TextProperty, new Binding("Buchung.CreatedAt") { StringFormat = "{0:HH:mm} Uhr" });
                 wertfeld.Children.Add(uhr);
 
                 var pfeil = new Path
