@@ -86,7 +86,7 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
     /// The folder starts on the inbox until another choice is made.
     /// </summary>
     [ObservableProperty]
-    private string _ordnerwahl = "posteingang";
+    private string _ordnerwahl = Postfachregeln.Alle;
 
     [ObservableProperty]
     private string _postfachsuche = "";
@@ -123,7 +123,7 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
 
     private int _firmenlauf;
 
-    private readonly IReadOnlyList<Shopkachel> _shopkacheln;
+    private readonly IReadOnlyList<Shopkachel> _shopkacheln = Shopregeln.Artikel.Select(artikel => new Shopkachel(artikel)).ToList();
 
-    private readonly IReadOnlyList<Schmuckkachel> _schmuckkacheln;
+    private readonly IReadOnlyList<Schmuckkachel> _schmuckkacheln = Schmuckregeln.Angebot.Select(stueck => new Schmuckkachel(stueck)).ToList();
 }
