@@ -11,7 +11,7 @@ namespace MibeNix.Tests.Admin;
 public class AdminpanelTests
 {
 	/// <summary>Das Menü der Hülle öffnet das Adminpanel (Fensterart.Adminpanel) für Anna, die Superadmin ist, und nicht für Ben.</summary>
-	[AvaloniaTheory(Skip = "AdminpanelFenster wirft beim Bau: TicketsTeil sucht PsBrushSchleier und Themen mit FindResource, bevor er im Baum steht (UnsetValue)")]
+	[AvaloniaTheory]
 	[InlineData(Dienststandin.Anna, true)]
 	[InlineData(Dienststandin.Ben, false)]
 	public async Task Adminpanel_oeffnet_nur_fuers_Team(string steamId, bool offen)
