@@ -39,21 +39,22 @@ public partial class NiederlassungenAnsicht
             zeile.Bind(TextBlock.TextProperty, new Binding(pfad));
             detail.Children.Add(zeile);
         }
-        foreach (var liste in new[] { "Zeile.Lkws", "Zeile.Anhaengerliste" })
+        foreach (var liste in new[] { "LkwHof", "AnhaengerHof", "WerkstattHof" })
         {
-            var fahrzeuge = new ItemsControl { ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<MibeNix.Contracts.Niederlassungen.Fahrzeugzeile>((_, _) => BaueFahrzeugknopf()) };
+            var fahrzeuge = new ItemsControl { ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<object>((eintrag, _) => eintrag is MibeNix.Niederlassungen.Freierplatz ? BaueFahrzeugknopf("OeffneHaendlerCommand", "Klickbar") : BaueFahrzeugknopf()) };
             fahrzeuge.Bind(ItemsControl.ItemsSourceProperty, new Binding(liste));
             detail.Children.Add(fahrzeuge);
         }
         return detail;
     }
 
-    /// <summary>Ein Fahrzeug der gewählten Niederlassung; der Klick öffnet sein Blatt.</summary>
-    private static Button BaueFahrzeugknopf()
+    /// <summary>Ein Fahrzeug der gewählten Niederlassung; der Klick öffnet sein Blatt (ein freier Stellplatz den Händler).</summary>
+    private static Button BaueFahrzeugknopf(string befehl = "OeffneFahrzeugCommand", string? klickbar = null)
     {
         var knopf = new Button { Margin = new Thickness(0, 4, 0, 0) };
+        if (klickbar is not null) knopf.Bind(IsEnabledProperty, new Binding(klickbar));
         knopf.Bind(ContentControl.ContentProperty, new Binding());
-        knopf.Bind(Button.CommandProperty, new Binding("DataContext.OeffneFahrzeugCommand") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(NiederlassungenAnsicht) } });
+        knopf.Bind(Button.CommandProperty, new Binding("DataContext." + befehl) { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(NiederlassungenAnsicht) } });
         knopf.Bind(Button.CommandParameterProperty, new Binding());
         return knopf;
     }
