@@ -237,7 +237,7 @@ public static class Admin
 
     private static Ticket[] Tickets(Lager l) => l.Alle<Ticket>("tickets");
 
-    private static int Antraege(Lager l) => l.Sammlung("namensantraege").Count(o => (int?)o["zustand"] is null or 0);
+    private static int Antraege(Lager l) => l.Sammlung("antraege").Count(o => (int?)o["zustand"] is null or 0);
 
     private static int Fehlerzahl(Lager l, int zustand) => Adminbetrieb.Fehlerzeilen(l).Count(f => f.Zustand == zustand);
 

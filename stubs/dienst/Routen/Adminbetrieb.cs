@@ -44,10 +44,10 @@ public static class Adminbetrieb
 
         // — Namensanträge —
         var antraege = app.Bereich("antraege", Adminbereich.Antraege);
-        antraege.MapGet("", (bool? offen, Ich ich) => ich.Lager.Alle<Namensantrag>("namensantraege")
+        antraege.MapGet("", (bool? offen, Ich ich) => ich.Lager.Alle<Namensantrag>("antraege")
             .Where(a => offen != true || a.Zustand == Antragszustand.Offen));
-        antraege.MapGet("{id:int}/verlauf", (int id, Ich ich) => ich.Lager.Alle<Namensantrag>("namensantraege",
-            o => (int?)o["userId"] == (int?)ich.Lager.Zeile("namensantraege", id)["userId"]));
+        antraege.MapGet("{id:int}/verlauf", (int id, Ich ich) => ich.Lager.Alle<Namensantrag>("antraege",
+            o => (int?)o["userId"] == (int?)ich.Lager.Zeile("antraege", id)["userId"]));
         antraege.MapPut("{id:int}", (int id, Antragsentscheidung wunsch, Ich ich, Melder melder) => Entscheide(ich, melder, id,
             wunsch.Annehmen ? Antragszustand.Angenommen : Antragszustand.Abgelehnt, wunsch.Grund));
         antraege.MapPost("{id:int}/rueckgaengig", (int id, Ich ich, Melder melder) => Entscheide(ich, melder, id, Antragszustand.Offen, null));
@@ -705,7 +705,7 @@ public static class Adminbetrieb
 
     private static IResult Entscheide(Ich ich, Melder melder, int id, Antragszustand zustand, string? grund)
     {
-        var o = ich.Lager.Zeile("namensantraege", id);
+        var o = ich.Lager.Zeile("antraege", id);
         var antrag = o.Als<Namensantrag>();
         var name = zustand == Antragszustand.Angenommen ? antrag.NeuerName : antrag.AlterName;
         if (antrag.Art == Antragsart.Benutzer) ich.Lager.NutzerMit(antrag.UserId).Name = name;

@@ -51,7 +51,7 @@ public partial class AntraegeTeil : UserControl
         {
             [Grid.RowProperty] = 1,
             Margin = new Thickness(0, 0, 0, 12),
-            [!ItemsControl.ItemsSourceProperty] = new Binding("Antragsreiter"),
+            [!ItemsControl.ItemsSourceProperty] = new Binding("Antragsreiterliste"),
             ItemsPanel = FilterLeiste,
             ItemTemplate = new FuncDataTemplate<Antragsreiterchip>((_, _) => ErzeugeFilterKnopf())
         };
@@ -75,13 +75,13 @@ public partial class AntraegeTeil : UserControl
                         FontSize = 12.5,
                         Foreground = leise,
                         Margin = new Thickness(12),
-                        [!TextBlock.TextProperty] = new Binding("ListenHinweis"),
-                        [!Visual.IsVisibleProperty] = new Binding("ZeigtListenHinweis")
+                        [!TextBlock.TextProperty] = new Binding("AntraegeLeertext"),
+                        [!Visual.IsVisibleProperty] = new Binding("AntraegeLeer")
                     },
                     new ListBox
                     {
                         Theme = Ressource<ControlTheme>("PsPlainList"),
-                        [!ItemsControl.ItemsSourceProperty] = new Binding("AntraegeImReiter"),
+                        [!ItemsControl.ItemsSourceProperty] = new Binding("Antraegeliste"),
                         [!SelectingItemsControl.SelectedItemProperty] = new Binding("GewaehlterAntrag") { Mode = BindingMode.TwoWay },
                         Styles =
                         {
@@ -101,7 +101,7 @@ public partial class AntraegeTeil : UserControl
         var namenswechsel = new WrapPanel
         {
             Margin = new Thickness(0, 14, 0, 14),
-            [!Visual.IsVisibleProperty] = new Binding("IstNamensaenderung"),
+            [!Visual.IsVisibleProperty] = new Binding("IstNamensantrag"),
             Children =
             {
                 new TextBlock
@@ -113,7 +113,7 @@ public partial class AntraegeTeil : UserControl
                     TextWrapping = TextWrapping.Wrap,
                     TextDecorations = TextDecorations.Strikethrough,
                     Margin = new Thickness(0, 0, 16, 0),
-                    [!TextBlock.TextProperty] = new Binding("VorherName")
+                    [!TextBlock.TextProperty] = new Binding("AlterName")
                 },
                 new TextBlock
                 {
@@ -132,7 +132,7 @@ public partial class AntraegeTeil : UserControl
                     Foreground = primaer,
                     VerticalAlignment = VerticalAlignment.Center,
                     TextWrapping = TextWrapping.Wrap,
-                    [!TextBlock.TextProperty] = new Binding("Name")
+                    [!TextBlock.TextProperty] = new Binding("NeuerName")
                 }
             }
         };
@@ -140,7 +140,7 @@ public partial class AntraegeTeil : UserControl
         var logowechsel = new StackPanel
         {
             Margin = new Thickness(0, 14, 0, 14),
-            [!Visual.IsVisibleProperty] = new Binding("IstLogoaenderung"),
+            [!Visual.IsVisibleProperty] = new Binding("IstLogo"),
             Children =
             {
                 new Border
@@ -156,8 +156,8 @@ public partial class AntraegeTeil : UserControl
                     HorizontalAlignment = HorizontalAlignment.Left,
                     BorderBrush = rahmen,
                     Background = eingabe,
-                    [!Visual.IsVisibleProperty] = new Binding("HatVorherLogo"),
-                    Child = Logobild(new Thickness(4), 260, "VorherMarkenbildQuelle")
+                    [!Visual.IsVisibleProperty] = new Binding("HatAltesLogo"),
+                    Child = Logobild(new Thickness(4), 260, "AltesLogo")
                 },
                 new TextBlock
                 {
@@ -166,7 +166,7 @@ public partial class AntraegeTeil : UserControl
                     Foreground = leise,
                     HorizontalAlignment = HorizontalAlignment.Left,
                     Text = "bisher kein Logo",
-                    [!Visual.IsVisibleProperty] = new Binding("OhneVorherLogo")
+                    [!Visual.IsVisibleProperty] = new Binding("OhneAltesLogo")
                 },
                 new TextBlock
                 {
@@ -188,7 +188,7 @@ public partial class AntraegeTeil : UserControl
                     HorizontalAlignment = HorizontalAlignment.Left,
                     BorderBrush = rahmen,
                     Background = eingabe,
-                    Child = Logobild(new Thickness(6), 560, "MarkenbildQuelle")
+                    Child = Logobild(new Thickness(6), 560, "LogoUrl")
                 }
             }
         };
@@ -196,7 +196,7 @@ public partial class AntraegeTeil : UserControl
         // The large image is limited by MaxWidth and MaxHeight rather than a fixed box, so with
         // Uniform stretch a wide image can fill 300 in width while a tall one stops at 200 in
         // height.
-        var grossbild = Logobild(default, 600, "MarkenbildQuelle");
+        var grossbild = Logobild(default, 600, "LogoUrl");
         grossbild.MaxWidth = 300;
         grossbild.MaxHeight = 200;
 
@@ -209,15 +209,15 @@ public partial class AntraegeTeil : UserControl
             BorderThickness = new Thickness(1),
             BorderBrush = rahmen,
             Background = eingabe,
-            [!Visual.IsVisibleProperty] = new Binding("IstBildantrag"),
+            [!Visual.IsVisibleProperty] = new Binding("IstAcademy"),
             Child = grossbild
         };
 
-        var annehmen = Knopf("Adminknopf", new Thickness(12, 6, 12, 6), "Annehmen", "AnnehmenCommand", true);
+        var annehmen = Knopf("Adminknopf", new Thickness(12, 6, 12, 6), "Annehmen", "NimmAnCommand", true);
         annehmen.Margin = new Thickness(0, 0, 8, 0);
         annehmen.Foreground = Ressource<IBrush>("PsBrushFahrt");
 
-        var ablehnen = Knopf("PsGefahrButton", new Thickness(12, 6, 12, 6), "Ablehnen", "AblehnenCommand", true);
+        var ablehnen = Knopf("PsGefahrButton", new Thickness(12, 6, 12, 6), "Ablehnen", "FrageAblehnungCommand", true);
         ablehnen.Margin = new Thickness(0, 0, 8, 0);
         ablehnen.FontSize = 13;
 
@@ -249,11 +249,11 @@ public partial class AntraegeTeil : UserControl
                     FontSize = 12.5,
                     Foreground = leise,
                     Text = "Noch nie geändert.",
-                    [!Visual.IsVisibleProperty] = VomPanel("KeineFrueherenAenderungen")
+                    [!Visual.IsVisibleProperty] = VomPanel("AntragsverlaufLeer")
                 },
                 new ItemsControl
                 {
-                    [!ItemsControl.ItemsSourceProperty] = VomPanel("FruehereAenderungen"),
+                    [!ItemsControl.ItemsSourceProperty] = VomPanel("Antragsverlauf"),
                     ItemTemplate = new FuncDataTemplate<Namensantrag>((_, _) => (Control)XamlClosure_15.Build_5(null!))
                 },
                 new WrapPanel
@@ -264,17 +264,17 @@ public partial class AntraegeTeil : UserControl
                     {
                         annehmen,
                         ablehnen,
-                        Knopf("Adminknopf", new Thickness(12, 6, 12, 6), "Benutzer öffnen", "BenutzerOeffnenCommand", true)
+                        Knopf("Adminknopf", new Thickness(12, 6, 12, 6), "Benutzer öffnen", "OeffneAntragstellerCommand", true)
                     }
                 }
             }
         };
 
-        var rueckgaengig = Knopf("Adminknopf", new Thickness(12, 6, 12, 6), "Rückgängig", "RueckgaengigCommand", true);
+        var rueckgaengig = Knopf("Adminknopf", new Thickness(12, 6, 12, 6), "Rückgängig", "NimmAntragZurueckCommand", true);
         rueckgaengig.Margin = new Thickness(0, 0, 8, 0);
         // The button itself follows the request's "IstRueckgaengigBar", while its wrapping panel
         // follows the panel's "DarfEntscheiden". Undo appears only when both are true.
-        rueckgaengig[!Visual.IsVisibleProperty] = new Binding("IstRueckgaengigBar");
+        rueckgaengig[!Visual.IsVisibleProperty] = new Binding("KannRueckgaengig");
 
         var erledigt = new StackPanel
         {
@@ -287,7 +287,7 @@ public partial class AntraegeTeil : UserControl
                     FontSize = 12.5,
                     Foreground = leise,
                     TextWrapping = TextWrapping.Wrap,
-                    [!TextBlock.TextProperty] = new Binding("Entscheidungstext")
+                    [!TextBlock.TextProperty] = new Binding("Entscheidungszeile")
                 },
                 new WrapPanel
                 {
@@ -302,7 +302,7 @@ public partial class AntraegeTeil : UserControl
                             [!Visual.IsVisibleProperty] = VomPanel("DarfEntscheiden"),
                             Children = { rueckgaengig }
                         },
-                        Knopf("Adminknopf", new Thickness(12, 6, 12, 6), "Benutzer öffnen", "BenutzerOeffnenCommand", true)
+                        Knopf("Adminknopf", new Thickness(12, 6, 12, 6), "Benutzer öffnen", "OeffneAntragstellerCommand", true)
                     }
                 },
                 new TextBlock
@@ -313,7 +313,7 @@ public partial class AntraegeTeil : UserControl
                     TextWrapping = TextWrapping.Wrap,
                     Margin = new Thickness(0, 8, 0, 0),
                     Text = "Logos und Academy-Bilder lassen sich nicht zurücknehmen, das Bild ist nach der Entscheidung gelöscht.",
-                    [!Visual.IsVisibleProperty] = new Binding("IstNichtRueckgaengigBar")
+                    [!Visual.IsVisibleProperty] = new Binding("OhneRueckgaengig")
                 }
             }
         };
@@ -335,12 +335,12 @@ public partial class AntraegeTeil : UserControl
                         FontSize = 12.5,
                         Foreground = leise,
                         Text = "Nichts gewählt.",
-                        [!Visual.IsVisibleProperty] = new Binding("NichtsGewaehlt")
+                        [!Visual.IsVisibleProperty] = new Binding("KeinAntragGewaehlt")
                     },
                     new ScrollViewer
                     {
                         VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
-                        [!Visual.IsVisibleProperty] = new Binding("IstAntragGewaehlt"),
+                        [!Visual.IsVisibleProperty] = new Binding("HatGewaehltenAntrag"),
                         Content = new StackPanel
                         {
                             [!StyledElement.DataContextProperty] = new Binding("GewaehlterAntrag"),
@@ -351,7 +351,7 @@ public partial class AntraegeTeil : UserControl
                                     Theme = etikett,
                                     FontSize = 11,
                                     Margin = new Thickness(0),
-                                    [!TextBlock.TextProperty] = new Binding("ArtText")
+                                    [!TextBlock.TextProperty] = new Binding("Artetikett")
                                 },
                                 new TextBlock
                                 {
@@ -360,7 +360,7 @@ public partial class AntraegeTeil : UserControl
                                     Foreground = leise,
                                     Margin = new Thickness(0, 4, 0, 0),
                                     TextWrapping = TextWrapping.Wrap,
-                                    [!TextBlock.TextProperty] = new Binding("Beschreibung")
+                                    [!TextBlock.TextProperty] = new Binding("Detailzeile")
                                 },
                                 namenswechsel,
                                 logowechsel,
@@ -393,7 +393,7 @@ public partial class AntraegeTeil : UserControl
         var schleier = new Border
         {
             Background = Ressource<IBrush>("PsBrushSchleier"),
-            [!Visual.IsVisibleProperty] = new Binding("AblehnenOffen")
+            [!Visual.IsVisibleProperty] = new Binding("ZeigeAblehnung")
         };
         // A click on the veil outside the dialog goes to AufSchleierGeklickt. The dialog is a
         // later sibling on top, so clicks inside it never reach the veil.
@@ -401,7 +401,7 @@ public partial class AntraegeTeil : UserControl
 
         // Back and confirm bind to panel commands without a parameter. The request being rejected
         // is held by the panel while the dialog is open.
-        var zurueck = Knopf("Adminknopf", new Thickness(16, 8, 16, 8), "Zurück", "AblehnenAbbrechenCommand", false);
+        var zurueck = Knopf("Adminknopf", new Thickness(16, 8, 16, 8), "Zurück", "VerwirfAblehnungCommand", false);
         zurueck.Margin = new Thickness(0, 0, 8, 0);
 
         var dialog = new Border
@@ -414,10 +414,10 @@ public partial class AntraegeTeil : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             Background = Ressource<IBrush>("PsBrushSurfaceDicht"),
             BorderBrush = rahmen,
-            [!Visual.IsVisibleProperty] = new Binding("AblehnenOffen"),
+            [!Visual.IsVisibleProperty] = new Binding("ZeigeAblehnung"),
             Child = new StackPanel
             {
-                [!StyledElement.DataContextProperty] = new Binding("Ablehnung"),
+                [!StyledElement.DataContextProperty] = new Binding("AbzulehnenderAntrag"),
                 Children =
                 {
                     new TextBlock
@@ -435,12 +435,12 @@ public partial class AntraegeTeil : UserControl
                         Foreground = leise,
                         Margin = new Thickness(0, 4, 0, 0),
                         TextWrapping = TextWrapping.Wrap,
-                        [!TextBlock.TextProperty] = new Binding("Hinweis")
+                        [!TextBlock.TextProperty] = new Binding("Grundhinweis")
                     },
                     new ItemsControl
                     {
                         Margin = new Thickness(0, 10, 0, 4),
-                        [!ItemsControl.ItemsSourceProperty] = new Binding("Gruende"),
+                        [!ItemsControl.ItemsSourceProperty] = new Binding("FertigeGruende"),
                         ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_15.Build_6(null!)),
                         ItemTemplate = new FuncDataTemplate<string>((_, _) => (Control)XamlClosure_15.Build_7(null!))
                     },
@@ -460,7 +460,7 @@ public partial class AntraegeTeil : UserControl
                         AcceptsReturn = true,
                         TextWrapping = TextWrapping.Wrap,
                         MaxLength = 300,
-                        [!TextBox.TextProperty] = VomPanel("Ablehnungsgrund", BindingMode.TwoWay)
+                        [!TextBox.TextProperty] = VomPanel("Antragsgrund", BindingMode.TwoWay)
                     },
                     new StackPanel
                     {
@@ -470,7 +470,7 @@ public partial class AntraegeTeil : UserControl
                         Children =
                         {
                             zurueck,
-                            Knopf("PsGefahrButton", new Thickness(16, 8, 16, 8), "Ablehnen", "AblehnenBestaetigenCommand", false)
+                            Knopf("PsGefahrButton", new Thickness(16, 8, 16, 8), "Ablehnen", "LehneAbCommand", false)
                         }
                     }
                 }

@@ -29,17 +29,17 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             Ressource(knopf, StyledElement.ThemeProperty, "PsHuelle");
             // The button's own DataContext is the filter entry, so the command is looked up on the
             // nearest enclosing UserControl's DataContext instead.
-            knopf.Bind(Button.CommandProperty, new Binding("DataContext.FilterWaehlenCommand")
+            knopf.Bind(Button.CommandProperty, new Binding("DataContext.WaehleAntragsreiterCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
             });
-            knopf.Bind(Button.CommandParameterProperty, new Binding("Schluessel"));
+            knopf.Bind(Button.CommandParameterProperty, new Binding("Reiter"));
 
             var raster = new Grid();
             // Both badges share one grid cell, and the entry's IstInaktiv and IstAktiv flags
             // decide which one shows; if both are true they overlap.
-            raster.Children.Add(ErzeugeMarke("PsBrushBorder", null, "PsBrushTextQuiet", "IstInaktiv"));
-            raster.Children.Add(ErzeugeMarke("PsBrushAccent", "PsBrushReiterAktiv", "PsBrushAccentBright", "IstAktiv"));
+            raster.Children.Add(ErzeugeMarke("PsBrushBorder", null, "PsBrushTextQuiet", "Ungewaehlt"));
+            raster.Children.Add(ErzeugeMarke("PsBrushAccent", "PsBrushReiterAktiv", "PsBrushAccentBright", "Gewaehlt"));
             knopf.Content = raster;
             return knopf;
         }
@@ -60,7 +60,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             var text = new TextBlock { FontSize = 12 };
             Ressource(text, TextBlock.FontFamilyProperty, "PsFont");
             Ressource(text, TextBlock.ForegroundProperty, schrift);
-            text.Bind(TextBlock.TextProperty, new Binding("Bezeichnung"));
+            text.Bind(TextBlock.TextProperty, new Binding("Text"));
             marke.Child = text;
             return marke;
         }

@@ -44,7 +44,7 @@ public partial class AntraegeTeil : UserControl
         };
         SetzeRessource(logoRahmen, Border.BorderBrushProperty, "PsBrushBorder");
         SetzeRessource(logoRahmen, Border.BackgroundProperty, "PsBrushInputBg");
-        logoRahmen.Bind(Visual.IsVisibleProperty, new Binding("HatLogo"));
+        logoRahmen.Bind(Visual.IsVisibleProperty, new Binding("HatBild"));
 
         var logo = new Image
         {
@@ -54,17 +54,17 @@ public partial class AntraegeTeil : UserControl
         // A source width of 88 is twice the 44-pixel frame, presumably so the logo stays sharp on
         // high-density screens.
         Bildquelle.SetBreite(logo, 88);
-        logo.Bind(Bildquelle.AdresseProperty, new Binding("LogoAdresse") { Converter = Logoadresse.Wert });
+        logo.Bind(Bildquelle.AdresseProperty, new Binding("LogoUrl") { Converter = Logoadresse.Wert });
         logoRahmen.Child = logo;
         links.Children.Add(logoRahmen);
 
         var marken = new Grid();
-        marken.Bind(Visual.IsVisibleProperty, new Binding("ZeigtStrecke"));
+        marken.Bind(Visual.IsVisibleProperty, new Binding("IstNamensantrag"));
         // All three status badges share one grid cell and show only through their own flag, so at
         // most one should be true at a time or they overlap.
-        marken.Children.Add(BaueMarke("PsBrushFahrtRand", "PsBrushFahrt", "IstUnterwegs", "StatusText", HorizontalAlignment.Left, 58, HorizontalAlignment.Center));
-        marken.Children.Add(BaueMarke("PsBrushPauseRand", "PsBrushPause", "IstPausiert", "StatusText", HorizontalAlignment.Left, 58, HorizontalAlignment.Center));
-        marken.Children.Add(BaueMarke("PsBrushDangerRand", "PsBrushDanger", "IstGestoert", "StatusText", HorizontalAlignment.Left, 58, HorizontalAlignment.Center));
+        marken.Children.Add(BaueMarke("PsBrushFahrtRand", "PsBrushFahrt", "IstPasst", "Ampeltext", HorizontalAlignment.Left, 58, HorizontalAlignment.Center));
+        marken.Children.Add(BaueMarke("PsBrushPauseRand", "PsBrushPause", "IstPruefen", "Ampeltext", HorizontalAlignment.Left, 58, HorizontalAlignment.Center));
+        marken.Children.Add(BaueMarke("PsBrushDangerRand", "PsBrushDanger", "IstProblem", "Ampeltext", HorizontalAlignment.Left, 58, HorizontalAlignment.Center));
         links.Children.Add(marken);
 
         // Mittlere Spalte: Strecke, Titel, Untertitel
@@ -78,23 +78,23 @@ public partial class AntraegeTeil : UserControl
 
         var strecke = BaueText(13, "PsBrushTextPrimary");
         strecke.TextTrimming = TextTrimming.CharacterEllipsis;
-        strecke.Bind(Visual.IsVisibleProperty, new Binding("ZeigtStrecke"));
+        strecke.Bind(Visual.IsVisibleProperty, new Binding("IstNamensantrag"));
         var von = new Run();
         // Runs use OneWay explicitly, as the text is only displayed, never written back.
-        von.Bind(Run.TextProperty, new Binding("Von") { Mode = BindingMode.OneWay });
+        von.Bind(Run.TextProperty, new Binding("AlterName") { Mode = BindingMode.OneWay });
         // A TextBlock's Inlines starts out non-null, which the null-forgiving operator relies on.
         strecke.Inlines!.Add(von);
         strecke.Inlines.Add(new Run { Text = " → " });
         var nach = new Run { FontWeight = FontWeight.SemiBold };
-        nach.Bind(Run.TextProperty, new Binding("Nach") { Mode = BindingMode.OneWay });
+        nach.Bind(Run.TextProperty, new Binding("NeuerName") { Mode = BindingMode.OneWay });
         strecke.Inlines.Add(nach);
         mitte.Children.Add(strecke);
 
         var titel = BaueText(13, "PsBrushTextPrimary");
         titel.TextTrimming = TextTrimming.CharacterEllipsis;
-        titel.Bind(TextBlock.TextProperty, new Binding("Titel"));
+        titel.Bind(TextBlock.TextProperty, new Binding("Bildtitel"));
         // The title is shown only with a logo; route rows show the route line instead.
-        titel.Bind(Visual.IsVisibleProperty, new Binding("HatLogo"));
+        titel.Bind(Visual.IsVisibleProperty, new Binding("HatBild"));
         mitte.Children.Add(titel);
 
         var untertitel = BaueText(12.5, "PsBrushTextQuiet");
@@ -108,14 +108,14 @@ public partial class AntraegeTeil : UserControl
         zeile.Children.Add(rechts);
 
         var hinweis = BaueText(12.5, "PsBrushTextQuiet");
-        hinweis.Bind(TextBlock.TextProperty, new Binding("Hinweis"));
-        hinweis.Bind(Visual.IsVisibleProperty, new Binding("ZeigtHinweis"));
+        hinweis.Bind(TextBlock.TextProperty, new Binding("Zeitpunkt"));
+        hinweis.Bind(Visual.IsVisibleProperty, new Binding("IstOffen"));
         rechts.Children.Add(hinweis);
 
         // Accepted and rejected badges stack on the note in one cell; visibility flags alone
         // decide which shows.
-        rechts.Children.Add(BaueMarke("PsBrushFahrtRand", "PsBrushFahrt", "IstAngenommen", "EntscheidungText", HorizontalAlignment.Right, double.NaN, HorizontalAlignment.Stretch));
-        rechts.Children.Add(BaueMarke("PsBrushDangerRand", "PsBrushDanger", "IstAbgelehnt", "EntscheidungText", HorizontalAlignment.Right, double.NaN, HorizontalAlignment.Stretch));
+        rechts.Children.Add(BaueMarke("PsBrushFahrtRand", "PsBrushFahrt", "IstAngenommen", "Zustandsname", HorizontalAlignment.Right, double.NaN, HorizontalAlignment.Stretch));
+        rechts.Children.Add(BaueMarke("PsBrushDangerRand", "PsBrushDanger", "IstAbgelehnt", "Zustandsname", HorizontalAlignment.Right, double.NaN, HorizontalAlignment.Stretch));
 
         return zeile;
     }

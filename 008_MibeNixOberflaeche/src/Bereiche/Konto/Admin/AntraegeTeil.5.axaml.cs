@@ -32,7 +32,7 @@ public partial class AntraegeTeil : UserControl
             Ressource(nebentext, TextBlock.FontFamilyProperty, "PsFont");
             nebentext.FontSize = 12.5;
             Ressource(nebentext, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
-            nebentext.Bind(TextBlock.TextProperty, new Binding("Zeitstempel"));
+            nebentext.Bind(TextBlock.TextProperty, new Binding("Verlaufszeit"));
 
             var haupttext = new TextBlock();
             leiste.Children.Add(haupttext);
@@ -40,7 +40,7 @@ public partial class AntraegeTeil : UserControl
             haupttext.FontSize = 12.5;
             Ressource(haupttext, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
             haupttext.TextWrapping = TextWrapping.Wrap;
-            haupttext.Bind(TextBlock.TextProperty, new Binding("Nachricht"));
+            haupttext.Bind(TextBlock.TextProperty, new Binding("Verlaufstext"));
 
             return zeile;
         }
@@ -59,7 +59,7 @@ public partial class AntraegeTeil : UserControl
             // The command lives on the enclosing UserControl's DataContext, not on the item, so
             // the binding climbs to the nearest UserControl ancestor; an intermediate UserControl
             // between the button and the view would capture this lookup instead.
-            knopf.Bind(Button.CommandProperty, new Binding("DataContext.TextbausteinEinfuegenCommand")
+            knopf.Bind(Button.CommandProperty, new Binding("DataContext.WaehleAblehnungsgrundCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {

@@ -89,8 +89,8 @@ public partial class BetriebTeil : UserControl
         StackPanel Auswahl(string name, string liste, string wahl)
         {
             var box = new ComboBox { Theme = Thema("PsComboBox"), HorizontalAlignment = HorizontalAlignment.Stretch };
-            box.Bind(ItemsControl.ItemsSourceProperty, B("Betrieb." + liste));
-            box.Bind(SelectingItemsControl.SelectedItemProperty, B("Betrieb." + wahl, BindingMode.TwoWay));
+            box.Bind(ItemsControl.ItemsSourceProperty, B("Betriebslage." + liste));
+            box.Bind(SelectingItemsControl.SelectedItemProperty, B("Betriebslage." + wahl, BindingMode.TwoWay));
             return new StackPanel { Children = { Messname(name), box } };
         }
 
@@ -120,7 +120,7 @@ public partial class BetriebTeil : UserControl
             };
             DockPanel.SetDock(knopf, Dock.Right);
             // Maintenance buttons are visible to supervisors only.
-            knopf.Bind(Visual.IsVisibleProperty, B("IstSupervisor"));
+            knopf.Bind(Visual.IsVisibleProperty, B("DarfWartung"));
             knopf.Bind(Button.CommandProperty, B(befehl));
             return knopf;
         }
@@ -137,7 +137,7 @@ public partial class BetriebTeil : UserControl
                 BorderBrush = Pinsel(farbe + "Rand"),
                 Background = Pinsel(farbe + "Zart"),
             };
-            box.Bind(Visual.IsVisibleProperty, B("Betrieb." + sichtbar));
+            box.Bind(Visual.IsVisibleProperty, B("Betriebslage." + sichtbar));
 
             var leiste = new DockPanel();
             // DockPanel lays children out in the order they are added. The right-docked button
@@ -156,9 +156,9 @@ public partial class BetriebTeil : UserControl
             DockPanel.SetDock(punkt, Dock.Left);
             leiste.Children.Add(punkt);
 
-            var kopf = Lauf("Betrieb.Titel");
+            var kopf = Lauf("Betriebslage.Standtitel");
             kopf.FontWeight = FontWeight.SemiBold;
-            var einzelheiten = Lauf("Betrieb.Detail");
+            var einzelheiten = Lauf("Betriebslage.Standtext");
             einzelheiten.FontSize = 12.5;
             einzelheiten.Foreground = Pinsel("PsBrushTextQuiet");
 
@@ -187,7 +187,7 @@ public partial class BetriebTeil : UserControl
                 Background = Pinsel(farbe + "Zart"),
                 Child = text,
             };
-            box.Bind(Visual.IsVisibleProperty, B("Betrieb." + sichtbar));
+            box.Bind(Visual.IsVisibleProperty, B("Betriebslage." + sichtbar));
             return box;
         }
 
@@ -239,15 +239,15 @@ public partial class BetriebTeil : UserControl
         });
 
         // Lage: Wartung läuft, Wartung geplant oder alles läuft
-        var beenden = Wartungsknopf("Wartung beenden", "WartungBeendenCommand");
+        var beenden = Wartungsknopf("Wartung beenden", "BeendeWartungCommand");
         // The end button takes the running colour so that it stands out against the red
         // maintenance box.
         beenden.Foreground = Pinsel("PsBrushFahrt");
-        seite.Children.Add(Lage("PsBrushDanger", "WartungLaeuft", beenden));
-        seite.Children.Add(Lage("PsBrushPause", "WartungGeplant", Wartungsknopf("Absagen", "WartungAbsagenCommand")));
+        seite.Children.Add(Lage("PsBrushDanger", "IstWartung", beenden));
+        seite.Children.Add(Lage("PsBrushPause", "IstGeplant", Wartungsknopf("Absagen", "SageWartungAbCommand")));
         // Only the running state has no button. All three boxes read the same Titel and Detail
         // from the view model, so those texts must match whichever state is shown.
-        seite.Children.Add(Lage("PsBrushFahrt", "AllesLaeuft", null));
+        seite.Children.Add(Lage("PsBrushFahrt", "IstNormal", null));
 
         // Two equal columns with a 12-pixel gap in between. Planning sits in column 0 and checking
         // in column 2, so column 1 stays empty.
@@ -256,17 +256,17 @@ public partial class BetriebTeil : UserControl
 
         // Wartung planen
         var beginn = new Grid { ColumnDefinitions = new ColumnDefinitions("*,10,*") };
-        var uhrzeit = Feld("Betrieb.Uhrzeit", null, 0, "Uhrzeit, zum Beispiel 03:00");
+        var uhrzeit = Feld("Betriebslage.PlanUhrzeit", null, 0, "Uhrzeit, zum Beispiel 03:00");
         Grid.SetColumn(uhrzeit, 2);
-        beginn.Children.Add(Feld("Betrieb.Datum", null, 0, "Datum, zum Beispiel 21.11.2026"));
+        beginn.Children.Add(Feld("Betriebslage.PlanDatum", null, 0, "Datum, zum Beispiel 21.11.2026"));
         beginn.Children.Add(uhrzeit);
 
         var zeitraum = new Grid { ColumnDefinitions = new ColumnDefinitions("*,10,*") };
         // Only the warning-time picker is moved to column 2. The duration picker keeps the default
         // column 0.
-        var vorwarnung = Auswahl("Warnung vorher", "Vorwarnungen", "Vorwarnung");
+        var vorwarnung = Auswahl("Warnung vorher", "Warnzeiten", "PlanVorwarnung");
         Grid.SetColumn(vorwarnung, 2);
-        zeitraum.Children.Add(Auswahl("Dauer", "Dauern", "Dauer"));
+        zeitraum.Children.Add(Auswahl("Dauer", "Dauern", "PlanDauer"));
         zeitraum.Children.Add(vorwarnung);
 
         var hinweis = new TextBox
@@ -276,7 +276,7 @@ public partial class BetriebTeil : UserControl
             MinHeight = 64,
             MaxLength = 300,
         };
-        hinweis.Bind(TextBox.TextProperty, B("Betrieb.Hinweistext", BindingMode.TwoWay));
+        hinweis.Bind(TextBox.TextProperty, B("Betriebslage.PlanText", BindingMode.TwoWay));
 
         var planen = new Button
         {
@@ -285,7 +285,7 @@ public partial class BetriebTeil : UserControl
             Margin = new Thickness(0, 0, 8, 0),
             Content = "Planen",
         };
-        planen.Bind(Button.CommandProperty, B("WartungPlanenCommand"));
+        planen.Bind(Button.CommandProperty, B("PlaneWartungCommand"));
 
         var sofort = new Button
         {
@@ -293,7 +293,7 @@ public partial class BetriebTeil : UserControl
             Padding = new Thickness(12, 6, 12, 6),
             Content = "Sofort starten",
         };
-        sofort.Bind(Button.CommandProperty, B("WartungStartenCommand"));
+        sofort.Bind(Button.CommandProperty, B("StarteWartungSofortCommand"));
 
         var formular = new StackPanel
         {
@@ -309,7 +309,7 @@ public partial class BetriebTeil : UserControl
         };
         // Disabled for anyone who is not a supervisor. The whole panel is hidden further down by
         // the same flag, and both rules apply.
-        formular.Bind(InputElement.IsEnabledProperty, B("IstSupervisor"));
+        formular.Bind(InputElement.IsEnabledProperty, B("DarfWartung"));
 
         var planung = new Border
         {
@@ -329,7 +329,7 @@ public partial class BetriebTeil : UserControl
             },
         };
         // Non-supervisors only see the check panel in column 2, and column 0 stays empty.
-        planung.Bind(Visual.IsVisibleProperty, B("IstSupervisor"));
+        planung.Bind(Visual.IsVisibleProperty, B("DarfWartung"));
         spalten.Children.Add(planung);
 
         // Name prüfen und etwas sperren
@@ -343,7 +343,7 @@ public partial class BetriebTeil : UserControl
 
         // The matched part sits between the text before and the text after it, on a red
         // background, so the moderator sees which part of the name set off the filter.
-        var treffer = Lauf("Betrieb.PruefTreffer");
+        var treffer = Lauf("Betriebslage.ProbeTreffer");
         treffer.Foreground = Pinsel("PsBrushTextPrimary");
         treffer.Background = Pinsel("PsBrushDangerRand");
         var abgelehnt = new TextBlock
@@ -354,21 +354,21 @@ public partial class BetriebTeil : UserControl
             TextWrapping = TextWrapping.Wrap,
             Inlines = new InlineCollection
             {
-                Lauf("Betrieb.PruefVor"),
+                Lauf("Betriebslage.ProbeVorher"),
                 treffer,
-                Lauf("Betrieb.PruefNach"),
+                Lauf("Betriebslage.ProbeNachher"),
                 new Run(" wird abgelehnt"),
             },
         };
 
-        var sperrWert = Feld("Betrieb.SperrWert", new Thickness(0, 8, 0, 0), 200, null);
+        var sperrWert = Feld("Betriebslage.Neu", new Thickness(0, 8, 0, 0), 200, null);
         // The hint depends on the chosen ban type, so it is bound rather than fixed. This is why
         // Feld gets null as its tooltip here.
-        sperrWert.Bind(ToolTip.TipProperty, B("Betrieb.EingabeHinweis"));
+        sperrWert.Bind(ToolTip.TipProperty, B("Betriebslage.NeuHinweis"));
 
-        var grund = Feld("Betrieb.Grund", new Thickness(0, 6, 0, 0), 300, "Grund");
+        var grund = Feld("Betriebslage.NeuGrund", new Thickness(0, 6, 0, 0), 300, "Grund");
         // A reason is only asked for when a Steam account is being banned, not a word.
-        grund.Bind(Visual.IsVisibleProperty, B("Betrieb.ArtSteam"));
+        grund.Bind(Visual.IsVisibleProperty, B("Betriebslage.IstNeuSteam"));
 
         var sperren = new Button
         {
@@ -378,7 +378,7 @@ public partial class BetriebTeil : UserControl
             HorizontalAlignment = HorizontalAlignment.Left,
             Content = "Sperren",
         };
-        sperren.Bind(Button.CommandProperty, B("SperrenCommand"));
+        sperren.Bind(Button.CommandProperty, B("SperreCommand"));
 
         var pruefen = new Border
         {
@@ -392,9 +392,9 @@ public partial class BetriebTeil : UserControl
                     Etikett("NAME PRÜFEN", new Thickness(0)),
                     Schrifttext("Bevor du einen Antrag annimmst oder jemand meldet einen Namen: hier eintippen und sehen, ob der Filter ihn ablehnt.",
                                 12.5, "PsBrushTextQuiet", new Thickness(0, 4, 0, 0), true),
-                    Feld("Betrieb.PruefName", new Thickness(0, 8, 0, 0), 60, "Namen eintippen"),
-                    Ergebnis("PsBrushFahrt", "PruefungOk", durch),
-                    Ergebnis("PsBrushDanger", "PruefungAbgelehnt", abgelehnt),
+                    Feld("Betriebslage.Probe", new Thickness(0, 8, 0, 0), 60, "Namen eintippen"),
+                    Ergebnis("PsBrushFahrt", "ProbeGut", durch),
+                    Ergebnis("PsBrushDanger", "ProbeSchlecht", abgelehnt),
                     Etikett("ETWAS SPERREN", new Thickness(0, 14, 0, 0)),
                     new StackPanel
                     {
@@ -402,8 +402,8 @@ public partial class BetriebTeil : UserControl
                         Margin = new Thickness(0, 6, 0, 0),
                         Children =
                         {
-                            Reiter("Steam-Konto", "Betrieb.ArtSteam", "SperrArtCommand", "steam"),
-                            Reiter("Wort im Namen", "Betrieb.ArtWort", "SperrArtCommand", "wort"),
+                            Reiter("Steam-Konto", "Betriebslage.IstNeuSteam", "WaehleSperrartCommand", "steam"),
+                            Reiter("Wort im Namen", "Betriebslage.IstNeuWort", "WaehleSperrartCommand", "wort"),
                         },
                     },
                     sperrWert,
@@ -422,9 +422,9 @@ public partial class BetriebTeil : UserControl
             Orientation = Orientation.Horizontal,
             Children =
             {
-                Reiter("Alles", "Betrieb.AnsichtAlle", "AnsichtCommand", "alle"),
-                Reiter("Steam-Konten", "Betrieb.AnsichtSteam", "AnsichtCommand", "Steam"),
-                Reiter("Wörter", "Betrieb.AnsichtWort", "AnsichtCommand", "Wort", ohneRand: true),
+                Reiter("Alles", "Betriebslage.IstAlles", "FiltereSperrenCommand", "alle"),
+                Reiter("Steam-Konten", "Betriebslage.IstSteamfilter", "FiltereSperrenCommand", "Steam"),
+                Reiter("Wörter", "Betriebslage.IstWortfilter", "FiltereSperrenCommand", "Wort", ohneRand: true),
             },
         };
         // The filter is added before the heading, so it docks on the right and the heading fills
@@ -448,7 +448,7 @@ public partial class BetriebTeil : UserControl
         var leer = Schrifttext("Nichts gefunden.", 12.5, "PsBrushTextQuiet", new Thickness(8, 8, 0, 0), false);
         // "Nothing found" shows whenever Leer is true. It is independent of the list, which will
         // simply be empty at that point.
-        leer.Bind(Visual.IsVisibleProperty, B("Betrieb.Leer"));
+        leer.Bind(Visual.IsVisibleProperty, B("Betriebslage.Leer"));
 
         // Every item is built by SperrzeileAufbauen, which ignores the item itself. The item is
         // reached through the DataContext bindings inside the row.
@@ -456,7 +456,7 @@ public partial class BetriebTeil : UserControl
         {
             ItemTemplate = new FuncDataTemplate<Sperrzeile>((_, _) => (Control)XamlClosure_19.Build_1(null!)),
         };
-        liste.Bind(ItemsControl.ItemsSourceProperty, B("Betrieb.Zeilen"));
+        liste.Bind(ItemsControl.ItemsSourceProperty, B("Betriebslage.Zeilen"));
 
         seite.Children.Add(new Border
         {
@@ -468,7 +468,7 @@ public partial class BetriebTeil : UserControl
                 Children =
                 {
                     new DockPanel { Children = { filter, ueberschrift } },
-                    Feld("Betrieb.Suche", new Thickness(0, 8, 0, 0), 100, "Suchen"),
+                    Feld("Betriebslage.Suche", new Thickness(0, 8, 0, 0), 100, "Suchen"),
                     new Border
                     {
                         Padding = new Thickness(8),

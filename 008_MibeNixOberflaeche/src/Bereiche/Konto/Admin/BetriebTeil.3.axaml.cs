@@ -42,8 +42,8 @@ public partial class BetriebTeil : UserControl
             // Both badges share column 0 and show the same Kennzeichen text; only one should be
             // visible at a time, which holds only while IstKritisch and IstNormal are never both
             // true.
-            abzeichen.Children.Add(ErstelleAbzeichen("PsBrushDangerRand", "PsBrushDanger", "IstKritisch"));
-            abzeichen.Children.Add(ErstelleAbzeichen("PsBrushBorder", "PsBrushTextQuiet", "IstNormal"));
+            abzeichen.Children.Add(ErstelleAbzeichen("PsBrushDangerRand", "PsBrushDanger", "IstSteam"));
+            abzeichen.Children.Add(ErstelleAbzeichen("PsBrushBorder", "PsBrushTextQuiet", "IstWort"));
 
             var zielSpalte = new StackPanel
             {
@@ -62,8 +62,8 @@ public partial class BetriebTeil : UserControl
                 TextWrapping = TextWrapping.Wrap
             };
             SetzeRessource(zielFest, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
-            zielFest.Bind(TextBlock.TextProperty, new Binding("Ziel"));
-            zielFest.Bind(Visual.IsVisibleProperty, new Binding("IstKritisch"));
+            zielFest.Bind(TextBlock.TextProperty, new Binding("Was"));
+            zielFest.Bind(Visual.IsVisibleProperty, new Binding("IstSteam"));
             zielSpalte.Children.Add(zielFest);
 
             var zielNormal = new TextBlock
@@ -73,8 +73,8 @@ public partial class BetriebTeil : UserControl
             };
             SetzeRessource(zielNormal, TextBlock.FontFamilyProperty, "PsFont");
             SetzeRessource(zielNormal, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
-            zielNormal.Bind(TextBlock.TextProperty, new Binding("Ziel"));
-            zielNormal.Bind(Visual.IsVisibleProperty, new Binding("IstNormal"));
+            zielNormal.Bind(TextBlock.TextProperty, new Binding("Was"));
+            zielNormal.Bind(Visual.IsVisibleProperty, new Binding("IstWort"));
             zielSpalte.Children.Add(zielNormal);
 
             var hinweis = new TextBlock
@@ -84,10 +84,10 @@ public partial class BetriebTeil : UserControl
             };
             SetzeRessource(hinweis, TextBlock.FontFamilyProperty, "PsFont");
             SetzeRessource(hinweis, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
-            hinweis.Bind(TextBlock.TextProperty, new Binding("Hinweis"));
+            hinweis.Bind(TextBlock.TextProperty, new Binding("Wer"));
             // The note is hidden when HatHinweis is false, so an entry without a note takes no
             // vertical space.
-            hinweis.Bind(Visual.IsVisibleProperty, new Binding("HatHinweis"));
+            hinweis.Bind(Visual.IsVisibleProperty, new Binding("HatWer"));
             zielSpalte.Children.Add(hinweis);
 
             var grund = new TextBlock
@@ -112,7 +112,7 @@ public partial class BetriebTeil : UserControl
             Grid.SetColumn(zeitraum, 3);
             SetzeRessource(zeitraum, TextBlock.FontFamilyProperty, "PsFont");
             SetzeRessource(zeitraum, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
-            zeitraum.Bind(TextBlock.TextProperty, new Binding("Zeitraum"));
+            zeitraum.Bind(TextBlock.TextProperty, new Binding("Wann"));
             raster.Children.Add(zeitraum);
 
             var aufheben = new Button
@@ -127,7 +127,7 @@ public partial class BetriebTeil : UserControl
             // The command lives on the enclosing UserControl's view model, not on the row's entry,
             // so the binding climbs to that ancestor; the row's own DataContext is the entry and
             // has no such command.
-            aufheben.Bind(Button.CommandProperty, new Binding("DataContext.AufhebenCommand")
+            aufheben.Bind(Button.CommandProperty, new Binding("DataContext.HebeSperreAufCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {
@@ -161,7 +161,7 @@ public partial class BetriebTeil : UserControl
             var text = new TextBlock { FontSize = 11 };
             SetzeRessource(text, TextBlock.FontFamilyProperty, "PsFont");
             SetzeRessource(text, TextBlock.ForegroundProperty, textRessource);
-            text.Bind(TextBlock.TextProperty, new Binding("Kennzeichen"));
+            text.Bind(TextBlock.TextProperty, new Binding("Art"));
             rahmen.Child = text;
 
             return rahmen;
