@@ -44,6 +44,7 @@ public partial class PersonalAnsicht : UserControl
         Ereignismelder veranstaltung)
     {
         InitializeComponent();
+        Verbinde();
         _dispo = dispo;
         _anmeldung = anmeldung;
         _veranstaltung = veranstaltung;

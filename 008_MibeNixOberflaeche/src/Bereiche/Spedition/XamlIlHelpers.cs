@@ -1,4 +1,6 @@
 using System;
+using System.Windows.Input;
+using Avalonia.Data.Converters;
 using Avalonia.Data.Core;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using MibeNix.Contracts.Companies;
@@ -38,4 +40,30 @@ internal class XamlIlHelpers
     public static IPropertyInfo ses() => new ClrPropertyInfo("Spedition", seite => ((PartnerschaftViewModel)seite).Spedition, null, typeof(string));
 
     public static IPropertyInfo irf() => new ClrPropertyInfo("StringFormat", bindung => ((CompiledBindingExtension)bindung).StringFormat, (bindung, wert) => ((CompiledBindingExtension)bindung).StringFormat = (string?)wert, typeof(string));
+
+    public static IPropertyInfo sqi() => new ClrPropertyInfo("Aktuell", knopf => ((Rollenknopf)knopf).Aktuell, null, typeof(bool));
+
+    public static IPropertyInfo sqk() => new ClrPropertyInfo("WechsleRolleCommand", seite => ((PersonalViewModel)seite).WechsleRolleCommand, null, typeof(ICommand));
+
+    public static IPropertyInfo smg() => new ClrPropertyInfo("Farbe", knopf => ((Rollenknopf)knopf).Farbe, null, typeof(string));
+
+    public static IPropertyInfo sqm() => new ClrPropertyInfo("Name", knopf => ((Rollenknopf)knopf).Name, null, typeof(string));
+
+    public static IPropertyInfo smm() => new ClrPropertyInfo("Bald", schein => ((Scheinstand)schein).Bald, null, typeof(bool));
+
+    public static IPropertyInfo smo() => new ClrPropertyInfo("Abgelaufen", schein => ((Scheinstand)schein).Abgelaufen, null, typeof(bool));
+
+    public static IPropertyInfo smq() => new ClrPropertyInfo("Text", schein => ((Scheinstand)schein).Text, null, typeof(string));
+
+    public static IPropertyInfo snb() => new ClrPropertyInfo("Ueberschrift", anfrage => ((Rollenwechselanfrage)anfrage).Ueberschrift, null, typeof(string));
+
+    public static IPropertyInfo snd() => new ClrPropertyInfo("Untertitel", anfrage => ((Rollenwechselanfrage)anfrage).Untertitel, null, typeof(string));
+
+    public static IPropertyInfo snf() => new ClrPropertyInfo("LehneAnfrageAbCommand", seite => ((PersonalViewModel)seite).LehneAnfrageAbCommand, null, typeof(ICommand));
+
+    public static IPropertyInfo snh() => new ClrPropertyInfo("NimmAnfrageAnCommand", seite => ((PersonalViewModel)seite).NimmAnfrageAnCommand, null, typeof(ICommand));
+
+    public static IPropertyInfo soy() => new ClrPropertyInfo("Text", filter => ((Rollenfilter)filter).Text, null, typeof(string));
+
+    public static IPropertyInfo jew() => new ClrPropertyInfo("Converter", bindung => ((CompiledBindingExtension)bindung).Converter, (bindung, wert) => ((CompiledBindingExtension)bindung).Converter = (IValueConverter?)wert, typeof(IValueConverter));
 }

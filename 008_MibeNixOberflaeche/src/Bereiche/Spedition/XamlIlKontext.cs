@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.XamlIl.Runtime;
@@ -48,6 +49,16 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition
     internal class XamlDynamicSetters
     {
         public static void yss(StyledElement ziel, object? wert) => Setze(ziel, StyledElement.ThemeProperty, wert);
+
+        public static void ysu(TextBlock ziel, object? wert) => Setze(ziel, TextBlock.FontFamilyProperty, wert);
+
+        public static void ysv(Border ziel, object? wert) => Setze(ziel, Border.BackgroundProperty, wert);
+
+        public static void ysx(TextBlock ziel, object? wert) => Setze(ziel, TextBlock.ForegroundProperty, wert);
+
+        public static void ytb(Button ziel, object? wert) => Setze(ziel, Button.CommandParameterProperty, wert);
+
+        public static void ytf(ContentControl ziel, object? wert) => Setze(ziel, ContentControl.ContentProperty, wert);
 
         private static void Setze(AvaloniaObject ziel, AvaloniaProperty eigenschaft, object? wert)
         {
