@@ -34,7 +34,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
 
             // Mode Default lets each target property use its own default binding mode; the colour
             // pickers and the slogan box ask for TwoWay explicitly.
-            static BindingBase Bindung(string pfad, BindingMode modus = BindingMode.Default) => new Binding(pfad, modus);
+            static BindingBase Bindung(string pfad, BindingMode modus = BindingMode.Default) => new Binding(pfad) { Mode = modus };
 
             // Routes every fixed text through Bausteine.TextExtension with the service provider,
             // so a text may come back as a binding that has to be bound rather than set. Only the
