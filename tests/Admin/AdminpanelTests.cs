@@ -1,8 +1,12 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using MibeNix.Contracts.Companies;
 using MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 using MibeNix.Oberflaeche.ViewModels;
+using MibeNix.Services;
 using MibeNix.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace MibeNix.Tests.Admin;
@@ -27,5 +31,34 @@ public class AdminpanelTests
 		Assert.Equal(offen, shell.ZeigeAdminpanel);
 		Assert.Equal(offen, Panel() is { IsVisible: true });
 		Panel()?.Close();
+	}
+
+	/// <summary>Anna beantwortet Bens Ticket: der Verlauf zeigt jede Nachricht einmal, auch nachdem der Hub das Ticket nachzieht; geändert wird er nur auf der Oberfläche.</summary>
+	[AvaloniaFact]
+	public async Task Antwort_steht_einmal_im_Verlauf()
+	{
+		using var fahrer = Programm.Baue();
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Ben);
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Anna);
+		var betreff = "Kupplung " + Guid.NewGuid().ToString("N")[..6];
+		await fahrer.GetRequiredService<ApiClient>().TicketAnlegenAsync(new Ticketwunsch(betreff, "Die Kupplung rutscht."));
+		var ticket = Assert.Single(await team.GetRequiredService<ApiClient>().AdminTicketsAsync(true), t => t.Betreff == betreff);
+		await team.GetRequiredService<Fahrtdienst>().StarteAsync();
+		var vm = team.GetRequiredService<AdminpanelViewModel>();
+		vm.Bereich = Adminbereich.Tickets;
+		await vm.OeffneTicketCommand.ExecuteAsync(ticket);
+		int fremd = 0, geladen = 0;
+		vm.Verlauf.CollectionChanged += (_, _) => fremd += Dispatcher.UIThread.CheckAccess() ? 0 : 1;
+		vm.PropertyChanged += (_, e) => geladen += e.PropertyName == nameof(vm.OffenesTicket) ? 1 : 0;
+
+		vm.Antworttext = "Bitte die Kupplung neu einstellen.";
+		await vm.AntworteCommand.ExecuteAsync(null);
+		// Die Antwort lädt das Ticket neu, der Hub (TicketGeaendert) zieht es ein zweites Mal nach.
+		await Programm.WarteAsync(() => geladen >= 2);
+		await Task.Delay(300);
+		vm.Beende();
+		Assert.Equal(["Die Kupplung rutscht.", "Bitte die Kupplung neu einstellen."], vm.Verlauf.Select(z => z.Text));
+		Assert.Equal(0, fremd);
 	}
 }

@@ -102,7 +102,7 @@ namespace MibeNix.ViewModels
         /// <summary>
         /// Nullable, so code that posts back to the UI thread has to handle a missing context.
         /// </summary>
-        private readonly SynchronizationContext? _faden;
+        private readonly SynchronizationContext? _faden = SynchronizationContext.Current;
 
         /// <summary>
         /// A message stays visible for 6 seconds.
