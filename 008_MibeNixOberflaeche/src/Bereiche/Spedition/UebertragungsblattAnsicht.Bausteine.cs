@@ -1,8 +1,10 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Documents;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Media;
+using Avalonia.Styling;
 using MibeNix.Spedition;
 
 namespace MibeNix.Oberflaeche.Bereiche.Spedition;
@@ -38,4 +40,29 @@ public partial class UebertragungsblattAnsicht
         };
         return new StackPanel { Margin = new Thickness(0, 0, 0, 10), Children = { kopf, posten } };
     }
+
+    /// <summary>Ein Treffer der Zielsuche: Name und Kürzel.</summary>
+    private static Control ErzeugeZielvorlage() => new TextBlock
+    {
+        Inlines = new InlineCollection
+        {
+            new Run { [!Run.TextProperty] = new Binding("Name") },
+            new Run(" ["),
+            new Run { [!Run.TextProperty] = new Binding("Tag") },
+            new Run("]"),
+        },
+    };
+
+    /// <summary>Die Vorlagen des Blatts, unter ihren Schlüsseln in den Ressourcen.</summary>
+    private static ControlTheme ErzeugeUeZeile() => ErstelleListeneintragThema();
+
+    private IDataTemplate ErzeugeUeText() => ErstelleTextVorlage();
+
+    private IDataTemplate ErzeugeUeFehlertext() => ErstelleFehlertextVorlage();
+
+    private IDataTemplate ErzeugeUeHindernis() => ErstelleHinderniszeilenVorlage();
+
+    private IDataTemplate ErzeugeUeWahlzeile() => ErstelleWahlVorlage();
+
+    private static IDataTemplate ErzeugeUeBereich() => ErstelleUebertragungsbereichVorlage();
 }
