@@ -50,14 +50,14 @@ public partial class TicketsTeil : UserControl
 
         // Schilder zum Stand des Tickets
         var schilder = new WrapPanel();
-        // The three status badges share StatusText and differ only in colour; their visibility
+        // The three status badges share Wartekurz and differ only in colour; their visibility
         // flags are expected to be mutually exclusive, otherwise the same text shows twice.
-        schilder.Children.Add(Schild("PsBrushFahrtRand", "PsBrushFahrt", "IstOffen", "StatusText", null));
-        schilder.Children.Add(Schild("PsBrushPauseRand", "PsBrushPause", "IstWartend", "StatusText", null));
-        schilder.Children.Add(Schild("PsBrushDangerRand", "PsBrushDanger", "IstKritisch", "StatusText", null));
+        schilder.Children.Add(Schild("PsBrushFahrtRand", "PsBrushFahrt", "WartetGruen", "Wartekurz", null));
+        schilder.Children.Add(Schild("PsBrushPauseRand", "PsBrushPause", "WartetGelb", "Wartekurz", null));
+        schilder.Children.Add(Schild("PsBrushDangerRand", "PsBrushDanger", "WartetRot", "Wartekurz", null));
         // Badges with a null text path show fixed text instead of a bound one.
         schilder.Children.Add(Schild("PsBrushAccent", "PsBrushAccentBright", "IstBeta", null, "Beta"));
-        schilder.Children.Add(Schild("PsBrushPauseRand", "PsBrushPause", "HatNeueAntwort", null, "neue Antwort"));
+        schilder.Children.Add(Schild("PsBrushPauseRand", "PsBrushPause", "NeueAntwort", null, "neue Antwort"));
         inhalt.Children.Add(schilder);
 
         var betreff = Text(13.5, "PsBrushTextPrimary");
