@@ -1,6 +1,11 @@
 using System;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Data.Converters;
+using Avalonia.Markup.Xaml.MarkupExtensions;
+using Avalonia.Media;
 using MibeNix.Contracts.Companies;
 using MibeNix.Spedition;
 
@@ -35,5 +40,19 @@ public partial class PersonalAnsicht
     private partial class XamlClosure_51
     {
         private static XamlIlContext.Context<PersonalAnsicht> CreateContext(IServiceProvider dienste) => new(dienste);
+
+        /// <summary>Die Mitgliedskarte in der Rollenzeile von Build_43: der Name im Rand der Rollenfarbe.</summary>
+        private static object Build_44(IServiceProvider dienste) => new Border
+        {
+            CornerRadius = new CornerRadius(4),
+            Padding = new Thickness(9, 2),
+            Margin = new Thickness(0, 0, 6, 0),
+            BorderThickness = new Thickness(1),
+            [!Border.BorderBrushProperty] = new Binding(nameof(MitgliedkarteViewModel.Rollenfarbe))
+            {
+                Converter = (IValueConverter)new StaticResourceExtension("PsRollenrand").ProvideValue(dienste)
+            },
+            Child = new TextBlock { FontSize = 11.5, FontWeight = FontWeight.SemiBold, [!TextBlock.TextProperty] = new Binding(nameof(MitgliedkarteViewModel.Name)) }
+        };
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Avalonia.Data.Converters;
 using Avalonia.Data.Core;
@@ -9,7 +10,7 @@ using MibeNix.Spedition;
 namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 
 /// <summary>Die Eigenschaftsangaben, die die kompilierten Vorlagen dieses Bereichs für ihre Bindungen rufen.</summary>
-internal class XamlIlHelpers
+internal class XamlIlHelpers : global::CompiledAvaloniaXaml.XamlIlHelpers
 {
     public static IPropertyInfo svh() => new ClrPropertyInfo("Erklaerung", haken => ((RechtHaken)haken).Erklaerung, null, typeof(string));
 
@@ -39,8 +40,6 @@ internal class XamlIlHelpers
 
     public static IPropertyInfo ses() => new ClrPropertyInfo("Spedition", seite => ((PartnerschaftViewModel)seite).Spedition, null, typeof(string));
 
-    public static IPropertyInfo irf() => new ClrPropertyInfo("StringFormat", bindung => ((CompiledBindingExtension)bindung).StringFormat, (bindung, wert) => ((CompiledBindingExtension)bindung).StringFormat = (string?)wert, typeof(string));
-
     public static IPropertyInfo sqi() => new ClrPropertyInfo("Aktuell", knopf => ((Rollenknopf)knopf).Aktuell, null, typeof(bool));
 
     public static IPropertyInfo sqk() => new ClrPropertyInfo("WechsleRolleCommand", seite => ((PersonalViewModel)seite).WechsleRolleCommand, null, typeof(ICommand));
@@ -65,5 +64,25 @@ internal class XamlIlHelpers
 
     public static IPropertyInfo soy() => new ClrPropertyInfo("Text", filter => ((Rollenfilter)filter).Text, null, typeof(string));
 
-    public static IPropertyInfo jew() => new ClrPropertyInfo("Converter", bindung => ((CompiledBindingExtension)bindung).Converter, (bindung, wert) => ((CompiledBindingExtension)bindung).Converter = (IValueConverter?)wert, typeof(IValueConverter));
+    public static IPropertyInfo ssu() => new ClrPropertyInfo("Farbe", karte => ((RollenkarteViewModel)karte).Farbe, null, typeof(string));
+
+    public static IPropertyInfo ssx() => new ClrPropertyInfo("Name", karte => ((RollenkarteViewModel)karte).Name, null, typeof(string));
+
+    public static IPropertyInfo ssz() => new ClrPropertyInfo("IstInhaberrolle", karte => ((RollenkarteViewModel)karte).IstInhaberrolle, null, typeof(bool));
+
+    public static IPropertyInfo stb() => new ClrPropertyInfo("IstStartrolle", karte => ((RollenkarteViewModel)karte).IstStartrolle, null, typeof(bool));
+
+    public static IPropertyInfo std() => new ClrPropertyInfo("Kurzzeile", karte => ((RollenkarteViewModel)karte).Kurzzeile, null, typeof(string));
+
+    public static IPropertyInfo stg() => new ClrPropertyInfo("Mitglieder", karte => ((RollenkarteViewModel)karte).Mitglieder, null, typeof(ObservableCollection<MitgliedkarteViewModel>));
+
+    public static IPropertyInfo sti() => new ClrPropertyInfo("ZeigePfeile", karte => ((RollenkarteViewModel)karte).ZeigePfeile, null, typeof(bool));
+
+    public static IPropertyInfo stl() => new ClrPropertyInfo("KannHoch", karte => ((RollenkarteViewModel)karte).KannHoch, null, typeof(bool));
+
+    public static IPropertyInfo stn() => new ClrPropertyInfo("SchiebeHochCommand", seite => ((PersonalViewModel)seite).SchiebeHochCommand, null, typeof(ICommand));
+
+    public static IPropertyInfo stq() => new ClrPropertyInfo("KannRunter", karte => ((RollenkarteViewModel)karte).KannRunter, null, typeof(bool));
+
+    public static IPropertyInfo sts() => new ClrPropertyInfo("SchiebeRunterCommand", seite => ((PersonalViewModel)seite).SchiebeRunterCommand, null, typeof(ICommand));
 }

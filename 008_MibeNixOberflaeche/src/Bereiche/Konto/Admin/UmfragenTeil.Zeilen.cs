@@ -1,8 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
-using Avalonia.Input;
-using Avalonia.Layout;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
@@ -26,32 +24,11 @@ public partial class UmfragenTeil
 		return zeile;
 	}
 
+	/// <summary>Eine Frage der neuen Umfrage, wie XamlClosure_31.Build_9 sie baut.</summary>
 	Control BaueNeueFrage()
 	{
-		var zeile = new DockPanel { Margin = new Thickness(0, 0, 0, 6) };
-		foreach (var (zeichen, befehl, darf) in new[] { ("↑", "FrageHochCommand", "KannHoch"), ("↓", "FrageRunterCommand", "KannRunter"), ("×", "FrageEntfernenCommand", null) })
-		{
-			var knopf = new Button
-			{
-				Theme = Vorlage("Adminknopf"),
-				Margin = new Thickness(6, 0, 0, 0),
-				Content = zeichen,
-				[!Button.CommandProperty] = new Binding("DataContext." + befehl)
-				{
-					RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
-				},
-				[!Button.CommandParameterProperty] = new Binding()
-			};
-			if (darf != null)
-				knopf[!InputElement.IsEnabledProperty] = new Binding(darf);
-			DockPanel.SetDock(knopf, Dock.Right);
-			zeile.Children.Add(knopf);
-		}
-		zeile.Children.Add(new TextBox
-		{
-			VerticalAlignment = VerticalAlignment.Center,
-			[!TextBox.TextProperty] = new Binding("Text") { Mode = BindingMode.TwoWay }
-		});
-		return zeile;
+		var dienste = new global::CompiledAvaloniaXaml.XamlIlContext.Context<UmfragenTeil>(null) { RootObject = this };
+		dienste.PushParent(this);
+		return (Control)XamlClosure_31.Build_9(dienste);
 	}
 }

@@ -118,6 +118,32 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin.CompiledAvaloniaXaml
         public static IPropertyInfo mii() => Gruppe(nameof(Ereignisgruppe.Fahrer), g => g.Fahrer);
 
         public static IPropertyInfo mik() => new ClrPropertyInfo(nameof(AdminpanelViewModel.OeffneEreignisgruppeCommand), o => ((AdminpanelViewModel)o).OeffneEreignisgruppeCommand, null, typeof(ICommand));
+
+        // UmfragenTeil: eine Frage der neuen Umfrage (Build_9), die Schieber am Adminpanel.
+        private static IPropertyInfo Frage<T>(string name, Func<Neuefrage, T> lies) =>
+            new ClrPropertyInfo(name, o => lies((Neuefrage)o), null, typeof(T));
+
+        public static IPropertyInfo otx() => Frage(nameof(Neuefrage.Nummer), f => f.Nummer);
+
+        public static IPropertyInfo oua() => new ClrPropertyInfo(nameof(Neuefrage.Text), o => ((Neuefrage)o).Text, (o, wert) => ((Neuefrage)o).Text = (string)wert!, typeof(string));
+
+        public static IPropertyInfo ouc() => Frage(nameof(Neuefrage.WaehleSterneCommand), f => (ICommand)f.WaehleSterneCommand);
+
+        public static IPropertyInfo oue() => Frage(nameof(Neuefrage.IstSterne), f => f.IstSterne);
+
+        public static IPropertyInfo ouh() => Frage(nameof(Neuefrage.IstFreitext), f => f.IstFreitext);
+
+        public static IPropertyInfo ouj() => Frage(nameof(Neuefrage.WaehleFreitextCommand), f => (ICommand)f.WaehleFreitextCommand);
+
+        public static IPropertyInfo oum() => Frage(nameof(Neuefrage.KannHoch), f => f.KannHoch);
+
+        public static IPropertyInfo ouo() => new ClrPropertyInfo(nameof(AdminpanelViewModel.FrageHochCommand), o => ((AdminpanelViewModel)o).FrageHochCommand, null, typeof(ICommand));
+
+        public static IPropertyInfo our() => Frage(nameof(Neuefrage.KannRunter), f => f.KannRunter);
+
+        public static IPropertyInfo ouu() => new ClrPropertyInfo(nameof(AdminpanelViewModel.FrageRunterCommand), o => ((AdminpanelViewModel)o).FrageRunterCommand, null, typeof(ICommand));
+
+        public static IPropertyInfo ouw() => new ClrPropertyInfo(nameof(AdminpanelViewModel.FrageEntfernenCommand), o => ((AdminpanelViewModel)o).FrageEntfernenCommand, null, typeof(ICommand));
     }
 }
 
@@ -142,5 +168,13 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
     public partial class EreignisseTeil
     {
         private static CompiledAvaloniaXaml.XamlIlContext.Context<EreignisseTeil> CreateContext(IServiceProvider dienste) => new(dienste);
+    }
+
+    public partial class UmfragenTeil
+    {
+        private partial class XamlClosure_31
+        {
+            private static global::CompiledAvaloniaXaml.XamlIlContext.Context<UmfragenTeil> CreateContext(IServiceProvider dienste) => new(dienste);
+        }
     }
 }
