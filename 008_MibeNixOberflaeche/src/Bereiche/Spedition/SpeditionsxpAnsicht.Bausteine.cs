@@ -235,5 +235,12 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
             ziel.Bind(eigenschaft, new DynamicResourceExtension(schluessel));
             return ziel;
         }
+
+        private partial class XamlClosure_54 {
+            private static XamlIlContext.Context<SpeditionsxpAnsicht> CreateContext(IServiceProvider dienste) => new(dienste);
+
+            /// <summary>Der Inhalt der Optionsvorlage aus Build_9: der Knopf der Option, wie Build_8 ihn baut.</summary>
+            public static object Build_10(IServiceProvider dienste) => Build_8(dienste);
+        }
     }
 }
