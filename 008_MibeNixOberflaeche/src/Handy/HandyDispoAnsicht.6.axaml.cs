@@ -21,7 +21,7 @@ public partial class HandyDispoAnsicht : UserControl
     private static Control ErstelleWahlkarte() => new Button
     {
         Theme = (ControlTheme)Application.Current.FindResource("Wahlkarte")!,
-        [!Button.CommandProperty] = new Binding("DataContext." + nameof(DispoViewModel.Tippe))
+        [!Button.CommandProperty] = new Binding("DataContext." + nameof(DispoViewModel.ZielWaehlenCommand))
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {
