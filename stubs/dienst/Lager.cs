@@ -188,8 +188,9 @@ public sealed class Nutzer
     /// <summary>Die Art der Firma, in der er gerade arbeitet.</summary>
     public Firmenart Aktiv { get; set; }
     public string? Geraet { get; set; }
-    public bool HandyGekauft { get; set; }
-    public DateTime? HandyProbeBisAm { get; set; }
+    /// <summary>Kauf und Probezeit der Handy-App gibt nur der echte Laden; die Saat setzt sie nicht.</summary>
+    [System.Text.Json.Serialization.JsonIgnore] public bool HandyGekauft { get; set; }
+    [System.Text.Json.Serialization.JsonIgnore] public DateTime? HandyProbeBisAm { get; set; }
     public bool HandyFreigegeben { get; set; } = true;
     public string? Handy { get; set; }
     public DateTime? GekoppeltAm { get; set; }
