@@ -42,6 +42,70 @@ public class UebertragungTests
 		Assert.Equal("abc", quelle.Zusage.Pruefwert);
 	}
 
+	/// <summary>Die ausgehende Übertragung: Ziel suchen, Bereiche wählen, prüfen, Namen tippen, senden; die Anfrage steht am Dienst, mit der Auswahl.</summary>
+	[AvaloniaFact]
+	public async Task Ausgehende_Uebertragung_geht_mit_der_Auswahl_an_den_Dienst()
+	{
+		var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, Dienststandin.Anna);
+		var quelle = new Mitschrift(new Apiuebertragung(dienste.GetRequiredService<ApiClient>()));
+		var modell = new UebertragungViewModel(quelle, dienste.GetRequiredService<SessionState>(), dienste.GetRequiredService<Meldungsdienst>(), () => Task.CompletedTask, true);
+		var fenster = new Window { Width = 1200, Height = 900, Content = new UebertragungsblattAnsicht { DataContext = modell } };
+		fenster.Show();
+		Button Knopf(string text, object? kontext = null) => Programm.Bild(fenster).OfType<Button>()
+			.Single(b => Equals(b.Content, text) && b.IsEffectivelyVisible && (kontext == null || b.DataContext == kontext));
+		async Task Klicke(string text, object? kontext = null)
+		{
+			var knopf = Knopf(text, kontext);
+			Assert.True(knopf.IsEffectivelyEnabled, text);
+			knopf.Command!.Execute(null);
+			await Programm.WarteAsync(() => !modell.Laedt);
+			fenster.UpdateLayout();
+		}
+		TextBox Eingabe() => Programm.Bild(fenster).OfType<TextBox>().Single(t => t.IsEffectivelyVisible);
+
+		await Klicke("In andere Spedition übertragen");
+		Eingabe().Text = "Süd";
+		await Klicke("Suchen");
+		Programm.Bild(fenster).OfType<ListBox>().Single(l => l.IsEffectivelyVisible).SelectedIndex = 0;
+		await Klicke("Weiter");
+		await Klicke("Keine", modell.Bereiche.Single(b => b.Art == Uebertragungsart.Niederlassungen));
+		await Klicke("Weiter");
+		Assert.Contains("2 Niederlassungen", Programm.Texte(fenster));
+		Assert.False(Knopf("Anfrage senden").IsEffectivelyEnabled);
+		Eingabe().Text = "Nordlicht Logistik";
+		await Klicke("Anfrage senden");
+
+		var anfrage = Assert.Single(await quelle.AnfragenAsync(), a => a.VonId == 1);
+		Assert.Equal((3, Uebertragungszustand.Wartet), (anfrage.NachId, anfrage.Zustand));
+		Assert.Equal(3, quelle.Wunsch!.ZielId);
+		Assert.Empty(quelle.Wunsch.Auswahl.Niederlassungen);
+		Assert.Contains(210, quelle.Wunsch.Auswahl.Lkw);
+		Assert.True(quelle.Wunsch.Auswahl.Ets2Ganz);
+		await Programm.WarteAsync(() => modell.ZeigeAusgehend);
+		await Klicke("Zurückziehen");
+		Assert.DoesNotContain(await quelle.AnfragenAsync(), a => a.VonId == 1);
+	}
+
+	/// <summary>Die Quelle des Programms, die sich merkt, was gesendet wurde.</summary>
+	private sealed class Mitschrift(IUebertragungsquelle echt) : IUebertragungsquelle
+	{
+		public Uebertragungswunsch? Wunsch;
+
+		public Task<Uebertragungsanfrage> AnfrageSendenAsync(Uebertragungswunsch wunsch)
+		{
+			Wunsch = wunsch;
+			return echt.AnfrageSendenAsync(wunsch);
+		}
+
+		public Task<Uebertragungsangebot> AngebotAsync() => echt.AngebotAsync();
+		public Task<Uebertragungsziel[]> ZieleAsync(string suche) => echt.ZieleAsync(suche);
+		public Task<Uebertragungsanfrage[]> AnfragenAsync() => echt.AnfragenAsync();
+		public Task<Uebertragungsanfrage> ZusagenAsync(int id, Uebertragungszusage zusage) => echt.ZusagenAsync(id, zusage);
+		public Task AblehnenAsync(int id) => echt.AblehnenAsync(id);
+		public Task ZurueckziehenAsync(int id) => echt.ZurueckziehenAsync(id);
+	}
+
 	private sealed class Quelle : IUebertragungsquelle
 	{
 		public Uebertragungszusage? Zusage;

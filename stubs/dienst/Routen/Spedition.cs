@@ -105,9 +105,15 @@ public static class Spedition
             var l = ich.Lager;
             var firma = ich.MeineFirma;
             var zweige = l.Liste<MibeNix.Contracts.Niederlassungen.Niederlassungszeile>("niederlassungen", firma.Id);
+            var fahrten = l.Liste<MibeNix.Contracts.Jobs.JobRow>(Auftraege.Fahrten, firma.Id);
+            var laufend = fahrten.Where(j => j.Status == MibeNix.Contracts.Jobs.JobStatus.Laeuft).Select(Fahrtzeile).ToArray();
+            var offen = fahrten.Where(j => j.Abrechenbar).Select(Fahrtzeile).ToArray();
             return new Uebertragungsangebot
             {
                 Art = (int)firma.Art, Name = firma.Name,
+                KasseEts2Cents = Geld.Stand(l, Geld.Firmenkonto(firma.Id), "ETS2"), KasseAtsCents = Geld.Stand(l, Geld.Firmenkonto(firma.Id), "ATS"),
+                Hindernisse = Uebertragungsregeln.Hindernisse(new Uebertragungslage { LaufendeFahrten = laufend.Length, NichtAbgerechneteFahrten = offen.Length },
+                    new Dictionary<string, string[]> { ["laufende-fahrten"] = laufend, ["nicht-abgerechnete-fahrten"] = offen }),
                 Niederlassungen = zweige.Select(n => new Uebertragungsposten(n.Id, n.Ort, n.Firma, Spiel: n.SpielKurz)).ToArray(),
                 Lkw = zweige.SelectMany(n => n.Lkws ?? []).Select(f => new Uebertragungsposten(f.Id, f.Marke + " " + f.Modell, f.Kennzeichen ?? "", Bezug: f.NiederlassungId)).ToArray(),
                 Anhaenger = zweige.SelectMany(n => n.Anhaengerliste ?? []).Select(f => new Uebertragungsposten(f.Id, f.Eigenname, f.Kennzeichen ?? "", Bezug: f.NiederlassungId, Anhaenger: true)).ToArray(),
@@ -279,6 +285,8 @@ public static class Spedition
     private static JsonObject Uebertragung(Ich ich, int id, bool eingehend) =>
         Uebertragungen(ich).FirstOrDefault(o => (int?)o["id"] == id
                                                 && (int?)o[eingehend ? "nachId" : "vonId"] == ich.FirmaId) ?? throw Fehler.NichtDa();
+
+    private static string Fahrtzeile(MibeNix.Contracts.Jobs.JobRow j) => $"{j.CargoName}, {j.SourceCity} – {j.DestinationCity} ({j.DriverName})";
 
     private static Uebertragungsanfrage Als(JsonObject o) => o.Deserialize<Uebertragungsanfrage>(Lager.Json)!;
 

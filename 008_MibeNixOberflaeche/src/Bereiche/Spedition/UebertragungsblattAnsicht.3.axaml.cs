@@ -67,7 +67,7 @@ public partial class UebertragungsblattAnsicht : UserControl
                 Margin = new Thickness(0, 0, 0, 3),
                 TextWrapping = TextWrapping.Wrap
             };
-            meldung.Bind(TextBlock.TextProperty, new Binding("Meldung"));
+            meldung.Bind(TextBlock.TextProperty, new Binding("Text"));
             stapel.Children.Add(meldung);
 
             var einzelheiten = new ItemsControl
@@ -75,9 +75,9 @@ public partial class UebertragungsblattAnsicht : UserControl
                 Margin = new Thickness(12, 0, 0, 0),
                 ItemTemplate = this.FindResource("UeText") as IDataTemplate
             };
-            einzelheiten.Bind(ItemsControl.ItemsSourceProperty, new Binding("Einzelheiten"));
+            einzelheiten.Bind(ItemsControl.ItemsSourceProperty, new Binding("Eintraege"));
             // Hidden when there are no details, so the empty list takes no space.
-            einzelheiten.Bind(Visual.IsVisibleProperty, new Binding("HatEinzelheiten"));
+            einzelheiten.Bind(Visual.IsVisibleProperty, new Binding("HatEintraege"));
             stapel.Children.Add(einzelheiten);
 
             var hinweis = new TextBlock
@@ -86,9 +86,9 @@ public partial class UebertragungsblattAnsicht : UserControl
                 Margin = new Thickness(12, 0, 0, 3),
                 TextWrapping = TextWrapping.Wrap
             };
-            hinweis.Bind(TextBlock.TextProperty, new Binding("Hinweis"));
+            hinweis.Bind(TextBlock.TextProperty, new Binding("Weitertext"));
             // Hidden without a hint; otherwise its bottom margin of 3 would still leave a gap.
-            hinweis.Bind(Visual.IsVisibleProperty, new Binding("HatHinweis"));
+            hinweis.Bind(Visual.IsVisibleProperty, new Binding("HatWeitere"));
             stapel.Children.Add(hinweis);
 
             var aktion = new Button
@@ -99,9 +99,9 @@ public partial class UebertragungsblattAnsicht : UserControl
                 Padding = new Thickness(12, 0, 12, 0),
                 Height = 32
             };
-            aktion.Bind(ContentControl.ContentProperty, new Binding("AktionText"));
-            aktion.Bind(Button.CommandProperty, new Binding("AktionBefehl"));
-            aktion.Bind(Visual.IsVisibleProperty, new Binding("HatAktion"));
+            aktion.Bind(ContentControl.ContentProperty, new Binding("Knopftext"));
+            aktion.Bind(Button.CommandProperty, new Binding("SpringeCommand"));
+            aktion.Bind(Visual.IsVisibleProperty, new Binding("ZeigeKnopf"));
             stapel.Children.Add(aktion);
 
             return stapel;

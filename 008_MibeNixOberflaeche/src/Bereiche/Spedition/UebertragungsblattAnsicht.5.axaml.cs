@@ -25,7 +25,7 @@ public partial class UebertragungsblattAnsicht : UserControl
             wurzel.Children.Add(bereich);
             // This hides the header, the buttons and the list together when there are no entries.
             // The single-entry area is outside this panel and is not affected.
-            bereich.Bind(Visual.IsVisibleProperty, new Binding("HatEintraege"));
+            bereich.Bind(Visual.IsVisibleProperty, new Binding("Liste"));
 
             var kopfRaster = new Grid();
             bereich.Children.Add(kopfRaster);
@@ -39,7 +39,7 @@ public partial class UebertragungsblattAnsicht : UserControl
             Grid.SetColumn(klappKnopf, 0);
             SetzeRessource(klappKnopf, StyledElement.ThemeProperty, "PsKlappzeile");
             klappKnopf.Padding = new Thickness(10, 7, 10, 7);
-            klappKnopf.Bind(Button.CommandProperty, new Binding("Commands.BlattBeendenCommand"));
+            klappKnopf.Bind(Button.CommandProperty, new Binding("KlappCommand"));
 
             var klappRaster = new Grid();
             klappKnopf.Content = klappRaster;
@@ -51,13 +51,13 @@ public partial class UebertragungsblattAnsicht : UserControl
             SetzeRessource(pfeil, StyledElement.ThemeProperty, "PsKlapppfeil");
             // The class "offen" is set while Offen is true, which lets the theme style the arrow
             // differently for the open state.
-            pfeil.BindClass("offen", new Binding("Offen"), null!);
+            pfeil.BindClass("offen", new Binding("Aufgeklappt"), null!);
             pfeil.Margin = new Thickness(0, 0, 10, 0);
 
             var titel = new TextBlock();
             klappRaster.Children.Add(titel);
             Grid.SetColumn(titel, 1);
-            titel.Bind(TextBlock.TextProperty, new Binding("KopfTitel"));
+            titel.Bind(TextBlock.TextProperty, new Binding("Titel"));
             SetzeRessource(titel, StyledElement.ThemeProperty, "PsBody");
             titel.FontSize = 12.5;
             titel.FontWeight = FontWeight.SemiBold;
@@ -71,7 +71,7 @@ public partial class UebertragungsblattAnsicht : UserControl
             var zaehlerText = new TextBlock();
             zaehlerChip.Child = zaehlerText;
             SetzeRessource(zaehlerText, StyledElement.ThemeProperty, "PsZaehlertext");
-            zaehlerText.Bind(TextBlock.TextProperty, new Binding("ZaehlerText"));
+            zaehlerText.Bind(TextBlock.TextProperty, new Binding("Zaehler"));
 
             // Alle auswählen
             var alleKnopf = new Button();
@@ -81,7 +81,7 @@ public partial class UebertragungsblattAnsicht : UserControl
             alleKnopf.Padding = new Thickness(12, 0, 12, 0);
             alleKnopf.Margin = new Thickness(8, 0, 0, 0);
             SetzeInhalt(alleKnopf, new TextExtension("Alle").ProvideValue(serviceProvider!));
-            alleKnopf.Bind(Button.CommandProperty, new Binding("Commands.AlleWaehlenCommand"));
+            alleKnopf.Bind(Button.CommandProperty, new Binding("AlleCommand"));
 
             // Keine auswählen
             var keineKnopf = new Button();
@@ -91,7 +91,7 @@ public partial class UebertragungsblattAnsicht : UserControl
             keineKnopf.Padding = new Thickness(12, 0, 12, 0);
             keineKnopf.Margin = new Thickness(6, 0, 0, 0);
             SetzeInhalt(keineKnopf, new TextExtension("Keine").ProvideValue(serviceProvider!));
-            keineKnopf.Bind(Button.CommandProperty, new Binding("Commands.KeineWaehlenCommand"));
+            keineKnopf.Bind(Button.CommandProperty, new Binding("KeineCommand"));
 
             var liste = new ListBox();
             bereich.Children.Add(liste);
@@ -107,10 +107,10 @@ public partial class UebertragungsblattAnsicht : UserControl
             ScrollViewer.SetHorizontalScrollBarVisibility(liste, ScrollBarVisibility.Disabled);
             SetzeRessource(liste, ItemsControl.ItemContainerThemeProperty, "UeZeile");
             SetzeRessource(liste, ItemsControl.ItemTemplateProperty, "UeWahlzeile");
-            liste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Blatt"));
+            liste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Posten"));
             // Only the list is hidden when the section is closed. The header with its count and
             // buttons stays visible.
-            liste.Bind(Visual.IsVisibleProperty, new Binding("Offen"));
+            liste.Bind(Visual.IsVisibleProperty, new Binding("Aufgeklappt"));
 
             // Einzelanzeige unterhalb des Bereichs
             var einzelRahmen = new Border();
@@ -118,11 +118,11 @@ public partial class UebertragungsblattAnsicht : UserControl
             // the section is hidden or collapsed.
             wurzel.Children.Add(einzelRahmen);
             einzelRahmen.Padding = new Thickness(0, 6, 0, 2);
-            einzelRahmen.Bind(Visual.IsVisibleProperty, new Binding("AuswahlSichtbar"));
+            einzelRahmen.Bind(Visual.IsVisibleProperty, new Binding("Einzeln"));
 
             var einzelInhalt = new ContentControl();
             einzelRahmen.Child = einzelInhalt;
-            einzelInhalt.Bind(ContentControl.ContentProperty, new Binding("Auswahl"));
+            einzelInhalt.Bind(ContentControl.ContentProperty, new Binding("Schalter"));
             // This uses the same template as the list rows, so the single entry looks exactly like
             // a row.
             SetzeRessource(einzelInhalt, ContentControl.ContentTemplateProperty, "UeWahlzeile");
