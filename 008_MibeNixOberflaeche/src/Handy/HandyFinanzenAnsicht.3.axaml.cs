@@ -43,7 +43,7 @@ public partial class HandyFinanzenAnsicht : UserControl
                 FontWeight = FontWeight.SemiBold,
                 TextWrapping = TextWrapping.Wrap
             };
-            titel.Bind(TextBlock.TextProperty, new Binding("Titel"));
+            titel.Bind(TextBlock.TextProperty, new Binding("Ueberschrift"));
             kopf.Children.Add(titel);
 
             var summen = new StackPanel
@@ -63,7 +63,7 @@ public partial class HandyFinanzenAnsicht : UserControl
             einnahmen.Bind(TextBlock.TextProperty, new MultiBinding
             {
                 StringFormat = "+{0:N2} {1}",
-                Bindings = { new Binding("Einnahmen"), new Binding("Waehrung") }
+                Bindings = { new Binding("Einnahmen"), new Binding("Zeichen") }
             });
             summen.Children.Add(einnahmen);
 
@@ -76,7 +76,7 @@ public partial class HandyFinanzenAnsicht : UserControl
             ausgaben.Bind(TextBlock.TextProperty, new MultiBinding
             {
                 StringFormat = "-{0:N2} {1}",
-                Bindings = { new Binding("Ausgaben"), new Binding("Waehrung") }
+                Bindings = { new Binding("Ausgaben"), new Binding("Zeichen") }
             });
             summen.Children.Add(ausgaben);
 

@@ -189,17 +189,17 @@ public partial class HandyWerkstattAnsicht : UserControl
         kopf.Children.Add(Textzeile("PsLabel", new Thickness(0, 0, 0, 6), "Niederlassung"));
         // Here HatNiederlassungen is read from Lager, because this picker sits inside the Lager
         // data context.
-        kopf.Children.Add(Niederlassungsauswahl("Niederlassungen", "GewaehlteNiederlassung", new Binding("HatNiederlassungen"),
+        kopf.Children.Add(Niederlassungsauswahl("Niederlassungen", "Ziel", new Binding("!KeineNiederlassung"),
             new FuncDataTemplate<Niederlassungszeile>((_, _) => ErstelleLagerNiederlassungsvorlage())));
 
         var zusammenfassung = Textzeile("Klein", new Thickness(0, 8, 0, 0));
-        zusammenfassung.Bind(Visual.IsVisibleProperty, new Binding("HatNiederlassungen"));
-        zusammenfassung.Bind(TextBlock.TextProperty, new Binding("Lagerzusammenfassung"));
+        zusammenfassung.Bind(Visual.IsVisibleProperty, new Binding("!KeineNiederlassung"));
+        zusammenfassung.Bind(TextBlock.TextProperty, new Binding("Kartentext"));
         kopf.Children.Add(zusammenfassung);
 
         var lagerHinweis = Textzeile("Klein", new Thickness(0, 2, 0, 0));
         lagerHinweis.Bind(TextBlock.TextProperty, new Binding("LagerHinweis"));
-        lagerHinweis.Bind(Visual.IsVisibleProperty, new Binding("HatLager"));
+        lagerHinweis.Bind(Visual.IsVisibleProperty, new Binding("ZeigeLager"));
         kopf.Children.Add(lagerHinweis);
 
         var ohneNiederlassung = Textzeile("Klein", new Thickness(0, 4, 0, 0),
@@ -212,7 +212,7 @@ public partial class HandyWerkstattAnsicht : UserControl
         var ohneLager = Karte(ohneLagerText);
         // This card is the counterpart of lagerHinweis and the parts hint, which show only when
         // HatLager is true.
-        ohneLager.Bind(Visual.IsVisibleProperty, new Binding("!HatLager"));
+        ohneLager.Bind(Visual.IsVisibleProperty, new Binding("!ZeigeLager"));
 
         var keineBestellung = Karte(Textzeile("Klein", null, "Es läuft gerade keine Bestellung."));
         keineBestellung.Bind(Visual.IsVisibleProperty, new Binding("KeineBestellungen"));
@@ -226,7 +226,7 @@ public partial class HandyWerkstattAnsicht : UserControl
         bestellungen.Bind(ItemsControl.ItemsSourceProperty, new Binding("Bestellungen"));
 
         var teileHinweis = Textzeile("Klein", new Thickness(4, 0, 0, 8), "Tippe ein Teil an, dann kannst du es bestellen.");
-        teileHinweis.Bind(Visual.IsVisibleProperty, new Binding("HatLager"));
+        teileHinweis.Bind(Visual.IsVisibleProperty, new Binding("ZeigeLager"));
 
         var inhalt = new StackPanel();
         // From here down, every binding resolves against Lager. That includes the shared

@@ -43,7 +43,7 @@ public partial class HandyWerkstattAnsicht : UserControl
 			Stretch = Stretch.Uniform,
 			VerticalAlignment = VerticalAlignment.Center
 		};
-		bild.Bind(Image.SourceProperty, new Binding("Kennung") { Converter = Ressource<IValueConverter>("HwTeilebild") });
+		bild.Bind(Image.SourceProperty, new Binding("Bild") { Converter = Ressource<IValueConverter>("HwTeilebild") });
 		kopf.Children.Add(bild);
 
 		var beschriftung = new StackPanel
@@ -69,7 +69,7 @@ public partial class HandyWerkstattAnsicht : UserControl
 		Grid.SetColumn(preis, 2);
 		preis.Margin = new Thickness(10, 0, 0, 0);
 		preis.VerticalAlignment = VerticalAlignment.Center;
-		preis.Bind(TextBlock.TextProperty, new Binding("PreisText"));
+		preis.Bind(TextBlock.TextProperty, new Binding("Preistext"));
 		kopf.Children.Add(preis);
 
 		var auswahl = new Panel();
@@ -107,13 +107,13 @@ public partial class HandyWerkstattAnsicht : UserControl
 		var stueckpreis = Textzeile("Klein");
 		var preisLauf = new Run();
 		// These values are only displayed and never written back, so the binding is one-way.
-		preisLauf.Bind(Run.TextProperty, new Binding("Ausgewaehlt.PreisText") { Mode = BindingMode.OneWay });
+		preisLauf.Bind(Run.TextProperty, new Binding("GewaehltesTeil.Preistext") { Mode = BindingMode.OneWay });
 		stueckpreis.Inlines!.Add(preisLauf);
 		var trennLauf = new Run();
 		SetzeText(trennLauf, Run.TextProperty, " je Stück · ");
 		stueckpreis.Inlines!.Add(trennLauf);
 		var bestandLauf = new Run();
-		bestandLauf.Bind(Run.TextProperty, new Binding("Ausgewaehlt.Bestand") { Mode = BindingMode.OneWay });
+		bestandLauf.Bind(Run.TextProperty, new Binding("GewaehltesTeil.Bestand") { Mode = BindingMode.OneWay });
 		stueckpreis.Inlines!.Add(bestandLauf);
 		bestellung.Children.Add(stueckpreis);
 
@@ -131,7 +131,7 @@ public partial class HandyWerkstattAnsicht : UserControl
 		};
 		// Maximum is bound before Value. RangeBase clamps Value to the current Maximum, so a Menge
 		// above the default maximum would otherwise be cut down when the value first arrives.
-		mengeRegler.Bind(RangeBase.MaximumProperty, new Binding("HoechstMenge"));
+		mengeRegler.Bind(RangeBase.MaximumProperty, new Binding("Hoechstmenge"));
 		// With snapping to ticks of 1 starting at Minimum 1, the slider only yields whole
 		// quantities from 1 up to HoechstMenge.
 		mengeRegler.TickFrequency = 1;
@@ -160,7 +160,7 @@ public partial class HandyWerkstattAnsicht : UserControl
 
 		var lieferHinweis = Textzeile("Klein");
 		lieferHinweis.Margin = new Thickness(0, 8, 0, 0);
-		lieferHinweis.Bind(TextBlock.TextProperty, new Binding("LieferHinweis"));
+		lieferHinweis.Bind(TextBlock.TextProperty, new Binding("Hinweis"));
 		bestellung.Children.Add(lieferHinweis);
 
 		var fehler = Textzeile("PsError");
@@ -185,7 +185,7 @@ public partial class HandyWerkstattAnsicht : UserControl
 			TextWrapping = TextWrapping.Wrap,
 			TextAlignment = TextAlignment.Center
 		};
-		liefernText.Bind(TextBlock.TextProperty, new Binding("LiefernText"));
+		liefernText.Bind(TextBlock.TextProperty, new Binding("Lieferpreis"));
 		liefern.Content = liefernText;
 		bestellung.Children.Add(liefern);
 
@@ -215,9 +215,9 @@ public partial class HandyWerkstattAnsicht : UserControl
 		var stadt = Auswahlliste();
 		// City names pass through the Anzeige.Stadt converter before display. Companies are shown
 		// by their Anzeigename.
-		stadt.DisplayMemberBinding = new Binding("Name") { Converter = (IValueConverter)Anzeige.Stadt };
-		stadt.Bind(ItemsControl.ItemsSourceProperty, new Binding("Staedte"));
-		stadt.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("GewaehlteStadt") { Mode = BindingMode.TwoWay });
+		stadt.DisplayMemberBinding = new Binding("Stadt") { Converter = (IValueConverter)Anzeige.Stadt };
+		stadt.Bind(ItemsControl.ItemsSourceProperty, new Binding("Abholstaedte"));
+		stadt.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("Abholstadt") { Mode = BindingMode.TwoWay });
 		bestellung.Children.Add(stadt);
 
 		var firmaName = Textzeile("Feldname");
@@ -225,15 +225,15 @@ public partial class HandyWerkstattAnsicht : UserControl
 		bestellung.Children.Add(firmaName);
 
 		var firma = Auswahlliste();
-		firma.DisplayMemberBinding = new Binding("Anzeigename");
-		firma.Bind(ItemsControl.ItemsSourceProperty, new Binding("Firmen"));
-		firma.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("GewaehlteFirma") { Mode = BindingMode.TwoWay });
+		firma.DisplayMemberBinding = new Binding("Anzeige");
+		firma.Bind(ItemsControl.ItemsSourceProperty, new Binding("Abholfirmen"));
+		firma.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("Abholfirma") { Mode = BindingMode.TwoWay });
 		bestellung.Children.Add(firma);
 
 		var firmenLaden = Textzeile("Klein");
 		firmenLaden.Margin = new Thickness(0, 4, 0, 0);
 		// This note is visible only while FirmenLaden is true.
-		firmenLaden.Bind(Visual.IsVisibleProperty, new Binding("FirmenLaden"));
+		firmenLaden.Bind(Visual.IsVisibleProperty, new Binding("LaedtFirmen"));
 		SetzeText(firmenLaden, TextBlock.TextProperty, "Firmen werden geladen.");
 		bestellung.Children.Add(firmenLaden);
 
@@ -244,7 +244,7 @@ public partial class HandyWerkstattAnsicht : UserControl
 
 		var abholHinweis = Textzeile("Klein");
 		abholHinweis.Margin = new Thickness(0, 8, 0, 0);
-		abholHinweis.Bind(TextBlock.TextProperty, new Binding("AbholHinweis"));
+		abholHinweis.Bind(TextBlock.TextProperty, new Binding("Abholtext"));
 		bestellung.Children.Add(abholHinweis);
 
 		var abholen = new Button();
@@ -255,14 +255,14 @@ public partial class HandyWerkstattAnsicht : UserControl
 		abholen.Padding = new Thickness(12, 10, 12, 10);
 		// Enabled state is bound to KannAbholen separately from the command, as with the delivery
 		// button.
-		abholen.Bind(InputElement.IsEnabledProperty, new Binding("KannAbholen"));
-		abholen.Bind(Button.CommandProperty, new Binding("SelbstHolenCommand"));
+		abholen.Bind(InputElement.IsEnabledProperty, new Binding("KannHolen"));
+		abholen.Bind(Button.CommandProperty, new Binding("HolenCommand"));
 		var abholenText = new TextBlock
 		{
 			TextWrapping = TextWrapping.Wrap,
 			TextAlignment = TextAlignment.Center
 		};
-		abholenText.Bind(TextBlock.TextProperty, new Binding("AbholText"));
+		abholenText.Bind(TextBlock.TextProperty, new Binding("Holpreis"));
 		abholen.Content = abholenText;
 		bestellung.Children.Add(abholen);
 

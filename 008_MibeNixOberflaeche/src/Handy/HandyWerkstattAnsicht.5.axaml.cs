@@ -31,15 +31,15 @@ public partial class HandyWerkstattAnsicht : UserControl {
                             Children = {
                                 MitKlasse(new Border { Margin = new Avalonia.Thickness(0, 0, 0, 4), HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left,
                                              Theme = (Avalonia.Styling.ControlTheme)this.FindResource("PsFirmenschild"),
-                                             [!Avalonia.Visual.IsVisibleProperty] = AnsichtBindung("FirmenschildSichtbar"),
+                                             [!Avalonia.Visual.IsVisibleProperty] = AnsichtBindung("ZeigeFirmenschild"),
                                              Child = MitKlasse(new TextBlock {
                                                  Theme = (Avalonia.Styling.ControlTheme)this.FindResource("PsFirmenschildText"),
-                                                 [!TextBlock.TextProperty] = new Binding("Kennung")
-                                             }, "bus", new Binding("IstBus"))
-                                }, "bus", new Binding("IstBus")),
+                                                 [!TextBlock.TextProperty] = new Binding("Firmenschild")
+                                             }, "bus", new Binding("Busherkunft"))
+                                }, "bus", new Binding("Busherkunft")),
                                 new TextBlock { FontWeight = Avalonia.Media.FontWeight.SemiBold, TextWrapping = Avalonia.Media.TextWrapping.Wrap,
                                                 Theme = (Avalonia.Styling.ControlTheme)this.FindResource("PsBody"),
-                                                 [!TextBlock.TextProperty] = new Binding("Geraetname")
+                                                 [!TextBlock.TextProperty] = new Binding("Fahrzeug")
                                 },
                                 new TextBlock { Theme = (Avalonia.Styling.ControlTheme)this.FindResource("Klein"), Margin = new Avalonia.Thickness(0, 2, 0, 0),
                                                 Inlines = {
@@ -48,24 +48,24 @@ public partial class HandyWerkstattAnsicht : UserControl {
                                                         // before it is shown. The binding is OneWay because
                                                         // a Run's text is not meant to be written back into
                                                         // the job.
-                                                        [!Run.TextProperty] = new Binding("Einsatzort") { Mode = BindingMode.OneWay, Converter = Anzeige.Stadt }
+                                                        [!Run.TextProperty] = new Binding("Niederlassung") { Mode = BindingMode.OneWay, Converter = Anzeige.Stadt }
                                                     },
                                                     new Run { Text = " · " },
                                                     new Run {
-                                                        [!Run.TextProperty] = new Binding("Frist") { Mode = BindingMode.OneWay }
+                                                        [!Run.TextProperty] = new Binding("Fertigtext") { Mode = BindingMode.OneWay }
                                                     }
                                                 }
                                 },
                                 MitKlasse(MitKlasse(new TextBlock { Theme = (Avalonia.Styling.ControlTheme)this.FindResource("Klein"), Margin = new Avalonia.Thickness(0, 2, 0, 0),
-                                                [!TextBlock.TextProperty] = new Binding("Status")
-                                }, "Offen", new Binding("IstOffen")), "InArbeit", new Binding("IstInArbeit"))
+                                                [!TextBlock.TextProperty] = new Binding("Zustandstext")
+                                }, "Offen", new Binding("Offen")), "InArbeit", new Binding("InArbeit"))
                             }
                         },
                         new TextBlock { [Grid.ColumnProperty] = 1,
                                         Margin = new Avalonia.Thickness(10, 0, 0, 0), VerticalAlignment = Avalonia.Layout.VerticalAlignment.Top,
                                         Theme = (Avalonia.Styling.ControlTheme)this.FindResource("PsBody"),
                                         FontWeight = Avalonia.Media.FontWeight.SemiBold,
-                                        [!TextBlock.TextProperty] = new Binding("Gesamtpreis")
+                                        [!TextBlock.TextProperty] = new Binding("Kostentext")
                         }
                     }
                 },
@@ -89,11 +89,11 @@ public partial class HandyWerkstattAnsicht : UserControl {
                                                 // Run bindings here are OneWay so that displaying
                                                 // the job number and the arrival time never writes
                                                 // anything back into the job.
-                                                [!Run.TextProperty] = new Binding("Auftragsnummer") { Mode = BindingMode.OneWay }
+                                                [!Run.TextProperty] = new Binding("Id") { Mode = BindingMode.OneWay }
                                             },
                                             new Run { Text = " · " },
                                             new Run {
-                                                [!Run.TextProperty] = new Binding("Eingang") { Mode = BindingMode.OneWay }
+                                                [!Run.TextProperty] = new Binding("Erteilttext") { Mode = BindingMode.OneWay }
                                             }
                                         }
                         },
@@ -121,7 +121,7 @@ public partial class HandyWerkstattAnsicht : UserControl {
                                             FontFamily = (Avalonia.Media.FontFamily)this.FindResource("PsFontDisplay"),
                                             FontSize = 17, FontWeight = Avalonia.Media.FontWeight.Bold, TextWrapping = Avalonia.Media.TextWrapping.Wrap,
                                             Foreground = (Avalonia.Media.IBrush)this.FindResource("PsBrushAccent"),
-                                            [!TextBlock.TextProperty] = new Binding("Gesamtpreis")
+                                            [!TextBlock.TextProperty] = new Binding("Kostentext")
                                         }
                                     }
                                 },
@@ -136,7 +136,7 @@ public partial class HandyWerkstattAnsicht : UserControl {
                                             FontFamily = (Avalonia.Media.FontFamily)this.FindResource("PsFontDisplay"),
                                             FontSize = 17, FontWeight = Avalonia.Media.FontWeight.Bold, TextWrapping = Avalonia.Media.TextWrapping.Wrap,
                                             Foreground = (Avalonia.Media.IBrush)this.FindResource("PsBrushTextPrimary"),
-                                            [!TextBlock.TextProperty] = new Binding("Anlieferung")
+                                            [!TextBlock.TextProperty] = new Binding("Stundentext")
                                         }
                                     }
                                 },
@@ -150,7 +150,7 @@ public partial class HandyWerkstattAnsicht : UserControl {
                                             FontFamily = (Avalonia.Media.FontFamily)this.FindResource("PsFontDisplay"),
                                             FontSize = 17, FontWeight = Avalonia.Media.FontWeight.Bold, TextWrapping = Avalonia.Media.TextWrapping.Wrap,
                                             Foreground = (Avalonia.Media.IBrush)this.FindResource("PsBrushTextPrimary"),
-                                            [!TextBlock.TextProperty] = new Binding("Status")
+                                            [!TextBlock.TextProperty] = new Binding("Zustandstext")
                                         },
                                         new TextBlock {
                                             Theme = (Avalonia.Styling.ControlTheme)this.FindResource("Klein"), Margin = new Avalonia.Thickness(0, 2, 0, 0),
@@ -173,7 +173,7 @@ public partial class HandyWerkstattAnsicht : UserControl {
                             Margin = new Avalonia.Thickness(0, 12, 0, 6)
                         }, TextBlock.TextProperty, "Posten"),
                         new ItemsControl {
-                            [!ItemsControl.ItemsSourceProperty] = new Binding("Werkstattposten"),
+                            [!ItemsControl.ItemsSourceProperty] = new Binding("Posten"),
                             ItemTemplate = new FuncDataTemplate<Werkstattposten>((_, _) =>
                                 new FahrzeugSystemUI.Aufstellungsposten {
                                     [!FahrzeugSystemUI.Aufstellungsposten.PostenProperty] = new Binding()
@@ -182,8 +182,8 @@ public partial class HandyWerkstattAnsicht : UserControl {
 
                         new TextBlock { Theme = (Avalonia.Styling.ControlTheme)this.FindResource("Klein"),
                                         Margin = new Avalonia.Thickness(0, 4, 0, 0),
-                                        [!Avalonia.Visual.IsVisibleProperty] = AnsichtBindung("Auftragsmeldung", Avalonia.Data.Converters.StringConverters.IsNotNullOrEmpty),
-                                        [!TextBlock.TextProperty] = AnsichtBindung("Auftragsmeldung")
+                                        [!Avalonia.Visual.IsVisibleProperty] = AnsichtBindung("Uebernehmenhinweis", Avalonia.Data.Converters.StringConverters.IsNotNullOrEmpty),
+                                        [!TextBlock.TextProperty] = AnsichtBindung("Uebernehmenhinweis")
                         },
                         new TextBlock { Theme = (Avalonia.Styling.ControlTheme)this.FindResource("PsError"),
                                         Margin = new Avalonia.Thickness(0, 6, 0, 0), TextWrapping = Avalonia.Media.TextWrapping.Wrap,
@@ -196,13 +196,13 @@ public partial class HandyWerkstattAnsicht : UserControl {
                                              HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch,
                                              HorizontalContentAlignment = Avalonia.Layout.HorizontalAlignment.Center,
                                              Padding = new Avalonia.Thickness(12, 10, 12, 10),
-                                             [!Avalonia.Input.InputElement.IsEnabledProperty] = AnsichtBindung("AnnahmeErlaubt"),
-                                             [!Button.CommandProperty] = AnsichtBindung("AuftragAnnehmenKommando"),
+                                             [!Avalonia.Input.InputElement.IsEnabledProperty] = AnsichtBindung("KannUebernehmen"),
+                                             [!Button.CommandProperty] = AnsichtBindung("UebernimmAuftragCommand"),
                                              [!Avalonia.Visual.IsVisibleProperty] = new MultiBinding {
                                                  Converter = Avalonia.Data.Converters.BoolConverters.And,
                                                  Bindings = {
-                                                     new Binding("IstOffen"),
-                                                     AnsichtBindung("AnnahmeSichtbar")
+                                                     new Binding("Offen"),
+                                                     AnsichtBindung("ZeigeUebernehmen")
                                                  }
                                              }
                         }, ContentControl.ContentProperty, "Auftrag übernehmen"),
@@ -212,13 +212,13 @@ public partial class HandyWerkstattAnsicht : UserControl {
                                              HorizontalContentAlignment = Avalonia.Layout.HorizontalAlignment.Center,
                                              Foreground = (Avalonia.Media.IBrush)this.FindResource("PsBrushDanger"),
                                              Padding = new Avalonia.Thickness(12, 10, 12, 10),
-                                             [!Avalonia.Input.InputElement.IsEnabledProperty] = AnsichtBindung("AbbruchErlaubt"),
-                                             [!Button.CommandProperty] = AnsichtBindung("AuftragAbbrechenKommando"),
+                                             [!Avalonia.Input.InputElement.IsEnabledProperty] = AnsichtBindung("KannAbbrechen"),
+                                             [!Button.CommandProperty] = AnsichtBindung("BrichAbCommand"),
                                              [!Avalonia.Visual.IsVisibleProperty] = new MultiBinding {
                                                  Converter = Avalonia.Data.Converters.BoolConverters.And,
                                                  Bindings = {
-                                                     new Binding("IstOffen"),
-                                                     AnsichtBindung("AbbruchSichtbar")
+                                                     new Binding("Offen"),
+                                                     AnsichtBindung("ZeigeAbbrechen")
                                                  }
                                              }
                         }, ContentControl.ContentProperty, "Auftrag abbrechen"),
@@ -228,9 +228,9 @@ public partial class HandyWerkstattAnsicht : UserControl {
                                              HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch,
                                              HorizontalContentAlignment = Avalonia.Layout.HorizontalAlignment.Center,
                                              Padding = new Avalonia.Thickness(12, 10, 12, 10),
-                                             [!Avalonia.Input.InputElement.IsEnabledProperty] = AnsichtBindung("AbgabeErlaubt"),
-                                             [!Avalonia.Visual.IsVisibleProperty] = AnsichtBindung("AbgabemeldungSichtbar"),
-                                             [!Button.CommandProperty] = AnsichtBindung("AuftragAbliefernKommando")
+                                             [!Avalonia.Input.InputElement.IsEnabledProperty] = AnsichtBindung("KannAufDenHof"),
+                                             [!Avalonia.Visual.IsVisibleProperty] = AnsichtBindung("ZeigeAufDenHof"),
+                                             [!Button.CommandProperty] = AnsichtBindung("HoleAufDenHofCommand")
                         }, ContentControl.ContentProperty, "Auf den Hof")
                     }
                 }

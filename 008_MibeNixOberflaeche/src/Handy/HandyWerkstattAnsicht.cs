@@ -56,7 +56,7 @@ namespace MibeNix.Oberflaeche.Handy
                 VerticalAlignment = VerticalAlignment.Top,
                 Margin = new Thickness(0, 0, 12, 0)
             };
-            bild.Bind(Image.SourceProperty, new Binding("Teilart")
+            bild.Bind(Image.SourceProperty, new Binding("Bild")
             {
                 Converter = this.FindResource("HwTeilebild") as IValueConverter
             });
@@ -74,10 +74,10 @@ namespace MibeNix.Oberflaeche.Handy
             };
             // The "bus" class is toggled on both the badge and its text so their themes can
             // restyle them together.
-            schild.BindClass("bus", new Binding("IstBus"), null);
+            schild.BindClass("bus", new Binding("Busherkunft"), null);
             // Whether badges show is a page-wide setting, read from this view's DataContext rather
             // than from the order.
-            schild.Bind(Visual.IsVisibleProperty, new Binding("DataContext.ZeigeFirmenschilder")
+            schild.Bind(Visual.IsVisibleProperty, new Binding("DataContext.ZeigeFirmenschild")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {
@@ -89,7 +89,7 @@ namespace MibeNix.Oberflaeche.Handy
             {
                 Theme = this.FindResource("PsFirmenschildText") as ControlTheme
             };
-            schildText.BindClass("bus", new Binding("IstBus"), null);
+            schildText.BindClass("bus", new Binding("Busherkunft"), null);
             schildText.Bind(TextBlock.TextProperty, new Binding("Firmenschild"));
             schild.Child = schildText;
             mitte.Children.Add(schild);
@@ -101,7 +101,7 @@ namespace MibeNix.Oberflaeche.Handy
                 TextWrapping = TextWrapping.Wrap
             };
             var bezeichnung = new Run();
-            bezeichnung.Bind(Run.TextProperty, new Binding("Bezeichnung") { Mode = BindingMode.OneWay });
+            bezeichnung.Bind(Run.TextProperty, new Binding("Vertrag.Name") { Mode = BindingMode.OneWay });
             titel.Inlines!.Add(bezeichnung);
             var nach = new Run();
             // The extension's result may be a binding or a plain value, so it goes through Setze
@@ -109,7 +109,7 @@ namespace MibeNix.Oberflaeche.Handy
             Setze(nach, Run.TextProperty, new TextExtension(" nach ").ProvideValue(null!));
             titel.Inlines!.Add(nach);
             var zielort = new Run();
-            zielort.Bind(Run.TextProperty, new Binding("Zielort")
+            zielort.Bind(Run.TextProperty, new Binding("Niederlassung")
             {
                 Mode = BindingMode.OneWay,
                 Converter = Anzeige.Stadt
@@ -127,7 +127,7 @@ namespace MibeNix.Oberflaeche.Handy
             zeile.Inlines!.Add(zeitpunkt);
             zeile.Inlines!.Add(new Run { Text = " · " });
             var menge = new Run();
-            menge.Bind(Run.TextProperty, new Binding("Menge") { Mode = BindingMode.OneWay });
+            menge.Bind(Run.TextProperty, new Binding("Vertrag.Menge") { Mode = BindingMode.OneWay });
             zeile.Inlines!.Add(menge);
             mitte.Children.Add(zeile);
 
@@ -139,7 +139,7 @@ namespace MibeNix.Oberflaeche.Handy
                 FontWeight = FontWeight.SemiBold
             };
             Grid.SetColumn(preis, 2);
-            preis.Bind(TextBlock.TextProperty, new Binding("Preis"));
+            preis.Bind(TextBlock.TextProperty, new Binding("Kostentext"));
             kopf.Children.Add(preis);
 
             var hinweis = new TextBlock
@@ -149,9 +149,9 @@ namespace MibeNix.Oberflaeche.Handy
                 TextWrapping = TextWrapping.Wrap,
                 Foreground = this.FindResource("PsBrushAccent") as IBrush
             };
-            hinweis.Bind(TextBlock.TextProperty, new Binding("Hinweis"));
+            hinweis.Bind(TextBlock.TextProperty, new Binding("Fahrauftrag"));
             // Both hint lines follow the same flag, so the detail never shows without its hint.
-            hinweis.Bind(Visual.IsVisibleProperty, new Binding("HatHinweis"));
+            hinweis.Bind(Visual.IsVisibleProperty, new Binding("ZeigeFahrauftrag"));
             inhalt.Children.Add(hinweis);
 
             var hinweisDetail = new TextBlock
@@ -159,8 +159,8 @@ namespace MibeNix.Oberflaeche.Handy
                 Theme = this.FindResource("Klein") as ControlTheme,
                 Margin = new Thickness(0, 2, 0, 0)
             };
-            hinweisDetail.Bind(TextBlock.TextProperty, new Binding("Hinweisdetail"));
-            hinweisDetail.Bind(Visual.IsVisibleProperty, new Binding("HatHinweis"));
+            hinweisDetail.Bind(TextBlock.TextProperty, new Binding("Frachttext"));
+            hinweisDetail.Bind(Visual.IsVisibleProperty, new Binding("ZeigeFahrauftrag"));
             inhalt.Children.Add(hinweisDetail);
 
             var fortschritt = new StackPanel
@@ -168,7 +168,7 @@ namespace MibeNix.Oberflaeche.Handy
                 Margin = new Thickness(0, 8, 0, 0)
             };
             // The bar and its text are shown only while the order is in transit.
-            fortschritt.Bind(Visual.IsVisibleProperty, new Binding("IstUnterwegs"));
+            fortschritt.Bind(Visual.IsVisibleProperty, new Binding("MitBalken"));
             inhalt.Children.Add(fortschritt);
 
             // Fortschritt is read on a 0 to 100 scale; a value of 37 fills 37 percent, while a
@@ -191,7 +191,7 @@ namespace MibeNix.Oberflaeche.Handy
                 Theme = this.FindResource("Klein") as ControlTheme,
                 Margin = new Thickness(0, 4, 0, 0)
             };
-            fortschrittText.Bind(TextBlock.TextProperty, new Binding("Fortschrittstext"));
+            fortschrittText.Bind(TextBlock.TextProperty, new Binding("Balkentext"));
             fortschritt.Children.Add(fortschrittText);
 
             var abbrechen = new Button
@@ -206,10 +206,10 @@ namespace MibeNix.Oberflaeche.Handy
             // how to apply it.
             Setze(abbrechen, ContentControl.ContentProperty, new TextExtension("Bestellung abbrechen").ProvideValue(null!));
             // Hidden entirely for orders that cannot be cancelled, not just disabled.
-            abbrechen.Bind(Visual.IsVisibleProperty, new Binding("KannAbbrechen"));
+            abbrechen.Bind(Visual.IsVisibleProperty, new Binding("ZeigeAbbrechen"));
             // Negated so that cancelling is disabled while the list's DataContext reports another
             // action in progress.
-            abbrechen.Bind(InputElement.IsEnabledProperty, new Binding("DataContext.IstBeschaeftigt")
+            abbrechen.Bind(InputElement.IsEnabledProperty, new Binding("DataContext.Laedt")
             {
                 Converter = BoolConverters.Not,
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
@@ -219,7 +219,7 @@ namespace MibeNix.Oberflaeche.Handy
             });
             // The card's DataContext is the order, so the page's command is reached through the
             // enclosing ItemsControl's DataContext.
-            abbrechen.Bind(Button.CommandProperty, new Binding("DataContext.BestellungAbbrechenCommand")
+            abbrechen.Bind(Button.CommandProperty, new Binding("DataContext.BrichAbCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {
