@@ -26,7 +26,7 @@ public partial class NiederlassungenAnsicht : UserControl
         SetzeRessource(kachel, ThemeProperty, "NlKachel");
         // The command lives on the view's DataContext and not on the vehicle, so it has to be
         // reached through the ancestor lookup.
-        kachel.Bind(Button.CommandProperty, AnsichtsBindung("OeffnenCommand"));
+        kachel.Bind(Button.CommandProperty, AnsichtsBindung("OeffneFahrzeugCommand"));
         // An empty Binding passes the vehicle item itself as the parameter to OeffnenCommand, so
         // the command knows which vehicle to open.
         kachel.Bind(Button.CommandParameterProperty, new Binding());
@@ -87,15 +87,15 @@ public partial class NiederlassungenAnsicht : UserControl
         SetzeRessource(firmenschild, ThemeProperty, "PsFirmenschild");
         // The "bus" class follows IstBus, letting the company badge theme restyle itself for
         // buses. The text inside gets the same class.
-        firmenschild.BindClass("bus", new Binding("IstBus"), null);
+        firmenschild.BindClass("bus", new Binding("IstBusherkunft"), null);
         // Whether to show the company badge is decided by the view, not by each vehicle.
-        firmenschild.Bind(IsVisibleProperty, AnsichtsBindung("ZeigeFirmenschild"));
+        firmenschild.Bind(IsVisibleProperty, AnsichtsBindung("Gemischt"));
         plaketten.Children.Add(firmenschild);
 
         var firmenschildText = new TextBlock();
         SetzeRessource(firmenschildText, ThemeProperty, "PsFirmenschildText");
-        firmenschildText.BindClass("bus", new Binding("IstBus"), null);
-        firmenschildText.Bind(TextBlock.TextProperty, new Binding("Firma"));
+        firmenschildText.BindClass("bus", new Binding("IstBusherkunft"), null);
+        firmenschildText.Bind(TextBlock.TextProperty, new Binding("Herkunftsschild"));
         firmenschild.Child = firmenschildText;
 
         var miete = BauePlakette(dienste, "MIETE", "PsBrushPauseZart", "PsBrushPause");
@@ -118,8 +118,8 @@ public partial class NiederlassungenAnsicht : UserControl
             HorizontalAlignment = HorizontalAlignment.Right
         };
         SetzeRessource(schaden, Border.BackgroundProperty, "PsBrushSurfaceDicht");
-        schaden.Bind(ToolTip.TipProperty, new Binding("Schadenshinweis"));
-        schaden.Bind(IsVisibleProperty, new Binding("HatSchaden"));
+        schaden.Bind(ToolTip.TipProperty, new Binding("Schadensnamen"));
+        schaden.Bind(IsVisibleProperty, new Binding("HatSchaeden"));
         // This sits in the same image area as the other badges but is aligned top right, so it
         // does not collide with them.
         bildbereich.Children.Add(schaden);
@@ -156,7 +156,7 @@ public partial class NiederlassungenAnsicht : UserControl
         inhalt.Children.Add(angaben);
 
         var bezeichnung = new TextBlock();
-        bezeichnung.Bind(TextBlock.TextProperty, new Binding("Bezeichnung"));
+        bezeichnung.Bind(TextBlock.TextProperty, new Binding("Anzeigename"));
         SetzeRessource(bezeichnung, TextBlock.FontFamilyProperty, "PsFont");
         bezeichnung.FontSize = 13.5;
         bezeichnung.FontWeight = FontWeight.SemiBold;
@@ -234,11 +234,11 @@ public partial class NiederlassungenAnsicht : UserControl
         angaben.Children.Add(auftrag);
 
         var rueckgabe = new TextBlock { Margin = new Thickness(0, 4, 0, 0) };
-        rueckgabe.Bind(TextBlock.TextProperty, new Binding("Rueckgabe"));
+        rueckgabe.Bind(TextBlock.TextProperty, new Binding("Fertigtext"));
         SetzeRessource(rueckgabe, TextBlock.FontFamilyProperty, "PsFont");
         rueckgabe.FontSize = 11;
         SetzeRessource(rueckgabe, TextBlock.ForegroundProperty, "PsBrushAccent");
-        rueckgabe.Bind(IsVisibleProperty, new Binding("HatRueckgabe"));
+        rueckgabe.Bind(IsVisibleProperty, new Binding("InReparatur"));
         angaben.Children.Add(rueckgabe);
 
         var notiz = new TextBlock { Margin = new Thickness(0, 4, 0, 0) };

@@ -73,15 +73,15 @@ public partial class ProfilAnsicht : UserControl
         }
 
         var abstand = new Thickness(0, 0, 10, 0);
-        angaben.Children.Add(Leise("Kennung", abstand));
-        angaben.Children.Add(Leise("Status", abstand));
-        angaben.Children.Add(Leise("Zeitpunkt", abstand));
+        angaben.Children.Add(Leise("Nummer", abstand));
+        angaben.Children.Add(Leise("Spaltenname", abstand));
+        angaben.Children.Add(Leise("Zeitkurz", abstand));
 
         var dran = new TextBlock
         {
             Theme = this.FindResource("PfTicketdran") as ControlTheme,
         };
-        dran.Bind(Visual.IsVisibleProperty, new Binding("IstDran"));
+        dran.Bind(Visual.IsVisibleProperty, new Binding("DuBistDran"));
         angaben.Children.Add(dran);
 
         // Last entry in the wrap panel, so it gets no right margin.

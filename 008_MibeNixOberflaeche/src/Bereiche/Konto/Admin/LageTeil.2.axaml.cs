@@ -44,18 +44,18 @@ public partial class LageTeil : UserControl
             HorizontalAlignment = HorizontalAlignment.Left
         };
         Setze(einleitung, ThemeProperty, "PsBody");
-        einleitung.Bind(TextBlock.TextProperty, new Binding("Einleitung"));
+        einleitung.Bind(TextBlock.TextProperty, new Binding("Standzeile"));
         stapel.Children.Add(einleitung);
 
-        stapel.Children.Add(Meldung("PsBrushFahrtZart", "PsBrushFahrtRand", "PsBrushFahrt", "IstFahrtMeldung"));
-        stapel.Children.Add(Meldung("PsBrushPauseZart", "PsBrushPauseRand", "PsBrushPause", "IstPauseMeldung"));
-        stapel.Children.Add(Meldung("PsBrushDangerZart", "PsBrushDangerRand", "PsBrushDanger", "IstFehlerMeldung"));
+        stapel.Children.Add(Meldung("PsBrushFahrtZart", "PsBrushFahrtRand", "PsBrushFahrt", "AmpelGut"));
+        stapel.Children.Add(Meldung("PsBrushPauseZart", "PsBrushPauseRand", "PsBrushPause", "AmpelHinweis"));
+        stapel.Children.Add(Meldung("PsBrushDangerZart", "PsBrushDangerRand", "PsBrushDanger", "AmpelWarnung"));
 
         stapel.Children.Add(Abschnitt("JETZT IN DER APP", new Thickness(0, 8, 0, 8)));
         stapel.Children.Add(Tafelreihe(
-            Tafel("IN DER APP", "InDerApp", "PsBrushTextPrimary",
+            Tafel("IN DER APP", "Online", "PsBrushTextPrimary",
                 Hinweis("Wie viele Leute die App gerade offen haben, egal ob sie fahren.")),
-            Tafel("FAHREN GERADE", "FahrenGerade", "PsBrushFahrt",
+            Tafel("FAHREN GERADE", "Fahren", "PsBrushFahrt",
                 Hinweis("Spiel läuft, ein Auftrag ist angenommen und nicht pausiert.")),
             Tafel("PAUSIERT", "Pausiert", "PsBrushPause",
                 Hinweis("Auftrag läuft, aber das Spiel steht in der Pause oder im Menü.")),
@@ -63,25 +63,25 @@ public partial class LageTeil : UserControl
                 Hinweis("Spiel läuft, aber kein Auftrag. Fährt leer oder sucht gerade Fracht."))));
 
         var abgebrochenHinweis = Hinweis(null);
-        abgebrochenHinweis.Bind(TextBlock.TextProperty, new Binding("HeuteAbgebrochenHinweis"));
+        abgebrochenHinweis.Bind(TextBlock.TextProperty, new Binding("Abbruchzeile"));
 
         stapel.Children.Add(Abschnitt("FAHRTEN", new Thickness(0, 22, 0, 8)));
         stapel.Children.Add(Tafelreihe(
-            Tafel("HEUTE BEGONNEN", "HeuteBegonnen", "PsBrushTextPrimary",
+            Tafel("HEUTE BEGONNEN", "FahrtenHeute", "PsBrushTextPrimary",
                 Hinweis("Alle Aufträge, die seit Mitternacht (UTC) gestartet wurden.")),
-            Tafel("HEUTE ABGEBROCHEN", "HeuteAbgebrochen", "PsBrushTextPrimary", abgebrochenHinweis),
-            Tafel("OFFEN IN DER DATENBANK", "OffenInDatenbank", "PsBrushTextPrimary",
+            Tafel("HEUTE ABGEBROCHEN", "AbgebrocheneHeute", "PsBrushTextPrimary", abgebrochenHinweis),
+            Tafel("OFFEN IN DER DATENBANK", "LaufendeFahrten", "PsBrushTextPrimary",
                 Hinweis("Begonnen, aber nicht abgeliefert. Mehr als „Fahren gerade“, weil auch Leute zählen, die das Spiel mitten in der Tour zugemacht haben.")),
-            Tafel("WARTEN AUF ABRECHNUNG", "WartenAufAbrechnung", "PsBrushTextPrimary",
+            Tafel("WARTEN AUF ABRECHNUNG", "OffeneAbrechnungen", "PsBrushTextPrimary",
                 Hinweis("Abgeliefert, aber von der Spedition noch nicht abgerechnet. Das ist Sache der Speditionen, kein Fehler."))));
 
         stapel.Children.Add(Abschnitt("KONTEN", new Thickness(0, 22, 0, 8)));
         stapel.Children.Add(Tafelreihe(
             Tafel("BENUTZER", "Benutzer", "PsBrushTextPrimary",
                 Hinweis("Alle echten Konten, ohne KI-Fahrer.")),
-            Tafel("NEU DIESE WOCHE", "NeuDieseWoche", "PsBrushTextPrimary",
+            Tafel("NEU DIESE WOCHE", "NeueBenutzerWoche", "PsBrushTextPrimary",
                 Hinweis("In den letzten 7 Tagen angemeldet.")),
-            Tafel("GESPERRT", "Gesperrt", "PsBrushTextPrimary",
+            Tafel("GESPERRT", "Gesperrte", "PsBrushTextPrimary",
                 Hinweis("Konten mit aktiver Sperre.")),
             Tafel("SPEDITIONEN", "Speditionen", "PsBrushTextPrimary",
                 Hinweis("Alle Speditionen und Busunternehmen zusammen."))));
@@ -131,7 +131,7 @@ public partial class LageTeil : UserControl
         var anzahl = new TextBlock { FontSize = 11 };
         Setze(anzahl, TextBlock.FontFamilyProperty, "PsFont");
         Setze(anzahl, TextBlock.ForegroundProperty, "PsBrushPause");
-        anzahl.Bind(TextBlock.TextProperty, new Binding("LiegengebliebenAnzahl"));
+        anzahl.Bind(TextBlock.TextProperty, new Binding("LiegtGesamt"));
 
         var marke = new Border
         {
@@ -169,13 +169,13 @@ public partial class LageTeil : UserControl
         Setze(leer, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
         // The empty message is switched by its own flag. It does not react to the list's item
         // count, so the view model has to keep KeineLiegengebliebenen and Liegengeblieben in step.
-        leer.Bind(IsVisibleProperty, new Binding("KeineLiegengebliebenen"));
+        leer.Bind(IsVisibleProperty, new Binding("NichtsLiegt"));
 
         var liegengeblieben = new ItemsControl
         {
             ItemTemplate = new FuncDataTemplate<Liegengeblieben>((fahrt, _) => BaueZeile())
         };
-        liegengeblieben.Bind(ItemsControl.ItemsSourceProperty, new Binding("Liegengeblieben"));
+        liegengeblieben.Bind(ItemsControl.ItemsSourceProperty, new Binding("Liegt"));
 
         var rechts = new Border
         {
@@ -219,11 +219,11 @@ public partial class LageTeil : UserControl
         Setze(titel, TextElement.ForegroundProperty, "PsBrushTextPrimary");
         // OneWay is stated explicitly here. A Run's Text is a writable property, and the banner
         // should never write back to the view model.
-        titel.Bind(Run.TextProperty, new Binding("MeldungTitel") { Mode = BindingMode.OneWay });
+        titel.Bind(Run.TextProperty, new Binding("Ampelkopf") { Mode = BindingMode.OneWay });
 
         var zeile = new Run { FontSize = 12.5 };
         Setze(zeile, TextElement.ForegroundProperty, "PsBrushTextQuiet");
-        zeile.Bind(Run.TextProperty, new Binding("MeldungText") { Mode = BindingMode.OneWay });
+        zeile.Bind(Run.TextProperty, new Binding("Ampelsatz") { Mode = BindingMode.OneWay });
 
         // Inlines is assumed to exist on a fresh TextBlock, hence the null-forgiving operator. The
         // literal space keeps the title and the body text apart when the line wraps.

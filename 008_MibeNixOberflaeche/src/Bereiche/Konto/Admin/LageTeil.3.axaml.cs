@@ -31,7 +31,7 @@ public partial class LageTeil : UserControl {
         titel.FontWeight = FontWeight.SemiBold;
         SetzeRessource(titel, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
         titel.TextTrimming = TextTrimming.CharacterEllipsis;
-        titel.Bind(TextBlock.TextProperty, new Binding("Titel"));
+        titel.Bind(TextBlock.TextProperty, new Binding("Name"));
 
         var unterzeile = new TextBlock();
         texte.Children.Add(unterzeile);
@@ -49,8 +49,8 @@ public partial class LageTeil : UserControl {
         // Both badges share one grid cell, so they overlap; which one shows depends only on
         // IstFahrt and IstPause. If both are true both draw, the pause badge on top; if neither,
         // the column collapses to zero width.
-        zustand.Children.Add(BaueMarke("PsBrushFahrtRand", "PsBrushFahrt", "IstFahrt"));
-        zustand.Children.Add(BaueMarke("PsBrushPauseRand", "PsBrushPause", "IstPause"));
+        zustand.Children.Add(BaueMarke("PsBrushFahrtRand", "PsBrushFahrt", "Faehrt"));
+        zustand.Children.Add(BaueMarke("PsBrushPauseRand", "PsBrushPause", "Pausiert"));
 
         return zeile;
     }
@@ -71,7 +71,7 @@ public partial class LageTeil : UserControl {
         SetzeRessource(text, TextBlock.FontFamilyProperty, "PsFont");
         text.FontSize = 11.0;
         SetzeRessource(text, TextBlock.ForegroundProperty, textSchluessel);
-        text.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+        text.Bind(TextBlock.TextProperty, new Binding("Zustand"));
 
         return marke;
     }

@@ -48,7 +48,7 @@ public partial class LageTeil : UserControl
         var unterzeile = new TextBlock { FontSize = 12.5, TextTrimming = TextTrimming.CharacterEllipsis };
         Ressource(unterzeile, TextBlock.FontFamilyProperty, "PsFont");
         Ressource(unterzeile, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
-        unterzeile.Bind(TextBlock.TextProperty, new Binding("Unterzeile"));
+        unterzeile.Bind(TextBlock.TextProperty, new Binding("Untertitel"));
         texte.Children.Add(unterzeile);
 
         var marken = new Grid { VerticalAlignment = VerticalAlignment.Center };
@@ -57,7 +57,7 @@ public partial class LageTeil : UserControl
         // All three badges share one grid cell and each is shown only by its own boolean, so at
         // most one should be true at a time or they draw over each other.
         marken.Children.Add(BaueMarke("PsBrushBorder", "PsBrushTextQuiet", "OhneLebenszeichen", "kein Lebenszeichen"));
-        marken.Children.Add(BaueMarke("PsBrushFahrtRand", "PsBrushFahrt", "FaehrtGerade", "fährt gerade"));
+        marken.Children.Add(BaueMarke("PsBrushFahrtRand", "PsBrushFahrt", "Online", "fährt gerade"));
         marken.Children.Add(BaueMarke("PsBrushPauseRand", "PsBrushPause", "Pausiert", "pausiert"));
 
         raster.Children.Add(BaueKnopf(2, new Thickness(10, 0, 0, 0), "PsIconKreuz",
