@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Avalonia;
 using Avalonia.Controls;
@@ -24,6 +25,8 @@ public partial class WartungAnsicht
         Resources["WaWahl"] = Resources["HintergrundItemStil"];
         Resources["WaChipwahl"] = BuildChipItemTheme();
         Resources["WaKartenknopf"] = BuildCardButtonTheme();
+        Resources["WaTeilebild"] = XamlVorlagen.ErstelleTeilebild();
+        Resources["WaFuellbreite"] = XamlVorlagen.ErstelleFuellbreite();
         Content = BaueSeite();
     }
 
@@ -155,7 +158,9 @@ public partial class WartungAnsicht
 
         var teile = new ItemsControl();
         teile.Bind(ItemsControl.ItemsSourceProperty, new Binding("Teile"));
-        teile.ItemTemplate = new FuncDataTemplate<object>((_, _) => Eintrag("Name", "Bestandstext", "Gewichtstext"));
+        var kontext = new XamlIlContext.Context<WartungAnsicht>(null) { RootObject = this };
+        kontext.PushParent(this);
+        teile.ItemTemplate = new FuncDataTemplate<MibeNix.Spedition.Teilewahl>((_, _) => (Control)XamlClosure_59.Build_42(kontext));
         lager.Children.Add(Karte(teile, "ZeigeLager"));
 
         lager.Children.Add(new TextBlock { Theme = BuildSectionLabelTheme(), Text = Uebersetzung.Text("Bestellungen") });
@@ -242,5 +247,10 @@ public partial class WartungAnsicht
         var wahl = new RadioButton { Content = Uebersetzung.Text(text), Theme = Resources["WartungTab"] as ControlTheme };
         wahl.Bind(ToggleButton.IsCheckedProperty, new Binding(pfad) { Mode = BindingMode.TwoWay });
         return wahl;
+    }
+
+    private partial class XamlClosure_59
+    {
+        private static XamlIlContext.Context<WartungAnsicht> CreateContext(IServiceProvider dienste) => new(dienste);
     }
 }

@@ -9,6 +9,7 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using Avalonia.Media;
+using MibeNix.Spedition;
 
 namespace MibeNix.Oberflaeche.Bereiche.Spedition
 {
@@ -17,19 +18,19 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition
         private partial class XamlClosure_59
         {
             private static readonly IPropertyInfo TagPfad =
-                new ClrPropertyInfo("Tag", obj => ((UserControl)obj).Tag, null, typeof(object));
+                new ClrPropertyInfo("Leer", obj => ((Teilewahl)obj).Leer, null, typeof(bool));
             private static readonly IPropertyInfo RuPfad =
-                new ClrPropertyInfo("Ru", obj => ((WartungAnsicht)obj).Ru, null, typeof(object));
+                new ClrPropertyInfo("Bild", obj => ((Teilewahl)obj).Bild, null, typeof(string));
             private static readonly IPropertyInfo RbPfad =
-                new ClrPropertyInfo("Rb", obj => ((WartungAnsicht)obj).Rb, null, typeof(string));
+                new ClrPropertyInfo("Name", obj => ((Teilewahl)obj).Name, null, typeof(string));
             private static readonly IPropertyInfo RebPfad =
-                new ClrPropertyInfo("Reb", obj => ((WartungAnsicht)obj).Reb, null, typeof(string));
+                new ClrPropertyInfo("Preistext", obj => ((Teilewahl)obj).Preistext, null, typeof(string));
             private static readonly IPropertyInfo RegPfad =
-                new ClrPropertyInfo("Reg", obj => ((WartungAnsicht)obj).Reg, null, typeof(string));
+                new ClrPropertyInfo("Gewichtstext", obj => ((Teilewahl)obj).Gewichtstext, null, typeof(string));
             private static readonly IPropertyInfo RaPfad =
-                new ClrPropertyInfo("Ra", obj => ((WartungAnsicht)obj).Ra, null, typeof(double));
+                new ClrPropertyInfo("Fuellstand", obj => ((Teilewahl)obj).Fuellstand, null, typeof(double));
             private static readonly IPropertyInfo RkPfad =
-                new ClrPropertyInfo("Rk", obj => ((WartungAnsicht)obj).Rk, null, typeof(string));
+                new ClrPropertyInfo("Pegeltext", obj => ((Teilewahl)obj).Pegeltext, null, typeof(string));
 
             public static object Build_42(IServiceProvider dienste)
             {
