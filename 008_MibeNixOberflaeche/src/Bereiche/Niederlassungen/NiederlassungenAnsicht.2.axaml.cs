@@ -160,8 +160,8 @@ public partial class NiederlassungenAnsicht : UserControl
         var spalte = new StackPanel();
 
         var liste = new ListBox();
-        SetzeThema(liste, "NlWahlliste");
-        liste.ItemContainerTheme = Ressource("NlStandort") as ControlTheme;
+        SetzeThema(liste, "PsPlainList");
+        liste.ItemContainerTheme = Ressource("PsListRow") as ControlTheme;
         liste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Meine"));
         // This is two-way and bound to the same Ausgewaehlt that fills the detail pane. Picking a
         // card changes the detail view, and setting Ausgewaehlt in the view model moves the list
@@ -172,7 +172,7 @@ public partial class NiederlassungenAnsicht : UserControl
         spalte.Children.Add(liste);
 
         var neu = new Button();
-        SetzeThema(neu, "NlFlach");
+        SetzeThema(neu, "PsHuelle");
         neu.Bind(Button.CommandProperty, new Binding("OeffneKaufCommand"));
         neu.Bind(IsVisibleProperty, new Binding("DarfAnlegen"));
 

@@ -54,7 +54,7 @@ public partial class NiederlassungenAnsicht : UserControl
             StrokeThickness = 1.4
         };
         SetzeRessource(lkw, Shape.StrokeProperty, "PsBrushTextQuiet");
-        SetzeRessource(lkw, Path.DataProperty, "NlBildLkw");
+        SetzeRessource(lkw, Path.DataProperty, "PsIconLkw");
         // The truck outline is shown or hidden by the NlPlatzhalter converter working on the whole
         // vehicle item, which keeps it out of sight when a photo is present.
         lkw.Bind(IsVisibleProperty, new Binding { Converter = Konverter("NlPlatzhalter") });

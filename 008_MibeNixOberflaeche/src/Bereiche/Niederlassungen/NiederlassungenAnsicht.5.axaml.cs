@@ -90,7 +90,7 @@ public partial class NiederlassungenAnsicht : UserControl
         // The whole count row is hidden when there are no counts, rather than showing zeros.
         bestand.Bind(IsVisibleProperty, new Binding("!Leer"));
 
-        bestand.Children.Add(BaueSymbol("NlBildLkw"));
+        bestand.Children.Add(BaueSymbol("PsIconLkw"));
         bestand.Children.Add(BaueAnzahl("LkwPlatztext", new Thickness(4, 0, 10, 0)));
         bestand.Children.Add(BaueSymbol("NlBildAnhaenger"));
         bestand.Children.Add(BaueAnzahl("AnhaengerPlatztext", new Thickness(4, 0, 10, 0)));

@@ -1,7 +1,9 @@
+using System;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Layout;
+using Avalonia.Markup.Xaml.Styling;
 using MibeNix.Oberflaeche.Bereiche.Verwaltung;
 
 namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen;
@@ -9,8 +11,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 /// <summary>Die Bausteine der Niederlassungenseite, die der Aufbau ruft.</summary>
 public partial class NiederlassungenAnsicht
 {
-    /// <summary>Die Nl-Schlüssel der Seite; was fehlt, lässt die Bausteine beim Grundaussehen.</summary>
-    private static ResourceDictionary Ressourcenwoerterbuch() => new();
+    /// <summary>Die Nl-Schlüssel der Seite.</summary>
+    private static IResourceProvider Ressourcenwoerterbuch() =>
+        new ResourceInclude(new Uri("avares://MibeNix.Oberflaeche/")) { Source = new Uri("/Bereiche/Niederlassungen/NiederlassungenStile.axaml", UriKind.Relative) };
 
     private static Panel BaueStandortPanel() => new StackPanel();
 

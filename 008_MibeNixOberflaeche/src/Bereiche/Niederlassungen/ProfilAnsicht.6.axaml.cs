@@ -25,7 +25,7 @@ public partial class ProfilAnsicht : UserControl
     {
         var knopf = new Button
         {
-            Theme = this.FindResource("PfTicketzeile") as ControlTheme,
+            Theme = this.FindResource("PsKlappzeile") as ControlTheme,
         };
         // The row's DataContext is the ticket, so the command is taken from the enclosing
         // ItemsControl's DataContext instead.
@@ -51,7 +51,7 @@ public partial class ProfilAnsicht : UserControl
 
         var betreff = new TextBlock
         {
-            Theme = this.FindResource("PfTicketbetreff") as ControlTheme,
+            Theme = this.FindResource("PsBody") as ControlTheme,
         };
         // Class "zu" is applied while IstOffen is false, so the theme can style closed tickets.
         betreff.BindClass("zu", new Binding("!IstOffen"), null!);
@@ -66,7 +66,7 @@ public partial class ProfilAnsicht : UserControl
             var zeile = new TextBlock
             {
                 Margin = rand,
-                Theme = this.FindResource("PfTicketleise") as ControlTheme,
+                Theme = this.FindResource("PsMessname") as ControlTheme,
             };
             zeile.Bind(TextBlock.TextProperty, new Binding(pfad));
             return zeile;
@@ -91,7 +91,7 @@ public partial class ProfilAnsicht : UserControl
 
         var pfeil = new Path
         {
-            Theme = this.FindResource("PfTicketpfeil") as ControlTheme,
+            Theme = this.FindResource("PsKlapppfeil") as ControlTheme,
         };
         Grid.SetColumn(pfeil, 1);
         raster.Children.Add(pfeil);
