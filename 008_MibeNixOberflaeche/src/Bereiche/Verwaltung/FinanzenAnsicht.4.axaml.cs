@@ -157,7 +157,7 @@ public partial class FinanzenAnsicht : UserControl
             CornerRadius = new CornerRadius(7)
         };
         Grid.SetRow(chip, 1);
-        SetzeRessource(chip, Border.BackgroundProperty, "FinBrushKartenchip");
+        SetzeRessource(chip, Border.BackgroundProperty, "PsBrushGoldHell");
         inhalt.Children.Add(chip);
 
         var betrag = new TextBlock();

@@ -35,7 +35,7 @@ public partial class FinanzenAnsicht : UserControl {
 
         var knopf = new Button
         {
-            Theme = this.FindResource("FinZeilenknopf") as ControlTheme,
+            Theme = this.FindResource("PsKlappzeile") as ControlTheme,
         };
         knopf.Classes.Add("klickbar");
         knopf.Margin = new Thickness(2, 8, 2, 2);
@@ -63,7 +63,7 @@ public partial class FinanzenAnsicht : UserControl {
             StrokeJoin = PenLineJoin.Round,
         };
         // The converter picks the arrow geometry from the open state.
-        winkel.Bind(Path.DataProperty, new Binding("IstAufgeklappt")
+        winkel.Bind(Path.DataProperty, new Binding("Winkel")
         {
             Converter = this.FindResource("FinWinkel") as IValueConverter,
         });

@@ -50,7 +50,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
                 HorizontalAlignment = HorizontalAlignment.Center,
                 FontWeight = FontWeight.SemiBold
             };
-            Ressource(kuerzelText, StyledElement.ThemeProperty, "StText");
+            Ressource(kuerzelText, StyledElement.ThemeProperty, "PsBody");
             Ressource(kuerzelText, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
             kuerzelText.Bind(TextBlock.TextProperty, new Binding("Kuerzel"));
 
@@ -75,7 +75,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
                 HorizontalAlignment = HorizontalAlignment.Center,
                 FontWeight = FontWeight.SemiBold
             };
-            Ressource(nameText, StyledElement.ThemeProperty, "StText");
+            Ressource(nameText, StyledElement.ThemeProperty, "PsBody");
             Ressource(nameText, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
             nameText.Bind(TextBlock.TextProperty, new Binding("Name"));
             // The tooltip repeats the name so it can still be read in full when the narrow column
@@ -87,7 +87,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
             {
                 HorizontalAlignment = HorizontalAlignment.Center
             };
-            Ressource(wertText, StyledElement.ThemeProperty, "StLeise");
+            Ressource(wertText, StyledElement.ThemeProperty, "PsMessname");
             wertText.Bind(TextBlock.TextProperty, new Binding("Wert"));
             stufe.Children.Add(wertText);
 

@@ -28,7 +28,7 @@ public partial class StatistikAnsicht : UserControl
     private static Control BaueZeile()
     {
         var zeile = new Border();
-        Ressource(zeile, StyledElement.ThemeProperty, "StZeilenfeld");
+        Ressource(zeile, StyledElement.ThemeProperty, "PsRechtzeile");
         // The "ich" class follows IstIch, so only the player's own row picks up the styles written
         // for that class.
         zeile.BindClass("ich", new Binding("IstIch"), null!);
@@ -42,11 +42,11 @@ public partial class StatistikAnsicht : UserControl
         };
         zeile.Child = raster;
 
-        var platz = Zelle(0, "StPlatz", new Binding("Platz") { StringFormat = "{0}." });
+        var platz = Zelle(0, "PsMesswert", new Binding("Platz") { StringFormat = "{0}." });
         platz.BindClass("top", new Binding("IstTop"), null!);
         raster.Children.Add(platz);
 
-        var bewegung = Zelle(1, "StBewegung", new Binding("BewegungText"));
+        var bewegung = Zelle(1, "PsMessname", new Binding("BewegungText"));
         // Gleich compares Bewegung with the parameter text, so exactly one of "hoch" or "runter"
         // can apply; any other value leaves the cell unmarked.
         bewegung.BindClass("hoch", new Binding("Bewegung") { Converter = Gleich.Wert, ConverterParameter = "1" }, null!);
@@ -109,12 +109,12 @@ public partial class StatistikAnsicht : UserControl
         name.Bind(Speditionsname.LevelProperty, new Binding("Level"));
         namensfeld.Children.Add(name);
 
-        raster.Children.Add(Zelle(3, "StZahl", new Binding("Mitglieder")));
-        raster.Children.Add(Zelle(4, "StZahl", new Binding("Auftraege")));
-        raster.Children.Add(Zelle(5, "StZahl", new Binding("Kilometer")));
-        raster.Children.Add(Zelle(6, "StGeld", new Binding("Einnahmen")));
-        raster.Children.Add(Zelle(7, "StZahl", new Binding("Lieferungen")));
-        raster.Children.Add(Zelle(8, "StZahl", new Binding("Punkte")));
+        raster.Children.Add(Zelle(3, "PsWert", new Binding("Mitglieder")));
+        raster.Children.Add(Zelle(4, "PsWert", new Binding("Auftraege")));
+        raster.Children.Add(Zelle(5, "PsWert", new Binding("Kilometer")));
+        raster.Children.Add(Zelle(6, "PsWert", new Binding("Einnahmen")));
+        raster.Children.Add(Zelle(7, "PsWert", new Binding("Lieferungen")));
+        raster.Children.Add(Zelle(8, "PsWert", new Binding("Punkte")));
 
         return zeile;
     }
