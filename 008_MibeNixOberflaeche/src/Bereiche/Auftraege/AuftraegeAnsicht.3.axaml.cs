@@ -28,7 +28,7 @@ public partial class AuftraegeAnsicht : UserControl
                 Width = 358,
                 Margin = new Thickness(0, 0, 14, 14),
             };
-            Ressource(knopf, StyledElement.ThemeProperty, "Kachelknopf");
+            Ressource(knopf, StyledElement.ThemeProperty, "PsHuelle");
             // A hidden order keeps its tile in the list but collapses it, so filtering does not
             // rebuild the item containers.
             knopf[!Visual.IsVisibleProperty] = new Binding("!Auftrag.IstAusgeblendet");

@@ -21,7 +21,7 @@ public partial class AuftraegeAnsicht : UserControl
     {
         var knopf = new Button
         {
-            Theme = (ControlTheme?)Ressource(dienste, "Kachelknopf"),
+            Theme = (ControlTheme?)Ressource(dienste, "PsHuelle"),
             Width = 540.0,
             Margin = new Thickness(0.0, 0.0, 14.0, 14.0)
         };
