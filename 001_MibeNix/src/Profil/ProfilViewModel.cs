@@ -33,7 +33,7 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
     private string? _authcode;
 
     [ObservableProperty]
-    private string? _authcodefehler;
+    private string _authcodefehler = "";
 
     private int _aufdeckung;
 

@@ -192,7 +192,7 @@ namespace MibeNix.ViewModels
 
         [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(HatEreignisfilter))]
-        private string? _ereignisfilter;
+        private string _ereignisfilter = "";
 
         [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(EreignisschubladeOffen))]
@@ -354,7 +354,7 @@ namespace MibeNix.ViewModels
 
         [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(Ankuendigungsempfaengerkarten))]
-        private Ankuendigungsempfaenger? _ankuendigungsempfaengerzahlen;
+        private Ankuendigungsempfaenger _ankuendigungsempfaengerzahlen = new(0, 0);
 
         /// <summary>
         /// Starts at "zurLesung". The recipient cards and the company flag are derived from this

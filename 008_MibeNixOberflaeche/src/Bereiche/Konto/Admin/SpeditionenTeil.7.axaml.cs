@@ -24,7 +24,7 @@ public partial class SpeditionenTeil : UserControl
         // The card's DataContext is one company, so the command comes from the nearest enclosing
         // UserControl's DataContext; the bare Binding below passes the company itself as the
         // parameter.
-        karte.Bind(Button.CommandProperty, new Binding("DataContext.FirmaOeffnenCommand")
+        karte.Bind(Button.CommandProperty, new Binding("DataContext.OeffneSpeditionskarteCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
         });
@@ -66,8 +66,8 @@ public partial class SpeditionenTeil : UserControl
         // Both badges share one grid cell and show the same StatusText; each is visible only
         // through its own flag. If both flags are true they overlap, and the pause badge, added
         // later, lies on top.
-        abzeichen.Children.Add(BaueAbzeichen("PsBrushDangerRand", "PsBrushDanger", "IstGesperrt"));
-        abzeichen.Children.Add(BaueAbzeichen("PsBrushPauseRand", "PsBrushPause", "IstPausiert"));
+        abzeichen.Children.Add(BaueAbzeichen("PsBrushDangerRand", "PsBrushDanger", "HinweisRot"));
+        abzeichen.Children.Add(BaueAbzeichen("PsBrushPauseRand", "PsBrushPause", "HinweisGelb"));
         kopfzeile.Children.Add(abzeichen);
 
         var name = new TextBlock
@@ -87,7 +87,7 @@ public partial class SpeditionenTeil : UserControl
             TextWrapping = TextWrapping.NoWrap,
         };
         SetzeRessource(untertitel, StyledElement.ThemeProperty, "Leise");
-        untertitel.Bind(TextBlock.TextProperty, new Binding("Untertitel"));
+        untertitel.Bind(TextBlock.TextProperty, new Binding("Unterzeile"));
         inhalt.Children.Add(untertitel);
 
         // Three equal columns for members, trucks and cash, so the figures line up across cards of
@@ -100,30 +100,30 @@ public partial class SpeditionenTeil : UserControl
         inhalt.Children.Add(kennzahlen);
 
         var mitglieder = new StackPanel();
-        mitglieder.Children.Add(BaueWert("PsBrushTextPrimary", "MitgliederAnzahl"));
+        mitglieder.Children.Add(BaueWert("PsBrushTextPrimary", "Mitglieder"));
         mitglieder.Children.Add(BaueBeschriftung("Mitglieder"));
         kennzahlen.Children.Add(mitglieder);
 
         var lkw = new StackPanel();
-        lkw.Children.Add(BaueWert("PsBrushTextPrimary", "LkwAnzahl"));
+        lkw.Children.Add(BaueWert("PsBrushTextPrimary", "Lkw"));
         lkw.Children.Add(BaueBeschriftung("LKW"));
         kennzahlen.Children.Add(lkw);
 
         var kasse = new StackPanel();
-        var kassePositiv = BaueWert("PsBrushTextPrimary", "KasseText");
+        var kassePositiv = BaueWert("PsBrushTextPrimary", "Kasse");
         // Both cash values bind the same text and exactly one is visible, so the figure turns red
         // when KasseImMinus is true without a converter. The "!" prefix negates the bool in the
         // binding.
-        kassePositiv.Bind(Visual.IsVisibleProperty, new Binding("!KasseImMinus"));
+        kassePositiv.Bind(Visual.IsVisibleProperty, new Binding("!KasseMinus"));
         kasse.Children.Add(kassePositiv);
-        var kasseNegativ = BaueWert("PsBrushDanger", "KasseText");
-        kasseNegativ.Bind(Visual.IsVisibleProperty, new Binding("KasseImMinus"));
+        var kasseNegativ = BaueWert("PsBrushDanger", "Kasse");
+        kasseNegativ.Bind(Visual.IsVisibleProperty, new Binding("KasseMinus"));
         kasse.Children.Add(kasseNegativ);
         kasse.Children.Add(BaueBeschriftung("Kasse"));
         kennzahlen.Children.Add(kasse);
 
         var flotte = new ContentControl();
-        flotte.Bind(ContentControl.ContentProperty, new Binding("Flotte"));
+        flotte.Bind(ContentControl.ContentProperty, new Binding("Balken"));
         // The fleet picture comes from the "Flottenbild" template applied to the Flotte value;
         // without that resource the content control falls back to its default presentation.
         SetzeRessource(flotte, ContentControl.ContentTemplateProperty, "Flottenbild");
@@ -177,7 +177,7 @@ public partial class SpeditionenTeil : UserControl
         var text = new TextBlock { FontSize = 11 };
         SetzeRessource(text, TextBlock.FontFamilyProperty, "PsFont");
         SetzeRessource(text, TextBlock.ForegroundProperty, farbSchluessel);
-        text.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+        text.Bind(TextBlock.TextProperty, new Binding("Hinweis"));
         abzeichen.Child = text;
 
         return abzeichen;
