@@ -1,9 +1,12 @@
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
+using MibeNix.Contracts.Auth;
 using MibeNix.Contracts.Companies;
 using MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 using MibeNix.Oberflaeche.ViewModels;
+using MibeNix.Profil;
 using MibeNix.Services;
 using MibeNix.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
@@ -60,5 +63,66 @@ public class AdminpanelTests
 		vm.Beende();
 		Assert.Equal(["Die Kupplung rutscht.", "Bitte die Kupplung neu einstellen."], vm.Verlauf.Select(z => z.Text));
 		Assert.Equal(0, fremd);
+	}
+
+	/// <summary>"Neu laden" der Ereignislogs liest den Filter, der leer anfängt.</summary>
+	[AvaloniaFact]
+	public async Task Ereignislogs_laden_neu()
+	{
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Anna);
+		var vm = team.GetRequiredService<AdminpanelViewModel>();
+		await vm.LadeEreignisseCommand.ExecuteAsync(null);
+		Assert.True(vm.ZeigeEreignisse);
+		Assert.False(vm.HatEreignisfilter);
+	}
+
+	/// <summary>Empfängerkarten und Code-Hinweis stehen, bevor etwas geladen ist.</summary>
+	[AvaloniaFact]
+	public void Karten_und_Hinweis_stehen_vor_dem_Laden()
+	{
+		using var dienste = Programm.Baue();
+		Assert.Equal(["alle", "beta", "firma"], dienste.GetRequiredService<AdminpanelViewModel>().Ankuendigungsempfaengerkarten.Select(k => k.Art));
+		Assert.Equal(Authcoderegeln.Verdeckthinweis, dienste.GetRequiredService<ProfilViewModel>().Authcodehinweis);
+	}
+
+	/// <summary>Ein Klick auf Ben in der Benutzerliste zeigt seine Akte statt der Liste.</summary>
+	[AvaloniaFact]
+	public async Task Benutzerzeile_zeigt_Akte()
+	{
+		var (panel, vm) = await OeffnePanelAsync(Adminbereich.Benutzer);
+		await Programm.WarteAsync(() => vm.Benutzerliste.Any(z => z.Name == "Ben Kowalski"));
+		await vm.OeffneBenutzerCommand.ExecuteAsync(vm.Benutzerliste.First(z => z.Name == "Ben Kowalski"));
+		await Programm.WarteAsync(() => Sichtbar(panel).Contains(vm.Akte?.Kopfzeile));
+		Assert.Contains(vm.Akte!.Kopfzeile, Sichtbar(panel));
+		panel.Close();
+	}
+
+	/// <summary>Die Speditionen stehen als Karten unter den Filtern.</summary>
+	[AvaloniaFact]
+	public async Task Speditionen_stehen_als_Karten()
+	{
+		var (panel, _) = await OeffnePanelAsync(Adminbereich.Speditionen);
+		await Programm.WarteAsync(() => Sichtbar(panel).Contains("Südwind Spedition"));
+		Assert.Contains("Nordlicht Logistik", Sichtbar(panel));
+		Assert.Contains("Südwind Spedition", Sichtbar(panel));
+		panel.Close();
+	}
+
+	static IEnumerable<string?> Sichtbar(Visual wurzel) =>
+		Programm.Bild(wurzel).OfType<TextBlock>().Where(t => t.IsEffectivelyVisible).Select(t => t.Text);
+
+	static async Task<(AdminpanelFenster, AdminpanelViewModel)> OeffnePanelAsync(Adminbereich bereich)
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		await Programm.WarteAsync(() => shell.HasCompany);
+		shell.OeffneAdminpanelCommand.Execute(null);
+		await Programm.WarteAsync(() => fenster.OwnedWindows.OfType<AdminpanelFenster>().Any());
+		var panel = fenster.OwnedWindows.OfType<AdminpanelFenster>().First();
+		var vm = (AdminpanelViewModel)panel.DataContext!;
+		vm.Bereich = bereich;
+		return (panel, vm);
 	}
 }
