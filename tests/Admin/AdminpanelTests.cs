@@ -109,6 +109,35 @@ public class AdminpanelTests
 		panel.Close();
 	}
 
+	/// <summary>Ein Klick auf eine Speditionskarte zeigt die Firmenseite (Kopf, Niederlassungen, Mitglieder) statt der Karten.</summary>
+	[AvaloniaFact]
+	public async Task Speditionskarte_zeigt_Firmenseite()
+	{
+		var (panel, vm) = await OeffnePanelAsync(Adminbereich.Speditionen);
+		await Programm.WarteAsync(() => vm.Speditionskarten.Any(k => k.Name == "Nordlicht Logistik"));
+		await vm.OeffneSpeditionskarteCommand.ExecuteAsync(vm.Speditionskarten.First(k => k.Name == "Nordlicht Logistik"));
+		await Programm.WarteAsync(() => Sichtbar(panel).Contains(vm.FirmaUnterzeile));
+		Assert.Contains(vm.Firmenniederlassungen[0].Stadt, Sichtbar(panel));
+		Assert.Contains("Ben Kowalski", Sichtbar(panel));
+		Assert.DoesNotContain("Südwind Spedition", Sichtbar(panel));
+		panel.Close();
+	}
+
+	/// <summary>Ein neues Ticket von Ben steht ohne Seitenwechsel in Annas Ticketliste (der Hub meldet TicketGeaendert).</summary>
+	[AvaloniaFact]
+	public async Task Neues_Ticket_steht_ohne_Seitenwechsel()
+	{
+		var (panel, vm) = await OeffnePanelAsync(Adminbereich.Tickets);
+		using var fahrer = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Ben);
+		await Programm.WarteAsync(() => vm.Ticketspalten.Count > 0);
+		var betreff = "Bremse " + Guid.NewGuid().ToString("N")[..6];
+		await fahrer.GetRequiredService<ApiClient>().TicketAnlegenAsync(new Ticketwunsch(betreff, "Die Bremse quietscht."));
+		await Programm.WarteAsync(() => Sichtbar(panel).Any(t => t?.Contains(betreff) == true));
+		Assert.Contains(Sichtbar(panel), t => t?.Contains(betreff) == true);
+		panel.Close();
+	}
+
 	static IEnumerable<string?> Sichtbar(Visual wurzel) =>
 		Programm.Bild(wurzel).OfType<TextBlock>().Where(t => t.IsEffectivelyVisible).Select(t => t.Text);
 

@@ -9,9 +9,6 @@ using Avalonia.Media;
 using Avalonia.Styling;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using MibeNix.Contracts.Admin;
-using MibeNix.Oberflaeche.Eintraege_und_Abfragen;
-using MibeNix.Oberflaeche.Backends;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 

@@ -4,7 +4,7 @@ using MibeNix.ViewModels;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
-/// <summary>Hängt die Firmenkarte an die Liste und legt die Ressourcen an, die sie liest.</summary>
+/// <summary>Hängt die Firmenkarte an die Liste, die Firmenseite an ihre Listen und legt die Ressourcen an, die sie lesen.</summary>
 public partial class SpeditionenTeil
 {
     protected override void OnInitialized()
@@ -13,5 +13,13 @@ public partial class SpeditionenTeil
         Resources["Flottenbild"] = ErzeugeFlottenbalkenVorlage();
         Resources["Firmenband"] = ErzeugeAkzentVerlauf();
         Firmenliste.ItemTemplate = new FuncDataTemplate<Speditionskarte>((_, _) => BaueFirmenkarte());
+        Hinweisliste.ItemTemplate = BaueHinweisVorlage();
+        Firmenkennzahlen.Children.Add(BaueKennzahl("FirmaMitglieder", "Mitglieder", true));
+        Firmenkennzahlen.Children.Add(BaueKennzahl("FirmaKasseEts2", "Kasse ETS2", true));
+        Firmenkennzahlen.Children.Add(BaueKennzahl("FirmaKasseAts", "Kasse ATS", true));
+        Firmenkennzahlen.Children.Add(BaueKennzahl("FirmaFahrten7", "Fahrten der Woche", true));
+        Firmenkennzahlen.Children.Add(BaueKennzahl("FirmaErgebnis", "Ergebnis 30 Tage", false));
+        Niederlassungsliste.ItemTemplate = new FuncDataTemplate<Firmenniederlassung>((_, _) => BaueDetailZeile("Stadt", "Firma", "Spiel"));
+        Mitgliederliste.ItemTemplate = new FuncDataTemplate<Firmenmitglied>((_, _) => BaueSpeditionsZeile("Name", "Rolle", "Gehalt"));
     }
 }
