@@ -22,7 +22,7 @@ public partial class DispoAnsicht : UserControl
             Margin = new Thickness(0, 8, 0, 8)
         };
         // Hides the whole group, heading and button included, not only its cards.
-        gruppe.Bind(IsVisibleProperty, new Binding("IstSichtbar"));
+        gruppe.Bind(IsVisibleProperty, new Binding("Zeige"));
 
         var kopfzeile = new StackPanel
         {
@@ -53,7 +53,7 @@ public partial class DispoAnsicht : UserControl
             ItemTemplate = this.FindResource("Frachtkarte") as IDataTemplate,
             ItemsPanel = new FuncTemplate<Panel?>(BaueFrachtPanel)
         };
-        frachten.Bind(ItemsControl.ItemsSourceProperty, new Binding("Frachten"));
+        frachten.Bind(ItemsControl.ItemsSourceProperty, new Binding("Karten"));
         gruppe.Children.Add(frachten);
 
         var mehrKnopf = new Button
@@ -62,10 +62,10 @@ public partial class DispoAnsicht : UserControl
             HorizontalAlignment = HorizontalAlignment.Left,
             Padding = new Thickness(14, 7, 14, 7)
         };
-        mehrKnopf.Bind(ContentControl.ContentProperty, new Binding("MehrAnzeigenText"));
+        mehrKnopf.Bind(ContentControl.ContentProperty, new Binding("Mehrtext"));
         // The button is shown only while KannMehrAnzeigen is true.
-        mehrKnopf.Bind(IsVisibleProperty, new Binding("KannMehrAnzeigen"));
-        mehrKnopf.Bind(Button.CommandProperty, new Binding("MehrAnzeigenCommand"));
+        mehrKnopf.Bind(IsVisibleProperty, new Binding("ZeigeMehr"));
+        mehrKnopf.Bind(Button.CommandProperty, new Binding("MehrZeigenCommand"));
         gruppe.Children.Add(mehrKnopf);
 
         return gruppe;

@@ -49,7 +49,7 @@ public partial class DispoAnsicht : UserControl
                 Margin = new Thickness(10, 0, 0, 0),
                 FontSize = 18,
                 Foreground = Pinsel("PsBrushPause"),
-                [!TextBlock.TextProperty] = Auftrag("Preis"),
+                [!TextBlock.TextProperty] = Auftrag("Preistext"),
             },
             new StackPanel
             {
@@ -60,7 +60,7 @@ public partial class DispoAnsicht : UserControl
                         Theme = Thema("KartZahl"),
                         FontSize = 15,
                         TextTrimming = TextTrimming.CharacterEllipsis,
-                        [!TextBlock.TextProperty] = Auftrag("Ware"),
+                        [!TextBlock.TextProperty] = Auftrag("Fracht"),
                     },
                     new WrapPanel
                     {
@@ -73,7 +73,7 @@ public partial class DispoAnsicht : UserControl
                                 VerticalAlignment = VerticalAlignment.Center,
                                 [!TextBlock.TextProperty] = Auftrag("Kunde"),
                             },
-                            Abzeichen("Grossauftrag", "PsBrushUeberfaellig", "Großauftrag"),
+                            Abzeichen("IstGross", "PsBrushUeberfaellig", "Großauftrag"),
                             Abzeichen("AnhaengerDa", "PsBrushFahrt", "Anhänger da"),
                         },
                     },
@@ -110,9 +110,9 @@ public partial class DispoAnsicht : UserControl
                         Theme = Thema("KartZelle"),
                         FontWeight = FontWeight.SemiBold,
                         Foreground = Pinsel("PsBrushTextPrimary"),
-                        [!TextBlock.TextProperty] = Stadt("Start"),
+                        [!TextBlock.TextProperty] = Stadt("VonStadt"),
                     },
-                    new TextBlock { Theme = Thema("KartNeben"), [!TextBlock.TextProperty] = Auftrag("Abholung") },
+                    new TextBlock { Theme = Thema("KartNeben"), [!TextBlock.TextProperty] = Auftrag("VonFirma") },
                 },
             },
             new TextBlock
@@ -134,13 +134,13 @@ public partial class DispoAnsicht : UserControl
                         HorizontalAlignment = HorizontalAlignment.Right,
                         FontWeight = FontWeight.SemiBold,
                         Foreground = Pinsel("PsBrushTextPrimary"),
-                        [!TextBlock.TextProperty] = Stadt("Ziel"),
+                        [!TextBlock.TextProperty] = Stadt("NachStadt"),
                     },
                     new TextBlock
                     {
                         Theme = Thema("KartNeben"),
                         HorizontalAlignment = HorizontalAlignment.Right,
-                        [!TextBlock.TextProperty] = Auftrag("Zustellung"),
+                        [!TextBlock.TextProperty] = Auftrag("NachFirma"),
                     },
                 },
             },
@@ -152,14 +152,14 @@ public partial class DispoAnsicht : UserControl
     {
         // The deadline text and its day classes bind to the card's own properties, not to the
         // order.
-        var frist = new TextBlock { Theme = Thema("Marktrest"), [!TextBlock.TextProperty] = new Binding("FristText") };
+        var frist = new TextBlock { Theme = Thema("Marktrest"), [!TextBlock.TextProperty] = new Binding("Resttext") };
         frist.BindClass("heute", Frist("Heute"), null!);
         frist.BindClass("morgen", Frist("Morgen"), null!);
 
         return new WrapPanel
         {
             Margin = new Thickness(0, 10, 0, 0),
-            Children = { Kennzahl("Menge"), Kennzahl("Entfernung"), Kennzahl("Dauer"), frist },
+            Children = { Kennzahl("Tonnentext"), Kennzahl("Kmtext"), Kennzahl("Dauer"), frist },
         };
     }
 
@@ -181,13 +181,13 @@ public partial class DispoAnsicht : UserControl
             Theme = Thema("PsTextBox"),
             Width = 80,
             VerticalAlignment = VerticalAlignment.Center,
-            [!TextBox.TextProperty] = Modell("TeilTonnen", BindingMode.TwoWay),
+            [!TextBox.TextProperty] = Modell("Wunschtonnen", BindingMode.TwoWay),
         };
         // The tooltip goes through the same translation path as the labels, so it can follow the
         // current language.
         Beschriftet(tonnen, ToolTip.TipProperty, "Wie viele Tonnen du holst. Der Rest bleibt im Markt.");
 
-        var gesamt = Auftrag("Menge");
+        var gesamt = Auftrag("Tonnen");
         // The format is read from the translation once, while the card is built. If the text comes
         // back as a binding, the cast yields null and the total appears without the "t von"
         // wording; a later language change does not refresh it.
@@ -198,11 +198,11 @@ public partial class DispoAnsicht : UserControl
             Theme = Thema("Teilpreis"),
             Margin = new Thickness(0, 8, 0, 0),
             TextWrapping = TextWrapping.Wrap,
-            [!TextBlock.TextProperty] = Modell("TeilpreisText"),
+            [!TextBlock.TextProperty] = Modell("Teilpreistext"),
         };
         // "taugt" lets the theme set the part price apart while the model reports TeilTaugt as
         // true.
-        teilpreis.BindClass("taugt", Modell("TeilTaugt"), null!);
+        teilpreis.BindClass("taugt", Modell("TeilmengeTaugt"), null!);
 
         // The whole details section is visible only while Offen is true; the accept and close
         // buttons sit inside it.
@@ -233,7 +233,7 @@ public partial class DispoAnsicht : UserControl
                         {
                             Theme = Thema("KartZelle"),
                             Margin = new Thickness(0, 0, 0, 8),
-                            [!TextBlock.TextProperty] = Auftrag("Ablauf"),
+                            [!TextBlock.TextProperty] = Auftrag("Ablauftext"),
                         },
                         Beschriftung("Fahrten"),
                         new TextBlock
@@ -242,7 +242,7 @@ public partial class DispoAnsicht : UserControl
                             Margin = new Thickness(0, 0, 0, 8),
                             TextWrapping = TextWrapping.Wrap,
                             TextTrimming = TextTrimming.None,
-                            [!TextBlock.TextProperty] = Auftrag("Fahrten"),
+                            [!TextBlock.TextProperty] = Auftrag("Fahrtentext"),
                         },
                         Beschriftung("Anhänger"),
                         new TextBlock
@@ -250,7 +250,7 @@ public partial class DispoAnsicht : UserControl
                             Theme = Thema("KartZelle"),
                             TextWrapping = TextWrapping.Wrap,
                             TextTrimming = TextTrimming.None,
-                            [!TextBlock.TextProperty] = new Binding("Anhaenger"),
+                            [!TextBlock.TextProperty] = new Binding("Anhaengertext"),
                         },
                     },
                 },
@@ -286,14 +286,14 @@ public partial class DispoAnsicht : UserControl
                                 {
                                     Theme = Thema("PsPrimaryButton"),
                                     Padding = new Thickness(16, 8, 16, 8),
-                                    [!Button.CommandProperty] = Modell("AnnehmenCommand"),
+                                    [!Button.CommandProperty] = Modell("AngebotNehmenCommand"),
                                 }, ContentControl.ContentProperty, "Fracht annehmen"),
                                 Beschriftet(new Button
                                 {
                                     Theme = Thema("PsQuietButton"),
                                     Margin = new Thickness(8, 0, 0, 0),
                                     Padding = new Thickness(12, 8, 12, 8),
-                                    [!Button.CommandProperty] = Modell("SchliessenCommand"),
+                                    [!Button.CommandProperty] = Modell("SchliesseKarteCommand"),
                                 }, ContentControl.ContentProperty, "Schließen"),
                             },
                         },
@@ -321,13 +321,13 @@ public partial class DispoAnsicht : UserControl
     /// <summary>
     /// Every card field binds through the nested order object, for example "Auftrag.Preis".
     /// </summary>
-    static Binding Auftrag(string eigenschaft) => new("Auftrag." + eigenschaft);
+    static Binding Auftrag(string eigenschaft) => new("Angebot." + eigenschaft);
 
     /// <summary>
     /// Start and destination are run through the display converter instead of being shown as raw
     /// values.
     /// </summary>
-    static Binding Stadt(string eigenschaft) => new("Auftrag." + eigenschaft)
+    static Binding Stadt(string eigenschaft) => new("Angebot." + eigenschaft)
     {
         Converter = (IValueConverter)Anzeige.Stadt,
     };
@@ -336,7 +336,7 @@ public partial class DispoAnsicht : UserControl
     /// Matches the card's "Frist" value against the tag passed as the converter parameter, so the
     /// "heute" and "morgen" classes each switch on only for their own day.
     /// </summary>
-    static Binding Frist(string tag) => new("Frist")
+    static Binding Frist(string tag) => new("Ablauf")
     {
         Converter = (IValueConverter)Gleich.Wert,
         ConverterParameter = tag,

@@ -35,7 +35,7 @@ public partial class DispoAnsicht : UserControl
         zielknopf.VerticalAlignment = VerticalAlignment.Top;
         Setze(zielknopf, ToolTip.TipProperty, Text(dienste, "Frachten ab dieser Firma anzeigen"));
         zielknopf.Bind(Visual.IsVisibleProperty, new Binding("IstOrt"));
-        zielknopf.Bind(Button.CommandProperty, Ansichtsbefehl("FrachtenAbFirmaAnzeigenCommand"));
+        zielknopf.Bind(Button.CommandProperty, Ansichtsbefehl("ZeigeAngeboteAbCommand"));
         // The empty binding passes the tile's item itself, so the command knows which firm is
         // meant.
         zielknopf.Bind(Button.CommandParameterProperty, new Binding());
@@ -185,7 +185,7 @@ public partial class DispoAnsicht : UserControl
         Setze(bearbeiten, ToolTip.TipProperty, Text(dienste, "Fahrt bearbeiten"));
         // TwoWay lets the toggle write BearbeitenOffen back, and the editing panel below shows or
         // hides on that same value.
-        bearbeiten.Bind(ToggleButton.IsCheckedProperty, new Binding("BearbeitenOffen") { Mode = BindingMode.TwoWay });
+        bearbeiten.Bind(ToggleButton.IsCheckedProperty, new Binding("Offen") { Mode = BindingMode.TwoWay });
         Setze(bearbeiten, ContentControl.ContentProperty, Text(dienste, "bearbeiten ⌄"));
 
         var bearbeitung = new StackPanel
@@ -194,24 +194,24 @@ public partial class DispoAnsicht : UserControl
             HorizontalAlignment = HorizontalAlignment.Center,
         };
         strecke.Children.Add(bearbeitung);
-        bearbeitung.Bind(Visual.IsVisibleProperty, new Binding("BearbeitenOffen"));
+        bearbeitung.Bind(Visual.IsVisibleProperty, new Binding("Offen"));
 
         var zuweisung = new StackPanel { Orientation = Orientation.Horizontal };
         bearbeitung.Children.Add(zuweisung);
         // The assign row and the delete button are each switched by their own flag, so an open
         // editing area can show either one, both or neither.
-        zuweisung.Bind(Visual.IsVisibleProperty, new Binding("KannZuweisen"));
+        zuweisung.Bind(Visual.IsVisibleProperty, new Binding("KannFahrerWaehlen"));
 
         var auswahl = new ComboBox();
         zuweisung.Children.Add(auswahl);
         Setze(auswahl, StyledElement.ThemeProperty, Ressource(dienste, "PsComboBox"));
         auswahl.Width = 120;
         auswahl.MaxDropDownHeight = 260;
-        auswahl.Bind(ItemsControl.ItemsSourceProperty, new Binding("Zuweisbare"));
+        auswahl.Bind(ItemsControl.ItemsSourceProperty, new Binding("Fahrerwahl"));
         auswahl.DisplayMemberBinding = new Binding("Name");
         // The selection goes back into GewaehlteZuweisung, which ZuweisenCommand presumably reads
         // from the item it receives as parameter.
-        auswahl.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("GewaehlteZuweisung") { Mode = BindingMode.TwoWay });
+        auswahl.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("GewaehlterFahrer") { Mode = BindingMode.TwoWay });
 
         var zuweisen = new Button();
         zuweisung.Children.Add(zuweisen);
@@ -219,7 +219,7 @@ public partial class DispoAnsicht : UserControl
         zuweisen.Margin = new Thickness(6, 0, 0, 0);
         zuweisen.Padding = new Thickness(8, 5, 8, 5);
         Setze(zuweisen, ContentControl.ContentProperty, Text(dienste, "Zuweisen"));
-        zuweisen.Bind(Button.CommandProperty, Ansichtsbefehl("ZuweisenCommand"));
+        zuweisen.Bind(Button.CommandProperty, Ansichtsbefehl("FahrerZuweisenCommand"));
         zuweisen.Bind(Button.CommandParameterProperty, new Binding());
 
         var loeschen = new Button();
