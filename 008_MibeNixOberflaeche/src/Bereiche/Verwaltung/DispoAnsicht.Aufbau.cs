@@ -19,6 +19,10 @@ public partial class DispoAnsicht
         base.OnInitialized();
         var kontext = new Baukontext(this);
         Resources["Messname"] = this.FindResource("PsMessname");
+        Resources["KartZahl"] = this.FindResource("PsWert");
+        Resources["KartNeben"] = this.FindResource("PsMessname");
+        Resources["KartZelle"] = this.FindResource("PsBody");
+        Resources["Abzeichen"] = this.FindResource("PsFirmenschild");
         Resources["Streckenlinie"] = XamlClosure_60.Build_38(kontext);
         Resources["Streckenfracht"] = XamlClosure_60.Build_39(kontext);
         Resources["Marktchip"] = KnopfThema();

@@ -48,7 +48,7 @@ public partial class SpeditionenTeil : UserControl
     {
         var zelle = new TextBlock
         {
-            Theme = Res<ControlTheme>("Zelle")
+            Theme = Res<ControlTheme>("PsBody")
         };
         Grid.SetColumn(zelle, spalte);
         if (rechts)
@@ -100,7 +100,7 @@ public partial class SpeditionenTeil : UserControl
 
         var beschriftung = new TextBlock
         {
-            Theme = Res<ControlTheme>("Leise")
+            Theme = Res<ControlTheme>("PsMessname")
         };
         beschriftung[!TextBlock.TextProperty] = new Binding(pfadBeschriftung);
         grid.Children.Add(beschriftung);

@@ -12,6 +12,9 @@ public partial class SpeditionenTeil
         base.OnInitialized();
         Resources["Flottenbild"] = ErzeugeFlottenbalkenVorlage();
         Resources["Firmenband"] = ErzeugeAkzentVerlauf();
+        Resources["Leise"] = ErzeugeKleinText();
+        Resources["Kennzahl"] = ErzeugeTitelText();
+        Resources["Zelle"] = ErzeugeZeilenText();
         Firmenliste.ItemTemplate = new FuncDataTemplate<Speditionskarte>((_, _) => BaueFirmenkarte());
         Hinweisliste.ItemTemplate = BaueHinweisVorlage();
         Firmenkennzahlen.Children.Add(BaueKennzahl("FirmaMitglieder", "Mitglieder", true));
