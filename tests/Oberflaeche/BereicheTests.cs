@@ -1,5 +1,9 @@
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using MibeNix.Auftraege;
+using MibeNix.Auftragswache;
+using MibeNix.Contracts.Jobs;
 using MibeNix.Oberflaeche.Bereiche.Auftraege;
 using MibeNix.Oberflaeche.Bereiche.Fahren;
 using MibeNix.Oberflaeche.Bereiche.Niederlassungen;
@@ -8,6 +12,7 @@ using MibeNix.Oberflaeche.Bereiche.Verwaltung;
 using MibeNix.Oberflaeche.ViewModels;
 using MibeNix.Spedition;
 using MibeNix.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace MibeNix.Tests.Oberflaeche;
@@ -40,5 +45,27 @@ public class BereicheTests
 		Visual? Seite() => Programm.Bild(fenster).FirstOrDefault(ansicht.IsInstanceOfType);
 		await Programm.WarteAsync(() => Seite() is { } seite && Programm.Texte(seite).Any(t => t.Contains(wert)));
 		Assert.Contains(Programm.Texte(Assert.IsAssignableFrom<Visual>(Seite())), t => t.Contains(wert));
+	}
+
+	/// <summary>Ein laufender Auftrag, gemeldet wie der Auftragswächter die Annahme meldet, steht als Kachel oben auf der Auftragsseite.</summary>
+	[AvaloniaFact]
+	public async Task Laufender_Auftrag_steht_als_Kachel_auf_der_Auftragsseite()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		var buch = Programm.Dienste.GetRequiredService<IAuftragsbuch>();
+		var fracht = "Kachel " + Guid.NewGuid().ToString("N")[..6];
+		var laufend = await buch.StarteAsync(new Auftragsstart(fracht, "Berlin", "Hamburg", "Bauer Schwerlast", "Hafenlager Nord",
+			290, 18000, 12400, "Scania", "R", 0, 1));
+		try
+		{
+			shell.Bereich = Bereich.Auftraege;
+			bool Kachel() => Programm.Bild(fenster).OfType<Border>().Any(b => b.Classes.Contains("unterwegs")
+				&& b.DataContext is Auftragskarte { Zeile.CargoName: var name } && name == fracht);
+			await Programm.WarteAsync(Kachel);
+			Assert.True(Kachel());
+		}
+		finally { await buch.BrichAbAsync(laufend.Id); }
 	}
 }
