@@ -16,6 +16,7 @@ using Xunit;
 using Xunit.v3;
 
 [assembly: AvaloniaTestApplication(typeof(MibeNix.Tests.Programm))]
+[assembly: MibeNix.Tests.Aufgeraeumt]
 
 namespace MibeNix.Tests;
 
@@ -61,6 +62,27 @@ public static class Programm
 	/// <summary>Alle Texte, die im Bild stehen.</summary>
 	public static IEnumerable<string> Texte(Visual wurzel) =>
 		wurzel.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text ?? "");
+}
+
+/// <summary>
+/// Nach jedem Test auf der Oberfläche: die Fenster verborgen und ausgeführt, was noch ansteht. Avalonia räumt danach die
+/// Schriften weg und führt erst dann aus, was noch wartet; ein Layout, das erst dann käme, fände keine Schrift mehr.
+/// </summary>
+[AttributeUsage(AttributeTargets.Assembly)]
+sealed class AufgeraeumtAttribute : BeforeAfterTestAttribute
+{
+	public override void After(MethodInfo methode, IXunitTest test)
+	{
+		if (SynchronizationContext.Current is not AvaloniaSynchronizationContext || Application.Current is null) return;
+		var fenster = Application.Current.ApplicationLifetime switch
+		{
+			IClassicDesktopStyleApplicationLifetime desktop => desktop.Windows.ToList(),
+			ISingleViewApplicationLifetime { MainView: { } ansicht } when TopLevel.GetTopLevel(ansicht) is Window handy => [handy],
+			_ => [],
+		};
+		foreach (var f in fenster) f.Hide();
+		Dispatcher.UIThread.RunJobs();
+	}
 }
 
 /// <summary>Die Tests einer so markierten Klasse starten App unter der Lebensdauer eines Handys.</summary>
