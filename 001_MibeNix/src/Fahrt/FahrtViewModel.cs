@@ -193,6 +193,7 @@ public sealed partial class FahrtViewModel : ObservableObject
         (nameof( Limittext ), f => f.Limittext),
         (nameof( Faehretext ), f => f.Faehretext),
         (nameof( Tachostandtext ), f => f.Tachostandtext),
+        (nameof( HatKilometerstand ), f => f.HatKilometerstand),
         (nameof( Reichweitetext ), f => f.Reichweitetext),
         (nameof( Reservetext ), f => f.Reservetext),
         (nameof( Verbrauchtext ), f => f.Verbrauchtext),
@@ -383,6 +384,8 @@ public sealed partial class FahrtViewModel : ObservableObject
     public string Tachostandtext => Stand.TachoKm > 0f
         ? Uebersetzung.Text( "{0:N0} km", Stand.TachoKm )
         : "";
+
+    public bool HatKilometerstand => Stand.TachoKm > 0f;
 
     public string Reichweitetext => Uebersetzung.Text( "{0:N0} km", Stand.ReichweiteKm );
 

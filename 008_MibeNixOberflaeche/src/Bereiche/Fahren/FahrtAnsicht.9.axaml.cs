@@ -242,8 +242,8 @@ public partial class FahrtAnsicht : UserControl
             Margin = new Thickness(0, 10, 0, 0),
             TextWrapping = TextWrapping.Wrap,
         };
-        hinweis.Bind(TextBlock.TextProperty, new Binding("DispoHinweis"));
-        hinweis.Bind(Visual.IsVisibleProperty, new Binding("!HinweisAusgeblendet"));
+        hinweis.Bind(TextBlock.TextProperty, new Binding("Dispodanach"));
+        hinweis.Bind(Visual.IsVisibleProperty, new Binding("!HatDanach"));
         fuss.Children.Add(hinweis);
 
         // The section list is capped at 210 units of height and scrolls vertically, so a long plan
