@@ -1,15 +1,20 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Documents;
 using Avalonia.Headless.XUnit;
 using MibeNix.Auftraege;
 using MibeNix.Auftragswache;
+using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Finanzen;
 using MibeNix.Contracts.Jobs;
+using MibeNix.Finanzen;
 using MibeNix.Oberflaeche.Bereiche.Auftraege;
 using MibeNix.Oberflaeche.Bereiche.Fahren;
 using MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 using MibeNix.Oberflaeche.Bereiche.Spedition;
 using MibeNix.Oberflaeche.Bereiche.Verwaltung;
 using MibeNix.Oberflaeche.ViewModels;
+using MibeNix.Services;
 using MibeNix.Spedition;
 using MibeNix.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
@@ -67,5 +72,23 @@ public class BereicheTests
 			Assert.True(Kachel());
 		}
 		finally { await buch.BrichAbAsync(laufend.Id); }
+	}
+
+	/// <summary>Eine Buchung auf dem Speditionskonto steht auf der Finanzseite unter ihrem Tag, mit Datum und Anzahl im Kopf.</summary>
+	[AvaloniaFact]
+	public async Task Buchungstag_steht_mit_Datum_auf_der_Finanzseite()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		await Programm.Dienste.GetRequiredService<ApiClient>().SpeditionBuchenAsync(1, new Speditionsbuchungswunsch(12345, "Tagesprobe"));
+		shell.Bereich = Bereich.Finanzen;
+		await Programm.WarteAsync(() => shell.CurrentPage is FinanzenViewModel { Karten.Count: > 0 });
+		var finanzen = (FinanzenViewModel)shell.CurrentPage!;
+		finanzen.WaehleKarteCommand.Execute(finanzen.Karten.First(k => k.Wahl.Art == Kontoart.Speditionskonto));
+		IEnumerable<string> Zeilen() => Programm.Bild(fenster).OfType<TextBlock>().SelectMany(t => t.Inlines ?? []).OfType<Run>().Select(r => r.Text ?? "");
+		bool Kopf() => finanzen.SichtbareTage.FirstOrDefault() is { } tag && Zeilen().Contains(tag.Ueberschrift) && Zeilen().Contains(tag.Anzahltext);
+		await Programm.WarteAsync(Kopf);
+		Assert.True(Kopf());
 	}
 }

@@ -40,7 +40,7 @@ public partial class FinanzenAnsicht : UserControl {
         knopf.Classes.Add("klickbar");
         knopf.Margin = new Thickness(2, 8, 2, 2);
         SetzeWert(knopf, ToolTip.TipProperty, new TextExtension("Tag ein- oder ausklappen").ProvideValue(dienste));
-        knopf.Bind(Button.CommandProperty, new Binding("UmschaltenCommand"));
+        knopf.Bind(Button.CommandProperty, new Binding("KlappCommand"));
         gruppe.Children.Add(knopf);
 
         // The middle star column takes the remaining width, so the total stays at the right edge.
@@ -80,7 +80,7 @@ public partial class FinanzenAnsicht : UserControl {
             FontSize = 12.5,
             FontWeight = FontWeight.SemiBold,
         };
-        datum.Bind(Run.TextProperty, new Binding("DatumText") { Mode = BindingMode.OneWay });
+        datum.Bind(Run.TextProperty, new Binding("Ueberschrift") { Mode = BindingMode.OneWay });
         // The date, a space and the count form one line of text.
         beschriftung.Inlines!.Add(datum);
         beschriftung.Inlines.Add(" ");
@@ -89,7 +89,7 @@ public partial class FinanzenAnsicht : UserControl {
             FontSize = 11.5,
             Foreground = this.FindResource("PsBrushTextQuiet") as IBrush,
         };
-        anzahl.Bind(Run.TextProperty, new Binding("AnzahlText") { Mode = BindingMode.OneWay });
+        anzahl.Bind(Run.TextProperty, new Binding("Anzahltext") { Mode = BindingMode.OneWay });
         beschriftung.Inlines.Add(anzahl);
         kopfzeile.Children.Add(beschriftung);
 
@@ -121,7 +121,7 @@ public partial class FinanzenAnsicht : UserControl {
             ItemTemplate = new FuncDataTemplate<Buchungszeile>((_, _) => ErstelleBuchungszeile(dienste)),
         };
         buchungen.Bind(ItemsControl.ItemsSourceProperty, new Binding("Buchungen"));
-        buchungen.Bind(IsVisibleProperty, new Binding("BuchungenSichtbar"));
+        buchungen.Bind(IsVisibleProperty, new Binding("Offen"));
         gruppe.Children.Add(buchungen);
 
         return gruppe;

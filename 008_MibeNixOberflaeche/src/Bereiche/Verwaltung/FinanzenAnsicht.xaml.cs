@@ -33,7 +33,7 @@ public partial class FinanzenAnsicht : UserControl
             Theme = this.FindResource("PsKlappzeile") as ControlTheme,
             Padding = new Thickness(0, 8, 0, 8),
         };
-        klappzeile.Bind(Button.CommandProperty, new Binding("UmschaltenCommand"));
+        klappzeile.Bind(Button.CommandProperty, new Binding("KlappCommand"));
         stapel.Children.Add(klappzeile);
 
         // The label column takes the remaining width, so a long Bezeichnung is trimmed while the
@@ -57,14 +57,14 @@ public partial class FinanzenAnsicht : UserControl
             FontSize = 14,
             TextTrimming = TextTrimming.CharacterEllipsis,
         };
-        bezeichnung.Bind(TextBlock.TextProperty, new Binding("Gruppe.Bezeichnung"));
+        bezeichnung.Bind(TextBlock.TextProperty, new Binding("Gruppe.Grund"));
         beschriftung.Children.Add(bezeichnung);
 
         var hinweis = new TextBlock
         {
             Theme = this.FindResource("PsMessname") as ControlTheme,
         };
-        hinweis.Bind(TextBlock.TextProperty, new Binding("Gruppe.Hinweis"));
+        hinweis.Bind(TextBlock.TextProperty, new Binding("Gruppe.Anzahltext"));
         beschriftung.Children.Add(hinweis);
 
         var summe = new TextBlock
@@ -76,7 +76,7 @@ public partial class FinanzenAnsicht : UserControl
             Foreground = this.FindResource("PsBrushDanger") as IBrush,
         };
         Grid.SetColumn(summe, 1);
-        summe.Bind(TextBlock.TextProperty, new Binding("Gruppe.SummeText"));
+        summe.Bind(TextBlock.TextProperty, new Binding("Gruppe.Summentext"));
         zeile.Children.Add(summe);
 
         var pfeil = new Avalonia.Controls.Shapes.Path
@@ -86,7 +86,7 @@ public partial class FinanzenAnsicht : UserControl
         Grid.SetColumn(pfeil, 2);
         // Sets the class "offen" while IstOffen is true, so the PsKlapppfeil theme can style the
         // open state.
-        pfeil.BindClass("offen", new Binding("IstOffen"), null);
+        pfeil.BindClass("offen", new Binding("Offen"), null);
         pfeil.Margin = new Thickness(12, 0, 0, 0);
         zeile.Children.Add(pfeil);
 
@@ -96,7 +96,7 @@ public partial class FinanzenAnsicht : UserControl
         };
         posten.Bind(ItemsControl.ItemsSourceProperty, new Binding("Gruppe.Posten"));
         // Items stay bound while the group is folded; only their visibility follows IstOffen.
-        posten.Bind(Visual.IsVisibleProperty, new Binding("IstOffen"));
+        posten.Bind(Visual.IsVisibleProperty, new Binding("Offen"));
         // Each Abzugsposten becomes the DataContext of the control that ErstelleAbzugsposten
         // returns; the item itself is not passed on.
         posten.ItemTemplate = new FuncDataTemplate<Abzugsposten>((eintrag, _) => ErstelleAbzugsposten());

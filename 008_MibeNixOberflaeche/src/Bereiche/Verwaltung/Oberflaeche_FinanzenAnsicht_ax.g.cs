@@ -24,7 +24,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
                 var gesamtzeile = new Button();
                 gesamtzeile.Bind(StyledElement.ThemeProperty, new DynamicResourceExtension("FinZeilenknopf"));
                 gesamtzeile.BindClass("klickbar", new Binding("Aufklappbar"), null);
-                gesamtzeile.Bind(Button.CommandProperty, new Binding("UmschaltenCommand"));
+                gesamtzeile.Bind(Button.CommandProperty, new Binding("KlappCommand"));
                 root.Children.Add(gesamtzeile);
 
                 var grid = new Grid
@@ -129,7 +129,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
                 };
                 Grid.SetColumn(pfeil, 3);
                 pfeil.Bind(StyledElement.ThemeProperty, new DynamicResourceExtension("PsKlapppfeil"));
-                pfeil.BindClass("offen", new Binding("IstAufgeklappt"), null);
+                pfeil.BindClass("offen", new Binding("Offen"), null);
                 pfeil.Bind(Visual.IsVisibleProperty, new Binding("Aufklappbar"));
                 grid.Children.Add(pfeil);
 
@@ -140,7 +140,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
                     BorderThickness = new Thickness(2, 0, 0, 0)
                 };
                 zeitzeile.Bind(Border.BorderBrushProperty, new DynamicResourceExtension("PsBrushAccent"));
-                zeitzeile.Bind(Visual.IsVisibleProperty, new Binding("IstAufgeklappt"));
+                zeitzeile.Bind(Visual.IsVisibleProperty, new Binding("Offen"));
                 root.Children.Add(zeitzeile);
 
                 var abzugsblock = new StackPanel();
@@ -151,14 +151,14 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
                     Margin = new Thickness(0, 0, 0, 8)
                 };
                 titel.Bind(StyledElement.ThemeProperty, new DynamicResourceExtension("PsMessname"));
-                titel.Bind(TextBlock.TextProperty, new Binding("Buchung.AbzugsUeberschrift"));
+                titel.Bind(TextBlock.TextProperty, new Binding("Buchung.Lohnkurz"));
                 abzugsblock.Children.Add(titel);
 
                 var abzuege = new ItemsControl
                 {
                     ItemTemplate = new FuncDataTemplate<Abzug>((_, _) => (Control)Build_10(dienste))
                 };
-                abzuege.Bind(ItemsControl.ItemsSourceProperty, new Binding("Buchung.Abzuege"));
+                abzuege.Bind(ItemsControl.ItemsSourceProperty, new Binding("Buchung.Aufschluesselung"));
                 abzugsblock.Children.Add(abzuege);
 
                 return root;

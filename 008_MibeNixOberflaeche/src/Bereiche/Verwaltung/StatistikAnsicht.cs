@@ -31,7 +31,7 @@ public partial class StatistikAnsicht : UserControl
         Ressource(zeile, StyledElement.ThemeProperty, "PsRechtzeile");
         // The "ich" class follows IstIch, so only the player's own row picks up the styles written
         // for that class.
-        zeile.BindClass("ich", new Binding("IstIch"), null!);
+        zeile.BindClass("ich", new Binding("IchSelbst"), null!);
 
         // Nine columns: place 44, movement 54, name takes the rest, then the six counts. Adding a
         // cell means adding a width here as well.
@@ -46,11 +46,11 @@ public partial class StatistikAnsicht : UserControl
         platz.BindClass("top", new Binding("IstTop"), null!);
         raster.Children.Add(platz);
 
-        var bewegung = Zelle(1, "PsMessname", new Binding("BewegungText"));
+        var bewegung = Zelle(1, "PsMessname", new Binding("Bewegung"));
         // Gleich compares Bewegung with the parameter text, so exactly one of "hoch" or "runter"
         // can apply; any other value leaves the cell unmarked.
-        bewegung.BindClass("hoch", new Binding("Bewegung") { Converter = Gleich.Wert, ConverterParameter = "1" }, null!);
-        bewegung.BindClass("runter", new Binding("Bewegung") { Converter = Gleich.Wert, ConverterParameter = "-1" }, null!);
+        bewegung.BindClass("hoch", new Binding("Richtung") { Converter = Gleich.Wert, ConverterParameter = "1" }, null!);
+        bewegung.BindClass("runter", new Binding("Richtung") { Converter = Gleich.Wert, ConverterParameter = "-1" }, null!);
         raster.Children.Add(bewegung);
 
         var namensfeld = new StackPanel
@@ -92,7 +92,7 @@ public partial class StatistikAnsicht : UserControl
         logo.Bind(Logorahmen.RahmenProperty, new Binding("Rahmen"));
         // When HatLogo is false the badge is hidden and takes no space, so the name moves to the
         // start of the cell.
-        logo.Bind(Visual.IsVisibleProperty, new Binding("HatLogo"));
+        logo.Bind(Visual.IsVisibleProperty, new Binding("HatAussehen"));
         namensfeld.Children.Add(logo);
 
         var name = new Speditionsname
@@ -109,12 +109,12 @@ public partial class StatistikAnsicht : UserControl
         name.Bind(Speditionsname.LevelProperty, new Binding("Level"));
         namensfeld.Children.Add(name);
 
-        raster.Children.Add(Zelle(3, "PsWert", new Binding("Mitglieder")));
-        raster.Children.Add(Zelle(4, "PsWert", new Binding("Auftraege")));
-        raster.Children.Add(Zelle(5, "PsWert", new Binding("Kilometer")));
-        raster.Children.Add(Zelle(6, "PsWert", new Binding("Einnahmen")));
-        raster.Children.Add(Zelle(7, "PsWert", new Binding("Lieferungen")));
-        raster.Children.Add(Zelle(8, "PsWert", new Binding("Punkte")));
+        raster.Children.Add(Zelle(3, "PsWert", new Binding("Fahrer")));
+        raster.Children.Add(Zelle(4, "PsWert", new Binding("Fahrten")));
+        raster.Children.Add(Zelle(5, "PsWert", new Binding("Km")));
+        raster.Children.Add(Zelle(6, "PsWert", new Binding("Verdienst")));
+        raster.Children.Add(Zelle(7, "PsWert", new Binding("JeKm")));
+        raster.Children.Add(Zelle(8, "PsWert", new Binding("Schaden")));
 
         return zeile;
     }
