@@ -4,6 +4,7 @@ using Avalonia.Headless.XUnit;
 using MibeNix.Auftraege;
 using MibeNix.Auftragswache;
 using MibeNix.Contracts.Jobs;
+using MibeNix.Niederlassungen;
 using MibeNix.Oberflaeche.Bereiche.Auftraege;
 using MibeNix.Oberflaeche.Bereiche.Fahren;
 using MibeNix.Oberflaeche.Bereiche.Niederlassungen;
@@ -45,6 +46,24 @@ public class BereicheTests
 		Visual? Seite() => Programm.Bild(fenster).FirstOrDefault(ansicht.IsInstanceOfType);
 		await Programm.WarteAsync(() => Seite() is { } seite && Programm.Texte(seite).Any(t => t.Contains(wert)));
 		Assert.Contains(Programm.Texte(Assert.IsAssignableFrom<Visual>(Seite())), t => t.Contains(wert));
+	}
+
+	/// <summary>Die Fahrzeugkachel einer Niederlassung warnt rot vor fälligen Prüfungen (Saat: Berliner Lkw ohne Prüfstand, also seit dem Kauf fällig).</summary>
+	[AvaloniaFact]
+	public async Task Fahrzeugkachel_warnt_vor_faelligen_Pruefungen()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Spedition;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		await Programm.WarteAsync(() => shell.CurrentPage is SpeditionViewModel);
+		((SpeditionViewModel)shell.CurrentPage!).Bereich = Speditionsbereich.Niederlassungen;
+		NiederlassungenAnsicht? Seite() => Programm.Bild(fenster).OfType<NiederlassungenAnsicht>().FirstOrDefault();
+		await Programm.WarteAsync(() => Seite()?.DataContext is NiederlassungenViewModel vm && vm.Meine.Any(k => k.Stadt == "Berlin"));
+		var modell = (NiederlassungenViewModel)Seite()!.DataContext!;
+		modell.Gewaehlte = modell.Meine.First(k => k.Stadt == "Berlin");
+		await Programm.WarteAsync(() => Programm.Texte(Seite()!).Any(t => t.Contains("SP und HU sind fällig")));
+		Assert.Contains(Programm.Texte(Seite()!), t => t.Contains("SP und HU sind fällig"));
 	}
 
 	/// <summary>Ein laufender Auftrag, gemeldet wie der Auftragswächter die Annahme meldet, steht als Kachel oben auf der Auftragsseite.</summary>

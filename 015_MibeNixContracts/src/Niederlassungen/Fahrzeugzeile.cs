@@ -355,6 +355,12 @@ public sealed partial record Fahrzeugzeile(
     /// <summary>Die Fahrerspalte, wenn das Fahrzeug überhaupt einem Fahrer zugeteilt ist.</summary>
     public string Fahrertext => Zugewiesen ? Fahrer : Anzeigetext.Text("Niemandem zugewiesen");
 
+    /// <summary>Der Hinweis neben dem Fahrer, wenn das Fahrzeug niemandem zugewiesen ist.</summary>
+    public string FahrerWarnung => Zugewiesen ? "" : Anzeigetext.Text("Niemandem zugewiesen");
+
+    /// <summary>Ob der Hinweis neben dem Fahrer steht.</summary>
+    public bool HatFahrerWarnung => !Zugewiesen;
+
     /// <summary>Die Laufleistung als Text.</summary>
     public string Laufleistung => $"{GefahreneKm:N0} km gefahren";
 

@@ -170,6 +170,15 @@ namespace MibeNix.Contracts.Telemetrie
         /// <summary>Zugmaschine als Marke und Modell, leer bei unbekanntem Fahrzeug.</summary>
         public string Lkw { get; init; } = "";
 
+        /// <summary>Fahrzeug im Kopf zeigen, sobald eine Zugmaschine bekannt ist.</summary>
+        public bool ZeigtFahrzeug => Lkw.Length > 0;
+
+        /// <summary>Kennzeichen der Zugmaschine, leer wenn keines gemeldet ist.</summary>
+        public string Kennzeichen { get; init; } = "";
+
+        /// <summary>Ein Kennzeichen ist gemeldet.</summary>
+        public bool HatKennzeichen => Kennzeichen.Length > 0;
+
         /// <summary>Position in Spielkoordinaten (Metern). Null, wenn noch nichts gemeldet ist.</summary>
         public double? WeltX { get; init; }
 
@@ -375,7 +384,8 @@ namespace MibeNix.Contracts.Telemetrie
                 TankBekannt = stand.HatFahrzeug,
                 FrachtBekannt = stand.HatFahrzeug && stand.AuftragLaeuft,
                 LkwBekannt = stand.HatFahrzeug,
-                Lkw = string.Join(" ", new[] { stand.LkwMarke, stand.LkwName }.Where(t => t.Length > 0))
+                Lkw = string.Join(" ", new[] { stand.LkwMarke, stand.LkwName }.Where(t => t.Length > 0)),
+                Kennzeichen = stand.Kennzeichen
             };
     }
 }

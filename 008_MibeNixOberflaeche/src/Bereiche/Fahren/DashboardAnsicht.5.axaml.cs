@@ -309,7 +309,7 @@ public partial class DashboardAnsicht : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis,
             Foreground = Pinsel("PsBrushTextQuiet"),
         };
-        auftraggeber.Bind(TextBlock.TextProperty, new Binding("Auftraggeber"));
+        auftraggeber.Bind(TextBlock.TextProperty, new Binding("VonFirma"));
         ladung.Children.Add(auftraggeber);
 
         var route = new StackPanel();

@@ -165,13 +165,13 @@ public partial class NiederlassungenAnsicht : UserControl
         angaben.Children.Add(bezeichnung);
 
         var warnung = new TextBlock { Margin = new Thickness(0, 3, 0, 0) };
-        warnung.Bind(TextBlock.TextProperty, new Binding("Warnung"));
+        warnung.Bind(TextBlock.TextProperty, new Binding("Pruefhinweis"));
         SetzeRessource(warnung, TextBlock.FontFamilyProperty, "PsFont");
         warnung.FontSize = 11;
         warnung.FontWeight = FontWeight.SemiBold;
         warnung.TextWrapping = TextWrapping.Wrap;
         SetzeRessource(warnung, TextBlock.ForegroundProperty, "PsBrushDanger");
-        warnung.Bind(IsVisibleProperty, new Binding("HatWarnung"));
+        warnung.Bind(IsVisibleProperty, new Binding("PruefungFaellig"));
         angaben.Children.Add(warnung);
 
         var schild = new Kennzeichenschild
