@@ -225,12 +225,12 @@ public partial class NiederlassungenAnsicht : UserControl
         fahrerZeile.Children.Add(fahrerWarnung);
 
         var auftrag = new TextBlock { Margin = new Thickness(0, 6, 0, 0) };
-        auftrag.Bind(TextBlock.TextProperty, new Binding("Auftrag"));
+        auftrag.Bind(TextBlock.TextProperty, new Binding("Werkstattstatus"));
         SetzeRessource(auftrag, TextBlock.FontFamilyProperty, "PsFont");
         auftrag.FontSize = 11;
         auftrag.TextWrapping = TextWrapping.Wrap;
         SetzeRessource(auftrag, TextBlock.ForegroundProperty, "PsBrushAccent");
-        auftrag.Bind(IsVisibleProperty, new Binding("HatAuftrag"));
+        auftrag.Bind(IsVisibleProperty, new Binding("HatWerkstattauftrag"));
         angaben.Children.Add(auftrag);
 
         var rueckgabe = new TextBlock { Margin = new Thickness(0, 4, 0, 0) };
@@ -242,12 +242,12 @@ public partial class NiederlassungenAnsicht : UserControl
         angaben.Children.Add(rueckgabe);
 
         var notiz = new TextBlock { Margin = new Thickness(0, 4, 0, 0) };
-        notiz.Bind(TextBlock.TextProperty, new Binding("Notiz"));
+        notiz.Bind(TextBlock.TextProperty, new Binding("Abstellort"));
         SetzeRessource(notiz, TextBlock.FontFamilyProperty, "PsFont");
         notiz.FontSize = 11;
         notiz.TextWrapping = TextWrapping.Wrap;
         SetzeRessource(notiz, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
-        notiz.Bind(IsVisibleProperty, new Binding("HatNotiz"));
+        notiz.Bind(IsVisibleProperty, new Binding("Abstellort") { Converter = StringConverters.IsNotNullOrEmpty });
         angaben.Children.Add(notiz);
 
         return kachel;
