@@ -9,6 +9,7 @@ using MibeNix.Oberflaeche.Bereiche.Fahren;
 using MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 using MibeNix.Oberflaeche.Bereiche.Spedition;
 using MibeNix.Oberflaeche.Bereiche.Verwaltung;
+using MibeNix.Oberflaeche.Handy;
 using MibeNix.Oberflaeche.ViewModels;
 using MibeNix.Spedition;
 using MibeNix.ViewModels;
@@ -67,5 +68,22 @@ public class BereicheTests
 			Assert.True(Kachel());
 		}
 		finally { await buch.BrichAbAsync(laufend.Id); }
+	}
+
+	/// <summary>Der Lagerteil der Handy-Werkstatt zeigt unter den Regalen der gewählten Niederlassung die Kasse ihrer Firma.</summary>
+	[AvaloniaFact]
+	public async Task Handylager_zeigt_die_Kasse()
+	{
+		var shell = (ShellViewModel)Programm.Zeige().DataContext!;
+		shell.Bereich = Bereich.Spedition;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		await Programm.WarteAsync(() => shell.CurrentPage is SpeditionViewModel);
+		var wartung = ((SpeditionViewModel)shell.CurrentPage!).Wartung;
+		var ansicht = new HandyWerkstattAnsicht { DataContext = wartung };
+		new Window { Content = ansicht }.Show();
+		wartung.IstLager = true;
+		await wartung.InitializeAsync();
+		await Programm.WarteAsync(() => Programm.Texte(ansicht).Any(t => t.EndsWith("in der Kasse")));
+		Assert.Contains(Programm.Texte(ansicht), t => t.EndsWith("in der Kasse"));
 	}
 }

@@ -9,6 +9,7 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Styling;
 using MibeNix.Contracts.Niederlassungen;
+using MibeNix.Contracts.Wartung;
 using MibeNix.Oberflaeche.Bausteine;
 using MibeNix.Spedition;
 
@@ -59,8 +60,8 @@ public partial class HandyWerkstattAnsicht : UserControl
 
         var lager = new RadioButton { Theme = Thema("PsSegment"), GroupName = "HandyWerkstattLager" };
         SetzeText(lager, ContentControl.ContentProperty, "Lager");
-        // The store tab is shown only while Lager.IstVerfuegbar is true.
-        lager.Bind(Visual.IsVisibleProperty, new Binding("Lager.IstVerfuegbar"));
+        // The store tab is shown only while Lager.DarfSehen is true.
+        lager.Bind(Visual.IsVisibleProperty, new Binding("Lager.DarfSehen"));
         lager.Bind(ToggleButton.IsCheckedProperty, new Binding("IstLager") { Mode = BindingMode.TwoWay });
 
         return Reiterleiste(new Thickness(0, 0, 0, 4), werkstatt, lager);
@@ -198,7 +199,7 @@ public partial class HandyWerkstattAnsicht : UserControl
         kopf.Children.Add(zusammenfassung);
 
         var lagerHinweis = Textzeile("Klein", new Thickness(0, 2, 0, 0));
-        lagerHinweis.Bind(TextBlock.TextProperty, new Binding("LagerHinweis"));
+        lagerHinweis.Bind(TextBlock.TextProperty, new Binding("Guthabentext"));
         lagerHinweis.Bind(Visual.IsVisibleProperty, new Binding("ZeigeLager"));
         kopf.Children.Add(lagerHinweis);
 
@@ -207,8 +208,7 @@ public partial class HandyWerkstattAnsicht : UserControl
         ohneNiederlassung.Bind(Visual.IsVisibleProperty, new Binding("KeineNiederlassung"));
         kopf.Children.Add(ohneNiederlassung);
 
-        var ohneLagerText = Textzeile("Klein", null);
-        ohneLagerText.Bind(TextBlock.TextProperty, new Binding("OhneLagerText"));
+        var ohneLagerText = Textzeile("Klein", null, Werkstattregeln.Hinweis);
         var ohneLager = Karte(ohneLagerText);
         // This card is the counterpart of lagerHinweis and the parts hint, which show only when
         // HatLager is true.

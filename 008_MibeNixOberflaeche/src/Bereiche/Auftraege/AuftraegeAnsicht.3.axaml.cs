@@ -29,9 +29,6 @@ public partial class AuftraegeAnsicht : UserControl
                 Margin = new Thickness(0, 0, 14, 14),
             };
             Ressource(knopf, StyledElement.ThemeProperty, "PsHuelle");
-            // A hidden order keeps its tile in the list but collapses it, so filtering does not
-            // rebuild the item containers.
-            knopf[!Visual.IsVisibleProperty] = new Binding("!Auftrag.IstAusgeblendet");
             // The command lives on the view's DataContext, not on the item, so the binding climbs
             // to the nearest UserControl ancestor; if the tile ends up inside another UserControl,
             // that one is found first.
