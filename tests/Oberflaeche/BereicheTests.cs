@@ -8,11 +8,13 @@ using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Finanzen;
 using MibeNix.Contracts.Jobs;
 using MibeNix.Finanzen;
+using MibeNix.Niederlassungen;
 using MibeNix.Oberflaeche.Bereiche.Auftraege;
 using MibeNix.Oberflaeche.Bereiche.Fahren;
 using MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 using MibeNix.Oberflaeche.Bereiche.Spedition;
 using MibeNix.Oberflaeche.Bereiche.Verwaltung;
+using MibeNix.Oberflaeche.Handy;
 using MibeNix.Oberflaeche.ViewModels;
 using MibeNix.Services;
 using MibeNix.Spedition;
@@ -50,6 +52,24 @@ public class BereicheTests
 		Visual? Seite() => Programm.Bild(fenster).FirstOrDefault(ansicht.IsInstanceOfType);
 		await Programm.WarteAsync(() => Seite() is { } seite && Programm.Texte(seite).Any(t => t.Contains(wert)));
 		Assert.Contains(Programm.Texte(Assert.IsAssignableFrom<Visual>(Seite())), t => t.Contains(wert));
+	}
+
+	/// <summary>Die Fahrzeugkachel einer Niederlassung warnt rot vor fälligen Prüfungen (Saat: Berliner Lkw ohne Prüfstand, also seit dem Kauf fällig).</summary>
+	[AvaloniaFact]
+	public async Task Fahrzeugkachel_warnt_vor_faelligen_Pruefungen()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Spedition;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		await Programm.WarteAsync(() => shell.CurrentPage is SpeditionViewModel);
+		((SpeditionViewModel)shell.CurrentPage!).Bereich = Speditionsbereich.Niederlassungen;
+		NiederlassungenAnsicht? Seite() => Programm.Bild(fenster).OfType<NiederlassungenAnsicht>().FirstOrDefault();
+		await Programm.WarteAsync(() => Seite()?.DataContext is NiederlassungenViewModel vm && vm.Meine.Any(k => k.Stadt == "Berlin"));
+		var modell = (NiederlassungenViewModel)Seite()!.DataContext!;
+		modell.Gewaehlte = modell.Meine.First(k => k.Stadt == "Berlin");
+		await Programm.WarteAsync(() => Programm.Texte(Seite()!).Any(t => t.Contains("SP und HU sind fällig")));
+		Assert.Contains(Programm.Texte(Seite()!), t => t.Contains("SP und HU sind fällig"));
 	}
 
 	/// <summary>Ein laufender Auftrag, gemeldet wie der Auftragswächter die Annahme meldet, steht als Kachel oben auf der Auftragsseite.</summary>
@@ -90,5 +110,22 @@ public class BereicheTests
 		bool Kopf() => finanzen.SichtbareTage.FirstOrDefault() is { } tag && Zeilen().Contains(tag.Ueberschrift) && Zeilen().Contains(tag.Anzahltext);
 		await Programm.WarteAsync(Kopf);
 		Assert.True(Kopf());
+	}
+
+	/// <summary>Der Lagerteil der Handy-Werkstatt zeigt unter den Regalen der gewählten Niederlassung die Kasse ihrer Firma.</summary>
+	[AvaloniaFact]
+	public async Task Handylager_zeigt_die_Kasse()
+	{
+		var shell = (ShellViewModel)Programm.Zeige().DataContext!;
+		shell.Bereich = Bereich.Spedition;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		await Programm.WarteAsync(() => shell.CurrentPage is SpeditionViewModel);
+		var wartung = ((SpeditionViewModel)shell.CurrentPage!).Wartung;
+		var ansicht = new HandyWerkstattAnsicht { DataContext = wartung };
+		new Window { Content = ansicht }.Show();
+		wartung.IstLager = true;
+		await wartung.InitializeAsync();
+		await Programm.WarteAsync(() => Programm.Texte(ansicht).Any(t => t.EndsWith("in der Kasse")));
+		Assert.Contains(Programm.Texte(ansicht), t => t.EndsWith("in der Kasse"));
 	}
 }
