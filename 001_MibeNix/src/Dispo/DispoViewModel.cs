@@ -113,14 +113,6 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
     /// <summary>Bereich der Karte liegt an.</summary>
     public bool LivekarteOffen => IstKarte;
 
-    /// <summary>Die Karte zeigt nur die disponierten Fahrer, keine aus dem Gedächtnis der Livekarte.</summary>
-    public bool LivekarteMerkt => false;
-
-    /// <summary>Die Karte der Dispo hat keine Sperre und darum keinen Weg in den Shop.</summary>
-    public string? Livekartensperre => null;
-
-    public IRelayCommand? ZeigeShopCommand => null;
-
     /// <summary>Das Spiel der Livekarte.</summary>
     public SpielArt Livekartenspiel => Spiel == 1 ? SpielArt.Ats : SpielArt.Ets2;
 
