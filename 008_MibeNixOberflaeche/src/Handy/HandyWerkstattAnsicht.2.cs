@@ -62,7 +62,7 @@ public partial class HandyWerkstattAnsicht : UserControl
 
 		var beschreibung = Textzeile("Klein");
 		beschreibung.Margin = new Thickness(0, 2, 0, 0);
-		beschreibung.Bind(TextBlock.TextProperty, new Binding("Beschreibung"));
+		beschreibung.Bind(TextBlock.TextProperty, new Binding("Gewichtstext"));
 		beschriftung.Children.Add(beschreibung);
 
 		var preis = Textzeile("PsBody");
@@ -92,8 +92,8 @@ public partial class HandyWerkstattAnsicht : UserControl
 			RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ListBox) }
 		});
 		// This is the second condition for showing the form. The entry must be selected and the
-		// list model must report BestellenMoeglich.
-		bestellung.Bind(Visual.IsVisibleProperty, new Binding("BestellenMoeglich"));
+		// list model must report DarfBestellen.
+		bestellung.Bind(Visual.IsVisibleProperty, new Binding("DarfBestellen"));
 		bestellung.Margin = new Thickness(0, 12, 0, 0);
 
 		var trenner = new Border
@@ -155,7 +155,7 @@ public partial class HandyWerkstattAnsicht : UserControl
 		summe.Margin = new Thickness(0, 6, 0, 0);
 		summe.FontWeight = FontWeight.SemiBold;
 		summe.TextWrapping = TextWrapping.Wrap;
-		summe.Bind(TextBlock.TextProperty, new Binding("SummeText"));
+		summe.Bind(TextBlock.TextProperty, new Binding("Ladungshinweis"));
 		bestellung.Children.Add(summe);
 
 		var lieferHinweis = Textzeile("Klein");
