@@ -92,8 +92,8 @@ public partial class HandyWerkstattAnsicht : UserControl
 			RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ListBox) }
 		});
 		// This is the second condition for showing the form. The entry must be selected and the
-		// list model must report DarfBestellen.
-		bestellung.Bind(Visual.IsVisibleProperty, new Binding("DarfBestellen"));
+		// list model must report ZeigeLager.
+		bestellung.Bind(Visual.IsVisibleProperty, new Binding("ZeigeLager"));
 		bestellung.Margin = new Thickness(0, 12, 0, 0);
 
 		var trenner = new Border
