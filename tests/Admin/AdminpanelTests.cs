@@ -138,6 +138,18 @@ public class AdminpanelTests
 		panel.Close();
 	}
 
+	/// <summary>Ein Klick auf Bens Betatesterkarte öffnet die Schublade mit seinem Namen und dem Notizfeld, nicht nur den Schleier.</summary>
+	[AvaloniaFact]
+	public async Task Betatesterkarte_oeffnet_Schublade()
+	{
+		var (panel, vm) = await OeffnePanelAsync(Adminbereich.Betatester);
+		await Programm.WarteAsync(() => vm.Betaweg.Alle.Any());
+		await vm.OeffneBetatesterCommand.ExecuteAsync(vm.Betaweg.Alle.First());
+		await Programm.WarteAsync(() => Programm.Bild(panel).OfType<TextBox>().Any(t => t.IsEffectivelyVisible && t.PlaceholderText == "Notiz"));
+		Assert.Equal(2, Sichtbar(panel).Count(t => t == "Ben Kowalski"));
+		panel.Close();
+	}
+
 	static IEnumerable<string?> Sichtbar(Visual wurzel) =>
 		Programm.Bild(wurzel).OfType<TextBlock>().Where(t => t.IsEffectivelyVisible).Select(t => t.Text);
 
