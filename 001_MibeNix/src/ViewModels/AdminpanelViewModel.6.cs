@@ -409,7 +409,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
 
     // ----- Grundauswahl (Ablehnen und Entziehen) -----
 
-    public bool ZeigeBetaGrund => BetaEingriff is { Length: > 0 };
+    public bool ZeigeBetaGrund => BetaEingriff.Length > 0;
 
     public string BetaGrundTitel => BetaEingriff switch
     {

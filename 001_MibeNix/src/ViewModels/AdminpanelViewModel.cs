@@ -456,7 +456,7 @@ namespace MibeNix.ViewModels
         [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(ZeigeBetaGrund), nameof(BetaGrundTitel), nameof(BetaGrundSatz),
             nameof(BetaGrundKnopf), nameof(BetaGrundliste))]
-        private string? _betaEingriff;
+        private string _betaEingriff = "";
 
         private Betatesterkarte? _betaEingriffKarte;
 

@@ -356,7 +356,7 @@ public sealed partial record Fahrzeugzeile(
     public string Fahrertext => Zugewiesen ? Fahrer : Anzeigetext.Text("Niemandem zugewiesen");
 
     /// <summary>Der Hinweis neben dem Fahrer, wenn das Fahrzeug niemandem zugewiesen ist.</summary>
-    public string FahrerWarnung => Zugewiesen ? "" : Anzeigetext.Text("Niemandem zugewiesen");
+    public string FahrerWarnung => Zugewiesen ? "" : Fahrertext;
 
     /// <summary>Ob der Hinweis neben dem Fahrer steht.</summary>
     public bool HatFahrerWarnung => !Zugewiesen;
