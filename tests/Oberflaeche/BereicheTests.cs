@@ -103,9 +103,11 @@ public class BereicheTests
 		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
 		await Programm.Dienste.GetRequiredService<ApiClient>().SpeditionBuchenAsync(1, new Speditionsbuchungswunsch(12345, "Tagesprobe"));
 		shell.Bereich = Bereich.Finanzen;
-		await Programm.WarteAsync(() => shell.CurrentPage is FinanzenViewModel { Karten.Count: > 0 });
+		// Erst wenn die Seite fertig geladen hat (zuletzt die Stände der übrigen Karten): eine Wahl während des Ladens verwirft sie.
+		bool Geladen(Kontokarte k) => k.Wahl.Art == Kontoart.Speditionskonto && k.Standtext.Length > 0;
+		await Programm.WarteAsync(() => shell.CurrentPage is FinanzenViewModel f && f.Karten.Any(Geladen));
 		var finanzen = (FinanzenViewModel)shell.CurrentPage!;
-		finanzen.WaehleKarteCommand.Execute(finanzen.Karten.First(k => k.Wahl.Art == Kontoart.Speditionskonto));
+		finanzen.WaehleKarteCommand.Execute(finanzen.Karten.First(Geladen));
 		IEnumerable<string> Zeilen() => Programm.Bild(fenster).OfType<TextBlock>().SelectMany(t => t.Inlines ?? []).OfType<Run>().Select(r => r.Text ?? "");
 		bool Kopf() => finanzen.SichtbareTage.FirstOrDefault() is { } tag && Zeilen().Contains(tag.Ueberschrift) && Zeilen().Contains(tag.Anzahltext);
 		await Programm.WarteAsync(Kopf);
