@@ -17,10 +17,14 @@ public static class Niederlassungen
 
     public static void Melde(WebApplication app)
     {
-        app.MapGet("api/niederlassungen", (int spiel, Ich ich) => new Niederlassungsblatt(
-            Meine(ich).Where(n => n.Spiel == spiel).ToArray(),
-            ich.Lager.Liste<Kaufstadt>("kaufstaedte", null).Where(s => s.Spiel == spiel).ToArray(),
-            Guthaben(ich.Lager, ich.MeineFirma.Id, spiel)));
+        app.MapGet("api/niederlassungen", (int spiel, Ich ich) =>
+        {
+            Werkstattstand(ich);
+            return new Niederlassungsblatt(
+                Meine(ich).Where(n => n.Spiel == spiel).ToArray(),
+                ich.Lager.Liste<Kaufstadt>("kaufstaedte", null).Where(s => s.Spiel == spiel).ToArray(),
+                Guthaben(ich.Lager, ich.MeineFirma.Id, spiel));
+        });
 
         app.MapGet("api/niederlassungen/firmen", (int spiel, string stadt, Ich ich) =>
             ich.Lager.Sammlung("kaufstaedte").FirstOrDefault(o => (int?)o["spiel"] == spiel
@@ -58,13 +62,26 @@ public static class Niederlassungen
             return Meine(ich);
         });
 
-        app.MapPost("api/niederlassungen/ausbauen", (Ausbauwunsch w, Ich ich) => Aendere(ich, w.NiederlassungId, n => w.Art switch
+        app.MapPost("api/niederlassungen/ausbauen", (Ausbauwunsch w, Ich ich, Melder melder) => Aendere(ich, w.NiederlassungId, n =>
         {
-            Ausbauart.Lagerplatz => n with { Lagerstufen = n.Lagerstufen + 1 },
-            Ausbauart.Lkwplatz => n with { Lkwplaetze = n.Lkwplaetze + 1 },
-            Ausbauart.Anhaengerplatz => n with { Anhaengerplaetze = n.Anhaengerplaetze + 1 },
-            Ausbauart.Werkstattplatz => n with { Werkstattplaetze = n.Werkstattplaetze + 1 },
-            _ => n with { TankGroesseLiter = Tankstellenregeln.TankGroesseLiter },
+            // Der Preis nach dem Stand vor dem Ausbau, wie der Client ihn zeigt und abzieht.
+            var vorhanden = w.Art switch
+            {
+                Ausbauart.Lkwplatz => n.Lkwplaetze,
+                Ausbauart.Anhaengerplatz => n.Anhaengerplaetze,
+                Ausbauart.Werkstattplatz => n.Werkstattplaetze,
+                Ausbauart.Tankstelle => n.HatTankstelle ? 1 : 0,
+                _ => n.Lagerstufen,
+            };
+            Zahle(ich, melder, n.Spiel, Ausbauregeln.PreisCents(w.Art, vorhanden), Ausbauregeln.Name(w.Art) + " " + n.Stadt);
+            return w.Art switch
+            {
+                Ausbauart.Lagerplatz => n with { Lagerstufen = n.Lagerstufen + 1 },
+                Ausbauart.Lkwplatz => n with { Lkwplaetze = n.Lkwplaetze + 1 },
+                Ausbauart.Anhaengerplatz => n with { Anhaengerplaetze = n.Anhaengerplaetze + 1 },
+                Ausbauart.Werkstattplatz => n with { Werkstattplaetze = n.Werkstattplaetze + 1 },
+                _ => n with { TankGroesseLiter = Tankstellenregeln.TankGroesseLiter },
+            };
         }));
 
         app.MapPost("api/niederlassungen/diesel", (Dieselbestellung b, Ich ich) => Aendere(ich, b.NiederlassungId,
@@ -89,7 +106,9 @@ public static class Niederlassungen
         {
             var modell = ich.Lager.Eintrag<Kauffahrzeug>("fahrzeugmarkt", kauf.DefinitionId, null) ?? throw Fehler.NichtDa();
             var zweig = Zweig(ich, kauf.NiederlassungId);
-            if (!kauf.AlsMiete) Zahle(ich, melder, zweig.Spiel, modell.PreisCents, $"{modell.Marke} {modell.Modell}");
+            // Gemietet wird die erste Wochenmiete fällig, gekauft der Preis.
+            Zahle(ich, melder, zweig.Spiel, kauf.AlsMiete ? (long)(Mietregeln.Wochenmiete(modell.Preis) * 100) : modell.PreisCents,
+                (kauf.AlsMiete ? "Miete " : "") + $"{modell.Marke} {modell.Modell}");
             var fahrzeug = new Fahrzeugzeile(ich.Lager.NeueId(), modell.Marke, modell.Modell, kauf.Eigenname ?? modell.Modell,
                 kauf.FuerMich ? ich.Nutzer.Name : "", 0, DateTime.UtcNow, kauf.Anhaenger, kauf.Kennzeichen, zweig.Spiel, zweig.Land,
                 modell.PreisCents, IstMiete: kauf.AlsMiete, NiederlassungId: zweig.Id, FahrerId: kauf.FuerMich ? ich.Nutzer.Id : null);
@@ -157,26 +176,39 @@ public static class Niederlassungen
 
         // — Werkstattaufträge —
 
-        app.Liste<Werkstattauftrag>("api/werkstatt/auftraege", "werkstattauftraege");
+        app.MapGet("api/werkstatt/auftraege", (Ich ich) => { Werkstattstand(ich); return ich.Lager.Liste<Werkstattauftrag>("werkstattauftraege", ich.FirmaId); });
 
-        app.MapPost("api/werkstatt/auftraege", (Werkstattauftragswunsch w, Ich ich) =>
+        app.MapPost("api/werkstatt/auftraege", (Werkstattauftragswunsch w, Ich ich, Melder melder) =>
         {
             var (zweig, fahrzeug) = Fahrzeug(ich, w.FahrzeugId, w.IstAnhaenger);
-            var posten = w.Posten.Select((p, i) => new Werkstattposten(i + 1, p.Art,
-                p.SchadenId is { } s ? fahrzeug.Schadensliste?.FirstOrDefault(x => x.Id == s)?.Teil.ToString() ?? p.Art.ToString() : p.Art.ToString(),
-                1, 0, false, SchadenId: p.SchadenId)).ToArray();
+            // Name, Dauer und Preis je Posten nach den Vorschlägen, aus denen der Client ihn gewählt hat.
+            var vorschlaege = Werkstattauftragsregeln.Vorschlaege(fahrzeug, DateTime.UtcNow);
+            var posten = w.Posten.Select((p, i) => vorschlaege.FirstOrDefault(v => v.Art == p.Art && v.SchadenId == p.SchadenId) is { } v
+                ? new Werkstattposten(i + 1, p.Art, v.Name, w.Extern ? Werkstattauftragsregeln.ExternDauer(v.Stunden) : v.Stunden,
+                    w.Extern ? v.PreisExtern : v.PreisIntern, false, v.Teil, p.SchadenId, v.Anteil)
+                : new Werkstattposten(i + 1, p.Art, Werkstattauftragsregeln.Name(p.Art), 1, 0, false, SchadenId: p.SchadenId)).ToArray();
+            var kosten = posten.Sum(p => p.Kosten);
+            if (kosten > 0) Zahle(ich, melder, zweig.Spiel, (long)(kosten * 100), "Werkstatt " + fahrzeug.Marke + " " + fahrzeug.Modell);
+            // Die fremde Werkstatt fängt gleich an, die eigene wartet auf einen Mechaniker.
+            var jetzt = DateTime.UtcNow;
+            var stunden = posten.Sum(p => p.Stunden);
             var auftrag = ich.Lager.Neu("werkstattauftraege", new Werkstattauftrag(0, zweig.Id, zweig.Ort,
                 w.IstAnhaenger ? Fahrzeugart.Anhaenger : Fahrzeugart.Lkw, fahrzeug.Id, fahrzeug.Marke + " " + fahrzeug.Modell,
-                fahrzeug.Kennzeichen ?? "", w.Extern, Werkstattzustand.Offen, ich.Nutzer.Name, DateTime.UtcNow, "", null, null, null,
-                posten.Sum(p => p.Stunden), 0, zweig.Spiel, posten), ich.MeineFirma.Id);
-            return AendereFahrzeug(ich, fahrzeug.Id, w.IstAnhaenger, f => f with { InWerkstattSeit = DateTime.UtcNow, Werkstattauftrag = auftrag });
+                fahrzeug.Kennzeichen ?? "", w.Extern, w.Extern ? Werkstattzustand.InArbeit : Werkstattzustand.Offen, ich.Nutzer.Name, jetzt, "",
+                w.Extern ? jetzt : null, w.Extern ? jetzt + Werkstattauftragsregeln.Echtzeit(stunden) : null, null,
+                stunden, kosten, zweig.Spiel, posten), ich.MeineFirma.Id);
+            return AendereFahrzeug(ich, fahrzeug.Id, w.IstAnhaenger, f => f with { InWerkstattSeit = jetzt, Werkstattauftrag = auftrag });
         });
 
         app.MapPost("api/werkstatt/auftraege/{id:int}/uebernehmen", (int id, Ich ich) =>
         {
             var auftrag = ich.Lager.Eintrag<Werkstattauftrag>("werkstattauftraege", id, ich.MeineFirma.Id) ?? throw Fehler.NichtDa();
-            ich.Lager.Setze("werkstattauftraege", id, auftrag with
-                { Zustand = Werkstattzustand.InArbeit, Mechaniker = ich.Nutzer.Name, UebernommenAm = DateTime.UtcNow }, ich.FirmaId);
+            var jetzt = DateTime.UtcNow;
+            SetzeAuftrag(ich, auftrag with
+            {
+                Zustand = Werkstattzustand.InArbeit, Mechaniker = ich.Nutzer.Name, UebernommenAm = jetzt,
+                FertigAm = jetzt + Werkstattauftragsregeln.Echtzeit(auftrag.Stunden),
+            });
             return ich.Lager.Liste<Werkstattauftrag>("werkstattauftraege", ich.FirmaId);
         });
 
@@ -217,6 +249,34 @@ public static class Niederlassungen
         });
 
         app.Entfernen<Teilebestellung>("api/lager/bestellungen/{id:int}", "teilebestellungen");
+    }
+
+    /// <summary>
+    /// Was die Werkstatt inzwischen fertig hat: ein Auftrag in Arbeit, dessen Zeit um ist, wird fertig, seine Schäden
+    /// und Prüfungen sind erledigt; das Fahrzeug steht bis „Auf den Hof" noch in der Werkstatt.
+    /// </summary>
+    private static void Werkstattstand(Ich ich)
+    {
+        var jetzt = DateTime.UtcNow;
+        foreach (var auftrag in ich.Lager.Liste<Werkstattauftrag>("werkstattauftraege", ich.FirmaId)
+                     .Where(a => a.InArbeit && a.FertigAm <= jetzt).ToArray())
+        {
+            var posten = auftrag.Posten.Select(p => p with { Erledigt = true }).ToArray();
+            SetzeAuftrag(ich, auftrag with { Zustand = Werkstattzustand.Fertig, AbgeschlossenAm = auftrag.FertigAm, Posten = posten }, f => f with
+            {
+                Schadensliste = f.Schadensliste?.Select(s => posten.Any(p => p.SchadenId == s.Id) ? s with { Behoben = jetzt } : s).ToArray(),
+                SpGeprueftAm = posten.Any(p => p.Art == Werkstattpostenart.Sicherheitspruefung) ? jetzt : f.SpGeprueftAm,
+                HuGeprueftAm = posten.Any(p => p.Art == Werkstattpostenart.Hauptuntersuchung) ? jetzt : f.HuGeprueftAm,
+            });
+        }
+    }
+
+    /// <summary>Speichert den Auftrag und seine Abschrift am Fahrzeug, damit Fahrzeugkarte und Werkstattplätze ihm folgen.</summary>
+    private static void SetzeAuftrag(Ich ich, Werkstattauftrag auftrag, Func<Fahrzeugzeile, Fahrzeugzeile>? fahrzeug = null)
+    {
+        ich.Lager.Setze("werkstattauftraege", auftrag.Id, auftrag, ich.FirmaId);
+        if (Meine(ich).SelectMany(n => n.AlleFahrzeuge).Any(f => f.Id == auftrag.FahrzeugId && f.IstAnhaenger == auftrag.IstAnhaenger))
+            AendereFahrzeug(ich, auftrag.FahrzeugId, auftrag.IstAnhaenger, f => (fahrzeug?.Invoke(f) ?? f) with { Werkstattauftrag = auftrag });
     }
 
     public static Niederlassungszeile[] Meine(Ich ich) => ich.Lager.Liste<Niederlassungszeile>(Zweige, ich.MeineFirma.Id)

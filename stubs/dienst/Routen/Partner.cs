@@ -3,6 +3,7 @@
 using MibeNix.Contracts.Companies;
 using System.Text.Json;
 using MibeNix.Contracts.Dispo;
+using MibeNix.Contracts.Finanzen;
 
 namespace MibeNix.Stubs.Dienst.Routen;
 
@@ -52,7 +53,8 @@ public static class Partner
         // Anteil am Gewinn: einer schlägt vor, der andere nimmt an oder lehnt ab.
         app.MapPost("api/spedition/partner/{id:int}/{schritt}", async (int id, string schritt, HttpRequest anfrage, Ich ich, Melder melder) =>
         {
-            var prozent = anfrage.ContentLength > 0 ? (await anfrage.ReadFromJsonAsync<Anteilwunsch>(Lager.Json))?.Prozent ?? 0 : 0;
+            // Der Client schickt den Vorschlag gestückelt (ohne Länge); die übrigen Schritte kommen ohne Inhalt.
+            var prozent = anfrage.HasJsonContentType() ? (await anfrage.ReadFromJsonAsync<Anteilwunsch>(Lager.Json))?.Prozent ?? 0 : 0;
             var firma = ich.MeineFirma.Id;
             return Aendere(ich, melder, id, b => b.Seit is not null, b =>
             {
@@ -152,6 +154,8 @@ public static class Partner
             var firma = ich.MeineFirma;
             var bewerber = l.Eintrag<Kibewerber>("kibewerber", w.BewerberId, null) ?? throw Fehler.NichtDa();
             l.Entferne("kibewerber", bewerber.Id, null);
+            Geld.BucheFirma(l, melder, firma.Id, Waehrung.Ets2, -(long)(Jobagenturregeln.Vermittlungsgebuehr * 100),
+                "Vermittlung " + bewerber.Name, ich.Nutzer.Name);
             var nutzer = l.NeuerNutzer("", bewerber.Name);
             nutzer.Eingerichtet = true;
             var start = l.Rollen.Where(r => r.FirmaId == firma.Id).OrderBy(r => !r.IstStandard).First();
