@@ -33,6 +33,8 @@ public sealed partial class SpeditionViewModel : ObservableObject, ISeitenabschi
 
     public void Verlasse()
     {
+        if (_fahrtdienst is not null)
+            _fahrtdienst.ZaehlerGeaendert -= AufZaehler;
         Personal.Verlasse();
         Bewerbungen.Verlasse();
         Partnerschaft.Verlasse();
@@ -85,6 +87,22 @@ public sealed partial class SpeditionViewModel : ObservableObject, ISeitenabschi
             neu.PropertyChanged += AufStandorte;
         Wartung = new WartungViewModel(fuhrpark, fuhrparkrechte, fuhrparkmeldung,
             new LagerViewModel(api, fuhrpark, fuhrparkrechte, fuhrparkmeldung, lageruhr), api, werkstattuhr);
+        if (_fahrtdienst is not null)
+            _fahrtdienst.ZaehlerGeaendert += AufZaehler;
+    }
+
+    /// <summary>Der Faden der Ansicht, damit ein Ruf vom Dienst die Listen nicht auf einem anderen Faden anfasst.</summary>
+    private readonly SynchronizationContext? _oberflaeche = SynchronizationContext.Current;
+
+    /// <summary>
+    /// Die Zähler haben sich geändert, etwa weil eine Bewerbung eingegangen ist: die offene Seite holt ihre
+    /// Bewerbungen neu. Als Rahmen tun das die beiden Firmenteile selbst.
+    /// </summary>
+    private void AufZaehler()
+    {
+        if (_beideFirmen || !DarfBewerbungen) return;
+        if (_oberflaeche is null) { _ = Bewerbungen.InitializeAsync(); return; }
+        _oberflaeche.Post(_ => _ = Bewerbungen.InitializeAsync(), null);
     }
 
     private void MeldeRechte()

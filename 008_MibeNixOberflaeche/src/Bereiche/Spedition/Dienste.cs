@@ -32,7 +32,7 @@ public static class Dienste
             anbieter.GetRequiredService<IZwischenablage>(),
             anbieter.GetRequiredService<ITakt>(),
             anbieter.GetRequiredService<ITakt>(),
-            null));
+            anbieter.GetService<Fahrtdienst>()));
 
         Seitenmeldung.MeldeSeite<SpeditionViewModel>(dienste, Bereich.Spedition,
             seite =>

@@ -14,9 +14,10 @@ using MibeNix.Spedition;
 
 public partial class SpeditionsxpAnsicht : UserControl
 {
+    /// <summary>Die ganze Seite baut Aufbauen; die Markup-Fassung zeigt nur Rahmen und Kacheln.</summary>
     public SpeditionsxpAnsicht()
     {
-        AvaloniaXamlLoader.Load(this);
+        Aufbauen(new XamlIlContext.Context<SpeditionsxpAnsicht>(null) { RootObject = this }, this);
     }
 
     /// <summary>

@@ -117,9 +117,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)KachelflaecheBauen(dienste)),
                 ItemTemplate = new FuncDataTemplate<Xpkachel>((_, _) => (Control)KachelBauen(dienste))
             };
-            // The tiles at the top take their items from Freiwahlen, while each tile is built by
+            // The tiles at the top take their items from Kacheln, while each tile is built by
             // KachelBauen as a Xpkachel template.
-            kacheln.Bind(ItemsControl.ItemsSourceProperty, Bindung("Freiwahlen"));
+            kacheln.Bind(ItemsControl.ItemsSourceProperty, Bindung("Kacheln"));
             seite.Children.Add(kacheln);
 
             var raster = new Grid {
@@ -145,7 +145,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
             DockPanel.SetDock(titelkasten, Dock.Right);
             kopf.Children.Add(titelkasten);
             var titel = new TextBlock { Theme = Thema("XpEtikett"), Foreground = Pinsel("PsBrushAccentBright") };
-            titel.Bind(TextBlock.TextProperty, Bindung("Titel"));
+            titel.Bind(TextBlock.TextProperty, Bindung("Rollenchip"));
             titelkasten.Child = titel;
             var kopftexte = new StackPanel();
             kopf.Children.Add(kopftexte);
@@ -168,16 +168,16 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 BorderBrush = Pinsel("PsBrushPause"),
                 Background = Pinsel("PsBrushAbteilung")
             };
-            // The notice border is shown only while HatFahrtVerwerfen is true; its text comes from
-            // Weisung.
-            weisungsrand.Bind(Visual.IsVisibleProperty, Bindung("HatFahrtVerwerfen"));
+            // The notice border is shown only while NurAnsehen is true; its text comes from
+            // Ansehenhinweis.
+            weisungsrand.Bind(Visual.IsVisibleProperty, Bindung("NurAnsehen"));
             gestaltung.Children.Add(weisungsrand);
             var weisung = new TextBlock {
                 Theme = Thema("PsMessname"),
                 TextWrapping = TextWrapping.Wrap,
                 Foreground = Pinsel("PsBrushPause")
             };
-            weisung.Bind(TextBlock.TextProperty, Bindung("Weisung"));
+            weisung.Bind(TextBlock.TextProperty, Bindung("Ansehenhinweis"));
             weisungsrand.Child = weisung;
 
             // Logo-Rahmen
@@ -188,7 +188,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 ItemTemplate = Ressource("Rahmenwahl") as IDataTemplate,
                 ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)RahmenflaecheBauen(dienste))
             };
-            rahmen.Bind(ItemsControl.ItemsSourceProperty, Bindung("Rahmenwahlbrush"));
+            rahmen.Bind(ItemsControl.ItemsSourceProperty, Bindung("Rahmenoptionen"));
             gestaltung.Children.Add(rahmen);
 
             // Namensfarbe
@@ -203,24 +203,24 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 ItemTemplate = Ressource("Namensfarbwahl") as IDataTemplate,
                 ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)NamensfarbflaecheBauen(dienste))
             };
-            namensfarbwahl.Bind(ItemsControl.ItemsSourceProperty, Bindung("Namensfarbenbrushes"));
+            namensfarbwahl.Bind(ItemsControl.ItemsSourceProperty, Bindung("Farboptionen"));
             namensfarben.Children.Add(namensfarbwahl);
 
             var freieNamensfarbe = new Border();
             freieNamensfarbe.Classes.Add("freiwahl");
             // These bindings resolve against the same DataContext as the page, not against a list
-            // item, so Gewaehlt, Gesperrt and Farbe must exist on the page's view model.
-            freieNamensfarbe.BindClass("gewaehlt", Bindung("Gewaehlt"), null);
-            freieNamensfarbe.BindClass("gesperrt", Bindung("Gesperrt"), null);
+            // item, so NamensfarbeFreiGewaehlt, NamensfarbeFreiGesperrt and FreieNamensfarbe must exist on the page's view model.
+            freieNamensfarbe.BindClass("gewaehlt", Bindung("NamensfarbeFreiGewaehlt"), null);
+            freieNamensfarbe.BindClass("gesperrt", Bindung("NamensfarbeFreiGesperrt"), null);
             namensfarben.Children.Add(freieNamensfarbe);
             var namensfarbzeile = new StackPanel { Orientation = Orientation.Horizontal };
             freieNamensfarbe.Child = namensfarbzeile;
             var namensfarbwaehler = new Bausteine.Farbwaehler { VerticalAlignment = VerticalAlignment.Center };
-            // TwoWay, so a colour chosen in the picker writes Farbe back. IsEnabled is bound
-            // separately to FreieFarbeFrei, so the picker can be enabled or disabled independently
+            // TwoWay, so a colour chosen in the picker writes FreieNamensfarbe back. IsEnabled is bound
+            // separately to NamensfarbeFreiBedienbar, so the picker can be enabled or disabled independently
             // of the gesperrt class.
-            namensfarbwaehler.Bind(Bausteine.Farbwaehler.FarbeProperty, Bindung("Farbe", BindingMode.TwoWay));
-            namensfarbwaehler.Bind(InputElement.IsEnabledProperty, Bindung("FreieFarbeFrei"));
+            namensfarbwaehler.Bind(Bausteine.Farbwaehler.FarbeProperty, Bindung("FreieNamensfarbe", BindingMode.TwoWay));
+            namensfarbwaehler.Bind(InputElement.IsEnabledProperty, Bindung("NamensfarbeFreiBedienbar"));
             namensfarbzeile.Children.Add(namensfarbwaehler);
             var namensfarbtexte = new StackPanel { Margin = new Thickness(8, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
             namensfarbzeile.Children.Add(namensfarbtexte);
@@ -228,10 +228,10 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
             TextZuweisen(freieFarbeText, TextBlock.TextProperty, "Freie Farbe");
             namensfarbtexte.Children.Add(freieFarbeText);
             var farbcode = new TextBlock { Theme = Thema("PsMessname"), FontSize = 11 };
-            farbcode.Bind(TextBlock.TextProperty, Bindung("Farbcode"));
-            // The colour code is visible exactly when Gesperrt is true; the freiwahl border is
+            farbcode.Bind(TextBlock.TextProperty, Bindung("NamensfarbeFreiAb"));
+            // The unlock level is visible exactly when NamensfarbeFreiGesperrt is true; the freiwahl border is
             // dimmed under the same condition.
-            farbcode.Bind(Visual.IsVisibleProperty, Bindung("Gesperrt"));
+            farbcode.Bind(Visual.IsVisibleProperty, Bindung("NamensfarbeFreiGesperrt"));
             namensfarbtexte.Children.Add(farbcode);
 
             // Akzentfarbe
@@ -245,10 +245,10 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 Margin = new Thickness(8, 0, 0, 0),
                 HorizontalAlignment = HorizontalAlignment.Left
             };
-            akzentkasten.Bind(Visual.IsVisibleProperty, Bindung("HatAkzent"));
+            akzentkasten.Bind(Visual.IsVisibleProperty, Bindung("AkzentfarbeGesperrt"));
             akzentkopf.Children.Add(akzentkasten);
             var akzentvorschau = new TextBlock { Theme = Thema("XpEtikett") };
-            akzentvorschau.Bind(TextBlock.TextProperty, Bindung("Akzentwahlvorschau"));
+            akzentvorschau.Bind(TextBlock.TextProperty, Bindung("AkzentfarbeAb"));
             akzentkasten.Child = akzentvorschau;
 
             var akzente = new WrapPanel();
@@ -257,22 +257,22 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 ItemTemplate = Ressource("Akzentwahl") as IDataTemplate,
                 ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)AkzentflaecheBauen(dienste))
             };
-            akzentwahl.Bind(ItemsControl.ItemsSourceProperty, Bindung("Akzentwahlbrushes"));
+            akzentwahl.Bind(ItemsControl.ItemsSourceProperty, Bindung("Akzentoptionen"));
             akzente.Children.Add(akzentwahl);
 
             var freierAkzent = new Border();
             freierAkzent.Classes.Add("freiwahl");
-            freierAkzent.BindClass("gewaehlt", Bindung("FreierAkzentGewaehlt"), null);
-            // The gesperrt class follows HatAkzent, the same property that shows the accent
-            // preview box. Input on the picker is governed separately by FreierAkzentFrei.
-            freierAkzent.BindClass("gesperrt", Bindung("HatAkzent"), null);
+            freierAkzent.BindClass("gewaehlt", Bindung("AkzentfarbeFreiGewaehlt"), null);
+            // The gesperrt class follows AkzentfarbeGesperrt, the same property that shows the accent
+            // unlock box. Input on the picker is governed separately by AkzentfarbeBedienbar.
+            freierAkzent.BindClass("gesperrt", Bindung("AkzentfarbeGesperrt"), null);
             akzente.Children.Add(freierAkzent);
             var akzentzeile = new StackPanel { Orientation = Orientation.Horizontal };
             freierAkzent.Child = akzentzeile;
             var akzentwaehler = new Bausteine.Farbwaehler { VerticalAlignment = VerticalAlignment.Center };
-            // Writes back to KundenakzentFarbe, a property separate from the name colour's Farbe.
-            akzentwaehler.Bind(Bausteine.Farbwaehler.FarbeProperty, Bindung("KundenakzentFarbe", BindingMode.TwoWay));
-            akzentwaehler.Bind(InputElement.IsEnabledProperty, Bindung("FreierAkzentFrei"));
+            // Writes back to FreieAkzentfarbe, a property separate from the name colour's FreieNamensfarbe.
+            akzentwaehler.Bind(Bausteine.Farbwaehler.FarbeProperty, Bindung("FreieAkzentfarbe", BindingMode.TwoWay));
+            akzentwaehler.Bind(InputElement.IsEnabledProperty, Bindung("AkzentfarbeBedienbar"));
             akzentzeile.Children.Add(akzentwaehler);
             var freierAkzentText = new TextBlock {
                 Margin = new Thickness(8, 0, 0, 0),
@@ -294,13 +294,13 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 Margin = new Thickness(8, 0, 0, 0),
                 VerticalAlignment = VerticalAlignment.Center
             };
-            symbolname.Bind(TextBlock.TextProperty, Bindung("Symbolname"));
+            symbolname.Bind(TextBlock.TextProperty, Bindung("SymbolHinweis"));
             symbolkopf.Children.Add(symbolname);
             var symbole = new ItemsControl {
                 ItemTemplate = Ressource("Symbolwahl") as IDataTemplate,
                 ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)SymbolflaecheBauen(dienste))
             };
-            symbole.Bind(ItemsControl.ItemsSourceProperty, Bindung("Symbolwahlbrushes"));
+            symbole.Bind(ItemsControl.ItemsSourceProperty, Bindung("Symboloptionen"));
             gestaltung.Children.Add(symbole);
 
             // Slogan
@@ -314,18 +314,18 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 Margin = new Thickness(8, 0, 0, 0),
                 HorizontalAlignment = HorizontalAlignment.Left
             };
-            slogankasten.Bind(Visual.IsVisibleProperty, Bindung("HatSlogan"));
+            slogankasten.Bind(Visual.IsVisibleProperty, Bindung("SloganGesperrt"));
             slogankopf.Children.Add(slogankasten);
             var sloganvorschau = new TextBlock { Theme = Thema("XpEtikett") };
-            sloganvorschau.Bind(TextBlock.TextProperty, Bindung("Sloganvorschau"));
+            sloganvorschau.Bind(TextBlock.TextProperty, Bindung("SloganAb"));
             slogankasten.Child = sloganvorschau;
             var sloganhinweis = new TextBlock {
                 Theme = Thema("PsMessname"),
                 Margin = new Thickness(8, 0, 0, 0),
                 VerticalAlignment = VerticalAlignment.Center
             };
-            sloganhinweis.Bind(TextBlock.TextProperty, Bindung("Sloganhinweis"));
-            sloganhinweis.Bind(Visual.IsVisibleProperty, Bindung("HatSloganhinweis"));
+            sloganhinweis.Bind(TextBlock.TextProperty, Bindung("SloganHinweis"));
+            sloganhinweis.Bind(Visual.IsVisibleProperty, Bindung("SloganFrei"));
             slogankopf.Children.Add(sloganhinweis);
 
             var sloganeingabe = new DockPanel { Margin = new Thickness(0, 0, 0, 8) };
@@ -336,15 +336,15 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 VerticalAlignment = VerticalAlignment.Center
             };
             DockPanel.SetDock(sloganzeichen, Dock.Right);
-            sloganzeichen.Bind(TextBlock.TextProperty, Bindung("Sloganzeichen"));
+            sloganzeichen.Bind(TextBlock.TextProperty, Bindung("SloganZaehler"));
             sloganeingabe.Children.Add(sloganzeichen);
             var sloganfeld = new TextBox { Theme = Thema("PsTextBox") };
-            // MaxLength comes from Slogananzahl, so the limit can change with the level. A value
+            // MaxLength comes from SloganLaenge, so the limit can change with the level. A value
             // of 0 means no length limit in an Avalonia TextBox.
-            sloganfeld.Bind(TextBox.MaxLengthProperty, Bindung("Slogananzahl"));
-            sloganfeld.Bind(InputElement.IsEnabledProperty, Bindung("SloganFrei"));
+            sloganfeld.Bind(TextBox.MaxLengthProperty, Bindung("SloganLaenge"));
+            sloganfeld.Bind(InputElement.IsEnabledProperty, Bindung("SloganBearbeitbar"));
             // TwoWay, so typing updates Slogan directly. The character counter shown beside the
-            // box is a separate Sloganzeichen property.
+            // box is a separate SloganZaehler property.
             sloganfeld.Bind(TextBox.TextProperty, Bindung("Slogan", BindingMode.TwoWay));
             sloganeingabe.Children.Add(sloganfeld);
 
@@ -356,9 +356,8 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 ItemTemplate = Ressource("Stilwahl") as IDataTemplate,
                 ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)StilflaecheBauen(dienste))
             };
-            // Unlike the other choice lists, the items here bind to Stilwahl, the same name as the
-            // resource key of the template.
-            stile.Bind(ItemsControl.ItemsSourceProperty, Bindung("Stilwahl"));
+            // The items bind to Stiloptionen; Stilwahl is the resource key of their template.
+            stile.Bind(ItemsControl.ItemsSourceProperty, Bindung("Stiloptionen"));
             gestaltung.Children.Add(stile);
 
             // Fusszeile mit Speichern und Verwerfen
@@ -382,7 +381,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 FontSize = 12
             };
             TextZuweisen(verwerfen, ContentControl.ContentProperty, "Verwerfen");
-            verwerfen.Bind(Button.CommandProperty, Bindung("VerwerfenBefehl"));
+            verwerfen.Bind(Button.CommandProperty, Bindung("VerwirfCommand"));
             knoepfe.Children.Add(verwerfen);
             var speichern = new Button {
                 Theme = Thema("PsPrimaryButton"),
@@ -390,10 +389,10 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 Padding = new Thickness(16, 8, 16, 8)
             };
             TextZuweisen(speichern, ContentControl.ContentProperty, "Speichern");
-            speichern.Bind(Button.CommandProperty, Bindung("SpeichernBefehl"));
+            speichern.Bind(Button.CommandProperty, Bindung("SpeichereCommand"));
             knoepfe.Children.Add(speichern);
 
-            // Meldung, Fehler and Status are stacked in this order. An empty string still leaves
+            // Meldung, Fehler and Speicherinfo are stacked in this order. An empty string still leaves
             // its TextBlock in the panel.
             var rueckmeldungen = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
             fuss.Children.Add(rueckmeldungen);
@@ -409,7 +408,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 FontSize = 12,
                 Foreground = Pinsel("PsBrushFahrt")
             };
-            status.Bind(TextBlock.TextProperty, Bindung("Status"));
+            status.Bind(TextBlock.TextProperty, Bindung("Speicherinfo"));
             rueckmeldungen.Children.Add(status);
 
             // Karte: Woher kommen die XP
@@ -427,7 +426,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 Margin = new Thickness(0, 2, 0, 10),
                 TextWrapping = TextWrapping.Wrap
             };
-            quellenhinweis.Bind(TextBlock.TextProperty, Bindung("Quellenhinweis"));
+            quellenhinweis.Bind(TextBlock.TextProperty, Bindung("QuellenUnter"));
             quellenspalte.Children.Add(quellenhinweis);
             var quellen = new ItemsControl {
                 ItemTemplate = new FuncDataTemplate<Xpquelle>((_, _) => (Control)QuelleBauen(dienste))
@@ -452,7 +451,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
             DockPanel.SetDock(levelkasten, Dock.Right);
             belohnungskopf.Children.Add(levelkasten);
             var levelstand = new TextBlock { Theme = Thema("XpEtikett"), Foreground = Pinsel("PsBrushFahrt") };
-            levelstand.Bind(TextBlock.TextProperty, Bindung("Levelstand"));
+            levelstand.Bind(TextBlock.TextProperty, Bindung("Freigeschaltetchip"));
             levelkasten.Child = levelstand;
             var belohnungstexte = new StackPanel();
             belohnungskopf.Children.Add(belohnungstexte);
@@ -491,14 +490,14 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 Foreground = Pinsel("PsBrushTextPrimary"),
                 FontWeight = FontWeight.SemiBold
             };
-            belohnungsname.Bind(TextBlock.TextProperty, Bindung("Belohnungsname"));
+            belohnungsname.Bind(TextBlock.TextProperty, Bindung("FokusKopf"));
             naechsteBelohnung.Children.Add(belohnungsname);
             // The separator is set directly instead of through TextZuweisen, so it stays ": "
             // whatever the text provider returns.
             var trenner = new TextBlock { Theme = Thema("PsMessname"), Text = ": " };
             naechsteBelohnung.Children.Add(trenner);
             var belohnungstext = new TextBlock { Theme = Thema("PsMessname"), TextWrapping = TextWrapping.Wrap };
-            belohnungstext.Bind(TextBlock.TextProperty, Bindung("Belohnungstext"));
+            belohnungstext.Bind(TextBlock.TextProperty, Bindung("FokusInhalt"));
             naechsteBelohnung.Children.Add(belohnungstext);
             var erreichtKasten = new Border {
                 Theme = Thema("XpKasten"),
@@ -507,16 +506,16 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
             };
             // The "erreicht" label and the level box have separate visibility flags, so either
             // one, both or neither can appear next to the next reward.
-            erreichtKasten.Bind(Visual.IsVisibleProperty, Bindung("BelohnungErreicht"));
+            erreichtKasten.Bind(Visual.IsVisibleProperty, Bindung("FokusErreicht"));
             naechsteBelohnung.Children.Add(erreichtKasten);
             var erreicht = new TextBlock { Theme = Thema("XpEtikett"), Foreground = Pinsel("PsBrushFahrt") };
             TextZuweisen(erreicht, TextBlock.TextProperty, "erreicht");
             erreichtKasten.Child = erreicht;
             var belohnungslevelKasten = new Border { Theme = Thema("XpKasten"), Margin = new Thickness(8, 0, 0, 0) };
-            belohnungslevelKasten.Bind(Visual.IsVisibleProperty, Bindung("HatBelohnungslevel"));
+            belohnungslevelKasten.Bind(Visual.IsVisibleProperty, Bindung("FokusOffen"));
             naechsteBelohnung.Children.Add(belohnungslevelKasten);
             var belohnungslevel = new TextBlock { Theme = Thema("XpEtikett") };
-            belohnungslevel.Bind(TextBlock.TextProperty, Bindung("Belohnungslevel"));
+            belohnungslevel.Bind(TextBlock.TextProperty, Bindung("FokusRest"));
             belohnungslevelKasten.Child = belohnungslevel;
 
             var stufen = new ItemsControl {
