@@ -16,8 +16,8 @@ using MibeNix.Services;
 namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 
 /// <summary>
-/// Personal-Ansicht mit dem Kalender-Streifen der Werktage sowie den Themen für
-/// Knöpfe und Auswahl-Einträge.
+/// Personal-Ansicht mit den Themen für Knöpfe und Auswahl-Einträge. Der Kalender-Streifen
+/// der Werktage (GeneriereTage) stammt aus einer anderen Fassung und wird nicht gezeigt.
 /// </summary>
 public partial class PersonalAnsicht : UserControl
 {
@@ -48,9 +48,6 @@ public partial class PersonalAnsicht : UserControl
         _dispo = dispo;
         _anmeldung = anmeldung;
         _veranstaltung = veranstaltung;
-
-        // The list is materialised once here; the days never change while the view lives.
-        KalenderSpalten.ItemsSource = GeneriereTage().ToList();
     }
 
     /// <summary>
