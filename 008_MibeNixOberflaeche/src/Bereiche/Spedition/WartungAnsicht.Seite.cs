@@ -156,12 +156,19 @@ public partial class WartungAnsicht
         lager.Children.Add(Zeile("Kartentext", "PsMessname"));
         lager.Children.Add(Zeile("Fehler", "PsError", new Binding("Fehler") { Converter = StringConverters.IsNotNullOrEmpty }));
 
-        var teile = new ItemsControl();
+        // Ein Klick auf ein Teil wählt es für die Bestellung daneben.
+        var teile = new ListBox { Background = Brushes.Transparent };
         teile.Bind(ItemsControl.ItemsSourceProperty, new Binding("Teile"));
+        teile.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("GewaehltesTeil") { Mode = BindingMode.TwoWay });
         var kontext = new XamlIlContext.Context<WartungAnsicht>(null) { RootObject = this };
         kontext.PushParent(this);
         teile.ItemTemplate = new FuncDataTemplate<MibeNix.Spedition.Teilewahl>((_, _) => (Control)XamlClosure_59.Build_42(kontext));
-        lager.Children.Add(Karte(teile, "ZeigeLager"));
+        var raster = new Grid { ColumnDefinitions = new ColumnDefinitions("*,16,360") };
+        raster.Children.Add(Karte(teile, "ZeigeLager"));
+        var bestellung = BaueBestellung();
+        Grid.SetColumn(bestellung, 2);
+        raster.Children.Add(bestellung);
+        lager.Children.Add(raster);
 
         lager.Children.Add(new TextBlock { Theme = BuildSectionLabelTheme(), Text = Uebersetzung.Text("Bestellungen") });
         lager.Children.Add(Hinweis("Keine Bestellungen.", "KeineBestellungen"));
@@ -170,6 +177,47 @@ public partial class WartungAnsicht
         bestellungen.ItemTemplate = new FuncDataTemplate<object>((_, _) => Eintrag("Mengentext", "Niederlassung", "Kostentext"));
         lager.Children.Add(bestellungen);
         return lager;
+    }
+
+    /// <summary>Die Bestellung des gewählten Teils: Menge, liefern lassen oder selbst holen, mit Preis und Hinweis.</summary>
+    private Control BaueBestellung()
+    {
+        var form = new StackPanel { Spacing = 6 };
+        form.Children.Add(Zeile("GewaehltesTeil.Name", "PsHeading"));
+        form.Children.Add(Zeile("GewaehltesTeil.Bestandstext", "PsMessname"));
+        form.Children.Add(new TextBlock { Theme = BuildSectionLabelTheme(), Text = Uebersetzung.Text("Menge") });
+        var menge = new NumericUpDown { Minimum = 1, Increment = 1, FormatString = "0", HorizontalAlignment = HorizontalAlignment.Left, MinWidth = 140 };
+        menge.Bind(NumericUpDown.MaximumProperty, new Binding("Hoechstmenge"));
+        menge.Bind(NumericUpDown.ValueProperty, new Binding("Menge") { Mode = BindingMode.TwoWay });
+        form.Children.Add(menge);
+        form.Children.Add(Zeile("Ladungshinweis", "PsMessname"));
+        form.Children.Add(Zeile("Hinweis", "PsBody"));
+        var liefern = Knopf(null, "PsPrimaryButton", "LiefernCommand", null, "KannLiefern");
+        liefern.Bind(ContentControl.ContentProperty, new Binding("Lieferpreis"));
+        form.Children.Add(liefern);
+
+        form.Children.Add(new TextBlock { Theme = BuildSectionLabelTheme(), Text = Uebersetzung.Text("Selbst holen") });
+        form.Children.Add(Auswahl("Laender", "GewaehltesLand", null));
+        form.Children.Add(Auswahl("Abholstaedte", "Abholstadt", "Stadt"));
+        form.Children.Add(Auswahl("Abholfirmen", "Abholfirma", "Name"));
+        form.Children.Add(Zeile("Abholtext", "PsMessname"));
+        var holen = Knopf(null, "PsQuietButton", "HolenCommand", null, "KannHolen");
+        holen.Bind(ContentControl.ContentProperty, new Binding("Holpreis"));
+        form.Children.Add(holen);
+        return Karte(form, "ZeigeLager");
+    }
+
+    private ComboBox Auswahl(string liste, string gewaehlt, string? anzeige)
+    {
+        var wahl = new ComboBox { MinWidth = 240 };
+        SetzeRessource(wahl, StyledElement.ThemeProperty, "PsComboBox");
+        wahl.Bind(ItemsControl.ItemsSourceProperty, new Binding(liste));
+        wahl.Bind(SelectingItemsControl.SelectedItemProperty, new Binding(gewaehlt) { Mode = BindingMode.TwoWay });
+        if (anzeige is not null)
+        {
+            wahl.ItemTemplate = new FuncDataTemplate<object>((_, _) => Zeile(anzeige, "PsBody", konverter: anzeige == "Stadt" ? Anzeige.Stadt : null));
+        }
+        return wahl;
     }
 
     private Control Eintrag(string titel, string mitte, string rechts)
