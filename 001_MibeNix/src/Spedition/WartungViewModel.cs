@@ -715,6 +715,9 @@ public sealed partial class WartungViewModel : ObservableObject, ISeitenabschied
             // zeile is held locally, so the success message names the order that was taken over
             // even if the selection changes during the await.
             var auftraege = await Zugang(zeile.Art).Dienst.WerkstattauftragUebernehmenAsync(zeile.Id, default);
+            // Mit der Übernahme belegt das Fahrzeug einen Platz: die Niederlassungen kommen neu, damit die
+            // Plätze und der Stamm des Auftrags es zeigen, bevor die Auftragsliste neu gebaut wird.
+            UebernimmNiederlassungen(art, (await Zugang(art).Dienst.BlattAsync(Spiel, default)).Meine);
             Uebernimm(art, auftraege);
             _meldungen.Erfolg(Uebersetzung.Text("{0} ist in der Werkstatt {1}, {2}.", zeile.Fahrzeug, zeile.Niederlassung, zeile.Stundentext));
         }
