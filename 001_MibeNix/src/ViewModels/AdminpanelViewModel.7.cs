@@ -305,8 +305,8 @@ public sealed partial class AdminpanelViewModel : ObservableObject
     /// <summary>Die Ereignisse der offenen Fahrt.</summary>
     public ObservableCollection<Fahrtereigniszeile> FahrtEreignisse { get; } = [];
 
-    /// <summary>Die Zustände, die eine Fahrt haben kann.</summary>
-    public static IReadOnlyList<string> FahrtZustaende { get; }
+    /// <summary>Die Zustände, die eine Fahrt haben kann, an der Stelle ihrer Zahl.</summary>
+    public static IReadOnlyList<string> FahrtZustaende { get; } = [.. Enumerable.Range(0, 3).Select(Fahrtenregeln.Zustandsname)];
 
     /// <summary>
     /// Debounce: every call cancels the wait of the previous one. Only the last keystroke within

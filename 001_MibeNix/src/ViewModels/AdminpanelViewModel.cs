@@ -488,7 +488,7 @@ namespace MibeNix.ViewModels
         private Handystufe _handystufe;
 
         [ObservableProperty] private string? _handykontoEingabe;
-        [ObservableProperty] private string? _fahrtenSuchtext;
+        [ObservableProperty] private string _fahrtenSuchtext = "";
 
         private CancellationTokenSource? _fahrtensuchwarte;
 

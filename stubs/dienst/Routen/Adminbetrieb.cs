@@ -407,9 +407,11 @@ public static class Adminbetrieb
     private static IResult Fahrtaenderung(Ich ich, Melder melder, int id, string grund, object felder)
     {
         var fahrt = ich.Lager.Zeile("fahrten", id);
+        // Der Verlauf nennt die Spalten, wie Fahrtverlaufzeile sie kennt (CargoName, Status ...), und den Grund in einer eigenen Zeile.
         foreach (var (name, wert) in JsonSerializer.SerializeToNode(felder, Lager.Json)!.AsObject())
             if (fahrt[name]?.ToJsonString() != wert?.ToJsonString())
-                Zeilen.Vermerke(ich, "fahrten", id, name, fahrt[name]?.ToString(), $"{wert} ({grund})", (int?)fahrt["userId"]);
+                Zeilen.Vermerke(ich, "fahrten", id, char.ToUpperInvariant(name[0]) + name[1..], fahrt[name]?.ToString(), wert?.ToString(), (int?)fahrt["userId"]);
+        Zeilen.Vermerke(ich, "fahrten", id, "Korrekturgrund", null, grund, (int?)fahrt["userId"]);
         fahrt.Setze(felder);
         melder.AnFirma((int?)fahrt[Lager.Firmenfeld], "AuftragGeaendert");
         return Results.NoContent();

@@ -26,19 +26,19 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
           Margin = new Thickness(0, 0, 6, 6)
         };
         // The command is looked up on the enclosing UserControl's DataContext, because each tile's
-        // own DataContext is the trip item, not the admin panel.
-        knopf.Bind(Button.CommandProperty, new Binding("DataContext.FahrtWaehlenCommand")
+        // own DataContext is the filter chip, not the admin panel.
+        knopf.Bind(Button.CommandProperty, new Binding("DataContext.WaehleFahrtenfilterCommand")
         {
           RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
         });
-        knopf.Bind(Button.CommandParameterProperty, new Binding("Id"));
+        knopf.Bind(Button.CommandParameterProperty, new Binding("Filter"));
 
         var raster = new Grid();
         knopf.Content = raster;
-        // Both frames sit stacked in one Grid cell; IstInaktiv and IstAktiv decide which one
-        // shows, so the tile keeps its size when a trip's state changes.
-        raster.Children.Add(ErstelleFahrtRahmen("PsBrushBorder", null, "PsBrushTextQuiet", "IstInaktiv"));
-        raster.Children.Add(ErstelleFahrtRahmen("PsBrushAccent", "PsBrushReiterAktiv", "PsBrushAccentBright", "IstAktiv"));
+        // Both frames sit stacked in one Grid cell; Gewaehlt decides which one
+        // shows, so the tile keeps its size when the choice changes.
+        raster.Children.Add(ErstelleFahrtRahmen("PsBrushBorder", null, "PsBrushTextQuiet", "!Gewaehlt"));
+        raster.Children.Add(ErstelleFahrtRahmen("PsBrushAccent", "PsBrushReiterAktiv", "PsBrushAccentBright", "Gewaehlt"));
         return knopf;
       }
 
@@ -66,7 +66,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
           FontSize = 12,
           Foreground = this.FindResource(schriftPinsel) as IBrush
         };
-        text.Bind(TextBlock.TextProperty, new Binding("Bezeichnung"));
+        text.Bind(TextBlock.TextProperty, new Binding("Text"));
         rahmen.Child = text;
         return rahmen;
       }
