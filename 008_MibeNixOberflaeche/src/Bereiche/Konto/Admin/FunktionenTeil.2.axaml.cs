@@ -27,7 +27,7 @@ public partial class FunktionenTeil : UserControl
         SetzeRessource(knopf, StyledElement.ThemeProperty, "PsHuelle");
         // The card's own DataContext is the function item, so the command is taken from the
         // nearest enclosing UserControl's DataContext instead.
-        knopf.Bind(Button.CommandProperty, new Binding("DataContext.FunktionWaehlenCommand")
+        knopf.Bind(Button.CommandProperty, new Binding("DataContext.WaehleFunktionCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {
@@ -68,9 +68,9 @@ public partial class FunktionenTeil : UserControl
 
         // All three badges share one grid cell and overlap; the item's flags are expected to make
         // at most one visible at a time.
-        marken.Children.Add(ErstelleStatusMarke("PsBrushDangerRand", "PsBrushDanger", "IstGefahr"));
-        marken.Children.Add(ErstelleStatusMarke("PsBrushPauseRand", "PsBrushPause", "IstPause"));
-        marken.Children.Add(ErstelleStatusMarke("PsBrushFahrtRand", "PsBrushFahrt", "IstFahrt"));
+        marken.Children.Add(ErstelleStatusMarke("PsBrushDangerRand", "PsBrushDanger", "ChipRot"));
+        marken.Children.Add(ErstelleStatusMarke("PsBrushPauseRand", "PsBrushPause", "ChipGelb"));
+        marken.Children.Add(ErstelleStatusMarke("PsBrushFahrtRand", "PsBrushFahrt", "ChipGruen"));
 
         var titel = new TextBlock
         {
@@ -80,7 +80,7 @@ public partial class FunktionenTeil : UserControl
         };
         SetzeRessource(titel, TextBlock.FontFamilyProperty, "PsFont");
         SetzeRessource(titel, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
-        titel.Bind(TextBlock.TextProperty, new Binding("Titel"));
+        titel.Bind(TextBlock.TextProperty, new Binding("Name"));
         kopf.Children.Add(titel);
 
         var beschreibung = new TextBlock
@@ -104,7 +104,7 @@ public partial class FunktionenTeil : UserControl
             IsHitTestVisible = false
         };
         SetzeRessource(auswahlRahmen, Border.BorderBrushProperty, "PsBrushAccent");
-        auswahlRahmen.Bind(Visual.IsVisibleProperty, new Binding("IstAusgewaehlt"));
+        auswahlRahmen.Bind(Visual.IsVisibleProperty, new Binding("Gewaehlt"));
         raster.Children.Add(auswahlRahmen);
 
         return knopf;
@@ -112,7 +112,7 @@ public partial class FunktionenTeil : UserControl
 
     /// <summary>
     /// Only the border brush and text colour vary per status; the badge text always comes from
-    /// StatusText.
+    /// Stufenname.
     /// </summary>
     private Border ErstelleStatusMarke(string randSchluessel, string textSchluessel, string sichtbarPfad)
     {
@@ -131,7 +131,7 @@ public partial class FunktionenTeil : UserControl
         };
         SetzeRessource(text, TextBlock.FontFamilyProperty, "PsFont");
         SetzeRessource(text, TextBlock.ForegroundProperty, textSchluessel);
-        text.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+        text.Bind(TextBlock.TextProperty, new Binding("Stufenname"));
         marke.Child = text;
 
         return marke;

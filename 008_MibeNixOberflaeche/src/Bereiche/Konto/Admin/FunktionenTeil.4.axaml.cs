@@ -19,8 +19,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 public partial class FunktionenTeil : UserControl
 {
     /// <summary>
-    /// Builds one tile. Its data context is expected to be a single function, so every plain
-    /// binding path below resolves against that function, not against the admin view model.
+    /// Builds one tile of the level ladder. Its data context is one level of the chosen feature
+    /// (Funktionsstufenfeld), so every plain binding path below resolves against that level, not
+    /// against the admin view model.
     /// </summary>
     private Control BaueFunktionskachel()
     {
@@ -36,9 +37,9 @@ public partial class FunktionenTeil : UserControl
         // Added before the text and the button, so these fills sit underneath them in the grid.
         // Each fill is shown only while its flag is true; if several are true, the last one added
         // covers the others.
-        raster.Children.Add(Zustandsflaeche("PsBrushDangerZart", "IstGestoert"));
-        raster.Children.Add(Zustandsflaeche("PsBrushPauseZart", "IstPausiert"));
-        raster.Children.Add(Zustandsflaeche("PsBrushFahrtZart", "IstInFahrt"));
+        raster.Children.Add(Zustandsflaeche("PsBrushDangerZart", "AnAus"));
+        raster.Children.Add(Zustandsflaeche("PsBrushPauseZart", "AnBeta"));
+        raster.Children.Add(Zustandsflaeche("PsBrushFahrtZart", "AnAlle"));
 
         var anzeige = new StackPanel
         {
@@ -47,9 +48,9 @@ public partial class FunktionenTeil : UserControl
         };
         // The label and the button bind to separate flags, so a tile can show both or neither if
         // the two flags disagree.
-        anzeige.Bind(Visual.IsVisibleProperty, new Binding("IstNurAnzeige"));
-        anzeige.Children.Add(Beschriftung("Titel", 18, FontWeight.Bold, "PsBrushTextPrimary"));
-        anzeige.Children.Add(Beschriftung("Untertitel", 12.5, FontWeight.SemiBold, "PsBrushTextPrimary"));
+        anzeige.Bind(Visual.IsVisibleProperty, new Binding("An"));
+        anzeige.Children.Add(Beschriftung("Name", 18, FontWeight.Bold, "PsBrushTextPrimary"));
+        anzeige.Children.Add(Beschriftung("Anzahl", 12.5, FontWeight.SemiBold, "PsBrushTextPrimary"));
         raster.Children.Add(anzeige);
 
         var knopf = new Button
@@ -60,23 +61,23 @@ public partial class FunktionenTeil : UserControl
             HorizontalAlignment = HorizontalAlignment.Stretch,
             HorizontalContentAlignment = HorizontalAlignment.Center,
         };
-        knopf.Bind(Visual.IsVisibleProperty, new Binding("IstAusfuehrbar"));
-        // A tile's data context is the function, so the command is looked up on the nearest
+        knopf.Bind(Visual.IsVisibleProperty, new Binding("Frei"));
+        // A tile's data context is the level, so the command is looked up on the nearest
         // enclosing UserControl's data context instead.
-        knopf.Bind(Button.CommandProperty, new Binding("DataContext.FunktionAusfuehrenCommand")
+        knopf.Bind(Button.CommandProperty, new Binding("DataContext.FrageFunktionsstufeCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {
                 AncestorType = typeof(UserControl),
             },
         });
-        // An empty binding passes the tile's own data context, which is the function itself, as
+        // An empty binding passes the tile's own data context, which is the level itself, as
         // the command parameter.
         knopf.Bind(Button.CommandParameterProperty, new Binding());
 
         var inhalt = new StackPanel();
-        inhalt.Children.Add(Beschriftung("Titel", 18, FontWeight.Bold, "PsBrushTextQuiet"));
-        inhalt.Children.Add(Beschriftung("Untertitel", 12.5, null, "PsBrushTextQuiet"));
+        inhalt.Children.Add(Beschriftung("Name", 18, FontWeight.Bold, "PsBrushTextQuiet"));
+        inhalt.Children.Add(Beschriftung("Anzahl", 12.5, null, "PsBrushTextQuiet"));
         knopf.Content = inhalt;
         raster.Children.Add(knopf);
 

@@ -1,0 +1,16 @@
+using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using MibeNix.ViewModels;
+
+namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
+
+/// <summary>Hängt die Funktionskarte (FunktionenTeil.2) an die Liste und die Stufenkachel (FunktionenTeil.4) an die Leiter.</summary>
+public partial class FunktionenTeil
+{
+    protected override void OnInitialized()
+    {
+        base.OnInitialized();
+        Funktionsliste.ItemTemplate = FunktionVorlage;
+        Leiter.ItemTemplate = new FuncDataTemplate<Funktionsstufenfeld>((_, _) => BaueFunktionskachel());
+    }
+}
