@@ -264,9 +264,14 @@ public static class Admin
         var fahrten = l.Sammlung("fahrten").Where(o => (int?)o["userId"] == n.Id).ToList();
         var overlay = Postfach.Overlaystand(l, n.Id);
         var wechsel = l.Rollenwechsel.LastOrDefault(w => w.NutzerId == n.Id);
+        var dabei = l.Mitglieder.Where(m => m.NutzerId == n.Id).Select(m => m.DabeiSeit).DefaultIfEmpty(DateTime.UtcNow).Min();
         return new Benutzersteckbrief
         {
             Id = n.Id, Name = n.Name, AvatarUrl = n.AvatarUrl, SteamId = n.SteamId, Spedition = firma?.Name, SpeditionId = firma?.Id,
+            // Dabei seit dem ersten Eintritt in eine Firma, wie die Kontotage der Betatester (Postfach.Voraussetzung);
+            // zuletzt gesehen bei seiner letzten Fahrt.
+            Angemeldet = dabei,
+            Zuletzt = fahrten.Select(o => (DateTime?)o["finishedAt"] ?? (DateTime?)o["startedAt"] ?? dabei).DefaultIfEmpty(dabei).Max(),
             Rolle = sitzung.RoleName, Systemrolle = n.Systemrolle, Rechte = sitzung.Permissions,
             Gesperrt = (bool?)akte["gesperrt"] ?? false, SperrGrund = (string?)akte["sperrGrund"], SperrBis = (DateTime?)akte["sperrBis"],
             GesperrtVon = (string?)akte["gesperrtVon"], Zweitfenster = (bool?)akte["zweitfenster"] ?? false, AppVersion = null,

@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin {
@@ -28,14 +29,17 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin {
                 knopf.FontSize = 13;
                 // Right and bottom margin space the buttons when they wrap inside a WrapPanel.
                 knopf.Margin = new Thickness(0, 0, 6, 6);
-                // Classes "rot" and "gruen" are added or removed as IstRot and IstGruen change;
+                // Classes "rot" and "gruen" are added or removed as Rot and Gruen change;
                 // both can be set at once, and then the style order decides.
-                knopf.BindClass("rot", new Binding("IstRot"), null);
-                knopf.BindClass("gruen", new Binding("IstGruen"), null);
-                knopf[!ContentControl.ContentProperty] = new Binding("Bezeichnung");
-                knopf[!Visual.IsVisibleProperty] = new Binding("IstSichtbar");
-                knopf[!Button.CommandProperty] = AdminpanelBindung("AktionAusfuehrenCommand");
-                // An empty Binding passes the current item itself, so AktionAusfuehrenCommand
+                knopf.BindClass("rot", new Binding("Rot"), null);
+                knopf.BindClass("gruen", new Binding("Gruen"), null);
+                knopf[!ContentControl.ContentProperty] = new Binding("Text");
+                // A button the role may not use stays in the row, locked, with its reason as tip.
+                knopf[!InputElement.IsEnabledProperty] = new Binding("Darf");
+                knopf[!ToolTip.TipProperty] = new Binding("Tipp");
+                ToolTip.SetShowOnDisabled(knopf, true);
+                knopf[!Button.CommandProperty] = AdminpanelBindung("BenutzerEingriffCommand");
+                // An empty Binding passes the current item itself, so BenutzerEingriffCommand
                 // receives the whole entry rather than one property.
                 knopf[!Button.CommandParameterProperty] = new Binding();
                 return knopf;
@@ -75,8 +79,8 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin {
                 knopf.Padding = new Thickness(9, 3, 9, 3);
                 knopf.FontSize = 12;
                 knopf.Margin = new Thickness(0, 0, 6, 0);
-                knopf[!ContentControl.ContentProperty] = new Binding("Bezeichnung");
-                knopf[!Button.CommandProperty] = AdminpanelBindung("ZusatzaktionAusfuehrenCommand");
+                knopf[!ContentControl.ContentProperty] = new Binding("Name");
+                knopf[!Button.CommandProperty] = AdminpanelBindung("SetzeVerwarnvorlageCommand");
                 knopf[!Button.CommandParameterProperty] = new Binding();
                 return knopf;
             }
