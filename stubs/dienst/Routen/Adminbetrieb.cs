@@ -720,18 +720,17 @@ public static class Adminbetrieb
         return Results.NoContent();
     }
 
-    private static Abozeile Abozeile(Lager l, Nutzer n)
+    /// <summary>Eine Zeile der Aboliste in der Form, die ApiClient.Abozeile liest; Handykauf und Zahlungen kennt nur der echte Laden.</summary>
+    private static Abolistenzeile Abozeile(Lager l, Nutzer n)
     {
         var stand = Postfach.Overlaystand(l, n.Id);
-        var (text, farbe) = (OverlayAboStatus)stand.Status switch
-        {
-            OverlayAboStatus.Aktiv => ($"aktiv bis {stand.GueltigBisAm:dd.MM.yyyy}", Aktenfarbe.Gruen),
-            OverlayAboStatus.Probezeit => ($"Probezeit bis {stand.ProbeBisAm:dd.MM.yyyy}", Aktenfarbe.Cyan),
-            OverlayAboStatus.Abgelaufen => ("abgelaufen", Aktenfarbe.Rot),
-            _ => ("kein Abo", Aktenfarbe.Grau),
-        };
-        return new Abozeile($"Overlay · {n.Name}", text, farbe);
+        return new Abolistenzeile(n.Id, stand.Status, stand.ProbeBisAm, stand.GueltigBisAm, null, n.HandyProbeBisAm, null, null,
+            n.Name, "", "");
     }
+
+    private sealed record Abolistenzeile(int UserId, int OverlayStatus, DateTime? OverlayProbeBisAm, DateTime? OverlayGueltigBisAm,
+        DateTime? HandyGekauftAm, DateTime? HandyProbeBisAm, int? HandyZahlstatus, DateTime? Zuletzt, string Wer, string HandyWeg,
+        string Zahlungsids);
 
     private sealed record Abowunsch(int Tage, string Grund);
 }
