@@ -25,14 +25,14 @@ public static class Fahrt
                 Kette = m.Kette, Anhaengerteile = m.Anhaengerteile ?? [], Busfahrzeug = m.Busfahrzeug, Bus = m.ImBus,
                 NaechsterHalt = m.NaechsterHalt, Fahrgaeste = m.Fahrgaeste, Verspaetung = m.Verspaetung,
             });
-            melder.FahrerGeaendert(ich.FirmaId);
+            MeldeFahrer(melder, ich.FirmaId);
             return Results.NoContent();
         });
 
         app.MapDelete("api/fahrt/stand", (Ich ich, Melder melder) =>
         {
             ich.Lager.Sammlung(Staende).RemoveAll(o => (int?)o["userId"] == ich.Nutzer.Id);
-            melder.FahrerGeaendert(ich.FirmaId);
+            MeldeFahrer(melder, ich.FirmaId);
             return Results.NoContent();
         });
 
@@ -47,7 +47,7 @@ public static class Fahrt
         app.MapPost("api/telemetry/status", (Fahrerstand stand, Ich ich, Melder melder) =>
         {
             Setze(ich.Lager, ich.Nutzer.Id, ich.FirmaId, stand);
-            melder.FahrerGeaendert(ich.FirmaId);
+            MeldeFahrer(melder, ich.FirmaId);
             return Results.NoContent();
         });
 
@@ -58,7 +58,7 @@ public static class Fahrt
         {
             if (userId != ich.Nutzer.Id) throw Fehler.Verboten();
             ich.Lager.Sammlung(Staende).RemoveAll(o => (int?)o["userId"] == userId);
-            melder.FahrerGeaendert(ich.FirmaId);
+            MeldeFahrer(melder, ich.FirmaId);
             return Results.NoContent();
         });
 
@@ -87,6 +87,33 @@ public static class Fahrt
     }
 
     private const string Staende = "fahrerstaende";
+
+    /// <summary>
+    /// Fahrtdienst holt die Fahrerliste höchstens alle 5 s (Fahrtdienst.Fahrerabstand) und wartet im Hub auf diesen
+    /// Abruf; öfter meldet der Stand einer Firma FahrerGeaendert nicht, sonst stauen sich dahinter alle anderen Ereignisse.
+    /// </summary>
+    private static readonly TimeSpan Fahrerabstand = TimeSpan.FromSeconds(5);
+
+    /// <summary>Je Firma, wann FahrerGeaendert zuletzt ging oder als Nächstes geht.</summary>
+    private static readonly Dictionary<int, DateTime> Gemeldet = [];
+
+    /// <summary>Meldet FahrerGeaendert sofort, oder einmal nach dem Abstand, wenn die letzte Meldung jünger ist.</summary>
+    private static void MeldeFahrer(Melder melder, int? firma)
+    {
+        if (firma is not { } f) return;
+        var jetzt = DateTime.UtcNow;
+        DateTime wann;
+        lock (Gemeldet)
+        {
+            var zuletzt = Gemeldet.GetValueOrDefault(f, DateTime.MinValue);
+            // Eine Meldung steht schon aus: sie bringt auch diesen Stand.
+            if (zuletzt > jetzt) return;
+            wann = zuletzt + Fahrerabstand > jetzt ? zuletzt + Fahrerabstand : jetzt;
+            Gemeldet[f] = wann;
+        }
+        if (wann == jetzt) melder.FahrerGeaendert(f);
+        else _ = Task.Delay(wann - jetzt).ContinueWith(_ => melder.FahrerGeaendert(f));
+    }
 
     /// <summary>Legt den Stand des Fahrers ab, mit Name, Firma, Rolle und laufendem Auftrag aus dem Lager.</summary>
     private static void Setze(Lager l, int nutzerId, int? firmaId, Fahrerstand stand)
