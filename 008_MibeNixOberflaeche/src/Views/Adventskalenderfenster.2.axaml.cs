@@ -512,17 +512,17 @@ namespace MibeNix.Oberflaeche.Views
             });
 
             var tuerliste = Benannt(new ItemsControl(), "Tuerliste");
-            tuerliste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Tueren"));
+            tuerliste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Tuerchen"));
             tuerliste.ItemsPanel = new ItemsPanelTemplate { Content = Vorlage(XamlClosure_87.Build_2, dienste) };
-            // Each item's ContentPresenter takes its Canvas.Left and Canvas.Top from the item's X
-            // and Y. These attached values only place the items if the panel built by the
+            // Each item's ContentPresenter takes its Canvas.Left and Canvas.Top from the item's Links
+            // and Oben. These attached values only place the items if the panel built by the
             // items-panel template honours them.
             tuerliste.Styles.Add(new Style(x => x.OfType<ContentPresenter>())
             {
                 Setters =
                 {
-                    new Setter(Canvas.LeftProperty, new Binding("X")),
-                    new Setter(Canvas.TopProperty, new Binding("Y"))
+                    new Setter(Canvas.LeftProperty, new Binding("Links")),
+                    new Setter(Canvas.TopProperty, new Binding("Oben"))
                 }
             });
             // DataType limits this template to Adventstuer items.
@@ -667,7 +667,7 @@ namespace MibeNix.Oberflaeche.Views
                         FontSize = 12,
                         FontWeight = FontWeight.SemiBold,
                         Foreground = R<IBrush>("PsBrushAccent")
-                    }, TextBlock.TextProperty, "Kopfzeile"),
+                    }, TextBlock.TextProperty, "Kicker"),
                     Gebunden(new TextBlock
                     {
                         FontFamily = R<FontFamily>("PsFont"),
@@ -683,12 +683,12 @@ namespace MibeNix.Oberflaeche.Views
                         Margin = new Thickness(0, 8, 0, 0),
                         TextWrapping = TextWrapping.Wrap,
                         Foreground = R<IBrush>("PsBrushTextQuiet")
-                    }, TextBlock.TextProperty, "Beschreibung")
+                    }, TextBlock.TextProperty, "Unterzeile")
                 }
             });
 
             // The top close button uses the Click handler, while the card's close button further
-            // down uses KarteSchliessenCommand. Both show SchliessenText.
+            // down uses SchliesseGeschenkCommand. Both show SchliessenText.
             var schliessen = Gebunden(new Button { Theme = R<ControlTheme>("PsPrimaryButton") }, ContentControl.ContentProperty, "SchliessenText");
             schliessen.Click += fenster.AufSchliessen;
             buehne.Children.Add(new StackPanel
@@ -713,7 +713,7 @@ namespace MibeNix.Oberflaeche.Views
                             FontSize = 13,
                             FontWeight = FontWeight.SemiBold,
                             Foreground = R<IBrush>("PsBrushTextPrimary")
-                        }, TextBlock.TextProperty, "Fortschritt")
+                        }, TextBlock.TextProperty, "Zaehler")
                     },
                     schliessen
                 }
@@ -730,7 +730,7 @@ namespace MibeNix.Oberflaeche.Views
                 FontFamily = R<FontFamily>("PsFont"),
                 FontSize = 14,
                 Foreground = R<IBrush>("PsBrushTextQuiet")
-            }, TextBlock.TextProperty, "Hinweis"));
+            }, TextBlock.TextProperty, "Meldung"));
 
             // The rays are as wide as the 520 px card and shifted 154 px upward, so their centre
             // sits near the symbol. The card's ClipToBounds cuts off the part that overflows.
@@ -771,7 +771,7 @@ namespace MibeNix.Oberflaeche.Views
                         RenderTransformOrigin = RelativePoint.Center,
                         Children =
                         {
-                            Gebunden(new Adventssymbol(), Adventssymbol.ArtProperty, "KartenArt")
+                            Gebunden(new Adventssymbol(), Adventssymbol.ArtProperty, "GeschenkArt")
                         }
                     },
                     Benannt(new Canvas { IsHitTestVisible = false }, "Funkenflaeche")
@@ -785,15 +785,15 @@ namespace MibeNix.Oberflaeche.Views
                 FontSize = 13,
                 Foreground = R<IBrush>("PsBrushDanger")
             };
-            fehler.Bind(TextBlock.TextProperty, new Binding("KartenFehler"));
-            fehler.Bind(Visual.IsVisibleProperty, new Binding("HatKartenFehler"));
+            fehler.Bind(TextBlock.TextProperty, new Binding("Geschenkfehler"));
+            fehler.Bind(Visual.IsVisibleProperty, new Binding("ZeigeGeschenkfehler"));
 
             var oeffnen = new Button { Theme = R<ControlTheme>("PsPrimaryButton") };
-            oeffnen.Bind(ContentControl.ContentProperty, new Binding("OeffnenText"));
-            oeffnen.Bind(Button.CommandProperty, new Binding("OeffnenCommand"));
+            oeffnen.Bind(ContentControl.ContentProperty, new Binding("EinloesenKnopftext"));
+            oeffnen.Bind(Button.CommandProperty, new Binding("LoeseEinCommand"));
             // The leading "!" negates the value, so the open button and the erledigt badge, which
-            // is bound to IstGeoeffnet, are never shown together.
-            oeffnen.Bind(Visual.IsVisibleProperty, new Binding("!IstGeoeffnet"));
+            // is bound to GeschenkGebucht, are never shown together.
+            oeffnen.Bind(Visual.IsVisibleProperty, new Binding("!GeschenkGebucht"));
 
             var erledigt = new Border
             {
@@ -822,15 +822,15 @@ namespace MibeNix.Oberflaeche.Views
                             FontSize = 14,
                             FontWeight = FontWeight.SemiBold,
                             Foreground = R<IBrush>("PsBrushWindowBg")
-                        }, TextBlock.TextProperty, "GeoeffnetText")
+                        }, TextBlock.TextProperty, "GebuchtText")
                     }
                 }
             };
-            erledigt.Bind(Visual.IsVisibleProperty, new Binding("IstGeoeffnet"));
+            erledigt.Bind(Visual.IsVisibleProperty, new Binding("GeschenkGebucht"));
 
             var kartenSchliessen = new Button { Theme = R<ControlTheme>("PsQuietButton") };
             kartenSchliessen.Bind(ContentControl.ContentProperty, new Binding("SchliessenText"));
-            kartenSchliessen.Bind(Button.CommandProperty, new Binding("KarteSchliessenCommand"));
+            kartenSchliessen.Bind(Button.CommandProperty, new Binding("SchliesseGeschenkCommand"));
 
             var inhalt = new StackPanel
             {
@@ -845,7 +845,7 @@ namespace MibeNix.Oberflaeche.Views
                         FontSize = 12,
                         FontWeight = FontWeight.SemiBold,
                         Foreground = R<IBrush>("PsBrushAccent")
-                    }, TextBlock.TextProperty, "KartenTag"),
+                    }, TextBlock.TextProperty, "GeschenkTag"),
                     Gebunden(new TextBlock
                     {
                         Classes = { "karte" },
@@ -853,7 +853,7 @@ namespace MibeNix.Oberflaeche.Views
                         FontSize = 28,
                         FontWeight = FontWeight.SemiBold,
                         Foreground = R<IBrush>("PsBrushTextPrimary")
-                    }, TextBlock.TextProperty, "KartenTitel"),
+                    }, TextBlock.TextProperty, "GeschenkTitel"),
                     Gebunden(new TextBlock
                     {
                         Classes = { "karte" },
@@ -861,7 +861,7 @@ namespace MibeNix.Oberflaeche.Views
                         FontSize = 15,
                         LineHeight = 22,
                         Foreground = R<IBrush>("PsBrushTextQuiet")
-                    }, TextBlock.TextProperty, "KartenText"),
+                    }, TextBlock.TextProperty, "GeschenkText"),
                     fehler,
                     new StackPanel
                     {
@@ -903,7 +903,7 @@ namespace MibeNix.Oberflaeche.Views
                 Background = R<IBrush>("PsBrushAdventSchleier"),
                 Children = { karte }
             }, "Schleier");
-            schleier.Bind(Visual.IsVisibleProperty, new Binding("KarteSichtbar"));
+            schleier.Bind(Visual.IsVisibleProperty, new Binding("GeschenkOffen"));
             buehne.Children.Add(schleier);
 
             // The scope is attached to the window only after every Benannt call has registered its

@@ -29,13 +29,13 @@ public partial class Adventskalenderfenster : Window
 
         var tuer = new Button();
         tuer.Classes.Add("tuer");
-        // Width and height both follow Seitenlaenge, so the door always stays square.
-        tuer.Bind(Layoutable.WidthProperty, new Binding("Seitenlaenge"));
-        tuer.Bind(Layoutable.HeightProperty, new Binding("Seitenlaenge"));
+        // Width and height both follow Groesse, so the door always stays square.
+        tuer.Bind(Layoutable.WidthProperty, new Binding("Groesse"));
+        tuer.Bind(Layoutable.HeightProperty, new Binding("Groesse"));
         // Also listening to Bubble lets AufTuer run for clicks raised on elements inside the door
         // as well as on the button itself.
         tuer.AddHandler(Button.ClickEvent, AufTuer, RoutingStrategies.Direct | RoutingStrategies.Bubble);
-        tuer.Bind(AutomationProperties.NameProperty, new Binding("Vorlesetext"));
+        tuer.Bind(AutomationProperties.NameProperty, new Binding("Name"));
         aussen.Children.Add(tuer);
 
         // A Panel stacks its children in order: the inner recess first, then the front over it,
@@ -77,12 +77,12 @@ public partial class Adventskalenderfenster : Window
 
         var zahl = new TextBlock();
         zahl.Classes.Add("zahl");
-        zahl.Bind(TextBlock.TextProperty, new Binding("Nummer"));
+        zahl.Bind(TextBlock.TextProperty, new Binding("Zahl"));
         inhalt.Children.Add(zahl);
 
         var etikett = new Border();
         etikett.Classes.Add("etikett");
-        etikett.Bind(Visual.IsVisibleProperty, new Binding("HatEtikett"));
+        etikett.Bind(Visual.IsVisibleProperty, new Binding("ZeigeEtikett"));
         var etikettText = new TextBlock();
         etikettText.Bind(TextBlock.TextProperty, new Binding("Etikett"));
         etikett.Child = etikettText;
@@ -113,7 +113,7 @@ public partial class Adventskalenderfenster : Window
             StrokeThickness = 2,
             IsHitTestVisible = false
         };
-        punkt.Bind(Visual.IsVisibleProperty, new Binding("HatHinweis"));
+        punkt.Bind(Visual.IsVisibleProperty, new Binding("Ungebucht"));
         flaeche.Children.Add(punkt);
 
         var pfosten = new Border
@@ -122,7 +122,7 @@ public partial class Adventskalenderfenster : Window
             HorizontalAlignment = HorizontalAlignment.Center,
             Background = this.FindResource("PsBrushAdventPfosten") as IBrush
         };
-        pfosten.Bind(Layoutable.HeightProperty, new Binding("PfostenHoehe"));
+        pfosten.Bind(Layoutable.HeightProperty, new Binding("Pfosten"));
         aussen.Children.Add(pfosten);
 
         return aussen;

@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
+using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Media;
 using MibeNix.Contracts.Companies;
@@ -27,9 +28,24 @@ public partial class Adventskalenderfenster
         DataContext = kalender;
         OberflaecheAufbauen(new Fensterdienst(this), this);
         InitializeComponent(false);
+        // Die Straße, auf der die Türen stehen: derselbe Weg, nach dem Adventsstrasse sie aufreiht.
+        foreach (var strasse in new[] { StrasseRand, StrasseAsphalt, StrasseLinie })
+            strasse.Data = Geometry.Parse(Adventsstrasse.Weg);
+        KeyDown += AufTaste;
     }
 
     private void AufSchliessen(object? sender, RoutedEventArgs e) => Close();
+
+    /// <summary>Escape schließt erst das offene Geschenk, dann das Fenster.</summary>
+    private void AufTaste(object? sender, KeyEventArgs e)
+    {
+        if (e.Key != Key.Escape) return;
+        if (DataContext is AdventskalenderViewModel { GeschenkOffen: true } kalender)
+            kalender.SchliesseGeschenkCommand.Execute(null);
+        else
+            Close();
+        e.Handled = true;
+    }
 
     private void AufTuer(object? sender, RoutedEventArgs e)
     {
