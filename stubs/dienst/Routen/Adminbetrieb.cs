@@ -407,9 +407,11 @@ public static class Adminbetrieb
     private static IResult Fahrtaenderung(Ich ich, Melder melder, int id, string grund, object felder)
     {
         var fahrt = ich.Lager.Zeile("fahrten", id);
+        // Der Verlauf nennt die Spalten, wie Fahrtverlaufzeile sie kennt (CargoName, Status ...), und den Grund in einer eigenen Zeile.
         foreach (var (name, wert) in JsonSerializer.SerializeToNode(felder, Lager.Json)!.AsObject())
             if (fahrt[name]?.ToJsonString() != wert?.ToJsonString())
-                Zeilen.Vermerke(ich, "fahrten", id, name, fahrt[name]?.ToString(), $"{wert} ({grund})", (int?)fahrt["userId"]);
+                Zeilen.Vermerke(ich, "fahrten", id, char.ToUpperInvariant(name[0]) + name[1..], fahrt[name]?.ToString(), wert?.ToString(), (int?)fahrt["userId"]);
+        Zeilen.Vermerke(ich, "fahrten", id, "Korrekturgrund", null, grund, (int?)fahrt["userId"]);
         fahrt.Setze(felder);
         melder.AnFirma((int?)fahrt[Lager.Firmenfeld], "AuftragGeaendert");
         return Results.NoContent();
@@ -718,18 +720,17 @@ public static class Adminbetrieb
         return Results.NoContent();
     }
 
-    private static Abozeile Abozeile(Lager l, Nutzer n)
+    /// <summary>Eine Zeile der Aboliste in der Form, die ApiClient.Abozeile liest; Handykauf und Zahlungen kennt nur der echte Laden.</summary>
+    private static Abolistenzeile Abozeile(Lager l, Nutzer n)
     {
         var stand = Postfach.Overlaystand(l, n.Id);
-        var (text, farbe) = (OverlayAboStatus)stand.Status switch
-        {
-            OverlayAboStatus.Aktiv => ($"aktiv bis {stand.GueltigBisAm:dd.MM.yyyy}", Aktenfarbe.Gruen),
-            OverlayAboStatus.Probezeit => ($"Probezeit bis {stand.ProbeBisAm:dd.MM.yyyy}", Aktenfarbe.Cyan),
-            OverlayAboStatus.Abgelaufen => ("abgelaufen", Aktenfarbe.Rot),
-            _ => ("kein Abo", Aktenfarbe.Grau),
-        };
-        return new Abozeile($"Overlay · {n.Name}", text, farbe);
+        return new Abolistenzeile(n.Id, stand.Status, stand.ProbeBisAm, stand.GueltigBisAm, null, n.HandyProbeBisAm, null, null,
+            n.Name, "", "");
     }
+
+    private sealed record Abolistenzeile(int UserId, int OverlayStatus, DateTime? OverlayProbeBisAm, DateTime? OverlayGueltigBisAm,
+        DateTime? HandyGekauftAm, DateTime? HandyProbeBisAm, int? HandyZahlstatus, DateTime? Zuletzt, string Wer, string HandyWeg,
+        string Zahlungsids);
 
     private sealed record Abowunsch(int Tage, string Grund);
 }
