@@ -277,7 +277,7 @@ public sealed class Paketlader
 
         var beginn = new ProcessStartInfo
         {
-            FileName = Path.Combine(helfer, "MibeNix.exe"),
+            FileName = Path.Combine(helfer, "MibeNix.Windows.exe"),
             ArgumentList =
             {
                 "--uebernehmen",

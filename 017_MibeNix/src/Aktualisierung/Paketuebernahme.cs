@@ -412,7 +412,7 @@ public static class Paketuebernahme
     public static bool LaeuftSchon()
     {
         int eigene = Environment.ProcessId;
-        foreach (Process programm in Process.GetProcessesByName("MibeNix"))
+        foreach (Process programm in Process.GetProcessesByName("MibeNix.Windows"))
         {
             using (programm)
                 if (programm.Id != eigene) return true;
@@ -424,7 +424,7 @@ public static class Paketuebernahme
     {
         int eigene = Environment.ProcessId;
         bool etwasBeendet = false;
-        foreach (Process programm in Process.GetProcessesByName("MibeNix"))
+        foreach (Process programm in Process.GetProcessesByName("MibeNix.Windows"))
         {
             try
             {
@@ -453,7 +453,7 @@ public static class Paketuebernahme
     {
         // Does not start a second instance when the program is already running.
         if (LaeuftSchon()) return; // ein anderes läuft schon
-        string programm = Path.Combine(ordner, "MibeNix.exe");
+        string programm = Path.Combine(ordner, "MibeNix.Windows.exe");
         if (!File.Exists(programm)) return;
         try { Normalstart.Oeffne(programm, ordner); }
         catch (Exception ausnahme) when (ausnahme is IOException or InvalidOperationException) { }

@@ -206,7 +206,7 @@ public sealed class UpdateService
         {
             return null;
         }
-        string path = Path.Combine(text, (willBeta ? "MibeNix Beta" : "MibeNix"), "MibeNix.exe");
+        string path = Path.Combine(text, (willBeta ? "MibeNix Beta" : "MibeNix"), "MibeNix.Windows.exe");
         if (!File.Exists(path))
         {
             return null;
