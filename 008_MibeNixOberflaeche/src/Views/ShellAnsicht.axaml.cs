@@ -1,10 +1,12 @@
 using System;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Data.Converters;
 using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia;
+using MibeNix.Oberflaeche.Bereiche.Fahren;
 using MibeNix.Oberflaeche.ViewModels;
 
 namespace MibeNix.Oberflaeche.Views
@@ -50,6 +52,9 @@ namespace MibeNix.Oberflaeche.Views
 
 			// The target pop-up keeps at least 200 in height, however small the view is.
 			SizeChanged += (_, _) => Zielrolle.MaxHeight = Math.Max(200, Bounds.Height - Zielabzug);
+
+			// Die Bonusarten des Zielassistenten stehen mit ihrem Namen in der Auswahl.
+			Bonuswahl.ItemTemplate = new FuncDataTemplate<string>((_, _) => (Control)Vorlagen.BaueBonusartText(new Bauort(this)));
 		}
 
 		/// <summary>
@@ -79,7 +84,8 @@ namespace MibeNix.Oberflaeche.Views
 			Titeltext.IsVisible = true;
 			Titelgruppe.IsVisible = true;
 			Titelgruppe.Measure(Avalonia.Size.Infinity);
-			var gruppenbreite = Titelgruppe.DesiredSize.Width;
+			// The desired size holds the indent an earlier pass gave the group; only the group counts.
+			var gruppenbreite = Titelgruppe.DesiredSize.Width - Titelgruppe.Margin.Left;
 			// This is the group width without the text, used when only the remaining part fits.
 			var textbreite = gruppenbreite - Titeltext.DesiredSize.Width;
 

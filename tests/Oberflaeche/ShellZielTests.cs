@@ -1,0 +1,36 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Xunit;
+
+namespace MibeNix.Tests.Oberflaeche;
+
+[Collection(Dienstsammlung.Name)]
+public class ShellZielTests
+{
+	/// <summary>Im Kopf mit Annas acht Reitern steht der Zielknopf; ein Klick lädt die Ziele der Firma (Saat: keins), also zeigt er den Assistenten.</summary>
+	[AvaloniaFact]
+	public async Task Zielknopf_steht_im_Kopf_und_laedt_die_Ziele()
+	{
+		var fenster = Programm.Zeige();
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		var knopf = Programm.Bild(fenster).OfType<ToggleButton>().Single(k => k.Name == "Zielanker");
+		await Programm.WarteAsync(() => Programm.Texte(fenster).Contains("Nordlicht Logistik") && knopf.IsEffectivelyVisible);
+		// Der Kopf legt den Titel nach jeder Größenänderung neu; erst danach zählt, wo der Knopf steht.
+		await Task.Delay(300, TestContext.Current.CancellationToken);
+		Assert.True(knopf.IsEffectivelyVisible);
+
+		var mitte = knopf.TranslatePoint(new Point(knopf.Bounds.Width / 2, knopf.Bounds.Height / 2), fenster)!.Value;
+		fenster.MouseDown(mitte, MouseButton.Left);
+		fenster.MouseUp(mitte, MouseButton.Left);
+		var ziel = Programm.Bild(fenster).OfType<Popup>().Single(p => p.PlacementTarget == knopf);
+		bool Zeigt(string text) => ziel.Child is { } inhalt && inhalt.IsEffectivelyVisible
+			&& Programm.Bild(inhalt).OfType<TextBlock>().Any(t => t.IsEffectivelyVisible && t.Text == text);
+		await Programm.WarteAsync(() => Zeigt("Nur Fahrten aus dem Euro Truck Simulator 2 zählen. Gerechnet wird in Euro."));
+		Assert.True(ziel.IsOpen);
+		Assert.True(Zeigt("Nur Fahrten aus dem Euro Truck Simulator 2 zählen. Gerechnet wird in Euro."));
+	}
+}
