@@ -1662,7 +1662,7 @@ public sealed partial class FahrtViewModel : ObservableObject
             && stand.IstSpielauftrag
             && Gefuehrt == null;
 
-        if( hochgezogen )
+        if( !hochgezogen )
         {
             // The warning is already off; skip the notification.
             if( _ohneMitschriftSeit is null )
@@ -1673,18 +1673,23 @@ public sealed partial class FahrtViewModel : ObservableObject
             return;
         }
 
-        // Visibility is compared before and after the stamp. The 12 s threshold is checked only
-        // when telemetry arrives, so the warning appears with the first update after that time.
-        bool sichtbar = ZeigeOhneMitschrift;
         // ??= keeps the first moment of the gap. Later updates do not restart the 12 s.
         _ohneMitschriftSeit ??= DateTime.UtcNow;
 
-        if( sichtbar != ZeigeOhneMitschrift )
+        // Visibility is compared with the last one announced. The 12 s threshold is checked only
+        // when telemetry arrives, so the warning appears with the first update after that time.
+        if( _ohneMitschriftGemeldet != ZeigeOhneMitschrift )
             MeldeMitschrift();
     }
 
+    /// <summary>
+    ///     Ob die Warnung zuletzt als sichtbar gemeldet wurde.
+    /// </summary>
+    private bool _ohneMitschriftGemeldet;
+
     private void MeldeMitschrift()
     {
+        _ohneMitschriftGemeldet = ZeigeOhneMitschrift;
         OnPropertyChanged( nameof( ZeigeOhneMitschrift ) );
         OnPropertyChanged( nameof( OhneMitschriftGrund ) );
     }
