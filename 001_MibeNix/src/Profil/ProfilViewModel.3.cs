@@ -735,7 +735,7 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
             // back to the stored false value.
             if (value && !IstBetaTester)
             {
-                Melde(Uebersetzung.Text("Nur Beta-Tester können die Open Beta einschalten."));
+                Fehler = Uebersetzung.Text("Nur Beta-Tester können die Open Beta einschalten.");
                 OnPropertyChanged();
                 return;
             }

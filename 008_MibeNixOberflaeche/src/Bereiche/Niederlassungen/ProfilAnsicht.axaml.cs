@@ -1,6 +1,8 @@
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.Threading;
 using MibeNix.Contracts.Telemetrie;
 using MibeNix.Profil;
 
@@ -22,6 +24,21 @@ public partial class ProfilAnsicht : UserControl
     }
 
     private ProfilViewModel? Modell => DataContext as ProfilViewModel;
+
+    /// <summary>
+    /// Lehnt das Profil den Haken ab (nur Beta-Tester), bleibt sein Wert stehen, und die Bindung
+    /// gibt denselben Wert nicht noch einmal weiter: nach dem Klick holt der Kasten ihn selbst.
+    /// </summary>
+    private void AufBetaknopf(object? sender, RoutedEventArgs e)
+    {
+        // Posted, because the binding writes the click to the profile only after this event.
+        if (sender is CheckBox kasten)
+            Dispatcher.UIThread.Post(() =>
+            {
+                if (Modell is { } modell && kasten.IsChecked != modell.Vorabversionen)
+                    kasten.SetCurrentValue(ToggleButton.IsCheckedProperty, modell.Vorabversionen);
+            });
+    }
 
     private void AufKuerzelKlick(object? sender, RoutedEventArgs e)
     {
