@@ -431,8 +431,21 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
                 async (suche, ct) => await _api.ShopempfaengerAsync(suche, ct));
             if (empfaenger is null) return;
         }
+        // The overlay is sold with an invoice: whoever has no billing data on file gives it once
+        // before the shop opens; cancelling that dialog ends the purchase as well.
+        Rechnungsdaten? rechnung = null;
+        if (kachel is { Artikel.IstOverlay: true } && Overlaystand is { IstBefreit: false, RechnungsdatenVorhanden: false })
+        {
+            rechnung = await _oberflaeche.FrageRechnungsdatenAsync(SteamId);
+            if (rechnung is null) return;
+        }
         try
         {
+            if (rechnung is not null)
+            {
+                await _api.RechnungsdatenSpeichernAsync(rechnung);
+                await LadeOverlaystandAsync();
+            }
             // A null tile sends no product, and a plain purchase sends no recipient.
             var link = await _api.ShoplinkAsync(new Shoplinkwunsch(kachel?.Artikel.Produkt, empfaenger?.Id));
             _oberflaeche.Oeffne(link.Adresse);
