@@ -12,4 +12,8 @@ public static class AppConfig
 
     public static string KartenBaseUrl =>
         Environment.GetEnvironmentVariable("MIBENIX_KARTEN_URL") ?? "https://kartendienst.example/app/karte";
+
+    /// <summary>Die Liste der Mac-Fassungen, die Macupdate liest.</summary>
+    public static string MacupdateUrl =>
+        Environment.GetEnvironmentVariable("MIBENIX_MACUPDATE_URL") ?? "https://app.updates.example/downloads/mac/mac.json";
 }

@@ -5,6 +5,7 @@ using System.Text.Json.Nodes;
 using MibeNix.Contracts.Auth;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Updates;
+using MibeNix.Stubs.Dienst.Routen;
 
 namespace MibeNix.Stubs.Dienst;
 
@@ -32,6 +33,9 @@ public sealed class Lager
     public List<Funktionszeile> Funktionen { get; set; } = [];
     public UpdateInfo? Update { get; set; }
     public UpdateInfo? Vorabupdate { get; set; }
+
+    /// <summary>Die Liste der Mac-Fassungen in der Form, die Macupdate liest (Routen/Macupdate.cs).</summary>
+    public JsonObject? Macupdate { get; set; }
 
     /// <summary>Weitere Listen in den Formen von MibeNix.Contracts, je Name; ein Eintrag mit <see cref="Firmenfeld"/> gehört dieser Firma.</summary>
     public Dictionary<string, List<JsonObject>> Sammlungen { get; set; } = new();
@@ -117,7 +121,8 @@ public sealed class Lager
         var bus = AktiveFirma(nutzer, Firmenart.Busunternehmen) is { Art: Firmenart.Busunternehmen } b ? b : null;
         return new SessionUser(nutzer.Id, nutzer.Name, nutzer.SteamId, nutzer.AvatarUrl, firma?.Id, rolle?.Id,
             nutzer.Sprache, nutzer.Sprachausgabe, rolle?.Rechte ?? 0, rolle?.Name ?? "", firma?.InhaberId == nutzer.Id,
-            !nutzer.Eingerichtet, firma?.Tag, firma?.Name, nutzer.Systemrolle, false, firma?.Art ?? Firmenart.Spedition,
+            !nutzer.Eingerichtet, firma?.Tag, firma?.Name, nutzer.Systemrolle, (bool?)this.Akte(nutzer.Id)["zweitfenster"] ?? false,
+            firma?.Art ?? Firmenart.Spedition,
             spedition?.Id, spedition?.Name, bus?.Id, bus?.Name);
     }
 

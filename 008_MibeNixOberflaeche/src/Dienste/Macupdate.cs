@@ -17,7 +17,7 @@ public sealed class Macupdate
 {
     public const string Klient = "macupdate";
 
-    private const string Adresse = "https://app.updates.example/downloads/mac/mac.json";
+    private static string Adresse => AppConfig.MacupdateUrl;
 
     private readonly IHttpClientFactory _fabrik;
 
