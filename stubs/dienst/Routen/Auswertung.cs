@@ -62,7 +62,7 @@ public static class Auswertung
             if (!Zielregeln.ZielGeht(anlage.Ziel)) throw Fehler.Ungueltig("ziel_ungueltig");
             if (!Zielregeln.FristGeht(anlage.LaeuftBis, jetzt)) throw Fehler.Ungueltig("frist_ungueltig");
             if (Ziele(ich).Any(z => z.BeendetAm is null && Zielregeln.PasstZumSpiel(z.Spiel, anlage.Spiel)))
-                throw Fehler.Ungueltig("ziel_laeuft", "Für dieses Spiel läuft schon ein Ziel.");
+                throw Fehler.Ungueltig("laeuft_schon", "Für dieses Spiel läuft schon ein Ziel.");
             var spiel = Waehrung.Normalisiere(anlage.Spiel);
             ich.Lager.Neu("ziele", new Speditionsziel(0, anlage.Art == Zielart.Kilometer
                     ? $"{anlage.Ziel:N0} km" : $"{anlage.Ziel:N0} {Waehrung.Zeichen(spiel)}",
