@@ -51,6 +51,8 @@ public class SpeditionSeiteTests
 		teile.SelectedItem = teile.Items.OfType<Teilewahl>().First(t => t.Name == "Bremsbelag");
 		var ansicht = Programm.Bild(fenster).OfType<WartungAnsicht>().First();
 		Programm.Bild(ansicht).OfType<NumericUpDown>().Single().Value = 3;
+		// Das Guthaben der Firma kommt mit den Konten nach; erst dann gibt der Knopf die Lieferung frei.
+		await Programm.WarteAsync(() => Knopf(ansicht, t => t.StartsWith("Liefern lassen")).IsEffectivelyEnabled);
 		Klicke(Knopf(ansicht, t => t.StartsWith("Liefern lassen")));
 
 		await Programm.WarteAsync(() => Programm.Texte(ansicht).Contains("3 × Bremsbelag"));
