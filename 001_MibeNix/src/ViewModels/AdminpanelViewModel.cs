@@ -339,7 +339,7 @@ namespace MibeNix.ViewModels
         /// </summary>
         private static readonly string[] Ankuendigungsschrittnamen =
         {
-            "Vorlage", "Empfänger", "Text und Zeit", "Prüfung und Senden"
+            "Vorlage", "Text und Zeit", "Empfänger", "Prüfung und Senden"
         };
 
         /// <summary>
@@ -350,7 +350,7 @@ namespace MibeNix.ViewModels
         [NotifyPropertyChangedFor(nameof(Ankuendigungsschritte), nameof(IstAnkuendigungsschritt1),
             nameof(IstAnkuendigungsschritt2), nameof(IstAnkuendigungsschritt3), nameof(IstAnkuendigungsschritt4),
             nameof(HatAnkuendigungZurueck), nameof(HatAnkuendigungWeiter), nameof(ZeigtAnkuendigungsvorschau))]
-        private int _ankuendigungsschritt;
+        private int _ankuendigungsschritt = 1;
 
         [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(Ankuendigungsempfaengerkarten))]
