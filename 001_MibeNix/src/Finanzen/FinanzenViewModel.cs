@@ -15,6 +15,9 @@ public sealed partial class FinanzenViewModel : ObservableObject, ISeitenabschie
     private readonly ApiClient _api;
     private readonly SessionState _sitzung;
     private readonly IZwischenablage? _ablage;
+    private readonly Fahrtdienst? _dienst;
+    /// <summary>Der Kontext der Oberfläche beim Anlegen; dort dürfen die Stände neu gesetzt werden.</summary>
+    private readonly SynchronizationContext? _oberflaeche = SynchronizationContext.Current;
     /// <summary>
     /// Holds an empty statement until the first load, so the computed properties can read IBAN,
     /// bookings and totals before anything has been fetched.
@@ -47,11 +50,15 @@ public sealed partial class FinanzenViewModel : ObservableObject, ISeitenabschie
     /// <summary>Das Konto, dessen Auszug gerade angezeigt wird.</summary>
     private Kontowahl? _geladen;
 
-    public FinanzenViewModel(ApiClient api, SessionState sitzung, IZwischenablage? ablage = null)
+    public FinanzenViewModel(ApiClient api, SessionState sitzung, IZwischenablage? ablage = null, Fahrtdienst? dienst = null)
     {
         _api = api;
         _sitzung = sitzung;
         _ablage = ablage;
+        // Eine Buchung auf der Kasse (Ablieferung, Strafe, Überweisung) holt die Stände neu.
+        _dienst = dienst;
+        if (_dienst is not null)
+            _dienst.SpeditionskasseGeaendert += AufKasse;
         Steuer = new Steuerbereich(api);
         Versicherung = new Versicherungsbereich(api);
         Werbung = new Werbebereich(api);
@@ -59,7 +66,29 @@ public sealed partial class FinanzenViewModel : ObservableObject, ISeitenabschie
         BaueMonate();
     }
 
-    public void Verlasse() => BeendeErkennung();
+    public void Verlasse()
+    {
+        BeendeErkennung();
+        if (_dienst is not null)
+            _dienst.SpeditionskasseGeaendert -= AufKasse;
+    }
+
+    /// <summary>
+    /// The event arrives on the hub's thread; the reload is posted to the context captured at
+    /// construction, because the bound collections may only be touched there.
+    /// </summary>
+    private void AufKasse()
+    {
+        void Hole()
+        {
+            _ = LadeAsync();
+            _ = HoleAndereKartenAsync();
+        }
+        if (_oberflaeche is null)
+            Hole();
+        else
+            _oberflaeche.Post(_ => Hole(), null);
+    }
 
     // ---- Rechte der Konten ----
 

@@ -121,12 +121,12 @@ public static class Geld
         app.MapPost("api/finanzen/ueberweisung", (Ueberweisung wunsch, Ich ich, Melder melder) =>
         {
             var l = ich.Lager;
-            if (!Ueberweisungsregeln.BetragGeht(wunsch.Betrag)) throw Fehler.Ungueltig("betrag", "Der Betrag geht so nicht.");
-            var ziel = AusIban(l, wunsch.ZielIban) ?? throw Fehler.Ungueltig("iban_unbekannt", "Diese IBAN gibt es nicht.");
+            if (!Ueberweisungsregeln.BetragGeht(wunsch.Betrag)) throw Fehler.Ungueltig("betrag_ungueltig", "Der Betrag geht so nicht.");
+            var ziel = AusIban(l, wunsch.ZielIban) ?? throw Fehler.Ungueltig("ziel_unbekannt", "Diese IBAN gibt es nicht.");
             var quelle = Quelle(ich, wunsch.Quelle);
             var spiel = Waehrung.Normalisiere(wunsch.Spiel);
             var cents = Cents(wunsch.Betrag);
-            if (Stand(l, quelle, spiel) < cents) throw Fehler.Ungueltig("nicht_gedeckt", "Das Konto ist nicht gedeckt.");
+            if (Stand(l, quelle, spiel) < cents) throw Fehler.Ungueltig("zu_wenig_guthaben", "Das Konto ist nicht gedeckt.");
             var zweck = Ueberweisungsregeln.SaeubereZweck(wunsch.Zweck);
             var nummer = Ueberweisungsregeln.Nummer(l.NeueId(), DateTime.UtcNow);
             var (vonName, vonIban) = (Inhaber(l, quelle), Iban(quelle, spiel));
@@ -147,10 +147,12 @@ public static class Geld
         app.MapPost("api/kredite", (Kreditwunsch wunsch, Ich ich, Melder melder) =>
         {
             var firma = ich.MeineFirma.Id;
-            if (wunsch.Summe <= 0) throw Fehler.Ungueltig("betrag");
+            if (!Kreditregeln.SummeTaugt(wunsch.Summe)) throw Fehler.Ungueltig("betrag_ungueltig");
+            // Schuld und Wochenrate nach der Rechnung der Bank, wie der Hinweis des Programms sie ansagt.
             var jetzt = DateTime.UtcNow;
-            var kredit = ich.Lager.Neu("kredite", new Kreditzeile(0, wunsch.Summe, wunsch.Summe, wunsch.Summe,
-                Math.Round(wunsch.Summe / 12, 2), jetzt, jetzt.AddMonths(1), true, wunsch.Ats), firma);
+            var schuld = Kreditregeln.Schuld(wunsch.Summe);
+            var kredit = ich.Lager.Neu("kredite", new Kreditzeile(0, wunsch.Summe, schuld, schuld,
+                Kreditregeln.Rate(schuld), jetzt, jetzt + Kreditregeln.Woche, true, wunsch.Ats), firma);
             BucheFirma(ich.Lager, melder, firma, Steuerregeln.Spiel(wunsch.Ats), Cents(wunsch.Summe), $"Kredit #{kredit.Id}", "Bank");
             return ich.Lager.Liste<Kreditzeile>("kredite", firma);
         });
@@ -160,7 +162,7 @@ public static class Geld
             var firma = ich.MeineFirma.Id;
             var kredit = ich.Lager.Eintrag<Kreditzeile>("kredite", tilgung.KreditId, firma) ?? throw Fehler.NichtDa();
             var spiel = Steuerregeln.Spiel(kredit.Ats);
-            if (Stand(ich.Lager, Firmenkonto(firma), spiel) < Cents(kredit.Rest)) throw Fehler.Ungueltig("nicht_gedeckt", "Das Konto ist nicht gedeckt.");
+            if (Stand(ich.Lager, Firmenkonto(firma), spiel) < Cents(kredit.Rest)) throw Fehler.Ungueltig("zu_wenig_guthaben", "Das Konto ist nicht gedeckt.");
             BucheFirma(ich.Lager, melder, firma, spiel, -Cents(kredit.Rest), $"Tilgung Kredit #{kredit.Id}", "Bank");
             ich.Lager.Setze("kredite", kredit.Id, kredit with { Rest = 0, Laeuft = false }, firma);
             return ich.Lager.Liste<Kreditzeile>("kredite", firma);

@@ -42,7 +42,7 @@ public partial class FinanzenAnsicht : UserControl
         else
             beenden.Content = beschriftung;
         // The button is shown only while the entry is active, i.e. when ending it is allowed.
-        beenden.Bind(Visual.IsVisibleProperty, new Binding("IstAktiv"));
+        beenden.Bind(Visual.IsVisibleProperty, new Binding("Versichert"));
         // The command lives on the view model of the enclosing ItemsControl, not on the entry
         // itself, so the binding climbs to that ancestor's DataContext; the entry must be rendered
         // inside an ItemsControl or the button gets no command.
@@ -64,7 +64,7 @@ public partial class FinanzenAnsicht : UserControl
             FontWeight = FontWeight.SemiBold,
             VerticalAlignment = VerticalAlignment.Center
         };
-        titel.Bind(TextBlock.TextProperty, new Binding("Bezeichnung"));
+        titel.Bind(TextBlock.TextProperty, new Binding("Titel"));
         kopf.Children.Add(titel);
 
         var beschreibung = new TextBlock
@@ -74,7 +74,7 @@ public partial class FinanzenAnsicht : UserControl
             FontSize = 12,
             TextWrapping = TextWrapping.Wrap
         };
-        beschreibung.Bind(TextBlock.TextProperty, new Binding("Beschreibung"));
+        beschreibung.Bind(TextBlock.TextProperty, new Binding("Erklaerung"));
         eintrag.Children.Add(beschreibung);
 
         var zusammenfassung = new TextBlock
@@ -84,14 +84,14 @@ public partial class FinanzenAnsicht : UserControl
             FontSize = 12,
             Foreground = Ressource("PsBrushAccent") as IBrush
         };
-        zusammenfassung.Bind(TextBlock.TextProperty, new Binding("Zusammenfassung"));
+        zusammenfassung.Bind(TextBlock.TextProperty, new Binding("Faktortext"));
         eintrag.Children.Add(zusammenfassung);
 
         var tarife = new ItemsControl
         {
             ItemTemplate = new FuncDataTemplate<Tarifzeile>((_, _) => ErstelleTarifzeile())
         };
-        tarife.Bind(ItemsControl.ItemsSourceProperty, new Binding("Tarifzeilen"));
+        tarife.Bind(ItemsControl.ItemsSourceProperty, new Binding("Tarife"));
         eintrag.Children.Add(tarife);
 
         return eintrag;

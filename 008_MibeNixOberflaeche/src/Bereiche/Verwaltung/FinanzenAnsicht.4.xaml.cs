@@ -38,7 +38,7 @@ public partial class FinanzenAnsicht : UserControl
             Theme = Ressource("PsMessname") as ControlTheme,
             TextWrapping = TextWrapping.Wrap
         };
-        beschreibung.Bind(TextBlock.TextProperty, new Binding("Beschreibung"));
+        beschreibung.Bind(TextBlock.TextProperty, new Binding("Zahlungstext"));
         inhalt.Children.Add(beschreibung);
 
         // Two equal star columns give the amount half the row width; the status and details lines
@@ -63,28 +63,27 @@ public partial class FinanzenAnsicht : UserControl
             FontWeight = FontWeight.SemiBold,
             Foreground = Ressource("PsBrushFahrt") as IBrush
         };
-        statusNormal.Bind(Visual.IsVisibleProperty, new Binding("IstFahrt"));
-        statusNormal.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+        statusNormal.Bind(Visual.IsVisibleProperty, new Binding("Stimmt"));
+        statusNormal.Bind(TextBlock.TextProperty, new Binding("Urteil"));
         links.Children.Add(statusNormal);
 
-        // Both status blocks bind the same StatusText and differ only in brush and visibility
-        // flag; if IstFahrt and IstUeberfaellig are both true, both lines show, and if both are
-        // false, neither does.
+        // Both status blocks bind the same Urteil and differ only in brush and visibility flag;
+        // Stimmt and WeichtAb are opposites, so exactly one line shows.
         var statusWarnung = new TextBlock
         {
             Theme = Ressource("PsBody") as ControlTheme,
             FontWeight = FontWeight.SemiBold,
             Foreground = Ressource("PsBrushDanger") as IBrush
         };
-        statusWarnung.Bind(Visual.IsVisibleProperty, new Binding("IstUeberfaellig"));
-        statusWarnung.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+        statusWarnung.Bind(Visual.IsVisibleProperty, new Binding("WeichtAb"));
+        statusWarnung.Bind(TextBlock.TextProperty, new Binding("Urteil"));
         links.Children.Add(statusWarnung);
 
         var details = new TextBlock
         {
             Theme = Ressource("PsMessname") as ControlTheme
         };
-        details.Bind(TextBlock.TextProperty, new Binding("Details"));
+        details.Bind(TextBlock.TextProperty, new Binding("SteuerText"));
         links.Children.Add(details);
 
         var betrag = new TextBlock
@@ -95,7 +94,7 @@ public partial class FinanzenAnsicht : UserControl
         };
         // Without this the amount would share column 0 and overlap the status lines.
         Grid.SetColumn(betrag, 1);
-        betrag.Bind(TextBlock.TextProperty, new Binding("BetragText"));
+        betrag.Bind(TextBlock.TextProperty, new Binding("ZuZahlenText"));
         raster.Children.Add(betrag);
 
         return zeile;

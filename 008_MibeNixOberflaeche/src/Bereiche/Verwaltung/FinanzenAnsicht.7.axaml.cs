@@ -32,7 +32,7 @@ public partial class FinanzenAnsicht : UserControl
         // fills the remaining width.
         DockPanel.SetDock(beitrag, Dock.Right);
         SetzeThema(beitrag, "PsMesswert");
-        beitrag.Bind(TextBlock.TextProperty, new Binding("BeitragText"));
+        beitrag.Bind(TextBlock.TextProperty, new Binding("Beitragstext"));
 
         var name = new TextBlock();
         kopf.Children.Add(name);
@@ -48,11 +48,11 @@ public partial class FinanzenAnsicht : UserControl
         // Bound to the resource observable so the accent brush updates when the resource changes.
         empfohlen.Bind(TextBlock.ForegroundProperty, empfohlen.GetResourceObservable("PsBrushAccent"));
         SetzeText(empfohlen, TextBlock.TextProperty, "Empfohlen");
-        empfohlen.Bind(IsVisibleProperty, new Binding("IstEmpfohlen"));
+        empfohlen.Bind(IsVisibleProperty, new Binding("Empfohlen"));
 
         var leistungen = new ItemsControl();
         inhalt.Children.Add(leistungen);
-        leistungen.Bind(ItemsControl.ItemsSourceProperty, new Binding("Leistungen"));
+        leistungen.Bind(ItemsControl.ItemsSourceProperty, new Binding("Punkte"));
         leistungen.Margin = new Thickness(0, 6, 0, 0);
         // Each benefit is a plain string, so the row binds to the item itself.
         leistungen.ItemTemplate = new FuncDataTemplate<string>((_, _) => ErstelleLeistungZeile());
@@ -63,7 +63,7 @@ public partial class FinanzenAnsicht : UserControl
         hinweis.Margin = new Thickness(0, 6, 0, 8);
         hinweis.FontSize = 11;
         hinweis.TextWrapping = TextWrapping.Wrap;
-        hinweis.Bind(TextBlock.TextProperty, new Binding("Hinweis"));
+        hinweis.Bind(TextBlock.TextProperty, new Binding("Beitragsrechnung"));
 
         var wechseln = new Button();
         inhalt.Children.Add(wechseln);
@@ -72,15 +72,14 @@ public partial class FinanzenAnsicht : UserControl
         wechseln.HorizontalAlignment = HorizontalAlignment.Left;
         SetzeText(wechseln, ContentControl.ContentProperty, "Wechseln");
         wechseln.Bind(IsVisibleProperty, new Binding("KannWechseln"));
-        // The command lives on the nearest ItemsControl's DataContext (the list holding the
-        // cards), not on the tariff; AncestorLevel 1 picks the closest one, so nesting this card
-        // inside another ItemsControl would change which command is found.
-        wechseln.Bind(Button.CommandProperty, new Binding("DataContext.TarifWechselnCommand")
+        // The command lives on the insurance area, the DataContext of the second ItemsControl up:
+        // the first one is the tariff list of the insurance entry, whose DataContext is the entry.
+        wechseln.Bind(Button.CommandProperty, new Binding("DataContext.WechselnCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {
                 AncestorType = typeof(ItemsControl),
-                AncestorLevel = 1
+                AncestorLevel = 2
             }
         });
         // An empty binding passes the card's own DataContext, so the command receives the tariff
@@ -92,7 +91,7 @@ public partial class FinanzenAnsicht : UserControl
         SetzeThema(aktuell, "PsMessname");
         aktuell.FontSize = 12;
         SetzeText(aktuell, TextBlock.TextProperty, "Aktueller Tarif");
-        aktuell.Bind(IsVisibleProperty, new Binding("IstAktuell"));
+        aktuell.Bind(IsVisibleProperty, new Binding("Aktuell"));
 
         return karte;
     }

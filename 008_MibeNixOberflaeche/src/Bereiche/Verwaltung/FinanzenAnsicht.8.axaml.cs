@@ -37,12 +37,12 @@ public partial class FinanzenAnsicht : UserControl
         // Docked children must come before the filling child; the button is added first so the
         // StackPanel takes the remaining width.
         DockPanel.SetDock(melden, Dock.Right);
-        // The button is hidden, not disabled, when IstMeldbar is false, so the row shows no button
+        // The button is hidden, not disabled, when Beantragbar is false, so the row shows no button
         // at all.
-        melden.Bind(IsVisibleProperty, new Binding("IstMeldbar"));
+        melden.Bind(IsVisibleProperty, new Binding("Beantragbar"));
         // The command comes from the nearest enclosing ItemsControl's DataContext, not the row
-        // item, so the row model needs no MeldenCommand of its own.
-        melden.Bind(Button.CommandProperty, new Binding("DataContext.MeldenCommand")
+        // item, so the row model needs no BeantragenCommand of its own.
+        melden.Bind(Button.CommandProperty, new Binding("DataContext.BeantragenCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {
@@ -59,13 +59,13 @@ public partial class FinanzenAnsicht : UserControl
             FontSize = 13,
             TextWrapping = TextWrapping.Wrap,
         };
-        titel.Bind(TextBlock.TextProperty, new Binding("Bezeichnung"));
+        titel.Bind(TextBlock.TextProperty, new Binding("Text"));
 
         var zeitraum = new Run();
         // Run text is bound OneWay explicitly so no write-back is attempted from the inline.
-        zeitraum.Bind(Run.TextProperty, new Binding("Zeitraum") { Mode = BindingMode.OneWay });
+        zeitraum.Bind(Run.TextProperty, new Binding("Zeitpunkt") { Mode = BindingMode.OneWay, StringFormat = "{0:dd.MM.yyyy HH:mm}" });
         var status = new Run();
-        status.Bind(Run.TextProperty, new Binding("Status") { Mode = BindingMode.OneWay });
+        status.Bind(Run.TextProperty, new Binding("Erstattungstext") { Mode = BindingMode.OneWay });
 
         var details = new TextBlock
         {
@@ -101,7 +101,7 @@ public partial class FinanzenAnsicht : UserControl
         };
         // Docked right and added first, so the amount keeps its width while the title wraps.
         DockPanel.SetDock(wert, Dock.Right);
-        wert.Bind(TextBlock.TextProperty, new Binding("Betrag"));
+        wert.Bind(TextBlock.TextProperty, new Binding("Erstattungstext"));
 
         var titel = new TextBlock
         {
@@ -109,14 +109,14 @@ public partial class FinanzenAnsicht : UserControl
             FontSize = 13,
             TextWrapping = TextWrapping.Wrap,
         };
-        titel.Bind(TextBlock.TextProperty, new Binding("Bezeichnung"));
+        titel.Bind(TextBlock.TextProperty, new Binding("Text"));
 
         var hinweis = new TextBlock
         {
             Theme = Thema("PsMessname"),
             FontSize = 12,
         };
-        hinweis.Bind(TextBlock.TextProperty, new Binding("Hinweis"));
+        hinweis.Bind(TextBlock.TextProperty, new Binding("Statustext"));
 
         return new DockPanel
         {

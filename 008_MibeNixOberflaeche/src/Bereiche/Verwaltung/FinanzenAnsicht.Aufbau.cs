@@ -4,6 +4,7 @@ using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
 using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Finanzen;
 using MibeNix.Finanzen;
 
 namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
@@ -27,6 +28,11 @@ public partial class FinanzenAnsicht
         });
         Tagesliste.ItemTemplate = new FuncDataTemplate<Buchungstag>((_, _) => ErstelleTagesgruppe(kontext));
         Abzugsliste.ItemTemplate = new FuncDataTemplate<Abzugsgruppenzeile>((_, _) => ErstelleAbzugsgruppe());
+        Bescheidliste.ItemTemplate = new FuncDataTemplate<Steuerbescheidzeile>((_, _) => ErstelleFinanzZeile());
+        Versicherungsliste.ItemTemplate = new FuncDataTemplate<Versicherungsbereichszeile>((_, _) => ErstelleVersicherungseintrag());
+        Schadensliste.ItemTemplate = MeldbarerEintragVorlage();
+        Antragsliste.ItemTemplate = WertEintragVorlage();
+        Werbeliste.ItemTemplate = new FuncDataTemplate<Werbeangebot>((_, _) => (Control)XamlClosure_62.Build_15(kontext));
     }
 
     private static Control ErstelleTarifzeile() => ErstelleTarifKarte();
