@@ -29,7 +29,7 @@ public static class Auswertung
             var rang = Speditionen(ich.Lager, spiel, s);
             var platz = Array.FindIndex(rang, z => z.Id == firma.Id) + 1;
             return new Speditionsstatistik(Spieler(ich.Lager, eigene),
-                Summe(Geliefert(ich.Lager, spiel, s.Vorige).Where(f => f.Firma == firma.Id).ToArray()),
+                Summe(Vorsaison(ich.Lager, spiel, s).Where(f => f.Firma == firma.Id).ToArray()),
                 Wochen(s, eigene), platz == 0 ? rang.Length + 1 : platz, Math.Max(rang.Length, ich.Lager.Firmen.Count));
         });
 
@@ -47,7 +47,7 @@ public static class Auswertung
                 eigene.OrderByDescending(f => f.Zeile.FinishedAt).Take(10).Select(f => new Fahrtzeile(f.Zeile.Id, f.Zeile.CargoName,
                     f.Zeile.SourceCity, f.Zeile.DestinationCity, f.Zeile.StreckenKm, f.Zeile.Nettoerloes, f.Zeile.CargoDamagePercent,
                     (int)f.Zeile.Game, f.Zeile.FinishedAt, f.Zeile.Busfahrt)).ToArray(),
-                new Spielerextra(Summe(Geliefert(ich.Lager, spiel, s.Vorige).Where(f => f.Zeile.UserId == id).ToArray()),
+                new Spielerextra(Summe(Vorsaison(ich.Lager, spiel, s).Where(f => f.Zeile.UserId == id).ToArray()),
                     Wochen(s, eigene), Platz(rangFirma, id), rangFirma.Length, Platz(rangAlle, id), rangAlle.Length));
         });
 
@@ -89,16 +89,20 @@ public static class Auswertung
 
     private sealed record Gelieferte(int? Firma, JobRow Zeile);
 
-    private static Saison Saison(string? kennung) =>
-        Saisonregeln.AusKennung(kennung ?? "") ?? Saisonregeln.Aktuell(DateTime.UtcNow);
+    /// <summary>Die Saison der Kennung; ohne Kennung (null) die Gesamtwertung seit Start, wie StatistikViewModel sie anfragt.</summary>
+    private static Saison? Saison(string? kennung) => Saisonregeln.AusKennung(kennung ?? "");
 
-    /// <summary>Die abgelieferten Fahrten eines Spiels (ohne Spiel: aller) in der Saison, mit ihrer Firma.</summary>
-    private static IEnumerable<Gelieferte> Geliefert(Lager l, int? spiel, Saison saison) =>
+    /// <summary>Die abgelieferten Fahrten eines Spiels (ohne Spiel: aller) in der Saison (ohne Saison: alle), mit ihrer Firma.</summary>
+    private static IEnumerable<Gelieferte> Geliefert(Lager l, int? spiel, Saison? saison) =>
         l.Sammlung(Auftraege.Fahrten).Select(o => new Gelieferte((int?)o[Lager.Firmenfeld], o.Deserialize<JobRow>(Lager.Json)!))
             .Where(f => f.Zeile.Status == JobStatus.Abgeschlossen && (spiel is null || (int)f.Zeile.Game == spiel)
-                        && f.Zeile.FinishedAt >= saison.Beginn && f.Zeile.FinishedAt < saison.Ende);
+                        && (saison is null || f.Zeile.FinishedAt >= saison.Beginn && f.Zeile.FinishedAt < saison.Ende));
 
-    private static Speditionszeile[] Speditionen(Lager l, int spiel, Saison saison) =>
+    /// <summary>Die Fahrten der Saison davor; die Gesamtwertung hat keine.</summary>
+    private static IEnumerable<Gelieferte> Vorsaison(Lager l, int? spiel, Saison? saison) =>
+        saison is null ? [] : Geliefert(l, spiel, saison.Vorige);
+
+    private static Speditionszeile[] Speditionen(Lager l, int spiel, Saison? saison) =>
         Geliefert(l, spiel, saison).Where(f => f.Firma is not null).GroupBy(f => f.Firma!.Value)
             .Select(g => new Speditionszeile(g.Key, l.Firmen.FirstOrDefault(f => f.Id == g.Key)?.Name ?? "", g.Count(),
                 g.Sum(f => (double)f.Zeile.StreckenKm), g.Sum(f => f.Zeile.Nettoerloes), g.Select(f => f.Zeile.UserId).Distinct().Count(),
@@ -128,9 +132,10 @@ public static class Auswertung
             fahrten.Length == 0 ? 0 : fahrten.Average(f => (double)f.Zeile.CargoDamagePercent),
             fahrten.Select(f => f.Zeile.UserId).Distinct().Count());
 
-    /// <summary>Die Kalenderwochen der Saison mit ihren Fahrten; kommende Wochen als Zukunft.</summary>
-    private static Statistikwoche[] Wochen(Saison saison, Gelieferte[] fahrten)
+    /// <summary>Die Kalenderwochen der Saison mit ihren Fahrten; kommende Wochen als Zukunft. Die Gesamtwertung hat keine.</summary>
+    private static Statistikwoche[] Wochen(Saison? saison, Gelieferte[] fahrten)
     {
+        if (saison is null) return [];
         var wochen = new List<Statistikwoche>();
         for (var tag = saison.Beginn; tag < saison.Ende; tag = tag.AddDays(7 - ((int)tag.DayOfWeek + 6) % 7))
         {

@@ -10,7 +10,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 
 public partial class StatistikAnsicht : UserControl
 {
-    /// <summary>Baut eine Zeile der Statistikliste mit sechs Spalten und dem Schadensbalken.</summary>
+    /// <summary>Baut eine Zeile der Statistikliste mit sechs Spalten und dem Schadensbalken: eine der letzten Fahrten.</summary>
     private Control BaueStatistikZeile()
     {
         // Six columns: two fixed widths, then name and category share the leftover width 1:1.2,
@@ -21,11 +21,11 @@ public partial class StatistikAnsicht : UserControl
             ColumnDefinitions = new ColumnDefinitions("130,*,1.2*,90,120,160")
         };
 
-        raster.Children.Add(BaueZelle(0, "StLeise", "Zeitraum"));
-        raster.Children.Add(BaueZelle(1, "StText", "Bezeichnung", "PsBrushTextPrimary"));
-        raster.Children.Add(BaueZelle(2, "StText", "Kategorie"));
-        raster.Children.Add(BaueZelle(3, "StZahl", "Anzahl"));
-        raster.Children.Add(BaueZelle(4, "StGeld", "Betrag"));
+        raster.Children.Add(BaueZelle(0, "StLeise", "BeendetText"));
+        raster.Children.Add(BaueZelle(1, "StText", "Fracht", "PsBrushTextPrimary"));
+        raster.Children.Add(BaueZelle(2, "StText", "Strecke"));
+        raster.Children.Add(BaueZelle(3, "StZahl", "KmText"));
+        raster.Children.Add(BaueZelle(4, "StGeld", "ErloesText"));
 
         var schaden = new StackPanel
         {
@@ -40,16 +40,12 @@ public partial class StatistikAnsicht : UserControl
 
         var balken = new ProgressBar { Theme = Thema("StBalken") };
         balken.Classes.Add("schaden");
-        // Level 1 adds the class "mittel" and level 2 adds "hoch"; any other level leaves only
-        // "schaden", so the bar keeps its base style.
-        balken.BindClass("mittel", new Binding("SchadenStufe") { Converter = Gleich.Wert, ConverterParameter = "1" }, null);
-        balken.BindClass("hoch", new Binding("SchadenStufe") { Converter = Gleich.Wert, ConverterParameter = "2" }, null);
         // Fixed bar width keeps the bars aligned in every row, since the cell is right-aligned and
         // only the text beside it varies.
         balken.Width = 70;
         balken.Margin = new Thickness(8, 0, 0, 0);
         // One-way because the row only displays the percentage; the bar never writes a value back.
-        balken.Bind(ProgressBar.ValueProperty, new Binding("SchadenProzent") { Mode = BindingMode.OneWay });
+        balken.Bind(ProgressBar.ValueProperty, new Binding("Schaden") { Mode = BindingMode.OneWay });
         schaden.Children.Add(balken);
 
         raster.Children.Add(schaden);

@@ -4,6 +4,7 @@ using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
+using MibeNix.Contracts.Statistik;
 using MibeNix.Oberflaeche.Bausteine;
 using MibeNix.Oberflaeche.Bereiche.Verwaltung;
 
@@ -19,6 +20,12 @@ public partial class StatistikAnsicht : UserControl
     public StatistikAnsicht()
     {
         InitializeComponent();
+    }
+
+    protected override void OnInitialized()
+    {
+        base.OnInitialized();
+        Fahrtenliste.ItemTemplate = new FuncDataTemplate<Fahrtzeile>((_, _) => BaueStatistikZeile());
     }
 
     /// <summary>
