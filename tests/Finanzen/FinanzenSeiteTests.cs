@@ -1,0 +1,79 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
+using MibeNix.Contracts.Finanzen;
+using MibeNix.Finanzen;
+using MibeNix.Oberflaeche.Bausteine;
+using MibeNix.Oberflaeche.Bereiche.Verwaltung;
+using MibeNix.Statistik;
+using MibeNix.Oberflaeche.ViewModels;
+using MibeNix.ViewModels;
+using Xunit;
+
+namespace MibeNix.Tests.Finanzen;
+
+[Collection(Dienstsammlung.Name)]
+public class FinanzenSeiteTests
+{
+	/// <summary>Die Knöpfe einer Seite, wie sie gerade zu sehen sind.</summary>
+	private static Button Knopf(Control seite, string text) =>
+		Programm.Bild(seite).OfType<Button>().Single(b => b.IsEffectivelyVisible && Equals(b.Content, text));
+
+	/// <summary>
+	/// Auf dem Blatt »Kredit« der Finanzseite: eine Summe unter der Mindestsumme lässt den Knopf aus; 50.000 $ aufgenommen
+	/// stehen im Stand des ATS-Speditionskontos und als Buchung darunter.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Kredit_steht_im_Stand_und_unter_den_Buchungen()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		shell.Bereich = Bereich.Finanzen;
+		bool Ats(Kontokarte k) => k.Wahl.Art == Kontoart.Speditionskonto && k.Wahl.Spiel == "ATS" && k.Standtext.Length > 0;
+		await Programm.WarteAsync(() => shell.CurrentPage is FinanzenViewModel f && f.Karten.Any(Ats));
+		var finanzen = (FinanzenViewModel)shell.CurrentPage!;
+		finanzen.WaehleKarteCommand.Execute(finanzen.Karten.First(Ats));
+		var seite = Programm.Bild(fenster).OfType<FinanzenAnsicht>().Single();
+		await Programm.WarteAsync(() => Programm.Bild(seite).OfType<Button>().Any(b => b.IsEffectivelyVisible && Equals(b.Content, "Kredit")));
+		var kredit = Knopf(seite, "Kredit");
+		kredit.Command!.Execute(kredit.CommandParameter);
+		seite.UpdateLayout();
+
+		var summe = Programm.Bild(seite).OfType<NumericUpDown>().Single(n => n.IsEffectivelyVisible);
+		summe.Value = 5000;
+		Assert.False(Knopf(seite, "Kredit aufnehmen").IsEffectivelyEnabled);
+		summe.Value = 50000;
+		Assert.True(Knopf(seite, "Kredit aufnehmen").IsEffectivelyEnabled);
+		Knopf(seite, "Kredit aufnehmen").Command!.Execute(null);
+
+		var stand = $"{50000m:N2} $";
+		bool Gebucht() => Programm.Texte(seite).Any(t => t.Contains(stand)) && Programm.Texte(seite).Any(t => t.StartsWith("Kredit #"));
+		await Programm.WarteAsync(Gebucht);
+		Assert.True(Gebucht());
+	}
+
+	/// <summary>
+	/// Die Statistikseite, auf »Alle Spieler« und die Gesamtwertung umgestellt, listet die Fahrer der Saat in der Rangliste
+	/// (ihre Fahrten liegen vor der laufenden Saison).
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Rangliste_zeigt_die_Fahrer_der_Saat()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		shell.Bereich = Bereich.Statistik;
+		RadioButton? Spieler() => Programm.Bild(fenster).OfType<RadioButton>().SingleOrDefault(r => Equals(r.Content, "Alle Spieler"));
+		await Programm.WarteAsync(() => Spieler() != null);
+		var seite = Programm.Bild(fenster).OfType<StatistikAnsicht>().Single();
+		Spieler()!.IsChecked = true;
+		var saison = Programm.Bild(seite).OfType<ComboBox>().Single();
+		saison.SelectedItem = saison.Items.OfType<Saisonwahl>().Last();
+
+		IEnumerable<string> Namen() => Programm.Bild(seite).OfType<ListBox>().Single().GetVisualDescendants().OfType<Speditionsname>().Select(n => n.Text);
+		await Programm.WarteAsync(() => Namen().Contains("Anna Brandt") && Namen().Contains("Ben Kowalski"));
+		Assert.Contains("Anna Brandt", Namen());
+		Assert.Contains("Ben Kowalski", Namen());
+	}
+}
