@@ -89,6 +89,10 @@ public static class Postfach
         app.MapPost("api/werbung", (Werbewunsch wunsch, Ich ich, Melder melder) =>
         {
             var firma = ich.MeineFirma;
+            // Die Woche kostet den Preis, den das Angebot nennt, aus der Kasse des Spiels.
+            var angebot = ich.Lager.Alle<Werbeangebot>("werbeangebote", o => (bool?)o["ats"] == wunsch.Ats).FirstOrDefault(a => a.Art == wunsch.Art)
+                          ?? throw Fehler.NichtDa();
+            Geld.BucheFirma(ich.Lager, melder, firma.Id, Steuerregeln.Spiel(wunsch.Ats), -angebot.PreisCents, "Werbung: " + angebot.Name, "Werbung");
             ich.Lager.Neu("werbebuchungen", new { _firma = firma.Id, wunsch.Art, wunsch.Ats, wunsch.Spruch, bis = DateTime.UtcNow.AddDays(7) });
             melder.AnAlle("WerbungGeaendert");
             return Werbestand(ich, wunsch.Ats);
