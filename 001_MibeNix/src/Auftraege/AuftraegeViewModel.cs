@@ -161,6 +161,9 @@ public sealed partial class AuftraegeViewModel : ObservableObject, ISeitenabschi
     {
         _liste.Refresh();
         Bus?._liste.Refresh();
+        // Leere Liste und Zähler folgen dem, was die Suche übrig lässt.
+        MeldeListe();
+        Bus?.MeldeListe();
     }
 
     [ObservableProperty] private string _fehlerText = "";
@@ -573,7 +576,9 @@ public sealed partial class AuftraegeViewModel : ObservableObject, ISeitenabschi
     public bool MehrDa => Alle.Count < Gesamt;
     public bool GibtOffene => Offene > 0;
 
-    public string Zaehlertext => Offene > 0 ? Uebersetzung.Text("{0} von {1} · {2} offen", Alle.Count, Gesamt, Offene) : Uebersetzung.Text("{0} von {1}", Alle.Count, Gesamt);
+    /// Gezählt wird, was das Blatt nach Stand und Suche zeigt.
+    public string Zaehlertext => Offene > 0 ? Uebersetzung.Text("{0} von {1} · {2} offen", Gezeigt, Gesamt, Offene) : Uebersetzung.Text("{0} von {1}", Gezeigt, Gesamt);
+    private int Gezeigt => _liste.Eintraege.Cast<object>().Count();
     /// "Bus" ist kein drittes Spiel, ein Hinweis auf ATS wäre am Busbuch falsch.
     public bool ZeigeAnderesSpiel => OffeneImAnderenSpiel > 0 && !IstBusliste;
     public string AnderesSpielText => Spiel == SpielArt.Ets2
