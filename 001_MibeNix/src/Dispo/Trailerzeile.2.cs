@@ -295,11 +295,12 @@ public sealed partial class Trailerzeile : ObservableObject
         Aufgeklappt = alt.Aufgeklappt;
         ZieleOffen = alt.ZieleOffen;
         FestOffen = alt.FestOffen;
-        // The chosen driver is kept only if it is still in the allowed list. Otherwise the default
-        // from the constructor stays.
-        if (alt.GewaehlterFahrer is { } fahrer && Fahrerwahl.Any(kandidat => kandidat.Id == fahrer.Id))
+        // The chosen driver is kept only if it is still in the allowed list, as the entry of the new
+        // list (the list's own item, so a driver choice shows it). Otherwise the default from the
+        // constructor stays.
+        if (alt.GewaehlterFahrer is { } fahrer && Fahrerwahl.FirstOrDefault(kandidat => kandidat.Id == fahrer.Id) is { } neuer)
         {
-            GewaehlterFahrer = fahrer;
+            GewaehlterFahrer = neuer;
         }
         Frachtabhier? alteFracht = alt.Frachtabhier;
         // The freight form is kept only while the tour still ends in the same city, compared

@@ -20,19 +20,23 @@ public static class Dispo
         app.MapGet("api/dispo", (string? markt, Ich ich) => Results.Json(Ansicht(ich, markt), Genau));
 
         app.MapGet("api/dispo/angebote", (int spiel, string? suche, string? von, string? vonFirma, string? nach, string? fracht,
-            Ladungsart? ladung, int? heute, int? gross, int? weitere, Ich ich) =>
+            Ladungsart? ladung, bool? nurPassende, Ladungsart[]? passend, Marktspalte? spalte, bool? absteigend, int? heute, int? gross,
+            int? weitere, Ich ich) =>
         {
             var alle = Angebote(ich, spiel).ToArray();
-            var passend = alle.Where(a => Passt(a.VonStadt, von) && Passt(a.VonFirma, vonFirma) && Passt(a.NachStadt, nach)
+            var treffer = Marktsieb.Sortiere(alle.Where(a => Passt(a.VonStadt, von) && Passt(a.VonFirma, vonFirma) && Passt(a.NachStadt, nach)
                                           && Passt(a.Fracht, fracht) && (ladung is null || a.Ladung == ladung)
+                                          && (nurPassende != true || (passend ?? []).Contains(a.Ladung))
                                           && (string.IsNullOrWhiteSpace(suche) || $"{a.VonStadt} {a.VonFirma} {a.NachStadt} {a.NachFirma} {a.Fracht}"
-                                              .Contains(suche.Trim(), StringComparison.OrdinalIgnoreCase))).ToArray();
+                                              .Contains(suche.Trim(), StringComparison.OrdinalIgnoreCase))),
+                spalte ?? Marktspalte.Wert, absteigend ?? true);
             var bisHeute = DateTime.UtcNow.Date.AddDays(1);
-            var h = passend.Where(a => a.GueltigBis < bisHeute).ToArray();
-            var g = passend.Where(a => a.GueltigBis >= bisHeute && a.Tonnen >= 20).ToArray();
-            var w = passend.Except(h).Except(g).ToArray();
-            return new Marktseite(h.Take(heute ?? 20).ToArray(), g.Take(gross ?? 20).ToArray(), w.Take(weitere ?? 20).ToArray(),
-                h.Length, g.Length, w.Length, passend.Length, alle.Select(a => a.VonStadt).Distinct().Order().ToArray(),
+            var h = treffer.Where(a => a.GueltigBis < bisHeute).ToArray();
+            var g = treffer.Where(a => a.GueltigBis >= bisHeute && a.Tonnen >= 20).ToArray();
+            var w = treffer.Except(h).Except(g).ToArray();
+            // heute, gross, weitere: wie viele Seiten der Abschnitt zeigt, zu 24 Karten (Marktgruppe.Seitengroesse).
+            return new Marktseite(h.Take((heute ?? 1) * 24).ToArray(), g.Take((gross ?? 1) * 24).ToArray(), w.Take((weitere ?? 1) * 24).ToArray(),
+                h.Length, g.Length, w.Length, treffer.Length, alle.Select(a => a.VonStadt).Distinct().Order().ToArray(),
                 alle.Select(a => a.NachStadt).Distinct().Order().ToArray(), alle.Select(a => a.Fracht).Distinct().Order().ToArray(),
                 alle.GroupBy(a => a.Ladung).Select(x => new Marktzahl(x.Key, x.Count())).ToArray());
         });
@@ -86,8 +90,12 @@ public static class Dispo
         {
             var auftrag = Auftrag(ich, id);
             var zuteilung = auftrag.Zuteilungen.FirstOrDefault(z => z.FahrerId == fahrerId) ?? Zuteilung(ich, auftrag, fahrerId, null);
+            // Die Strecke des Auftrags und die schon geplanten Etappen kennen ihre km; der Wunsch trägt keine.
+            var strecken = auftrag.Zuteilungen.SelectMany(z => z.Etappen).Select(e => (e.Von, e.Nach, e.Km))
+                .Prepend((Von: auftrag.VonStadt, Nach: auftrag.NachStadt, auftrag.Km)).ToArray();
             var etappen = plan.Etappen.Select((e, i) => new Etappe(ich.Lager.NeueId(), i + 1, e.Art, e.Von, e.Nach, e.Tonnen, false,
-                e.VonFirma, e.NachFirma, FahrerId: e.FahrerId ?? fahrerId, Fahrer: ich.Lager.NutzerMit(e.FahrerId ?? fahrerId).Name)).ToArray();
+                e.VonFirma, e.NachFirma, strecken.FirstOrDefault(s => s.Von == e.Von && s.Nach == e.Nach && s.Km is not null).Km,
+                FahrerId: e.FahrerId ?? fahrerId, Fahrer: ich.Lager.NutzerMit(e.FahrerId ?? fahrerId).Name)).ToArray();
             Setze(ich, auftrag with
             {
                 Zustand = Fahrauftragszustand.Uebernommen,
@@ -100,9 +108,13 @@ public static class Dispo
         app.MapPost("api/dispo/angebote/{id:int}/uebernehmen", (int id, decimal? tonnen, string? markt, Ich ich, Melder melder) =>
         {
             var a = ich.Lager.Eintrag<Frachtangebot>("frachtangebote", id, null) ?? throw Fehler.NichtDa();
-            ich.Lager.Entferne("frachtangebote", id, null);
-            NeuerAuftrag(ich, Neu(ich, a.Spiel, a.VonStadt, a.VonFirma, a.NachStadt, a.NachFirma, a.Fracht, tonnen ?? a.Tonnen,
-                a.Km, a.Ladung) with { PreisCents = a.PreisCents, Preisart = a.Preisart, FaelligAm = a.GueltigBis }, ich.MeineFirma.Id);
+            // Eine Teilmenge bekommt ihren Anteil am Preis; der Rest bleibt mit dem übrigen Preis im Markt.
+            var teil = tonnen is { } t && t < a.Tonnen ? t : a.Tonnen;
+            var preis = Frachtmarktregeln.Teilpreis(a.PreisCents, a.Tonnen, teil);
+            if (teil < a.Tonnen) ich.Lager.Setze("frachtangebote", id, a with { Tonnen = a.Tonnen - teil, PreisCents = a.PreisCents - preis }, null);
+            else ich.Lager.Entferne("frachtangebote", id, null);
+            NeuerAuftrag(ich, Neu(ich, a.Spiel, a.VonStadt, a.VonFirma, a.NachStadt, a.NachFirma, a.Fracht, teil,
+                a.Km, a.Ladung) with { PreisCents = preis, Preisart = a.Preisart, FaelligAm = a.GueltigBis }, ich.MeineFirma.Id);
             return Geaendert(ich, melder, markt);
         });
 
@@ -253,7 +265,7 @@ public static class Dispo
         app.MapPost("api/dispo/buslinien", (Buslinienwunsch w, Ich ich, Melder melder) =>
         {
             ich.Lager.Neu("buslinien", new Buslinienplan(0, w.FahrerId, ich.Lager.NutzerMit(w.FahrerId).Name, w.VonStadt, w.NachStadt,
-                DateTime.UtcNow.AddDays(Math.Max(1, w.Tage)), w.Notiz, Buslinienstatus.Offen, w.Halte), ich.MeineFirma.Id);
+                DateTime.UtcNow.AddDays(Math.Max(1, w.Tage)), w.Notiz, Buslinienstatus.Offen, w.Halte) { KannEntfernen = true }, ich.MeineFirma.Id);
             melder.AnFirma(ich.FirmaId, "DispoGeaendert");
             return ich.Lager.Liste<Buslinienplan>("buslinien", ich.FirmaId);
         });

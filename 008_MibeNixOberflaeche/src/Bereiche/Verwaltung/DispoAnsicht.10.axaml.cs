@@ -33,7 +33,7 @@ public partial class DispoAnsicht : UserControl
         {
             Theme = this.FindResource("Wahlkarte") as ControlTheme
         };
-        knopf.Bind(ToolTip.TipProperty, new Binding("Beschreibung"));
+        knopf.Bind(ToolTip.TipProperty, new Binding("Hinweis"));
         // The card's DataContext is the destination item, so the command is looked up on the
         // DataContext of the nearest enclosing UserControl instead; without the ancestor lookup
         // the binding would search the item and find no command.
@@ -76,7 +76,7 @@ public partial class DispoAnsicht : UserControl
             FontWeight = FontWeight.SemiBold,
             Foreground = this.FindResource("PsBrushPause") as IBrush
         };
-        titel.Bind(TextBlock.TextProperty, new Binding("Bezeichnung"));
+        titel.Bind(TextBlock.TextProperty, new Binding("Ladungstext"));
         spalte.Children.Add(titel);
 
         var ziel = new TextBlock
@@ -94,7 +94,7 @@ public partial class DispoAnsicht : UserControl
         else
             nach.Text = nachText?.ToString();
         ziel.Inlines!.Add(nach);
-        // Plain spaces keep "nach", the city and the distance apart within one text line.
+        // Plain spaces keep "nach", the city and the company apart within one text line.
         ziel.Inlines.Add(" ");
         var stadt = new Run
         {
@@ -103,7 +103,7 @@ public partial class DispoAnsicht : UserControl
         };
         // Shown one-way through Anzeige.Stadt, so the target city is converted for display and
         // never written back to the item.
-        stadt.Bind(Run.TextProperty, new Binding("Ziel")
+        stadt.Bind(Run.TextProperty, new Binding("Stadt")
         {
             Mode = BindingMode.OneWay,
             Converter = (IValueConverter)Anzeige.Stadt
@@ -111,7 +111,7 @@ public partial class DispoAnsicht : UserControl
         ziel.Inlines.Add(stadt);
         ziel.Inlines.Add(" ");
         var zusatz = new Run();
-        zusatz.Bind(Run.TextProperty, new Binding("Entfernung")
+        zusatz.Bind(Run.TextProperty, new Binding("Firmatext")
         {
             Mode = BindingMode.OneWay
         });
@@ -123,7 +123,7 @@ public partial class DispoAnsicht : UserControl
             Theme = this.FindResource("Messname") as ControlTheme,
             FontSize = 12
         };
-        zeitraum.Bind(TextBlock.TextProperty, new Binding("Zeitraum"));
+        zeitraum.Bind(TextBlock.TextProperty, new Binding("Wahlinfo"));
         spalte.Children.Add(zeitraum);
 
         var meldung = new TextBlock
@@ -132,10 +132,10 @@ public partial class DispoAnsicht : UserControl
             FontSize = 12,
             Foreground = this.FindResource("PsBrushFahrt") as IBrush
         };
-        meldung.Bind(TextBlock.TextProperty, new Binding("Meldung"));
-        // The notice line is hidden unless HatMeldung is true, so cards without a notice take no
+        meldung.Bind(TextBlock.TextProperty, new Binding("Marke"));
+        // The notice line is hidden unless HatMarke is true, so cards without a notice take no
         // extra height.
-        meldung.Bind(IsVisibleProperty, new Binding("HatMeldung"));
+        meldung.Bind(IsVisibleProperty, new Binding("HatMarke"));
         spalte.Children.Add(meldung);
 
         return knopf;

@@ -66,7 +66,7 @@ public partial class DispoAnsicht : UserControl
             FontSize = 16,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        titel.Bind(TextBlock.TextProperty, Bindung("Titel"));
+        titel.Bind(TextBlock.TextProperty, Bindung("Frachttext"));
 
         var beschreibung = new TextBlock
         {
@@ -74,7 +74,7 @@ public partial class DispoAnsicht : UserControl
             Margin = new Thickness(0, 2, 0, 0),
             TextWrapping = TextWrapping.Wrap
         };
-        beschreibung.Bind(TextBlock.TextProperty, Bindung("Beschreibung"));
+        beschreibung.Bind(TextBlock.TextProperty, Bindung("Strecke"));
 
         var titelBereich = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
         Grid.SetColumn(titelBereich, 1);
@@ -89,23 +89,21 @@ public partial class DispoAnsicht : UserControl
         };
         Grid.SetRow(merkmale, 1);
         Grid.SetColumnSpan(merkmale, 2);
-        merkmale.Children.Add(BaueAbzeichen("Fahrzeug"));
-        merkmale.Children.Add(BaueAbzeichen("Fahrer"));
-        var anhaenger = BaueAbzeichen("Anhaenger");
-        // The trailer badge is only shown when the job has a trailer.
-        anhaenger.Bind(IsVisibleProperty, Bindung("HatAnhaenger"));
-        merkmale.Children.Add(anhaenger);
-        merkmale.Children.Add(BaueMerkmal("Messname", "Ladeort"));
-        merkmale.Children.Add(BaueMerkmal("Messname", "Zielort"));
-        var gewicht = BaueMerkmal("Messname", "Gewicht");
-        // Weight is hidden for jobs without a weight.
-        gewicht.Bind(IsVisibleProperty, Bindung("HatGewicht"));
+        merkmale.Children.Add(BaueAbzeichen("SpielKurz"));
+        merkmale.Children.Add(BaueAbzeichen("Zustandstext"));
+        // The trailer badge says "noch kein Trailer" while the job has none.
+        merkmale.Children.Add(BaueAbzeichen("Trailertext"));
+        merkmale.Children.Add(BaueMerkmal("Messname", "Kmtext"));
+        merkmale.Children.Add(BaueMerkmal("Messname", "Preistext"));
+        var gewicht = BaueMerkmal("Messname", "Fortschrittstext");
+        // The progress in tonnes is hidden for jobs without a weight or an assignment.
+        gewicht.Bind(IsVisibleProperty, Bindung("ZeigeFortschritt"));
         merkmale.Children.Add(gewicht);
-        var planstand = BaueMerkmal("Planstandtext", "PlanstandText");
+        var planstand = BaueMerkmal("Planstandtext", "Planstandtext");
         BindePlanstandKlassen(planstand);
         merkmale.Children.Add(planstand);
-        merkmale.Children.Add(BaueMerkmal("Messname", "Zeitfenster"));
-        merkmale.Children.Add(BaueMerkmal("Messname", "Dauer"));
+        merkmale.Children.Add(BaueMerkmal("Messname", "Faelligtext"));
+        merkmale.Children.Add(BaueMerkmal("Messname", "Rueckfrachttext"));
         raster.Children.Add(merkmale);
 
         // Both buttons dock right in the order added, so "Löschen" ends up outermost and the job
@@ -113,8 +111,8 @@ public partial class DispoAnsicht : UserControl
         var fussleiste = new DockPanel { Margin = new Thickness(0, 6, 0, 0) };
         Grid.SetRow(fussleiste, 2);
         Grid.SetColumnSpan(fussleiste, 2);
-        fussleiste.Children.Add(BaueKopfzeilenKnopf("Löschen", "PsBrushDanger", "KannLoeschen", "LoeschenCommand"));
-        fussleiste.Children.Add(BaueKopfzeilenKnopf("Termin verschieben", "PsBrushAccentBright", "KannVerschieben", "VerschiebenCommand"));
+        fussleiste.Children.Add(BaueKopfzeilenKnopf("Löschen", "PsBrushDanger", "ZeigeLoeschknopf", "FrageLoeschenCommand"));
+        fussleiste.Children.Add(BaueKopfzeilenKnopf("Termin verschieben", "PsBrushAccentBright", "ZeigeAufschubknopf", "FrageAufschubCommand"));
         var nummer = new TextBlock
         {
             Theme = Thema("Zahl"),
@@ -122,7 +120,7 @@ public partial class DispoAnsicht : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             Foreground = Pinsel("PsBrushPause")
         };
-        nummer.Bind(TextBlock.TextProperty, Bindung("Nummer"));
+        nummer.Bind(TextBlock.TextProperty, new Binding("Id") { StringFormat = "#{0}" });
         fussleiste.Children.Add(nummer);
         raster.Children.Add(fussleiste);
 
@@ -135,24 +133,24 @@ public partial class DispoAnsicht : UserControl
         var details = new StackPanel { Margin = new Thickness(14, 0, 14, 0) };
 
         var warnungen = new StackPanel { Orientation = Orientation.Horizontal };
-        // Only the first warning has no left margin, so the conflict text keeps a 12 px gap when
+        // Only the first warning has no left margin, so the penalty sum keeps a 12 px gap when
         // both are shown.
-        warnungen.Children.Add(BaueWarnung("Warnung", "HatWarnung", new Thickness(0)));
-        warnungen.Children.Add(BaueWarnung("Konflikt", "HatKonflikt", new Thickness(12, 0, 0, 0)));
+        warnungen.Children.Add(BaueWarnung("Strafetext", "ZeigeStrafe", new Thickness(0)));
+        warnungen.Children.Add(BaueWarnung("Strafesummetext", "HatStrafe", new Thickness(12, 0, 0, 0)));
         details.Children.Add(warnungen);
 
         var loeschKnoepfe = BaueKnopfleiste();
         var loeschen = new Button { Theme = Thema("PsGefahrButton") };
         SetzeInhalt(loeschen, "Ja, löschen");
-        loeschen.Bind(Button.CommandProperty, ViewModelBefehl("LoeschenBestaetigenCommand"));
+        loeschen.Bind(Button.CommandProperty, ViewModelBefehl("LoeschenCommand"));
         // An empty Binding passes the card's own item as the command parameter, so the confirm
         // command knows which job to delete.
         loeschen.Bind(Button.CommandParameterProperty, new Binding());
         loeschKnoepfe.Children.Add(loeschen);
-        loeschKnoepfe.Children.Add(BaueAbbruchKnopf("Behalten", "LoeschenAbbrechenCommand"));
-        // The delete question bar is only visible while LoeschenAngefragt is true; "Behalten"
+        loeschKnoepfe.Children.Add(BaueAbbruchKnopf("Behalten", "BehalteAuftragCommand"));
+        // The delete question bar is only visible while Loeschfrage is true; "Behalten"
         // closes it without deleting.
-        details.Children.Add(BaueAbfrageRahmen("PsBrushDangerZart", "PsBrushDangerRand", "LoeschenAngefragt", loeschKnoepfe, "LoeschenFrage"));
+        details.Children.Add(BaueAbfrageRahmen("PsBrushDangerZart", "PsBrushDangerRand", "Loeschfrage", loeschKnoepfe, "Loeschfragetext"));
 
         var verschiebeKnoepfe = BaueKnopfleiste();
         var auswahl = new ComboBox
@@ -161,10 +159,10 @@ public partial class DispoAnsicht : UserControl
             Width = 110,
             VerticalAlignment = VerticalAlignment.Center
         };
-        auswahl.Bind(ItemsControl.ItemsSourceProperty, Bindung("Verschiebeoptionen"));
-        // Two-way on the index, so the picked entry of Verschiebeoptionen is written back as a
+        auswahl.Bind(ItemsControl.ItemsSourceProperty, Bindung("Aufschubwahl"));
+        // Two-way on the index, so the picked entry of Aufschubwahl is written back as a
         // position, not as the option value.
-        auswahl.Bind(ComboBox.SelectedIndexProperty, new Binding("VerschiebeAuswahl") { Mode = BindingMode.TwoWay });
+        auswahl.Bind(ComboBox.SelectedIndexProperty, new Binding("AufschubIndex") { Mode = BindingMode.TwoWay });
         verschiebeKnoepfe.Children.Add(auswahl);
         var verschieben = new Button
         {
@@ -173,13 +171,13 @@ public partial class DispoAnsicht : UserControl
             Padding = new Thickness(14, 8, 14, 8)
         };
         SetzeInhalt(verschieben, "Verschieben");
-        verschieben.Bind(Button.CommandProperty, ViewModelBefehl("VerschiebenBestaetigenCommand"));
+        verschieben.Bind(Button.CommandProperty, ViewModelBefehl("AufschiebenCommand"));
         // Same as for deleting: the job item itself is the parameter of the move command.
         verschieben.Bind(Button.CommandParameterProperty, new Binding());
         verschiebeKnoepfe.Children.Add(verschieben);
-        verschiebeKnoepfe.Children.Add(BaueAbbruchKnopf("Abbrechen", "VerschiebenAbbrechenCommand"));
-        // The date picker bar appears only while VerschiebenOffen is true.
-        details.Children.Add(BaueAbfrageRahmen("PsBrushInputBg", "PsBrushBorder", "VerschiebenOffen", verschiebeKnoepfe, "VerschiebenHinweis"));
+        verschiebeKnoepfe.Children.Add(BaueAbbruchKnopf("Abbrechen", "BehalteTerminCommand"));
+        // The date picker bar appears only while Aufschubfrage is true.
+        details.Children.Add(BaueAbfrageRahmen("PsBrushInputBg", "PsBrushBorder", "Aufschubfrage", verschiebeKnoepfe, "Aufschubfragetext"));
 
         return details;
     }
@@ -298,7 +296,7 @@ public partial class DispoAnsicht : UserControl
 
     /// <summary>
     /// The header and the plan status text share these classes, so styles for "geplant" and
-    /// "ueberfaellig" colour both in step with the job's Planstand.
+    /// "ueberfaellig" colour both in step with the job's Stand.
     /// </summary>
     private static void BindePlanstandKlassen(StyledElement ziel)
     {
@@ -310,7 +308,7 @@ public partial class DispoAnsicht : UserControl
     /// ObjectConverters.Equal compares Planstand with the given enum value, giving true only for
     /// that one state, so at most one of the two classes is active at a time.
     /// </summary>
-    private static Binding PlanstandVergleich(Planstand stand) => new("Planstand")
+    private static Binding PlanstandVergleich(Planstand stand) => new("Stand")
     {
         Converter = ObjectConverters.Equal,
         ConverterParameter = stand

@@ -37,23 +37,23 @@ public partial class DispoAnsicht
             Theme = this.FindResource("PsBody") as ControlTheme,
             FontWeight = FontWeight.SemiBold
         };
-        titel.Bind(TextBlock.TextProperty, new Binding("Name"));
+        titel.Bind(TextBlock.TextProperty, new Binding("Fahrer"));
         angaben.Children.Add(titel);
 
         var kennzeichnung = new TextBlock
         {
             Theme = this.FindResource("Messname") as ControlTheme
         };
-        // Line and Zeitraum are joined with a spaced dot, so "12" and "Mo–Fr" show as "12 ·
-        // Mo–Fr".
+        // Route and status are joined with a spaced dot, so "Berlin → Dresden" and "Offen bis ..."
+        // show as "Berlin → Dresden · Offen bis ...".
         var linie = new Run();
-        linie.Bind(Run.TextProperty, new Binding("Linie"));
+        linie.Bind(Run.TextProperty, new Binding("Strecke"));
         kennzeichnung.Inlines!.Add(linie);
         kennzeichnung.Inlines.Add(" ");
         kennzeichnung.Inlines.Add(new Run { Text = "·" });
         kennzeichnung.Inlines.Add(" ");
         var zeitraum = new Run();
-        zeitraum.Bind(Run.TextProperty, new Binding("Zeitraum"));
+        zeitraum.Bind(Run.TextProperty, new Binding("Statustext"));
         kennzeichnung.Inlines.Add(zeitraum);
         angaben.Children.Add(kennzeichnung);
 
@@ -62,7 +62,7 @@ public partial class DispoAnsicht
             Theme = this.FindResource("Messname") as ControlTheme,
             TextWrapping = TextWrapping.Wrap
         };
-        beschreibung.Bind(TextBlock.TextProperty, new Binding("Beschreibung"));
+        beschreibung.Bind(TextBlock.TextProperty, new Binding("Notiz"));
         angaben.Children.Add(beschreibung);
 
         var aktionen = new StackPanel
@@ -80,10 +80,10 @@ public partial class DispoAnsicht
             Margin = new Thickness(0, 0, 8, 0)
         };
         SetzeInhalt(insSpielLegen, new TextExtension("Ins Spiel legen").ProvideValue(null!));
-        insSpielLegen.Bind(Button.CommandProperty, ListenBindung("InsSpielLegenCommand"));
+        insSpielLegen.Bind(Button.CommandProperty, ListenBindung("InsSpielCommand"));
         // An empty binding passes the entry's own item as the command parameter.
         insSpielLegen.Bind(Button.CommandParameterProperty, new Binding());
-        insSpielLegen.Bind(Visual.IsVisibleProperty, ListenBindung("KannInsSpielLegen"));
+        insSpielLegen.Bind(Visual.IsVisibleProperty, ListenBindung("KannInsSpiel"));
         aktionen.Children.Add(insSpielLegen);
 
         var entfernen = new Button
@@ -91,10 +91,10 @@ public partial class DispoAnsicht
             Theme = this.FindResource("PsQuietButton") as ControlTheme
         };
         SetzeInhalt(entfernen, new TextExtension("Entfernen").ProvideValue(null!));
-        entfernen.Bind(Button.CommandProperty, ListenBindung("EntfernenCommand"));
+        entfernen.Bind(Button.CommandProperty, ListenBindung("LoeschenCommand"));
         entfernen.Bind(Button.CommandParameterProperty, new Binding());
-        // Unlike KannInsSpielLegen, this flag is read from the item itself, not from the list.
-        entfernen.Bind(Visual.IsVisibleProperty, new Binding("IstEntfernbar"));
+        // Unlike KannInsSpiel, this flag is read from the item itself, not from the list.
+        entfernen.Bind(Visual.IsVisibleProperty, new Binding("KannEntfernen"));
         aktionen.Children.Add(entfernen);
 
         return raster;

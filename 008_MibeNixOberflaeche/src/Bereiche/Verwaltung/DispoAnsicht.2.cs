@@ -93,14 +93,14 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
         {
             var chip = new Button();
             chip.Bind(StyledElement.ThemeProperty, chip.GetResourceObservable("Marktchip"));
-            // The class "an" is set and removed as IstAktiv changes, with no converter.
-            chip.BindClass("an", new Binding("IstAktiv"), null);
-            chip.Bind(ContentControl.ContentProperty, new Binding("Bezeichnung"));
+            // The class "an" is set and removed as An changes, with no converter.
+            chip.BindClass("an", new Binding("An"), null);
+            chip.Bind(ContentControl.ContentProperty, new Binding("Text"));
             // The chip's own DataContext is the market entry, so the command is looked up on the
             // DataContext of the nearest UserControl ancestor. It only resolves once the chip is
             // in the visual tree. A UserControl nested closer than DispoAnsicht would be found
             // first.
-            chip.Bind(Button.CommandProperty, new Binding("DataContext.MarktUmschaltenCommand")
+            chip.Bind(Button.CommandProperty, new Binding("DataContext.WaehleAnhaengerartCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {

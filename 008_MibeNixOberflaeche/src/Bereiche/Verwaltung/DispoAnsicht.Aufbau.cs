@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
@@ -7,6 +8,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Markup.Xaml.XamlIl.Runtime;
 using Avalonia.Styling;
+using MibeNix.Contracts.Dispo;
 using MibeNix.Dispo;
 
 namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
@@ -29,12 +31,27 @@ public partial class DispoAnsicht
         Resources["Wahlkarte"] = KnopfThema();
         Resources["Kachelknopf"] = ErstelleFeldKnopfThema();
         Resources["Zielknopf"] = ErstelleFeldKnopfThema();
-        Resources["Karte"] = ErstelleKartenThema();
+        Resources["Karte"] = Vorlagen.Karte(this);
+        Resources["Kopfzeile"] = ErstelleKartenThema();
+        Resources["Zahl"] = this.FindResource("PsWert");
         Resources["Planstandtext"] = ErstelleStatusTextThema();
         Resources["Frachtkarte"] = MarktkartenVorlage();
         Planungsliste.ItemTemplate = ErzeugePlanungszeilenVorlage();
         Gruppenliste.ItemTemplate = new FuncDataTemplate<Marktgruppe>((_, _) => BaueFrachtGruppe());
         Trailerliste.ItemTemplate = new FuncDataTemplate<Trailerzeile>((_, _) => BaueTrailerzeile(kontext));
+        Marktknopfliste.ItemsPanel = new FuncTemplate<Panel?>(BaueUmbruchPanel);
+        Marktknopfliste.ItemTemplate = new FuncDataTemplate<Marktknopf>((_, _) => ErstelleMarktchip());
+        Vonwahl.ItemTemplate = new FuncDataTemplate<string>((_, _) => BaueStadtText());
+        Nachwahl.ItemTemplate = new FuncDataTemplate<string>((_, _) => BaueStadtTextZwei());
+        foreach (var wahl in new[] { Vonwahl, Nachwahl, Frachtwahl })
+        {
+            // Die Dispo leert und füllt ihre Filterlisten bei jeder Antwort; die Wahl sucht danach ihren Wert wieder.
+            wahl.Items.CollectionChanged += (_, _) => { if (wahl.SelectedIndex < 0 && wahl.Items.Contains(wahl.SelectedValue)) wahl.SelectedItem = wahl.SelectedValue; };
+        }
+        Linienliste.ItemContainerTheme = Vorlagen.Listenzeile(this);
+        Linienliste.ItemTemplate = new FuncDataTemplate<Buslinienplan>((_, _) => ErstelleBereichsEintrag());
+        Halteliste.ItemsPanel = ErzeugeWaagerechtesZeilenPanel();
+        Halteliste.ItemTemplate = new FuncDataTemplate<string>((_, _) => (Control)XamlClosure_60.Build_70(kontext));
     }
 
     /// <summary>Eine Zeile je Anhänger: Kennzeichen, Fahrer, Stand und die Kette seiner Fahrten.</summary>
@@ -44,6 +61,28 @@ public partial class DispoAnsicht
         kopf.Bind(TextBlock.TextProperty, new Binding("Anhaengertext"));
         var stand = new TextBlock { Theme = Thema("Messname") };
         stand.Bind(TextBlock.TextProperty, new Binding("Standtext"));
+        // Der feste Fahrer: der Disponent klappt die Wahl auf und speichert sie für den Anhänger.
+        var fest = new TextBlock { Theme = Thema("Messname"), VerticalAlignment = VerticalAlignment.Center };
+        fest.Bind(TextBlock.TextProperty, new Binding("Festtext"));
+        var festKnopf = new ToggleButton { Theme = Thema("Kachelknopf") };
+        SetzeInhalt(festKnopf, "ändern ⌄");
+        festKnopf.Bind(IsVisibleProperty, new Binding("KannFestenFahrerAendern"));
+        festKnopf.Bind(ToggleButton.IsCheckedProperty, new Binding("FestOffen") { Mode = BindingMode.TwoWay });
+        var festwahl = new ComboBox { Theme = Thema("PsComboBox"), Width = 220, DisplayMemberBinding = new Binding("Name") };
+        festwahl.Bind(ItemsControl.ItemsSourceProperty, new Binding("Festwahl"));
+        festwahl.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("FesterFahrer") { Mode = BindingMode.TwoWay });
+        var festSetzen = new Button { Theme = Thema("PsQuietButton"), Margin = new Thickness(6, 0, 0, 0) };
+        SetzeInhalt(festSetzen, "Speichern");
+        festSetzen.Bind(Button.CommandProperty, ViewModelBefehl("FestenFahrerSetzenCommand"));
+        festSetzen.Bind(Button.CommandParameterProperty, new Binding());
+        var festOffen = new StackPanel { Orientation = Orientation.Horizontal, Children = { festwahl, festSetzen } };
+        festOffen.Bind(IsVisibleProperty, new Binding("FestOffen"));
+        var festzeile = new StackPanel { Orientation = Orientation.Horizontal, Children = { fest, festKnopf, festOffen } };
+        // Fahrer für die nächste Fahrt eines freien Anhängers, ehe ein Ziel gewählt wird.
+        var fahrerwahl = new ComboBox { Theme = Thema("PsComboBox"), Width = 220, Margin = new Thickness(0, 4, 0, 0), DisplayMemberBinding = new Binding("Name") };
+        fahrerwahl.Bind(ItemsControl.ItemsSourceProperty, new Binding("Fahrerwahl"));
+        fahrerwahl.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("GewaehlterFahrer") { Mode = BindingMode.TwoWay });
+        fahrerwahl.Bind(IsVisibleProperty, new Binding("KannFahrerWaehlen"));
         var kette = new ItemsControl { ItemsPanel = ErzeugeWaagerechtesZeilenPanel(), ItemTemplate = (IDataTemplate)XamlClosure_60.Build_40(kontext) };
         kette.Bind(ItemsControl.ItemsSourceProperty, new Binding("Kette"));
         var rolle = new ScrollViewer { Content = kette, HorizontalScrollBarVisibility = Avalonia.Controls.Primitives.ScrollBarVisibility.Auto };
@@ -53,7 +92,7 @@ public partial class DispoAnsicht
         ziele.Bind(ItemsControl.ItemsSourceProperty, new Binding("Ziele"));
         var leer = new ItemsControl { ItemsPanel = ErzeugeWaagerechtesZeilenPanel(), ItemTemplate = LeerzielknopfVorlage() };
         leer.Bind(ItemsControl.ItemsSourceProperty, new Binding("Leerziele"));
-        return new Border { Theme = Thema("Karte"), Child = new StackPanel { Children = { kopf, stand, rolle, ziele, leer } } };
+        return new Border { Theme = Thema("Karte"), Child = new StackPanel { Children = { kopf, stand, festzeile, rolle, fahrerwahl, ziele, leer } } };
     }
 
     private Button BaueLeerzielknopf()
@@ -71,18 +110,8 @@ public partial class DispoAnsicht
         return knopf;
     }
 
-    private Control ErzeugePlanungszeilenInhalt(Planungszeile zeile)
-    {
-        var titel = new TextBlock { Theme = Thema("PsBody"), FontWeight = Avalonia.Media.FontWeight.SemiBold };
-        titel.Bind(TextBlock.TextProperty, new Binding("Frachttext"));
-        var strecke = new TextBlock { Theme = Thema("Messname") };
-        strecke.Bind(TextBlock.TextProperty, new Binding("Strecke"));
-        var stand = new TextBlock { Theme = Thema("Planstandtext") };
-        stand.Bind(TextBlock.TextProperty, new Binding("Planstandtext"));
-        var angaben = new TextBlock { Theme = Thema("Messname") };
-        angaben.Bind(TextBlock.TextProperty, new MultiBinding { StringFormat = "{0} · {1} · {2}", Bindings = { new Binding("Kmtext"), new Binding("Preistext"), new Binding("Faelligtext") } });
-        return new Border { Theme = Thema("Karte"), Child = new StackPanel { Children = { titel, strecke, angaben, stand } } };
-    }
+    /// <summary>Eine Zeile der Planung ist die Karte des Dispo-Eintrags, mit Löschen und Terminverschieben.</summary>
+    private Control ErzeugePlanungszeilenInhalt(Planungszeile zeile) => BaueDispoEintrag();
 
     private Control MarktkarteAufbauen() => MarktkarteBauen();
 
