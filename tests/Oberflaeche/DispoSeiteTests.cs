@@ -1,0 +1,60 @@
+using Avalonia.Controls;
+using Avalonia.Controls.Documents;
+using Avalonia.Headless.XUnit;
+using MibeNix.Contracts.Auth;
+using MibeNix.Contracts.Companies;
+using MibeNix.Dispo;
+using MibeNix.Oberflaeche.Bereiche.Verwaltung;
+using MibeNix.Oberflaeche.ViewModels;
+using MibeNix.Services;
+using MibeNix.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace MibeNix.Tests.Oberflaeche;
+
+/// <summary>Die Dispo-Seite, wie die Hülle sie öffnet, gegen den Webdienst-Stand-in (Saat: stubs/dienst/saat.json).</summary>
+[Collection(Dienstsammlung.Name)]
+public class DispoSeiteTests
+{
+	/// <summary>Der Löschknopf einer Planungszeile (Saat: Auftrag #430) stellt auf der Seite die Rückfrage vor dem Löschen.</summary>
+	[AvaloniaFact]
+	public async Task Planungszeile_fragt_vor_dem_Loeschen()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Dispo;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		Button? Loeschen() => Programm.Bild(fenster).OfType<DispoAnsicht>().SelectMany(s => Programm.Bild(s)).OfType<Button>()
+			.FirstOrDefault(k => k.DataContext is Planungszeile { Id: 430 } && k.IsEffectivelyVisible && Equals(k.Content, "Löschen"));
+		await Programm.WarteAsync(() => Loeschen() is not null);
+		var knopf = Assert.IsType<Button>(Loeschen());
+		knopf.Command!.Execute(knopf.CommandParameter);
+		bool Frage() => Programm.Bild(fenster).OfType<TextBlock>().Any(t => t.IsEffectivelyVisible && t.Text?.StartsWith("Wirklich löschen?") == true);
+		await Programm.WarteAsync(Frage);
+		Assert.True(Frage());
+	}
+
+	/// <summary>Im Busunternehmen legt der Knopf der Seite eine Linie an, und ihre Strecke steht in der Liste der Seite.</summary>
+	[AvaloniaFact]
+	public async Task Buslinie_wird_angelegt_und_steht_in_der_Liste()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, "76561198000000231");
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		await api.CompleteOnboardingAsync(new OnboardingRequest("Bus Probe", "de", "1"));
+		Programm.Dienste.GetRequiredService<SessionState>()
+			.Set(await api.FoundCompanyAsync(new CreateCompanyRequest("Probe Reisen", "PRR", "", Firmenart.Busunternehmen)));
+		shell.Bereich = Bereich.Dispo;
+		await Programm.WarteAsync(() => shell.CurrentPage is DispoViewModel { Buslinien.Staedte.Count: > 0 });
+		var linien = ((DispoViewModel)shell.CurrentPage!).Buslinien;
+		(linien.GewaehlterFahrer, linien.VonStadt, linien.NachStadt) = (linien.Fahrer[0], "Berlin", "Hamburg");
+		Button? Anlegen() => Programm.Bild(fenster).OfType<Button>().FirstOrDefault(k => k.IsEffectivelyVisible && Equals(k.Content, linien.Anlegentext));
+		await Programm.WarteAsync(() => Anlegen() is { IsEffectivelyEnabled: true });
+		Anlegen()!.Command!.Execute(null);
+		bool Strecke() => Programm.Bild(fenster).OfType<TextBlock>().SelectMany(t => t.Inlines ?? []).OfType<Run>().Any(r => r.Text == "Berlin → Hamburg");
+		await Programm.WarteAsync(Strecke);
+		Assert.True(Strecke());
+	}
+}
