@@ -71,7 +71,7 @@ public partial class DispoAnsicht : UserControl
                             {
                                 Theme = Thema("KartNeben"),
                                 VerticalAlignment = VerticalAlignment.Center,
-                                [!TextBlock.TextProperty] = Auftrag("Kunde"),
+                                [!TextBlock.TextProperty] = Auftrag("VonFirma"),
                             },
                             Abzeichen("IstGross", "PsBrushUeberfaellig", "Großauftrag"),
                             Abzeichen("AnhaengerDa", "PsBrushFahrt", "Anhänger da"),
