@@ -161,7 +161,7 @@ public static class Frachtbrief
                 BorderBrush = Stempelrot,
                 BorderThickness = new Thickness(1.4),
                 Padding = new Thickness(8, 3, 8, 3),
-                Child = Text(zustand.ToUpperInvariant(), 11, Mono, Stempelrot, FontWeight.Bold, ausrichtung: TextAlignment.Center),
+                Child = Text(Uebersetzung.Text(zustand).ToUpperInvariant(), 11, Mono, Stempelrot, FontWeight.Bold, ausrichtung: TextAlignment.Center),
             },
         };
 
