@@ -30,9 +30,11 @@ public static class Programm
 		.UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = true })
 		.WithInterFont()
 		// Wie SetupWithLifetime: die Lebensdauer steht, bevor App entsteht (danach lässt Avalonia sie nicht mehr setzen).
+		// Ohne Start gibt es keine Hauptschleife zu beenden: schlösse ein Test das letzte offene Fenster (die Annahmeabfrage
+		// ohne gezeigtes Hauptfenster), hielte Avalonia den Dispatcher an, und der Test bliebe stehen.
 		.AfterPlatformServicesSetup(app => typeof(AppBuilder).GetField("_lifetime", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(app,
 			TestContext.Current.TestClass is IXunitTestClass { Class: var klasse } && klasse.IsDefined(typeof(HandyAttribute), false)
-				? new Handywirt() : new ClassicDesktopStyleApplicationLifetime()));
+				? new Handywirt() : new ClassicDesktopStyleApplicationLifetime { ShutdownMode = ShutdownMode.OnExplicitShutdown }));
 
 	/// <summary>Die Dienste, die App beim Start gebaut hat (App.BaueDienste).</summary>
 	public static ServiceProvider Dienste =>

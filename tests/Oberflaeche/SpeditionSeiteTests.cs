@@ -67,6 +67,7 @@ public class SpeditionSeiteTests
 		var (fenster, seite) = await OeffneAsync(Speditionsbereich.Personal);
 		await Programm.WarteAsync(() => seite.Personal.Karten.Count > 0);
 		seite.Personal.IstRollen = true;
+		await Programm.WarteAsync(() => Programm.Bild(fenster).OfType<PersonalAnsicht>().Any());
 		var personal = Programm.Bild(fenster).OfType<PersonalAnsicht>().First();
 		await Programm.WarteAsync(() => Programm.Bild(personal).OfType<Button>().Any(b => Equals(b.Content, "Neue Rolle anlegen") && b.IsEffectivelyVisible));
 		Klicke(Knopf(personal, t => t == "Neue Rolle anlegen"));
