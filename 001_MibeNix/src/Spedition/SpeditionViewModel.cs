@@ -336,6 +336,7 @@ public sealed partial class SpeditionViewModel : ObservableObject, ISeitenabschi
         }
     }
 
+    public bool ZeigeZweiteFirma => FehlendeFirma is not null;
     public string ZweiteFirmaText => FehlendeFirma == Firmenart.Spedition
         ? Uebersetzung.Text("Spedition gründen oder beitreten")
         : Uebersetzung.Text("Busunternehmen gründen oder beitreten");
