@@ -3,6 +3,7 @@ using Avalonia.Controls.Documents;
 using Avalonia.Headless.XUnit;
 using MibeNix.Contracts.Auth;
 using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Dispo;
 using MibeNix.Dispo;
 using MibeNix.Oberflaeche.Bereiche.Verwaltung;
 using MibeNix.Oberflaeche.ViewModels;
@@ -33,6 +34,34 @@ public class DispoSeiteTests
 		bool Frage() => Programm.Bild(fenster).OfType<TextBlock>().Any(t => t.IsEffectivelyVisible && t.Text?.StartsWith("Wirklich löschen?") == true);
 		await Programm.WarteAsync(Frage);
 		Assert.True(Frage());
+	}
+
+	/// <summary>
+	/// Der Rückfrachtknopf des Anhängers (Saat: Auftrag #430 Berlin → Dresden auf „Plane 1“) öffnet die Wahl in der Seitenleiste; eine
+	/// andere Ladung gewählt, legt „Rückfracht anlegen“ sie an, und die Planung zeigt sie als Rückfracht zu #430.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Rueckfracht_wird_gewaehlt_und_angelegt()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Dispo;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		Button? Knopf(string text) => Programm.Bild(fenster).OfType<DispoAnsicht>().SelectMany(s => Programm.Bild(s)).OfType<Button>()
+			.FirstOrDefault(k => k.IsEffectivelyVisible && Equals(k.Content, text));
+		void Druecke(Button knopf) => knopf.Command!.Execute(knopf.CommandParameter);
+		await Programm.WarteAsync(() => Knopf("Rückfracht nach Berlin") is not null);
+		Druecke(Knopf("Rückfracht nach Berlin")!);
+		ComboBox? Ladung() => Programm.Bild(fenster).OfType<ComboBox>().FirstOrDefault(c => c.Name == "Rueckladungswahl" && c.IsEffectivelyVisible);
+		await Programm.WarteAsync(() => Ladung() is { ItemCount: > 1 });
+		var ladung = Assert.IsType<ComboBox>(Ladung());
+		ladung.SelectedItem = ladung.Items.OfType<Rueckfrachtladung>().Single(l => l.Fracht == "Papier");
+		await Programm.WarteAsync(() => Knopf("Rückfracht anlegen") is { IsEffectivelyEnabled: true });
+		Druecke(Knopf("Rückfracht anlegen")!);
+		bool Rueckfracht() => Programm.Texte(fenster).Contains("Rückfracht zu #430")
+			&& Programm.Texte(fenster).Any(t => t.StartsWith("Rückfracht Papier nach Berlin angelegt."));
+		await Programm.WarteAsync(Rueckfracht);
+		Assert.True(Rueckfracht());
 	}
 
 	/// <summary>Im Busunternehmen legt der Knopf der Seite eine Linie an, und ihre Strecke steht in der Liste der Seite.</summary>

@@ -2,6 +2,7 @@
 using System.Text.Json;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Dispo;
+using MibeNix.Contracts.Jobs;
 using MibeNix.Contracts.Niederlassungen;
 
 namespace MibeNix.Stubs.Dienst.Routen;
@@ -143,9 +144,7 @@ public static class Dispo
 
         app.MapGet("api/dispo/meinplan", (Ich ich) => Plan(ich));
 
-        app.MapGet("api/dispo/firmen", (int spiel, string stadt, Ich ich) => Orte(ich, spiel)
-            .Where(o => string.Equals(o.Stadt, stadt, StringComparison.OrdinalIgnoreCase)).Select(o => o.Firma)
-            .Where(f => f.Length > 0).Distinct().Order().ToArray());
+        app.MapGet("api/dispo/firmen", (int spiel, string stadt, Ich ich) => Firmen(ich, spiel, stadt).Order().ToArray());
 
         app.MapGet("api/dispo/staedte", (int spiel, Ich ich) => Orte(ich, spiel).Select(o => o.Stadt).Distinct().Order().ToArray());
 
@@ -175,33 +174,39 @@ public static class Dispo
         });
 
         app.MapGet("api/dispo/eigenfracht/{anhaengerId:int}", (int anhaengerId, Ich ich) =>
-        {
-            var a = Anhaenger(ich).FirstOrDefault(x => x.Id == anhaengerId) ?? throw Fehler.NichtDa();
-            return new Frachtabhier(a.Id, a.Spiel, a.Stadt, a.Firma, a.Kapazitaet, []);
-        });
+            Abhier(ich, Anhaenger(ich).FirstOrDefault(x => x.Id == anhaengerId) ?? throw Fehler.NichtDa()));
 
         app.MapPost("api/dispo/eigenfracht", (string? markt, Frachtabhierwunsch w, Ich ich, Melder melder) =>
         {
             var a = Anhaenger(ich).FirstOrDefault(x => x.Id == w.AnhaengerId) ?? throw Fehler.NichtDa();
-            var auftrag = NeuerAuftrag(ich, Neu(ich, a.Spiel, a.Stadt, w.VonFirma, w.NachStadt, w.NachFirma, w.Fracht, a.Kapazitaet,
-                null, a.Ladung) with { NurAnhaengerId = a.Id }, ich.MeineFirma.Id);
-            Setze(ich, auftrag with { Zustand = Fahrauftragszustand.Uebernommen, Zuteilungen = [Zuteilung(ich, auftrag, w.FahrerId, a.Id)] });
+            var ab = Abhier(ich, a);
+            var ziel = Eigenfrachtregeln.Ziel(ab, w) ?? throw Fehler.Ungueltig("eigenfracht_ungueltig");
+            var auftrag = NeuerAuftrag(ich, Neu(ich, a.Spiel, ab.Stadt, w.VonFirma, w.NachStadt, w.NachFirma, w.Fracht, a.Kapazitaet,
+                ziel.Km, a.Ladung) with { NurAnhaengerId = a.Id, PreisCents = ziel.PreisCents }, ich.MeineFirma.Id);
+            // Die Fracht hängt hinter der Kette an, auf einer Kettenstelle für sich (gleiche Stellen fahren als Sammelladung).
+            var stelle = Kette(ich, a).Select(e => e.Kettenstelle).DefaultIfEmpty(-1).Max() + 1;
+            var zuteilung = Zuteilung(ich, auftrag, w.FahrerId, a.Id);
+            Setze(ich, auftrag with
+            {
+                Zustand = Fahrauftragszustand.Uebernommen,
+                Zuteilungen = [zuteilung with { Etappen = [.. zuteilung.Etappen.Select(e => e with { Kettenstelle = stelle })] }],
+            });
             return Geaendert(ich, melder, markt);
         });
 
         app.MapGet("api/dispo/{id:int}/rueckfracht/{anhaengerId:int}", (int id, int anhaengerId, Ich ich) =>
-        {
-            var hin = Auftrag(ich, id);
-            var a = Anhaenger(ich).FirstOrDefault(x => x.Id == anhaengerId) ?? throw Fehler.NichtDa();
-            return new Rueckfrachtauswahl(hin.Id, hin.Spiel, hin.NachStadt, hin.VonStadt, a.Kapazitaet, hin.Km ?? 0, 0, []);
-        });
+            Rueckauswahl(ich, Auftrag(ich, id), Anhaenger(ich).FirstOrDefault(x => x.Id == anhaengerId) ?? throw Fehler.NichtDa()));
 
         app.MapPost("api/dispo/{id:int}/rueckfracht", (int id, string? markt, Rueckfrachtwunsch w, Ich ich, Melder melder) =>
         {
             var hin = Auftrag(ich, id);
             var a = Anhaenger(ich).FirstOrDefault(x => x.Id == w.AnhaengerId) ?? throw Fehler.NichtDa();
-            NeuerAuftrag(ich, Neu(ich, hin.Spiel, hin.NachStadt, w.VonFirma, hin.VonStadt, w.NachFirma, w.Fracht, a.Kapazitaet,
-                hin.Km, a.Ladung) with { RueckfrachtZu = hin.Id, NurAnhaengerId = a.Id }, ich.MeineFirma.Id);
+            if (Liste(ich.Lager, ich.MeineFirma.Id).Any(x => x.RueckfrachtZu == hin.Id && x.Zustand != Fahrauftragszustand.Abgebrochen))
+                throw Fehler.Ungueltig("rueckfracht_da");
+            var auswahl = Rueckauswahl(ich, hin, a);
+            if (!Rueckfrachtregeln.Passt(auswahl, w)) throw Fehler.Ungueltig("rueckfracht_ungueltig");
+            NeuerAuftrag(ich, Neu(ich, hin.Spiel, hin.NachStadt, w.VonFirma, hin.VonStadt, w.NachFirma, w.Fracht, auswahl.Tonnen,
+                auswahl.Km, a.Ladung) with { RueckfrachtZu = hin.Id, NurAnhaengerId = a.Id, PreisCents = auswahl.PreisCents }, ich.MeineFirma.Id);
             return Geaendert(ich, melder, markt);
         });
 
@@ -390,6 +395,65 @@ public static class Dispo
         Tonnen: e.Tonnen);
 
     private static string Kennung(string name) => name.Trim().ToLowerInvariant().Replace(' ', '_');
+
+    /// <summary>Wo der Anhänger am Ende seiner Kette steht und welche Frachten dort auf ihn passen (Eigenfrachtregeln).</summary>
+    private static Frachtabhier Abhier(Ich ich, Dispoanhaenger a)
+    {
+        var (stadt, firma) = Ende(ich, a);
+        var (frachten, zuordnungen, km) = Frachtwissen(ich, a, stadt);
+        return new Frachtabhier(a.Id, a.Spiel, stadt, firma, a.Kapazitaet, Eigenfrachtregeln.Baue(firma,
+            Firmen(ich, a.Spiel, stadt).Select(f => new Spielfirma(f, Kennung(f))),
+            Orte(ich, a.Spiel).Where(o => o.Firma.Length > 0).Distinct().Select(o => new Ortsfirma(o.Stadt, o.Firma, Kennung(o.Firma))),
+            km, frachten, zuordnungen, a.Kapazitaet, a.Ladung, a.Spiel));
+    }
+
+    /// <summary>Die Rückfracht zur Hinfracht: von deren Ziel zu deren Start, mit den Frachten, die dort auf den Anhänger passen.</summary>
+    private static Rueckfrachtauswahl Rueckauswahl(Ich ich, Fahrauftrag hin, Dispoanhaenger a)
+    {
+        var (frachten, zuordnungen, km) = Frachtwissen(ich, a, hin.NachStadt);
+        var strecke = hin.Km ?? km.GetValueOrDefault(hin.VonStadt);
+        Spielfirma[] In(string stadt) => [.. Firmen(ich, hin.Spiel, stadt).Select(f => new Spielfirma(f, Kennung(f)))];
+        return new Rueckfrachtauswahl(hin.Id, hin.Spiel, hin.NachStadt, hin.VonStadt, a.Kapazitaet, strecke,
+            Frachtmarktregeln.PreisCents(strecke, a.Kapazitaet, a.Ladung), Rueckfrachtregeln.Baue(In(hin.NachStadt), In(hin.VonStadt), frachten, zuordnungen));
+    }
+
+    /// <summary>Das Ende der Kette des Anhängers: das Ziel seiner letzten offenen Fahrt oder Leerfahrt, sonst sein Standort.</summary>
+    private static (string Stadt, string Firma) Ende(Ich ich, Dispoanhaenger a) =>
+        Kette(ich, a).Select(e => (e.Nach, e.NachFirma)).DefaultIfEmpty((a.Stadt, a.Firma)).Last();
+
+    /// <summary>Die offenen Fahrten und Leerfahrten des Anhängers in der Reihenfolge, in der die Dispo seine Kette legt.</summary>
+    private static IEnumerable<Etappe> Kette(Ich ich, Dispoanhaenger a) =>
+        Liste(ich.Lager, ich.MeineFirma.Id).Where(x => x.IstUebernommen).SelectMany(x => x.Zuteilungen).Where(z => z.AnhaengerId == a.Id)
+            .OrderBy(z => z.ZuteilungId).SelectMany(z => z.Etappen.Where(e => !e.Erledigt))
+            .Concat(ich.Lager.Liste<Dispoleerfahrt>("leerfahrten", ich.MeineFirma.Id).Where(l => l.AnhaengerId == a.Id).Select(l => l.AlsEtappe()))
+            .OrderBy(e => e.Kettenstelle);
+
+    /// <summary>
+    /// Was der Dienst über Frachten weiß (Frachtbörse, Aufträge, gefahrene Fahrten): welche Firma welche auf den Anhänger passende
+    /// Fracht verlädt oder annimmt, und die km von der Stadt zu den anderen Städten.
+    /// </summary>
+    private static (Dictionary<string, string> Frachten, Frachtzuordnung[] Zuordnungen, Dictionary<string, int> Km) Frachtwissen(Ich ich,
+        Dispoanhaenger a, string stadt)
+    {
+        List<(string VonStadt, string VonFirma, string NachStadt, string NachFirma, string Fracht, int Km)> bekannt =
+        [
+            .. Angebote(ich, a.Spiel).Select(x => (x.VonStadt, x.VonFirma, x.NachStadt, x.NachFirma, x.Fracht, x.Km)),
+            .. Liste(ich.Lager, ich.FirmaId).Where(x => x.Spiel == a.Spiel).Select(x => (x.VonStadt, x.VonFirma, x.NachStadt, x.NachFirma, x.Fracht, x.Km ?? 0)),
+            .. ich.Lager.Liste<JobRow>("fahrten", ich.FirmaId).Where(f => (int)f.Game == a.Spiel)
+                .Select(f => (f.SourceCity, f.SourceCompany, f.DestinationCity, f.DestinationCompany, f.CargoName, (int)f.PlannedDistanceKm)),
+        ];
+        bekannt.RemoveAll(x => Frachtkatalog.Ladung(x.Fracht) != a.Ladung);
+        bool Hier(string s) => string.Equals(s, stadt, StringComparison.OrdinalIgnoreCase);
+        return (bekannt.Select(x => x.Fracht).DistinctBy(Kennung).ToDictionary(Kennung),
+            [.. bekannt.SelectMany(x => new[] { new Frachtzuordnung(Kennung(x.VonFirma), Kennung(x.Fracht), Rueckfrachtregeln.Verlaedt),
+                new Frachtzuordnung(Kennung(x.NachFirma), Kennung(x.Fracht), Rueckfrachtregeln.NimmtAn) })],
+            bekannt.Where(x => x.Km > 0 && Hier(x.VonStadt) != Hier(x.NachStadt)).GroupBy(x => Hier(x.VonStadt) ? x.NachStadt : x.VonStadt, StringComparer.OrdinalIgnoreCase)
+                .ToDictionary(g => g.Key, g => g.Min(x => x.Km), StringComparer.OrdinalIgnoreCase));
+    }
+
+    /// <summary>Die Firmen, die der Dienst in einer Stadt kennt.</summary>
+    private static IEnumerable<string> Firmen(Ich ich, int spiel, string stadt) => Orte(ich, spiel)
+        .Where(o => string.Equals(o.Stadt, stadt, StringComparison.OrdinalIgnoreCase)).Select(o => o.Firma).Where(f => f.Length > 0).Distinct();
 
     /// <summary>Städte und Firmen, die der Dienst kennt: Kaufstädte, Frachtbörse, Niederlassungen.</summary>
     private static IEnumerable<(string Stadt, string Firma)> Orte(Ich ich, int spiel) =>

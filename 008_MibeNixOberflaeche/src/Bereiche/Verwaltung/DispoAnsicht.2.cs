@@ -30,13 +30,13 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
                 VerticalAlignment = VerticalAlignment.Center
             };
             zeile.Children.Add(bild);
-            // The picture is chosen from the same Bezeichnung shown as text, so both always show
+            // The picture is chosen from the same Fracht shown as text, so both always show
             // the same name.
-            bild.Bind(FrachtBild.FrachtProperty, new Binding("Bezeichnung"));
+            bild.Bind(FrachtBild.FrachtProperty, new Binding("Fracht"));
 
             var text = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
             zeile.Children.Add(text);
-            text.Bind(TextBlock.TextProperty, new Binding("Bezeichnung"));
+            text.Bind(TextBlock.TextProperty, new Binding("Fracht"));
 
             return zeile;
         }
@@ -59,11 +59,11 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
                 VerticalAlignment = VerticalAlignment.Center
             };
             zeile.Children.Add(bild);
-            bild.Bind(FrachtBild.FrachtProperty, new Binding("Bezeichnung"));
+            bild.Bind(FrachtBild.FrachtProperty, new Binding("Fracht"));
 
             var text = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
             zeile.Children.Add(text);
-            text.Bind(TextBlock.TextProperty, new Binding("Bezeichnung"));
+            text.Bind(TextBlock.TextProperty, new Binding("Fracht"));
 
             return zeile;
         }

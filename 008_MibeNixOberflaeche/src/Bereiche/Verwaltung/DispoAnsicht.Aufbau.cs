@@ -4,6 +4,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
+using Avalonia.LogicalTree;
 using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Markup.Xaml.XamlIl.Runtime;
@@ -41,6 +42,14 @@ public partial class DispoAnsicht
         Trailerliste.ItemTemplate = new FuncDataTemplate<Trailerzeile>((_, _) => BaueTrailerzeile(kontext));
         Marktknopfliste.ItemsPanel = new FuncTemplate<Panel?>(BaueUmbruchPanel);
         Marktknopfliste.ItemTemplate = new FuncDataTemplate<Marktknopf>((_, _) => ErstelleMarktchip());
+        Eigenladungswahl.ItemTemplate = ErstelleFrachtwahlVorlage();
+        Rueckladungswahl.ItemTemplate = ErstelleRueckfrachtVorlage();
+        foreach (var wahl in Wahlleiste.GetLogicalDescendants().OfType<ComboBox>())
+        {
+            // Die Wahlen der Seitenleiste hängen aneinander: die Zeile stellt die nächste auf den ersten Eintrag, ehe deren Liste
+            // wechselt, und die Wahl verliert ihn dabei; steht sie danach leer, nimmt sie wie die Zeile den ersten ihrer neuen Liste.
+            wahl.PropertyChanged += (_, e) => { if (e.Property == ItemsControl.ItemsSourceProperty && wahl.SelectedIndex < 0 && wahl.ItemCount > 0) wahl.SelectedIndex = 0; };
+        }
         Vonwahl.ItemTemplate = new FuncDataTemplate<string>((_, _) => BaueStadtText());
         Nachwahl.ItemTemplate = new FuncDataTemplate<string>((_, _) => BaueStadtTextZwei());
         foreach (var wahl in new[] { Vonwahl, Nachwahl, Frachtwahl })
@@ -92,7 +101,19 @@ public partial class DispoAnsicht
         ziele.Bind(ItemsControl.ItemsSourceProperty, new Binding("Ziele"));
         var leer = new ItemsControl { ItemsPanel = ErzeugeWaagerechtesZeilenPanel(), ItemTemplate = LeerzielknopfVorlage() };
         leer.Bind(ItemsControl.ItemsSourceProperty, new Binding("Leerziele"));
-        return new Border { Theme = Thema("Karte"), Child = new StackPanel { Children = { kopf, stand, festzeile, rolle, fahrerwahl, ziele, leer } } };
+        // Die Wahlen der Seitenleiste: eigene Fracht ab dem Ende der Kette, Rückfracht zur Hinfracht.
+        var eigen = new Button { Theme = Thema("PsQuietButton"), Margin = new Thickness(0, 4, 6, 0) };
+        SetzeInhalt(eigen, "Eigene Fracht");
+        eigen.Bind(IsVisibleProperty, new Binding("KannPlanen"));
+        eigen.Bind(Button.CommandProperty, ViewModelBefehl("FrachtAbHierCommand"));
+        eigen.Bind(Button.CommandParameterProperty, new Binding());
+        var rueck = new Button { Theme = Thema("PsQuietButton"), Margin = new Thickness(0, 4, 0, 0) };
+        rueck.Bind(ContentControl.ContentProperty, new Binding("Rueckfrachtknopftext"));
+        rueck.Bind(IsVisibleProperty, new Binding("HatRueckfrachtknopf"));
+        rueck.Bind(Button.CommandProperty, ViewModelBefehl("RueckfrachtWaehlenCommand"));
+        rueck.Bind(Button.CommandParameterProperty, new Binding());
+        var wahlen = new StackPanel { Orientation = Orientation.Horizontal, Children = { eigen, rueck } };
+        return new Border { Theme = Thema("Karte"), Child = new StackPanel { Children = { kopf, stand, festzeile, rolle, fahrerwahl, ziele, leer, wahlen } } };
     }
 
     private Button BaueLeerzielknopf()
