@@ -36,6 +36,8 @@ public static class Dienste
         dienste.AddSingleton<Fehlermelder>();
         dienste.AddSingleton<Etappenwache>();
         dienste.AddSingleton<IDispoplanquelle, Dispoplanquelle>();
+        dienste.AddSingleton<Spielstandleger>();
+        dienste.AddSingleton<ISpielstandleger, Spielstandanschluss>();
         dienste.AddSingleton<MacLinienanschluss>();
         dienste.AddSingleton<ILinienleger>(anbieter => anbieter.GetRequiredService<MacLinienanschluss>());
         dienste.AddSingleton<IFahrzeugeinblendung, MacFahrzeugeinblendung>();
@@ -68,7 +70,7 @@ public static class Dienste
             null,
             anbieter.GetRequiredService<IFahrtfensterlage>(),
             anbieter.GetRequiredService<IDispoplanquelle>(),
-            null,
+            anbieter.GetRequiredService<ISpielstandleger>(),
             anbieter.GetRequiredService<IPannenhilfe>(),
             anbieter.GetRequiredService<ITakt>(),
             anbieter.GetRequiredService<MacLinienanschluss>(),

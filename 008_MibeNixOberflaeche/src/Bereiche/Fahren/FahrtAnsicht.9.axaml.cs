@@ -226,6 +226,22 @@ public partial class FahrtAnsicht : UserControl
         fahrtLegen.Bind(Button.CommandProperty, new Binding("SofortLegenCommand"));
         fahrtLegenBereich.Children.Add(fahrtLegen);
 
+        // Der Weg über den Spielstand: die Stände lesen, einen wählen und die Fahrten hineinlegen.
+        var spielstand = new ComboBox { Theme = Thema("PsComboBox"), Width = 320, Margin = new Thickness(0, 8, 0, 0), DisplayMemberBinding = new Binding("Anzeige") };
+        spielstand.Bind(ItemsControl.ItemsSourceProperty, new Binding("Spielstaende"));
+        spielstand.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("GewaehlterSpielstand") { Mode = BindingMode.TwoWay });
+        fahrtLegenBereich.Children.Add(spielstand);
+        var standknoepfe = new WrapPanel { Margin = new Thickness(0, 8, 0, 0) };
+        foreach ((string text, string befehl) in new[] { ("Spielstände lesen", "SpielstaendeLesenCommand"),
+                     ("In den Spielstand legen", "InsSpielLegenCommand"), ("Mit eigenem Anhänger", "MitEigenemAnhaengerCommand") })
+        {
+            var knopf = new Button { Theme = Thema("Cockpitknopf"), Padding = new Thickness(12, 5, 12, 5), Margin = new Thickness(0, 0, 8, 0) };
+            SetzeText(knopf, ContentControl.ContentProperty, text);
+            knopf.Bind(Button.CommandProperty, new Binding(befehl));
+            standknoepfe.Children.Add(knopf);
+        }
+        fahrtLegenBereich.Children.Add(standknoepfe);
+
         var fahrtMeldung = new TextBlock
         {
             Theme = Thema("PsMessname"),
