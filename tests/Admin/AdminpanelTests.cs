@@ -123,6 +123,32 @@ public class AdminpanelTests
 		panel.Close();
 	}
 
+	/// <summary>
+	/// Auf der Firmenseite sperrt "Sperren" über den Firmendialog mit Grund: der Sperrsatz mit dem Grund und "Entsperren"
+	/// stehen; "Entsperren" hebt die Sperre wieder auf.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Spedition_wird_gesperrt_und_entsperrt()
+	{
+		var (panel, vm) = await OeffnePanelAsync(Adminbereich.Speditionen);
+		await Programm.WarteAsync(() => vm.Speditionskarten.Any(k => k.Name == "Südwind Spedition"));
+		await vm.OeffneSpeditionskarteCommand.ExecuteAsync(vm.Speditionskarten.First(k => k.Name == "Südwind Spedition"));
+		await Programm.WarteAsync(() => Sichtbar(panel).Contains("Südwind Spedition"));
+
+		Knopf(panel, "Sperren").Command!.Execute(null);
+		await Programm.WarteAsync(() => Feld(panel, "Grund") is not null);
+		Feld(panel, "Grund")!.Text = "Verdacht auf Betrug";
+		var bestaetigen = Programm.Bild(panel).OfType<Button>().Last(b => b.IsEffectivelyVisible && Equals(b.Content, "Sperren"));
+		await ((CommunityToolkit.Mvvm.Input.IAsyncRelayCommand)bestaetigen.Command!).ExecuteAsync(null);
+		await Programm.WarteAsync(() => Sichtbar(panel).Any(t => t?.Contains("Verdacht auf Betrug") == true));
+		Assert.True(vm.FirmaGesperrt);
+
+		await ((CommunityToolkit.Mvvm.Input.IAsyncRelayCommand)Knopf(panel, "Entsperren").Command!).ExecuteAsync(null);
+		Assert.False(vm.FirmaGesperrt);
+		Assert.True(Knopf(panel, "Sperren").IsEffectivelyVisible);
+		panel.Close();
+	}
+
 	/// <summary>Ein neues Ticket von Ben steht ohne Seitenwechsel in Annas Ticketliste (der Hub meldet TicketGeaendert).</summary>
 	[AvaloniaFact]
 	public async Task Neues_Ticket_steht_ohne_Seitenwechsel()

@@ -296,13 +296,13 @@ public sealed partial class AdminpanelViewModel : ObservableObject
             Firmenhinweise.Add(new Firmenhinweis("gruen", "Alles in Ordnung", "Nichts Auffälliges in dieser Spedition."));
     }
 
-    private void AufSpeditionskasse()
+    private void AufSpeditionskasse() => AufOberflaeche(() =>
     {
         // The cash book is reloaded only while its tab is visible. The call is not awaited.
         if (Firmenseite is null || !IstKassenreiter)
             return;
         _ = LadeKasseAsync();
-    }
+    });
 
     public bool IstKasse7 => KasseZeitraum == 7;
     public bool IstKasse30 => KasseZeitraum == 30;

@@ -25,7 +25,17 @@ public static class Adminbetrieb
         fuhrpark.MapGet("", (string? suche, Ich ich) => Fahrzeuge(ich.Lager).Select(f => f.Fahrzeug)
             .Where(f => string.IsNullOrWhiteSpace(suche) || $"{f.Kennzeichen} {f.CustomName} {f.Spedition} {f.Fahrer} {f.Bezeichnung}".Contains(suche.Trim(), StringComparison.OrdinalIgnoreCase)));
         Fahrzeugroute<Kennzeichenwunsch>(fuhrpark, "kennzeichen", w => w.IstAnhaenger, w => new { kennzeichen = w.Kennzeichen });
-        Fahrzeugroute<Fahrzeugeingriff>(fuhrpark, "werkstatt-raus", w => w.IstAnhaenger, _ => new { inWerkstattSeit = (DateTime?)null, werkstattauftrag = (object?)null });
+        // Ein offener Werkstattauftrag wird dabei storniert, seine Kosten gehen an die Spedition zurück.
+        fuhrpark.MapPost("{id:int}/werkstatt-raus", (int id, Fahrzeugeingriff w, Ich ich, Melder melder) =>
+        {
+            if (Fahrzeuge(ich.Lager).FirstOrDefault(z => z.Fahrzeug.Id == id && z.Fahrzeug.IstAnhaenger == w.IstAnhaenger).Zeile?["werkstattauftrag"]?["id"] is { } nummer
+                && ich.Lager.Sammlung("werkstattauftraege").FirstOrDefault(o => (int?)o["id"] == (int)nummer) is { } roh && roh.Als<MibeNix.Contracts.Wartung.Werkstattauftrag>() is { Laeuft: true } auftrag)
+            {
+                ich.Lager.Sammlung("werkstattauftraege").Remove(roh);
+                if (auftrag.Kosten > 0) Geld.BucheFirma(ich.Lager, melder, (int)roh[Lager.Firmenfeld]!, auftrag.Ats ? "ATS" : "ETS2", (long)(auftrag.Kosten * 100), "Werkstatt storniert", "Maintenance");
+            }
+            return Fahrzeugaenderung(ich, null, id, w.IstAnhaenger, "werkstatt-raus", new { inWerkstattSeit = (DateTime?)null, werkstattauftrag = (object?)null });
+        });
         Fahrzeugroute<Fahrzeugeingriff>(fuhrpark, "zuweisung-loesen", w => w.IstAnhaenger, _ => new { fahrerId = (int?)null, fahrer = (string?)null });
 
         // — Auffälliges und Bot-Verdacht: Listen mit Stand —
@@ -156,12 +166,15 @@ public static class Adminbetrieb
                 AcceptsApplications = f.NimmtBewerbungen, Locked = z.Locked, LockedReason = (string?)akte["grund"], LockedAt = (DateTime?)akte["am"],
             };
         });
-        g.MapPost("{id:int}/sperren", (int id, Speditionssperrwunsch w, Ich ich) => Firmenaenderung(ich, id, "gesperrt", new { gesperrt = true, grund = w.Grund, am = DateTime.UtcNow, von = ich.Nutzer.Name }));
-        g.MapPost("{id:int}/entsperren", (int id, Ich ich) => Firmenaenderung(ich, id, "gesperrt", new { gesperrt = false, grund = (string?)null }));
+        // Der Verlauf nennt die Spalten, wie Speditionsverlauf.Text sie kennt (Locked, Sperrgrund, Name, Eingriff …).
+        g.MapPost("{id:int}/sperren", (int id, Speditionssperrwunsch w, Ich ich) => Firmenaenderung(ich, id,
+            new { gesperrt = true, grund = w.Grund, am = DateTime.UtcNow, von = ich.Nutzer.Name }, ("Locked", "1"), ("Sperrgrund", w.Grund)));
+        g.MapPost("{id:int}/entsperren", (int id, Ich ich) => Firmenaenderung(ich, id, new { gesperrt = false, grund = (string?)null, am = (DateTime?)null }, ("Locked", "0")));
         g.MapPatch("{id:int}", (int id, Speditionsverwaltungswunsch w, Ich ich, Melder melder) =>
         {
             var f = ich.Lager.FirmaMit(id);
-            Zeilen.Vermerke(ich, "speditionen", id, "name", f.Name, w.Name ?? f.Name);
+            foreach (var (spalte, vorher, nachher) in new[] { ("Name", f.Name, w.Name ?? f.Name), ("Tag", f.Tag, w.Tag ?? f.Tag), ("Description", f.Beschreibung, w.Description ?? f.Beschreibung) })
+                if (vorher != nachher) Zeilen.Vermerke(ich, "speditionen", id, spalte, vorher, nachher);
             (f.Name, f.Tag, f.Beschreibung) = (w.Name ?? f.Name, w.Tag ?? f.Tag, w.Description ?? f.Beschreibung);
             melder.AnFirma(id, "RechteGeaendert");
             return Results.NoContent();
@@ -175,12 +188,18 @@ public static class Adminbetrieb
         }));
         g.MapGet("{id:int}/finanzen", (int id, Ich ich) => Geld.Auszug(ich.Lager, Geld.Firmenkonto(ich.Lager.FirmaMit(id).Id)).Reverse()
             .Select(b => new Speditionsbuchungszeile { Id = b.Id, AmountCents = b.AmountCents, BalanceCents = b.BalanceCents, Reference = b.Reference, FromLabel = b.FromLabel, Game = b.Game, CreatedAt = b.CreatedAt }));
-        g.MapPost("{id:int}/finanzen/buchung", (int id, Speditionsbuchungswunsch w, Ich ich, Melder melder) => Buche(ich, melder, id, w.Cents, false, w.Zweck));
-        g.MapPost("{id:int}/kasse/teambuchung", (int id, Teambuchung w, Ich ich, Melder melder) => Buche(ich, melder, id, w.Cents, w.Ats, w.Grund));
+        g.MapPost("{id:int}/finanzen/buchung", (int id, Speditionsbuchungswunsch w, Ich ich, Melder melder) => Admin.Ok(Buche(ich, melder, id, w.Cents, false, w.Zweck)));
+        g.MapPost("{id:int}/kasse/teambuchung", (int id, Teambuchung w, Ich ich, Melder melder) => Admin.Ok(Buche(ich, melder, id, w.Cents, w.Ats, w.Grund)));
+        // Eine Teambuchung geht einmal zurück: die alte trägt danach "rueckbuchung", die Gegenbuchung "rueckbuchungVon".
         g.MapPost("{id:int}/kasse/{buchung:int}/zurueckbuchen", (int id, int buchung, Speditionsgrund w, Ich ich, Melder melder) =>
         {
             var alt = Geld.Auszug(ich.Lager, Geld.Firmenkonto(id)).FirstOrDefault(b => b.Id == buchung) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa();
-            return Buche(ich, melder, id, -alt.AmountCents, alt.Game == "ATS", $"Rückbuchung: {w.Grund}");
+            var roh = ich.Lager.Zeile(Geld.Buchungen, buchung);
+            if (!Speditionseingriffe.KannZurueckbuchen(alt.FromLabel, (int?)roh["rueckbuchung"], (int?)roh["rueckbuchungVon"]))
+                throw MibeNix.Stubs.Dienst.Fehler.Ungueltig("nicht_umkehrbar", "Diese Buchung lässt sich nicht zurückbuchen.");
+            var gegen = Buche(ich, melder, id, -alt.AmountCents, alt.Game == "ATS", Speditionseingriffe.Rueckbuchzweck(w.Grund));
+            (roh["rueckbuchung"], ich.Lager.Zeile(Geld.Buchungen, gegen.Id)["rueckbuchungVon"]) = (gegen.Id, buchung);
+            return Results.NoContent();
         });
         g.MapGet("{id:int}/kasse", (int id, int tage, bool ats, Ich ich) =>
         {
@@ -190,14 +209,31 @@ public static class Adminbetrieb
             {
                 Ats = ats, Tage = tage, StandCents = Geld.Stand(ich.Lager, konto, ats ? "ATS" : "ETS2"),
                 Arten = buchungen.GroupBy(b => b.FromLabel ?? "").Select(a => new Kassenartzeile { Art = a.Key, Cents = a.Sum(b => b.AmountCents) }).ToArray(),
-                Buchungen = buchungen.Select(b => new Speditionsbuchung { Id = b.Id, AmountCents = b.AmountCents, Reference = b.Reference, Type = b.FromLabel, CreatedAt = b.CreatedAt }).ToArray(),
+                Buchungen = buchungen.Select(b => ich.Lager.Zeile(Geld.Buchungen, b.Id) is var roh ? new Speditionsbuchung
+                {
+                    Id = b.Id, AmountCents = b.AmountCents, Reference = b.Reference, Type = b.FromLabel, CreatedAt = b.CreatedAt,
+                    Rueckbuchung = (int?)roh["rueckbuchung"], RueckbuchungVon = (int?)roh["rueckbuchungVon"],
+                } : null).ToArray(),
             };
         });
         g.MapGet("{id:int}/fuhrpark", (int id, Ich ich) => ich.Lager.Liste<Niederlassungszeile>("niederlassungen", ich.Lager.FirmaMit(id).Id));
-        g.MapGet("{id:int}/niederlassungen/{n:int}/firmen", (int id, int n, Ich ich) => Array.Empty<Kauffirma>());
-        g.MapPost("{id:int}/niederlassungen/firma", (int id, Firmennachtrag w, Ich ich) => Niederlassung(ich, id, w.Id, "firma", new { firma = w.Firma }));
-        g.MapPost("{id:int}/niederlassungen/{n:int}/ausbauten", (int id, int n, Ausbaukorrektur w, Ich ich) => Niederlassung(ich, id, n, w.Grund,
-            new { w.Lkwplaetze, w.Anhaengerplaetze, w.Werkstattplaetze, w.Lagerstufen, tankGroesseLiter = w.Tankstelle ? 10000 : 0 }));
+        g.MapGet("{id:int}/niederlassungen/{n:int}/firmen", (int id, int n, Ich ich) => Stadtfirmen(ich.Lager, Zweig(ich.Lager, id, n)));
+        g.MapPost("{id:int}/niederlassungen/firma", (int id, Firmennachtrag w, Ich ich) =>
+        {
+            var zweig = Zweig(ich.Lager, id, w.Id);
+            var name = Stadtfirmen(ich.Lager, zweig).FirstOrDefault(k => k.Kennung == w.Firma)?.Name
+                       ?? throw MibeNix.Stubs.Dienst.Fehler.Ungueltig("firma_unbekannt", "Diese Firma gibt es in der Stadt nicht.");
+            return Niederlassung(ich, id, zweig, "CompanyName", (string?)zweig["firma"], name, new { firma = name });
+        });
+        g.MapPost("{id:int}/niederlassungen/{n:int}/ausbauten", (int id, int n, Ausbaukorrektur w, Ich ich) =>
+        {
+            var zweig = Zweig(ich.Lager, id, n);
+            var z = zweig.Als<Niederlassungszeile>();
+            if (Speditionseingriffe.Ausbaufehler(w.Lkwplaetze, w.Anhaengerplaetze, w.Werkstattplaetze, w.Lagerstufen, (z.Lkws ?? []).Length, (z.Anhaengerliste ?? []).Length) is { } fehler)
+                throw MibeNix.Stubs.Dienst.Fehler.Ungueltig("ausbau", fehler);
+            return Niederlassung(ich, id, zweig, Speditionsverlauf.Eingriff, null, $"Ausbauten in {z.Stadt} korrigiert: {w.Grund}",
+                new { w.Lkwplaetze, w.Anhaengerplaetze, w.Werkstattplaetze, w.Lagerstufen, tankGroesseLiter = w.Tankstelle ? 10000 : 0 });
+        });
         g.MapPost("{id:int}/fuhrpark/zuweisen", (int id, Fahrerzuweisung w, Ich ich) =>
             Fahrzeugaenderung(ich, id, w.FahrzeugId, w.IstAnhaenger, w.Grund, new { fahrerId = w.FahrerId, fahrer = ich.Lager.NutzerMit(w.FahrerId).Name }));
         g.MapPost("{id:int}/fuhrpark/panne", (int id, Pannenbehebung w, Ich ich) =>
@@ -214,9 +250,19 @@ public static class Adminbetrieb
         {
             var f = ich.Lager.FirmaMit(id);
             var z = Speditionszeile(ich.Lager, f);
+            // Gründung und Regeln stehen im Steckbrief der Firma (Spedition.Blatt); Lohn, Fahrten und Bußgelder der Mitglieder
+            // aus ihren Rollen und den Fahrten der Firma, Einnahmen und Ausgaben aus der ETS2-Kasse der letzten 30 Tage.
+            var blatt = Spedition.Blatt(ich.Lager, f);
+            var jetzt = DateTime.UtcNow;
+            var fahrten = ich.Lager.Sammlung("fahrten").Where(o => (int?)o[Lager.Firmenfeld] == id && o["_geloescht"] is null)
+                .Select(o => (Nutzer: (int?)o["userId"], Ende: (DateTime?)o["finishedAt"], Bussgelder: (int?)o["_bussgelder"] ?? 0)).ToList();
+            var kasse = Geld.Auszug(ich.Lager, Geld.Firmenkonto(id), "ETS2").Where(b => b.CreatedAt >= jetzt.AddDays(-30)).ToList();
             return new Speditionsseite
             {
-                Id = id, Name = f.Name, Tag = f.Tag, Beschreibung = f.Beschreibung, OwnerId = f.InhaberId, Inhaber = ich.Lager.NutzerMit(f.InhaberId).Name,
+                Gegruendet = blatt.Gegruendet, Regeln = blatt, HatWebhook = blatt.DiscordWebhook is { Length: > 0 }, LockedAt = (DateTime?)Firmenakte(ich.Lager, id)["am"],
+                Einnahmen30Cents = kasse.Where(b => b.AmountCents > 0).Sum(b => b.AmountCents), Ausgaben30Cents = kasse.Where(b => b.AmountCents < 0).Sum(b => b.AmountCents),
+                FahrtenWochen = [.. Enumerable.Range(0, 8).Select(w => fahrten.Count(t => t.Ende is { } e && (int)(jetzt - e).TotalDays / 7 == 7 - w))],
+                Id = id, Name = f.Name, Tag = f.Tag, Beschreibung = f.Beschreibung, OwnerId = f.InhaberId, Inhaber = ich.Lager.Nutzer.FirstOrDefault(n => n.Id == f.InhaberId)?.Name ?? "",
                 Mitglieder = z.MemberCount, IstBus = f.Art == Firmenart.Busunternehmen, KasseEts2Cents = z.KasseEts2Cents, KasseAtsCents = z.KasseAtsCents,
                 Locked = z.Locked, LockedReason = (string?)Firmenakte(ich.Lager, id)["grund"] ?? "", GesperrtVon = (string?)Firmenakte(ich.Lager, id)["von"] ?? "",
                 Rollen = ich.Lager.Rollen.Where(r => r.FirmaId == id).Select(r => new Speditionsrolle { Id = r.Id, Name = r.Name, Gehalt = r.Bruttolohn, IstInhaberrolle = r.IstInhaberrolle, Reihenfolge = r.Reihenfolge }).ToArray(),
@@ -224,14 +270,33 @@ public static class Adminbetrieb
                 {
                     UserId = m.NutzerId, RolleId = m.RolleId, Rolle = ich.Lager.Rollen.FirstOrDefault(r => r.Id == m.RolleId)?.Name ?? "",
                     Name = ich.Lager.NutzerMit(m.NutzerId).Name, IstInhaber = f.InhaberId == m.NutzerId,
+                    Gehalt = ich.Lager.Rollen.FirstOrDefault(r => r.Id == m.RolleId)?.Bruttolohn ?? 0,
+                    Zuletzt = fahrten.Where(t => t.Nutzer == m.NutzerId).Max(t => t.Ende),
+                    Fahrten30 = fahrten.Count(t => t.Nutzer == m.NutzerId && t.Ende >= jetzt.AddDays(-30)),
+                    Bussgelder30 = fahrten.Where(t => t.Nutzer == m.NutzerId && t.Ende >= jetzt.AddDays(-30)).Sum(t => t.Bussgelder),
                 }).ToArray(),
             };
         });
-        g.MapPost("{id:int}/regeln", (int id, Speditionsregelwunsch w, Ich ich) => Firmenaenderung(ich, id, "regeln", new { regeln = w }));
+        // Die Regeln schreibt der Steckbrief der Firma, den auch ihre eigene Verwaltung liest (api/spedition).
+        g.MapPost("{id:int}/regeln", (int id, Speditionsregelwunsch w, Ich ich) =>
+        {
+            var f = ich.Lager.FirmaMit(id);
+            var alt = Spedition.Blatt(ich.Lager, f);
+            ich.Lager.Setze("speditionen", f.Id, alt with
+            {
+                SpesenProTag = w.SpesenProTag, MaxLkwProFahrer = w.MaxLkwProFahrer, HoechstTempoEts2 = w.HoechstTempoEts2, HoechstTempoAts = w.HoechstTempoAts,
+                SchadensberichtAb = w.SchadensberichtAb, AbkuehlungProKm = w.AbkuehlungProKm, Mietpreis = w.Mietpreis, Stornogebuehr = w.Stornogebuehr,
+                MautZahltFahrer = w.MautZahltFahrer, BussgeldRegel = w.BussgeldRegel, KmZeitraum = w.KmZeitraum, Lohntag = w.Lohntag,
+                LkwDarlehen = w.LkwDarlehen, Darlehensaustritt = w.Darlehensaustritt, DiscordWebhook = w.WebhookBehalten ? alt.DiscordWebhook : "",
+            }, f.Id);
+            Zeilen.Vermerke(ich, "speditionen", id, Speditionsverlauf.Eingriff, null, "Regeln geändert");
+            return Results.NoContent();
+        });
         g.MapPost("{id:int}/mitglieder/{userId:int}/rolle", (int id, int userId, Adminrollenwahl w, Ich ich, Melder melder) =>
         {
-            ich.Lager.MitgliedMit(id, userId).RolleId = ich.Lager.RolleMit(id, w.RolleId).Id;
-            Zeilen.Vermerke(ich, "speditionen", id, "rolle", null, w.RolleId, userId);
+            var rolle = ich.Lager.RolleMit(id, w.RolleId);
+            ich.Lager.MitgliedMit(id, userId).RolleId = rolle.Id;
+            Zeilen.Vermerke(ich, "speditionen", id, Speditionsverlauf.Eingriff, null, $"{ich.Lager.NutzerMit(userId).Name} hat jetzt die Rolle {rolle.Name}", userId);
             melder.AnNutzer(userId, "RechteGeaendert");
             melder.FahrerGeaendert(id);
             return Results.NoContent();
@@ -240,7 +305,10 @@ public static class Adminbetrieb
         {
             if (ich.Lager.FirmaMit(id).InhaberId == userId) throw MibeNix.Stubs.Dienst.Fehler.Verboten();
             ich.Lager.Mitglieder.Remove(ich.Lager.MitgliedMit(id, userId));
-            Zeilen.Vermerke(ich, "speditionen", id, "mitglied", userId, null, userId);
+            // Wer geht, verliert die Fahrzeuge, die ihm zugewiesen waren.
+            foreach (var (zeile, _) in Fahrzeuge(ich.Lager).Where(z => z.Fahrzeug.CompanyId == id && (int?)z.Zeile["fahrerId"] == userId).ToList())
+                zeile.Setze(new { fahrerId = (int?)null, fahrer = (string?)null });
+            Zeilen.Vermerke(ich, "speditionen", id, Speditionsverlauf.Eingriff, null, $"{ich.Lager.NutzerMit(userId).Name} entfernt: {w.Grund}", userId);
             melder.AnNutzer(userId, "Entlassen", w.Grund);
             melder.FahrerGeaendert(id);
             return Results.NoContent();
@@ -248,8 +316,10 @@ public static class Adminbetrieb
         g.MapPost("{id:int}/inhaber", (int id, Inhaberwahl w, Ich ich, Melder melder) =>
         {
             var f = ich.Lager.FirmaMit(id);
-            ich.Lager.MitgliedMit(id, w.UserId);
-            Zeilen.Vermerke(ich, "speditionen", id, "inhaber", f.InhaberId, w.UserId, w.UserId);
+            // Der neue Inhaber bekommt die Rolle des alten (alle Rechte), der alte seine bisherige.
+            var neu = ich.Lager.MitgliedMit(id, w.UserId);
+            if (Mitglieder(ich.Lager, id).FirstOrDefault(m => m.NutzerId == f.InhaberId) is { } alt) (alt.RolleId, neu.RolleId) = (neu.RolleId, alt.RolleId);
+            Zeilen.Vermerke(ich, "speditionen", id, Speditionsverlauf.Eingriff, null, $"{ich.Lager.NutzerMit(w.UserId).Name} ist jetzt Inhaber", w.UserId);
             f.InhaberId = w.UserId;
             melder.AnFirma(id, "RechteGeaendert");
             return Results.NoContent();
@@ -257,7 +327,7 @@ public static class Adminbetrieb
         g.MapPost("{id:int}/aufloesen", (int id, Aufloesewunsch w, Ich ich, Melder melder) =>
         {
             var f = ich.Lager.FirmaMit(id);
-            if (w.Name != f.Name) throw MibeNix.Stubs.Dienst.Fehler.Ungueltig("name_falsch", "Der Name stimmt nicht.");
+            if (!Speditionseingriffe.AufloesenBestaetigt(f.Name, w.Name)) throw MibeNix.Stubs.Dienst.Fehler.Ungueltig("name_falsch", "Der Name stimmt nicht.");
             foreach (var m in Mitglieder(ich.Lager, id).ToList())
             {
                 ich.Lager.Mitglieder.Remove(m);
@@ -265,44 +335,64 @@ public static class Adminbetrieb
             }
             ich.Lager.Firmen.Remove(f);
             ich.Lager.Rollen.RemoveAll(r => r.FirmaId == id);
-            Zeilen.Vermerke(ich, "speditionen", id, "aufgeloest", f.Name, w.Grund);
+            ich.Lager.Bewerbungen.RemoveAll(b => b.FirmaId == id);
+            // Niederlassungen mit ihren Fahrzeugen und alles andere der Firma sind weg, wie beim Auflösen durch den Inhaber.
+            foreach (var liste in ich.Lager.Sammlungen.Values) liste.RemoveAll(o => (int?)o[Lager.Firmenfeld] == id);
+            Zeilen.Vermerke(ich, "speditionen", id, Speditionsverlauf.Eingriff, null, $"{f.Name} aufgelöst: {w.Grund}");
             return Results.NoContent();
         });
         g.MapGet("{id:int}/xp", (int id, Ich ich) => Xp(ich.Lager, id));
+        // Vergeben und abziehen schreiben einen Eintrag in die XP der Firma ("xp", Quelle Team), freischalten und sperren
+        // eine Freischaltung je Belohnung ("xpfreischaltungen"); beides liest auch die Firma selbst.
         g.MapPost("{id:int}/xp", (int id, Xpeingriff w, Ich ich) =>
         {
-            var akte = Firmenakte(ich.Lager, id);
-            akte["xp"] = Math.Max(0, w.Aktion == "setzen" ? w.Xp : ((long?)akte["xp"] ?? 0) + (w.Aktion == "abziehen" ? -w.Xp : w.Xp));
-            Zeilen.Vermerke(ich, "speditionen", id, "xp", w.Aktion, w.Xp);
+            var f = ich.Lager.FirmaMit(id);
+            if (Xpregeln.Eingriffsfehler(w) is { } fehler) throw MibeNix.Stubs.Dienst.Fehler.Ungueltig("xp", fehler);
+            if (w.Aktion is Xpregeln.AktionVergeben or Xpregeln.AktionAbziehen)
+                ich.Lager.Neu("xp", new Xpeintrag(DateTime.UtcNow, Xpregeln.QuelleTeam, 0, w.Aktion == Xpregeln.AktionAbziehen ? -w.Xp : w.Xp, w.Grund, ich.Nutzer.Name), f.Id);
+            else
+            {
+                ich.Lager.Sammlung("xpfreischaltungen").RemoveAll(o => (int?)o[Lager.Firmenfeld] == f.Id && (string?)o["schluessel"] == w.Schluessel);
+                ich.Lager.Neu("xpfreischaltungen", new Xpfreischaltung(w.Schluessel,
+                    w.Aktion == Xpregeln.AktionFreischalten ? Xpregeln.FreischaltungGeschenk : Xpregeln.FreischaltungSperre, w.Grund), f.Id);
+            }
+            Zeilen.Vermerke(ich, "speditionen", id, Speditionsverlauf.Eingriff, null,
+                $"XP {w.Aktion}: {(w.Schluessel is { Length: > 0 } ? w.Schluessel : w.Xp)} ({w.Grund})");
             return Xp(ich.Lager, id);
         });
     }
 
+    /// <summary>Der XP-Stand einer Firma; das höchste Level ist das, das ihre XP je erreicht haben.</summary>
     private static Xpstand Xp(Lager l, int id)
     {
         var f = l.FirmaMit(id);
-        var xp = (long?)Firmenakte(l, id)["xp"] ?? 0;
-        return new Xpstand(true, f.Art == Firmenart.Busunternehmen, true, xp, 0, 0, 0, 0, 0, null!, [], [], [], []);
+        var eintraege = l.Liste<Xpeintrag>("xp", f.Id);
+        var frei = l.Liste<Xpfreischaltung>("xpfreischaltungen", f.Id);
+        long xp = 0, hoechste = 0;
+        foreach (var e in eintraege.OrderBy(e => e.Zeitpunkt)) hoechste = Math.Max(hoechste, xp += e.Xp);
+        int level = Xpregeln.LevelAusXp(xp), oben = Xpregeln.LevelAusXp(hoechste);
+        return new Xpstand(true, f.Art == Firmenart.Busunternehmen, true, xp, level, oben, Xpregeln.Schwelle(level), Xpregeln.Schwelle(level + 1),
+            Xpregeln.XpBisNaechstesLevel(xp), new Aussehenwunsch(), [.. eintraege.OrderByDescending(e => e.Zeitpunkt).Take(Xpregeln.LetzteEintraegeAdmin)],
+            frei, Xpregeln.Freigeschaltetes(oben, frei), [.. Xpregeln.Katalog]);
     }
 
     private static JsonObject Firmenakte(Lager l, int firma) => l.Zeile("speditionsakten", "_firma", firma, neu: true)!;
 
     private static IEnumerable<Mitglied> Mitglieder(Lager l, int firma) => l.Mitglieder.Where(m => m.FirmaId == l.FirmaMit(firma).Id);
 
-    private static IResult Firmenaenderung(Ich ich, int id, string spalte, object felder)
+    private static IResult Firmenaenderung(Ich ich, int id, object felder, params (string Spalte, string Text)[] verlauf)
     {
         ich.Lager.FirmaMit(id);
         Firmenakte(ich.Lager, id).Setze(felder);
-        Zeilen.Vermerke(ich, "speditionen", id, spalte, null, JsonSerializer.Serialize(felder, Lager.Json));
+        foreach (var (spalte, text) in verlauf) Zeilen.Vermerke(ich, "speditionen", id, spalte, null, text);
         return Results.NoContent();
     }
 
-    private static IResult Buche(Ich ich, Melder melder, int id, long cents, bool ats, string zweck)
+    /// <summary>Eine Buchung vom Team (Art Speditionseingriffe.Teamart), mit Betrag und Zweck im Verlauf.</summary>
+    private static MibeNix.Contracts.Finanzen.Buchung Buche(Ich ich, Melder melder, int id, long cents, bool ats, string zweck)
     {
-        Geld.Buche(ich.Lager, Geld.Firmenkonto(ich.Lager.FirmaMit(id).Id), ats ? "ATS" : "ETS2", cents, zweck, "Team");
-        Zeilen.Vermerke(ich, "speditionen", id, "kasse", null, $"{cents} ({zweck})");
-        melder.AnFirma(id, "SpeditionskasseGeaendert");
-        return Results.NoContent();
+        Zeilen.Vermerke(ich, "speditionen", id, Speditionsverlauf.Eingriff, null, $"Kasse {(ats ? "ATS" : "ETS2")}: {(cents / 100m).ToString("N2", System.Globalization.CultureInfo.GetCultureInfo("de-DE"))} ({zweck})");
+        return Geld.BucheFirma(ich.Lager, melder, ich.Lager.FirmaMit(id).Id, ats ? "ATS" : "ETS2", cents, zweck, Speditionseingriffe.Teamart);
     }
 
     private static Speditionsadminzeile Speditionszeile(Lager l, Firma f)
@@ -323,12 +413,18 @@ public static class Adminbetrieb
 
     // — Niederlassungen und Fahrzeuge (Sammlung "niederlassungen", Fahrzeuge in "lkws" und "anhaengerliste") —
 
-    private static IResult Niederlassung(Ich ich, int firma, int id, string grund, object felder)
+    private static JsonObject Zweig(Lager l, int firma, int id) =>
+        l.Sammlung("niederlassungen").FirstOrDefault(o => (int?)o["id"] == id && (int?)o[Lager.Firmenfeld] == firma) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa();
+
+    /// <summary>Die Firmen der Stadt einer Niederlassung, aus den Kaufstädten desselben Spiels.</summary>
+    private static Kauffirma[] Stadtfirmen(Lager l, JsonObject zweig) => [.. l.Sammlung("kaufstaedte")
+        .Where(s => (string?)s["stadt"] == (string?)zweig["stadt"] && (int?)s["spiel"] == (int?)zweig["spiel"])
+        .SelectMany(s => s["firmen"].Deserialize<Kauffirma[]>(Lager.Json) ?? [])];
+
+    private static IResult Niederlassung(Ich ich, int firma, JsonObject zweig, string spalte, string? vorher, string nachher, object felder)
     {
-        var n = ich.Lager.Sammlung("niederlassungen").FirstOrDefault(o => (int?)o["id"] == id && (int?)o[Lager.Firmenfeld] == firma)
-                ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa();
-        n.Setze(felder);
-        Zeilen.Vermerke(ich, "speditionen", firma, "niederlassung", id, grund);
+        zweig.Setze(felder);
+        Zeilen.Vermerke(ich, "speditionen", firma, spalte, vorher, nachher);
         return Results.Json(ich.Lager.Liste<Niederlassungszeile>("niederlassungen", firma), Lager.Json);
     }
 

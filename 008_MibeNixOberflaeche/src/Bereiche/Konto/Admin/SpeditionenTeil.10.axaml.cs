@@ -55,7 +55,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 // The row's own DataContext is the list item, so the command is taken from the
                 // DataContext of the enclosing UserControl, the panel's view model. The same
                 // lookup is used for the role and remove buttons.
-                openButton.Bind(Button.CommandProperty, new Binding("DataContext.ÖffneSpediteurCommand")
+                openButton.Bind(Button.CommandProperty, new Binding("DataContext.OeffneFirmenmitgliedCommand")
                 {
                     RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
                 });
@@ -66,7 +66,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 openButton.Content = nameText;
                 nameText.Bind(StyledElement.ThemeProperty, nameText.GetResourceObservable("Zelle"));
                 nameText.FontWeight = FontWeight.SemiBold;
-                nameText.Bind(TextBlock.TextProperty, new Binding("Spediteur"));
+                nameText.Bind(TextBlock.TextProperty, new Binding("Name"));
 
                 var statusGrid = new Grid();
                 grid.Children.Add(statusGrid);
@@ -83,15 +83,15 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 statusGrid.Children.Add(overdueBadge);
                 overdueBadge.Bind(Border.BorderBrushProperty, overdueBadge.GetResourceObservable("PsBrushUeberfaelligRand"));
                 // The two badges share one cell and one status text. The plain and negated
-                // bindings on Spediteur_istUeberfaellig keep exactly one of them visible, so they
+                // bindings on VieleBussgelder keep exactly one of them visible, so they
                 // differ only in their brushes.
-                overdueBadge.Bind(Visual.IsVisibleProperty, new Binding("Spediteur_istUeberfaellig"));
+                overdueBadge.Bind(Visual.IsVisibleProperty, new Binding("VieleBussgelder"));
                 var overdueStatusText = new TextBlock();
                 overdueBadge.Child = overdueStatusText;
                 overdueStatusText.Bind(TextBlock.FontFamilyProperty, overdueStatusText.GetResourceObservable("PsFont"));
                 overdueStatusText.FontSize = 11;
                 overdueStatusText.Bind(TextBlock.ForegroundProperty, overdueStatusText.GetResourceObservable("PsBrushUeberfaellig"));
-                overdueStatusText.Bind(TextBlock.TextProperty, new Binding("Spediteur_Status"));
+                overdueStatusText.Bind(TextBlock.TextProperty, new Binding("Rolle"));
 
                 var normalBadge = new Border
                 {
@@ -101,20 +101,20 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 };
                 statusGrid.Children.Add(normalBadge);
                 normalBadge.Bind(Border.BorderBrushProperty, normalBadge.GetResourceObservable("PsBrushBorder"));
-                normalBadge.Bind(Visual.IsVisibleProperty, new Binding("!Spediteur_istUeberfaellig"));
+                normalBadge.Bind(Visual.IsVisibleProperty, new Binding("!VieleBussgelder"));
                 var normalStatusText = new TextBlock();
                 normalBadge.Child = normalStatusText;
                 normalStatusText.Bind(TextBlock.FontFamilyProperty, normalStatusText.GetResourceObservable("PsFont"));
                 normalStatusText.FontSize = 11;
                 normalStatusText.Bind(TextBlock.ForegroundProperty, normalStatusText.GetResourceObservable("PsBrushTextQuiet"));
-                normalStatusText.Bind(TextBlock.TextProperty, new Binding("Spediteur_Status"));
+                normalStatusText.Bind(TextBlock.TextProperty, new Binding("Rolle"));
 
                 var kuText = new TextBlock();
                 grid.Children.Add(kuText);
                 Grid.SetColumn(kuText, 2);
                 kuText.Bind(StyledElement.ThemeProperty, kuText.GetResourceObservable("Zelle"));
                 kuText.HorizontalAlignment = HorizontalAlignment.Right;
-                kuText.Bind(TextBlock.TextProperty, new Binding("AchseKU"));
+                kuText.Bind(TextBlock.TextProperty, new Binding("Fahrten"));
 
                 var ziText = new TextBlock();
                 grid.Children.Add(ziText);
@@ -123,24 +123,24 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 // Unlike the neighbouring figures, this one is left-aligned, with a 12 px inset
                 // from the column edge.
                 ziText.Margin = new Thickness(12, 0, 0, 0);
-                ziText.Bind(TextBlock.TextProperty, new Binding("AchseZI"));
+                ziText.Bind(TextBlock.TextProperty, new Binding("Bussgelder"));
 
                 var slText = new TextBlock();
                 grid.Children.Add(slText);
                 Grid.SetColumn(slText, 4);
                 slText.Bind(StyledElement.ThemeProperty, slText.GetResourceObservable("Zelle"));
                 slText.HorizontalAlignment = HorizontalAlignment.Right;
-                slText.Bind(TextBlock.TextProperty, new Binding("AchseSL"));
+                slText.Bind(TextBlock.TextProperty, new Binding("Gehalt"));
 
                 var daysText = new TextBlock();
                 grid.Children.Add(daysText);
                 Grid.SetColumn(daysText, 5);
                 daysText.Bind(StyledElement.ThemeProperty, daysText.GetResourceObservable("Zelle"));
                 daysText.HorizontalAlignment = HorizontalAlignment.Right;
-                daysText.Bind(TextBlock.TextProperty, new Binding("Spediteur_TageUeberfaellig_Text"));
+                daysText.Bind(TextBlock.TextProperty, new Binding("Zuletzt"));
                 // Column 5 also holds two overlaid texts with the same content and opposite
                 // visibility. The overdue one is drawn in the danger brush.
-                daysText.Bind(Visual.IsVisibleProperty, new Binding("!Spediteur_istUeberfaellig"));
+                daysText.Bind(Visual.IsVisibleProperty, new Binding("!VieleBussgelder"));
 
                 var overdueDaysText = new TextBlock();
                 grid.Children.Add(overdueDaysText);
@@ -148,8 +148,8 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 overdueDaysText.Bind(StyledElement.ThemeProperty, overdueDaysText.GetResourceObservable("Zelle"));
                 overdueDaysText.HorizontalAlignment = HorizontalAlignment.Right;
                 overdueDaysText.Bind(TextBlock.ForegroundProperty, overdueDaysText.GetResourceObservable("PsBrushDanger"));
-                overdueDaysText.Bind(TextBlock.TextProperty, new Binding("Spediteur_TageUeberfaellig_Text"));
-                overdueDaysText.Bind(Visual.IsVisibleProperty, new Binding("Spediteur_istUeberfaellig"));
+                overdueDaysText.Bind(TextBlock.TextProperty, new Binding("Zuletzt"));
+                overdueDaysText.Bind(Visual.IsVisibleProperty, new Binding("VieleBussgelder"));
 
                 var actions = new WrapPanel();
                 grid.Children.Add(actions);
@@ -161,14 +161,14 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 actions.Children.Add(roleButton);
                 roleButton.Bind(StyledElement.ThemeProperty, roleButton.GetResourceObservable("Kleinknopf"));
                 roleButton.Content = "Rolle";
-                roleButton.Bind(Button.CommandProperty, new Binding("DataContext.ÄndereSpediteurRolleCommand")
+                roleButton.Bind(Button.CommandProperty, new Binding("DataContext.FrageFirmenrolleCommand")
                 {
                     RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
                 });
                 roleButton.Bind(Button.CommandParameterProperty, new Binding());
-                // Both actions depend on Spediteur_HatAktionen. When it is false, the actions
+                // Each action depends on its own ZeigeRolle/ZeigeEntfernen. When both are false, the actions
                 // column stays empty but keeps its 170 px.
-                roleButton.Bind(Visual.IsVisibleProperty, new Binding("Spediteur_HatAktionen"));
+                roleButton.Bind(Visual.IsVisibleProperty, new Binding("ZeigeRolle"));
 
                 var removeButton = new Button();
                 actions.Children.Add(removeButton);
@@ -177,12 +177,12 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 // theme. Only this button gets the danger colour.
                 removeButton.Bind(Avalonia.Controls.Primitives.TemplatedControl.ForegroundProperty, removeButton.GetResourceObservable("PsBrushDanger"));
                 removeButton.Content = "Entfernen";
-                removeButton.Bind(Button.CommandProperty, new Binding("DataContext.EntferneAusSpeditionCommand")
+                removeButton.Bind(Button.CommandProperty, new Binding("DataContext.FrageMitgliedEntfernenCommand")
                 {
                     RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
                 });
                 removeButton.Bind(Button.CommandParameterProperty, new Binding());
-                removeButton.Bind(Visual.IsVisibleProperty, new Binding("Spediteur_HatAktionen"));
+                removeButton.Bind(Visual.IsVisibleProperty, new Binding("ZeigeEntfernen"));
 
                 return row;
             }

@@ -35,37 +35,36 @@ public partial class SpeditionenTeil : UserControl
         var code = new TextBlock();
         gitter.Children.Add(code);
         SetzeRessource(code, StyledElement.ThemeProperty, "Leise");
-        code.Bind(TextBlock.TextProperty, new Binding("Code"));
+        code.Bind(TextBlock.TextProperty, new Binding("Kennzeichen"));
 
         var name = Zelle(gitter, 1, "PsBrushTextPrimary");
         name.Bind(TextBlock.TextProperty, new Binding("Name"));
 
         var statusAktiv = Zelle(gitter, 2, "PsBrushFahrt");
-        statusAktiv.Bind(TextBlock.TextProperty, new Binding("Status"));
-        // Both status cells share column 2 and bind to opposite values of IstAktiv, so exactly one
+        statusAktiv.Bind(TextBlock.TextProperty, new Binding("Standtext"));
+        // Both status cells share column 2 and bind to opposite values of StandRot, so exactly one
         // is visible at a time and each keeps its fixed colour without a converter.
-        statusAktiv.Bind(Visual.IsVisibleProperty, new Binding("IstAktiv"));
+        statusAktiv.Bind(Visual.IsVisibleProperty, new Binding("!StandRot"));
 
         var statusGesperrt = Zelle(gitter, 2, "PsBrushDanger");
-        statusGesperrt.Bind(TextBlock.TextProperty, new Binding("Status"));
-        // The leading "!" negates the bound value, making this cell visible only when IstAktiv is
-        // false.
-        statusGesperrt.Bind(Visual.IsVisibleProperty, new Binding("!IstAktiv"));
+        statusGesperrt.Bind(TextBlock.TextProperty, new Binding("Standtext"));
+        // Only a vehicle with a breakdown (StandRot) shows its state in the danger colour.
+        statusGesperrt.Bind(Visual.IsVisibleProperty, new Binding("StandRot"));
 
         var rolle = Zelle(gitter, 3, "PsBrushTextQuiet");
         rolle.TextWrapping = TextWrapping.Wrap;
-        // The inline text is built as Rolle + " (" + Firma + ")", for example "Disponent (Nord
-        // GmbH)"; the brackets still appear when Firma is empty.
+        // The inline text is built as Fahrer + " (" + Standort + ")", for example "Ben Kowalski
+        // (Berlin)"; without a driver only the brackets with the branch remain.
         var laeufe = rolle.Inlines!;
 
         var rollenLauf = new Run();
         // OneWay is set explicitly so that updates in the row item flow to the Run and never back.
-        rollenLauf.Bind(Run.TextProperty, new Binding("Rolle") { Mode = BindingMode.OneWay });
+        rollenLauf.Bind(Run.TextProperty, new Binding("Fahrer") { Mode = BindingMode.OneWay });
         laeufe.Add(rollenLauf);
         laeufe.Add(new Run(" ("));
 
         var firmenLauf = new Run();
-        firmenLauf.Bind(Run.TextProperty, new Binding("Firma") { Mode = BindingMode.OneWay });
+        firmenLauf.Bind(Run.TextProperty, new Binding("Standort") { Mode = BindingMode.OneWay });
         laeufe.Add(firmenLauf);
         laeufe.Add(new Run(")"));
 

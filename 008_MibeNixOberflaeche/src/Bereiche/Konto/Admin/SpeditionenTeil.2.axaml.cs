@@ -166,8 +166,8 @@ public partial class SpeditionenTeil : UserControl
     private IDataTemplate ErzeugeFlottenbalkenVorlage()
     {
         // The bar object and the parent argument are ignored; every item gets a fresh control from
-        // BaueFlottenbalken, so the template cannot show anything specific to one bar through this
+        // BaueAnteilsBalken, so the template cannot show anything specific to one bar through this
         // call.
-        return new FuncDataTemplate<Flottenbalken>((balken, _) => BaueFlottenbalken());
+        return new FuncDataTemplate<Flottenbalken>((balken, _) => BaueAnteilsBalken());
     }
 }

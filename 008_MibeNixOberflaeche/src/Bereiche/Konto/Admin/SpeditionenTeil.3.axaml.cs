@@ -33,11 +33,11 @@ public partial class SpeditionenTeil : UserControl
         });
         // All segments share one grid cell and overlap from the left, so later children draw over
         // earlier ones; this order decides which colour stays visible.
-        balken.Children.Add(BaueSegment("PsBrushDanger", "AnteilGefahr"));
-        balken.Children.Add(BaueSegment("PsBrushPause", "AnteilPause"));
-        balken.Children.Add(BaueSegment("Amber", "AnteilAmber"));
-        balken.Children.Add(BaueSegment("Silberbalken", "AnteilSilber"));
-        balken.Children.Add(BaueSegment("PsBrushFahrt", "AnteilFahrt"));
+        balken.Children.Add(BaueSegment("PsBrushDanger", "BisPanne"));
+        balken.Children.Add(BaueSegment("PsBrushPause", "BisWerkstatt"));
+        balken.Children.Add(BaueSegment("Amber", "BisMiete"));
+        balken.Children.Add(BaueSegment("Silberbalken", "BisFrei"));
+        balken.Children.Add(BaueSegment("PsBrushFahrt", "BisFahrt"));
 
         return balken;
     }

@@ -23,7 +23,7 @@ public partial class SpeditionenTeil : Avalonia.Controls.UserControl
             knopf.HorizontalContentAlignment = global::Avalonia.Layout.HorizontalAlignment.Stretch;
             // The row's DataContext is the item, so the command is looked up on the DataContext of
             // the nearest enclosing UserControl.
-            knopf.Bind(global::Avalonia.Controls.Button.CommandProperty, new global::Avalonia.Data.Binding("DataContext.BitteLadenErneutCommand")
+            knopf.Bind(global::Avalonia.Controls.Button.CommandProperty, new global::Avalonia.Data.Binding("DataContext.WaehleKassenkategorieCommand")
             {
                 RelativeSource = new global::Avalonia.Data.RelativeSource(global::Avalonia.Data.RelativeSourceMode.FindAncestor)
                 {
@@ -42,7 +42,7 @@ public partial class SpeditionenTeil : Avalonia.Controls.UserControl
             raster.Children.Add(hintergrund);
             hintergrund.CornerRadius = new global::Avalonia.CornerRadius(6, 6, 6, 6);
             hintergrund.Background = Ressource("PsBrushReiterAktiv") as global::Avalonia.Media.IBrush;
-            hintergrund.Bind(global::Avalonia.Visual.IsVisibleProperty, new global::Avalonia.Data.Binding("IstAktiv"));
+            hintergrund.Bind(global::Avalonia.Visual.IsVisibleProperty, new global::Avalonia.Data.Binding("Gewaehlt"));
 
             var zeile = new global::Avalonia.Controls.Grid();
             raster.Children.Add(zeile);
@@ -57,7 +57,7 @@ public partial class SpeditionenTeil : Avalonia.Controls.UserControl
             var datum = new global::Avalonia.Controls.TextBlock();
             zeile.Children.Add(datum);
             datum.Theme = Ressource("Zelle") as global::Avalonia.Styling.ControlTheme;
-            datum.Bind(global::Avalonia.Controls.TextBlock.TextProperty, new global::Avalonia.Data.Binding("Datum"));
+            datum.Bind(global::Avalonia.Controls.TextBlock.TextProperty, new global::Avalonia.Data.Binding("Name"));
 
             var graph = new global::Avalonia.Controls.Grid();
             zeile.Children.Add(graph);
@@ -78,14 +78,14 @@ public partial class SpeditionenTeil : Avalonia.Controls.UserControl
             // The scale pivots on the left edge so the bar grows rightwards from the track start.
             // A factor of 0.25 on a 400 px track shows 100 px from the left.
             fahrtBalken.RenderTransformOrigin = new global::Avalonia.RelativePoint(0, 0.5, global::Avalonia.RelativeUnit.Relative);
-            // AnteilGraphBreite0 decides the colour. This bar and the danger bar use the negated
+            // Plus decides the colour. This bar and the danger bar use the negated
             // value, so exactly one of them is visible, and both scale by the same factor.
-            fahrtBalken.Bind(global::Avalonia.Visual.IsVisibleProperty, new global::Avalonia.Data.Binding("AnteilGraphBreite0"));
+            fahrtBalken.Bind(global::Avalonia.Visual.IsVisibleProperty, new global::Avalonia.Data.Binding("Plus"));
             var fahrtSkalierung = new global::Avalonia.Media.ScaleTransform();
             // A ScaleTransform is not a control and inherits no DataContext, so the row item's
             // factor is reached through the bar's own DataContext. Without the explicit Source the
             // bar would never scale.
-            fahrtSkalierung.Bind(global::Avalonia.Media.ScaleTransform.ScaleXProperty, new global::Avalonia.Data.Binding("DataContext.AnteilGraphFaktor0") { Source = fahrtBalken });
+            fahrtSkalierung.Bind(global::Avalonia.Media.ScaleTransform.ScaleXProperty, new global::Avalonia.Data.Binding("DataContext.Anteil") { Source = fahrtBalken });
             fahrtBalken.RenderTransform = fahrtSkalierung;
 
             var gefahrBalken = new global::Avalonia.Controls.Border();
@@ -93,9 +93,9 @@ public partial class SpeditionenTeil : Avalonia.Controls.UserControl
             gefahrBalken.CornerRadius = new global::Avalonia.CornerRadius(2, 2, 2, 2);
             gefahrBalken.Background = Ressource("PsBrushDanger") as global::Avalonia.Media.IBrush;
             gefahrBalken.RenderTransformOrigin = new global::Avalonia.RelativePoint(0, 0.5, global::Avalonia.RelativeUnit.Relative);
-            gefahrBalken.Bind(global::Avalonia.Visual.IsVisibleProperty, new global::Avalonia.Data.Binding("!AnteilGraphBreite0"));
+            gefahrBalken.Bind(global::Avalonia.Visual.IsVisibleProperty, new global::Avalonia.Data.Binding("!Plus"));
             var gefahrSkalierung = new global::Avalonia.Media.ScaleTransform();
-            gefahrSkalierung.Bind(global::Avalonia.Media.ScaleTransform.ScaleXProperty, new global::Avalonia.Data.Binding("DataContext.AnteilGraphFaktor0") { Source = gefahrBalken });
+            gefahrSkalierung.Bind(global::Avalonia.Media.ScaleTransform.ScaleXProperty, new global::Avalonia.Data.Binding("DataContext.Anteil") { Source = gefahrBalken });
             gefahrBalken.RenderTransform = gefahrSkalierung;
 
             var fahrtAnzeige = new global::Avalonia.Controls.TextBlock();
@@ -104,8 +104,8 @@ public partial class SpeditionenTeil : Avalonia.Controls.UserControl
             fahrtAnzeige.Theme = Ressource("Zelle") as global::Avalonia.Styling.ControlTheme;
             fahrtAnzeige.HorizontalAlignment = global::Avalonia.Layout.HorizontalAlignment.Right;
             fahrtAnzeige.Foreground = Ressource("PsBrushFahrt") as global::Avalonia.Media.IBrush;
-            fahrtAnzeige.Bind(global::Avalonia.Controls.TextBlock.TextProperty, new global::Avalonia.Data.Binding("AbschnittAnzeige0"));
-            fahrtAnzeige.Bind(global::Avalonia.Visual.IsVisibleProperty, new global::Avalonia.Data.Binding("AnteilGraphBreite0"));
+            fahrtAnzeige.Bind(global::Avalonia.Controls.TextBlock.TextProperty, new global::Avalonia.Data.Binding("Betrag"));
+            fahrtAnzeige.Bind(global::Avalonia.Visual.IsVisibleProperty, new global::Avalonia.Data.Binding("Plus"));
 
             var gefahrAnzeige = new global::Avalonia.Controls.TextBlock();
             zeile.Children.Add(gefahrAnzeige);
@@ -113,8 +113,8 @@ public partial class SpeditionenTeil : Avalonia.Controls.UserControl
             gefahrAnzeige.Theme = Ressource("Zelle") as global::Avalonia.Styling.ControlTheme;
             gefahrAnzeige.HorizontalAlignment = global::Avalonia.Layout.HorizontalAlignment.Right;
             gefahrAnzeige.Foreground = Ressource("PsBrushDanger") as global::Avalonia.Media.IBrush;
-            gefahrAnzeige.Bind(global::Avalonia.Controls.TextBlock.TextProperty, new global::Avalonia.Data.Binding("AbschnittAnzeige0"));
-            gefahrAnzeige.Bind(global::Avalonia.Visual.IsVisibleProperty, new global::Avalonia.Data.Binding("!AnteilGraphBreite0"));
+            gefahrAnzeige.Bind(global::Avalonia.Controls.TextBlock.TextProperty, new global::Avalonia.Data.Binding("Betrag"));
+            gefahrAnzeige.Bind(global::Avalonia.Visual.IsVisibleProperty, new global::Avalonia.Data.Binding("!Plus"));
 
             return knopf;
         }

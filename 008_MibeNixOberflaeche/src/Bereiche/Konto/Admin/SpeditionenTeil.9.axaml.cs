@@ -40,11 +40,11 @@ public partial class SpeditionenTeil : UserControl
 
         var firmaAendern = new Button { Content = "Firma ändern" };
         SetzeRessource(firmaAendern, StyledElement.ThemeProperty, "Kleinknopf");
-        firmaAendern.Bind(Button.CommandProperty, PanelBindung("FirmaAendernCommand"));
+        firmaAendern.Bind(Button.CommandProperty, PanelBindung("FrageFirmaCommand"));
         // An empty binding passes the card's own DataContext, that is the company entry, as the
         // command parameter. The same holds for the other two buttons.
         firmaAendern.Bind(Button.CommandParameterProperty, new Binding());
-        firmaAendern.Bind(InputElement.IsEnabledProperty, PanelBindung("IstModerator"));
+        firmaAendern.Bind(InputElement.IsEnabledProperty, PanelBindung("DarfFirmaAendern"));
         ToolTip.SetTip(firmaAendern, "Erst ab Moderator");
         // The button is disabled rather than hidden for non-moderators, so without this the
         // explanatory tooltip would never appear on it.
@@ -53,11 +53,11 @@ public partial class SpeditionenTeil : UserControl
 
         var ausbautenKorrigieren = new Button { Content = "Ausbauten korrigieren" };
         SetzeRessource(ausbautenKorrigieren, StyledElement.ThemeProperty, "Kleinknopf");
-        ausbautenKorrigieren.Bind(Button.CommandProperty, PanelBindung("AusbautenKorrigierenCommand"));
+        ausbautenKorrigieren.Bind(Button.CommandProperty, PanelBindung("FrageAusbautenCommand"));
         ausbautenKorrigieren.Bind(Button.CommandParameterProperty, new Binding());
         // Unlike the moderator button, this action is hidden entirely for non-admins instead of
         // being shown disabled.
-        ausbautenKorrigieren.Bind(Visual.IsVisibleProperty, PanelBindung("IstAdmin"));
+        ausbautenKorrigieren.Bind(Visual.IsVisibleProperty, PanelBindung("DarfAusbautenKorrigieren"));
         aktionen.Children.Add(ausbautenKorrigieren);
 
         var titelBereich = new StackPanel();
@@ -70,20 +70,20 @@ public partial class SpeditionenTeil : UserControl
         };
         SetzeRessource(titel, TextBlock.FontFamilyProperty, "PsFont");
         SetzeRessource(titel, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
-        titel.Bind(TextBlock.TextProperty, new Binding("Name"));
+        titel.Bind(TextBlock.TextProperty, new Binding("Stadt"));
         titelBereich.Children.Add(titel);
 
         var unterzeile = new TextBlock();
         SetzeRessource(unterzeile, StyledElement.ThemeProperty, "Leise");
         var typ = new Run();
-        typ.Bind(Run.TextProperty, new Binding("Typ"));
+        typ.Bind(Run.TextProperty, new Binding("Spiel"));
         // Inlines is never null on a freshly created TextBlock, which the null-forgiving operator
         // asserts.
         unterzeile.Inlines!.Add(typ);
         unterzeile.Inlines.Add(new Run { Text = " · bei " });
         var besitzer = new Run { FontWeight = FontWeight.SemiBold };
         SetzeRessource(besitzer, TextElement.ForegroundProperty, "PsBrushTextPrimary");
-        besitzer.Bind(Run.TextProperty, new Binding("Besitzer"));
+        besitzer.Bind(Run.TextProperty, new Binding("Firma"));
         unterzeile.Inlines.Add(besitzer);
         titelBereich.Children.Add(unterzeile);
 
@@ -93,10 +93,10 @@ public partial class SpeditionenTeil : UserControl
             Columns = 5,
             Margin = new Thickness(0, 10, 0, 0)
         };
-        kennzahlen.Children.Add(BaueKennzahl("LkwPlaetze", "LKW-Plätze", true));
+        kennzahlen.Children.Add(BaueKennzahl("Lkw", "LKW-Plätze", true));
         kennzahlen.Children.Add(BaueKennzahl("Anhaenger", "Anhänger", true));
         kennzahlen.Children.Add(BaueKennzahl("Werkstatt", "Werkstatt", true));
-        kennzahlen.Children.Add(BaueKennzahl("Lagerregale", "Lagerregale", true));
+        kennzahlen.Children.Add(BaueKennzahl("Lager", "Lagerregale", true));
         kennzahlen.Children.Add(BaueKennzahl("Tankstelle", "Tankstelle", false));
         inhalt.Children.Add(kennzahlen);
 
@@ -110,7 +110,7 @@ public partial class SpeditionenTeil : UserControl
 
         var hinweis = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
         SetzeRessource(hinweis, StyledElement.ThemeProperty, "Leise");
-        hinweis.Bind(TextBlock.TextProperty, new Binding("Zusammenfassung"));
+        hinweis.Bind(TextBlock.TextProperty, new Binding("Fahrzeugzeile"));
         fuss.Children.Add(hinweis);
 
         var imFuhrpark = new Button
@@ -122,7 +122,7 @@ public partial class SpeditionenTeil : UserControl
         };
         SetzeRessource(imFuhrpark, StyledElement.ThemeProperty, "Adminknopf");
         SetzeRessource(imFuhrpark, TemplatedControl.ForegroundProperty, "PsBrushAccentBright");
-        imFuhrpark.Bind(Button.CommandProperty, PanelBindung("ImFuhrparkAnsehenCommand"));
+        imFuhrpark.Bind(Button.CommandProperty, PanelBindung("ZeigeNiederlassungImFuhrparkCommand"));
         imFuhrpark.Bind(Button.CommandParameterProperty, new Binding());
         fuss.Children.Add(imFuhrpark);
 

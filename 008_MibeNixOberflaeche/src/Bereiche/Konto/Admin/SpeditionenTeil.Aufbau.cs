@@ -1,5 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Layout;
 using MibeNix.ViewModels;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
@@ -15,6 +17,9 @@ public partial class SpeditionenTeil
         Resources["Leise"] = ErzeugeKleinText();
         Resources["Kennzahl"] = ErzeugeTitelText();
         Resources["Zelle"] = ErzeugeZeilenText();
+        // Die Segmente des Anteilsbalkens für Miete und ohne Fahrer (SpeditionenTeil.3).
+        Resources["Amber"] = ErzeugeGoldPinsel();
+        Resources["Silberbalken"] = ErzeugeSilberPinselGedaempft();
         Firmenliste.ItemTemplate = new FuncDataTemplate<Speditionskarte>((_, _) => BaueFirmenkarte());
         Hinweisliste.ItemTemplate = BaueHinweisVorlage();
         Firmenkennzahlen.Children.Add(BaueKennzahl("FirmaMitglieder", "Mitglieder", true));
@@ -24,5 +29,32 @@ public partial class SpeditionenTeil
         Firmenkennzahlen.Children.Add(BaueKennzahl("FirmaErgebnis", "Ergebnis 30 Tage", false));
         Niederlassungsliste.ItemTemplate = new FuncDataTemplate<Firmenniederlassung>((_, _) => BaueDetailZeile("Stadt", "Firma", "Spiel"));
         Mitgliederliste.ItemTemplate = new FuncDataTemplate<Firmenmitglied>((_, _) => BaueSpeditionsZeile("Name", "Rolle", "Gehalt"));
+        Einnahmenliste.ItemTemplate = ErstelleKassenbalkenVorlage();
+        Ausgabenliste.ItemTemplate = ErstelleKassenbalkenVorlage();
+        Niederlassungskarten.ItemTemplate = new FuncDataTemplate<Firmenniederlassung>((_, _) => BaueSpeditionKarte());
+        Fahrzeugliste.ItemTemplate = new FuncDataTemplate<Firmenfahrzeug>((_, _) => BaueFahrzeugzeile());
+        Mitgliederzeilen.ItemTemplate = new FuncDataTemplate<Firmenmitglied>((_, _) => (Control)XamlClosure_28.Build_33(null!));
+        Rollenliste.ItemTemplate = new FuncDataTemplate<Firmenrolle>((_, _) => BaueSpeditionsZeile("Name", "Gehalt", "Mitglieder"));
+        Verlaufliste.ItemTemplate = new FuncDataTemplate<Firmenverlauf>((_, _) => BaueDetailZeile("Wann", "Text", "Von"));
+    }
+
+    /// <summary>Ein Fahrzeug des Fuhrparks: die Zeile aus SpeditionenTeil.12, rechts die Eingriffe, die sein Stand erlaubt.</summary>
+    private static Control BaueFahrzeugzeile()
+    {
+        var knoepfe = new WrapPanel { Width = 220, VerticalAlignment = VerticalAlignment.Center };
+        foreach (var (text, befehl, sichtbar) in new[]
+        {
+            ("Kennzeichen", "FrageKennzeichenCommand", "Darf"), ("Aus der Werkstatt", "FrageWerkstattRausCommand", "ZeigeWerkstatt"),
+            ("Panne beheben", "FragePanneCommand", "ZeigePanne"), ("Lösen", "FrageZuweisungLoesenCommand", "ZeigeLoesen"),
+            ("Zuweisen", "FrageFahrerZuweisenCommand", "ZeigeZuweisen"),
+        })
+        {
+            var knopf = new Button { Content = text, Margin = new Avalonia.Thickness(6, 0, 0, 0), [!Button.CommandParameterProperty] = new Binding(), [!IsVisibleProperty] = new Binding(sichtbar) };
+            SetzeRessource(knopf, ThemeProperty, "Kleinknopf");
+            knopf.Bind(Button.CommandProperty, PanelBindung(befehl));
+            knoepfe.Children.Add(knopf);
+        }
+        DockPanel.SetDock(knoepfe, Dock.Right);
+        return new DockPanel { Children = { knoepfe, BaueSpediteurZeile() } };
     }
 }

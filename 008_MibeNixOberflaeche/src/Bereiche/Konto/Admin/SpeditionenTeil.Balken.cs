@@ -12,60 +12,12 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 public partial class SpeditionenTeil
 {
-    /// <summary>Der Fahrzeugbalken einer Spedition: graue Spur, darüber die Segmente bis zu ihren Bis-Anteilen.</summary>
-    private Control BaueFlottenbalken()
-    {
-        var balken = new Grid { Height = 8d, Margin = new Thickness(0d, 10d, 0d, 0d) };
-        balken.Bind(Visual.IsVisibleProperty, new Binding("HatFahrzeuge"));
-        balken.Bind(ToolTip.TipProperty, new Binding("Zeile"));
-        balken.Children.Add(new Border { CornerRadius = new CornerRadius(2d), Background = Pinsel("PsBrushBorder") });
-        // The Bis shares are running totals, so the longest segment goes underneath.
-        balken.Children.Add(BaueSegment("PsBrushDanger", "BisPanne"));
-        balken.Children.Add(BaueSegment("PsBrushPause", "BisWerkstatt"));
-        balken.Children.Add(BaueSegment("Amber", "BisMiete"));
-        balken.Children.Add(BaueSegment("Silberbalken", "BisFrei"));
-        balken.Children.Add(BaueSegment("PsBrushFahrt", "BisFahrt"));
-        return balken;
-    }
-
-    /// <summary>Eine Kassenart als Knopf: Name, Balken nach Anteil (grün bei Plus, rot sonst) und Betrag; wählt die Kategorie.</summary>
+    /// <summary>Eine Kassenart als Knopf (XamlClosure_28.Build_18): Name, Balken nach Anteil (grün bei Plus, rot sonst) und Betrag; wählt die Kategorie.</summary>
     private Control ErstelleKassenbalkenZeile()
     {
-        var knopf = new Button
-        {
-            Theme = this.FindResource("PsHuelle") as ControlTheme,
-            HorizontalAlignment = HorizontalAlignment.Stretch,
-            HorizontalContentAlignment = HorizontalAlignment.Stretch,
-            Margin = new Thickness(0, 0, 0, 4),
-            [!Button.CommandProperty] = new Binding("DataContext.WaehleKassenkategorieCommand")
-            {
-                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
-            },
-            [!Button.CommandParameterProperty] = new Binding()
-        };
-        knopf.BindClass("gewaehlt", new Binding("Gewaehlt"), null);
-
-        var zeile = new Grid { ColumnDefinitions = new ColumnDefinitions("140,*,110") };
-        var name = new TextBlock { Theme = ErzeugeZeilenText(), [!TextBlock.TextProperty] = new Binding("Name") };
-        zeile.Children.Add(name);
-
-        var spur = new Grid { Height = 8d, Margin = new Thickness(0, 0, 10, 0) };
-        Grid.SetColumn(spur, 1);
-        spur.Children.Add(new Border { CornerRadius = new CornerRadius(2d), Background = Pinsel("PsBrushBorder") });
-        foreach (var (pinsel, sichtbar) in new[] { ("PsBrushFahrt", "Plus"), ("PsBrushDanger", "!Plus") })
-        {
-            var fuellung = BaueSegment(pinsel, "Anteil");
-            fuellung.Bind(Visual.IsVisibleProperty, new Binding(sichtbar));
-            spur.Children.Add(fuellung);
-        }
-        zeile.Children.Add(spur);
-
-        var betrag = new TextBlock { Theme = ErzeugeZeilenText(), HorizontalAlignment = HorizontalAlignment.Right, [!TextBlock.TextProperty] = new Binding("Betrag") };
-        Grid.SetColumn(betrag, 2);
-        zeile.Children.Add(betrag);
-
-        knopf.Content = zeile;
-        return knopf;
+        var dienste = new global::CompiledAvaloniaXaml.XamlIlContext.Context<SpeditionenTeil>(null) { RootObject = this };
+        dienste.PushParent(this);
+        return (Control)XamlClosure_28.Build_18(dienste);
     }
 
     /// <summary>Ein Firmenhinweis: farbiger Punkt nach seiner Art, Titel und Text.</summary>
