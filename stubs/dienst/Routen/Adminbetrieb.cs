@@ -208,7 +208,8 @@ public static class Adminbetrieb
             return new Speditionskasse
             {
                 Ats = ats, Tage = tage, StandCents = Geld.Stand(ich.Lager, konto, ats ? "ATS" : "ETS2"),
-                Arten = buchungen.GroupBy(b => b.FromLabel ?? "").Select(a => new Kassenartzeile { Art = a.Key, Cents = a.Sum(b => b.AmountCents) }).ToArray(),
+                // Je Art Einnahmen und Ausgaben getrennt, so wie die Kasse sie nach dem Vorzeichen in zwei Spalten teilt.
+                Arten = buchungen.GroupBy(b => (Art: b.FromLabel ?? "", Plus: b.AmountCents > 0)).Select(a => new Kassenartzeile { Art = a.Key.Art, Cents = a.Sum(b => b.AmountCents) }).ToArray(),
                 Buchungen = buchungen.Select(b => ich.Lager.Zeile(Geld.Buchungen, b.Id) is var roh ? new Speditionsbuchung
                 {
                     Id = b.Id, AmountCents = b.AmountCents, Reference = b.Reference, Type = b.FromLabel, CreatedAt = b.CreatedAt,
