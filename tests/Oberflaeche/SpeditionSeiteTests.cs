@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
 using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Wartung;
 using MibeNix.Oberflaeche.Bereiche.Spedition;
 using MibeNix.Oberflaeche.ViewModels;
 using MibeNix.Services;
@@ -38,7 +39,10 @@ public class SpeditionSeiteTests
 	private static Button Knopf(Visual wurzel, Func<string, bool> text) =>
 		Programm.Bild(wurzel).OfType<Button>().First(b => b.IsEffectivelyVisible && b.Content is string s && text(s));
 
-	/// <summary>Im Lager wird ein Teil gewählt, gezählt und geliefert bestellt; die Bestellung steht danach unter Bestellungen.</summary>
+	/// <summary>
+	/// Im Lager wird ein Teil gewählt, gezählt und geliefert bestellt; die Bestellung steht danach unter Bestellungen,
+	/// und die Kasse trägt ihren Preis auch, wenn die Seite wieder geöffnet wird.
+	/// </summary>
 	[AvaloniaFact]
 	public async Task Teilebestellung_geht_ueber_das_Lager_an_den_Dienst()
 	{
@@ -53,11 +57,21 @@ public class SpeditionSeiteTests
 		Programm.Bild(ansicht).OfType<NumericUpDown>().Single().Value = 3;
 		// Das Guthaben der Firma kommt mit den Konten nach; erst dann gibt der Knopf die Lieferung frei.
 		await Programm.WarteAsync(() => Knopf(ansicht, t => t.StartsWith("Liefern lassen")).IsEffectivelyEnabled);
+		var lager = seite.Wartung.Lager;
+		var danach = lager.Guthaben - Lagerregeln.Kosten(Ersatzteil.Bremsbelag, 3, Bestellweg.Liefern);
 		Klicke(Knopf(ansicht, t => t.StartsWith("Liefern lassen")));
 
 		await Programm.WarteAsync(() => Programm.Texte(ansicht).Contains("3 × Bremsbelag"));
 		var bestellt = await Programm.Dienste.GetRequiredService<ApiClient>().TeilebestellungenAsync();
 		Assert.Contains(bestellt, b => b.Mengentext == "3 × Bremsbelag");
+
+		// Wieder geöffnet lädt das Lager die Kasse neu vom Dienst.
+		var neuGeladen = false;
+		lager.PropertyChanged += (_, e) => neuGeladen |= e.PropertyName == nameof(LagerViewModel.Laedt) && lager.Laedt;
+		seite.Bereich = Speditionsbereich.Personal;
+		seite.Bereich = Speditionsbereich.Wartung;
+		await Programm.WarteAsync(() => neuGeladen && !lager.Laedt);
+		Assert.Equal(danach, lager.Guthaben);
 	}
 
 	/// <summary>Eine neue Rolle bekommt auf ihrer Karte ein Recht angehakt; Speichern schickt es an den Dienst.</summary>

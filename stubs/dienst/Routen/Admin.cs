@@ -113,8 +113,12 @@ public static class Admin
             nutzer.Name = wunsch.Name;
             return Results.NoContent();
         });
-        benutzer.MapPut("{id:int}/zweitfenster", (int id, Zweitfensterwunsch wunsch, Ich ich) =>
-            Ok(ich.Lager.Akte(ich.Lager.NutzerMit(id).Id)["zweitfenster"] = wunsch.An));
+        benutzer.MapPut("{id:int}/zweitfenster", (int id, Zweitfensterwunsch wunsch, Ich ich, Melder melder) => Ok(() =>
+        {
+            ich.Lager.Akte(ich.Lager.NutzerMit(id).Id)["zweitfenster"] = wunsch.An;
+            // Der laufende Client liest seinen Nutzer darauf neu, wie nach einer neuen Rolle.
+            melder.AnNutzer(id, "RechteGeaendert");
+        }));
         benutzer.MapPost("{id:int}/nachricht", (int id, Nachrichtenwunsch wunsch, Ich ich, Melder melder) =>
             Ok(() => Zeilen.Post(ich.Lager, melder, ich.Lager.NutzerMit(id).Id, "Team", wunsch.Titel, wunsch.Text)));
         benutzer.MapPost("{id:int}/teamnotiz", (int id, Teamnotizwunsch wunsch, Ich ich) =>

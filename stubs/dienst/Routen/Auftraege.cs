@@ -128,7 +128,7 @@ public static class Auftraege
                 (int?)o["_bussgelder"] ?? 0, (int?)o["_ohneLicht"] ?? 0, ende.Autopark, ende.Autoload), Lager.Json);
             if ((int?)o[Lager.Firmenfeld] is { } firma)
                 Geld.BucheFirma(ich.Lager, melder, firma, Spiel(zeile.Game), Geld.Cents(zeile.Nettoerloes),
-                    $"Auftrag #{zeile.Id}: {zeile.CargoName}, {zeile.SourceCity} → {zeile.DestinationCity}", zeile.DriverName);
+                    $"Auftrag #{zeile.Id}: {zeile.CargoName}, {zeile.SourceCity} → {zeile.DestinationCity}", zeile.DriverName, "JobIncome");
             Geaendert(melder, o, zaehler: true);
             return new Auftragsergebnis(zeile.GrossIncome, zeile.CargoDamagePercent, zeile.TrailerDamagePercent, false, false, false);
         });
@@ -215,7 +215,20 @@ public static class Auftraege
                     beschreibung, ich.Nutzer.Name);
             else gebucht = false;
 
-            var antwort = new Fahrtereignisantwort(gebucht, meldung.Art, betrag, beschreibung, false, false, "");
+            // Was die Regeln der Firma dem Fahrer auferlegen, legt die Firma aus und zieht es vom nächsten Lohn ab.
+            var regeln = ich.Firma is { } eigene ? Spedition.Blatt(ich.Lager, eigene) : null;
+            var zahltFahrer = gebucht && regeln is not null && (art == Spielereignisart.OhneLicht
+                ? Fahrtkostenregeln.FahrerZahltLichtstrafe((Bussgeldregel)regeln.BussgeldRegel)
+                : Fahrtkostenregeln.FahrerZahlt(art, regeln.MautZahltFahrer, (Bussgeldregel)regeln.BussgeldRegel, meldung.Text1));
+            if (zahltFahrer)
+            {
+                var was = art == Spielereignisart.Bussgeld ? Spielereignis.Vergehenstext(meldung.Text1) : beschreibung;
+                var posten = JsonSerializer.SerializeToNode(new Abzugsposten(DateTime.UtcNow, was, Geld.Cents(betrag), meldung.Spiel == 1), Lager.Json)!.AsObject();
+                posten["_konto"] = Geld.Privatkonto(ich.Nutzer.Id);
+                ich.Lager.Sammlung(Geld.Lohnabzuege).Add(posten);
+            }
+
+            var antwort = new Fahrtereignisantwort(gebucht, meldung.Art, betrag, beschreibung, zahltFahrer, false, "");
             if (Ereigniskennung.Pruefe(meldung.Meldungskennung) is { } neu)
                 gemeldet.Add(new JsonObject { ["id"] = ich.Lager.NeueId(), ["kennung"] = neu, ["antwort"] = JsonSerializer.SerializeToNode(antwort, Lager.Json) });
             return antwort;

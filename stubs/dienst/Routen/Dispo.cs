@@ -208,7 +208,12 @@ public static class Dispo
         app.MapPost("api/dispo/{id:int}/aufschub/{tage:int}", (int id, int tage, string? markt, Ich ich, Melder melder) =>
         {
             var auftrag = Auftrag(ich, id);
-            Setze(ich, auftrag with { AufschubTage = auftrag.AufschubTage + tage, FaelligAm = auftrag.FaelligAm?.AddDays(tage) });
+            // Der Aufschub kostet den Abzug vom Preis, den der Client ansagt.
+            Setze(ich, auftrag with
+            {
+                AufschubTage = auftrag.AufschubTage + tage, FaelligAm = auftrag.FaelligAm?.AddDays(tage),
+                PreisCents = auftrag.PreisCents - auftrag.Aufschubabzug,
+            });
             return Geaendert(ich, melder, markt);
         });
 

@@ -9,11 +9,14 @@ namespace MibeNix.Stubs.Dienst.Routen;
 
 /// <summary>
 /// Konten: "firma-{id}" (Speditionskasse) und "nutzer-{id}" (eigenes Konto), je Spiel (ETS2/ATS) getrennt.
-/// Jede Buchung liegt in der Sammlung "buchungen" mit ihrem Konto unter "_konto".
+/// Jede Buchung liegt in der Sammlung "buchungen" mit ihrem Konto unter "_konto" und ihrer Art unter "_art".
 /// </summary>
 public static class Geld
 {
     public const string Buchungen = "buchungen";
+
+    /// <summary>Die offenen Abzüge vom Lohn (Abzugsposten), je Posten das Konto des Fahrers unter "_konto".</summary>
+    public const string Lohnabzuege = "lohnabzuege";
 
     public static string Firmenkonto(int firma) => $"firma-{firma}";
     public static string Privatkonto(int nutzer) => $"nutzer-{nutzer}";
@@ -46,23 +49,26 @@ public static class Geld
 
     public static long Stand(Lager l, string konto, string spiel) => Auszug(l, konto, spiel).Sum(b => b.AmountCents);
 
-    /// <summary>Bucht auf ein Konto; der Stand danach steht in der Buchung.</summary>
+    /// <summary>
+    /// Bucht auf ein Konto; der Stand danach steht in der Buchung, ihre Art (wie Steuerregeln.Ordne sie zählt) unter "_art".
+    /// </summary>
     public static Buchung Buche(Lager l, string konto, string spiel, long cents, string zweck, string von,
-        string? nummer = null, string? vonName = null, string? vonIban = null, string? anName = null, string? anIban = null)
+        string? nummer = null, string? vonName = null, string? vonIban = null, string? anName = null, string? anIban = null, string art = "")
     {
         spiel = Waehrung.Normalisiere(spiel);
         var buchung = new Buchung(l.NeueId(), cents, Stand(l, konto, spiel) + cents, zweck, von, spiel, DateTime.UtcNow,
             null, nummer!, vonName!, vonIban!, anName!, anIban!);
         var o = JsonSerializer.SerializeToNode(buchung, Lager.Json)!.AsObject();
         o["_konto"] = konto;
+        o["_art"] = art;
         l.Sammlung(Buchungen).Add(o);
         return buchung;
     }
 
     /// <summary>Bucht auf die Kasse einer Firma und meldet SpeditionskasseGeaendert.</summary>
-    public static Buchung BucheFirma(Lager l, Melder melder, int firma, string spiel, long cents, string zweck, string von)
+    public static Buchung BucheFirma(Lager l, Melder melder, int firma, string spiel, long cents, string zweck, string von, string art = "")
     {
-        var buchung = Buche(l, Firmenkonto(firma), spiel, cents, zweck, von);
+        var buchung = Buche(l, Firmenkonto(firma), spiel, cents, zweck, von, art: art);
         melder.AnFirma(firma, "SpeditionskasseGeaendert");
         return buchung;
     }
@@ -82,8 +88,10 @@ public static class Geld
             return new Kontosumme(spiel, b.Sum(x => x.AmountCents), Ein(DateTime.MinValue), Aus(DateTime.MinValue),
                 Ein(heute), Aus(heute), Ein(woche), Aus(woche), Ein(monat), Aus(monat));
         }
+        var abzuege = l.Sammlung(Lohnabzuege).Where(o => (string?)o["_konto"] == konto).Select(o => o.Deserialize<Abzugsposten>(Lager.Json)!).ToArray();
         return new Kontoauszug(Iban(konto, Waehrung.Ets2), Stand(l, konto, Waehrung.Ets2), buchungen.Reverse().ToArray(),
-            Iban(konto, Waehrung.Ats), [Summe(Waehrung.Ets2), Summe(Waehrung.Ats)]);
+            Iban(konto, Waehrung.Ats), [Summe(Waehrung.Ets2), Summe(Waehrung.Ats)],
+            abzuege.Length == 0 ? null : new Lohnabzug(abzuege.Sum(p => p.EuroCents), abzuege));
     }
 
     public static void Melde(WebApplication app)
@@ -131,9 +139,9 @@ public static class Geld
             var nummer = Ueberweisungsregeln.Nummer(l.NeueId(), DateTime.UtcNow);
             var (vonName, vonIban) = (Inhaber(l, quelle), Iban(quelle, spiel));
             var (anName, anIban) = (Inhaber(l, ziel.Konto), Iban(ziel.Konto, ziel.Spiel));
-            var ab = Buche(l, quelle, spiel, -cents, zweck, anName, nummer, vonName, vonIban, anName, anIban);
+            var ab = Buche(l, quelle, spiel, -cents, zweck, anName, nummer, vonName, vonIban, anName, anIban, "Transfer");
             var zielCents = Waehrung.Rechne(cents, spiel, ziel.Spiel);
-            Buche(l, ziel.Konto, ziel.Spiel, zielCents, zweck, vonName, nummer, vonName, vonIban, anName, anIban);
+            Buche(l, ziel.Konto, ziel.Spiel, zielCents, zweck, vonName, nummer, vonName, vonIban, anName, anIban, "Transfer");
             foreach (var konto in new[] { quelle, ziel.Konto }.Where(k => k.StartsWith("firma")))
                 melder.AnFirma(int.Parse(konto[6..]), "SpeditionskasseGeaendert");
             return new Ueberweisungsbeleg(nummer, ab.CreatedAt, vonName, vonIban, spiel, anName, anIban, ziel.Spiel,
@@ -153,7 +161,7 @@ public static class Geld
             var schuld = Kreditregeln.Schuld(wunsch.Summe);
             var kredit = ich.Lager.Neu("kredite", new Kreditzeile(0, wunsch.Summe, schuld, schuld,
                 Kreditregeln.Rate(schuld), jetzt, jetzt + Kreditregeln.Woche, true, wunsch.Ats), firma);
-            BucheFirma(ich.Lager, melder, firma, Steuerregeln.Spiel(wunsch.Ats), Cents(wunsch.Summe), $"Kredit #{kredit.Id}", "Bank");
+            BucheFirma(ich.Lager, melder, firma, Steuerregeln.Spiel(wunsch.Ats), Cents(wunsch.Summe), $"Kredit #{kredit.Id}", "Bank", "Loan");
             return ich.Lager.Liste<Kreditzeile>("kredite", firma);
         });
 
@@ -163,7 +171,7 @@ public static class Geld
             var kredit = ich.Lager.Eintrag<Kreditzeile>("kredite", tilgung.KreditId, firma) ?? throw Fehler.NichtDa();
             var spiel = Steuerregeln.Spiel(kredit.Ats);
             if (Stand(ich.Lager, Firmenkonto(firma), spiel) < Cents(kredit.Rest)) throw Fehler.Ungueltig("zu_wenig_guthaben", "Das Konto ist nicht gedeckt.");
-            BucheFirma(ich.Lager, melder, firma, spiel, -Cents(kredit.Rest), $"Tilgung Kredit #{kredit.Id}", "Bank");
+            BucheFirma(ich.Lager, melder, firma, spiel, -Cents(kredit.Rest), $"Tilgung Kredit #{kredit.Id}", "Bank", "LoanRate");
             ich.Lager.Setze("kredite", kredit.Id, kredit with { Rest = 0, Laeuft = false }, firma);
             return ich.Lager.Liste<Kreditzeile>("kredite", firma);
         });
@@ -183,7 +191,8 @@ public static class Geld
             var ruecklage = Math.Min(bescheid.ZuZahlen, Ruecklage(ich, angabe.Ats));
             bescheid = bescheid with { AusRuecklage = ruecklage, AusKasse = bescheid.ZuZahlen - ruecklage };
             if (bescheid.AusKasse > 0)
-                BucheFirma(ich.Lager, melder, firma, spiel, -Cents(bescheid.AusKasse), "Steuer " + Steuerregeln.Monatsname(monat), "Finanzamt");
+                BucheFirma(ich.Lager, melder, firma, spiel, -Cents(bescheid.AusKasse), "Steuer " + Steuerregeln.Monatsname(monat), "Finanzamt",
+                    Steuerregeln.ArtSteuer);
             ich.Lager.Neu("steuerbescheide", bescheid, firma);
             ich.Lager.Sammlung("steuerbescheide").Last()["_ruecklage"] = ruecklage;
             return Steuerstand(ich, angabe.Ats);
@@ -292,18 +301,27 @@ public static class Geld
     {
         var spiel = Steuerregeln.Spiel(ats);
         var prozent = (int?)Einstellung(ich, "steuersatz-" + spiel)["prozent"] ?? 0;
-        var einnahmen = Auszug(ich.Lager, Firmenkonto(ich.MeineFirma.Id), spiel).Where(b => b.AmountCents > 0).Sum(b => b.AmountCents);
+        var einnahmen = Steuersummen(ich, ats, _ => true).Einnahmen;
         var verbraucht = ich.Lager.Eintraege("steuerbescheide", ich.FirmaId).Sum(o => (decimal?)o["_ruecklage"] ?? 0);
         return Steuerregeln.RuecklageCents(einnahmen, prozent) / 100m - verbraucht;
+    }
+
+    /// <summary>Einnahmen und Ausgaben der Kasse je Spiel, jede Buchung nach ihrer Art gezählt (Kredite, Überweisungen weg, Steuer zählen nicht).</summary>
+    private static (long Einnahmen, long Ausgaben) Steuersummen(Ich ich, bool ats, Func<DateTime, bool> wann)
+    {
+        var konto = Firmenkonto(ich.MeineFirma.Id);
+        var spiel = Steuerregeln.Spiel(ats);
+        return Steuerregeln.Zaehle(ich.Lager.Sammlung(Buchungen).Where(o => (string?)o["_konto"] == konto)
+            .Select(o => (Buchung: o.Deserialize<Buchung>(Lager.Json)!, Art: (string?)o["_art"] ?? ""))
+            .Where(x => Waehrung.Normalisiere(x.Buchung.Game) == spiel && wann(x.Buchung.CreatedAt))
+            .Select(x => (x.Art, x.Buchung.AmountCents)));
     }
 
     private static Steuerzahlen Steuerzahlen(Ich ich, bool ats, DateTime monat)
     {
         monat = Steuerregeln.Monatsanfang(monat);
-        var b = Auszug(ich.Lager, Firmenkonto(ich.MeineFirma.Id), Steuerregeln.Spiel(ats))
-            .Where(x => Steuerregeln.Monatsanfang(x.CreatedAt) == monat).ToArray();
-        return new Steuerzahlen(monat, ats, b.Where(x => x.AmountCents > 0).Sum(x => x.AmountCents) / 100m,
-            -b.Where(x => x.AmountCents < 0).Sum(x => x.AmountCents) / 100m);
+        var (einnahmen, ausgaben) = Steuersummen(ich, ats, am => Steuerregeln.Monatsanfang(am) == monat);
+        return new Steuerzahlen(monat, ats, einnahmen / 100m, ausgaben / 100m);
     }
 
     private static Steuerbescheidzeile Bescheid(Ich ich, Steuerangabe angabe, DateTime monat, bool uebung)

@@ -109,7 +109,7 @@ public static class Niederlassungen
             // Gemietet wird die erste Wochenmiete fällig, gekauft der Preis.
             Zahle(ich, melder, zweig.Spiel, kauf.AlsMiete ? (long)(Mietregeln.Wochenmiete(modell.Preis) * 100) : modell.PreisCents,
                 (kauf.AlsMiete ? "Miete " : "") + $"{modell.Marke} {modell.Modell}");
-            var fahrzeug = new Fahrzeugzeile(ich.Lager.NeueId(), modell.Marke, modell.Modell, kauf.Eigenname ?? modell.Modell,
+            var fahrzeug = new Fahrzeugzeile(ich.Lager.NeueId(), modell.Marke, modell.Modell, kauf.Eigenname ?? "",
                 kauf.FuerMich ? ich.Nutzer.Name : "", 0, DateTime.UtcNow, kauf.Anhaenger, kauf.Kennzeichen, zweig.Spiel, zweig.Land,
                 modell.PreisCents, IstMiete: kauf.AlsMiete, NiederlassungId: zweig.Id, FahrerId: kauf.FuerMich ? ich.Nutzer.Id : null);
             return Fahrzeugwechsel(ich, melder, kauf.Anhaenger, () => Setze(ich, Mit(zweig, fahrzeug, hinzu: true)));
@@ -227,28 +227,43 @@ public static class Niederlassungen
 
         app.Liste<Teilebestellung>("api/lager/bestellungen", "teilebestellungen");
 
-        app.MapPost("api/lager/bestellen", (Bestellwunsch w, Ich ich) =>
+        app.MapPost("api/lager/bestellen", (Bestellwunsch w, Ich ich, Melder melder) =>
         {
             if (w.Menge <= 0) throw Fehler.Ungueltig("menge");
             var zweig = Zweig(ich, w.NiederlassungId);
+            // Der Preis nach dem Weg, wie der Client ihn ansagt und abzieht.
+            var kosten = Lagerregeln.Kosten(w.Teil, w.Menge, w.Weg);
+            Zahle(ich, melder, zweig.Spiel, Geld.Cents(kosten), $"Ersatzteile: {w.Menge} × {Ersatzteilkatalog.Name(w.Teil)}");
             ich.Lager.Neu("teilebestellungen", new Teilebestellung(0, zweig.Id, zweig.Ort, w.Teil, w.Menge, w.Weg,
-                Bestellzustand.WirdZusammengestellt, 0, DateTime.UtcNow, null, w.VonStadt ?? "", w.VonFirma ?? "", zweig.Spiel == 1), ich.FirmaId);
+                Bestellzustand.WirdZusammengestellt, kosten, DateTime.UtcNow, null, w.VonStadt ?? "", w.VonFirma ?? "", zweig.Spiel == 1), ich.FirmaId);
             return ich.Lager.Liste<Teilebestellung>("teilebestellungen", ich.FirmaId);
         });
 
-        app.MapPost("api/lager/umlagern", (Umlagerwunsch w, Ich ich) =>
+        app.MapPost("api/lager/umlagern", (Umlagerwunsch w, Ich ich, Melder melder) =>
         {
             var von = Zweig(ich, w.VonNiederlassungId);
             var nach = Zweig(ich, w.NachNiederlassungId);
             var karte = von.Lager.FirstOrDefault(k => k.Teil == w.Teil);
             if (w.Menge <= 0 || karte is null || karte.Bestand < w.Menge) throw Fehler.Ungueltig("menge", "So viele Teile liegen dort nicht.");
+            // Geliefert kostet die Umlagerung den Lieferaufschlag, selbst gefahren nichts.
+            var kosten = Lagerregeln.Umlagerkosten(w.Teil, w.Menge, w.Weg);
+            if (kosten > 0) Zahle(ich, melder, nach.Spiel, Geld.Cents(kosten), $"Umlagerung: {w.Menge} × {Ersatzteilkatalog.Name(w.Teil)}");
             Setze(ich, von with { Lager = von.Lager.Select(k => k.Teil == w.Teil ? k with { Bestand = k.Bestand - w.Menge } : k).Where(k => k.Bestand > 0).ToArray() });
             ich.Lager.Neu("teilebestellungen", new Teilebestellung(0, nach.Id, nach.Ort, w.Teil, w.Menge, w.Weg,
-                Bestellzustand.WirdZusammengestellt, 0, DateTime.UtcNow, null, von.Stadt, von.Firma, nach.Spiel == 1, Umlagerung: true), ich.FirmaId);
+                Bestellzustand.WirdZusammengestellt, kosten, DateTime.UtcNow, null, von.Stadt, von.Firma, nach.Spiel == 1, Umlagerung: true), ich.FirmaId);
             return ich.Lager.Liste<Teilebestellung>("teilebestellungen", ich.FirmaId);
         });
 
-        app.Entfernen<Teilebestellung>("api/lager/bestellungen/{id:int}", "teilebestellungen");
+        // Abgebrochen kommt das Geld zurück in die Kasse, wie der Client es zurückrechnet.
+        app.MapDelete("api/lager/bestellungen/{id:int}", (int id, Ich ich, Melder melder) =>
+        {
+            var bestellung = ich.Lager.Eintrag<Teilebestellung>("teilebestellungen", id, ich.FirmaId) ?? throw Fehler.NichtDa();
+            ich.Lager.Entferne("teilebestellungen", id, ich.FirmaId);
+            if (bestellung.Kosten > 0)
+                Geld.BucheFirma(ich.Lager, melder, ich.MeineFirma.Id, bestellung.Ats ? Waehrung.Ats : Waehrung.Ets2, Geld.Cents(bestellung.Kosten),
+                    $"Bestellung abgebrochen: {bestellung.Mengentext}", ich.Nutzer.Name);
+            return ich.Lager.Liste<Teilebestellung>("teilebestellungen", ich.FirmaId);
+        });
     }
 
     /// <summary>

@@ -84,7 +84,7 @@ public static class Postfach
             return Results.NoContent();
         });
 
-        // — Werbung: Angebote und Sprüche aus der Saat, Buchungen je Firma —
+        // — Werbung: Angebote aus der Saat, die Sprüche des Clients (Werberegeln), Buchungen je Firma —
         app.MapGet("api/werbung", (bool ats, Ich ich) => Werbestand(ich, ats));
         app.MapPost("api/werbung", (Werbewunsch wunsch, Ich ich, Melder melder) =>
         {
@@ -100,7 +100,7 @@ public static class Postfach
         app.MapGet("api/werbung/banner", (Ich ich) => ich.Lager.Sammlung("werbebuchungen")
             .Where(o => (int?)o["art"] == (int)Werbeart.Banner && (DateTime?)o["bis"] > DateTime.UtcNow)
             .Select(o => ich.Lager.FirmaMit((int)o["_firma"]!) is var f
-                ? new Werbebanner(f.Id, f.Name, f.Tag, f.LogoUrl ?? "", Spruch(ich.Lager, (int?)o["spruch"] ?? 0), (DateTime)o["bis"]!) : null));
+                ? new Werbebanner(f.Id, f.Name, f.Tag, f.LogoUrl ?? "", Werberegeln.Spruch((int?)o["spruch"] ?? 0), (DateTime)o["bis"]!) : null));
 
         // — Overlay: der Lizenzteil des Dienstes lehnt immer ab: nichts gekauft, keine Probezeit, kein Schlüssel gilt —
         app.MapGet("api/overlay/stand", (Ich ich) => Overlaystand(ich.Lager, ich.Nutzer.Id));
@@ -205,9 +205,6 @@ public static class Postfach
 
     // — Werbung —
 
-    private static string Spruch(Lager l, int i) =>
-        l.Sammlung("werbesprueche").ElementAtOrDefault(i)?["text"]?.ToString() ?? "";
-
     private static Werbestand Werbestand(Ich ich, bool ats)
     {
         var firma = ich.MeineFirma;
@@ -216,7 +213,7 @@ public static class Postfach
         var angebote = ich.Lager.Alle<Werbeangebot>("werbeangebote", o => (bool?)o["ats"] == ats)
             .Select(a => a with { AktivBis = gebucht.Where(g => (int?)g["art"] == (int)a.Art).Select(g => (DateTime?)g["bis"]).Max() })
             .ToArray();
-        return new Werbestand(angebote, ich.Lager.Sammlung("werbesprueche").Select(o => o["text"]!.ToString()).ToArray(),
+        return new Werbestand(angebote, Werberegeln.Sprueche,
             (int?)gebucht.LastOrDefault()?["spruch"] ?? 0, firma.LogoUrl is not null);
     }
 
