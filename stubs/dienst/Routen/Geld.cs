@@ -306,7 +306,7 @@ public static class Geld
         return Steuerregeln.RuecklageCents(einnahmen, prozent) / 100m - verbraucht;
     }
 
-    /// <summary>Einnahmen und Ausgaben der Kasse je Spiel, jede Buchung nach ihrer Art gezählt (Kredite, Überweisungen weg, Steuer zählen nicht).</summary>
+    /// <summary>Einnahmen und Ausgaben der Kasse je Spiel, jede Buchung nach ihrer Art gezählt: Kredite, Überweisungen an andere und die Steuer selbst zählen nicht.</summary>
     private static (long Einnahmen, long Ausgaben) Steuersummen(Ich ich, bool ats, Func<DateTime, bool> wann)
     {
         var konto = Firmenkonto(ich.MeineFirma.Id);
