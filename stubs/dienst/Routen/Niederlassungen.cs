@@ -52,8 +52,12 @@ public static class Niederlassungen
             return Meine(ich);
         });
 
-        app.MapPost("api/niederlassungen/firma", (Firmennachtrag nachtrag, Ich ich) =>
-            Aendere(ich, nachtrag.Id, n => n with { Firma = nachtrag.Firma.Trim() }));
+        // Der Client schickt die Kennung der Firma (Kauffirma.Kennung); eingetragen wird ihr Name aus den Firmen der Stadt.
+        app.MapPost("api/niederlassungen/firma", (Firmennachtrag nachtrag, Ich ich) => Aendere(ich, nachtrag.Id, n => n with
+        {
+            Firma = ich.Lager.Sammlung("kaufstaedte").Where(o => (int?)o["spiel"] == n.Spiel && string.Equals((string?)o["stadt"], n.Stadt, StringComparison.OrdinalIgnoreCase))
+                .SelectMany(o => o["firmen"]?.Deserialize<Kauffirma[]>(Lager.Json) ?? []).FirstOrDefault(f => f.Kennung == nachtrag.Firma.Trim())?.Name ?? nachtrag.Firma.Trim(),
+        }));
 
         app.MapDelete("api/niederlassungen/{id:int}", (int id, Ich ich, Melder melder) =>
         {
@@ -84,8 +88,13 @@ public static class Niederlassungen
             };
         }));
 
-        app.MapPost("api/niederlassungen/diesel", (Dieselbestellung b, Ich ich) => Aendere(ich, b.NiederlassungId,
-            n => n with { TankLiter = n.TankLiter + Tankstellenregeln.Bestellbar(n.TankGroesseLiter, n.TankLiter, b.Liter) }));
+        app.MapPost("api/niederlassungen/diesel", (Dieselbestellung b, Ich ich, Melder melder) => Aendere(ich, b.NiederlassungId, n =>
+        {
+            var liter = Tankstellenregeln.Bestellbar(n.TankGroesseLiter, n.TankLiter, b.Liter);
+            // Der Preis des Tages, wie der Client ihn zeigt und abzieht.
+            Zahle(ich, melder, n.Spiel, (long)(Tankstellenregeln.Bestellpreis(liter, n.Spiel == 1, DateOnly.FromDateTime(DateTime.UtcNow)) * 100), "Diesel " + n.Stadt);
+            return n with { TankLiter = n.TankLiter + liter };
+        }));
 
         app.MapGet("api/niederlassungen/karte", (Ich ich) =>
         {

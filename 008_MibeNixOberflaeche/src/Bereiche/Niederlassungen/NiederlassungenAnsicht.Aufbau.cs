@@ -1,6 +1,8 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Data.Converters;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.Styling;
@@ -42,6 +44,25 @@ public partial class NiederlassungenAnsicht
             zeile.Bind(TextBlock.TextProperty, new Binding(pfad));
             detail.Children.Add(zeile);
         }
+        // Eine Niederlassung ohne Firma: die Firma nachtragen, wer anlegen darf.
+        var nachtrag = new StackPanel { Spacing = 6 };
+        nachtrag.Bind(IsVisibleProperty, new MultiBinding { Converter = BoolConverters.And, Bindings = { new Binding("FirmaFehlt"), new Binding("DarfFirmaNachtragen") } });
+        var hinweis = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap, Theme = Ressource("PsMessname") as Avalonia.Styling.ControlTheme };
+        hinweis.Bind(TextBlock.TextProperty, new Binding("Firmenhinweis"));
+        var firmen = new ComboBox { Theme = Ressource("PsComboBox") as Avalonia.Styling.ControlTheme, DisplayMemberBinding = new Binding("Anzeige"), MinWidth = 240 };
+        firmen.Bind(ItemsControl.ItemsSourceProperty, new Binding("Firmenwahl"));
+        firmen.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("GewaehlteFirma") { Mode = BindingMode.TwoWay });
+        var eintragen = BaueKartenknopf("TrageFirmaNachCommand", "PsPrimaryButton");
+        eintragen.Content = Uebersetzung.Text("Eintragen");
+        eintragen.Bind(IsEnabledProperty, new Binding("KannFirmaSpeichern"));
+        nachtrag.Children.Add(hinweis);
+        nachtrag.Children.Add(new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { firmen, eintragen } });
+        detail.Children.Add(nachtrag);
+        // Diesel für die Betriebstankstelle, solange der Tank nicht voll ist.
+        var diesel = BaueKartenknopf("BestelleDieselCommand", "PsQuietButton");
+        diesel.Bind(ContentControl.ContentProperty, new Binding("Dieselbestelltext"));
+        diesel.Bind(IsVisibleProperty, new Binding("KannDieselBestellen"));
+        detail.Children.Add(diesel);
         foreach (var liste in new[] { "LkwHof", "AnhaengerHof", "WerkstattHof" })
         {
             var fahrzeuge = new ItemsControl { ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<object>((eintrag, _) => eintrag is MibeNix.Niederlassungen.Freierplatz ? BaueFahrzeugknopf("OeffneHaendlerCommand", "Klickbar") : BaueFahrzeugknopf()) };
@@ -49,6 +70,15 @@ public partial class NiederlassungenAnsicht
             detail.Children.Add(fahrzeuge);
         }
         return detail;
+    }
+
+    /// <summary>Ein Knopf der gewählten Niederlassung: der Befehl liegt am Sichtmodell der Seite, die Niederlassung ist sein Wert.</summary>
+    private Button BaueKartenknopf(string befehl, string thema)
+    {
+        var knopf = new Button { Theme = Ressource(thema) as Avalonia.Styling.ControlTheme, HorizontalAlignment = HorizontalAlignment.Left };
+        knopf.Bind(Button.CommandProperty, new Binding("DataContext." + befehl) { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(NiederlassungenAnsicht) } });
+        knopf.Bind(Button.CommandParameterProperty, new Binding());
+        return knopf;
     }
 
     /// <summary>Ein Fahrzeug der gewählten Niederlassung; der Klick öffnet sein Blatt (ein freier Stellplatz den Händler).</summary>
