@@ -833,6 +833,7 @@ public sealed partial class SpeditionViewModel : ObservableObject, ISeitenabschi
             // The session from the answer is taken over. As a company part, both the part and the
             // frame are refreshed.
             await UebernimmSitzungAsync(nutzer);
+            await HoleNachfolgerAsync();
             Uebergabe = null;
             _meldungen.Erfolg(Uebersetzung.Text("Du führst die Spedition jetzt."));
         }
@@ -1111,12 +1112,15 @@ public sealed partial class SpeditionViewModel : ObservableObject, ISeitenabschi
     private async Task UebernimmSitzungAsync(SessionUser nutzer)
     {
         // On the frame, the session from the answer is taken over directly.
-        if (_haupt is null) { _sitzung.Set(nutzer); return; }
+        if (_haupt is null) { _sitzung.Set(nutzer); MeldeRechte(); return; }
         // As a company part, it is checked again whether the user still belongs to this company.
         // If not, the part's session becomes null.
         _sitzung.Set(await NutzerInAsync(_api, _firma));
         // The frame reloads its own session from its client, not from the part's answer.
         _haupt._sitzung.Set(await _haupt._api.ResumeSessionAsync());
+        // Die neuen Rechte gelten für den Teil und für die Bereiche des Rahmens, die über die Teile fragen.
+        MeldeRechte();
+        _haupt.MeldeRechte();
     }
 
     public async Task InitializeAsync()

@@ -126,6 +126,13 @@ public sealed partial class ShellViewModel : Shellgrundlage
                 if (CurrentPage is ISpeditionsseite akte)
                     akte.GeteiltNachschub();
             });
+        // Ein Logo wurde freigegeben oder entfernt; die offene Speditionsseite malt den Ausweis neu.
+        fahrtdienst.LogoGeaendert += (firma, logo, _) =>
+            AufOberflaeche(() =>
+            {
+                if (CurrentPage is SpeditionViewModel spedition)
+                    spedition.AufLogo(firma, logo);
+            });
         // Auf ein Ticket wurde geantwortet; die offene Profilseite zieht nach.
         fahrtdienst.Ticketantwort += id =>
             AufOberflaeche(() =>

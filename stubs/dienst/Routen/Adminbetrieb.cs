@@ -712,6 +712,13 @@ public static class Adminbetrieb
         var name = zustand == Antragszustand.Angenommen ? antrag.NeuerName : antrag.AlterName;
         if (antrag.Art == Antragsart.Benutzer) ich.Lager.NutzerMit(antrag.UserId).Name = name;
         if (antrag.Art == Antragsart.Speditionsname && antrag.CompanyId is { } f) ich.Lager.FirmaMit(f).Name = name;
+        if (antrag.Art == Antragsart.Speditionslogo && antrag.CompanyId is { } mitLogo)
+        {
+            var firma = ich.Lager.FirmaMit(mitLogo);
+            var alt = firma.LogoUrl ?? "";
+            firma.LogoUrl = name.Length > 0 ? name : null;
+            melder.AnAlle("LogoGeaendert", mitLogo, name, alt);
+        }
         o.Setze(new { zustand, grund, entschieden = zustand == Antragszustand.Offen ? (DateTime?)null : DateTime.UtcNow, entschiedenVon = ich.Nutzer.Name });
         Zeilen.Vermerke(ich, "antraege", id, "zustand", antrag.Zustand, zustand, antrag.UserId);
         if (zustand != Antragszustand.Offen)

@@ -233,7 +233,6 @@ public static class Spedition
             var firma = ich.MeineFirma;
             var alt = firma.LogoUrl ?? "";
             firma.LogoUrl = null;
-            ich.Lager.Sammlung("speditionen").RemoveAll(o => (int?)o["id"] == firma.Id);
             melder.AnAlle("LogoGeaendert", firma.Id, "", alt);
             return Logo(ich);
         });

@@ -23,7 +23,15 @@ public partial class SpeditionsausweisAnsicht : UserControl
         InitializeComponent();
     }
 
-    private void AufNamensfeldZu(object? sender, EventArgs e) => _zuletztZu = DateTime.UtcNow;
+    /// <summary>
+    /// Das Feld ist zu, auch wenn ein Klick daneben es geschlossen hat: sonst bliebe der Antrag offen, und das Feld
+    /// ginge mit dem alten Namen wieder auf, sobald die Seite neu meldet.
+    /// </summary>
+    private void AufNamensfeldZu(object? sender, EventArgs e)
+    {
+        _zuletztZu = DateTime.UtcNow;
+        if (DataContext is SpeditionViewModel modell) modell.NamensantragOffen = false;
+    }
 
     /// <summary>
     /// This is an async void handler, so exception types outside the filter escape unhandled.
