@@ -3,6 +3,9 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
 using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Niederlassungen;
+using MibeNix.Niederlassungen;
+using MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 using MibeNix.Oberflaeche.Bereiche.Spedition;
 using MibeNix.Oberflaeche.ViewModels;
 using MibeNix.Services;
@@ -88,5 +91,47 @@ public class SpeditionSeiteTests
 		await Programm.WarteAsync(() => seite.Personal.Karten.Any(k => k.Id == rolle.Id && k != rolle));
 		var rollen = await Programm.Dienste.GetRequiredService<ApiClient>().RollenAsync();
 		Assert.Contains(rollen, r => r.Id == rolle.Id && (r.Rechte & recht) != 0);
+	}
+
+	/// <summary>Die Inhaberin bietet die Firma auf der Seite Ben an: der Dienst führt das Angebot an ihn; zurückgezogen ist es wieder weg.</summary>
+	[AvaloniaFact]
+	public async Task Inhaberin_bietet_die_Firma_auf_der_Seite_an_und_zieht_zurueck()
+	{
+		var (fenster, seite) = await OeffneAsync(Speditionsbereich.Allgemein);
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		ComboBox? Wahl() => Programm.Bild(fenster).OfType<ComboBox>().FirstOrDefault(c => c.ItemsSource == seite.Nachfolger);
+		await Programm.WarteAsync(() => Wahl() is not null && seite.Nachfolger.Any(m => m.Name == "Ben Kowalski"));
+		Wahl()!.SelectedItem = seite.Nachfolger.Single(m => m.Name == "Ben Kowalski");
+		await Programm.WarteAsync(() => Knopf(fenster, t => t == "Übergeben").IsEffectivelyEnabled);
+		Klicke(Knopf(fenster, t => t == "Übergeben"));
+		await Programm.WarteAsync(() => seite.ZeigeUebergabeWarten);
+		Assert.Equal(2, (await api.InhaberwechselAsync())?.AnUserId);
+
+		Klicke(Programm.Bild(fenster).OfType<Button>().Single(b => b.Command == seite.SageUebergabeAbCommand && b.IsEffectivelyVisible));
+		await Programm.WarteAsync(() => seite.ZeigeUebergabeWahl);
+		Assert.Null(await api.InhaberwechselAsync());
+	}
+
+	/// <summary>Für die Berliner Niederlassung (Saat: Tankstelle, 6.000 l) bestellt ihr Knopf Diesel: der Tank füllt sich beim Dienst, die Kasse zahlt den Tagespreis.</summary>
+	[AvaloniaFact]
+	public async Task Diesel_wird_fuer_die_gewaehlte_Niederlassung_bestellt_und_bezahlt()
+	{
+		var (fenster, _) = await OeffneAsync(Speditionsbereich.Niederlassungen);
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		NiederlassungenAnsicht? Ansicht() => Programm.Bild(fenster).OfType<NiederlassungenAnsicht>().FirstOrDefault();
+		await Programm.WarteAsync(() => Ansicht()?.DataContext is NiederlassungenViewModel vm && vm.Meine.Any(k => k.Stadt == "Berlin"));
+		var modell = (NiederlassungenViewModel)Ansicht()!.DataContext!;
+		modell.Gewaehlte = modell.Meine.First(k => k.Stadt == "Berlin");
+		var vorher = await api.NiederlassungenAsync(0);
+		var zweig = vorher.Meine.Single(n => n.Stadt == "Berlin");
+		Button? Bestellen() => Programm.Bild(Ansicht()!).OfType<Button>().FirstOrDefault(b => b.Command == modell.BestelleDieselCommand && b.IsEffectivelyVisible);
+		// Bestellt wird erst, wenn die Seite geladen und das Guthaben der Kasse da ist.
+		await Programm.WarteAsync(() => Bestellen() is not null && !modell.Laedt && modell.Guthaben > 0);
+		Klicke(Bestellen()!);
+
+		await Programm.WarteAsync(() => modell.Meine.Any(k => k.Stadt == "Berlin" && k.Zeile.TankLiter > zweig.TankLiter));
+		var nachher = await api.NiederlassungenAsync(0);
+		Assert.Equal(zweig.TankLiter + zweig.BestellbareLiter, nachher.Meine.Single(n => n.Stadt == "Berlin").TankLiter);
+		Assert.Equal(vorher.Guthaben - Tankstellenregeln.Bestellpreis(zweig.BestellbareLiter, false, DateOnly.FromDateTime(DateTime.UtcNow)), nachher.Guthaben);
 	}
 }
