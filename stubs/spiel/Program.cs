@@ -49,6 +49,8 @@ sealed class Szenario
     /// <summary>Millisekunden zwischen zwei Bildern.</summary>
     public int Takt { get; init; } = 100;
     public Lkw Lkw { get; init; } = new();
+    /// <summary>Das Profil des Spielers, in das der Schritt speichern den Spielstand legt.</summary>
+    public Profil? Profil { get; init; }
     public List<Schritt> Schritte { get; init; } = [];
 }
 
@@ -86,7 +88,7 @@ sealed class Auftrag
 
 /// <summary>
 /// warten, annehmen (mit auftrag), fahren (km, kmh), tanken (liter), abliefern, abbrechen (betrag),
-/// ereignis (art, betrag, text1, text2). Jeder Schritt dauert <see cref="Sekunden"/>.
+/// ereignis (art, betrag, text1, text2), speichern (der Schnellspeicher des Profils). Jeder Schritt dauert <see cref="Sekunden"/>.
 /// </summary>
 sealed class Schritt
 {
@@ -156,6 +158,12 @@ sealed class Spiel(MemoryMappedViewAccessor sicht, Szenario szenario)
                 break;
             case "ereignis":
                 Melde(s.Art, s.Betrag, 0, 0, 0, s.Text1, s.Text2);
+                Halte(s.Sekunden);
+                break;
+            case "speichern":
+                var stand = Spielstand.Speichere(szenario.Profil ?? throw new InvalidDataException("speichern braucht ein profil"),
+                    szenario.Spiel == 2, (long)_minuten, _auftrag?.FrachtKennung);
+                Console.WriteLine($"Gespeichert in {stand}");
                 Halte(s.Sekunden);
                 break;
             default:
