@@ -94,9 +94,15 @@ public static class Dispo
             // Die Strecke des Auftrags und die schon geplanten Etappen kennen ihre km; der Wunsch trägt keine.
             var strecken = auftrag.Zuteilungen.SelectMany(z => z.Etappen).Select(e => (e.Von, e.Nach, e.Km))
                 .Prepend((Von: auftrag.VonStadt, Nach: auftrag.NachStadt, auftrag.Km)).ToArray();
+            // Der Plan schickt die offenen Etappen der Reihe nach wieder mit: sie behalten ihre Kettenstelle, jede neue Etappe
+            // hängt auf einer Stelle für sich hinter der Kette des Anhängers an (gleiche Stellen fahren als Sammelladung).
+            var offen = zuteilung.Etappen.Where(e => !e.Erledigt).ToArray();
+            var stelle = Anhaenger(ich).FirstOrDefault(x => x.Id == zuteilung.AnhaengerId) is { } a ? Naechste(ich, a) : 0;
             var etappen = plan.Etappen.Select((e, i) => new Etappe(ich.Lager.NeueId(), i + 1, e.Art, e.Von, e.Nach, e.Tonnen, false,
                 e.VonFirma, e.NachFirma, strecken.FirstOrDefault(s => s.Von == e.Von && s.Nach == e.Nach && s.Km is not null).Km,
-                FahrerId: e.FahrerId ?? fahrerId, Fahrer: ich.Lager.NutzerMit(e.FahrerId ?? fahrerId).Name)).ToArray();
+                FahrerId: e.FahrerId ?? fahrerId, Fahrer: ich.Lager.NutzerMit(e.FahrerId ?? fahrerId).Name,
+                Kettenstelle: i < offen.Length && (offen[i].Art, offen[i].Von, offen[i].Nach) == (e.Art, e.Von, e.Nach) ? offen[i].Kettenstelle : stelle++))
+                .ToArray();
             Setze(ich, auftrag with
             {
                 Zustand = Fahrauftragszustand.Uebernommen,
@@ -154,10 +160,10 @@ public static class Dispo
             .Where(o => (int?)o["spiel"] == spiel).Select(o => o.Deserialize<Stadtkuerzel>(Lager.Json)!).ToArray());
 
         app.MapGet("api/dispo/etappen/{id:int}/spielstand", (int id, Ich ich) =>
-            Meine(ich).FirstOrDefault(p => p.Etappe.Id == id) is { Auftrag: not null } p ? Spielstand(p.Auftrag, p.Etappe) : throw Fehler.NichtDa());
+            Meine(ich).FirstOrDefault(p => p.Etappe.Id == id) is { Auftrag: not null } p ? Spielstand(ich, p.Auftrag, p.Etappe) : throw Fehler.NichtDa());
 
         app.MapGet("api/dispo/meinplan/spielstand", (Ich ich) => new Spielstandpaket(Meine(ich)
-            .Where(p => !p.Etappe.Erledigt && p.Etappe.Art == Etappenart.Beladen).Select(p => Spielstand(p.Auftrag, p.Etappe)).ToArray(), 0));
+            .Where(p => !p.Etappe.Erledigt && p.Etappe.Art == Etappenart.Beladen).Select(p => Spielstand(ich, p.Auftrag, p.Etappe)).ToArray(), 0));
 
         app.MapPost("api/dispo/etappen/{id:int}/beginn", (int id, Etappenbeginn _, Ich ich, Melder melder) =>
         {
@@ -183,14 +189,8 @@ public static class Dispo
             var ziel = Eigenfrachtregeln.Ziel(ab, w) ?? throw Fehler.Ungueltig("eigenfracht_ungueltig");
             var auftrag = NeuerAuftrag(ich, Neu(ich, a.Spiel, ab.Stadt, w.VonFirma, w.NachStadt, w.NachFirma, w.Fracht, a.Kapazitaet,
                 ziel.Km, a.Ladung) with { NurAnhaengerId = a.Id, PreisCents = ziel.PreisCents }, ich.MeineFirma.Id);
-            // Die Fracht hängt hinter der Kette an, auf einer Kettenstelle für sich (gleiche Stellen fahren als Sammelladung).
-            var stelle = Kette(ich, a).Select(e => e.Kettenstelle).DefaultIfEmpty(-1).Max() + 1;
-            var zuteilung = Zuteilung(ich, auftrag, w.FahrerId, a.Id);
-            Setze(ich, auftrag with
-            {
-                Zustand = Fahrauftragszustand.Uebernommen,
-                Zuteilungen = [zuteilung with { Etappen = [.. zuteilung.Etappen.Select(e => e with { Kettenstelle = stelle })] }],
-            });
+            // Die Fracht hängt hinter der Kette an, auf einer Kettenstelle für sich (Zuteilung).
+            Setze(ich, auftrag with { Zustand = Fahrauftragszustand.Uebernommen, Zuteilungen = [Zuteilung(ich, auftrag, w.FahrerId, a.Id)] });
             return Geaendert(ich, melder, markt);
         });
 
@@ -230,8 +230,10 @@ public static class Dispo
         app.MapPost("api/dispo/leerfahrten", (string? markt, Leerfahrtwunsch w, Ich ich, Melder melder) =>
         {
             var a = Anhaenger(ich).FirstOrDefault(x => x.Id == w.AnhaengerId) ?? throw Fehler.NichtDa();
-            ich.Lager.Neu("leerfahrten", new Dispoleerfahrt(0, a.Id, w.FahrerId, ich.Lager.NutzerMit(w.FahrerId).Name, a.Spiel, 0, a.Stadt,
-                a.Firma, w.NachStadt, w.NachFirma, false), ich.MeineFirma.Id);
+            // Die Leerfahrt fährt vom Ende der Kette los und hängt dort an (Trailerzeile.Ende, Leerfahrtregeln.Leerziele).
+            var (stadt, firma) = Ende(ich, a);
+            ich.Lager.Neu("leerfahrten", new Dispoleerfahrt(0, a.Id, w.FahrerId, ich.Lager.NutzerMit(w.FahrerId).Name, a.Spiel, Naechste(ich, a),
+                stadt, firma, w.NachStadt, w.NachFirma, false), ich.MeineFirma.Id);
             melder.AnNutzer(w.FahrerId, "DispoGeaendert");
             return Geaendert(ich, melder, markt);
         });
@@ -356,7 +358,7 @@ public static class Dispo
         var name = ich.Lager.NutzerMit(fahrer.NutzerId).Name;
         return new Fahrauftragszuteilung(fahrerId, name, a?.Id ?? 0, a?.Name ?? "", a?.Kapazitaet ?? 0, a?.Stadt ?? "", 0, 0,
             [new Etappe(ich.Lager.NeueId(), 1, Etappenart.Beladen, auftrag.VonStadt, auftrag.NachStadt, auftrag.Tonnen ?? a?.Kapazitaet ?? 0,
-                false, auftrag.VonFirma, auftrag.NachFirma, auftrag.Km, "", fahrerId, name)],
+                false, auftrag.VonFirma, auftrag.NachFirma, auftrag.Km, "", fahrerId, name, Kettenstelle: a is null ? 0 : Naechste(ich, a))],
             a?.Firma ?? "", a?.Kennzeichen ?? "", ZuteilungId: ich.Lager.NeueId());
     }
 
@@ -389,10 +391,22 @@ public static class Dispo
         });
     }
 
-    /// <summary>Was der Spielstand-Schreiber braucht; die Kennungen des Spiels sind die Namen in Kleinschrift.</summary>
-    private static Spielstandauftrag Spielstand(Fahrauftrag a, Etappe e) => new(e.Id, a.Spiel, a.Ladung, a.Fracht, Kennung(a.Fracht),
-        e.VonFirma, e.Von, Kennung(e.VonFirma), Kennung(e.Von), e.NachFirma, e.Nach, Kennung(e.NachFirma), Kennung(e.Nach), e.Km ?? a.Km ?? 0,
-        Tonnen: e.Tonnen);
+    /// <summary>
+    /// Was der Spielstand-Schreiber braucht; die Kennungen des Spiels sind die Namen in Kleinschrift. Lade- und Abladeplatz wählt
+    /// Platzwahl aus den Plätzen der Firmen, die der Dienst kennt (Kaufstädte, unter "plaetze" ihrer Firmen).
+    /// </summary>
+    private static Spielstandauftrag Spielstand(Ich ich, Fahrauftrag a, Etappe e)
+    {
+        var (laden, abladen) = (Plaetze(ich, a.Spiel, e.Von, e.VonFirma), Plaetze(ich, a.Spiel, e.Nach, e.NachFirma));
+        return new(e.Id, a.Spiel, a.Ladung, a.Fracht, Kennung(a.Fracht), e.VonFirma, e.Von, Kennung(e.VonFirma), Kennung(e.Von), e.NachFirma,
+            e.Nach, Kennung(e.NachFirma), Kennung(e.Nach), e.Km ?? a.Km ?? 0, Platzwahl.Ladeplatz(laden, a.Ladung), Platzwahl.Abladeplatz(abladen),
+            Platzwahl.Abladeplatzmittel(abladen), Tonnen: e.Tonnen);
+    }
+
+    private static Firmenplatz[] Plaetze(Ich ich, int spiel, string stadt, string firma) => [.. ich.Lager.Sammlung("kaufstaedte")
+        .Where(o => (int?)o["spiel"] == spiel && string.Equals((string?)o["stadt"], stadt, StringComparison.OrdinalIgnoreCase))
+        .SelectMany(o => o["firmen"]?.AsArray() ?? []).Where(f => string.Equals((string?)f?["name"], firma, StringComparison.OrdinalIgnoreCase))
+        .SelectMany(f => f?["plaetze"]?.Deserialize<Firmenplatz[]>(Lager.Json) ?? [])];
 
     private static string Kennung(string name) => name.Trim().ToLowerInvariant().Replace(' ', '_');
 
@@ -420,6 +434,9 @@ public static class Dispo
     /// <summary>Das Ende der Kette des Anhängers: das Ziel seiner letzten offenen Fahrt oder Leerfahrt, sonst sein Standort.</summary>
     private static (string Stadt, string Firma) Ende(Ich ich, Dispoanhaenger a) =>
         Kette(ich, a).Select(e => (e.Nach, e.NachFirma)).DefaultIfEmpty((a.Stadt, a.Firma)).Last();
+
+    /// <summary>Die Kettenstelle hinter der Kette des Anhängers; gleiche Stellen fahren als Sammelladung (Trailerzeile.BaueKette).</summary>
+    private static long Naechste(Ich ich, Dispoanhaenger a) => Kette(ich, a).Select(e => e.Kettenstelle).DefaultIfEmpty(-1).Max() + 1;
 
     /// <summary>Die offenen Fahrten und Leerfahrten des Anhängers in der Reihenfolge, in der die Dispo seine Kette legt.</summary>
     private static IEnumerable<Etappe> Kette(Ich ich, Dispoanhaenger a) =>
