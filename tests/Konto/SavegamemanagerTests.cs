@@ -9,6 +9,7 @@ namespace MibeNix.Tests.Konto;
 /// mit zwei ATS-Profilen: Anna lokal und aktiv, Ben in der Steam Cloud (steam_profiles). ATS, weil der Spiel-Stand-in
 /// anderer Tests als eurotrucks2 läuft und das Banner dann „läuft“ zeigte.
 /// </summary>
+[Collection(Dienstsammlung.Name)] // setzt HOME wie SpielstandTests: nie zugleich mit ihnen
 public class SavegamemanagerTests
 {
 	[Fact]
