@@ -86,6 +86,25 @@ public class AdminpanelTests
 		Assert.Equal(Authcoderegeln.Verdeckthinweis, dienste.GetRequiredService<ProfilViewModel>().Authcodehinweis);
 	}
 
+	/// <summary>"Umfrage starten" mit Titel und Frage, die Einleitung nie angetippt: die Umfrage läuft und steht in der Auswahl.</summary>
+	[AvaloniaFact]
+	public async Task Umfrage_startet_ohne_Einleitung()
+	{
+		var (panel, vm) = await OeffnePanelAsync(Adminbereich.Umfragen);
+		await Programm.WarteAsync(() => Steht(panel, "Neue Umfrage"));
+		Knopf(panel, "Neue Umfrage").Command!.Execute(null);
+		await Programm.WarteAsync(() => Steht(panel, "Frage dazu"));
+		Knopf(panel, "Frage dazu").Command!.Execute(null);
+		var titel = "Wie fährt es sich? " + Guid.NewGuid().ToString("N")[..4];
+		vm.NeueUmfrageTitel = titel;
+		vm.NeueFragen[0].Text = "Wie zufrieden bist du?";
+		await ((CommunityToolkit.Mvvm.Input.IAsyncRelayCommand)Knopf(panel, "Umfrage starten").Command!).ExecuteAsync(null);
+
+		Assert.False(vm.ZeigeNeueUmfrage);
+		Assert.Equal(titel, vm.GewaehlteUmfrage?.Titel);
+		panel.Close();
+	}
+
 	/// <summary>Ein Klick auf Ben in der Benutzerliste zeigt seine Akte statt der Liste.</summary>
 	[AvaloniaFact]
 	public async Task Benutzerzeile_zeigt_Akte()
@@ -180,6 +199,9 @@ public class AdminpanelTests
 
 	static Button Knopf(Visual wurzel, string text) =>
 		Programm.Bild(wurzel).OfType<Button>().First(b => b.IsEffectivelyVisible && Equals(b.Content, text));
+
+	static bool Steht(Visual wurzel, string knopf) =>
+		Programm.Bild(wurzel).OfType<Button>().Any(b => b.IsEffectivelyVisible && Equals(b.Content, knopf));
 
 	static TextBox? Feld(Visual wurzel, string platzhalter) =>
 		Programm.Bild(wurzel).OfType<TextBox>().FirstOrDefault(t => t.IsEffectivelyVisible && t.PlaceholderText == platzhalter);

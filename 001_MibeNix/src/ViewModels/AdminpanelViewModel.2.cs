@@ -73,7 +73,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
         _fahrtdienst.SpeditionskasseGeaendert -= AufSpeditionskasse;
     }
 
-    private void AufAnkuendigung()
+    private void AufAnkuendigung() => AufOberflaeche(() =>
     {
         // Reloads only the area that is open and shows announcements; other areas load when they
         // are selected.
@@ -81,7 +81,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
             _ = LadeBetriebAsync();
         if (Bereich == Adminbereich.Ankuendigungen)
             _ = LadeAnkuendigungenAsync();
-    }
+    });
 
     public async Task InitializeAsync()
     {

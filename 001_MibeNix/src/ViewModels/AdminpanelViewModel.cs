@@ -415,8 +415,8 @@ namespace MibeNix.ViewModels
         [NotifyPropertyChangedFor(nameof(ZeigeUmfragedialog))]
         private bool _zeigeNeueUmfrage;
 
-        [ObservableProperty] private string? _neueUmfrageTitel;
-        [ObservableProperty] private string? _neueUmfrageEinleitung;
+        [ObservableProperty] private string _neueUmfrageTitel = "";
+        [ObservableProperty] private string _neueUmfrageEinleitung = "";
 
         [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(ZeigeAuswertung), nameof(Umfragekacheln), nameof(HatUmfragekacheln),
