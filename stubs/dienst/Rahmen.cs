@@ -2,6 +2,7 @@
 using System.Reflection;
 using MibeNix.Contracts.Auth;
 using MibeNix.Contracts.Companies;
+using MibeNix.Stubs.Dienst.Routen;
 
 namespace MibeNix.Stubs.Dienst;
 
@@ -42,6 +43,8 @@ public sealed class Ich
     {
         var lager = http.RequestServices.GetRequiredService<Lager>();
         var sitzung = lager.Sitzung(http.Request.Headers["X-Session"]) ?? throw Fehler.Abgemeldet();
+        // Welche Fassung der Nutzer fährt (X-App-Version) und wann er zuletzt da war, für die Updateübersicht.
+        lager.Akte(sitzung.NutzerId).Setze(new { fassung = http.Request.Headers["X-App-Version"].ToString(), zuletztDa = DateTime.UtcNow });
         return ValueTask.FromResult<Ich?>(new Ich
         {
             Lager = lager,

@@ -68,7 +68,9 @@ public sealed partial class AdminpanelViewModel : ObservableObject
 
     public IReadOnlyList<Ankuendigungsvorlage> Ankuendigungsvorlagen => Ankuendigungsregeln.Vorlagen;
 
-    public IReadOnlyList<Ankuendigungsdauer> Ankuendigungsdauern { get; }
+    /// <summary>Die festen Zeiträume; null Tage lassen das Ende offen ("bis auf Weiteres", Ankuendigungsregeln.Ende).</summary>
+    public IReadOnlyList<Ankuendigungsdauer> Ankuendigungsdauern { get; } =
+        [new("1 Tag", 1), new("3 Tage", 3), new("1 Woche", 7), new("Bis auf Weiteres", 0)];
 
     /// <summary>
     /// The recipient kind is compared as the plain string used by the cards below.

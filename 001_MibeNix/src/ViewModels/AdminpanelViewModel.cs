@@ -487,14 +487,14 @@ namespace MibeNix.ViewModels
         [NotifyPropertyChangedFor(nameof(Handystufenname))]
         private Handystufe _handystufe;
 
-        [ObservableProperty] private string? _handykontoEingabe;
+        [ObservableProperty] private string _handykontoEingabe = "";
         [ObservableProperty] private string _fahrtenSuchtext = "";
 
         private CancellationTokenSource? _fahrtensuchwarte;
 
         [ObservableProperty] private Datenbankueberblick? _datenbanklage;
         [ObservableProperty] private Tabellenzeile? _gewaehlteDatenbanktabelle;
-        [ObservableProperty] private string? _datenbanksuche;
+        [ObservableProperty] private string _datenbanksuche = "";
 
         [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(Datenblattstand))]
@@ -510,10 +510,10 @@ namespace MibeNix.ViewModels
         /// </summary>
         private CancellationTokenSource? _datenbankladen;
 
-        [ObservableProperty] private Protokollwahl<Protokollbereich>? _gewaehlterProtokollbereich;
-        [ObservableProperty] private Protokollwahl<Protokollzeitraum>? _gewaehlterProtokollzeitraum;
+        [ObservableProperty] private Protokollwahl<Protokollbereich> _gewaehlterProtokollbereich = Protokollregeln.Bereichswahl[0];
+        [ObservableProperty] private Protokollwahl<Protokollzeitraum> _gewaehlterProtokollzeitraum = Protokollregeln.Zeitraumwahl[0];
         [ObservableProperty] private Protokollperson? _gewaehlteProtokollperson;
-        [ObservableProperty] private string? _protokollsuche;
+        [ObservableProperty] private string _protokollsuche = "";
         [ObservableProperty] private bool _protokollMehrDa;
 
         /// <summary>

@@ -201,7 +201,7 @@ public static class Admin
                         Enumerable.Range(1, 5).Select(s => sterne.Count(x => x == s)).ToArray(),
                         zu.Where(w => !string.IsNullOrWhiteSpace((string?)w["text"])).Select(w => new Umfragetext((string?)w["von"] ?? "",
                             (DateTime?)w["am"] ?? default, (string)w["text"]!, (int?)w["userId"] ?? 0, (int)w["id"]!,
-                            (Umfrageeinordnung)((int?)w["einordnung"] ?? 0), (string?)w["antwort"])).ToArray());
+                            (Umfrageeinordnung)((int?)w["einordnung"] ?? 0), (string?)w["antwort"], (int?)w["ticketId"])).ToArray());
                 }).ToArray(), ich.Lager.Nutzer.Count);
         });
         umfragen.MapPost("werte/{id:int}/einordnung", (int id, Umfrageeinordnungswunsch wunsch, Ich ich) =>
@@ -216,6 +216,7 @@ public static class Admin
             var wert = ich.Lager.Zeile("umfragewerte", id);
             var umfrage = ich.Lager.Zeile("umfragen", (int)wert["_umfrage"]!);
             var ticket = Postfach.NeuesTicket(ich.Lager, ich.Lager.NutzerMit((int)wert["userId"]!), "Umfrage: " + umfrage["titel"], (string?)wert["text"] ?? "");
+            wert["ticketId"] = (int)ticket["id"]!;
             Zeilen.AnTeam(ich.Lager, melder, Adminbereich.Tickets, "TicketGeaendert");
             return new Umfrageticketergebnis((int)ticket["id"]!);
         });
@@ -274,7 +275,7 @@ public static class Admin
             Zuletzt = fahrten.Select(o => (DateTime?)o["finishedAt"] ?? (DateTime?)o["startedAt"] ?? dabei).DefaultIfEmpty(dabei).Max(),
             Rolle = sitzung.RoleName, Systemrolle = n.Systemrolle, Rechte = sitzung.Permissions,
             Gesperrt = (bool?)akte["gesperrt"] ?? false, SperrGrund = (string?)akte["sperrGrund"], SperrBis = (DateTime?)akte["sperrBis"],
-            GesperrtVon = (string?)akte["gesperrtVon"], Zweitfenster = (bool?)akte["zweitfenster"] ?? false, AppVersion = null,
+            GesperrtVon = (string?)akte["gesperrtVon"], Zweitfenster = (bool?)akte["zweitfenster"] ?? false, AppVersion = (string?)akte["fassung"],
             Fahrten = fahrten.Count, OffeneFahrten = fahrten.Count(o => (int?)o["status"] == 0), AbgebrocheneFahrten = fahrten.Count(o => (int?)o["status"] == 2),
             GefahreneKm = (long)fahrten.Sum(o => (double?)o["actualDistanceKm"] ?? 0),
             Overlaystatus = overlay.Status, OverlayProbeBis = overlay.ProbeBisAm, OverlayGueltigBis = overlay.GueltigBisAm,

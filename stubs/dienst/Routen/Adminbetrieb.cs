@@ -91,12 +91,13 @@ public static class Adminbetrieb
         });
 
         // — Leitung: Updates, Protokoll, Datenbank —
-        app.Bereich("updates", Adminbereich.Updates).MapGet("", (Ich ich) => new Updateuebersicht
-        {
-            Stabil = ich.Lager.Update is { } s ? new Fassungszeile { Version = s.Version, IstStabil = true } : null,
-            Beta = ich.Lager.Vorabupdate is { } b ? new Fassungszeile { Version = b.Version, IstBeta = true } : null,
-            OpenBeta = ich.Lager.Sammlung("akten").Count(o => (bool?)o["openBeta"] == true),
-        });
+        // Wer welche Fassung fährt, nach dem, was die Apps zuletzt gemeldet haben (Rahmen: X-App-Version); gezählt wie Updateuebersichtregeln es tut.
+        app.Bereich("updates", Adminbereich.Updates).MapGet("", (Ich ich) => Updateuebersichtregeln.Baue(
+            ich.Lager.Update is { } s ? new Fassungszeile { Version = s.Version, IstStabil = true } : null,
+            ich.Lager.Vorabupdate is { } b ? new Fassungszeile { Version = b.Version, IstBeta = true } : null,
+            ich.Lager.Sammlung("akten").Count(o => (bool?)o["openBeta"] == true), DateTime.UtcNow,
+            ich.Lager.Nutzer.Select(n => (n, a: ich.Lager.Akte(n.Id))).Where(x => x.a["zuletztDa"] is not null && (DateTime)x.a["zuletztDa"]! >= DateTime.UtcNow.AddDays(-7))
+                .Select(x => new Updatenutzer { Name = x.n.Name, UserId = x.n.Id, Version = (string?)x.a["fassung"] ?? "", Zuletzt = (DateTime)x.a["zuletztDa"]!, OpenBeta = (bool?)x.a["openBeta"] == true })));
         app.Bereich("protokoll", Adminbereich.Protokoll).MapGet("", (Protokollbereich bereich, Protokollzeitraum zeitraum, int person, string? suche, int vor, Ich ich) =>
         {
             var ab = zeitraum switch { Protokollzeitraum.Heute => DateTime.UtcNow.Date, Protokollzeitraum.Woche => DateTime.UtcNow.AddDays(-7), Protokollzeitraum.Monat => DateTime.UtcNow.AddMonths(-1), _ => DateTime.MinValue };
@@ -123,7 +124,7 @@ public static class Adminbetrieb
                 .Where(o => string.IsNullOrWhiteSpace(suche) || o.ToJsonString().Contains(suche.Trim(), StringComparison.OrdinalIgnoreCase)).ToList();
             var spalten = zeilen.SelectMany(o => o.Select(p => p.Key)).Distinct().ToList();
             return new Datenblatt(tabelle, spalten.Select(s => new Spalte { Name = s, Typ = "json", Schluessel = s == "id" }).ToArray(),
-                zeilen.Select(o => (IReadOnlyList<string>)spalten.Select(s => o[s]?.ToJsonString() ?? "").ToArray()).ToArray(), zeilen.Count, 1, zeilen.Count);
+                zeilen.Select(o => (IReadOnlyList<string>)spalten.Select(s => o[s] is JsonValue w ? w.ToString() : o[s]?.ToJsonString() ?? "").ToArray()).ToArray(), zeilen.Count, 1, zeilen.Count);
         });
     }
 
@@ -407,9 +408,12 @@ public static class Adminbetrieb
     private static IResult Fahrtaenderung(Ich ich, Melder melder, int id, string grund, object felder)
     {
         var fahrt = ich.Lager.Zeile("fahrten", id);
-        // Der Verlauf nennt die Spalten, wie Fahrtverlaufzeile sie kennt (CargoName, Status ...), und den Grund in einer eigenen Zeile.
+        // Der Verlauf nennt die Spalten, wie Fahrtverlaufzeile sie kennt (CargoName, Status ...), und den Grund in einer eigenen Zeile;
+        // die eigenen Felder des Dienstes (_geloescht, _grund, _von) nicht, der Papierkorb steht als eine Zeile da.
         foreach (var (name, wert) in JsonSerializer.SerializeToNode(felder, Lager.Json)!.AsObject())
-            if (fahrt[name]?.ToJsonString() != wert?.ToJsonString())
+            if (name == "_geloescht")
+                Zeilen.Vermerke(ich, "fahrten", id, "Papierkorb", null, wert is null ? "zurückgeholt" : "hineingelegt", (int?)fahrt["userId"]);
+            else if (!name.StartsWith('_') && fahrt[name]?.ToJsonString() != wert?.ToJsonString())
                 Zeilen.Vermerke(ich, "fahrten", id, char.ToUpperInvariant(name[0]) + name[1..], fahrt[name]?.ToString(), wert?.ToString(), (int?)fahrt["userId"]);
         Zeilen.Vermerke(ich, "fahrten", id, "Korrekturgrund", null, grund, (int?)fahrt["userId"]);
         fahrt.Setze(felder);
@@ -680,6 +684,8 @@ public static class Adminbetrieb
         {
             Gruppe = Gruppen(ich.Lager).FirstOrDefault(r => r.Regel == regel) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa(), DarfGefixt = true,
             Roh = string.Join("\n", Fehlerzeilen(ich.Lager).Where(f => Regel(f) == regel).Select(f => f.Meldung)),
+            Leute = Fehlerzeilen(ich.Lager).Where(f => Regel(f) == regel && f.UserId > 0).GroupBy(f => f.UserId).Select(h => new Ereignisperson
+                { UserId = h.Key, Name = h.First().Wer, Zeile = $"{h.Count()}-mal gemeldet", Fassung = (string?)ich.Lager.Akte(h.Key)["fassung"] ?? "" }).ToArray(),
         });
         g.MapPut("gruppe/zustand", (Ereignisgruppenwunsch w, Ich ich) => Fehlerzustand(ich, f => Regel(f) == $"{w.Bereich}/{w.Aktion}", w.Zustand, w.Notiz));
         g.MapPost("gruppe/gefixt", (Ereignisgruppenwunsch w, Ich ich) => Fehlerzustand(ich, f => Regel(f) == $"{w.Bereich}/{w.Aktion}", 2, w.Notiz));

@@ -34,7 +34,7 @@ public partial class UmfragenTeil : UserControl
             {
                 FontSize = 11.5,
                 TextTrimming = TextTrimming.CharacterEllipsis,
-                [!TextBlock.TextProperty] = new Binding("Umfrage.ZielAnzeigename"),
+                [!TextBlock.TextProperty] = new Binding("Text.Kopf"),
             };
             Ressource(ziel, TextBlock.FontFamilyProperty, "PsFont");
             Ressource(ziel, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
@@ -47,7 +47,7 @@ public partial class UmfragenTeil : UserControl
                 Margin = new Thickness(0, 4, 0, 0),
                 FontSize = 13,
                 TextWrapping = TextWrapping.Wrap,
-                [!TextBlock.TextProperty] = new Binding("Umfrage.InfoLink") { Mode = BindingMode.OneWay },
+                [!TextBlock.TextProperty] = new Binding("Text.Text") { Mode = BindingMode.OneWay },
             };
             Ressource(infoLink, StyledElement.ThemeProperty, "PsKopierbarLaut");
             inhalt.Children.Add(infoLink);
@@ -58,7 +58,7 @@ public partial class UmfragenTeil : UserControl
                 TextWrapping = TextWrapping.Wrap,
                 MaxHeight = 52,
                 TextTrimming = TextTrimming.CharacterEllipsis,
-                [!TextBlock.TextProperty] = new Binding("Umfrage.ZBegruendung"),
+                [!TextBlock.TextProperty] = new Binding("Text.Antwortzeile"),
             };
             Ressource(begruendungText, TextBlock.FontFamilyProperty, "PsFont");
             Ressource(begruendungText, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
@@ -69,7 +69,7 @@ public partial class UmfragenTeil : UserControl
                 Margin = new Thickness(0, 6, 0, 0),
                 Padding = new Thickness(8, 4, 8, 4),
                 BorderThickness = new Thickness(2, 0, 0, 0),
-                [!Visual.IsVisibleProperty] = new Binding("Umfrage.HatBegruendung"),
+                [!Visual.IsVisibleProperty] = new Binding("Text.HatAntwort"),
                 Child = begruendungText,
             };
             Ressource(begruendung, Border.BorderBrushProperty, "PsBrushAccent");
@@ -78,7 +78,7 @@ public partial class UmfragenTeil : UserControl
             var kuratorNotizText = new TextBlock
             {
                 FontSize = 11,
-                [!TextBlock.TextProperty] = new Binding("Umfrage.KuratorNotiz"),
+                [!TextBlock.TextProperty] = new Binding("Text.Tickettext"),
             };
             Ressource(kuratorNotizText, TextBlock.FontFamilyProperty, "PsFont");
             Ressource(kuratorNotizText, TextBlock.ForegroundProperty, "PsBrushAccentBright");
@@ -91,7 +91,7 @@ public partial class UmfragenTeil : UserControl
                 Padding = new Thickness(8, 1, 8, 1),
                 Margin = new Thickness(0, 6, 0, 0),
                 BorderThickness = new Thickness(1, 1, 1, 1),
-                [!Visual.IsVisibleProperty] = new Binding("Umfrage.HatKuratorNotiz"),
+                [!Visual.IsVisibleProperty] = new Binding("Text.TicketId") { Converter = Avalonia.Data.Converters.ObjectConverters.IsNotNull },
                 Child = kuratorNotizText,
             };
             Ressource(kuratorNotiz, Border.BorderBrushProperty, "PsBrushAccent");
@@ -112,7 +112,7 @@ public partial class UmfragenTeil : UserControl
             // closure's other builders.
             var ziele = new ItemsControl
             {
-                [!ItemsControl.ItemsSourceProperty] = new Binding("KuratorenZiele"),
+                [!ItemsControl.ItemsSourceProperty] = new Binding("Ziele"),
                 ItemsPanel = new FuncTemplate<Panel>(() => (Panel)Build_7(serviceProvider)),
                 ItemTemplate = new FuncDataTemplate<Umfrageziel>((_, _) => (Control)Build_8(serviceProvider)),
             };
@@ -128,13 +128,13 @@ public partial class UmfragenTeil : UserControl
             {
                 Padding = new Thickness(10, 4, 10, 4),
                 Margin = new Thickness(0, 0, 6, 0),
-                [!ContentControl.ContentProperty] = new Binding("Umfrage.Status"),
-                [!Button.CommandProperty] = new Binding("DataContext.StatusSetzen")
+                [!ContentControl.ContentProperty] = new Binding("Text.Antwortknopf"),
+                [!Button.CommandProperty] = new Binding("DataContext.AntworteAufUmfragetextCommand")
                 {
                     RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) },
                 },
-                [!Button.CommandParameterProperty] = new Binding("Umfrage"),
-                [!Visual.IsVisibleProperty] = new Binding("Umfrage.ZulaessigeStatus"),
+                [!Button.CommandParameterProperty] = new Binding("Text"),
+                [!Visual.IsVisibleProperty] = new Binding("Text.KannAntworten"),
             };
             Ressource(statusKnopf, StyledElement.ThemeProperty, "Adminknopf");
             knoepfe.Children.Add(statusKnopf);
@@ -143,12 +143,12 @@ public partial class UmfragenTeil : UserControl
             {
                 Padding = new Thickness(10, 4, 10, 4),
                 Content = "Ticket draus",
-                [!Button.CommandProperty] = new Binding("DataContext.TicketDraus")
+                [!Button.CommandProperty] = new Binding("DataContext.MacheUmfrageticketCommand")
                 {
                     RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) },
                 },
-                [!Button.CommandParameterProperty] = new Binding("Umfrage"),
-                [!Visual.IsVisibleProperty] = new Binding("Umfrage.TicketGemacht"),
+                [!Button.CommandParameterProperty] = new Binding("Text"),
+                [!Visual.IsVisibleProperty] = new Binding("Text.KannTicket"),
             };
             Ressource(ticketKnopf, StyledElement.ThemeProperty, "Adminknopf");
             knoepfe.Children.Add(ticketKnopf);

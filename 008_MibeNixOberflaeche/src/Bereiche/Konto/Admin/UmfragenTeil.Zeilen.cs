@@ -9,13 +9,6 @@ public partial class UmfragenTeil
 {
 	static Panel BaueAuswertungsPanel() => new WrapPanel();
 
-	static Control BaueKarte() => new TextBlock
-	{
-		Margin = new Thickness(0, 0, 0, 6),
-		TextWrapping = Avalonia.Media.TextWrapping.Wrap,
-		[!TextBlock.TextProperty] = new Binding("Text.Text")
-	};
-
 	static Control BaueUmfragezeile()
 	{
 		var zeile = new StackPanel();
