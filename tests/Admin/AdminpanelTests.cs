@@ -4,6 +4,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using MibeNix.Contracts.Auth;
 using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Jobs;
 using MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 using MibeNix.Oberflaeche.ViewModels;
 using MibeNix.Profil;
@@ -102,6 +103,27 @@ public class AdminpanelTests
 
 		Assert.False(vm.ZeigeNeueUmfrage);
 		Assert.Equal(titel, vm.GewaehlteUmfrage?.Titel);
+		panel.Close();
+	}
+
+	/// <summary>Ben liefert 240 km in unter einer Minute ab: der Dienst führt die Fahrt als Fall, die Seite zeigt ihn als Karte, "In Ordnung" nimmt ihn aus den offenen.</summary>
+	[AvaloniaFact]
+	public async Task Auffaellige_Fahrt_steht_als_Fall()
+	{
+		using var fahrer = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Ben);
+		var api = fahrer.GetRequiredService<ApiClient>();
+		var fahrt = await api.AuftragStartenAsync(new Auftragsstart("Elektronik", "Berlin", "Hamburg", "Tradeaux", "Posped", 290, 12000, 15000, "Scania", "R", 0, 0));
+		await api.AuftragBeendenAsync(fahrt.Id, new Auftragsende(15000, 240, 0, 0, 0, 0, 95, "Scania", "R", "Berlin", "Hamburg", "Tradeaux", "Posped", 12000));
+
+		var (panel, vm) = await OeffnePanelAsync(Adminbereich.Auffaellig);
+		Button? InOrdnung() => Programm.Bild(panel).OfType<Button>().FirstOrDefault(b => b.IsEffectivelyVisible
+			&& Equals(b.Content, "In Ordnung") && b.DataContext is Auffaelligkarte { Id: var id } && id == fahrt.Id);
+		await Programm.WarteAsync(() => InOrdnung() is not null);
+		Assert.Contains(Sichtbar(panel), t => t?.StartsWith($"FAHRT {fahrt.Id} ·") == true);
+		await ((CommunityToolkit.Mvvm.Input.IAsyncRelayCommand)InOrdnung()!.Command!).ExecuteAsync(InOrdnung()!.CommandParameter);
+
+		Assert.DoesNotContain(vm.Auffaellige.Karten, k => k.Id == fahrt.Id);
 		panel.Close();
 	}
 

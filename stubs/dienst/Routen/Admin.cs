@@ -27,7 +27,7 @@ public static class Admin
             { Antraege = Antraege(ich.Lager), Tickets = Tickets(ich.Lager).Count(t => t.IstOffen && t.WartetAufTeam), Fehler = Fehlerzahl(ich.Lager, 0) });
         start.MapGet("eingang/posten", (Ich ich) => new Eingangsliste
         {
-            Auffaellig = ich.Lager.Sammlung("auffaellig").Count(o => (int?)o["stand"] is null or 0),
+            Auffaellig = Auffaelliges.Faelle(ich.Lager).Count(f => f.Stand == Auffaelligstand.Offen),
             Bewerbungen = ich.Lager.Sammlung("betabewerbungen").Count(o => (int?)o["status"] == 0),
             Posten = Tickets(ich.Lager).Where(t => t.IstOffen && t.WartetAufTeam)
                 .Select(t => new Eingangsposten(Adminbereich.Tickets, t.Kartentitel, Kachelton.Hinweis, t.Geaendert)).ToArray(),

@@ -28,20 +28,6 @@ public static class Adminbetrieb
         Fahrzeugroute<Fahrzeugeingriff>(fuhrpark, "werkstatt-raus", w => w.IstAnhaenger, _ => new { inWerkstattSeit = (DateTime?)null, werkstattauftrag = (object?)null });
         Fahrzeugroute<Fahrzeugeingriff>(fuhrpark, "zuweisung-loesen", w => w.IstAnhaenger, _ => new { fahrerId = (int?)null, fahrer = (string?)null });
 
-        // — Auffälliges und Bot-Verdacht: Listen mit Stand —
-        var auffaellig = app.Bereich("", Adminbereich.Auffaellig);
-        auffaellig.MapGet("auffaellig", (Ich ich) => ich.Lager.Alle<Auffaellig>("auffaellig", o => (int?)o["stand"] is null or 0 && o["bearbeiter"] is null));
-        auffaellig.MapGet("auffaellig/faelle", (Ich ich) => ich.Lager.Alle<Auffaellig>("auffaellig", o => o["bearbeiter"] is not null || (int?)o["stand"] > 0));
-        Stand(auffaellig, "auffaellig/{id:int}/geprueft", "auffaellig", "id", _ => new { stand = Auffaelligstand.Ok });
-        Stand(auffaellig, "auffaellig/{id:int}/offen", "auffaellig", "id", _ => new { stand = Auffaelligstand.Offen, bearbeiter = (string?)null, bearbeiterId = 0 });
-        Stand(auffaellig, "auffaellig/{id:int}/uebernehmen", "auffaellig", "id", ich => new { bearbeiter = ich.Nutzer.Name, bearbeiterId = ich.Nutzer.Id });
-        Stand(auffaellig, "auffaellig/{id:int}/abgeben", "auffaellig", "id", _ => new { bearbeiter = (string?)null, bearbeiterId = 0 });
-        auffaellig.MapPost("auffaellig/{id:int}/notiz", (int id, Auffaellignotiz notiz, Ich ich) => Admin.Ok(ich.Lager.Zeile("auffaellig", id)["notiz"] = notiz.Text));
-        auffaellig.MapGet("bot", (Ich ich) => ich.Lager.Alle<Botverdachtzeile>("botverdacht"));
-        auffaellig.MapGet("bot/{id:int}", (int id, Ich ich) => (ich.Lager.Zeile("botverdacht", "userId", id) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa()).Als<Botkonto>());
-        Stand(auffaellig, "bot/{id:int}/inordnung", "botverdacht", "userId", ich => new { stand = Botstand.InOrdnung, von = ich.Nutzer.Name, zeitpunkt = DateTime.UtcNow });
-        Stand(auffaellig, "bot/{id:int}/bestaetigt", "botverdacht", "userId", ich => new { stand = Botstand.Bestaetigt, von = ich.Nutzer.Name, zeitpunkt = DateTime.UtcNow });
-
         // — Namensanträge —
         var antraege = app.Bereich("antraege", Adminbereich.Antraege);
         antraege.MapGet("", (bool? offen, Ich ich) => ich.Lager.Alle<Namensantrag>("antraege")

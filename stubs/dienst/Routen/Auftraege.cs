@@ -130,6 +130,7 @@ public static class Auftraege
                 Geld.BucheFirma(ich.Lager, melder, firma, Spiel(zeile.Game), Geld.Cents(zeile.Nettoerloes),
                     $"Auftrag #{zeile.Id}: {zeile.CargoName}, {zeile.SourceCity} → {zeile.DestinationCity}", zeile.DriverName);
             Geaendert(melder, o, zaehler: true);
+            Auffaelliges.Pruefe(ich, melder, o, zeile, ende);
             return new Auftragsergebnis(zeile.GrossIncome, zeile.CargoDamagePercent, zeile.TrailerDamagePercent, false, false, false);
         });
 

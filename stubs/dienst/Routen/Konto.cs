@@ -26,6 +26,10 @@ public static class Konto
         app.MapPost("api/geraet", (Geraetemeldung meldung, Ich ich) =>
         {
             ich.Nutzer.Geraet = meldung.Kennung;
+            var akte = ich.Lager.Akte(ich.Nutzer.Id);
+            akte.Setze(new { geraetZuerst = (DateTime?)akte["geraetZuerst"] ?? DateTime.UtcNow, geraetZuletzt = DateTime.UtcNow });
+            // Mehrere Konten auf einem Gerät zählen in die Bot-Note des Kontos.
+            Auffaelliges.Kontonote(ich.Lager, ich.Nutzer);
             return Results.NoContent();
         });
 

@@ -31,7 +31,7 @@ public partial class AuffaelligTeil : UserControl
         SetzeRessource(knopf, StyledElement.ThemeProperty, "PsHuelle");
         // The command lives on the enclosing UserControl's data context, not on the entry, so the
         // binding climbs to that ancestor.
-        knopf.Bind(Button.CommandProperty, new Binding("DataContext.EintragWaehlenCommand")
+        knopf.Bind(Button.CommandProperty, new Binding("DataContext.WaehleAuffaelligansichtCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
         });
@@ -39,10 +39,10 @@ public partial class AuffaelligTeil : UserControl
 
         var raster = new Grid();
         knopf.Content = raster;
-        // Both marks sit stacked in one grid cell; IstNichtGewaehlt and IstGewaehlt toggle which
+        // Both marks sit stacked in one grid cell; Ungewaehlt and Gewaehlt toggle which
         // one shows, giving muted versus highlighted.
-        raster.Children.Add(ErstelleMarke("PsBrushBorder", null, "PsBrushTextQuiet", "IstNichtGewaehlt"));
-        raster.Children.Add(ErstelleMarke("PsBrushAccent", "PsBrushReiterAktiv", "PsBrushAccentBright", "IstGewaehlt"));
+        raster.Children.Add(ErstelleMarke("PsBrushBorder", null, "PsBrushTextQuiet", "Ungewaehlt"));
+        raster.Children.Add(ErstelleMarke("PsBrushAccent", "PsBrushReiterAktiv", "PsBrushAccentBright", "Gewaehlt"));
         return knopf;
     }
 
@@ -66,7 +66,7 @@ public partial class AuffaelligTeil : UserControl
         rahmen.Child = text;
         SetzeRessource(text, TextBlock.FontFamilyProperty, "PsFont");
         SetzeRessource(text, TextBlock.ForegroundProperty, textSchluessel);
-        text.Bind(TextBlock.TextProperty, new Binding("Bezeichnung"));
+        text.Bind(TextBlock.TextProperty, new Binding("Text"));
         return rahmen;
     }
 

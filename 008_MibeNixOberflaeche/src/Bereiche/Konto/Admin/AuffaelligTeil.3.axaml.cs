@@ -24,7 +24,7 @@ public partial class AuffaelligTeil : UserControl
         {
             knopf.Theme = huelle;
         }
-        knopf.Bind(Button.CommandProperty, new Binding("DataContext.FilterWaehlenCommand")
+        knopf.Bind(Button.CommandProperty, new Binding("DataContext.Bot.WaehleFilterCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) },
         });
@@ -33,11 +33,11 @@ public partial class AuffaelligTeil : UserControl
         knopf.Bind(Button.CommandParameterProperty, new Binding());
 
         // Both borders sit in the same grid cell and overlap; only one should be visible, driven
-        // by IstInaktiv and IstAktiv.
+        // by Ungewaehlt and Gewaehlt.
         var raster = new Grid();
         knopf.Content = raster;
-        raster.Children.Add(BaueRahmen("PsBrushBorder", null, "IstInaktiv", "PsBrushTextQuiet"));
-        raster.Children.Add(BaueRahmen("PsBrushAccent", "PsBrushReiterAktiv", "IstAktiv", "PsBrushAccentBright"));
+        raster.Children.Add(BaueRahmen("PsBrushBorder", null, "Ungewaehlt", "PsBrushTextQuiet"));
+        raster.Children.Add(BaueRahmen("PsBrushAccent", "PsBrushReiterAktiv", "Gewaehlt", "PsBrushAccentBright"));
         return knopf;
     }
 
@@ -66,7 +66,7 @@ public partial class AuffaelligTeil : UserControl
         }
         text.FontSize = 12;
         text.Foreground = this.FindResource(textPinsel) as IBrush;
-        text.Bind(TextBlock.TextProperty, new Binding("Titel"));
+        text.Bind(TextBlock.TextProperty, new Binding("Text"));
         return rahmen;
     }
 }

@@ -22,7 +22,7 @@ public partial class AuffaelligTeil : UserControl
         Ressource(karte, StyledElement.ThemeProperty, "Tafel");
         karte.Classes.Add("fall");
         // The class "erledigt" lets styles mark done cases without rebuilding the card.
-        karte.BindClass("erledigt", Wert("Erledigt"), null);
+        karte.BindClass("erledigt", Wert("IstErledigt"), null);
 
         var inhalt = new StackPanel();
         karte.Child = inhalt;
@@ -36,9 +36,9 @@ public partial class AuffaelligTeil : UserControl
         // The right-docked badge is added before the left column so that the last child, links,
         // fills the remaining width.
         DockPanel.SetDock(stufe, Dock.Right);
-        stufe.Children.Add(Marke("PsBrushFahrtRand", "PsBrushFahrt", "StufeGering", "StufeText"));
-        stufe.Children.Add(Marke("PsBrushDangerRand", "PsBrushDanger", "StufeHoch", "StufeText"));
-        stufe.Children.Add(Marke("PsBrushPauseRand", "PsBrushPause", "StufeMittel", "StufeText"));
+        stufe.Children.Add(Marke("PsBrushFahrtRand", "PsBrushFahrt", "StandGruen", "Standtext"));
+        stufe.Children.Add(Marke("PsBrushDangerRand", "PsBrushDanger", "StandRot", "Standtext"));
+        stufe.Children.Add(Marke("PsBrushPauseRand", "PsBrushPause", "StandGelb", "Standtext"));
         kopf.Children.Add(stufe);
 
         var links = new StackPanel();
@@ -47,14 +47,14 @@ public partial class AuffaelligTeil : UserControl
         var auswahl = new CheckBox { Content = "Auswählen", Margin = new Thickness(0, 0, 0, 4) };
         // TwoWay binding writes the tick back to the case. The box appears only while the case is
         // open, so done cases cannot be selected.
-        auswahl.Bind(ToggleButton.IsCheckedProperty, new ReflectionBinding("Ausgewaehlt") { Mode = BindingMode.TwoWay });
+        auswahl.Bind(ToggleButton.IsCheckedProperty, new ReflectionBinding("Gewaehlt") { Mode = BindingMode.TwoWay });
         auswahl.Bind(Visual.IsVisibleProperty, Wert("IstOffen"));
         links.Children.Add(auswahl);
 
-        var fahrtKnopf = Klappknopf("Fahrt unter Fahrten öffnen", "FahrtOeffnenCommand");
+        var fahrtKnopf = Klappknopf("Fahrt unter Fahrten öffnen", "OeffneAuffaelligeFahrtCommand");
         var fahrtText = new TextBlock { FontSize = 11, Margin = new Thickness(0) };
         Ressource(fahrtText, StyledElement.ThemeProperty, "PsLabel");
-        fahrtText.Bind(TextBlock.TextProperty, Wert("FahrtKennung"));
+        fahrtText.Bind(TextBlock.TextProperty, Wert("Etikett"));
         fahrtKnopf.Content = fahrtText;
         links.Children.Add(fahrtKnopf);
 
@@ -67,33 +67,33 @@ public partial class AuffaelligTeil : UserControl
         };
         Ressource(titel, TextBlock.FontFamilyProperty, "PsFontDisplay");
         Ressource(titel, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
-        titel.Bind(TextBlock.TextProperty, Wert("Titel"));
+        titel.Bind(TextBlock.TextProperty, Wert("Strecke"));
         links.Children.Add(titel);
 
-        var akteKnopf = Klappknopf("Benutzerakte öffnen", "BenutzerakteOeffnenCommand");
+        var akteKnopf = Klappknopf("Benutzerakte öffnen", "OeffneAuffaelligenFahrerCommand");
         var fahrer = new StackPanel { Orientation = Orientation.Horizontal };
         var fahrerName = Schrift(12.5, "PsBrushTextQuiet");
-        fahrerName.Bind(TextBlock.TextProperty, Wert("Fahrername"));
+        fahrerName.Bind(TextBlock.TextProperty, Wert("Fahrerzeile"));
         fahrer.Children.Add(fahrerName);
         var gesperrt = Schrift(12.5, "PsBrushDanger");
         gesperrt.Text = " · gesperrt";
-        gesperrt.Bind(Visual.IsVisibleProperty, Wert("FahrerGesperrt"));
+        gesperrt.Bind(Visual.IsVisibleProperty, Wert("ZeigeGesperrt"));
         fahrer.Children.Add(gesperrt);
         var verwarnt = Schrift(12.5, "PsBrushTextQuiet");
         verwarnt.Text = " · schon verwarnt";
-        verwarnt.Bind(Visual.IsVisibleProperty, Wert("FahrerVerwarnt"));
+        verwarnt.Bind(Visual.IsVisibleProperty, Wert("ZeigeVerwarnt"));
         fahrer.Children.Add(verwarnt);
         akteKnopf.Content = fahrer;
         links.Children.Add(akteKnopf);
 
-        var botKnopf = Klappknopf("Bot-Verdacht öffnen", "BotVerdachtOeffnenCommand");
+        var botKnopf = Klappknopf("Bot-Verdacht öffnen", "OeffneAuffaelligenBotCommand");
         botKnopf.Margin = new Thickness(0, 6, 0, 0);
-        botKnopf.Bind(Visual.IsVisibleProperty, Wert("HatBotVerdacht"));
+        botKnopf.Bind(Visual.IsVisibleProperty, Wert("HatBot"));
         // Same stacking rule as for the severity badges: the later badge covers the earlier one
         // when both are visible.
         var botMarken = new Grid();
-        botMarken.Children.Add(Marke("PsBrushDangerRand", "PsBrushDanger", "BotVerdachtHoch", "BotVerdachtText"));
-        botMarken.Children.Add(Marke("PsBrushPauseRand", "PsBrushPause", "BotVerdachtMittel", "BotVerdachtText"));
+        botMarken.Children.Add(Marke("PsBrushDangerRand", "PsBrushDanger", "BotStark", "Bottext"));
+        botMarken.Children.Add(Marke("PsBrushPauseRand", "PsBrushPause", "BotGelb", "Bottext"));
         botKnopf.Content = botMarken;
         links.Children.Add(botKnopf);
 
@@ -123,40 +123,40 @@ public partial class AuffaelligTeil : UserControl
         var messwerte = new StackPanel();
         Grid.SetColumn(messwerte, 2);
         messwerte.Children.Add(Ueberschrift("MESSWERTE, STRICH IST DIE GRENZE"));
-        messwerte.Children.Add(Messzeile("Höchsttempo", "TempoAnteil", "TempoText", 300, 20,
-            ("PsBrushDanger", "TempoHoch"), ("PsBrushPause", "TempoMittel"), ("PsBrushFahrt", "TempoGering")));
-        messwerte.Children.Add(Messzeile("Erlös je km", "ErloesAnteil", "ErloesText", 500, 29500,
-            ("PsBrushDanger", "ErloesHoch"), ("PsBrushFahrt", "ErloesGering")));
-        messwerte.Children.Add(Messzeile("Strecke zu Plan", "StreckeAnteil", "StreckeText", 1, 1,
-            ("PsBrushPause", "StreckeMittel"), ("PsBrushFahrt", "StreckeGering")));
+        messwerte.Children.Add(Messzeile("Höchsttempo", "TempoAnteil", "Tempotext", 300, 20,
+            ("PsBrushDanger", "TempoRot"), ("PsBrushPause", "TempoGelb"), ("PsBrushFahrt", "TempoGruen")));
+        messwerte.Children.Add(Messzeile("Erlös je km", "ErloesAnteil", "Erloestext", 500, 29500,
+            ("PsBrushDanger", "ErloesRot"), ("PsBrushFahrt", "ErloesGruen")));
+        messwerte.Children.Add(Messzeile("Strecke zu Plan", "StreckeAnteil", "Streckentext", 1, 1,
+            ("PsBrushPause", "StreckeGelb"), ("PsBrushFahrt", "StreckeGruen")));
 
         var einordnung = Schrift(12.5, "PsBrushTextQuiet");
         einordnung.Margin = new Thickness(0, 6, 0, 0);
         einordnung.TextWrapping = TextWrapping.Wrap;
-        einordnung.Bind(TextBlock.TextProperty, Wert("Einordnung"));
+        einordnung.Bind(TextBlock.TextProperty, Wert("Normalsatz"));
         messwerte.Children.Add(einordnung);
 
         var vergleich = Schrift(12.5, "PsBrushTextQuiet");
         vergleich.Margin = new Thickness(0, 4, 0, 0);
         vergleich.TextWrapping = TextWrapping.Wrap;
-        vergleich.Bind(TextBlock.TextProperty, Wert("Vergleich"));
-        vergleich.Bind(Visual.IsVisibleProperty, Wert("HatVergleich"));
+        vergleich.Bind(TextBlock.TextProperty, Wert("Fruehertext"));
+        vergleich.Bind(Visual.IsVisibleProperty, Wert("HatFrueher"));
         messwerte.Children.Add(vergleich);
         details.Children.Add(messwerte);
 
         var vermerk = Schrift(12.5, "PsBrushTextQuiet");
         vermerk.Margin = new Thickness(0, 8, 0, 0);
         vermerk.TextWrapping = TextWrapping.Wrap;
-        vermerk.Bind(TextBlock.TextProperty, Wert("Vermerk"));
-        vermerk.Bind(Visual.IsVisibleProperty, Wert("HatVermerk"));
+        vermerk.Bind(TextBlock.TextProperty, Wert("Verlaufzeile"));
+        vermerk.Bind(Visual.IsVisibleProperty, Wert("HatVerlauf"));
         inhalt.Children.Add(vermerk);
 
         var notizBereich = new StackPanel { Margin = new Thickness(0, 12, 0, 0) };
-        // The note, the actions and the reopen bar are switched by IstOffen and Erledigt. Only
+        // The note, the actions and the reopen bar are switched by IstOffen and IstErledigt. Only
         // these flags keep a done case from showing both the actions and the reopen bar.
         notizBereich.Bind(Visual.IsVisibleProperty, Wert("IstOffen"));
         var notizHinweis = Schrift(12.5, "PsBrushTextQuiet");
-        notizHinweis.Bind(TextBlock.TextProperty, Wert("NotizHinweis"));
+        notizHinweis.Bind(TextBlock.TextProperty, Wert("Bearbeitertext"));
         notizBereich.Children.Add(notizHinweis);
         var notiz = new TextBox
         {
@@ -166,7 +166,7 @@ public partial class AuffaelligTeil : UserControl
             AcceptsReturn = false,
             Watermark = "Notiz fürs Team"
         };
-        notiz.Bind(TextBox.TextProperty, new ReflectionBinding("Notiz") { Mode = BindingMode.TwoWay });
+        notiz.Bind(TextBox.TextProperty, new ReflectionBinding("Notizentwurf") { Mode = BindingMode.TwoWay });
         notizBereich.Children.Add(notiz);
         inhalt.Children.Add(notizBereich);
 
@@ -174,11 +174,11 @@ public partial class AuffaelligTeil : UserControl
         // All actions, including trashing and blocking, are visible only while the case is open.
         aktionen.Bind(Visual.IsVisibleProperty, Wert("IstOffen"));
 
-        var inOrdnung = Aktion("In Ordnung", "InOrdnungCommand");
+        var inOrdnung = Aktion("In Ordnung", "MarkiereHarmlosCommand");
         Ressource(inOrdnung, TemplatedControl.ForegroundProperty, "PsBrushFahrt");
         aktionen.Children.Add(inOrdnung);
 
-        var speichern = Aktion("Notiz speichern", "NotizSpeichernCommand");
+        var speichern = Aktion("Notiz speichern", "SpeichereAuffaelligNotizCommand");
         // Saving is offered only while the note differs, so an unchanged note cannot be sent
         // again.
         speichern.Bind(Visual.IsVisibleProperty, Wert("NotizGeaendert"));
@@ -186,28 +186,28 @@ public partial class AuffaelligTeil : UserControl
 
         // Take-over and hand-back call the same command. Only the visibility flags decide which
         // label shows.
-        var uebernehmen = Aktion("Übernehmen", "UebernahmeCommand");
-        uebernehmen.Bind(Visual.IsVisibleProperty, Wert("KannUebernehmen"));
+        var uebernehmen = Aktion("Übernehmen", "UebernehmeAuffaelligCommand");
+        uebernehmen.Bind(Visual.IsVisibleProperty, Wert("NichtMeiner"));
         aktionen.Children.Add(uebernehmen);
 
-        var abgeben = Aktion("Abgeben", "UebernahmeCommand");
-        abgeben.Bind(Visual.IsVisibleProperty, Wert("IstUebernommen"));
+        var abgeben = Aktion("Abgeben", "UebernehmeAuffaelligCommand");
+        abgeben.Bind(Visual.IsVisibleProperty, Wert("IstMeiner"));
         aktionen.Children.Add(abgeben);
 
-        var papierkorb = Aktion("Fahrt in den Papierkorb", "FahrtLoeschenCommand");
+        var papierkorb = Aktion("Fahrt in den Papierkorb", "SortiereAuffaelligAusCommand");
         Ressource(papierkorb, TemplatedControl.ForegroundProperty, "PsBrushDanger");
         aktionen.Children.Add(papierkorb);
 
-        aktionen.Children.Add(Aktion("Fahrer verwarnen", "FahrerVerwarnenCommand"));
+        aktionen.Children.Add(Aktion("Fahrer verwarnen", "VerwarneAuffaelligCommand"));
 
-        var sperren = Aktion("Fahrer sperren", "FahrerSperrenCommand");
+        var sperren = Aktion("Fahrer sperren", "SperreAuffaelligCommand");
         Ressource(sperren, TemplatedControl.ForegroundProperty, "PsBrushDanger");
         aktionen.Children.Add(sperren);
         inhalt.Children.Add(aktionen);
 
         var erledigtLeiste = new WrapPanel { Margin = new Thickness(0, 12, 0, 0) };
-        erledigtLeiste.Bind(Visual.IsVisibleProperty, Wert("Erledigt"));
-        var wiederOeffnen = Aktion("Wieder öffnen", "WiederOeffnenCommand");
+        erledigtLeiste.Bind(Visual.IsVisibleProperty, Wert("IstErledigt"));
+        var wiederOeffnen = Aktion("Wieder öffnen", "OeffneAuffaelligWiederCommand");
         // The margin is removed because this is the only button in its bar and needs no spacing to
         // the next one.
         wiederOeffnen.Margin = new Thickness(0);
@@ -262,9 +262,10 @@ public partial class AuffaelligTeil : UserControl
             // Each fill spans the whole track and is shrunk from its left edge by the bound share.
             // A share of 1 reaches the right end, so the shares must use the same scale as the
             // limit position. Values above 1 draw past the track, because a render transform does
-            // not change layout.
+            // not change layout. The transform is not in the visual tree, so the binding is anchored on the fill and takes
+            // its DataContext.
             var skalierung = new ScaleTransform();
-            skalierung.Bind(ScaleTransform.ScaleXProperty, Wert(anteil));
+            skalierung.Bind(ScaleTransform.ScaleXProperty, new Binding(anteil), fuellung);
             fuellung.RenderTransform = skalierung;
             spur.Children.Add(fuellung);
         }

@@ -49,9 +49,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             // The badges overlap in one grid cell and show the same Einstufung text. Only the
             // colour changes, chosen by whichever flag is true. If no flag is true, no badge is
             // shown.
-            plaketten.Children.Add(Plakette("PsBrushFahrtRand", "PsBrushFahrt", "IstUnauffaellig"));
-            plaketten.Children.Add(Plakette("PsBrushDangerRand", "PsBrushDanger", "IstVerdacht"));
-            plaketten.Children.Add(Plakette("PsBrushPauseRand", "PsBrushPause", "IstGrenzfall"));
+            plaketten.Children.Add(Plakette("PsBrushFahrtRand", "PsBrushFahrt", "Leicht"));
+            plaketten.Children.Add(Plakette("PsBrushDangerRand", "PsBrushDanger", "Stark"));
+            plaketten.Children.Add(Plakette("PsBrushPauseRand", "PsBrushPause", "Auffaellig"));
             kopf.Children.Add(plaketten);
 
             var titelBereich = new StackPanel();
@@ -60,7 +60,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             var titel = NeuerText(17, "PsBrushTextPrimary", "PsFontDisplay");
             titel.FontWeight = FontWeight.SemiBold;
             titel.TextWrapping = TextWrapping.Wrap;
-            titel.Bind(TextBlock.TextProperty, new Binding("Titel"));
+            titel.Bind(TextBlock.TextProperty, new Binding("Name"));
 
             var oeffnen = new Button
             {
@@ -71,7 +71,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             ToolTip.SetTip(oeffnen, "Detail öffnen");
             // The card's DataContext is the case item, so the command is looked up on the
             // enclosing UserControl's DataContext instead.
-            oeffnen.Bind(Button.CommandProperty, new Binding("DataContext.Auffaellig.DetailOeffnenCommand")
+            oeffnen.Bind(Button.CommandProperty, new Binding("DataContext.Bot.OeffneCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) },
             });
@@ -113,9 +113,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             });
             // All three bars share one grid cell above the grey track. The visibility flags are
             // meant to show one of them; if several are true, the last one added is drawn on top.
-            balkenBereich.Children.Add(Balken("PsBrushDanger", "BalkenVerdacht"));
-            balkenBereich.Children.Add(Balken("PsBrushPause", "BalkenGrenzfall"));
-            balkenBereich.Children.Add(Balken("PsBrushFahrt", "BalkenUnauffaellig"));
+            balkenBereich.Children.Add(Balken("PsBrushDanger", "Stark"));
+            balkenBereich.Children.Add(Balken("PsBrushPause", "Auffaellig"));
+            balkenBereich.Children.Add(Balken("PsBrushFahrt", "Leicht"));
 
             // Star columns 30*,30*,40* split the bar width in a 30:30:40 ratio, so the 2‑pixel
             // mark columns 1 and 3 fall at about 30 % and 60 % of the bar. With a 0–100 score,
@@ -133,7 +133,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             Grid.SetColumn(punkteWert, 2);
             punkteWert.HorizontalAlignment = HorizontalAlignment.Right;
             punkteWert.VerticalAlignment = VerticalAlignment.Center;
-            punkteWert.Bind(TextBlock.TextProperty, new Binding("PunkteText"));
+            punkteWert.Bind(TextBlock.TextProperty, new Binding("Punktetext"));
             punkte.Children.Add(punkteWert);
 
             // Gründe und Hinweis
@@ -155,7 +155,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             var hinweis = NeuerText(12.5, "PsBrushTextQuiet");
             hinweis.Margin = new Thickness(0, 8, 0, 0);
             hinweis.TextWrapping = TextWrapping.Wrap;
-            hinweis.Bind(TextBlock.TextProperty, new Binding("Hinweis"));
+            hinweis.Bind(TextBlock.TextProperty, new Binding("Fusszeile"));
             inhalt.Children.Add(hinweis);
 
             return karte;
@@ -174,7 +174,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
         private Border Plakette(string rand, string farbe, string sichtbar)
         {
             var text = NeuerText(11, farbe);
-            text.Bind(TextBlock.TextProperty, new Binding("Einstufung"));
+            text.Bind(TextBlock.TextProperty, new Binding("Zeile.Stufe"));
 
             var plakette = new Border
             {
@@ -201,9 +201,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
 
             var skalierung = new ScaleTransform();
             // The transform is not part of the visual tree, so the binding is anchored on the bar
-            // and takes the bar's DataContext. BalkenAnteil is used as a 0..1 fraction of the full
+            // and takes the bar's DataContext. Anteil is used as a 0..1 fraction of the full
             // width; at 0.45 the bar covers 45 % of the track.
-            skalierung.Bind(ScaleTransform.ScaleXProperty, new Binding("BalkenAnteil"), balken);
+            skalierung.Bind(ScaleTransform.ScaleXProperty, new Binding("Anteil"), balken);
             balken.RenderTransform = skalierung;
             return balken;
         }

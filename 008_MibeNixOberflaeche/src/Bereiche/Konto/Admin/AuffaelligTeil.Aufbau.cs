@@ -1,0 +1,23 @@
+using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using MibeNix.ViewModels;
+
+namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
+
+/// <summary>
+/// Hängt die Stücke an ihre Listen: die Ansichtswahl (AuffaelligTeil.2: ErstelleEintragsKnopf), die Filter des Bot-Verdachts
+/// (AuffaelligTeil.3: BaueFilterKnopf), die Fahrtfälle (AuffaelligTeil.4: BaueFall) und die Bot-Fälle (AuffaelligTeil.6: FallVorlage).
+/// </summary>
+public partial class AuffaelligTeil
+{
+	protected override void OnInitialized()
+	{
+		base.OnInitialized();
+		Ansichten.ItemsPanel = new FuncTemplate<Panel?>(ErstelleErsteKachelflaeche);
+		Ansichten.ItemTemplate = new FuncDataTemplate<Auffaelligansichtchip>((_, _) => ErstelleEintragsKnopf());
+		Botfilter.ItemsPanel = new FuncTemplate<Panel?>(ErstelleZweiteKachelflaeche);
+		Botfilter.ItemTemplate = new FuncDataTemplate<Botfilterchip>((_, _) => BaueFilterKnopf());
+		Faelle.ItemTemplate = new FuncDataTemplate<Auffaelligkarte>((_, _) => BaueFall());
+		Botfaelle.ItemTemplate = FallVorlage;
+	}
+}
