@@ -4,6 +4,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using MibeNix.Contracts.Auth;
 using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Jobs;
 using MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 using MibeNix.Oberflaeche.ViewModels;
 using MibeNix.Profil;
@@ -84,6 +85,46 @@ public class AdminpanelTests
 		using var dienste = Programm.Baue();
 		Assert.Equal(["alle", "beta", "firma"], dienste.GetRequiredService<AdminpanelViewModel>().Ankuendigungsempfaengerkarten.Select(k => k.Art));
 		Assert.Equal(Authcoderegeln.Verdeckthinweis, dienste.GetRequiredService<ProfilViewModel>().Authcodehinweis);
+	}
+
+	/// <summary>"Umfrage starten" mit Titel und Frage, die Einleitung nie angetippt: die Umfrage läuft und steht in der Auswahl.</summary>
+	[AvaloniaFact]
+	public async Task Umfrage_startet_ohne_Einleitung()
+	{
+		var (panel, vm) = await OeffnePanelAsync(Adminbereich.Umfragen);
+		await Programm.WarteAsync(() => Steht(panel, "Neue Umfrage"));
+		Knopf(panel, "Neue Umfrage").Command!.Execute(null);
+		await Programm.WarteAsync(() => Steht(panel, "Frage dazu"));
+		Knopf(panel, "Frage dazu").Command!.Execute(null);
+		var titel = "Wie fährt es sich? " + Guid.NewGuid().ToString("N")[..4];
+		vm.NeueUmfrageTitel = titel;
+		vm.NeueFragen[0].Text = "Wie zufrieden bist du?";
+		await ((CommunityToolkit.Mvvm.Input.IAsyncRelayCommand)Knopf(panel, "Umfrage starten").Command!).ExecuteAsync(null);
+
+		Assert.False(vm.ZeigeNeueUmfrage);
+		Assert.Equal(titel, vm.GewaehlteUmfrage?.Titel);
+		panel.Close();
+	}
+
+	/// <summary>Ben liefert 240 km in unter einer Minute ab: der Dienst führt die Fahrt als Fall, die Seite zeigt ihn als Karte, "In Ordnung" nimmt ihn aus den offenen.</summary>
+	[AvaloniaFact]
+	public async Task Auffaellige_Fahrt_steht_als_Fall()
+	{
+		using var fahrer = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Ben);
+		var api = fahrer.GetRequiredService<ApiClient>();
+		var fahrt = await api.AuftragStartenAsync(new Auftragsstart("Elektronik", "Berlin", "Hamburg", "Tradeaux", "Posped", 290, 12000, 15000, "Scania", "R", 0, 0));
+		await api.AuftragBeendenAsync(fahrt.Id, new Auftragsende(15000, 240, 0, 0, 0, 0, 95, "Scania", "R", "Berlin", "Hamburg", "Tradeaux", "Posped", 12000));
+
+		var (panel, vm) = await OeffnePanelAsync(Adminbereich.Auffaellig);
+		Button? InOrdnung() => Programm.Bild(panel).OfType<Button>().FirstOrDefault(b => b.IsEffectivelyVisible
+			&& Equals(b.Content, "In Ordnung") && b.DataContext is Auffaelligkarte { Id: var id } && id == fahrt.Id);
+		await Programm.WarteAsync(() => InOrdnung() is not null);
+		Assert.Contains(Sichtbar(panel), t => t?.StartsWith($"FAHRT {fahrt.Id} ·") == true);
+		await ((CommunityToolkit.Mvvm.Input.IAsyncRelayCommand)InOrdnung()!.Command!).ExecuteAsync(InOrdnung()!.CommandParameter);
+
+		Assert.DoesNotContain(vm.Auffaellige.Karten, k => k.Id == fahrt.Id);
+		panel.Close();
 	}
 
 	/// <summary>Ein Klick auf Ben in der Benutzerliste zeigt seine Akte statt der Liste.</summary>
@@ -206,6 +247,9 @@ public class AdminpanelTests
 
 	static Button Knopf(Visual wurzel, string text) =>
 		Programm.Bild(wurzel).OfType<Button>().First(b => b.IsEffectivelyVisible && Equals(b.Content, text));
+
+	static bool Steht(Visual wurzel, string knopf) =>
+		Programm.Bild(wurzel).OfType<Button>().Any(b => b.IsEffectivelyVisible && Equals(b.Content, knopf));
 
 	static TextBox? Feld(Visual wurzel, string platzhalter) =>
 		Programm.Bild(wurzel).OfType<TextBox>().FirstOrDefault(t => t.IsEffectivelyVisible && t.PlaceholderText == platzhalter);

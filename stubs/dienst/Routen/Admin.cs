@@ -27,7 +27,7 @@ public static class Admin
             { Antraege = Antraege(ich.Lager), Tickets = Tickets(ich.Lager).Count(t => t.IstOffen && t.WartetAufTeam), Fehler = Fehlerzahl(ich.Lager, 0) });
         start.MapGet("eingang/posten", (Ich ich) => new Eingangsliste
         {
-            Auffaellig = ich.Lager.Sammlung("auffaellig").Count(o => (int?)o["stand"] is null or 0),
+            Auffaellig = Auffaelliges.Faelle(ich.Lager).Count(f => f.Stand == Auffaelligstand.Offen),
             Bewerbungen = ich.Lager.Sammlung("betabewerbungen").Count(o => (int?)o["status"] == 0),
             Posten = Tickets(ich.Lager).Where(t => t.IstOffen && t.WartetAufTeam)
                 .Select(t => new Eingangsposten(Adminbereich.Tickets, t.Kartentitel, Kachelton.Hinweis, t.Geaendert)).ToArray(),
@@ -205,7 +205,7 @@ public static class Admin
                         Enumerable.Range(1, 5).Select(s => sterne.Count(x => x == s)).ToArray(),
                         zu.Where(w => !string.IsNullOrWhiteSpace((string?)w["text"])).Select(w => new Umfragetext((string?)w["von"] ?? "",
                             (DateTime?)w["am"] ?? default, (string)w["text"]!, (int?)w["userId"] ?? 0, (int)w["id"]!,
-                            (Umfrageeinordnung)((int?)w["einordnung"] ?? 0), (string?)w["antwort"])).ToArray());
+                            (Umfrageeinordnung)((int?)w["einordnung"] ?? 0), (string?)w["antwort"], (int?)w["ticketId"])).ToArray());
                 }).ToArray(), ich.Lager.Nutzer.Count);
         });
         umfragen.MapPost("werte/{id:int}/einordnung", (int id, Umfrageeinordnungswunsch wunsch, Ich ich) =>
@@ -220,6 +220,7 @@ public static class Admin
             var wert = ich.Lager.Zeile("umfragewerte", id);
             var umfrage = ich.Lager.Zeile("umfragen", (int)wert["_umfrage"]!);
             var ticket = Postfach.NeuesTicket(ich.Lager, ich.Lager.NutzerMit((int)wert["userId"]!), "Umfrage: " + umfrage["titel"], (string?)wert["text"] ?? "");
+            wert["ticketId"] = (int)ticket["id"]!;
             Zeilen.AnTeam(ich.Lager, melder, Adminbereich.Tickets, "TicketGeaendert");
             return new Umfrageticketergebnis((int)ticket["id"]!);
         });
@@ -278,7 +279,7 @@ public static class Admin
             Zuletzt = fahrten.Select(o => (DateTime?)o["finishedAt"] ?? (DateTime?)o["startedAt"] ?? dabei).DefaultIfEmpty(dabei).Max(),
             Rolle = sitzung.RoleName, Systemrolle = n.Systemrolle, Rechte = sitzung.Permissions,
             Gesperrt = (bool?)akte["gesperrt"] ?? false, SperrGrund = (string?)akte["sperrGrund"], SperrBis = (DateTime?)akte["sperrBis"],
-            GesperrtVon = (string?)akte["gesperrtVon"], Zweitfenster = (bool?)akte["zweitfenster"] ?? false, AppVersion = null,
+            GesperrtVon = (string?)akte["gesperrtVon"], Zweitfenster = (bool?)akte["zweitfenster"] ?? false, AppVersion = (string?)akte["fassung"],
             Fahrten = fahrten.Count, OffeneFahrten = fahrten.Count(o => (int?)o["status"] == 0), AbgebrocheneFahrten = fahrten.Count(o => (int?)o["status"] == 2),
             GefahreneKm = (long)fahrten.Sum(o => (double?)o["actualDistanceKm"] ?? 0),
             Overlaystatus = overlay.Status, OverlayProbeBis = overlay.ProbeBisAm, OverlayGueltigBis = overlay.GueltigBisAm,

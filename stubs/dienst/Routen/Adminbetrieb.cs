@@ -38,20 +38,6 @@ public static class Adminbetrieb
         });
         Fahrzeugroute<Fahrzeugeingriff>(fuhrpark, "zuweisung-loesen", w => w.IstAnhaenger, _ => new { fahrerId = (int?)null, fahrer = (string?)null });
 
-        // — Auffälliges und Bot-Verdacht: Listen mit Stand —
-        var auffaellig = app.Bereich("", Adminbereich.Auffaellig);
-        auffaellig.MapGet("auffaellig", (Ich ich) => ich.Lager.Alle<Auffaellig>("auffaellig", o => (int?)o["stand"] is null or 0 && o["bearbeiter"] is null));
-        auffaellig.MapGet("auffaellig/faelle", (Ich ich) => ich.Lager.Alle<Auffaellig>("auffaellig", o => o["bearbeiter"] is not null || (int?)o["stand"] > 0));
-        Stand(auffaellig, "auffaellig/{id:int}/geprueft", "auffaellig", "id", _ => new { stand = Auffaelligstand.Ok });
-        Stand(auffaellig, "auffaellig/{id:int}/offen", "auffaellig", "id", _ => new { stand = Auffaelligstand.Offen, bearbeiter = (string?)null, bearbeiterId = 0 });
-        Stand(auffaellig, "auffaellig/{id:int}/uebernehmen", "auffaellig", "id", ich => new { bearbeiter = ich.Nutzer.Name, bearbeiterId = ich.Nutzer.Id });
-        Stand(auffaellig, "auffaellig/{id:int}/abgeben", "auffaellig", "id", _ => new { bearbeiter = (string?)null, bearbeiterId = 0 });
-        auffaellig.MapPost("auffaellig/{id:int}/notiz", (int id, Auffaellignotiz notiz, Ich ich) => Admin.Ok(ich.Lager.Zeile("auffaellig", id)["notiz"] = notiz.Text));
-        auffaellig.MapGet("bot", (Ich ich) => ich.Lager.Alle<Botverdachtzeile>("botverdacht"));
-        auffaellig.MapGet("bot/{id:int}", (int id, Ich ich) => (ich.Lager.Zeile("botverdacht", "userId", id) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa()).Als<Botkonto>());
-        Stand(auffaellig, "bot/{id:int}/inordnung", "botverdacht", "userId", ich => new { stand = Botstand.InOrdnung, von = ich.Nutzer.Name, zeitpunkt = DateTime.UtcNow });
-        Stand(auffaellig, "bot/{id:int}/bestaetigt", "botverdacht", "userId", ich => new { stand = Botstand.Bestaetigt, von = ich.Nutzer.Name, zeitpunkt = DateTime.UtcNow });
-
         // — Namensanträge —
         var antraege = app.Bereich("antraege", Adminbereich.Antraege);
         antraege.MapGet("", (bool? offen, Ich ich) => ich.Lager.Alle<Namensantrag>("antraege")
@@ -101,12 +87,13 @@ public static class Adminbetrieb
         });
 
         // — Leitung: Updates, Protokoll, Datenbank —
-        app.Bereich("updates", Adminbereich.Updates).MapGet("", (Ich ich) => new Updateuebersicht
-        {
-            Stabil = ich.Lager.Update is { } s ? new Fassungszeile { Version = s.Version, IstStabil = true } : null,
-            Beta = ich.Lager.Vorabupdate is { } b ? new Fassungszeile { Version = b.Version, IstBeta = true } : null,
-            OpenBeta = ich.Lager.Sammlung("akten").Count(o => (bool?)o["openBeta"] == true),
-        });
+        // Wer welche Fassung fährt, nach dem, was die Apps zuletzt gemeldet haben (Rahmen: X-App-Version); gezählt wie Updateuebersichtregeln es tut.
+        app.Bereich("updates", Adminbereich.Updates).MapGet("", (Ich ich) => Updateuebersichtregeln.Baue(
+            ich.Lager.Update is { } s ? new Fassungszeile { Version = s.Version, IstStabil = true } : null,
+            ich.Lager.Vorabupdate is { } b ? new Fassungszeile { Version = b.Version, IstBeta = true } : null,
+            ich.Lager.Sammlung("akten").Count(o => (bool?)o["openBeta"] == true), DateTime.UtcNow,
+            ich.Lager.Nutzer.Select(n => (n, a: ich.Lager.Akte(n.Id))).Where(x => x.a["zuletztDa"] is not null && (DateTime)x.a["zuletztDa"]! >= DateTime.UtcNow.AddDays(-7))
+                .Select(x => new Updatenutzer { Name = x.n.Name, UserId = x.n.Id, Version = (string?)x.a["fassung"] ?? "", Zuletzt = (DateTime)x.a["zuletztDa"]!, OpenBeta = (bool?)x.a["openBeta"] == true })));
         app.Bereich("protokoll", Adminbereich.Protokoll).MapGet("", (Protokollbereich bereich, Protokollzeitraum zeitraum, int person, string? suche, int vor, Ich ich) =>
         {
             var ab = zeitraum switch { Protokollzeitraum.Heute => DateTime.UtcNow.Date, Protokollzeitraum.Woche => DateTime.UtcNow.AddDays(-7), Protokollzeitraum.Monat => DateTime.UtcNow.AddMonths(-1), _ => DateTime.MinValue };
@@ -133,7 +120,7 @@ public static class Adminbetrieb
                 .Where(o => string.IsNullOrWhiteSpace(suche) || o.ToJsonString().Contains(suche.Trim(), StringComparison.OrdinalIgnoreCase)).ToList();
             var spalten = zeilen.SelectMany(o => o.Select(p => p.Key)).Distinct().ToList();
             return new Datenblatt(tabelle, spalten.Select(s => new Spalte { Name = s, Typ = "json", Schluessel = s == "id" }).ToArray(),
-                zeilen.Select(o => (IReadOnlyList<string>)spalten.Select(s => o[s]?.ToJsonString() ?? "").ToArray()).ToArray(), zeilen.Count, 1, zeilen.Count);
+                zeilen.Select(o => (IReadOnlyList<string>)spalten.Select(s => o[s] is JsonValue w ? w.ToString() : o[s]?.ToJsonString() ?? "").ToArray()).ToArray(), zeilen.Count, 1, zeilen.Count);
         });
     }
 
@@ -504,9 +491,12 @@ public static class Adminbetrieb
     private static IResult Fahrtaenderung(Ich ich, Melder melder, int id, string grund, object felder)
     {
         var fahrt = ich.Lager.Zeile("fahrten", id);
-        // Der Verlauf nennt die Spalten, wie Fahrtverlaufzeile sie kennt (CargoName, Status ...), und den Grund in einer eigenen Zeile.
+        // Der Verlauf nennt die Spalten, wie Fahrtverlaufzeile sie kennt (CargoName, Status ...), und den Grund in einer eigenen Zeile;
+        // die eigenen Felder des Dienstes (_geloescht, _grund, _von) nicht, der Papierkorb steht als eine Zeile da.
         foreach (var (name, wert) in JsonSerializer.SerializeToNode(felder, Lager.Json)!.AsObject())
-            if (fahrt[name]?.ToJsonString() != wert?.ToJsonString())
+            if (name == "_geloescht")
+                Zeilen.Vermerke(ich, "fahrten", id, "Papierkorb", null, wert is null ? "zurückgeholt" : "hineingelegt", (int?)fahrt["userId"]);
+            else if (!name.StartsWith('_') && fahrt[name]?.ToJsonString() != wert?.ToJsonString())
                 Zeilen.Vermerke(ich, "fahrten", id, char.ToUpperInvariant(name[0]) + name[1..], fahrt[name]?.ToString(), wert?.ToString(), (int?)fahrt["userId"]);
         Zeilen.Vermerke(ich, "fahrten", id, "Korrekturgrund", null, grund, (int?)fahrt["userId"]);
         fahrt.Setze(felder);
@@ -777,6 +767,8 @@ public static class Adminbetrieb
         {
             Gruppe = Gruppen(ich.Lager).FirstOrDefault(r => r.Regel == regel) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa(), DarfGefixt = true,
             Roh = string.Join("\n", Fehlerzeilen(ich.Lager).Where(f => Regel(f) == regel).Select(f => f.Meldung)),
+            Leute = Fehlerzeilen(ich.Lager).Where(f => Regel(f) == regel && f.UserId > 0).GroupBy(f => f.UserId).Select(h => new Ereignisperson
+                { UserId = h.Key, Name = h.First().Wer, Zeile = $"{h.Count()}-mal gemeldet", Fassung = (string?)ich.Lager.Akte(h.Key)["fassung"] ?? "" }).ToArray(),
         });
         g.MapPut("gruppe/zustand", (Ereignisgruppenwunsch w, Ich ich) => Fehlerzustand(ich, f => Regel(f) == $"{w.Bereich}/{w.Aktion}", w.Zustand, w.Notiz));
         g.MapPost("gruppe/gefixt", (Ereignisgruppenwunsch w, Ich ich) => Fehlerzustand(ich, f => Regel(f) == $"{w.Bereich}/{w.Aktion}", 2, w.Notiz));
