@@ -442,15 +442,6 @@ public static class Adminbetrieb
     private static void Fahrzeugroute<T>(RouteGroupBuilder g, string pfad, Func<T, bool> anhaenger, Func<T, object> felder) =>
         g.MapPost("{id:int}/" + pfad, (int id, T wunsch, Ich ich) => Fahrzeugaenderung(ich, null, id, anhaenger(wunsch), pfad, felder(wunsch)));
 
-    /// <summary>POST pfad mit {id}: setzt Felder am Eintrag, der in <paramref name="feld"/> die Nummer trägt.</summary>
-    private static void Stand(RouteGroupBuilder g, string pfad, string sammlung, string feld, Func<Ich, object> felder) =>
-        g.MapPost(pfad, (int id, Ich ich) =>
-        {
-            (ich.Lager.Zeile(sammlung, feld, id) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa()).Setze(felder(ich));
-            Zeilen.Vermerke(ich, sammlung, id, pfad[(pfad.LastIndexOf('/') + 1)..], null, JsonSerializer.Serialize(felder(ich), Lager.Json));
-            return Results.NoContent();
-        });
-
     // — Fahrten (Sammlung "fahrten" als JobRow; gelöschte tragen "_geloescht") —
 
     private static void Fahrten(RouteGroupBuilder g)
