@@ -35,6 +35,14 @@ public partial class DispoView : UserControl
 			});
 	}
 
+	// Die Wahlen der Seitenleiste hängen aneinander: die Zeile stellt die nächste auf den ersten Eintrag, ehe deren Liste
+	// wechselt, und die Wahl verliert ihn dabei; steht sie danach leer, nimmt sie wie die Zeile den ersten ihrer neuen Liste.
+	private void WahlGewechselt(object? sender, System.Windows.Data.DataTransferEventArgs e)
+	{
+		if (sender is ComboBox wahl && e.Property == ItemsControl.ItemsSourceProperty && wahl.SelectedIndex < 0 && wahl.Items.Count > 0)
+			wahl.SelectedIndex = 0;
+	}
+
 	private void KetteGewachsen(object sender, ScrollChangedEventArgs e)
 	{
 		// Only growth in width jumps to the end, so manual scrolling stays put.
