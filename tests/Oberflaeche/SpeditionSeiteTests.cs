@@ -33,6 +33,17 @@ public class SpeditionSeiteTests
 		return (fenster, seite);
 	}
 
+	/// <summary>Öffnet die Niederlassungen als Anna und wählt die der Stadt.</summary>
+	private static async Task<(NiederlassungenAnsicht Ansicht, NiederlassungenViewModel Modell)> OeffneNiederlassungAsync(string stadt)
+	{
+		var (fenster, _) = await OeffneAsync(Speditionsbereich.Niederlassungen);
+		NiederlassungenAnsicht? Ansicht() => Programm.Bild(fenster).OfType<NiederlassungenAnsicht>().FirstOrDefault();
+		await Programm.WarteAsync(() => Ansicht()?.DataContext is NiederlassungenViewModel vm && vm.Meine.Any(k => k.Stadt == stadt));
+		var modell = (NiederlassungenViewModel)Ansicht()!.DataContext!;
+		modell.Gewaehlte = modell.Meine.First(k => k.Stadt == stadt);
+		return (Ansicht()!, modell);
+	}
+
 	private static void Klicke(Button knopf)
 	{
 		Assert.True(knopf.IsEffectivelyVisible && knopf.IsEffectivelyEnabled, knopf.Content?.ToString());
@@ -130,15 +141,11 @@ public class SpeditionSeiteTests
 	[AvaloniaFact]
 	public async Task Diesel_wird_fuer_die_gewaehlte_Niederlassung_bestellt_und_bezahlt()
 	{
-		var (fenster, _) = await OeffneAsync(Speditionsbereich.Niederlassungen);
+		var (ansicht, modell) = await OeffneNiederlassungAsync("Berlin");
 		var api = Programm.Dienste.GetRequiredService<ApiClient>();
-		NiederlassungenAnsicht? Ansicht() => Programm.Bild(fenster).OfType<NiederlassungenAnsicht>().FirstOrDefault();
-		await Programm.WarteAsync(() => Ansicht()?.DataContext is NiederlassungenViewModel vm && vm.Meine.Any(k => k.Stadt == "Berlin"));
-		var modell = (NiederlassungenViewModel)Ansicht()!.DataContext!;
-		modell.Gewaehlte = modell.Meine.First(k => k.Stadt == "Berlin");
 		var vorher = await api.NiederlassungenAsync(0);
 		var zweig = vorher.Meine.Single(n => n.Stadt == "Berlin");
-		Button? Bestellen() => Programm.Bild(Ansicht()!).OfType<Button>().FirstOrDefault(b => b.Command == modell.BestelleDieselCommand && b.IsEffectivelyVisible);
+		Button? Bestellen() => Programm.Bild(ansicht).OfType<Button>().FirstOrDefault(b => b.Command == modell.BestelleDieselCommand && b.IsEffectivelyVisible);
 		// Bestellt wird erst, wenn die Seite geladen und das Guthaben der Kasse da ist.
 		await Programm.WarteAsync(() => Bestellen() is not null && !modell.Laedt && modell.Guthaben > 0);
 		Klicke(Bestellen()!);
@@ -147,5 +154,23 @@ public class SpeditionSeiteTests
 		var nachher = await api.NiederlassungenAsync(0);
 		Assert.Equal(zweig.TankLiter + zweig.BestellbareLiter, nachher.Meine.Single(n => n.Stadt == "Berlin").TankLiter);
 		Assert.Equal(vorher.Guthaben - Tankstellenregeln.Bestellpreis(zweig.BestellbareLiter, false, DateOnly.FromDateTime(DateTime.UtcNow)), nachher.Guthaben);
+	}
+
+	/// <summary>Für Hamburg (Saat: ein Regal) baut der Knopf der Niederlassung ein Regal aus: der Dienst zählt eines mehr, die Kasse zahlt den Preis der Stufe.</summary>
+	[AvaloniaFact]
+	public async Task Regal_wird_fuer_die_gewaehlte_Niederlassung_ausgebaut_und_bezahlt()
+	{
+		var (ansicht, modell) = await OeffneNiederlassungAsync("Hamburg");
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		var vorher = await api.NiederlassungenAsync(0);
+		var zweig = vorher.Meine.Single(n => n.Stadt == "Hamburg");
+		Button? Bauen() => Programm.Bild(ansicht).OfType<Button>().FirstOrDefault(b => b.CommandParameter is Ausbauwunsch { Art: Ausbauart.Lager } && b.IsEffectivelyVisible);
+		await Programm.WarteAsync(() => Bauen() is not null && !modell.Laedt && modell.Guthaben > 0);
+		Klicke(Bauen()!);
+
+		await Programm.WarteAsync(() => modell.Meine.Any(k => k.Stadt == "Hamburg" && k.Zeile.Lagerstufen > zweig.Lagerstufen));
+		var nachher = await api.NiederlassungenAsync(0);
+		Assert.Equal(zweig.Lagerstufen + 1, nachher.Meine.Single(n => n.Stadt == "Hamburg").Lagerstufen);
+		Assert.Equal(vorher.Guthaben - Ausbauregeln.Preis(Ausbauart.Lager, zweig.Lagerstufen), nachher.Guthaben);
 	}
 }

@@ -61,6 +61,12 @@ public static class Niederlassungen
 
         app.MapDelete("api/niederlassungen/{id:int}", (int id, Ich ich, Melder melder) =>
         {
+            // Zurück kommen 60 % vom Kaufpreis der Stadt, wie die Frage des Clients es ansagt.
+            var zweig = Zweig(ich, id);
+            var stadt = ich.Lager.Liste<Kaufstadt>("kaufstaedte", null)
+                .FirstOrDefault(s => s.Spiel == zweig.Spiel && string.Equals(s.Stadt, zweig.Stadt, StringComparison.OrdinalIgnoreCase));
+            var zurueck = stadt is null ? 0 : Niederlassungsregeln.RueckgabeCents(stadt.PreisCents);
+            if (zurueck > 0) Zahle(ich, melder, zweig.Spiel, -zurueck, "Niederlassung aufgelöst " + zweig.Stadt);
             ich.Lager.Entferne(Zweige, id, ich.MeineFirma.Id);
             melder.AnFirma(ich.FirmaId, "DispoGeaendert");
             return Meine(ich);
@@ -141,11 +147,19 @@ public static class Niederlassungen
             Fahrzeugwechsel(ich, melder, v.Anhaenger, () =>
             {
                 var (zweig, fahrzeug) = Fahrzeug(ich, v.FahrzeugId, v.Anhaenger);
+                // Verkauft kommt der Erlös in die Kasse, wie der Client ihn gutschreibt; eine Miete geht ohne Geld zurück.
+                if (!fahrzeug.IstMiete && fahrzeug.Verkaufserloes > 0)
+                    Zahle(ich, melder, zweig.Spiel, -Geld.Cents(fahrzeug.Verkaufserloes), $"Verkauf {fahrzeug.Marke} {fahrzeug.Modell}");
                 return Setze(ich, Mit(zweig, fahrzeug, hinzu: false));
             }));
 
-        app.MapPost("api/niederlassungen/fahrzeug/abloesen", (Mietabloese a, Ich ich) =>
-            AendereFahrzeug(ich, a.FahrzeugId, null, f => f with { IstMiete = false }));
+        app.MapPost("api/niederlassungen/fahrzeug/abloesen", (Mietabloese a, Ich ich, Melder melder) =>
+        {
+            // Die Ablöse kostet den Preis, den der Client nennt und abzieht.
+            var (zweig, fahrzeug) = Fahrzeug(ich, a.FahrzeugId, null);
+            Zahle(ich, melder, zweig.Spiel, Geld.Cents(fahrzeug.Abloesepreis), $"Ablöse {fahrzeug.Marke} {fahrzeug.Modell}");
+            return AendereFahrzeug(ich, a.FahrzeugId, null, f => f with { IstMiete = false });
+        });
 
         app.MapPost("api/niederlassungen/fahrzeug/zuweisen", (Fahrzeugzuweisung z, Ich ich, Melder melder) =>
             Fahrzeugwechsel(ich, melder, z.Anhaenger, () => AendereFahrzeug(ich, z.FahrzeugId, z.Anhaenger, f => f with
@@ -310,7 +324,7 @@ public static class Niederlassungen
     public static decimal Guthaben(Lager l, int firma, int spiel) =>
         Geld.Stand(l, Geld.Firmenkonto(firma), spiel == 1 ? Waehrung.Ats : Waehrung.Ets2) / 100m;
 
-    /// <summary>Bucht einen Kauf mit Spielgeld von der Kasse der Firma ab.</summary>
+    /// <summary>Bucht einen Kauf mit Spielgeld von der Kasse der Firma ab; ein negativer Betrag (Erlös, Rückgabe) kommt hinzu.</summary>
     private static void Zahle(Ich ich, Melder melder, int spiel, long cents, string zweck)
     {
         if (Guthaben(ich.Lager, ich.MeineFirma.Id, spiel) * 100 < cents) throw Fehler.Ungueltig("guthaben", "Dafür reicht das Guthaben nicht.");

@@ -63,6 +63,48 @@ public partial class NiederlassungenAnsicht
         diesel.Bind(ContentControl.ContentProperty, new Binding("Dieselbestelltext"));
         diesel.Bind(IsVisibleProperty, new Binding("KannDieselBestellen"));
         detail.Children.Add(diesel);
+        // Ausbauten: je Art Stand und Preis, gebaut wird über den Ausbauwunsch der Niederlassung.
+        foreach (var (art, wunsch, stand, preis, bar) in new[]
+        {
+            ("LKW-Stellplatz", "LkwAusbau", "LkwAusbaustand", "LkwAusbautext", "LkwAusbaubar"),
+            ("Trailer-Stellplatz", "AnhaengerAusbau", "AnhaengerAusbaustand", "AnhaengerAusbautext", "AnhaengerAusbaubar"),
+            ("Werkstattplatz", "WerkstattAusbau", "WerkstattAusbaustand", "Werkstattausbautext", "WerkstattAusbaubar"),
+            ("Regal", "Lagerausbau", "LagerAusbaustand", "Lagerausbautext", "LagerAusbaubar"),
+            ("Betriebstankstelle", "Tankstellenausbau", "TankAusbaustand", "Tankstellenausbautext", "TankstelleAusbaubar"),
+        })
+        {
+            var name = new TextBlock { Text = Uebersetzung.Text(art), Width = 150, VerticalAlignment = VerticalAlignment.Center };
+            var vorhanden = new TextBlock { Width = 110, VerticalAlignment = VerticalAlignment.Center, Theme = Ressource("PsMessname") as Avalonia.Styling.ControlTheme };
+            vorhanden.Bind(TextBlock.TextProperty, new Binding(stand));
+            var bauen = BaueKartenknopf("BaueAusCommand", "PsQuietButton");
+            bauen.Bind(Button.CommandParameterProperty, new Binding(wunsch));
+            bauen.Bind(ContentControl.ContentProperty, new Binding(preis));
+            var ausbau = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { name, vorhanden, bauen } };
+            ausbau.Bind(IsVisibleProperty, new Binding(bar));
+            detail.Children.Add(ausbau);
+        }
+        // Auflösen, wer entfernen darf: erst die Frage, dann auflösen oder behalten.
+        var aufloesen = new StackPanel { Spacing = 6 };
+        aufloesen.Bind(IsVisibleProperty, new Binding("DarfEntfernen"));
+        var aufloesetext = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap, Theme = Ressource("PsMessname") as Avalonia.Styling.ControlTheme };
+        aufloesetext.Bind(TextBlock.TextProperty, new Binding("Aufloesetext"));
+        var frageAufloesen = BaueKartenknopf("FrageAufloesenCommand", "PsGefahrButton");
+        frageAufloesen.Content = Uebersetzung.Text("Niederlassung auflösen");
+        frageAufloesen.Bind(IsVisibleProperty, new MultiBinding { Converter = BoolConverters.And, Bindings = { new Binding("DarfAufloesen"), new Binding("!FragtAufloesen") } });
+        var frage = new StackPanel { Spacing = 6 };
+        frage.Bind(IsVisibleProperty, new Binding("FragtAufloesen"));
+        var fragetext = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap };
+        fragetext.Bind(TextBlock.TextProperty, new Binding("Aufloesefrage"));
+        var loeseAuf = BaueKartenknopf("LoeseAufCommand", "PsGefahrButton");
+        loeseAuf.Content = Uebersetzung.Text("Niederlassung auflösen");
+        var behalten = BaueKartenknopf("LasseFrageCommand", "PsQuietButton");
+        behalten.Content = Uebersetzung.Text("Behalten");
+        frage.Children.Add(fragetext);
+        frage.Children.Add(new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { loeseAuf, behalten } });
+        aufloesen.Children.Add(aufloesetext);
+        aufloesen.Children.Add(frageAufloesen);
+        aufloesen.Children.Add(frage);
+        detail.Children.Add(aufloesen);
         foreach (var liste in new[] { "LkwHof", "AnhaengerHof", "WerkstattHof" })
         {
             var fahrzeuge = new ItemsControl { ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<object>((eintrag, _) => eintrag is MibeNix.Niederlassungen.Freierplatz ? BaueFahrzeugknopf("OeffneHaendlerCommand", "Klickbar") : BaueFahrzeugknopf()) };
