@@ -204,6 +204,18 @@ public partial class WartungAnsicht
         var holen = Knopf(null, "PsQuietButton", "HolenCommand", null, "KannHolen");
         holen.Bind(ContentControl.ContentProperty, new Binding("Holpreis"));
         form.Children.Add(holen);
+
+        // Umlagern aus einer anderen Niederlassung: per KI liefern lassen oder selbst fahren.
+        var umlagern = new StackPanel { Spacing = 6 };
+        umlagern.Bind(IsVisibleProperty, new Binding("HatQuellen"));
+        umlagern.Children.Add(new TextBlock { Theme = BuildSectionLabelTheme(), Text = Uebersetzung.Text("Umlagern") });
+        umlagern.Children.Add(Auswahl("Quellen", "Quelle", "Anzeige"));
+        umlagern.Children.Add(Zeile("Umlagerhinweis", "PsBody"));
+        var umlagernLiefern = Knopf(null, "PsQuietButton", "UmlagernLiefernCommand", null, "KannUmlagernLiefern");
+        umlagernLiefern.Bind(ContentControl.ContentProperty, new Binding("Umlagerpreis"));
+        umlagern.Children.Add(umlagernLiefern);
+        umlagern.Children.Add(Knopf("Selbst fahren", "PsQuietButton", "UmlagernFahrenCommand", "KannSelbstFahren", "KannUmlagernFahren"));
+        form.Children.Add(umlagern);
         return Karte(form, "ZeigeLager");
     }
 
