@@ -35,7 +35,7 @@ public class BereicheTests
 	[InlineData(Bereich.Spedition, typeof(SpeditionAnsicht), "06.01.2025", null)]
 	[InlineData(Bereich.Finanzen, typeof(FinanzenAnsicht), "[NLL] Anna Brandt", null)]
 	[InlineData(Bereich.Statistik, typeof(StatistikAnsicht), "Letzte 15 Fahrten", null)]
-	[InlineData(Bereich.Dispo, typeof(DispoAnsicht), "Tradeaux, Berlin → Sellplan, Dresden", null)]
+	[InlineData(Bereich.Dispo, typeof(DispoAnsicht), "Plane 1, 24 t", null)]
 	[InlineData(Bereich.Profil, typeof(ProfilAnsicht), "Anna Brandt", null)]
 	[InlineData(Bereich.Spedition, typeof(NiederlassungenAnsicht), "Hamburg, Deutschland", Speditionsbereich.Niederlassungen)]
 	public async Task Seite_des_Bereichs_oeffnet_mit_Daten_des_Dienstes(Bereich bereich, Type ansicht, string wert, Speditionsbereich? reiter)

@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Documents;
 using Avalonia.Headless.XUnit;
 using MibeNix.Contracts.Auth;
@@ -18,6 +19,15 @@ namespace MibeNix.Tests.Oberflaeche;
 [Collection(Dienstsammlung.Name)]
 public class DispoSeiteTests
 {
+	/// <summary>Klappt die Aufträge der Planung auf, wie der Knopf „Aufträge“ neben ihrem Titel; zu Beginn sind sie zugeklappt.</summary>
+	private static async Task KlappeAuftraegeAufAsync(Window fenster)
+	{
+		ToggleButton? Knopf() => Programm.Bild(fenster).OfType<DispoAnsicht>().SelectMany(s => Programm.Bild(s)).OfType<ToggleButton>()
+			.FirstOrDefault(k => k.IsEffectivelyVisible && Equals(k.Content, "Aufträge"));
+		await Programm.WarteAsync(() => Knopf() is not null);
+		if (Knopf()!.IsChecked != true) Knopf()!.Command!.Execute(null);
+	}
+
 	/// <summary>Der Löschknopf einer Planungszeile (Saat: Auftrag #430) stellt auf der Seite die Rückfrage vor dem Löschen.</summary>
 	[AvaloniaFact]
 	public async Task Planungszeile_fragt_vor_dem_Loeschen()
@@ -26,6 +36,7 @@ public class DispoSeiteTests
 		var shell = (ShellViewModel)fenster.DataContext!;
 		shell.Bereich = Bereich.Dispo;
 		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		await KlappeAuftraegeAufAsync(fenster);
 		Button? Loeschen() => Programm.Bild(fenster).OfType<DispoAnsicht>().SelectMany(s => Programm.Bild(s)).OfType<Button>()
 			.FirstOrDefault(k => k.DataContext is Planungszeile { Id: 430 } && k.IsEffectivelyVisible && Equals(k.Content, "Löschen"));
 		await Programm.WarteAsync(() => Loeschen() is not null);
@@ -50,6 +61,7 @@ public class DispoSeiteTests
 		Button? Knopf(string text) => Programm.Bild(fenster).OfType<DispoAnsicht>().SelectMany(s => Programm.Bild(s)).OfType<Button>()
 			.FirstOrDefault(k => k.IsEffectivelyVisible && Equals(k.Content, text));
 		void Druecke(Button knopf) => knopf.Command!.Execute(knopf.CommandParameter);
+		await KlappeAuftraegeAufAsync(fenster);
 		await Programm.WarteAsync(() => Knopf("Rückfracht nach Berlin") is not null);
 		Druecke(Knopf("Rückfracht nach Berlin")!);
 		ComboBox? Ladung() => Programm.Bild(fenster).OfType<ComboBox>().FirstOrDefault(c => c.Name == "Rueckladungswahl" && c.IsEffectivelyVisible);

@@ -4,7 +4,8 @@ namespace MibeNix.Stubs.Dienst.Routen;
 /// <summary>
 /// Jedes Bild unter karte/ ist eine leere, durchsichtige Kachel (256×256 PNG); {ordner}/karte.json
 /// (Kartendienst) sind die Grenzen um die Städte der Saat mit ihren Orten, {ordner}/ebenen.json
-/// (Kartenquelle, Kartendienst) ist ein Aufbau ohne Erweiterungen und Ebenen. Anderes gibt es nicht.
+/// (Kartenquelle, Kartendienst) ist ein Aufbau mit zwei Erweiterungen (die Kartenwahl der Dispo schaltet sie) und ohne
+/// Ebenen. Anderes gibt es nicht.
 /// </summary>
 public static class Karte
 {
@@ -23,6 +24,12 @@ public static class Karte
         },
     };
 
+    private static readonly object[] Erweiterungen =
+    [
+        new { schluessel = "east", name = "Going East!" },
+        new { schluessel = "north", name = "Scandinavia" },
+    ];
+
     private static readonly string[] Bildendungen = [".png", ".jpg", ".jpeg", ".webp"];
 
     public static void Melde(WebApplication app)
@@ -30,7 +37,7 @@ public static class Karte
         app.MapGet("karte/{**pfad}", (string pfad) =>
             Bildendungen.Any(e => pfad.EndsWith(e, StringComparison.OrdinalIgnoreCase)) ? Results.Bytes(Kachel, "image/png")
             : pfad.EndsWith("karte.json", StringComparison.Ordinal) ? Results.Json(Blatt)
-            : pfad.EndsWith("ebenen.json", StringComparison.Ordinal) ? Results.Json(new { erweiterungen = Array.Empty<object>(), ebenen = Array.Empty<object>(), voll = (string?)null })
+            : pfad.EndsWith("ebenen.json", StringComparison.Ordinal) ? Results.Json(new { erweiterungen = Erweiterungen, ebenen = Array.Empty<object>(), voll = (string?)null })
             : Results.NotFound());
     }
 }

@@ -112,7 +112,18 @@ public partial class DispoAnsicht
         rueck.Bind(IsVisibleProperty, new Binding("HatRueckfrachtknopf"));
         rueck.Bind(Button.CommandProperty, ViewModelBefehl("RueckfrachtWaehlenCommand"));
         rueck.Bind(Button.CommandParameterProperty, new Binding());
-        var wahlen = new StackPanel { Orientation = Orientation.Horizontal, Children = { eigen, rueck } };
+        // Die Angebote ab dem Ort, an dem der Anhänger dann steht, und die Zuteilung wieder abziehen.
+        var angebote = new Button { Theme = Thema("PsQuietButton"), Margin = new Thickness(6, 4, 0, 0) };
+        angebote.Bind(ContentControl.ContentProperty, new Binding("Angebotetext"));
+        angebote.Bind(IsVisibleProperty, new Binding("ZeigeAngebote"));
+        angebote.Bind(Button.CommandProperty, ViewModelBefehl("ZeigeAngeboteAbAnhaengerCommand"));
+        angebote.Bind(Button.CommandParameterProperty, new Binding());
+        var entfernen = new Button { Theme = Thema("PsQuietButton"), Margin = new Thickness(6, 4, 0, 0) };
+        SetzeInhalt(entfernen, "Zuteilung entfernen");
+        entfernen.Bind(IsVisibleProperty, new Binding("KannEntfernen"));
+        entfernen.Bind(Button.CommandProperty, ViewModelBefehl("ZuteilungEntfernenCommand"));
+        entfernen.Bind(Button.CommandParameterProperty, new Binding());
+        var wahlen = new StackPanel { Orientation = Orientation.Horizontal, Children = { eigen, rueck, angebote, entfernen } };
         return new Border { Theme = Thema("Karte"), Child = new StackPanel { Children = { kopf, stand, festzeile, rolle, fahrerwahl, ziele, leer, wahlen } } };
     }
 
