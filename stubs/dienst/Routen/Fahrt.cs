@@ -68,7 +68,8 @@ public static class Fahrt
         // — Zustand des LKW je Fahrer (Sammlung "fahrzeuglagen", Fahrzeuglage) —
 
         app.MapGet("api/fahrzeuglage", (int spiel, string? marke, string? modell, Ich ich) =>
-            Lage(ich) ?? Fahrzeuglage.Keine with { Bezeichnung = $"{marke} {modell}".Trim() });
+            Lage(ich) ?? Firmenwagen(ich, l => l.Spiel == spiel && l.Marke == marke && l.Modell == modell)
+            ?? Fahrzeuglage.Keine with { Bezeichnung = $"{marke} {modell}".Trim() });
 
         app.MapPost("api/fahrzeuglage/panne", (Pannenmeldung meldung, Ich ich) =>
             SetzeLage(ich, meldung.LkwId, l => l with { Panne = Pannenstand.Liegen, Grund = meldung.Grund, PannendienstBis = null }));
@@ -143,9 +144,15 @@ public static class Fahrt
     private static Fahrzeuglage? Lage(Ich ich) =>
         ich.Lager.Sammlung("fahrzeuglagen").FirstOrDefault(o => (int?)o["_nutzer"] == ich.Nutzer.Id)?.Deserialize<Fahrzeuglage>(Lager.Json);
 
+    /// <summary>Der LKW der Firma, den der Fahrer fährt (Fahrzeugzeile.FahrerId in den Niederlassungen), als Lage ohne Panne.</summary>
+    private static Fahrzeuglage? Firmenwagen(Ich ich, Func<MibeNix.Contracts.Niederlassungen.Fahrzeugzeile, bool> welcher) =>
+        ich.FirmaId is null ? null : Niederlassungen.Meine(ich).SelectMany(n => n.Lkws ?? []).Where(l => l.FahrerId == ich.Nutzer.Id && welcher(l))
+            .Select(l => Fahrzeuglage.Keine with { LkwId = l.Id, Bezeichnung = $"{l.Marke} {l.Modell}", Kennzeichen = l.Kennzeichen, Kennzeichenland = l.Land })
+            .FirstOrDefault();
+
     private static Fahrzeuglage SetzeLage(Ich ich, int lkwId, Func<Fahrzeuglage, Fahrzeuglage> wie)
     {
-        var neu = wie(Lage(ich) ?? Fahrzeuglage.Keine with { LkwId = lkwId });
+        var neu = wie(Lage(ich) ?? Firmenwagen(ich, l => l.Id == lkwId) ?? Fahrzeuglage.Keine with { LkwId = lkwId });
         var liste = ich.Lager.Sammlung("fahrzeuglagen");
         liste.RemoveAll(o => (int?)o["_nutzer"] == ich.Nutzer.Id);
         var o = JsonSerializer.SerializeToNode(neu, Lager.Json)!.AsObject();

@@ -47,6 +47,7 @@ public partial class FahrtAnsicht : UserControl
         liste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Verschleiss"));
         liste.ItemTemplate = new FuncDataTemplate<Verschleisszeile>((_, _) => BaueVerschleisszeile());
         stapel.Children.Add(liste);
+        stapel.Children.Add(BauePannenhilfe());
 
         return kachel;
     }

@@ -1,0 +1,44 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using MibeNix.Contracts.Telemetrie;
+using MibeNix.Oberflaeche.Bereiche.Fahren;
+using MibeNix.Oberflaeche.ViewModels;
+using MibeNix.Services;
+using MibeNix.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace MibeNix.Tests.Fahrt;
+
+[Collection(Dienstsammlung.Name)]
+public class PannenhilfeTests
+{
+	/// <summary>
+	/// Ben fährt den Firmen-LKW der Saat (Scania R) leer und bleibt liegen: die Fahrtseite zeigt die Panne unter dem Zustand,
+	/// und ihr Knopf ruft den Pannendienst beim Dienst.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Liegengeblieben_ruft_die_Fahrtseite_den_Pannendienst()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Fahrt;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Ben);
+		var szenario = Path.Combine(Path.GetTempPath(), $"szenario-{Guid.NewGuid():N}.json");
+		File.WriteAllText(szenario, """
+			{ "takt": 50, "lkw": { "marke": "Scania", "name": "R", "tankGroesse": 800, "tankLiter": 4, "verbrauch": 0.33 },
+			  "schritte": [ { "was": "warten", "sekunden": 2 }, { "was": "fahren", "km": 20, "kmh": 80, "sekunden": 1 }, { "was": "warten", "sekunden": 40 } ] }
+			""");
+		using var spiel = new Standin(Standin.Programm("spiel", "eurotrucks2"), "Speicher", szenario);
+		await spiel.Bereit;
+		Button? Rufen() => Programm.Bild(fenster).OfType<FahrtAnsicht>().SelectMany(Programm.Bild).OfType<Button>()
+			.FirstOrDefault(b => b.IsEffectivelyVisible && b.Content is string s && s.StartsWith("Pannendienst rufen"));
+		// Der leere Tank gilt erst nach 10 s als Panne.
+		for (var i = 0; i < 3 && Rufen() is null; i++) await Programm.WarteAsync(() => Rufen() is not null);
+		Rufen()!.Command!.Execute(null);
+
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		await Programm.WarteAsync(() => Programm.Texte(fenster).Contains("Pannendienst unterwegs"));
+		Assert.Equal(Pannenstand.Bestellt, (await api.FahrzeuglageAsync(0, "Scania", "R", TestContext.Current.CancellationToken)).Panne);
+	}
+}
