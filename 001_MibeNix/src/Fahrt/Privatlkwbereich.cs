@@ -20,7 +20,7 @@ public sealed partial class Privatlkwbereich : ObservableObject
 
     [ObservableProperty] private bool _geladen;
     [ObservableProperty] [NotifyPropertyChangedFor(nameof(HatFehler))] private string _fehler = "";
-    [ObservableProperty] [NotifyPropertyChangedFor(nameof(Kauffrage))] [NotifyPropertyChangedFor(nameof(KannKaufen))] private Privatkatalogwagen? _auswahl;
+    [ObservableProperty] [NotifyPropertyChangedFor(nameof(Kauffrage))] [NotifyPropertyChangedFor(nameof(Darlehensfrage))] [NotifyPropertyChangedFor(nameof(KannKaufen))] private Privatkatalogwagen? _auswahl;
     [ObservableProperty] [NotifyPropertyChangedFor(nameof(KannKaufen))] private bool _fragtKauf;
     [ObservableProperty] [NotifyPropertyChangedFor(nameof(KannKaufen))] private bool _laeuft;
     [ObservableProperty] [NotifyPropertyChangedFor(nameof(Darlehensfrage))] private string _darlehensgeber = "";

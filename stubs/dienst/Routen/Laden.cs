@@ -64,12 +64,16 @@ public static class Laden
             return Privatlkw(ich);
         });
 
-        app.MapPost("api/privatlkw/{id:int}/werkstatt/{niederlassungId:int}", (int id, int niederlassungId, Privatlkwschalter _, Ich ich) =>
+        // Die Werkstatt der eigenen Niederlassung repariert sofort: der Fahrer zahlt vom Privatkonto, das Geld geht in die Speditionskasse.
+        app.MapPost("api/privatlkw/{id:int}/werkstatt/{niederlassungId:int}", (int id, int niederlassungId, Privatlkwschalter _, Ich ich, Melder melder) =>
         {
-            var wagen = Wagen(ich, id);
-            if (!Niederlassungen.Meine(ich).Any(n => n.Id == niederlassungId)) throw Fehler.NichtDa();
-            wagen["gesperrt"] = true;
-            wagen["_werkstatt"] = niederlassungId;
+            var o = Wagen(ich, id);
+            var werkstatt = Privatlkw(ich).Werkstaetten!.FirstOrDefault(w => w.NiederlassungId == niederlassungId) ?? throw Fehler.NichtDa();
+            var wagen = Als<Privatwagen>(o);
+            var (cents, spiel) = (wagen.HausCents(werkstatt), wagen.Ats ? MibeNix.Contracts.Finanzen.Waehrung.Ats : MibeNix.Contracts.Finanzen.Waehrung.Ets2);
+            Geld.Buche(ich.Lager, Geld.Privatkonto(ich.Nutzer.Id), spiel, -cents, Privatlkwregeln.Bezughaus(wagen.Name, werkstatt.Stadt), ich.Nutzer.Name);
+            Geld.BucheFirma(ich.Lager, melder, ich.MeineFirma.Id, spiel, cents, Privatlkwregeln.Kassenzweck(wagen.Name, ich.Nutzer.Name), ich.Nutzer.Name);
+            foreach (var teil in new[] { "motor", "getriebe", "kabine", "fahrgestell", "reifen" }) o[teil] = 0f;
             return Privatlkw(ich);
         });
 
@@ -130,11 +134,14 @@ public static class Laden
             Geld.Stand(ich.Lager, Geld.Privatkonto(ich.Nutzer.Id), MibeNix.Contracts.Finanzen.Waehrung.Ats));
     }
 
+    /// <summary>Ein Darlehen bietet die Spedition, deren Blatt LKW-Darlehen für Fahrer erlaubt.</summary>
     private static Privatlkwstand Privatlkw(Ich ich) => new(ich.Lager.Liste<Privatkatalogwagen>("privatkatalog", null),
         Eigene(ich, "privatwagen").Select(Als<Privatwagen>).ToArray(),
         ich.FirmaId is null ? [] : Niederlassungen.Meine(ich).Where(n => n.Werkstattplaetze > 0)
-            .Select(n => new Privatwerkstatt(n.Id, n.Stadt, n.Spiel, n.Lager.Any(k => k.Teil == MibeNix.Contracts.Wartung.Ersatzteil.Reifenset))).ToArray());
+            .Select(n => new Privatwerkstatt(n.Id, n.Stadt, n.Spiel, n.Lager.Any(k => k.Teil == MibeNix.Contracts.Wartung.Ersatzteil.Reifenset))).ToArray(),
+        ich.Firma is { } firma && Spedition.Blatt(ich.Lager, firma).LkwDarlehen, ich.Firma?.Name);
 
-    private static Academystand Academy(Ich ich) => new(Eigene(ich, "academy").Select(Als<Academyzeile>).ToArray(), ich.FirmaId is null,
+    /// <summary>Wer keine Zeile hat, von dem zeigt Steam nichts: sein Profil gilt als nicht öffentlich.</summary>
+    private static Academystand Academy(Ich ich) => new(Eigene(ich, "academy").Select(Als<Academyzeile>).ToArray(), !Eigene(ich, "academy").Any(),
         ich.Lager.Liste<Namensantrag>("antraege", null).Any(a => a.UserId == ich.Nutzer.Id && a.Art == Antragsart.Academy && a.Zustand == Antragszustand.Offen));
 }

@@ -1,4 +1,5 @@
 // Stand-in for the program's web service: staff and roles (api/mitglieder/*, api/rollen/*, api/rollenwechsel/*).
+using System.Text.Json;
 using MibeNix.Contracts.Companies;
 
 namespace MibeNix.Stubs.Dienst.Routen;
@@ -115,7 +116,9 @@ public static class Personal
             var nutzer = ich.Lager.NutzerMit(m.NutzerId);
             var rolle = ich.Lager.Rollen.FirstOrDefault(r => r.Id == m.RolleId);
             return new MitgliedRow(nutzer.Id, nutzer.Name, nutzer.AvatarUrl, rolle?.Id, rolle?.Name ?? "", rolle?.Farbe ?? "",
-                firma.InhaberId == nutzer.Id, m.DabeiSeit, Gehalt: rolle?.Bruttolohn, Tankkarte: m.Tankkarte);
+                firma.InhaberId == nutzer.Id, m.DabeiSeit, Gehalt: rolle?.Bruttolohn, Tankkarte: m.Tankkarte,
+                Fuehrerscheine: ich.Lager.Sammlung("fuehrerscheine").Where(o => (int?)o["_nutzer"] == nutzer.Id)
+                    .Select(o => o.Deserialize<Fuehrerschein>(Lager.Json)!).ToArray());
         }).ToArray();
     }
 

@@ -1,0 +1,72 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using MibeNix.Oberflaeche.Bereiche.Niederlassungen;
+using MibeNix.Oberflaeche.Bereiche.Spedition;
+using MibeNix.Oberflaeche.ViewModels;
+using MibeNix.Profil;
+using MibeNix.Services;
+using MibeNix.Spedition;
+using MibeNix.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace MibeNix.Tests.Oberflaeche;
+
+[Collection(Dienstsammlung.Name)]
+public class PapiereTests
+{
+	private static Button? Knopf(Visual wurzel, string text) => Programm.Bild(wurzel).OfType<Button>()
+		.FirstOrDefault(b => b.IsEffectivelyVisible && b.Content is string s && s.Contains(text));
+
+	/// <summary>
+	/// Bens eigener LKW (Saat: DAF XF, abgenutzt) unter Papiere im Profil: in der Werkstatt der Hamburger Niederlassung
+	/// repariert, dann nach der Nachfrage verkauft; der Dienst führt ihn erst heil, dann nicht mehr.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Eigener_LKW_wird_in_der_Hauswerkstatt_repariert_und_verkauft()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Profil;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Ben);
+		await Programm.WarteAsync(() => shell.CurrentPage is ProfilViewModel { Anzeigename: "Ben Kowalski" });
+		((ProfilViewModel)shell.CurrentPage!).IstPapiere = true;
+		Visual Seite() => Programm.Bild(fenster).OfType<ProfilAnsicht>().FirstOrDefault() ?? (Visual)fenster;
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+
+		await Programm.WarteAsync(() => Knopf(Seite(), "In Hamburg reparieren") is not null);
+		Knopf(Seite(), "In Hamburg reparieren")!.Command!.Execute(null);
+		await Programm.WarteAsync(() => Knopf(Seite(), "In Hamburg reparieren") is null);
+		Assert.Equal(0f, Assert.Single((await api.PrivatlkwAsync()).Eigene).HoechsterVerschleiss);
+
+		Knopf(Seite(), "Verkaufen für")!.Command!.Execute(null);
+		await Programm.WarteAsync(() => Knopf(Seite(), "Verkaufen") is { Content: "Verkaufen" });
+		Knopf(Seite(), "Verkaufen")!.Command!.Execute(null);
+		await Programm.WarteAsync(() => Knopf(Seite(), "Verkaufen") is null);
+		Assert.Empty((await api.PrivatlkwAsync()).Eigene);
+	}
+
+	/// <summary>Die Inhaberin verlängert Bens abgelaufenen Führerschein (Saat) auf seiner Personalkarte aus der Kasse; der Dienst lässt die Zahlung nicht zu.</summary>
+	[AvaloniaFact]
+	public async Task Fuehrerschein_eines_Fahrers_wird_aus_der_Kasse_gezahlt()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Spedition;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		await Programm.WarteAsync(() => shell.CurrentPage is SpeditionViewModel);
+		var seite = (SpeditionViewModel)shell.CurrentPage!;
+		seite.Bereich = Speditionsbereich.Personal;
+		await Programm.WarteAsync(() => seite.Personal.Alle.Any(k => k.Name == "Ben Kowalski"));
+		seite.Personal.GewaehltesMitglied = seite.Personal.Alle.Single(k => k.Name == "Ben Kowalski");
+		Visual Seite() => Programm.Bild(fenster).OfType<PersonalAnsicht>().FirstOrDefault() ?? (Visual)fenster;
+
+		await Programm.WarteAsync(() => Knopf(Seite(), "aus der Kasse zahlen") is not null);
+		Knopf(Seite(), "aus der Kasse zahlen")!.Command!.Execute(null);
+		await Programm.WarteAsync(() => Knopf(Seite(), "Zahlen") is not null);
+		Knopf(Seite(), "Zahlen")!.Command!.Execute(null);
+		await Programm.WarteAsync(() => seite.Personal.Fehler.Length > 0);
+		Assert.Equal("Die Zahlung ist nicht zustande gekommen; es wurde nichts gekauft.", seite.Personal.Fehler);
+	}
+}
