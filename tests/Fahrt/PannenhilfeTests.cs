@@ -27,7 +27,7 @@ public class PannenhilfeTests
 		var szenario = Path.Combine(Path.GetTempPath(), $"szenario-{Guid.NewGuid():N}.json");
 		File.WriteAllText(szenario, """
 			{ "takt": 50, "lkw": { "marke": "Scania", "name": "R", "tankGroesse": 800, "tankLiter": 4, "verbrauch": 0.33 },
-			  "schritte": [ { "was": "warten", "sekunden": 2 }, { "was": "fahren", "km": 20, "kmh": 80, "sekunden": 1 }, { "was": "warten", "sekunden": 40 } ] }
+			  "schritte": [ { "was": "warten", "sekunden": 3 }, { "was": "fahren", "km": 20, "kmh": 80, "sekunden": 4 }, { "was": "warten", "sekunden": 40 } ] }
 			""");
 		using var spiel = new Standin(Standin.Programm("spiel", "eurotrucks2"), "Speicher", szenario);
 		await spiel.Bereit;

@@ -1,7 +1,8 @@
+using System.Windows.Input;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using MibeNix.Oberflaeche.Bereiche.Niederlassungen;
+using MibeNix.Fahrt;
 using MibeNix.Oberflaeche.Bereiche.Spedition;
 using MibeNix.Oberflaeche.ViewModels;
 using MibeNix.Profil;
@@ -20,7 +21,7 @@ public class PapiereTests
 		.FirstOrDefault(b => b.IsEffectivelyVisible && b.Content is string s && s.Contains(text));
 
 	/// <summary>
-	/// Bens eigener LKW (Saat: DAF XF, abgenutzt) unter Papiere im Profil: in der Werkstatt der Hamburger Niederlassung
+	/// Bens eigener LKW (Saat: DAF XF, abgenutzt) unter Papiere im Profil: in der Werkstatt einer Niederlassung
 	/// repariert, dann nach der Nachfrage verkauft; der Dienst führt ihn erst heil, dann nicht mehr.
 	/// </summary>
 	[AvaloniaFact]
@@ -28,22 +29,26 @@ public class PapiereTests
 	{
 		var fenster = Programm.Zeige();
 		var shell = (ShellViewModel)fenster.DataContext!;
-		shell.Bereich = Bereich.Profil;
+		// Eine neue Profilseite lädt Bens LKW; eine schon offene bliebe bei denen des vorher Angemeldeten.
+		shell.Bereich = Bereich.Dashboard;
 		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Ben);
-		await Programm.WarteAsync(() => shell.CurrentPage is ProfilViewModel { Anzeigename: "Ben Kowalski" });
-		((ProfilViewModel)shell.CurrentPage!).IstPapiere = true;
-		Visual Seite() => Programm.Bild(fenster).OfType<ProfilAnsicht>().FirstOrDefault() ?? (Visual)fenster;
+		shell.Bereich = Bereich.Profil;
+		await Programm.WarteAsync(() => shell.CurrentPage is ProfilViewModel p && p.Privatlkw.Eigene.Count > 0);
+		var profil = (ProfilViewModel)shell.CurrentPage!;
+		profil.IstPapiere = true;
 		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		Button? Knopf(Func<Privatwagenzeile, ICommand> befehl) => Programm.Bild(fenster).OfType<Button>()
+			.FirstOrDefault(b => b.IsEffectivelyVisible && b.DataContext is Privatwagenzeile z && b.Command == befehl(z));
 
-		await Programm.WarteAsync(() => Knopf(Seite(), "In Hamburg reparieren") is not null);
-		Knopf(Seite(), "In Hamburg reparieren")!.Command!.Execute(null);
-		await Programm.WarteAsync(() => Knopf(Seite(), "In Hamburg reparieren") is null);
+		await Programm.WarteAsync(() => Knopf(z => z.RepariereHausCommand) is not null);
+		Knopf(z => z.RepariereHausCommand)!.Command!.Execute(null);
+		await Programm.WarteAsync(() => Knopf(z => z.RepariereHausCommand) is null);
 		Assert.Equal(0f, Assert.Single((await api.PrivatlkwAsync()).Eigene).HoechsterVerschleiss);
 
-		Knopf(Seite(), "Verkaufen für")!.Command!.Execute(null);
-		await Programm.WarteAsync(() => Knopf(Seite(), "Verkaufen") is { Content: "Verkaufen" });
-		Knopf(Seite(), "Verkaufen")!.Command!.Execute(null);
-		await Programm.WarteAsync(() => Knopf(Seite(), "Verkaufen") is null);
+		Knopf(z => z.FrageVerkaufCommand)!.Command!.Execute(null);
+		await Programm.WarteAsync(() => Knopf(z => z.VerkaufeCommand) is not null);
+		Knopf(z => z.VerkaufeCommand)!.Command!.Execute(null);
+		await Programm.WarteAsync(() => profil.Privatlkw.Eigene.Count == 0);
 		Assert.Empty((await api.PrivatlkwAsync()).Eigene);
 	}
 
