@@ -74,4 +74,25 @@ public class PapiereTests
 		await Programm.WarteAsync(() => seite.Personal.Fehler.Length > 0);
 		Assert.Equal("Die Zahlung ist nicht zustande gekommen; es wurde nichts gekauft.", seite.Personal.Fehler);
 	}
+
+	/// <summary>Ben verlängert seinen abgelaufenen Führerschein (Saat) unter Papiere im Profil; der Dienst lässt die Zahlung nicht zu, die Seite zeigt es.</summary>
+	[AvaloniaFact]
+	public async Task Eigener_Fuehrerschein_wird_unter_Papiere_verlaengert()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Dashboard;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Ben);
+		shell.Bereich = Bereich.Profil;
+		await Programm.WarteAsync(() => shell.CurrentPage is ProfilViewModel);
+		((ProfilViewModel)shell.CurrentPage!).IstPapiere = true;
+
+		await Programm.WarteAsync(() => Knopf(fenster, "Verlängern, ") is not null);
+		Knopf(fenster, "Verlängern, ")!.Command!.Execute(null);
+		Button? Verlaengern() => Programm.Bild(fenster).OfType<Button>().FirstOrDefault(b => b.IsEffectivelyVisible && Equals(b.Content, "Verlängern"));
+		await Programm.WarteAsync(() => Verlaengern() is not null);
+		Verlaengern()!.Command!.Execute(null);
+		await Programm.WarteAsync(() => Programm.Bild(fenster).OfType<TextBlock>()
+			.Any(t => t.IsEffectivelyVisible && t.Text == "Die Zahlung ist nicht zustande gekommen; es wurde nichts gekauft."));
+	}
 }
