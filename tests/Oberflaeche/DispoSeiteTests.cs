@@ -76,6 +76,31 @@ public class DispoSeiteTests
 		Assert.True(Rueckfracht());
 	}
 
+	/// <summary>
+	/// Die Fracht „Bauholz“ (Saat: Angebot #422, Berlin → Dresden) in zwei Teilen geholt und der erste „Plane 1“ zugeteilt, bietet die Seite
+	/// den zweiten zum Dazuladen an; gedrückt, fahren beide als Sammelladung. Danach sind beide gestrichen, damit Bens Plan der der Saat bleibt.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Fracht_wird_zur_Fahrt_dazugeladen()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		await api.AngebotUebernehmenAsync(422, 10m);
+		var teile = (await api.AngebotUebernehmenAsync(422)).Auftraege.Where(a => a.Fracht == "Bauholz").ToArray();
+		await api.FahrauftragZuteilenAsync(teile[0].Id, 2, 211);
+		shell.Bereich = Bereich.Dispo;
+		Button? Zuladen() => Programm.Bild(fenster).OfType<DispoAnsicht>().SelectMany(s => Programm.Bild(s)).OfType<Button>()
+			.FirstOrDefault(k => k.IsEffectivelyVisible && k.DataContext is Zuladeknopf);
+		await Programm.WarteAsync(() => Zuladen() is not null);
+		Zuladen()!.Command!.Execute(Zuladen()!.CommandParameter);
+		bool Sammelladung() => Programm.Bild(fenster).OfType<TextBlock>().Count(t => t.IsEffectivelyVisible && t.Text == "Sammelladung, eine Fahrt") == 2;
+		await Programm.WarteAsync(Sammelladung);
+		Assert.True(Sammelladung());
+		foreach (var teil in teile) await api.FahrauftragAbbrechenAsync(teil.Id);
+	}
+
 	/// <summary>Im Busunternehmen legt der Knopf der Seite eine Linie an, und ihre Strecke steht in der Liste der Seite.</summary>
 	[AvaloniaFact]
 	public async Task Buslinie_wird_angelegt_und_steht_in_der_Liste()

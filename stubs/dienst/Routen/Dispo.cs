@@ -72,16 +72,25 @@ public static class Dispo
 
         app.MapPost("api/dispo/{id:int}/zuladen/{etappeId:int}", (int id, int etappeId, string? markt, Ich ich, Melder melder) =>
         {
+            // Der Client schickt den offenen Auftrag, der dazukommt, und die beladene Etappe, zu der er geladen wird: er fährt auf
+            // demselben Anhänger an derselben Kettenstelle mit (Sammelladung), nach den Sammelladungsregeln.
             var auftrag = Auftrag(ich, id);
-            var angebot = ich.Lager.Eintrag<Frachtangebot>("frachtangebote", etappeId, null) ?? throw Fehler.NichtDa();
-            ich.Lager.Entferne("frachtangebote", angebot.Id, null);
+            if (Liste(ich.Lager, ich.MeineFirma.Id).Where(a => a.IstUebernommen).SelectMany(a => a.Zuteilungen)
+                    .SelectMany(z => z.Etappen.Select(e => (z, e))).FirstOrDefault(p => p.e.Id == etappeId) is not ({ } zuteilung, { } ladung))
+                throw Fehler.NichtDa();
+            var anhaenger = Anhaenger(ich).FirstOrDefault(x => x.Id == zuteilung.AnhaengerId) ?? throw Fehler.NichtDa();
+            var belegt = Kette(ich, anhaenger).Where(e => e.Beladen && e.Kettenstelle == ladung.Kettenstelle).Sum(e => e.Tonnen);
+            if (Sammelladungsregeln.Fehler(auftrag, anhaenger, ladung, belegt) is { } fehler)
+                throw Fehler.Ungueltig(fehler, Sammelladungsregeln.Fehlertext(fehler));
+            var neu = Zuteilung(ich, auftrag, zuteilung.FahrerId, anhaenger.Id);
             Setze(ich, auftrag with
             {
-                Zuteilungen = auftrag.Zuteilungen.Select(z => z with
+                Zustand = Fahrauftragszustand.Uebernommen,
+                Zuteilungen = [neu with { Etappen = [neu.Etappen[0] with
                 {
-                    Etappen = [.. z.Etappen, new Etappe(ich.Lager.NeueId(), z.Etappen.Length + 1, Etappenart.Beladen, angebot.VonStadt,
-                        angebot.NachStadt, angebot.Tonnen, false, angebot.VonFirma, angebot.NachFirma, angebot.Km, angebot.Fracht, z.FahrerId, z.Fahrer)],
-                }).ToArray(),
+                    Tonnen = Sammelladungsregeln.Zuladung(auftrag, Sammelladungsregeln.Frei(anhaenger.Kapazitaet, belegt)),
+                    Kettenstelle = ladung.Kettenstelle,
+                }] }],
             });
             return Geaendert(ich, melder, markt);
         });

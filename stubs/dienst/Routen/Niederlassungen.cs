@@ -44,19 +44,18 @@ public static class Niederlassungen
         app.MapPost("api/niederlassungen", (Niederlassungkauf kauf, Ich ich, Melder melder) =>
         {
             var stadt = ich.Lager.Eintrag<Kaufstadt>("kaufstaedte", kauf.StadtId, null) ?? throw Fehler.NichtDa();
-            if (Niederlassungsregeln.SchonDa(Meine(ich), stadt, kauf.Firma ?? "")) throw Fehler.Ungueltig("schon_da", Niederlassungsregeln.Belegthinweis);
+            var firma = kauf.Firma is null ? "" : Firmenname(ich, stadt.Spiel, stadt.Stadt, kauf.Firma);
+            if (Niederlassungsregeln.SchonDa(Meine(ich), stadt, firma)) throw Fehler.Ungueltig("schon_da", Niederlassungsregeln.Belegthinweis);
             Zahle(ich, melder, stadt.Spiel, stadt.PreisCents, "Niederlassung " + stadt.Stadt);
-            ich.Lager.Neu(Zweige, new Niederlassungszeile(0, stadt.Stadt, stadt.Land, stadt.Spiel, kauf.Firma ?? "", 1, 1, 1, 0, 0,
+            ich.Lager.Neu(Zweige, new Niederlassungszeile(0, stadt.Stadt, stadt.Land, stadt.Spiel, firma, 1, 1, 1, 0, 0,
                 DateTime.UtcNow, [], [], 1, []), ich.MeineFirma.Id);
             melder.AnFirma(ich.FirmaId, "DispoGeaendert");
             return Meine(ich);
         });
 
-        // Der Client schickt die Kennung der Firma (Kauffirma.Kennung); eingetragen wird ihr Name aus den Firmen der Stadt.
         app.MapPost("api/niederlassungen/firma", (Firmennachtrag nachtrag, Ich ich) => Aendere(ich, nachtrag.Id, n => n with
         {
-            Firma = ich.Lager.Sammlung("kaufstaedte").Where(o => (int?)o["spiel"] == n.Spiel && string.Equals((string?)o["stadt"], n.Stadt, StringComparison.OrdinalIgnoreCase))
-                .SelectMany(o => o["firmen"]?.Deserialize<Kauffirma[]>(Lager.Json) ?? []).FirstOrDefault(f => f.Kennung == nachtrag.Firma.Trim())?.Name ?? nachtrag.Firma.Trim(),
+            Firma = Firmenname(ich, n.Spiel, n.Stadt, nachtrag.Firma),
         }));
 
         app.MapDelete("api/niederlassungen/{id:int}", (int id, Ich ich, Melder melder) =>
@@ -124,8 +123,9 @@ public static class Niederlassungen
             // Gemietet wird die erste Wochenmiete fällig, gekauft der Preis.
             Zahle(ich, melder, zweig.Spiel, kauf.AlsMiete ? (long)(Mietregeln.Wochenmiete(modell.Preis) * 100) : modell.PreisCents,
                 (kauf.AlsMiete ? "Miete " : "") + $"{modell.Marke} {modell.Modell}");
+            // Ein Mietfahrzeug hat schon 300.000 bis 700.000 km auf der Uhr (Mietregeln).
             var fahrzeug = new Fahrzeugzeile(ich.Lager.NeueId(), modell.Marke, modell.Modell, kauf.Eigenname ?? "",
-                kauf.FuerMich ? ich.Nutzer.Name : "", 0, DateTime.UtcNow, kauf.Anhaenger, kauf.Kennzeichen, zweig.Spiel, zweig.Land,
+                kauf.FuerMich ? ich.Nutzer.Name : "", kauf.AlsMiete ? Mietregeln.Kilometerstand(Random.Shared) : 0, DateTime.UtcNow, kauf.Anhaenger, kauf.Kennzeichen, zweig.Spiel, zweig.Land,
                 modell.PreisCents, IstMiete: kauf.AlsMiete, NiederlassungId: zweig.Id, FahrerId: kauf.FuerMich ? ich.Nutzer.Id : null);
             return Fahrzeugwechsel(ich, melder, kauf.Anhaenger, () => Setze(ich, Mit(zweig, fahrzeug, hinzu: true)));
         });
@@ -155,10 +155,10 @@ public static class Niederlassungen
 
         app.MapPost("api/niederlassungen/fahrzeug/abloesen", (Mietabloese a, Ich ich, Melder melder) =>
         {
-            // Die Ablöse kostet den Preis, den der Client nennt und abzieht.
+            // Die Ablöse kostet den Preis, den der Client nennt und abzieht; sie ist fortan der Kaufpreis, der LKW bleibt, wie er ist.
             var (zweig, fahrzeug) = Fahrzeug(ich, a.FahrzeugId, null);
             Zahle(ich, melder, zweig.Spiel, Geld.Cents(fahrzeug.Abloesepreis), $"Ablöse {fahrzeug.Marke} {fahrzeug.Modell}");
-            return AendereFahrzeug(ich, a.FahrzeugId, null, f => f with { IstMiete = false });
+            return AendereFahrzeug(ich, a.FahrzeugId, null, f => f with { IstMiete = false, KaufpreisCents = Geld.Cents(f.Abloesepreis) });
         });
 
         app.MapPost("api/niederlassungen/fahrzeug/zuweisen", (Fahrzeugzuweisung z, Ich ich, Melder melder) =>
@@ -316,6 +316,14 @@ public static class Niederlassungen
         if (Meine(ich).SelectMany(n => n.AlleFahrzeuge).Any(f => f.Id == auftrag.FahrzeugId && f.IstAnhaenger == auftrag.IstAnhaenger))
             AendereFahrzeug(ich, auftrag.FahrzeugId, auftrag.IstAnhaenger, f => (fahrzeug?.Invoke(f) ?? f) with { Werkstattauftrag = auftrag });
     }
+
+    /// <summary>
+    /// Beim Kauf wie beim Nachtragen schickt der Client die Kennung der Firma (Kauffirma.Kennung); die Niederlassung trägt
+    /// ihren Namen aus den Firmen der Stadt, sonst die Kennung selbst.
+    /// </summary>
+    private static string Firmenname(Ich ich, int spiel, string stadt, string kennung) => ich.Lager.Sammlung("kaufstaedte")
+        .Where(o => (int?)o["spiel"] == spiel && string.Equals((string?)o["stadt"], stadt, StringComparison.OrdinalIgnoreCase))
+        .SelectMany(o => o["firmen"]?.Deserialize<Kauffirma[]>(Lager.Json) ?? []).FirstOrDefault(f => f.Kennung == kennung.Trim())?.Name ?? kennung.Trim();
 
     public static Niederlassungszeile[] Meine(Ich ich) => ich.Lager.Liste<Niederlassungszeile>(Zweige, ich.MeineFirma.Id)
         .Select(n => n with { Lkw = (n.Lkws ?? []).Length, Anhaenger = (n.Anhaengerliste ?? []).Length }).ToArray();
