@@ -20,6 +20,20 @@ public class PapiereTests
 	private static Button? Knopf(Visual wurzel, string text) => Programm.Bild(wurzel).OfType<Button>()
 		.FirstOrDefault(b => b.IsEffectivelyVisible && b.Content is string s && s.Contains(text));
 
+	/// <summary>Öffnet Papiere im Profil als Ben; eine neue Profilseite lädt seine Daten, eine schon offene bliebe bei denen des vorher Angemeldeten.</summary>
+	private static async Task<(Window Fenster, ProfilViewModel Profil)> OeffnePapiereAsync(Func<ProfilViewModel, bool> geladen)
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Dashboard;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Ben);
+		shell.Bereich = Bereich.Profil;
+		await Programm.WarteAsync(() => shell.CurrentPage is ProfilViewModel p && geladen(p));
+		var profil = (ProfilViewModel)shell.CurrentPage!;
+		profil.IstPapiere = true;
+		return (fenster, profil);
+	}
+
 	/// <summary>
 	/// Bens eigener LKW (Saat: DAF XF, abgenutzt) unter Papiere im Profil: in der Werkstatt einer Niederlassung
 	/// repariert, dann nach der Nachfrage verkauft; der Dienst führt ihn erst heil, dann nicht mehr.
@@ -27,15 +41,7 @@ public class PapiereTests
 	[AvaloniaFact]
 	public async Task Eigener_LKW_wird_in_der_Hauswerkstatt_repariert_und_verkauft()
 	{
-		var fenster = Programm.Zeige();
-		var shell = (ShellViewModel)fenster.DataContext!;
-		// Eine neue Profilseite lädt Bens LKW; eine schon offene bliebe bei denen des vorher Angemeldeten.
-		shell.Bereich = Bereich.Dashboard;
-		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Ben);
-		shell.Bereich = Bereich.Profil;
-		await Programm.WarteAsync(() => shell.CurrentPage is ProfilViewModel p && p.Privatlkw.Eigene.Count > 0);
-		var profil = (ProfilViewModel)shell.CurrentPage!;
-		profil.IstPapiere = true;
+		var (fenster, profil) = await OeffnePapiereAsync(p => p.Privatlkw.Eigene.Count > 0);
 		var api = Programm.Dienste.GetRequiredService<ApiClient>();
 		Button? Knopf(Func<Privatwagenzeile, ICommand> befehl) => Programm.Bild(fenster).OfType<Button>()
 			.FirstOrDefault(b => b.IsEffectivelyVisible && b.DataContext is Privatwagenzeile z && b.Command == befehl(z));
@@ -79,13 +85,7 @@ public class PapiereTests
 	[AvaloniaFact]
 	public async Task Eigener_Fuehrerschein_wird_unter_Papiere_verlaengert()
 	{
-		var fenster = Programm.Zeige();
-		var shell = (ShellViewModel)fenster.DataContext!;
-		shell.Bereich = Bereich.Dashboard;
-		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Ben);
-		shell.Bereich = Bereich.Profil;
-		await Programm.WarteAsync(() => shell.CurrentPage is ProfilViewModel);
-		((ProfilViewModel)shell.CurrentPage!).IstPapiere = true;
+		var (fenster, _) = await OeffnePapiereAsync(_ => true);
 
 		await Programm.WarteAsync(() => Knopf(fenster, "Verlängern, ") is not null);
 		Knopf(fenster, "Verlängern, ")!.Command!.Execute(null);
