@@ -67,9 +67,10 @@ public sealed partial class LivekartenfensterViewModel : ObservableObject
         {
             Livekartenfahrer.Add(z.AlsStand());
         }
-        // Anzahltext is computed from the collection and is not refreshed on its own, so it is
-        // raised here.
+        // Anzahltext and SichtbareFahrer are computed from the collection and are not refreshed on
+        // their own, so they are raised here.
         OnPropertyChanged(nameof(Anzahltext));
+        OnPropertyChanged(nameof(SichtbareFahrer));
         // Unlike the other loads, this one passes false.
         _anhaengerkarte.LadeAsync(Livekartenspiel, false);
     }
@@ -82,18 +83,21 @@ public sealed partial class LivekartenfensterViewModel : ObservableObject
 
     public bool IstAts { get => Livekartenspiel == SpielArt.Ats; set { if (value) { Livekartenspiel = SpielArt.Ats; } } }
 
+    /// <summary>Die Fahrer, die auf der Karte des gewaehlten Spiels stehen.</summary>
+    public IReadOnlyList<FahrerStand> SichtbareFahrer => Livekartenfahrer.Where(f => Livekartenregeln.Zeigbar(f, Livekartenspiel)).ToList();
+
     /// <summary>Wie viele Fahrer gerade auf der Karte stehen, als Text.</summary>
     public string Anzahltext
     {
         get
         {
-            var anzahl = Livekartenfahrer.Count(f => Livekartenregeln.Zeigbar(f, Livekartenspiel));
+            var anzahl = SichtbareFahrer.Count;
             return anzahl == 1 ? Uebersetzung.Text("1 Fahrer auf der Karte") : Uebersetzung.Text("{0} Fahrer auf der Karte", anzahl);
         }
     }
 
     /// <summary>Welches Spiel die Karte zeigt; ein Wechsel laedt die Anhaenger neu.</summary>
-    [ObservableProperty] [NotifyPropertyChangedFor(nameof(IstEts2), nameof(IstAts), nameof(Anzahltext))]
+    [ObservableProperty] [NotifyPropertyChangedFor(nameof(IstEts2), nameof(IstAts), nameof(Anzahltext), nameof(SichtbareFahrer))]
     private SpielArt _livekartenspiel;
 
     /// <summary>
