@@ -229,23 +229,30 @@ public static class Auftraege
                 ich.Lager.Sammlung(Geld.Lohnabzuege).Add(posten);
             }
 
-            var antwort = new Fahrtereignisantwort(gebucht, meldung.Art, betrag, beschreibung, zahltFahrer, false, "");
+            // Getankt wird in der Stadt, in der der Ort der Meldung liegt (Karte.Stadt); hat die Firma dort eine Niederlassung mit
+            // Tankstelle, an ihrer Betriebstankstelle.
+            var stadt = art == Spielereignisart.Getankt ? Karte.Stadt(ich.Lager, meldung.Spiel, meldung.WeltX, meldung.WeltZ) ?? "" : "";
+            var betriebstankstelle = stadt.Length > 0 && ich.Firma is not null && Niederlassungen.Meine(ich)
+                .Any(n => n.Spiel == meldung.Spiel && n.HatTankstelle && string.Equals(n.Stadt, stadt, StringComparison.OrdinalIgnoreCase));
+            var antwort = new Fahrtereignisantwort(gebucht, meldung.Art, betrag, beschreibung, zahltFahrer, betriebstankstelle, stadt);
             if (Ereigniskennung.Pruefe(meldung.Meldungskennung) is { } neu)
                 gemeldet.Add(new JsonObject { ["id"] = ich.Lager.NeueId(), ["kennung"] = neu, ["antwort"] = JsonSerializer.SerializeToNode(antwort, Lager.Json) });
             return antwort;
         });
 
-        app.MapGet("api/fahrerbewertung", (Ich ich) =>
+        app.MapGet("api/fahrerbewertung", (Ich ich) => Bewertung(ich.Lager, ich.Nutzer.Id));
+    }
+
+    /// <summary>Der Fahrstil eines Fahrers aus seinen abgelieferten Fahrten (Fahrstilregeln), wie api/fahrerbewertung und die Bewerbungen ihn zeigen.</summary>
+    public static Fahrerbewertung Bewertung(Lager l, int nutzer)
+    {
+        var eigene = l.Sammlung(Fahrten).Where(o => (int?)o["userId"] == nutzer && (int?)o["status"] == (int)JobStatus.Abgeschlossen).ToArray();
+        var stil = eigene.Where(o => o["_stil"] is not null).OrderByDescending(o => (int?)o["id"]).Take(Fahrstilregeln.Fahrtenfenster)
+            .Select(o => o["_stil"].Deserialize<Bewertungsfahrt>(Lager.Json)!).ToArray();
+        return Fahrstilregeln.Berechne(stil) with
         {
-            var eigene = ich.Lager.Sammlung(Fahrten).Where(o => (int?)o["userId"] == ich.Nutzer.Id
-                                                               && (int?)o["status"] == (int)JobStatus.Abgeschlossen).ToArray();
-            var stil = eigene.Where(o => o["_stil"] is not null).OrderByDescending(o => (int?)o["id"]).Take(Fahrstilregeln.Fahrtenfenster)
-                .Select(o => o["_stil"].Deserialize<Bewertungsfahrt>(Lager.Json)!).ToArray();
-            return Fahrstilregeln.Berechne(stil) with
-            {
-                Gesamtkm = eigene.Sum(o => (double)o.Deserialize<JobRow>(Lager.Json)!.StreckenKm), Gesamtfahrten = eigene.Length,
-            };
-        });
+            Gesamtkm = eigene.Sum(o => (double)o.Deserialize<JobRow>(Lager.Json)!.StreckenKm), Gesamtfahrten = eigene.Length,
+        };
     }
 
     public static string Spiel(SpielArt spiel) => spiel == SpielArt.Ats ? Waehrung.Ats : Waehrung.Ets2;

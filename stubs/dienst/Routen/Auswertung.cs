@@ -2,6 +2,7 @@
 // from the delivered jobs in the collection "fahrten".
 using System.Globalization;
 using System.Text.Json;
+using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Finanzen;
 using MibeNix.Contracts.Jobs;
 using MibeNix.Contracts.Statistik;
@@ -102,12 +103,29 @@ public static class Auswertung
     private static IEnumerable<Gelieferte> Vorsaison(Lager l, int? spiel, Saison? saison) =>
         saison is null ? [] : Geliefert(l, spiel, saison.Vorige);
 
-    private static Speditionszeile[] Speditionen(Lager l, int spiel, Saison? saison) =>
-        Geliefert(l, spiel, saison).Where(f => f.Firma is not null).GroupBy(f => f.Firma!.Value)
+    /// <summary>
+    /// Die Firmen mit ihren Fahrten; der Platz der Vorwoche ist ihr Platz nach Kilometern (Bestenliste.Sortiere) unter den Fahrten,
+    /// die vor einer Woche schon abgeliefert waren. Level und Aussehen aus ihren XP und ihrer Wahl (Sammlungen "xp", "aussehen").
+    /// </summary>
+    private static Speditionszeile[] Speditionen(Lager l, int spiel, Saison? saison)
+    {
+        var vorwoche = Bestenliste.Sortiere(Firmenzeilen(Geliefert(l, spiel, saison).Where(f => f.Zeile.FinishedAt <= DateTime.UtcNow.AddDays(-7))),
+            Sortierart.Kilometer).Select(z => z.Id).ToList();
+        return Firmenzeilen(Geliefert(l, spiel, saison)).Select(z =>
+        {
+            var aussehen = l.Eintrag<Aussehenwunsch>("aussehen", z.Id, z.Id) ?? new Aussehenwunsch();
+            return z with
+            {
+                PlatzVorwoche = vorwoche.IndexOf(z.Id) + 1, Level = Xpregeln.LevelAusXp(l.Liste<Xpeintrag>("xp", z.Id).Sum(e => (long)e.Xp)),
+                Rahmen = aussehen.Rahmen, Namensfarbe = aussehen.Namensfarbe, Symbol = aussehen.Symbol,
+            };
+        }).OrderByDescending(z => z.Erloes).ToArray();
+
+        IEnumerable<Speditionszeile> Firmenzeilen(IEnumerable<Gelieferte> fahrten) => fahrten.Where(f => f.Firma is not null).GroupBy(f => f.Firma!.Value)
             .Select(g => new Speditionszeile(g.Key, l.Firmen.FirstOrDefault(f => f.Id == g.Key)?.Name ?? "", g.Count(),
                 g.Sum(f => (double)f.Zeile.StreckenKm), g.Sum(f => f.Zeile.Nettoerloes), g.Select(f => f.Zeile.UserId).Distinct().Count(),
-                g.Average(f => (double)f.Zeile.CargoDamagePercent)))
-            .OrderByDescending(z => z.Erloes).ToArray();
+                g.Average(f => (double)f.Zeile.CargoDamagePercent)));
+    }
 
     private static Spielerzeile[] Spieler(Lager l, IEnumerable<Gelieferte> fahrten) =>
         fahrten.GroupBy(f => f.Zeile.UserId).Select(g => Zeile(l, g.Key, g.Select(f => f.Zeile).ToArray()))

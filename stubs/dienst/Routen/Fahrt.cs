@@ -139,7 +139,17 @@ public static class Fahrt
     }
 
     private static Fahrerstand[] Fahrer(Lager l, int firma) =>
-        l.Sammlung(Staende).Select(o => o.Deserialize<Fahrerstand>(Lager.Json)!).Where(f => f.CompanyId == firma).ToArray();
+        l.Sammlung(Staende).Select(o => o.Deserialize<Fahrerstand>(Lager.Json)!).Where(f => f.CompanyId == firma).Select(f => Geschmueckt(l, f)).ToArray();
+
+    /// <summary>Der Stand mit dem, was der Fahrer jetzt trägt (Personal.Schmuck), und ob er Beta-Tester ist.</summary>
+    private static Fahrerstand Geschmueckt(Lager l, Fahrerstand f)
+    {
+        var schmuck = Personal.Schmuck(l, l.NutzerMit(f.UserId), f.DabeiSeit);
+        (f.Rahmen, f.Effekt, f.Titel, f.AnfangSeit, f.Team, f.Advent) =
+            (schmuck.Rahmen, schmuck.Effekt, schmuck.Titel, schmuck.AnfangSeit, schmuck.Team, schmuck.Advent);
+        f.IstBetaTester = (int?)l.Zeile("betatester", "userId", f.UserId)?["status"] == 1;
+        return f;
+    }
 
     private static Fahrzeuglage? Lage(Ich ich) =>
         ich.Lager.Sammlung("fahrzeuglagen").FirstOrDefault(o => (int?)o["_nutzer"] == ich.Nutzer.Id)?.Deserialize<Fahrzeuglage>(Lager.Json);
@@ -175,6 +185,13 @@ public static class Fahrt
         public int CompanyId { get; set; }
         public string? AvatarUrl { get; set; }
         public DateTime? DabeiSeit { get; set; }
+        public bool IstBetaTester { get; set; }
+        public int Rahmen { get; set; }
+        public int Effekt { get; set; }
+        public int Titel { get; set; }
+        public DateTime? AnfangSeit { get; set; }
+        public int Team { get; set; }
+        public int Advent { get; set; }
         public string LogoUrl { get; set; } = "";
         public string Kuerzel { get; set; } = "";
         public string DisplayName { get; set; } = "";

@@ -131,7 +131,8 @@ public static class Firmen
         return ich.Lager.Bewerbungen.Where(b => b.FirmaId == firma.Id).Select(b =>
         {
             var bewerber = ich.Lager.NutzerMit(b.NutzerId);
-            return new IncomingApplication(b.Id, b.NutzerId, bewerber.Name, bewerber.AvatarUrl, b.Nachricht, b.Stand, b.Am);
+            return new IncomingApplication(b.Id, b.NutzerId, bewerber.Name, bewerber.AvatarUrl, b.Nachricht, b.Stand, b.Am)
+                { Bewertung = Auftraege.Bewertung(ich.Lager, b.NutzerId) };
         }).ToArray();
     }
 }

@@ -168,10 +168,12 @@ public static class Niederlassungen
                 Kennzeichen = z.Kennzeichen ?? f.Kennzeichen, Eigenname = z.Eigenname ?? f.Eigenname,
             })));
 
+        // Der Anhänger steht auf der Karte bei der Firma, bei der er abgestellt ist, sonst in der Mitte der Stadt (Karte.Lage).
         app.MapGet("api/niederlassungen/abgestellt", (int spiel, Ich ich) => Meine(ich).Where(n => n.Spiel == spiel)
             .SelectMany(n => n.Anhaengerliste ?? []).Where(f => f.Abstellstadt is not null)
-            .Select(f => new Kartenanhaenger(f.Id, f.Kennzeichen ?? "", f.Eigenname, 0, 0, f.Abstellstadt, f.Abstellfirma,
-                f.AbgestelltAm ?? f.Gekauft)).ToArray());
+            .Select(f => (Anhaenger: f, Lage: Karte.Lage(ich.Lager, spiel, f.Abstellstadt, f.Abstellfirma) ?? (0, 0)))
+            .Select(a => new Kartenanhaenger(a.Anhaenger.Id, a.Anhaenger.Kennzeichen ?? "", a.Anhaenger.Eigenname, a.Lage.X, a.Lage.Z,
+                a.Anhaenger.Abstellstadt, a.Anhaenger.Abstellfirma, a.Anhaenger.AbgestelltAm ?? a.Anhaenger.Gekauft)).ToArray());
 
         app.MapPost("api/niederlassungen/fahrzeug/werkstatt", (Werkstattwunsch w, Ich ich) =>
             AendereFahrzeug(ich, w.FahrzeugId, w.IstAnhaenger, f => f with { InWerkstattSeit = w.Hinein ? DateTime.UtcNow : null }));

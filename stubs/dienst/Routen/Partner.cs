@@ -96,6 +96,7 @@ public static class Partner
         app.MapGet("api/partnerschaften/teilbar", (Ich ich) => Dispo.Liste(ich.Lager, ich.MeineFirma.Id)
             .Where(a => a.Zustand == Fahrauftragszustand.Offen)
             .Select(a => new Teilquelle(a.Id, null, $"{a.Fracht}: {a.VonStadt} → {a.NachStadt}", Teilart.Tour))
+            .Concat(Frachtmarkt(ich).Select(a => new Teilquelle(null, a.Id, $"{a.Fracht}: {a.VonStadt} → {a.NachStadt}", Teilart.Frachtmarkt)))
             .Concat(Niederlassungen.Meine(ich).SelectMany(n => n.AlleFahrzeuge).Select(f => new Teilquelle(null, null,
                 $"{f.Marke} {f.Modell} {f.Kennzeichen}".Trim(), f.IstAnhaenger ? Teilart.Trailer : Teilart.Lkw, f.Id)))
             .ToArray());
@@ -116,6 +117,8 @@ public static class Partner
             var an = l.FirmaMit(bund.Andere(firma.Id));
             var titel = a.FahrauftragId is { } auftrag && Dispo.Liste(l, firma.Id).FirstOrDefault(x => x.Id == auftrag) is { } fa
                 ? $"{fa.Fracht}: {fa.VonStadt} → {fa.NachStadt}"
+                : a.AngebotId is { } angebot && Frachtmarkt(ich).FirstOrDefault(x => x.Id == angebot) is { } fm
+                ? $"{fm.Fracht}: {fm.VonStadt} → {fm.NachStadt}"
                 : Niederlassungen.Meine(ich).SelectMany(n => n.AlleFahrzeuge).FirstOrDefault(f => f.Id == (a.AnhaengerId ?? a.LkwId)) is { } f
                     ? $"{f.Marke} {f.Modell}" : a.Art.ToString();
             var tour = l.Neu("geteilt", new GeteilteTour(0, bund.Id, firma.Id, firma.Name, an.Id, an.Name, a.Art, Teilstand.Angeboten, titel,
@@ -274,10 +277,23 @@ public static class Partner
         return neu with { Eingehend = eingehend };
     }
 
+    /// <summary>Die gültigen Angebote des Frachtmarkts der Firma (Sammlung "frachtangebote"), wie die Dispo sie zeigt.</summary>
+    private static IEnumerable<Frachtangebot> Frachtmarkt(Ich ich) =>
+        ich.Lager.Liste<Frachtangebot>("frachtangebote", ich.FirmaId).Where(a => a.GueltigBis > DateTime.UtcNow);
+
+    /// <summary>Die KI-Fahrer mit dem LKW, der ihnen im Fuhrpark zugewiesen ist, und ihren abgelieferten Touren.</summary>
     private static Jobagenturblatt Jobagentur(Ich ich)
     {
         var firma = ich.MeineFirma;
-        return new Jobagenturblatt(ich.Lager.Liste<Kibewerber>("kibewerber", null), ich.Lager.Liste<Kifahrer>("kifahrer", firma.Id),
+        var lkw = Niederlassungen.Meine(ich).SelectMany(n => n.Lkws ?? []).ToArray();
+        var touren = ich.Lager.Liste<MibeNix.Contracts.Jobs.JobRow>(Auftraege.Fahrten, firma.Id)
+            .Where(j => j.Status == MibeNix.Contracts.Jobs.JobStatus.Abgeschlossen).ToArray();
+        return new Jobagenturblatt(ich.Lager.Liste<Kibewerber>("kibewerber", null), ich.Lager.Liste<Kifahrer>("kifahrer", firma.Id)
+                .Select(k => k with
+                {
+                    Fahrzeug = lkw.FirstOrDefault(f => f.FahrerId == k.UserId) is { } f ? $"{f.Marke} {f.Modell} {f.Kennzeichen}".Trim() : "",
+                    Touren = touren.Count(j => j.UserId == k.UserId),
+                }).ToArray(),
             Niederlassungen.Guthaben(ich.Lager, firma.Id, 0));
     }
 

@@ -116,10 +116,26 @@ public static class Personal
             var nutzer = ich.Lager.NutzerMit(m.NutzerId);
             var rolle = ich.Lager.Rollen.FirstOrDefault(r => r.Id == m.RolleId);
             return new MitgliedRow(nutzer.Id, nutzer.Name, nutzer.AvatarUrl, rolle?.Id, rolle?.Name ?? "", rolle?.Farbe ?? "",
-                firma.InhaberId == nutzer.Id, m.DabeiSeit, Gehalt: rolle?.Bruttolohn, Tankkarte: m.Tankkarte,
+                firma.InhaberId == nutzer.Id, m.DabeiSeit, Schmuck(ich.Lager, nutzer, m.DabeiSeit), rolle?.Bruttolohn, Tankkarte: m.Tankkarte,
                 Fuehrerscheine: ich.Lager.Sammlung("fuehrerscheine").Where(o => (int?)o["_nutzer"] == nutzer.Id)
                     .Select(o => o.Deserialize<Fuehrerschein>(Lager.Json)!).ToArray());
         }).ToArray();
+    }
+
+    /// <summary>
+    /// Was einer trägt (Schmuckregeln.Traegt): seine angelegten Stücke ("schmuck"), die Krone, wenn er vor dem Stichtag
+    /// angemeldet ist (angemeldet heißt hier wie im Steckbrief des Teams: sein erster Eintritt in eine Firma), die Monate
+    /// seit <paramref name="dabeiSeit"/>, seine Rolle im Team und das Abzeichen seines Adventskalenders.
+    /// </summary>
+    public static Schmuck Schmuck(Lager l, Nutzer nutzer, DateTime? dabeiSeit)
+    {
+        var eintritte = l.Mitglieder.Where(m => m.NutzerId == nutzer.Id).Select(m => m.DabeiSeit).ToArray();
+        var advent = l.Zeile("akten", "_nutzer", nutzer.Id)?["advent"];
+        int[] Tage(string feld) => advent?[feld]?.AsArray().Select(t => (int)t!).ToArray() ?? [];
+        return Schmuckregeln.Traegt(l.Sammlung("schmuck").Where(o => (int?)o["_nutzer"] == nutzer.Id).Select(o => o.Deserialize<Schmuckbesitz>(Lager.Json)!),
+            eintritte.Length == 0 ? null : Schmuckregeln.Anfang(eintritte.Min()), dabeiSeit, (int)nutzer.Systemrolle,
+            Adventsregeln.Abzeichen(Tage("geoeffnet").Length, Tage("eingeloest").Contains(Adventsregeln.AbzeichenTag),
+                Tage("eingeloest").Contains(Adventsregeln.LetzterTag)));
     }
 
     public static RolleRow[] Rollen(Ich ich)

@@ -3,6 +3,9 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Dispo;
+using MibeNix.Contracts.Finanzen;
+using MibeNix.Contracts.Wartung;
 
 namespace MibeNix.Stubs.Dienst.Routen;
 
@@ -104,21 +107,57 @@ public static class Spedition
         {
             var l = ich.Lager;
             var firma = ich.MeineFirma;
+            var jetzt = DateTime.UtcNow;
             var zweige = l.Liste<MibeNix.Contracts.Niederlassungen.Niederlassungszeile>("niederlassungen", firma.Id);
             var fahrten = l.Liste<MibeNix.Contracts.Jobs.JobRow>(Auftraege.Fahrten, firma.Id);
-            var laufend = fahrten.Where(j => j.Status == MibeNix.Contracts.Jobs.JobStatus.Laeuft).Select(Fahrtzeile).ToArray();
-            var offen = fahrten.Where(j => j.Abrechenbar).Select(Fahrtzeile).ToArray();
+            // Was bei der Übertragung abgebrochen oder gelöscht wird (Uebertragungsregeln.Hindernisse), je Art mit seinen Zeilen.
+            var hindernisse = new Dictionary<string, string[]>
+            {
+                ["laufende-fahrten"] = fahrten.Where(j => j.Status == MibeNix.Contracts.Jobs.JobStatus.Laeuft).Select(Fahrtzeile).ToArray(),
+                ["nicht-abgerechnete-fahrten"] = fahrten.Where(j => j.Abrechenbar).Select(Fahrtzeile).ToArray(),
+                ["fahrzeuge-in-werkstatt"] = zweige.SelectMany(n => n.AlleFahrzeuge).Where(f => f.InWerkstattSeit is not null)
+                    .Select(f => $"{f.Marke} {f.Modell} {f.Kennzeichen}".Trim()).ToArray(),
+                ["werkstattauftraege"] = l.Liste<Werkstattauftrag>("werkstattauftraege", firma.Id)
+                    .Where(a => a.Zustand != Werkstattzustand.Fertig).Select(a => $"{a.Fahrzeug}, {a.Niederlassung}").ToArray(),
+                ["fahrauftraege"] = Dispo.Liste(l, firma.Id).Where(a => a.Zustand is Fahrauftragszustand.Offen
+                    or Fahrauftragszustand.Uebernommen).Select(a => $"{a.Fracht}, {a.VonStadt} – {a.NachStadt}").ToArray(),
+                ["teilebestellungen"] = l.Liste<Teilebestellung>("teilebestellungen", firma.Id).Where(b => b.Offen)
+                    .Select(b => $"{b.Mengentext}, {b.Niederlassung}").ToArray(),
+                ["leerfahrten"] = l.Liste<Dispoleerfahrt>("leerfahrten", firma.Id)
+                    .Select(e => $"{e.VonStadt} – {e.NachStadt} ({e.Fahrer})").ToArray(),
+                ["buslinien"] = l.Liste<Buslinienplan>("buslinien", firma.Id).Where(b => b.Status is
+                    Buslinienstatus.Offen or Buslinienstatus.Unterwegs)
+                    .Select(b => $"{b.VonStadt} – {b.NachStadt} ({b.Fahrer})").ToArray(),
+            };
+            int Anzahl(string art) => hindernisse[art].Length;
+            // Die Monate der abgelieferten Fahrten; der laufende (und ein noch nicht abgerechneter Vormonat) gehen immer mit.
+            var pflicht = Uebertragungsregeln.PflichtMonate(jetzt, false);
+            var monate = fahrten.Where(j => j.Status == MibeNix.Contracts.Jobs.JobStatus.Abgeschlossen && j.FinishedAt is not null)
+                .GroupBy(j => Uebertragungsregeln.Monatsschluessel(j.FinishedAt!.Value)).OrderByDescending(g => g.Key)
+                .Select(g => new Uebertragungsmonat(g.Key, g.Count(), pflicht.Contains(g.Key))).ToArray();
             return new Uebertragungsangebot
             {
                 Art = (int)firma.Art, Name = firma.Name,
                 KasseEts2Cents = Geld.Stand(l, Geld.Firmenkonto(firma.Id), "ETS2"), KasseAtsCents = Geld.Stand(l, Geld.Firmenkonto(firma.Id), "ATS"),
-                Hindernisse = Uebertragungsregeln.Hindernisse(new Uebertragungslage { LaufendeFahrten = laufend.Length, NichtAbgerechneteFahrten = offen.Length },
-                    new Dictionary<string, string[]> { ["laufende-fahrten"] = laufend, ["nicht-abgerechnete-fahrten"] = offen }),
+                Hindernisse = Uebertragungsregeln.Hindernisse(new Uebertragungslage
+                {
+                    LaufendeFahrten = Anzahl("laufende-fahrten"), NichtAbgerechneteFahrten = Anzahl("nicht-abgerechnete-fahrten"),
+                    FahrzeugeInWerkstatt = Anzahl("fahrzeuge-in-werkstatt"), OffeneWerkstattauftraege = Anzahl("werkstattauftraege"),
+                    OffeneFahrauftraege = Anzahl("fahrauftraege"), OffeneTeilebestellungen = Anzahl("teilebestellungen"),
+                    OffeneLeerfahrten = Anzahl("leerfahrten"), OffeneBuslinien = Anzahl("buslinien"),
+                }, hindernisse),
                 Niederlassungen = zweige.Select(n => new Uebertragungsposten(n.Id, n.Ort, n.Firma, Spiel: n.SpielKurz)).ToArray(),
                 Lkw = zweige.SelectMany(n => n.Lkws ?? []).Select(f => new Uebertragungsposten(f.Id, f.Marke + " " + f.Modell, f.Kennzeichen ?? "", Bezug: f.NiederlassungId)).ToArray(),
                 Anhaenger = zweige.SelectMany(n => n.Anhaengerliste ?? []).Select(f => new Uebertragungsposten(f.Id, f.Eigenname, f.Kennzeichen ?? "", Bezug: f.NiederlassungId, Anhaenger: true)).ToArray(),
                 Mitglieder = Personal.Mitglieder(ich).Where(m => !m.IstInhaber).Select(m => new Uebertragungsposten(m.UserId, m.Name, m.Rolle)).ToArray(),
                 Rollen = Personal.Rollen(ich).Where(r => !r.IstInhaberrolle).Select(r => new Uebertragungsposten(r.Id, r.Name)).ToArray(),
+                Partnerschaften = Partner.Partnerschaften(l, firma.Id).Select(p => new Uebertragungsposten(p.Id, p.Name, p.Tag)).ToArray(),
+                Fahrtmonate = monate,
+                // Schulden: die laufenden Kredite mit ihrem Rest.
+                Schulden = l.Liste<Kreditzeile>("kredite", firma.Id).Where(k => k.Laeuft && k.Rest > 0)
+                    .Select(k => new Uebertragungsschuld($"Kredit #{k.Id}", Geld.Cents(k.Rest), Steuerregeln.Spiel(k.Ats))).ToArray(),
+                Steuer = [.. Steuer(l, firma, false, jetzt), .. Steuer(l, firma, true, jetzt)],
+                SteuerKasseEts2Cents = Ruecklage(l, firma.Id, false), SteuerKasseAtsCents = Ruecklage(l, firma.Id, true),
                 HatApiZugang = firma.Zugang is not null,
             };
         });
@@ -288,6 +327,41 @@ public static class Spedition
     private static string Fahrtzeile(MibeNix.Contracts.Jobs.JobRow j) => $"{j.CargoName}, {j.SourceCity} – {j.DestinationCity} ({j.DriverName})";
 
     private static Uebertragungsanfrage Als(JsonObject o) => o.Deserialize<Uebertragungsanfrage>(Lager.Json)!;
+
+    /// <summary>
+    /// Die Steuer, die bei der Übertragung fällig wird: je Steuermonat ohne Bescheid (der offene Vormonat und der laufende),
+    /// der kein Probemonat ist, nach den Buchungen der Kasse in dem Monat (Steuerregeln.Zaehle, Rechne).
+    /// </summary>
+    private static IEnumerable<Uebertragungsschuld> Steuer(Lager l, Firma firma, bool ats, DateTime jetzt)
+    {
+        var spiel = Steuerregeln.Spiel(ats);
+        var gegruendet = Blatt(l, firma).Gegruendet;
+        var erklaert = l.Liste<Steuerbescheidzeile>("steuerbescheide", firma.Id).Where(b => b.Ats == ats).Select(b => b.Monat).ToArray();
+        foreach (var monat in new[] { Steuerregeln.OffenerMonat(jetzt), Steuerregeln.Monatsanfang(jetzt) })
+        {
+            if (monat is not { } m || m < Steuerregeln.Stichtag || erklaert.Contains(m)
+                || Steuerregeln.IstProbemonat(m, gegruendet)) continue;
+            var (einnahmen, ausgaben) = Steuersummen(l, firma.Id, spiel, am => Steuerregeln.Monatsanfang(am) == m);
+            var steuer = Steuerregeln.Rechne(einnahmen, ausgaben, ats ? 1 : 0).SteuerCents;
+            if (steuer > 0) yield return new Uebertragungsschuld("Steuer " + Steuerregeln.Monatsname(m), steuer, spiel);
+        }
+    }
+
+    /// <summary>Die Steuerrücklage der Kasse je Spiel, wie Geld sie dem Steuerblatt nennt: ihr Satz von den Einnahmen, abzüglich des Verbrauchten.</summary>
+    private static long Ruecklage(Lager l, int firma, bool ats)
+    {
+        var spiel = Steuerregeln.Spiel(ats);
+        var prozent = (int?)l.Sammlung("einstellungen").FirstOrDefault(e => (int?)e[Lager.Firmenfeld] == firma && (string?)e["name"] == "steuersatz-" + spiel)?["prozent"] ?? 0;
+        var verbraucht = l.Eintraege("steuerbescheide", firma).Sum(o => (decimal?)o["_ruecklage"] ?? 0);
+        return Steuerregeln.RuecklageCents(Steuersummen(l, firma, spiel, _ => true).Einnahmen, prozent) - Geld.Cents(verbraucht);
+    }
+
+    /// <summary>Einnahmen und Ausgaben der Kasse in dem Spiel, jede Buchung nach ihrer Art (Steuerregeln.Zaehle).</summary>
+    private static (long Einnahmen, long Ausgaben) Steuersummen(Lager l, int firma, string spiel, Func<DateTime, bool> wann) =>
+        Steuerregeln.Zaehle(l.Sammlung(Geld.Buchungen).Where(o => (string?)o["_konto"] == Geld.Firmenkonto(firma))
+            .Select(o => (Buchung: o.Deserialize<Buchung>(Lager.Json)!, Art: (string?)o["_art"] ?? ""))
+            .Where(x => Waehrung.Normalisiere(x.Buchung.Game) == spiel && wann(x.Buchung.CreatedAt))
+            .Select(x => (x.Art, x.Buchung.AmountCents)));
 
     private static Xpstand Xp(Ich ich)
     {
