@@ -160,7 +160,9 @@ public static class Admin
             var neu = ich.Lager.Neu("ankuendigungen", new Ankuendigung
             {
                 Stufe = wunsch.Stufe, Titel = wunsch.Titel, Text = wunsch.Text, Von = ich.Nutzer.Name, Erstellt = DateTime.UtcNow,
-                Bis = wunsch.Bis, Sichtbar = true, Empfaengerzahl = ich.Lager.Nutzer.Count,
+                Ab = wunsch.Ab, Bis = wunsch.Bis, Sichtbar = true, CompanyId = wunsch.CompanyId, NurOpenBeta = wunsch.NurOpenBeta,
+                Spedition = wunsch.CompanyId is { } f ? ich.Lager.FirmaMit(f).Name : null,
+                Empfaengerzahl = wunsch.CompanyId is { } g ? ich.Lager.Mitglieder.Count(m => m.FirmaId == g) : ich.Lager.Nutzer.Count,
             });
             Zeilen.Vermerke(ich, "ankuendigungen", (int)neu["id"]!, "titel", null, wunsch.Titel);
             melder.AnAlle("AnkuendigungGeaendert");
@@ -168,9 +170,12 @@ public static class Admin
         });
         ankuendigungen.MapPatch("{id:int}", (int id, Ankuendigungsaenderung a, Ich ich, Melder melder) =>
         {
-            ich.Lager.Zeile("ankuendigungen", id).Setze(new
+            // Abschalten schickt leere Texte (ApiClient.AnkuendigungAbschaltenAsync): dann gilt nur die Schaltung, der Inhalt
+            // bleibt fürs Archiv und zum Wiederanschalten.
+            if (!a.Sichtbar) ich.Lager.Zeile("ankuendigungen", id).Setze(new { a.Sichtbar });
+            else ich.Lager.Zeile("ankuendigungen", id).Setze(new
             {
-                a.Titel, a.Text, a.Stufe, a.Ab, a.Bis, a.CompanyId, a.Sichtbar,
+                a.Titel, a.Text, a.Stufe, a.Ab, a.Bis, a.CompanyId, a.Sichtbar, NurOpenBeta = a.NurOpenBeta == true,
                 Spedition = a.CompanyId is { } f ? ich.Lager.FirmaMit(f).Name : null,
                 Empfaengerzahl = a.CompanyId is { } g ? ich.Lager.Mitglieder.Count(m => m.FirmaId == g) : ich.Lager.Nutzer.Count,
             });
