@@ -104,6 +104,8 @@ public sealed partial class AdminpanelViewModel : ObservableObject
         // Ankuendigungsregeln.Ende may yield null, which clears the end fields.
         NeueAnkuendigungBisDatum = ende is { } ende0 ? $"{ende0:dd.MM.yyyy}" : "";
         NeueAnkuendigungBisUhrzeit = ende is { } ende1 ? $"{ende1:HH:mm}" : "";
+        // Die Zusammenfassung steht schon in der Vorschau dieses Schritts, nicht erst nach dem Schrittwechsel.
+        AktualisiereAnkuendigungspruefung();
     }
 
     [RelayCommand]

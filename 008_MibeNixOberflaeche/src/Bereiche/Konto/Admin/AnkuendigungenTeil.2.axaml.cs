@@ -43,23 +43,23 @@ public partial class AnkuendigungenTeil : UserControl
                 BorderThickness = new Thickness(1)
             };
             rahmen.Classes.Add("schritt");
-            // The "an" and "fertig" classes follow IstAktiv and IstErledigt of the bound step, so
+            // The "an" and "fertig" classes follow Aktiv and Erledigt of the bound step, so
             // styles keyed on them restyle both border and text.
-            rahmen.BindClass("an", new Binding("IstAktiv"), null);
-            rahmen.BindClass("fertig", new Binding("IstErledigt"), null);
+            rahmen.BindClass("an", new Binding("Aktiv"), null);
+            rahmen.BindClass("fertig", new Binding("Erledigt"), null);
 
             var text = new TextBlock();
             rahmen.Child = text;
             text.Classes.Add("schritt");
-            text.BindClass("an", new Binding("IstAktiv"), null);
-            text.BindClass("fertig", new Binding("IstErledigt"), null);
+            text.BindClass("an", new Binding("Aktiv"), null);
+            text.BindClass("fertig", new Binding("Erledigt"), null);
             // Without a PsFont FontFamily resource in reach, the inherited font stays.
             if (this.TryFindResource("PsFont", out var schrift) && schrift is FontFamily familie)
             {
                 text.FontFamily = familie;
             }
             text.FontSize = 12.5;
-            text.Bind(TextBlock.TextProperty, new Binding("Bezeichnung"));
+            text.Bind(TextBlock.TextProperty, new Binding("Name"));
 
             return rahmen;
         });

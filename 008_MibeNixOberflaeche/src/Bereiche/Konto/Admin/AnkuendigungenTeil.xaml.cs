@@ -5,22 +5,11 @@ using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
-using MibeNix.Bibliotheken.General;
 using Avalonia.Media;
-using MibeNix.Bibliotheken.ServerCom;
-using MibeNix.Oberflaeche.Bereiche.Start.Teile;
-using MibeNix.Oberflaeche.Bereiche.Start.Teile.TabellenTeile;
 using MibeNix.ViewModels;
-using MibeNix.ViewModels.Konto.Admin;
-using static MibeNix.Bibliotheken.ServerCom.Werkzeuge;
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 public partial class AnkuendigungenTeil : UserControl
 {
-    public AnkuendigungenTeil()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Builds one announcement card in code; every binding expects the announcement as DataContext,
     /// except those that go through BindeAnPanel.
@@ -46,7 +35,7 @@ public partial class AnkuendigungenTeil : UserControl
         var streifen = new Border { CornerRadius = new CornerRadius(12, 0, 0, 12) };
         Grid.SetColumn(streifen, 0);
         streifen.Classes.Add("streifen");
-        BindeKlassen(streifen, "Art", "wichtig", "wartung", "fix", "changelog");
+        BindeKlassen(streifen, "Farbart", "wichtig", "wartung", "fix", "changelog");
         raster.Children.Add(streifen);
 
         var inhalt = new StackPanel { Margin = new Thickness(14, 12, 16, 14) };
@@ -62,15 +51,15 @@ public partial class AnkuendigungenTeil : UserControl
         DockPanel.SetDock(zeit, Dock.Right);
         SetzeRessource(zeit, TextBlock.FontFamilyProperty, "PsFont");
         SetzeRessource(zeit, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
-        zeit.Bind(TextBlock.TextProperty, new Binding("ZeitText"));
+        zeit.Bind(TextBlock.TextProperty, new Binding("Startzeile"));
         kopf.Children.Add(zeit);
 
         var marken = new StackPanel { Orientation = Orientation.Horizontal };
         kopf.Children.Add(marken);
         // The badge colour classes follow the same Art values as the stripe, so both always show
         // the same kind.
-        marken.Children.Add(BaueMarke("stufe", "Art", "ArtText", new Thickness(0), "wichtig", "wartung", "fix", "changelog"));
-        marken.Children.Add(BaueMarke("zustand", "Zustand", "ZustandText", new Thickness(6, 0, 0, 0), "laeuft", "geplant", "aus"));
+        marken.Children.Add(BaueMarke("stufe", "Farbart", "Stufentext", new Thickness(0), "wichtig", "wartung", "fix", "changelog"));
+        marken.Children.Add(BaueMarke("zustand", "Zustandsart", "Zustandschip", new Thickness(6, 0, 0, 0), "laeuft", "geplant", "aus"));
 
         var titel = BaueFliesstext(13.5, "PsBrushTextPrimary", new Thickness(0, 6, 0, 0), "Titel");
         titel.FontWeight = FontWeight.SemiBold;
@@ -100,38 +89,38 @@ public partial class AnkuendigungenTeil : UserControl
         };
         // OneWay keeps the bar from writing back into the announcement; values outside 0 to 100
         // are held at the bar's limits.
-        reichweite.Bind(ProgressBar.ValueProperty, new Binding("ReichweiteProzent") { Mode = BindingMode.OneWay });
+        reichweite.Bind(ProgressBar.ValueProperty, new Binding("Anteil") { Mode = BindingMode.OneWay });
         reichweiteSpalte.Children.Add(reichweite);
-        reichweiteSpalte.Children.Add(BaueFliesstext(12.5, "PsBrushTextQuiet", new Thickness(0, 4, 0, 0), "ReichweiteText"));
+        reichweiteSpalte.Children.Add(BaueFliesstext(12.5, "PsBrushTextQuiet", new Thickness(0, 4, 0, 0), "Reichweitezeile"));
 
         var herkunftSpalte = new StackPanel();
         Grid.SetColumn(herkunftSpalte, 2);
         angaben.Children.Add(herkunftSpalte);
         herkunftSpalte.Children.Add(BaueBeschriftung("WER UND WANN"));
-        herkunftSpalte.Children.Add(BaueFliesstext(12.5, "PsBrushTextQuiet", new Thickness(0, 6, 0, 0), "ErstelltVon"));
-        herkunftSpalte.Children.Add(BaueFliesstext(12.5, "PsBrushTextQuiet", new Thickness(0), "ZeitraumText"));
+        herkunftSpalte.Children.Add(BaueFliesstext(12.5, "PsBrushTextQuiet", new Thickness(0, 6, 0, 0), "Verfasserzeile"));
+        herkunftSpalte.Children.Add(BaueFliesstext(12.5, "PsBrushTextQuiet", new Thickness(0), "Laufzeitzeile"));
 
         var knoepfe = new WrapPanel { Margin = new Thickness(0, 10, 0, 0) };
         // The whole button row is hidden unless the panel allows managing announcements; single
         // buttons may still be hidden by their own bindings.
-        knoepfe.Bind(Visual.IsVisibleProperty, BindeAnPanel("KannAnkuendigungenVerwalten"));
+        knoepfe.Bind(Visual.IsVisibleProperty, BindeAnPanel("DarfAnkuendigen"));
         inhalt.Children.Add(knoepfe);
 
-        knoepfe.Children.Add(BaueKnopf("Bearbeiten", "AnkuendigungBearbeitenCommand", new Thickness(0, 0, 6, 0)));
+        knoepfe.Children.Add(BaueKnopf("Bearbeiten", "BearbeiteAnkuendigungCommand", new Thickness(0, 0, 6, 0)));
 
         var abschalten = BaueKnopf("Abschalten", "AnkuendigungAbschaltenCommand", new Thickness(0, 0, 6, 0));
         SetzeRessource(abschalten, Button.ForegroundProperty, "PsBrushDanger");
         abschalten.Bind(Visual.IsVisibleProperty, new Binding("IstAktiv"));
         knoepfe.Children.Add(abschalten);
 
-        var anschalten = BaueKnopf("Wieder anschalten", "AnkuendigungAnschaltenCommand", new Thickness(0, 0, 6, 0));
+        var anschalten = BaueKnopf("Wieder anschalten", "SchalteAnkuendigungWiederAnCommand", new Thickness(0, 0, 6, 0));
         SetzeRessource(anschalten, Button.ForegroundProperty, "PsBrushFahrt");
         // The negated path makes exactly one of the two switch buttons visible at any time for the
         // same IstAktiv value.
         anschalten.Bind(Visual.IsVisibleProperty, new Binding("!IstAktiv"));
         knoepfe.Children.Add(anschalten);
 
-        knoepfe.Children.Add(BaueKnopf("Als neue kopieren", "AnkuendigungKopierenCommand", new Thickness(0)));
+        knoepfe.Children.Add(BaueKnopf("Als neue kopieren", "KopiereAnkuendigungCommand", new Thickness(0)));
 
         return karte;
     }
