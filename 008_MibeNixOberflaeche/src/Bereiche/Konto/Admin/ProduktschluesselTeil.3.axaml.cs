@@ -17,10 +17,10 @@ public partial class ProduktschluesselTeil : UserControl {
             // the same place; which one shows depends only on the bool bindings, and more than one
             // can be visible at once if several flags are true.
             var raster = new Grid { VerticalAlignment = VerticalAlignment.Center };
-            raster.Children.Add(ErstelleStatusMarke("IstAktiv", "PsBrushFahrtRand", "PsBrushFahrt"));
-            raster.Children.Add(ErstelleStatusMarke("IstPausiert", "PsBrushPauseRand", "PsBrushPause"));
-            raster.Children.Add(ErstelleStatusMarke("IstHervorgehoben", "PsBrushAccent", "PsBrushAccentBright"));
-            raster.Children.Add(ErstelleStatusMarke("IstUngueltig", "PsBrushDangerRand", "PsBrushDanger"));
+            raster.Children.Add(ErstelleStatusMarke("IstGruen", "PsBrushFahrtRand", "PsBrushFahrt"));
+            raster.Children.Add(ErstelleStatusMarke("IstGelb", "PsBrushPauseRand", "PsBrushPause"));
+            raster.Children.Add(ErstelleStatusMarke("IstCyan", "PsBrushAccent", "PsBrushAccentBright"));
+            raster.Children.Add(ErstelleStatusMarke("IstRot", "PsBrushDangerRand", "PsBrushDanger"));
             return raster;
         });
 
@@ -30,7 +30,7 @@ public partial class ProduktschluesselTeil : UserControl {
         // badges that already exist.
         text.Bind(TextBlock.FontFamilyProperty, text.GetResourceObservable("PsFont"));
         text.Bind(TextBlock.ForegroundProperty, text.GetResourceObservable(textPinsel));
-        text.Bind(TextBlock.TextProperty, new Binding("Status"));
+        text.Bind(TextBlock.TextProperty, new Binding("Titel"));
 
         var marke = new Border {
             CornerRadius = new CornerRadius(4),

@@ -49,7 +49,7 @@ public partial class ProduktschluesselTeil : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         code.Bind(TextBlock.ForegroundProperty, code.GetResourceObservable("PsBrushTextPrimary"));
-        code.Bind(TextBlock.TextProperty, new Binding("Code"));
+        code.Bind(TextBlock.TextProperty, new Binding("Schluessel"));
         raster.Children.Add(code);
 
         var chip = new ContentControl
@@ -60,7 +60,8 @@ public partial class ProduktschluesselTeil : UserControl
         // An empty binding passes the whole row item, not one property, so the chip template
         // receives the same object the row is bound to.
         chip.Bind(ContentControl.ContentProperty, new Binding());
-        chip.Bind(ContentControl.ContentTemplateProperty, chip.GetResourceObservable("Schluesselchip"));
+        // Der Chip ist die Urteilsmarke aus ProduktschluesselTeil.3.
+        chip.ContentTemplate = ErstelleStatusVorlage();
         raster.Children.Add(chip);
 
         var zusatz = new TextBlock
@@ -71,7 +72,7 @@ public partial class ProduktschluesselTeil : UserControl
         Grid.SetColumn(zusatz, 2);
         zusatz.Bind(TextBlock.FontFamilyProperty, zusatz.GetResourceObservable("PsFont"));
         zusatz.Bind(TextBlock.ForegroundProperty, zusatz.GetResourceObservable("PsBrushTextQuiet"));
-        zusatz.Bind(TextBlock.TextProperty, new Binding("Status"));
+        zusatz.Bind(TextBlock.TextProperty, new Binding("Uhrzeit"));
         raster.Children.Add(zusatz);
 
         return rahmen;
