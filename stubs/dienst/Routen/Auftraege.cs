@@ -234,7 +234,9 @@ public static class Auftraege
             var stadt = art == Spielereignisart.Getankt ? Karte.Stadt(ich.Lager, meldung.Spiel, meldung.WeltX, meldung.WeltZ) ?? "" : "";
             var betriebstankstelle = stadt.Length > 0 && ich.Firma is not null && Niederlassungen.Meine(ich)
                 .Any(n => n.Spiel == meldung.Spiel && n.HatTankstelle && string.Equals(n.Stadt, stadt, StringComparison.OrdinalIgnoreCase));
-            var antwort = new Fahrtereignisantwort(gebucht, meldung.Art, betrag, beschreibung, zahltFahrer, betriebstankstelle, stadt);
+            // Die Antwort zählt die Arten des Dienstes: Tanken 9, Strafen 10 (Fahrtereignisantwort.Meldung).
+            var dienstart = art switch { Spielereignisart.Getankt => 9, Spielereignisart.Bussgeld or Spielereignisart.OhneLicht => 10, _ => meldung.Art };
+            var antwort = new Fahrtereignisantwort(gebucht, dienstart, betrag, beschreibung, zahltFahrer, betriebstankstelle, stadt);
             if (Ereigniskennung.Pruefe(meldung.Meldungskennung) is { } neu)
                 gemeldet.Add(new JsonObject { ["id"] = ich.Lager.NeueId(), ["kennung"] = neu, ["antwort"] = JsonSerializer.SerializeToNode(antwort, Lager.Json) });
             return antwort;
