@@ -129,6 +129,9 @@ public static class Auftraege
             if ((int?)o[Lager.Firmenfeld] is { } firma)
                 Geld.BucheFirma(ich.Lager, melder, firma, Spiel(zeile.Game), Geld.Cents(zeile.Nettoerloes),
                     $"Auftrag #{zeile.Id}: {zeile.CargoName}, {zeile.SourceCity} → {zeile.DestinationCity}", zeile.DriverName, "JobIncome");
+            // Die Ablieferung ist die Ankunft der Etappe der Dispo, die der Fahrer zwischen den Städten fährt; jede bringt der Firma XP.
+            var disponiert = !zeile.Busfahrt && Dispo.Abgeliefert(ich, melder, zeile.SourceCity, zeile.DestinationCity);
+            if ((int?)o[Lager.Firmenfeld] is { } xpFirma) Xp(ich.Lager, xpFirma, zeile, disponiert);
             Geaendert(melder, o, zaehler: true);
             Auffaelliges.Pruefe(ich, melder, o, zeile, ende);
             return new Auftragsergebnis(zeile.GrossIncome, zeile.CargoDamagePercent, zeile.TrailerDamagePercent, false, false, false);
@@ -249,6 +252,21 @@ public static class Auftraege
     }
 
     public static string Spiel(SpielArt spiel) => spiel == SpielArt.Ats ? Waehrung.Ats : Waehrung.Ets2;
+
+    /// <summary>
+    /// Die XP einer Ablieferung für die Firma (Xpregeln.FahrtXp nach Strecke, Frachtschaden und Dispo), in dem, was die Tagesgrenze des
+    /// Fahrers heute noch lässt (MitTageslimit); je Anteil ein Eintrag unter "xp". Bonusaufträge kennt der Stand-in keine.
+    /// </summary>
+    private static void Xp(Lager l, int firma, JobRow zeile, bool dispo)
+    {
+        var jetzt = DateTime.UtcNow;
+        var seine = l.Sammlung(Fahrten).Where(o => (int?)o["userId"] == zeile.UserId).Select(o => (long)((int?)o["id"] ?? 0)).ToHashSet();
+        var heuteSchon = l.Liste<Xpeintrag>("xp", null).Where(e => e.Quelle is Xpregeln.QuelleFahrt or Xpregeln.QuelleQualitaet or Xpregeln.QuelleBonus
+            && seine.Contains(e.Bezug) && Xpregeln.Tageszahl(e.Zeitpunkt) == Xpregeln.Tageszahl(jetzt)).Sum(e => (long)e.Xp);
+        var xp = Xpregeln.MitTageslimit(Xpregeln.FahrtXp(zeile.StreckenKm, zeile.CargoDamagePercent, dispo, false), heuteSchon);
+        foreach (var (quelle, punkte) in new[] { (Xpregeln.QuelleFahrt, xp.Fahrt), (Xpregeln.QuelleQualitaet, xp.Qualitaet), (Xpregeln.QuelleBonus, xp.Bonus) })
+            if (punkte > 0) l.Neu("xp", new Xpeintrag(jetzt, quelle, zeile.Id, punkte, $"Auftrag #{zeile.Id}: {zeile.CargoName}", zeile.DriverName), firma);
+    }
 
     /// <summary>Eine Fahrt des Anrufers oder seiner Firma; sonst 404.</summary>
     private static (JsonObject Eintrag, JobRow Zeile) Fahrt(Ich ich, int id)

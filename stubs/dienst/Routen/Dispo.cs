@@ -2,15 +2,18 @@
 using System.Text.Json;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Dispo;
+using MibeNix.Contracts.Finanzen;
 using MibeNix.Contracts.Jobs;
 using MibeNix.Contracts.Niederlassungen;
+using MibeNix.Contracts.Wartung;
 
 namespace MibeNix.Stubs.Dienst.Routen;
 
 /// <summary>
 /// Sammlungen: "dispo" (Fahrauftrag), "frachtangebote" (Frachtangebot), "leerfahrten" (Dispoleerfahrt),
 /// "buslinien" (Buslinienplan), "kartendlcs" (Kartendlc), "spielstrecken" (Spielstrecke, Spiel unter "spiel"),
-/// "stadtkuerzel" (Stadtkuerzel, Spiel unter "spiel"). Jede Änderung meldet DispoGeaendert an die Firma.
+/// "stadtkuerzel" (Stadtkuerzel, Spiel unter "spiel"), "etappenbeginne" (Etappenbeginn unter der Nummer der Etappe).
+/// Jede Änderung meldet DispoGeaendert an die Firma.
 /// </summary>
 public static class Dispo
 {
@@ -45,7 +48,7 @@ public static class Dispo
         app.MapPost("api/dispo", (string? markt, Fahrauftragswunsch w, Ich ich, Melder melder) =>
         {
             var auftrag = NeuerAuftrag(ich, Neu(ich, w.Spiel, w.VonStadt ?? "", w.VonFirma ?? "", w.NachStadt ?? "", w.NachFirma ?? "",
-                w.Fracht ?? "", w.Tonnen, null, w.Ladung) with { Bemerkung = w.Bemerkung ?? "", FaelligAm = w.FaelligAm }, ich.MeineFirma.Id);
+                w.Fracht ?? "", w.Tonnen, Km(ich, w.Spiel, w.VonStadt ?? "", w.NachStadt ?? ""), w.Ladung) with { Bemerkung = w.Bemerkung ?? "", FaelligAm = w.FaelligAm }, ich.MeineFirma.Id);
             if (w.FahrerId is { } fahrer) Setze(ich, auftrag with { Zuteilungen = [Zuteilung(ich, auftrag, fahrer, null)] });
             return Geaendert(ich, melder, markt);
         });
@@ -100,7 +103,8 @@ public static class Dispo
         {
             var auftrag = Auftrag(ich, id);
             var zuteilung = auftrag.Zuteilungen.FirstOrDefault(z => z.FahrerId == fahrerId) ?? Zuteilung(ich, auftrag, fahrerId, null);
-            // Die Strecke des Auftrags und die schon geplanten Etappen kennen ihre km; der Wunsch trägt keine.
+            // Die Strecke des Auftrags und die schon geplanten Etappen kennen ihre km, sonst die Strecken, die der Dienst kennt; der
+            // Wunsch trägt keine.
             var strecken = auftrag.Zuteilungen.SelectMany(z => z.Etappen).Select(e => (e.Von, e.Nach, e.Km))
                 .Prepend((Von: auftrag.VonStadt, Nach: auftrag.NachStadt, auftrag.Km)).ToArray();
             // Der Plan schickt die offenen Etappen der Reihe nach wieder mit: sie behalten ihre Kettenstelle, jede neue Etappe
@@ -108,7 +112,8 @@ public static class Dispo
             var offen = zuteilung.Etappen.Where(e => !e.Erledigt).ToArray();
             var stelle = Anhaenger(ich).FirstOrDefault(x => x.Id == zuteilung.AnhaengerId) is { } a ? Naechste(ich, a) : 0;
             var etappen = plan.Etappen.Select((e, i) => new Etappe(ich.Lager.NeueId(), i + 1, e.Art, e.Von, e.Nach, e.Tonnen, false,
-                e.VonFirma, e.NachFirma, strecken.FirstOrDefault(s => s.Von == e.Von && s.Nach == e.Nach && s.Km is not null).Km,
+                e.VonFirma, e.NachFirma, strecken.FirstOrDefault(s => s.Von == e.Von && s.Nach == e.Nach && s.Km is not null).Km
+                    ?? Km(ich, auftrag.Spiel, e.Von, e.Nach),
                 FahrerId: e.FahrerId ?? fahrerId, Fahrer: ich.Lager.NutzerMit(e.FahrerId ?? fahrerId).Name,
                 Kettenstelle: i < offen.Length && (offen[i].Art, offen[i].Von, offen[i].Nach) == (e.Art, e.Von, e.Nach) ? offen[i].Kettenstelle : stelle++))
                 .ToArray();
@@ -174,18 +179,29 @@ public static class Dispo
         app.MapGet("api/dispo/meinplan/spielstand", (Ich ich) => new Spielstandpaket(Meine(ich)
             .Where(p => !p.Etappe.Erledigt && p.Etappe.Art == Etappenart.Beladen).Select(p => Spielstand(ich, p.Auftrag, p.Etappe)).ToArray(), 0));
 
-        app.MapPost("api/dispo/etappen/{id:int}/beginn", (int id, Etappenbeginn _, Ich ich, Melder melder) =>
+        app.MapPost("api/dispo/etappen/{id:int}/beginn", (int id, Etappenbeginn beginn, Ich ich, Melder melder) =>
         {
             AendereEtappe(ich, id, e => e with { Faehrt = true });
+            // Tacho und Ort des Beginns, gegen die die Ankunft gerechnet wird.
+            var beginne = ich.Lager.Sammlung("etappenbeginne");
+            beginne.RemoveAll(o => (int?)o["id"] == id);
+            beginne.Add(JsonSerializer.SerializeToNode(beginn, Lager.Json)!.AsObject());
+            beginne[^1]["id"] = id;
             melder.AnFirma(ich.FirmaId, "DispoGeaendert");
             return Results.NoContent();
         });
 
-        app.MapPost("api/dispo/etappen/{id:int}/ankunft", (int id, Ankunftsmeldung _, Ich ich, Melder melder) =>
+        app.MapPost("api/dispo/etappen/{id:int}/ankunft", (int id, Ankunftsmeldung m, Ich ich, Melder melder) =>
         {
-            AendereEtappe(ich, id, e => e with { Faehrt = false, Erledigt = true });
-            melder.AnFirma(ich.FirmaId, "DispoGeaendert");
-            return new Ankunftsergebnis(true, "");
+            var (auftrag, etappe) = Meine(ich).FirstOrDefault(p => p.Etappe.Id == id);
+            if (auftrag is null || etappe.Erledigt) throw Fehler.NichtDa();
+            // Die Ankunft zählt nach den Ankunftsregeln: ohne Sprung und mit so vielen km auf dem Tacho seit dem Beginn, wie die Luftlinie
+            // vom Ort des Beginns verlangt.
+            var beginn = ich.Lager.Sammlung("etappenbeginne").FirstOrDefault(o => (int?)o["id"] == id)?.Deserialize<Etappenbeginn>(Lager.Json);
+            var grund = Ankunftsregeln.Grund(m.Sprung, beginn is null || Ankunftsregeln.KilometerReichen(m.TachoKm - beginn.TachoKm, m.FaehreKm,
+                Ankunftsregeln.MindestKm(beginn.X, beginn.Z, m.X, m.Z)));
+            Ankunft(ich, melder, auftrag, etappe, grund.Length == 0);
+            return new Ankunftsergebnis(grund.Length == 0, grund);
         });
 
         app.MapGet("api/dispo/eigenfracht/{anhaengerId:int}", (int anhaengerId, Ich ich) =>
@@ -234,6 +250,10 @@ public static class Dispo
         app.MapDelete("api/dispo/{id:int}", (int id, string? markt, Ich ich, Melder melder) =>
         {
             var auftrag = Auftrag(ich, id);
+            // Ein begonnener Auftrag kostet die Strafe, die die Seite ansagt (Fahrauftrag.Loeschstrafe nach Disporegeln.Loeschstrafe).
+            if (auftrag.Loeschstrafe > 0)
+                Geld.BucheFirma(ich.Lager, melder, ich.MeineFirma.Id, auftrag.Spiel == 1 ? Waehrung.Ats : Waehrung.Ets2, -auftrag.Loeschstrafe,
+                    $"Dispo-Auftrag #{auftrag.Id} gelöscht: {auftrag.Fracht}", ich.Nutzer.Name);
             ich.Lager.Entferne(Auftraege, id, ich.FirmaId);
             foreach (var z in auftrag.Zuteilungen) melder.AnNutzer(z.FahrerId, "DispoGeaendert");
             return Geaendert(ich, melder, markt);
@@ -281,14 +301,14 @@ public static class Dispo
 
         // — Buslinien —
 
-        app.Liste<Buslinienplan>("api/dispo/buslinien", "buslinien");
+        app.MapGet("api/dispo/buslinien", (Ich ich) => Buslinien(ich));
 
         app.MapPost("api/dispo/buslinien", (Buslinienwunsch w, Ich ich, Melder melder) =>
         {
             ich.Lager.Neu("buslinien", new Buslinienplan(0, w.FahrerId, ich.Lager.NutzerMit(w.FahrerId).Name, w.VonStadt, w.NachStadt,
                 DateTime.UtcNow.AddDays(Math.Max(1, w.Tage)), w.Notiz, Buslinienstatus.Offen, w.Halte) { KannEntfernen = true }, ich.MeineFirma.Id);
             melder.AnFirma(ich.FirmaId, "DispoGeaendert");
-            return ich.Lager.Liste<Buslinienplan>("buslinien", ich.FirmaId);
+            return Buslinien(ich);
         });
 
         app.Entfernen<Buslinienplan>("api/dispo/buslinien/{id:int}", "buslinien");
@@ -390,7 +410,9 @@ public static class Dispo
         var (auftrag, jetzt) = offen[0];
         var danach = offen.Skip(1).FirstOrDefault(p => p.Auftrag.Id == auftrag.Id).Etappe;
         return new Dispoplan(auftrag.Id, auftrag.Spiel, auftrag.Fracht, $"{auftrag.VonStadt} → {auftrag.NachStadt}", jetzt, danach,
-            auftrag.TonnenGefahren, auftrag.Tonnen, auftrag.FaelligAm, jetzt.Faehrt || Meine(ich).Any(p => p.Auftrag.Id == auftrag.Id && p.Etappe.Erledigt), [],
+            auftrag.TonnenGefahren, auftrag.Tonnen, auftrag.FaelligAm, jetzt.Faehrt || Meine(ich).Any(p => p.Auftrag.Id == auftrag.Id && p.Etappe.Erledigt),
+            // Die Ziele: die Plätze der Firma, zu der die Etappe fährt (Kaufstädte).
+            [.. Plaetze(ich, auftrag.Spiel, jetzt.Nach, jetzt.NachFirma).Select(p => new Zielpunkt(p.Platz.X, p.Platz.Z))],
             Kette: offen.Where(p => p.Auftrag.Id == auftrag.Id)
                 .Select(p => new Planfahrt(p.Etappe.Art, p.Etappe.Von, p.Etappe.VonFirma, p.Etappe.Nach, p.Etappe.NachFirma, p.Etappe.Tonnen, auftrag.Fracht)).ToArray());
     }
@@ -403,6 +425,73 @@ public static class Dispo
         {
             Zuteilungen = auftrag.Zuteilungen.Select(z => z with { Etappen = z.Etappen.Select(e => e.Id == id ? wie(e) : e).ToArray() }).ToArray(),
         });
+    }
+
+    /// <summary>
+    /// Die Ankunft einer Etappe des Anrufers: sie ist gefahren. Zählt sie und war sie beladen, kommen ihre Tonnen auf Auftrag und Zuteilung,
+    /// und die Kasse der Firma bekommt den Anteil am Preis (Disporegeln.Auszahlung, die letzte Fahrt den Rest) ohne den Abzug für den
+    /// Verzug (Strafprozent, StrafeCents). Sind alle Tonnen gefahren und alle Etappen erledigt, ist der Auftrag erledigt.
+    /// </summary>
+    private static void Ankunft(Ich ich, Melder melder, Fahrauftrag auftrag, Etappe etappe, bool zaehlt)
+    {
+        var tonnen = zaehlt && etappe.Beladen ? etappe.Tonnen : 0;
+        auftrag = auftrag with
+        {
+            TonnenGefahren = auftrag.TonnenGefahren + tonnen,
+            Zuteilungen = [.. auftrag.Zuteilungen.Select(z => z.Etappen.All(e => e.Id != etappe.Id) ? z : z with
+            {
+                FahrtenErledigt = z.FahrtenErledigt + (tonnen > 0 ? 1 : 0), TonnenGefahren = z.TonnenGefahren + tonnen,
+                Etappen = [.. z.Etappen.Select(e => e.Id == etappe.Id ? e with { Faehrt = false, Erledigt = true } : e)],
+            })],
+        };
+        var gefahren = auftrag.Tonnen is { } gesamt and > 0 ? auftrag.TonnenGefahren >= gesamt : auftrag.AlleEtappen.Where(e => e.Beladen).All(e => e.Erledigt);
+        if (tonnen > 0 && auftrag.PreisCents is { } preis and > 0)
+        {
+            var auszahlung = Disporegeln.Auszahlung(preis, auftrag.Zuteilungen.Sum(z => z.FahrtenGeplant), auftrag.AusgezahltCents + auftrag.StrafeCents, gefahren);
+            var strafe = Disporegeln.StrafeCents(auszahlung, Disporegeln.Strafprozent(auftrag.FaelligAm, DateTime.UtcNow));
+            auftrag = auftrag with { AusgezahltCents = auftrag.AusgezahltCents + auszahlung - strafe, StrafeCents = auftrag.StrafeCents + strafe };
+            if (auszahlung > strafe)
+                Geld.BucheFirma(ich.Lager, melder, ich.MeineFirma.Id, auftrag.Spiel == 1 ? Waehrung.Ats : Waehrung.Ets2, auszahlung - strafe,
+                    $"Dispo-Auftrag #{auftrag.Id}: {auftrag.Fracht}, {etappe.Von} → {etappe.Nach}", ich.Nutzer.Name, "JobIncome");
+        }
+        if (gefahren && auftrag.AlleEtappen.All(e => e.Erledigt)) auftrag = auftrag with { Zustand = Fahrauftragszustand.Erledigt };
+        Setze(ich, auftrag);
+        melder.AnFirma(ich.FirmaId, "DispoGeaendert");
+    }
+
+    /// <summary>
+    /// Eine Ablieferung des Anrufers ist die Ankunft seiner nächsten beladenen Etappe zwischen denselben Städten
+    /// (Disporegeln.NaechsteBeladene); wahr, wenn es sie gab, die Fahrt also disponiert war.
+    /// </summary>
+    public static bool Abgeliefert(Ich ich, Melder melder, string von, string nach)
+    {
+        var meine = Meine(ich).ToArray();
+        if (Disporegeln.NaechsteBeladene(meine.Select(p => p.Etappe), von, nach) is not { } etappe) return false;
+        Ankunft(ich, melder, meine.First(p => p.Etappe.Id == etappe.Id).Auftrag, etappe, true);
+        return true;
+    }
+
+    /// <summary>
+    /// Der Fahrauftrag für Teile, die die Spedition selbst holt oder umlagert: von der Abholfirma oder der Niederlassung, aus der sie kommen,
+    /// zur Niederlassung, die sie bestellt hat, mit der Fracht, die das Spiel dafür lädt (Frachtvorschlag), und dem Gewicht der Teile.
+    /// </summary>
+    public static void Teilefahrt(Ich ich, Melder melder, Teilebestellung bestellung, Niederlassungszeile nach)
+    {
+        NeuerAuftrag(ich, Neu(ich, nach.Spiel, bestellung.VonStadt, bestellung.VonFirma, nach.Stadt, nach.Firma, Frachtvorschlag.FuerTeil(bestellung.Teil),
+            (decimal)Lagerregeln.GewichtKg(bestellung.Teil, bestellung.Menge) / 1000m, Km(ich, nach.Spiel, bestellung.VonStadt, nach.Stadt),
+            Ladungsart.Plane) with { Bemerkung = bestellung.Mengentext }, ich.MeineFirma.Id);
+        melder.AnFirma(ich.FirmaId, "DispoGeaendert");
+    }
+
+    /// <summary>Die Buslinien der Firma; eine offene, deren Frist um ist, ist abgelaufen (Buslinienregeln.Status).</summary>
+    private static Buslinienplan[] Buslinien(Ich ich)
+    {
+        foreach (var linie in ich.Lager.Liste<Buslinienplan>("buslinien", ich.FirmaId))
+        {
+            var status = Buslinienregeln.Status(linie.Bis, linie.Status == Buslinienstatus.Unterwegs, linie.Status == Buslinienstatus.Gefahren, DateTime.UtcNow);
+            if (status != linie.Status) ich.Lager.Setze("buslinien", linie.Id, linie with { Status = status }, ich.FirmaId);
+        }
+        return ich.Lager.Liste<Buslinienplan>("buslinien", ich.FirmaId);
     }
 
     /// <summary>
@@ -466,13 +555,7 @@ public static class Dispo
     private static (Dictionary<string, string> Frachten, Frachtzuordnung[] Zuordnungen, Dictionary<string, int> Km) Frachtwissen(Ich ich,
         Dispoanhaenger a, string stadt)
     {
-        List<(string VonStadt, string VonFirma, string NachStadt, string NachFirma, string Fracht, int Km)> bekannt =
-        [
-            .. Angebote(ich, a.Spiel).Select(x => (x.VonStadt, x.VonFirma, x.NachStadt, x.NachFirma, x.Fracht, x.Km)),
-            .. Liste(ich.Lager, ich.FirmaId).Where(x => x.Spiel == a.Spiel).Select(x => (x.VonStadt, x.VonFirma, x.NachStadt, x.NachFirma, x.Fracht, x.Km ?? 0)),
-            .. ich.Lager.Liste<JobRow>("fahrten", ich.FirmaId).Where(f => (int)f.Game == a.Spiel)
-                .Select(f => (f.SourceCity, f.SourceCompany, f.DestinationCity, f.DestinationCompany, f.CargoName, (int)f.PlannedDistanceKm)),
-        ];
+        var bekannt = Strecken(ich, a.Spiel);
         bekannt.RemoveAll(x => Frachtkatalog.Ladung(x.Fracht) != a.Ladung);
         bool Hier(string s) => string.Equals(s, stadt, StringComparison.OrdinalIgnoreCase);
         return (bekannt.Select(x => x.Fracht).DistinctBy(Kennung).ToDictionary(Kennung),
@@ -480,6 +563,23 @@ public static class Dispo
                 new Frachtzuordnung(Kennung(x.NachFirma), Kennung(x.Fracht), Rueckfrachtregeln.NimmtAn) })],
             bekannt.Where(x => x.Km > 0 && Hier(x.VonStadt) != Hier(x.NachStadt)).GroupBy(x => Hier(x.VonStadt) ? x.NachStadt : x.VonStadt, StringComparer.OrdinalIgnoreCase)
                 .ToDictionary(g => g.Key, g => g.Min(x => x.Km), StringComparer.OrdinalIgnoreCase));
+    }
+
+    /// <summary>Die Strecken, die der Dienst kennt: Frachtbörse, Aufträge, gefahrene Fahrten.</summary>
+    private static List<(string VonStadt, string VonFirma, string NachStadt, string NachFirma, string Fracht, int Km)> Strecken(Ich ich, int spiel) =>
+    [
+        .. Angebote(ich, spiel).Select(x => (x.VonStadt, x.VonFirma, x.NachStadt, x.NachFirma, x.Fracht, x.Km)),
+        .. Liste(ich.Lager, ich.FirmaId).Where(x => x.Spiel == spiel).Select(x => (x.VonStadt, x.VonFirma, x.NachStadt, x.NachFirma, x.Fracht, x.Km ?? 0)),
+        .. ich.Lager.Liste<JobRow>("fahrten", ich.FirmaId).Where(f => (int)f.Game == spiel)
+            .Select(f => (f.SourceCity, f.SourceCompany, f.DestinationCity, f.DestinationCompany, f.CargoName, (int)f.PlannedDistanceKm)),
+    ];
+
+    /// <summary>Die kürzesten bekannten km zwischen zwei Städten, in der einen oder anderen Richtung; sonst keine.</summary>
+    private static int? Km(Ich ich, int spiel, string von, string nach)
+    {
+        bool Gleich(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+        return Strecken(ich, spiel).Where(x => x.Km > 0 && (Gleich(x.VonStadt, von) && Gleich(x.NachStadt, nach) || Gleich(x.VonStadt, nach) && Gleich(x.NachStadt, von)))
+            .Select(x => (int?)x.Km).Min();
     }
 
     /// <summary>Die Firmen, die der Dienst in einer Stadt kennt.</summary>

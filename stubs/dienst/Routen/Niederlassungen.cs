@@ -257,8 +257,11 @@ public static class Niederlassungen
             // Der Preis nach dem Weg, wie der Client ihn ansagt und abzieht.
             var kosten = Lagerregeln.Kosten(w.Teil, w.Menge, w.Weg);
             Zahle(ich, melder, zweig.Spiel, Geld.Cents(kosten), $"Ersatzteile: {w.Menge} × {Ersatzteilkatalog.Name(w.Teil)}");
-            ich.Lager.Neu("teilebestellungen", new Teilebestellung(0, zweig.Id, zweig.Ort, w.Teil, w.Menge, w.Weg,
-                Bestellzustand.WirdZusammengestellt, kosten, DateTime.UtcNow, null, w.VonStadt ?? "", w.VonFirma ?? "", zweig.Spiel == 1), ich.FirmaId);
+            // Selbst geholt steht der Fahrauftrag von der Abholfirma zur Niederlassung in der Dispo.
+            var bestellung = ich.Lager.Neu("teilebestellungen", new Teilebestellung(0, zweig.Id, zweig.Ort, w.Teil, w.Menge, w.Weg,
+                Bestellzustand.WirdZusammengestellt, kosten, DateTime.UtcNow, null, w.VonStadt ?? "", w.VonFirma ?? "", zweig.Spiel == 1,
+                InDispo: w.Weg == Bestellweg.Selbstholen), ich.FirmaId);
+            if (bestellung.InDispo) Dispo.Teilefahrt(ich, melder, bestellung, zweig);
             return ich.Lager.Liste<Teilebestellung>("teilebestellungen", ich.FirmaId);
         });
 
@@ -272,8 +275,11 @@ public static class Niederlassungen
             var kosten = Lagerregeln.Umlagerkosten(w.Teil, w.Menge, w.Weg);
             if (kosten > 0) Zahle(ich, melder, nach.Spiel, Geld.Cents(kosten), $"Umlagerung: {w.Menge} × {Ersatzteilkatalog.Name(w.Teil)}");
             Setze(ich, von with { Lager = von.Lager.Select(k => k.Teil == w.Teil ? k with { Bestand = k.Bestand - w.Menge } : k).Where(k => k.Bestand > 0).ToArray() });
-            ich.Lager.Neu("teilebestellungen", new Teilebestellung(0, nach.Id, nach.Ort, w.Teil, w.Menge, w.Weg,
-                Bestellzustand.WirdZusammengestellt, kosten, DateTime.UtcNow, null, von.Stadt, von.Firma, nach.Spiel == 1, Umlagerung: true), ich.FirmaId);
+            // Selbst gefahren steht der Fahrauftrag von der einen Niederlassung zur anderen in der Dispo.
+            var bestellung = ich.Lager.Neu("teilebestellungen", new Teilebestellung(0, nach.Id, nach.Ort, w.Teil, w.Menge, w.Weg,
+                Bestellzustand.WirdZusammengestellt, kosten, DateTime.UtcNow, null, von.Stadt, von.Firma, nach.Spiel == 1, Umlagerung: true,
+                InDispo: w.Weg == Bestellweg.Selbstholen), ich.FirmaId);
+            if (bestellung.InDispo) Dispo.Teilefahrt(ich, melder, bestellung, nach);
             return ich.Lager.Liste<Teilebestellung>("teilebestellungen", ich.FirmaId);
         });
 
