@@ -18,8 +18,9 @@ namespace MibeNix.Tests.Oberflaeche;
 public class DispoAbschlussTests
 {
 	/// <summary>
-	/// Anna holt 10 t „Möbel“ (Saat: Angebot #421, Berlin → Hamburg) und teilt sie Ben auf „Plane 1“ zu; Bens Ablieferung der Fahrt,
-	/// wie der Auftragswächter sie meldet, ist die Ankunft der Etappe: die Dispo-Seite zeigt den Auftrag erledigt, die Kasse hat seinen Preis.
+	/// Anna holt 10 t „Möbel“ (Saat: Angebot #421, Berlin → Hamburg) und teilt sie Ben zu (ohne Anhänger, damit „Plane 1“ für die anderen
+	/// Tests in Berlin bleibt); Bens Ablieferung der Fahrt, wie der Auftragswächter sie meldet, ist die Ankunft der Etappe: die Dispo-Seite
+	/// zeigt den Auftrag erledigt, die Kasse hat seinen Preis.
 	/// </summary>
 	[AvaloniaFact]
 	public async Task Ankunft_der_Etappe_zahlt_den_Auftrag()
@@ -29,7 +30,7 @@ public class DispoAbschlussTests
 		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
 		var api = Programm.Dienste.GetRequiredService<ApiClient>();
 		var auftrag = (await api.AngebotUebernehmenAsync(421, 10m)).Auftraege.Where(a => a.Fracht == "Möbel").MaxBy(a => a.Id)!;
-		await api.FahrauftragZuteilenAsync(auftrag.Id, 2, 211);
+		await api.FahrauftragZuteilenAsync(auftrag.Id, 2, 0);
 
 		using var ben = Programm.Baue();
 		await Dienststandin.AnmeldenAsync(ben, Dienststandin.Ben);

@@ -48,7 +48,8 @@ public static class Dispo
         app.MapPost("api/dispo", (string? markt, Fahrauftragswunsch w, Ich ich, Melder melder) =>
         {
             var auftrag = NeuerAuftrag(ich, Neu(ich, w.Spiel, w.VonStadt ?? "", w.VonFirma ?? "", w.NachStadt ?? "", w.NachFirma ?? "",
-                w.Fracht ?? "", w.Tonnen, Km(ich, w.Spiel, w.VonStadt ?? "", w.NachStadt ?? ""), w.Ladung) with { Bemerkung = w.Bemerkung ?? "", FaelligAm = w.FaelligAm }, ich.MeineFirma.Id);
+                w.Fracht ?? "", w.Tonnen, Km(ich, w.Spiel, w.VonStadt ?? "", w.NachStadt ?? ""), w.Ladung)
+                with { Bemerkung = w.Bemerkung ?? "", FaelligAm = w.FaelligAm }, ich.MeineFirma.Id);
             if (w.FahrerId is { } fahrer) Setze(ich, auftrag with { Zuteilungen = [Zuteilung(ich, auftrag, fahrer, null)] });
             return Geaendert(ich, melder, markt);
         });
@@ -290,12 +291,8 @@ public static class Dispo
         {
             var fahrt = ich.Lager.Eintrag<Dispoleerfahrt>("leerfahrten", id, ich.MeineFirma.Id) ?? throw Fehler.NichtDa();
             ich.Lager.Entferne("leerfahrten", id, ich.FirmaId);
-            var zweige = ich.Lager.Sammlung("niederlassungen").Where(o => (int?)o[Lager.Firmenfeld] == ich.FirmaId);
-            foreach (var f in zweige.SelectMany(o => o["anhaengerliste"]?.AsArray() ?? []).OfType<System.Text.Json.Nodes.JsonObject>()
-                         .Where(f => (int?)f["id"] == fahrt.AnhaengerId))
-                (f["abstellstadt"], f["abstellfirma"], f["abgestelltAm"]) = (fahrt.NachStadt, fahrt.NachFirma, DateTime.UtcNow);
+            Abstellen(ich, melder, fahrt.AnhaengerId, fahrt.NachStadt, fahrt.NachFirma);
             melder.AnFirma(ich.FirmaId, "DispoGeaendert");
-            melder.AnFirma(ich.FirmaId, "AnhaengerGeaendert");
             return new Ankunftsergebnis(true, "");
         });
 
@@ -456,7 +453,20 @@ public static class Dispo
         }
         if (gefahren && auftrag.AlleEtappen.All(e => e.Erledigt)) auftrag = auftrag with { Zustand = Fahrauftragszustand.Erledigt };
         Setze(ich, auftrag);
+        // Der Anhänger steht danach am Ziel der Etappe.
+        if (auftrag.Zuteilungen.FirstOrDefault(z => z.Etappen.Any(e => e.Id == etappe.Id)) is { AnhaengerId: > 0 } zuteilung)
+            Abstellen(ich, melder, zuteilung.AnhaengerId, etappe.Nach, etappe.NachFirma);
         melder.AnFirma(ich.FirmaId, "DispoGeaendert");
+    }
+
+    /// <summary>Stellt den Anhänger in seiner Niederlassung als dort abgestellt ein und meldet AnhaengerGeaendert.</summary>
+    private static void Abstellen(Ich ich, Melder melder, int anhaengerId, string stadt, string firma)
+    {
+        var zweige = ich.Lager.Sammlung("niederlassungen").Where(o => (int?)o[Lager.Firmenfeld] == ich.FirmaId);
+        foreach (var f in zweige.SelectMany(o => o["anhaengerliste"]?.AsArray() ?? []).OfType<System.Text.Json.Nodes.JsonObject>()
+                     .Where(f => (int?)f["id"] == anhaengerId))
+            (f["abstellstadt"], f["abstellfirma"], f["abgestelltAm"]) = (stadt, firma, DateTime.UtcNow);
+        melder.AnFirma(ich.FirmaId, "AnhaengerGeaendert");
     }
 
     /// <summary>
