@@ -33,6 +33,9 @@ public sealed class Lager
     public List<Funktionszeile> Funktionen { get; set; } = [];
     public UpdateInfo? Update { get; set; }
     public UpdateInfo? Vorabupdate { get; set; }
+    /// <summary>Wann die stabile und die Open-Beta-Fassung abgelegt wurden (die Updateübersicht zeigt es).</summary>
+    public DateTime? UpdateAbgelegt { get; set; }
+    public DateTime? VorabupdateAbgelegt { get; set; }
 
     /// <summary>Die Liste der Mac-Fassungen in der Form, die Macupdate liest (Routen/Macupdate.cs).</summary>
     public JsonObject? Macupdate { get; set; }
@@ -90,7 +93,7 @@ public sealed class Lager
 
     public Nutzer NeuerNutzer(string steamId, string name)
     {
-        var nutzer = new Nutzer { Id = NeueId(), SteamId = steamId, Name = name };
+        var nutzer = new Nutzer { Id = NeueId(), SteamId = steamId, Name = name, Angelegt = DateTime.UtcNow };
         Nutzer.Add(nutzer);
         return nutzer;
     }
@@ -190,6 +193,8 @@ public sealed class Nutzer
     /// <summary>Hat das Onboarding hinter sich.</summary>
     public bool Eingerichtet { get; set; }
     public Systemrolle Systemrolle { get; set; }
+    /// <summary>Wann das Konto angelegt wurde; die Saat nennt es nicht.</summary>
+    public DateTime? Angelegt { get; set; }
     /// <summary>Die Art der Firma, in der er gerade arbeitet.</summary>
     public Firmenart Aktiv { get; set; }
     public string? Geraet { get; set; }

@@ -3,6 +3,7 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Jobs;
 
 namespace MibeNix.Stubs.Dienst.Routen;
 
@@ -21,7 +22,7 @@ public static class Admin
         {
             LogsOffen = Fehlerzahl(ich.Lager, 0), LogsInArbeit = Fehlerzahl(ich.Lager, 1),
             OffeneTickets = Tickets(ich.Lager).Count(t => t.IstOffen && t.WartetAufTeam),
-            OffeneAntraege = Antraege(ich.Lager),
+            OffeneAntraege = Antraege(ich.Lager), Kacheln = Kacheln(ich.Lager),
         });
         start.MapGet("eingang", (Ich ich) => new Eingang
             { Antraege = Antraege(ich.Lager), Tickets = Tickets(ich.Lager).Count(t => t.IstOffen && t.WartetAufTeam), Fehler = Fehlerzahl(ich.Lager, 0) });
@@ -29,6 +30,7 @@ public static class Admin
         {
             Auffaellig = Auffaelliges.Faelle(ich.Lager).Count(f => f.Stand == Auffaelligstand.Offen),
             Bewerbungen = ich.Lager.Sammlung("betabewerbungen").Count(o => (int?)o["status"] == 0),
+            InDerApp = InDerApp(ich.Lager), Fahren = Staende(ich.Lager).Count(s => s.HasJob && !s.IsPaused), Fassung = Fassung,
             Posten = Tickets(ich.Lager).Where(t => t.IstOffen && t.WartetAufTeam)
                 .Select(t => new Eingangsposten(Adminbereich.Tickets, t.Kartentitel, Kachelton.Hinweis, t.Geaendert)).ToArray(),
         });
@@ -38,11 +40,44 @@ public static class Admin
             return Results.NoContent();
         });
 
-        app.Bereich("lage", Adminbereich.Lage).MapGet("", (Ich ich) => new Lagebild
+        // Wer im Spiel ist und was er fährt, nach den Ständen, die die Apps melden (api/fahrt/stand); die Fahrten aus der Sammlung.
+        app.Bereich("lage", Adminbereich.Lage).MapGet("", (Ich ich) =>
         {
-            Online = ich.Lager.Sitzungen.Select(s => s.NutzerId).Distinct().Count(), Benutzer = ich.Lager.Nutzer.Count,
-            Gesperrte = ich.Lager.Sammlung("akten").Count(o => (bool?)o["gesperrt"] == true), Speditionen = ich.Lager.Firmen.Count,
-            LaufendeFahrten = ich.Lager.Sammlung("fahrten").Count(o => (int?)o["status"] == 0), Stand = DateTime.UtcNow,
+            var l = ich.Lager;
+            var jetzt = DateTime.UtcNow;
+            var staende = Staende(l);
+            var fahrten = Fahrten(l).ToList();
+            var liegt = Liegt(l).ToList();
+            return new Lagebild
+            {
+                Online = InDerApp(l), Fahren = staende.Count(s => s.HasJob && !s.IsPaused), Pausiert = staende.Count(s => s.HasJob && s.IsPaused),
+                ImSpielOhneAuftrag = staende.Count(s => !s.HasJob), Benutzer = l.Nutzer.Count, NeueBenutzerWoche = l.Nutzer.Count(n => n.Angelegt >= jetzt.AddDays(-7)),
+                Gesperrte = l.Sammlung("akten").Count(o => (bool?)o["gesperrt"] == true), Speditionen = l.Firmen.Count,
+                LaufendeFahrten = fahrten.Count(f => f.Zeile.Status == JobStatus.Laeuft),
+                OffeneAbrechnungen = fahrten.Count(f => f.Zeile.Status == JobStatus.Abgeschlossen && !f.Zeile.IsSettled),
+                FahrtenHeute = fahrten.Count(f => f.Zeile.StartedAt >= jetzt.Date),
+                AbgebrocheneHeute = fahrten.Count(f => f.Zeile.StartedAt >= jetzt.Date && f.Zeile.Status == JobStatus.Abgebrochen),
+                LiegtGesamt = liegt.Count, Stand = jetzt,
+                // Die schnellsten mit Auftrag zuerst, Pausierte unten.
+                Unterwegs = staende.Where(s => s.HasJob).OrderBy(s => s.IsPaused).ThenByDescending(s => s.SpeedKmh).Take(Lageregeln.HoechsteUnterwegs)
+                    .Select(s => new Lagezeile
+                    {
+                        Name = s.DisplayName, Spedition = l.Firmen.FirstOrDefault(f => f.Id == s.CompanyId)?.Name ?? "", Spiel = s.Game ?? "", UserId = s.UserId,
+                        Fracht = s.CargoName ?? "", Von = s.SourceCity ?? "", Nach = s.DestCity ?? "", Tempo = (int)s.SpeedKmh, RestKm = (int)s.NavDistKm, Pausiert = s.IsPaused,
+                    }).ToArray(),
+                // Die ältesten zuerst; ob der Fahrer gerade fährt oder pausiert, sagt sein Stand.
+                Liegt = liegt.Take(Lageregeln.HoechsteLiegt).Select(f =>
+                {
+                    var stand = staende.FirstOrDefault(s => s.UserId == f.Zeile.UserId);
+                    var faehrt = stand is { HasJob: true, IsPaused: false };
+                    return new Liegengeblieben
+                    {
+                        Name = f.Zeile.DriverName ?? "", AuftragId = f.Zeile.Id, UserId = f.Zeile.UserId, Spedition = f.Spedition, Begonnen = f.Zeile.StartedAt,
+                        Online = faehrt, Pausiert = !faehrt && (f.Zeile.IsPaused || stand?.IsPaused == true),
+                        Fracht = f.Zeile.CargoName ?? "", Von = f.Zeile.SourceCity ?? "", Nach = f.Zeile.DestinationCity ?? "",
+                    };
+                }).ToArray(),
+            };
         });
 
         // — Tickets —
@@ -246,6 +281,40 @@ public static class Admin
 
     private static int Fehlerzahl(Lager l, int zustand) => Adminbetrieb.Fehlerzeilen(l).Count(f => f.Zustand == zustand);
 
+    /// <summary>
+    /// Je Bereich des Katalogs eine Kachel mit seiner Erklärung; eine Zahl trägt sie, wo dort etwas wartet (wie der Eingang zählt,
+    /// dazu die liegengebliebenen Fahrten der Lage), im Ton, den Eingangsregeln dem Bereich geben.
+    /// </summary>
+    private static Adminkachel[] Kacheln(Lager l)
+    {
+        var wartet = new Dictionary<Adminbereich, int>
+        {
+            [Adminbereich.Lage] = Liegt(l).Count(), [Adminbereich.Fehler] = Fehlerzahl(l, 0),
+            [Adminbereich.Tickets] = Tickets(l).Count(t => t.IstOffen && t.WartetAufTeam), [Adminbereich.Antraege] = Antraege(l),
+            [Adminbereich.Auffaellig] = Auffaelliges.Faelle(l).Count(f => f.Stand == Auffaelligstand.Offen),
+            [Adminbereich.BetaTester] = l.Sammlung("betabewerbungen").Count(o => (int?)o["status"] == 0),
+        };
+        return [.. Adminbereiche.Alle.Where(b => b.Bereich != Adminbereich.Dashboard).Select(b => wartet.TryGetValue(b.Bereich, out var zahl)
+            ? new Adminkachel(b.Bereich, zahl, b.Erklaerung, zahl > 0 ? Eingangsregeln.Ton(b.Bereich) : Kachelton.Ruhig)
+            : new Adminkachel(b.Bereich, null, b.Erklaerung, Kachelton.Ruhig))];
+    }
+
+    /// <summary>Die Fassung dieses Dienstes, in der Form, in der die App ihre eigene meldet.</summary>
+    private static readonly string Fassung = typeof(Admin).Assembly.GetName().Version is { } v ? $"{v.Major}.{v.Minor}.{v.Build}" : "";
+
+    private static int InDerApp(Lager l) => l.Sitzungen.Select(s => s.NutzerId).Distinct().Count();
+
+    /// <summary>Die Stände der Fahrer im Spiel, wie api/fahrt/stand sie ablegt.</summary>
+    private static List<Fahrt.Fahrerstand> Staende(Lager l) => [.. l.Sammlung("fahrerstaende").Select(o => o.Als<Fahrt.Fahrerstand>())];
+
+    /// <summary>Die Fahrten, die nicht im Papierkorb liegen, mit dem Namen ihrer Firma.</summary>
+    private static IEnumerable<(JobRow Zeile, string Spedition)> Fahrten(Lager l) => l.Sammlung("fahrten").Where(o => o["_geloescht"] is null)
+        .Select(o => (o.Als<JobRow>(), l.Firmen.FirstOrDefault(f => f.Id == (int?)o[Lager.Firmenfeld])?.Name ?? ""));
+
+    /// <summary>Laufende Fahrten, die länger als Lageregeln.LiegtAb offen stehen, die ältesten zuerst.</summary>
+    private static IEnumerable<(JobRow Zeile, string Spedition)> Liegt(Lager l) => Fahrten(l)
+        .Where(f => f.Zeile.Status == JobStatus.Laeuft && DateTime.UtcNow - f.Zeile.StartedAt > Lageregeln.LiegtAb).OrderBy(f => f.Zeile.StartedAt);
+
     private static IEnumerable<int> Antwortende(Lager l, int umfrage) =>
         l.Sammlung("umfragewerte").Where(w => (int?)w["_umfrage"] == umfrage).Select(w => (int)w["userId"]!).Distinct();
 
@@ -253,13 +322,28 @@ public static class Admin
     {
         Id = n.Id, Name = n.Name, AvatarUrl = n.AvatarUrl, Spedition = l.AktiveFirma(n)?.Name, Systemrolle = n.Systemrolle,
         Gesperrt = (bool?)l.Akte(n.Id)["gesperrt"] ?? false, Online = l.Sitzungen.Any(s => s.NutzerId == n.Id),
+        Zuletzt = (DateTime?)l.Akte(n.Id)["zuletztDa"],
     };
 
     private static Systemrollenzeile Rollenzeile(Lager l, Nutzer n) => new()
     {
         UserId = n.Id, Name = n.Name, AvatarUrl = n.AvatarUrl, Rolle = n.Systemrolle, Spedition = l.AktiveFirma(n)?.Name,
-        RolleSeit = (DateTime?)l.Akte(n.Id)["rolleSeit"], RolleVon = (string?)l.Akte(n.Id)["rolleVon"],
+        RolleSeit = (DateTime?)l.Akte(n.Id)["rolleSeit"], RolleVon = (string?)l.Akte(n.Id)["rolleVon"], Zuletzt = (DateTime?)l.Akte(n.Id)["zuletztDa"],
     };
+
+    /// <summary>
+    /// Der Verlauf der Akte, das Neueste zuerst (Aktenregeln.Verlaufzahl): was das Team am Konto geändert hat (Adminprotokoll mit ihm
+    /// als Ziel), und seine Fahrten, abgeliefert grün, abgebrochen rot, laufend cyan.
+    /// </summary>
+    private static Akteneintrag[] Verlauf(Lager l, int nutzer, List<JsonObject> fahrten) => [.. l.Alle<Protokolleintrag>("adminprotokoll", o => (int?)o["zielUserId"] == nutzer)
+        .Select(e => new Akteneintrag { Text = $"{e.Aenderung}, von {e.Wer}", Zeitpunkt = e.Zeitpunkt, Farbe = e.Spalte == "gesperrt" && e.Nachher == "True" ? Aktenfarbe.Rot : Aktenfarbe.Gelb })
+        .Concat(fahrten.Select(o => o.Als<JobRow>()).Select(j => new Akteneintrag
+        {
+            Text = $"Fahrt {j.Id}, {j.CargoName}: " + (Fahrtenregeln.Endtext((int)j.Status, j.DestinationCity) ?? Fahrtenregeln.Starttext(j.SourceCity)),
+            Zeitpunkt = j.FinishedAt ?? j.StartedAt,
+            Farbe = j.Status switch { JobStatus.Abgeschlossen => Aktenfarbe.Gruen, JobStatus.Abgebrochen => Aktenfarbe.Rot, _ => Aktenfarbe.Cyan },
+        }))
+        .OrderByDescending(e => e.Zeitpunkt).Take(Aktenregeln.Verlaufzahl)];
 
     private static Benutzersteckbrief Steckbrief(Lager l, Nutzer n)
     {
@@ -274,9 +358,9 @@ public static class Admin
         {
             Id = n.Id, Name = n.Name, AvatarUrl = n.AvatarUrl, SteamId = n.SteamId, Spedition = firma?.Name, SpeditionId = firma?.Id,
             // Dabei seit dem ersten Eintritt in eine Firma, wie die Kontotage der Betatester (Postfach.Voraussetzung);
-            // zuletzt gesehen bei seiner letzten Fahrt.
+            // zuletzt gesehen bei seinem letzten Aufruf (Rahmen: zuletztDa), ohne den bei seiner letzten Fahrt.
             Angemeldet = dabei,
-            Zuletzt = fahrten.Select(o => (DateTime?)o["finishedAt"] ?? (DateTime?)o["startedAt"] ?? dabei).DefaultIfEmpty(dabei).Max(),
+            Zuletzt = (DateTime?)akte["zuletztDa"] ?? fahrten.Select(o => (DateTime?)o["finishedAt"] ?? (DateTime?)o["startedAt"] ?? dabei).DefaultIfEmpty(dabei).Max(),
             Rolle = sitzung.RoleName, Systemrolle = n.Systemrolle, Rechte = sitzung.Permissions,
             Gesperrt = (bool?)akte["gesperrt"] ?? false, SperrGrund = (string?)akte["sperrGrund"], SperrBis = (DateTime?)akte["sperrBis"],
             GesperrtVon = (string?)akte["gesperrtVon"], Zweitfenster = (bool?)akte["zweitfenster"] ?? false, AppVersion = (string?)akte["fassung"],
@@ -284,6 +368,8 @@ public static class Admin
             GefahreneKm = (long)fahrten.Sum(o => (double?)o["actualDistanceKm"] ?? 0),
             Overlaystatus = overlay.Status, OverlayProbeBis = overlay.ProbeBisAm, OverlayGueltigBis = overlay.GueltigBisAm,
             Online = l.Sitzungen.Any(s => s.NutzerId == n.Id), AufOpenBeta = (bool?)akte["openBeta"] ?? false,
+            // Die aktuelle Fassung seines Kanals: wer auf der Open Beta ist, misst sich an der Beta, wie Updateuebersichtregeln es tut.
+            AktuelleFassung = ((bool?)akte["openBeta"] == true ? l.Vorabupdate ?? l.Update : l.Update)?.Version ?? "",
             HandyFreigabe = n.HandyFreigegeben, HandyGeraet = n.Handy, HandyProbeBis = n.HandyProbeBisAm,
             Rollenwechsel = wechsel is null ? null : new Rollenwechselanfrage
                 { Id = wechsel.Id, UserId = n.Id, Name = n.Name, NeueRolle = l.Rollen.FirstOrDefault(r => r.Id == wechsel.RolleId)?.Name ?? "", Grund = wechsel.Grund, AngefragtVon = wechsel.Von, AngefragtAm = wechsel.Am },
@@ -291,6 +377,7 @@ public static class Admin
                 .Select(t => new Steckbriefticket { Id = t.Id, Betreff = t.Betreff }).ToArray(),
             Teamnotizen = akte["teamnotizen"]?.Deserialize<Teamnotiz[]>(Lager.Json) ?? [],
             Verwarnungen = akte["verwarnungen"]?.Deserialize<Verwarnung[]>(Lager.Json) ?? [],
+            Verlauf = Verlauf(l, n.Id, fahrten),
         };
     }
 }

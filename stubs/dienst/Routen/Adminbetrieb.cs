@@ -4,8 +4,11 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Finanzen;
 using MibeNix.Contracts.Jobs;
 using MibeNix.Contracts.Niederlassungen;
+using Spielereignis = MibeNix.Contracts.Telemetrie.Spielereignis;
+using Spielereignisart = MibeNix.Contracts.Telemetrie.Spielereignisart;
 
 namespace MibeNix.Stubs.Dienst.Routen;
 
@@ -89,8 +92,8 @@ public static class Adminbetrieb
         // — Leitung: Updates, Protokoll, Datenbank —
         // Wer welche Fassung fährt, nach dem, was die Apps zuletzt gemeldet haben (Rahmen: X-App-Version); gezählt wie Updateuebersichtregeln es tut.
         app.Bereich("updates", Adminbereich.Updates).MapGet("", (Ich ich) => Updateuebersichtregeln.Baue(
-            ich.Lager.Update is { } s ? new Fassungszeile { Version = s.Version, IstStabil = true } : null,
-            ich.Lager.Vorabupdate is { } b ? new Fassungszeile { Version = b.Version, IstBeta = true } : null,
+            ich.Lager.Update is { } s ? new Fassungszeile { Version = s.Version, Groesse = s.Size, IstStabil = true, Abgelegt = ich.Lager.UpdateAbgelegt ?? default } : null,
+            ich.Lager.Vorabupdate is { } b ? new Fassungszeile { Version = b.Version, Groesse = b.Size, IstBeta = true, Abgelegt = ich.Lager.VorabupdateAbgelegt ?? default } : null,
             ich.Lager.Sammlung("akten").Count(o => (bool?)o["openBeta"] == true), DateTime.UtcNow,
             ich.Lager.Nutzer.Select(n => (n, a: ich.Lager.Akte(n.Id))).Where(x => x.a["zuletztDa"] is not null && (DateTime)x.a["zuletztDa"]! >= DateTime.UtcNow.AddDays(-7))
                 .Select(x => new Updatenutzer { Name = x.n.Name, UserId = x.n.Id, Version = (string?)x.a["fassung"] ?? "", Zuletzt = (DateTime)x.a["zuletztDa"]!, OpenBeta = (bool?)x.a["openBeta"] == true })));
@@ -174,7 +177,11 @@ public static class Adminbetrieb
                 Gehalt: r?.Bruttolohn, Tankkarte: m.Tankkarte);
         }));
         g.MapGet("{id:int}/finanzen", (int id, Ich ich) => Geld.Auszug(ich.Lager, Geld.Firmenkonto(ich.Lager.FirmaMit(id).Id)).Reverse()
-            .Select(b => new Speditionsbuchungszeile { Id = b.Id, AmountCents = b.AmountCents, BalanceCents = b.BalanceCents, Reference = b.Reference, FromLabel = b.FromLabel, Game = b.Game, CreatedAt = b.CreatedAt }));
+            .Select(b => new Speditionsbuchungszeile
+            {
+                Id = b.Id, AmountCents = b.AmountCents, BalanceCents = b.BalanceCents, Reference = b.Reference, FromLabel = b.FromLabel, Game = b.Game, CreatedAt = b.CreatedAt,
+                Type = Art(ich.Lager, b), DriverName = Fahrer(ich.Lager, b),
+            }));
         g.MapPost("{id:int}/finanzen/buchung", (int id, Speditionsbuchungswunsch w, Ich ich, Melder melder) => Admin.Ok(Buche(ich, melder, id, w.Cents, false, w.Zweck)));
         g.MapPost("{id:int}/kasse/teambuchung", (int id, Teambuchung w, Ich ich, Melder melder) => Admin.Ok(Buche(ich, melder, id, w.Cents, w.Ats, w.Grund)));
         // Eine Teambuchung geht einmal zurück: die alte trägt danach "rueckbuchung", die Gegenbuchung "rueckbuchungVon".
@@ -182,7 +189,7 @@ public static class Adminbetrieb
         {
             var alt = Geld.Auszug(ich.Lager, Geld.Firmenkonto(id)).FirstOrDefault(b => b.Id == buchung) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa();
             var roh = ich.Lager.Zeile(Geld.Buchungen, buchung);
-            if (!Speditionseingriffe.KannZurueckbuchen(alt.FromLabel, (int?)roh["rueckbuchung"], (int?)roh["rueckbuchungVon"]))
+            if (!Speditionseingriffe.KannZurueckbuchen(Art(ich.Lager, alt), (int?)roh["rueckbuchung"], (int?)roh["rueckbuchungVon"]))
                 throw MibeNix.Stubs.Dienst.Fehler.Ungueltig("nicht_umkehrbar", "Diese Buchung lässt sich nicht zurückbuchen.");
             var gegen = Buche(ich, melder, id, -alt.AmountCents, alt.Game == "ATS", Speditionseingriffe.Rueckbuchzweck(w.Grund));
             (roh["rueckbuchung"], ich.Lager.Zeile(Geld.Buchungen, gegen.Id)["rueckbuchungVon"]) = (gegen.Id, buchung);
@@ -196,10 +203,10 @@ public static class Adminbetrieb
             {
                 Ats = ats, Tage = tage, StandCents = Geld.Stand(ich.Lager, konto, ats ? "ATS" : "ETS2"),
                 // Je Art Einnahmen und Ausgaben getrennt, so wie die Kasse sie nach dem Vorzeichen in zwei Spalten teilt.
-                Arten = buchungen.GroupBy(b => (Art: b.FromLabel ?? "", Plus: b.AmountCents > 0)).Select(a => new Kassenartzeile { Art = a.Key.Art, Cents = a.Sum(b => b.AmountCents) }).ToArray(),
+                Arten = buchungen.GroupBy(b => (Art: Art(ich.Lager, b), Plus: b.AmountCents > 0)).Select(a => new Kassenartzeile { Art = a.Key.Art, Cents = a.Sum(b => b.AmountCents) }).ToArray(),
                 Buchungen = buchungen.Select(b => ich.Lager.Zeile(Geld.Buchungen, b.Id) is var roh ? new Speditionsbuchung
                 {
-                    Id = b.Id, AmountCents = b.AmountCents, Reference = b.Reference, Type = b.FromLabel, CreatedAt = b.CreatedAt,
+                    Id = b.Id, AmountCents = b.AmountCents, Reference = b.Reference, Type = Art(ich.Lager, b), DriverName = Fahrer(ich.Lager, b), CreatedAt = b.CreatedAt,
                     Rueckbuchung = (int?)roh["rueckbuchung"], RueckbuchungVon = (int?)roh["rueckbuchungVon"],
                 } : null).ToArray(),
             };
@@ -245,8 +252,13 @@ public static class Adminbetrieb
             var fahrten = ich.Lager.Sammlung("fahrten").Where(o => (int?)o[Lager.Firmenfeld] == id && o["_geloescht"] is null)
                 .Select(o => (Nutzer: (int?)o["userId"], Ende: (DateTime?)o["finishedAt"], Bussgelder: (int?)o["_bussgelder"] ?? 0)).ToList();
             var kasse = Geld.Auszug(ich.Lager, Geld.Firmenkonto(id), "ETS2").Where(b => b.CreatedAt >= jetzt.AddDays(-30)).ToList();
+            var steuer = Steuer(ich.Lager, f);
+            // Die Kredite der Firma, die noch laufen (api/kredite), der Rest in Euro.
+            var kredite = ich.Lager.Liste<Kreditzeile>("kredite", id).Where(k => k.Laeuft).ToList();
             return new Speditionsseite
             {
+                Steuermonat = steuer.Monat, SteuerAbgegeben = steuer.Abgegeben, LetzteSteuerCents = steuer.SteuerCents,
+                DarlehenOffen = kredite.Count, DarlehenRestCents = kredite.Sum(k => Waehrung.Rechne(Geld.Cents(k.Rest), Steuerregeln.Spiel(k.Ats), Waehrung.Ets2)),
                 Gegruendet = blatt.Gegruendet, Regeln = blatt, HatWebhook = blatt.DiscordWebhook is { Length: > 0 }, LockedAt = (DateTime?)Firmenakte(ich.Lager, id)["am"],
                 Einnahmen30Cents = kasse.Where(b => b.AmountCents > 0).Sum(b => b.AmountCents), Ausgaben30Cents = kasse.Where(b => b.AmountCents < 0).Sum(b => b.AmountCents),
                 FahrtenWochen = [.. Enumerable.Range(0, 8).Select(w => fahrten.Count(t => t.Ende is { } e && (int)(jetzt - e).TotalDays / 7 == 7 - w))],
@@ -360,7 +372,7 @@ public static class Adminbetrieb
         foreach (var e in eintraege.OrderBy(e => e.Zeitpunkt)) hoechste = Math.Max(hoechste, xp += e.Xp);
         int level = Xpregeln.LevelAusXp(xp), oben = Xpregeln.LevelAusXp(hoechste);
         return new Xpstand(true, f.Art == Firmenart.Busunternehmen, true, xp, level, oben, Xpregeln.Schwelle(level), Xpregeln.Schwelle(level + 1),
-            Xpregeln.XpBisNaechstesLevel(xp), new Aussehenwunsch(), [.. eintraege.OrderByDescending(e => e.Zeitpunkt).Take(Xpregeln.LetzteEintraegeAdmin)],
+            Xpregeln.XpBisNaechstesLevel(xp), l.Eintrag<Aussehenwunsch>("aussehen", f.Id, f.Id) ?? new Aussehenwunsch(), [.. eintraege.OrderByDescending(e => e.Zeitpunkt).Take(Xpregeln.LetzteEintraegeAdmin)],
             frei, Xpregeln.Freigeschaltetes(oben, frei), [.. Xpregeln.Katalog]);
     }
 
@@ -380,14 +392,24 @@ public static class Adminbetrieb
     private static MibeNix.Contracts.Finanzen.Buchung Buche(Ich ich, Melder melder, int id, long cents, bool ats, string zweck)
     {
         Zeilen.Vermerke(ich, "speditionen", id, Speditionsverlauf.Eingriff, null, $"Kasse {(ats ? "ATS" : "ETS2")}: {(cents / 100m).ToString("N2", System.Globalization.CultureInfo.GetCultureInfo("de-DE"))} ({zweck})");
-        return Geld.BucheFirma(ich.Lager, melder, ich.Lager.FirmaMit(id).Id, ats ? "ATS" : "ETS2", cents, zweck, Speditionseingriffe.Teamart);
+        return Geld.BucheFirma(ich.Lager, melder, ich.Lager.FirmaMit(id).Id, ats ? "ATS" : "ETS2", cents, zweck, Speditionseingriffe.Teamart, Speditionseingriffe.Teamart);
     }
+
+    /// <summary>Die Art einer Buchung, wie Geld.Buche sie unter "_art" ablegt (Kassenarten nennt sie).</summary>
+    private static string Art(Lager l, MibeNix.Contracts.Finanzen.Buchung b) => (string?)l.Zeile(Geld.Buchungen, b.Id)["_art"] ?? "";
+
+    /// <summary>Der Fahrer, von dem oder an den eine Buchung geht: wer unter ihrem Absender ein Konto hat.</summary>
+    private static string? Fahrer(Lager l, MibeNix.Contracts.Finanzen.Buchung b) => l.Nutzer.Any(n => n.Name == b.FromLabel) ? b.FromLabel : null;
 
     private static Speditionsadminzeile Speditionszeile(Lager l, Firma f)
     {
         var konto = Geld.Firmenkonto(f.Id);
         long ets = Geld.Stand(l, konto, "ETS2"), ats = Geld.Stand(l, konto, "ATS");
         var fahrzeuge = Fahrzeuge(l).Where(z => z.Fahrzeug.CompanyId == f.Id).Select(z => z.Fahrzeug).ToList();
+        // Der Stand je Fahrzeug wie auf der Firmenseite (Firmenfahrzeug): Werkstatt vor Panne vor Miete.
+        var stand = l.Liste<Niederlassungszeile>("niederlassungen", f.Id).SelectMany(n => (n.Lkws ?? []).Concat(n.Anhaengerliste ?? []))
+            .Select(z => z.InWerkstatt ? "werkstatt" : z.StehtStill ? "panne" : z.IstMiete ? "miete" : "").ToList();
+        var fahrten = l.Sammlung("fahrten").Where(o => (int?)o[Lager.Firmenfeld] == f.Id && o["_geloescht"] is null).Select(o => o.Als<JobRow>()).ToList();
         return new Speditionsadminzeile
         {
             Id = f.Id, Name = f.Name, Tag = f.Tag, Besitzer = l.Nutzer.FirstOrDefault(n => n.Id == f.InhaberId)?.Name ?? "",
@@ -396,7 +418,22 @@ public static class Adminbetrieb
             Locked = (bool?)Firmenakte(l, f.Id)["gesperrt"] ?? false,
             Lkw = fahrzeuge.Count(z => !z.IstAnhaenger), Anhaenger = fahrzeuge.Count(z => z.IstAnhaenger),
             MitFahrer = fahrzeuge.Count(z => z.FahrerId is not null), OhneFahrer = fahrzeuge.Count(z => z.FahrerId is null),
+            Werkstatt = stand.Count(z => z == "werkstatt"), Panne = stand.Count(z => z == "panne"), Miete = stand.Count(z => z == "miete"),
+            CreatedAt = Spedition.Blatt(l, f).Gegruendet, SteuerOffen = Steuer(l, f) is { Monat: not null, Abgegeben: false } ? 1 : 0,
+            FahrtenWoche = fahrten.Count(j => j.StartedAt >= DateTime.UtcNow.AddDays(-7)),
+            ZuletztAktiv = fahrten.Select(j => (DateTime?)(j.FinishedAt ?? j.StartedAt)).Max(),
         };
+    }
+
+    /// <summary>
+    /// Der Steuermonat, dessen Erklärung gerade fällig ist (Steuerregeln.OffenerMonat), wenn die Firma da schon bestand; ob ein
+    /// Bescheid dafür vorliegt (api/steuer/erklaerung) und seine Steuer.
+    /// </summary>
+    private static (DateTime? Monat, bool Abgegeben, long? SteuerCents) Steuer(Lager l, Firma f)
+    {
+        if (Steuerregeln.OffenerMonat(DateTime.UtcNow) is not { } monat || Spedition.Blatt(l, f).Gegruendet >= monat.AddMonths(1)) return (null, false, null);
+        var bescheid = l.Liste<Steuerbescheidzeile>("steuerbescheide", f.Id).LastOrDefault(b => b.Monat == monat);
+        return (monat, bescheid is not null, bescheid is null ? null : Geld.Cents(bescheid.EchteSteuer));
     }
 
     // — Niederlassungen und Fahrzeuge (Sammlung "niederlassungen", Fahrzeuge in "lkws" und "anhaengerliste") —
@@ -447,19 +484,35 @@ public static class Adminbetrieb
     private static void Fahrten(RouteGroupBuilder g)
     {
         g.MapGet("", (string? suche, int? zustand, Fahrtenfilter? filter, Ich ich) => Adminfahrten(ich.Lager, suche)
-            .Where(f => f.GeloeschtAm is null && (zustand is null || f.Status == zustand) && Passt(f, filter ?? Fahrtenfilter.Alle)));
+            .Where(f => f.GeloeschtAm is null && (zustand is null || f.Status == zustand) && Passt(ich.Lager, f, filter ?? Fahrtenfilter.Alle)));
         g.MapGet("papierkorb", (string? suche, Ich ich) => Adminfahrten(ich.Lager, suche).Where(f => f.GeloeschtAm is not null));
         g.MapGet("zahlen", (string? suche, Ich ich) =>
         {
             var alle = Adminfahrten(ich.Lager, suche).ToList();
-            int Zahl(Fahrtenfilter f) => alle.Count(a => (f == Fahrtenfilter.Papierkorb) == (a.GeloeschtAm is not null) && Passt(a, f));
+            int Zahl(Fahrtenfilter f) => alle.Count(a => (f == Fahrtenfilter.Papierkorb) == (a.GeloeschtAm is not null) && Passt(ich.Lager, a, f));
             return new Fahrtenzahlen
             {
                 Alle = Zahl(Fahrtenfilter.Alle), Laufend = Zahl(Fahrtenfilter.Laufend), Liegt = Zahl(Fahrtenfilter.Liegt), Abgeliefert = Zahl(Fahrtenfilter.Abgeliefert),
                 Abgebrochen = Zahl(Fahrtenfilter.Abgebrochen), Auffaellig = Zahl(Fahrtenfilter.Auffaellig), Papierkorb = Zahl(Fahrtenfilter.Papierkorb),
             };
         });
-        g.MapGet("{id:int}/ereignisse", (int id, Ich ich) => Array.Empty<Fahrtereigniszeile>());
+        // Die Spielereignisse, die api/fahrtereignisse an die laufende Fahrt gehängt hat ("_fahrt"), mit der Meldung ("_meldung") und der Antwort.
+        g.MapGet("{id:int}/ereignisse", (int id, Ich ich) =>
+        {
+            var fahrt = ich.Lager.Zeile("fahrten", id).Als<JobRow>();
+            return ich.Lager.Sammlung("fahrtereignisse").Where(o => (int?)o["_fahrt"] == id).Take(Fahrtenregeln.EreignisseHoechstens).Select(o =>
+            {
+                var m = o["_meldung"].Deserialize<Fahrtereignismeldung>(Lager.Json)!;
+                var antwort = o["antwort"].Deserialize<Fahrtereignisantwort>(Lager.Json)!;
+                var ereignis = new Spielereignis(m.Folge, (Spielereignisart)m.Art, m.Betrag, m.Wert, m.Ganz1, m.Ganz2, m.WeltX, m.WeltZ, m.Spielminuten, m.Text1 ?? "", m.Text2 ?? "");
+                return new Fahrtereigniszeile
+                {
+                    Zeitpunkt = m.Entstanden ?? fahrt.StartedAt, Text = ereignis.Beschreibung, Ton = Fahrtenregeln.Ereignston(ereignis.Art),
+                    Ort = antwort.Stadt is { Length: > 0 } stadt ? stadt : null, BetragCents = antwort.Gebucht ? Geld.Cents(antwort.Betrag) : 0,
+                    Spiel = fahrt.Game == SpielArt.Ats ? 1 : 2,
+                };
+            });
+        });
         g.MapGet("{id:int}/verlauf", (int id, Ich ich) => ich.Lager.Alle<Protokolleintrag>("adminprotokoll",
             o => (string?)o["tabelle"] == "fahrten" && (int?)o["eintragId"] == id).Reverse()
             .Select(e => new Fahrtverlaufzeile { Id = e.Id, Spalte = e.Spalte, Vorher = e.Vorher, Nachher = e.Nachher, Von = e.Wer ?? "", Zeitpunkt = e.Zeitpunkt }));
@@ -495,13 +548,14 @@ public static class Adminbetrieb
         return Results.NoContent();
     }
 
-    private static bool Passt(Adminfahrt f, Fahrtenfilter filter) => filter switch
+    private static bool Passt(Lager l, Adminfahrt f, Fahrtenfilter filter) => filter switch
     {
         Fahrtenfilter.Laufend => f.Status == (int)JobStatus.Laeuft,
         Fahrtenfilter.Liegt => f.Status == (int)JobStatus.Abgeschlossen && !f.Abgerechnet,
         Fahrtenfilter.Abgeliefert => f.Status == (int)JobStatus.Abgeschlossen,
         Fahrtenfilter.Abgebrochen => f.Status == (int)JobStatus.Abgebrochen,
-        Fahrtenfilter.Auffaellig => false,
+        // Auffällig ist, was die Ablieferung als Fall geführt hat (Auffaelliges.Pruefe).
+        Fahrtenfilter.Auffaellig => l.Sammlung("auffaellig").Any(o => (int?)o["id"] == f.Id),
         _ => true,
     };
 
@@ -513,7 +567,11 @@ public static class Adminbetrieb
             Status = (int)x.j.Status, Abgerechnet = x.j.IsSettled, StreckeKm = (float)x.j.ActualDistanceKm, GefahrenKm = (float)x.j.ActualDistanceKm,
             Gestartet = x.j.StartedAt, Beendet = x.j.FinishedAt, Fracht = x.j.CargoName, VonStadt = x.j.SourceCity, NachStadt = x.j.DestinationCity,
             PlanKm = (float)x.j.PlannedDistanceKm, GewichtKg = (float)x.j.CargoMassKg, FrachtSchadenProzent = (float)x.j.CargoDamagePercent,
+            AnhaengerSchadenProzent = (float)x.j.TrailerDamagePercent,
             Erloes = (decimal)x.j.GrossIncome, Lkw = $"{x.j.TruckBrand} {x.j.TruckName}".Trim(), Spiel = (int)x.j.Game,
+            // Aus dem Fuhrpark, wenn die Firma dem Fahrer einen LKW dieser Marke und dieses Modells zugewiesen hat.
+            LkwImFuhrpark = Fahrzeuge(l).Any(z => !z.Fahrzeug.IstAnhaenger && z.Fahrzeug.CompanyId == (int?)x.o[Lager.Firmenfeld]
+                && z.Fahrzeug.FahrerId == x.j.UserId && z.Fahrzeug.Bezeichnung == $"{x.j.TruckBrand} {x.j.TruckName}".Trim()),
             GeloeschtAm = (DateTime?)x.o["_geloescht"], Loeschgrund = (string?)x.o["_grund"]!, GeloeschtVon = (string?)x.o["_von"]!,
         });
 
@@ -551,6 +609,14 @@ public static class Adminbetrieb
                 LetzteBewerbung = bewerbungen.LastOrDefault(), AlleBewerbungen = bewerbungen,
                 Sterne = ich.Lager.Alle<Sternebewertungszeile>("sternebewertungen", s => (int?)s["userId"] == id),
                 Rollenverlauf = ich.Lager.Alle<Betarollenzeile>("betarollen", r => (int?)r["_nutzer"] == id),
+                TageOhneBewertung = z.TageOhneBewertung, KurzVorEntzug = z.KurzVorEntzug, DiscordId = z.DiscordId, DiscordName = z.DiscordName,
+                // Bewerbungen mit ihrer Entscheidung und die Statuswechsel aus dem Adminprotokoll, das Neueste zuerst.
+                Verlauf = [.. bewerbungen.SelectMany(b => (b.EntschiedenAm is { } am && b.Status is 1 or 2
+                        ? new[] { new Betaverlaufzeile { Zeitpunkt = am, Art = b.Status == 1 ? "Angenommen" : "Abgelehnt", Text = b.Status == 1 ? "" : "Grund: " + (b.AblehnungsgrundText ?? b.AblehnungsgrundKategorie) } }
+                        : []).Append(new Betaverlaufzeile { Zeitpunkt = b.ErstelltAm, Art = "Bewerbung", Text = "Bewerbung eingereicht" }))
+                    .Concat(ich.Lager.Alle<Protokolleintrag>("adminprotokoll", p => (string?)p["tabelle"] == "betatester" && (string?)p["spalte"] == "status" && (int?)p["eintragId"] == id)
+                        .Select(e => new Betaverlaufzeile { Zeitpunkt = e.Zeitpunkt, Art = "Status", Text = $"Status {e.Vorher} -> {e.Nachher}" }))
+                    .OrderByDescending(v => v.Zeitpunkt)],
             };
         });
         g.MapPost("{id:int}/notiz", (int id, Betanotizwunsch w, Ich ich) => Admin.Ok((ich.Lager.Zeile("betatester", "userId", id)
@@ -584,10 +650,16 @@ public static class Adminbetrieb
     {
         var id = (int)o["userId"]!;
         var bewerbung = l.Sammlung("betabewerbungen").LastOrDefault(b => (int?)b["userId"] == id);
+        // Die Tage seit der letzten Sternebewertung, ohne eine seit dem Beginn des Tests; ab der Warnschwelle der Einstellungen steht
+        // ein aktiver Tester kurz vor dem Entzug.
+        var letzte = l.Sammlung("sternebewertungen").Where(s => (int?)s["userId"] == id).Select(s => (DateTime?)s["erstelltAm"]).Max();
+        var tage = Math.Max(0, (int)(DateTime.UtcNow - (letzte ?? (DateTime?)o["seitAm"] ?? DateTime.UtcNow)).TotalDays);
         return o.DeepClone().AsObject().Setze(new
         {
             wer = l.Nutzer.FirstOrDefault(n => n.Id == id)?.Name ?? "", bewerbungId = (int?)bewerbung?["id"] ?? 0, bewerbungStatus = (int?)bewerbung?["status"] ?? 0,
             motivation = (string?)bewerbung?["motivation"] ?? "", neueSterne = l.Sammlung("sternebewertungen").Count(s => (int?)s["userId"] == id && (bool?)s["gelesen"] != true),
+            letzteBewertungAm = letzte, tageOhneBewertung = tage, kurzVorEntzug = (int?)o["status"] == 1 && tage >= Postfach.Betaregeln(l).WarnungAbTagen,
+            discordId = (string?)l.Akte(id)["discordId"], discordName = (string?)l.Akte(id)["discordName"],
         }).Als<Betatesterzeile>();
     }
 
@@ -606,9 +678,10 @@ public static class Adminbetrieb
     private static IResult Testerstatus(Ich ich, Melder melder, int id, int status, string text)
     {
         var o = ich.Lager.Zeile("betatester", "userId", id) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa();
+        var vorher = (int?)o["status"] ?? 0;
         if (status < 0) ich.Lager.Sammlung("betatester").Remove(o);
         else o["status"] = status;
-        Zeilen.Vermerke(ich, "betatester", id, "status", null, status, id);
+        Zeilen.Vermerke(ich, "betatester", id, "status", vorher, status, id);
         melder.AnNutzer(id, "OverlaystandGeaendert");
         return Results.NoContent();
     }
@@ -753,7 +826,7 @@ public static class Adminbetrieb
                     { Bereich = h.Key.Bereich, Aktion = h.Key.Aktion, Art = h.Key.Art, Anzahl = h.Count(), Betroffene = h.Select(f => f.UserId).Distinct().Count(), Zuletzt = h.Max(f => f.Zeitpunkt) }).ToArray(),
             };
         });
-        g.MapGet("lage", (Ich ich) => new Ereignislage { Stand = DateTime.UtcNow, Gruppen = Gruppen(ich.Lager).ToArray() });
+        g.MapGet("lage", (Ich ich) => Ereignislage(ich.Lager));
         g.MapGet("gruppe", (string regel, Ich ich) => new Ereignisdetail
         {
             Gruppe = Gruppen(ich.Lager).FirstOrDefault(r => r.Regel == regel) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa(), DarfGefixt = true,
@@ -772,7 +845,42 @@ public static class Adminbetrieb
     {
         Regel = h.Key, Bereich = h.First().Bereich, Aktion = h.First().Aktion, Art = h.First().Art, Titel = h.First().Meldung, Anzahl = h.Count(),
         Fahrer = h.Select(f => f.UserId).Distinct().Count(), Zustand = h.Min(f => f.Zustand), Zuletzt = h.Max(f => f.Zeitpunkt), Notiz = h.Last().Notiz,
+        Ampelbereich = Einordnen(h.Last()).Ampelbereich, Ursache = Einordnen(h.Last()).Ursache,
     });
+
+    private static Ereignisregel Einordnen(Fehlerzeile f) => Ereigniswissen.Einordnen(f.Bereich, f.Aktion, f.Art, f.Meldung);
+
+    /// <summary>
+    /// Die Lage der letzten 24 Stunden: je Ampelbereich eine Ampel nach Ereigniswissen.Ampel (der Schnitt je Tag über sieben Tage),
+    /// die Meldungen je Stunde, die Marken (abgelegte Fassungen, auf gefixt gesetzte Meldungen) und die Fassungen der Meldenden.
+    /// </summary>
+    private static Ereignislage Ereignislage(Lager l)
+    {
+        var jetzt = DateTime.UtcNow;
+        var alle = Fehlerzeilen(l).Select(f => (Zeile: f, Regel: Einordnen(f))).ToList();
+        var tag = alle.Where(z => z.Zeile.Zeitpunkt > jetzt.AddDays(-1)).ToList();
+        // Stunde 0 beginnt 24 Stunden vor dem Stand, Stunde 23 ist die laufende; die Marken stehen anteilig auf derselben Leiste.
+        var stunden = Enumerable.Range(0, 24).Select(i => tag.Count(z => 23 - (int)(jetzt - z.Zeile.Zeitpunkt).TotalHours == i)).ToArray();
+        double Stelle(DateTime wann) => 1 - (jetzt - wann).TotalHours / 24;
+        return new Ereignislage
+        {
+            Stand = jetzt, Gruppen = Gruppen(l).ToArray(),
+            Ampeln = [.. Ereignisbereiche.Alle.Select(bereich =>
+            {
+                var hier = tag.Where(z => z.Regel.Ampelbereich == bereich).ToList();
+                var (schild, ton) = Ereigniswissen.Ampel(hier.Count, hier.Select(z => z.Zeile.UserId).Distinct().Count(), hier.Any(z => z.Regel.Ursache == "Server"),
+                    hier.Count > 0 && hier.All(z => z.Regel.Ursache == "Internet"),
+                    alle.Count(z => z.Regel.Ampelbereich == bereich && z.Zeile.Zeitpunkt > jetzt.AddDays(-7)) / 7.0);
+                return new Ereignisampel { Bereich = bereich, Anzahl = hier.Count, Schild = schild, Ton = ton };
+            })],
+            Stunden = [.. stunden.Select(n => new Ereignisstunde { Anzahl = n, Hoehe = n / (double)Math.Max(1, stunden.Max()), Hoch = Ereigniswissen.Auffaellig(n, stunden) })],
+            Marken = [.. new[] { (Am: l.UpdateAbgelegt, l.Update?.Version), (Am: l.VorabupdateAbgelegt, l.Vorabupdate?.Version) }
+                    .Where(m => m.Am > jetzt.AddDays(-1) && m.Version is not null).Select(m => new Ereignismarke { Stelle = Stelle(m.Am!.Value), Text = "Fassung " + m.Version })
+                .Concat(l.Alle<Protokolleintrag>("adminprotokoll", o => (string?)o["tabelle"] == "fehlerberichte")
+                    .Where(e => e.Zeitpunkt > jetzt.AddDays(-1) && e.Nachher?.EndsWith("→ 2") == true).Select(e => new Ereignismarke { Stelle = Stelle(e.Zeitpunkt), Text = "gefixt" }))],
+            Fassungen = [.. tag.GroupBy(z => z.Zeile.Fassung).Select(h => new Fassungsverteilung { Fassung = h.Key, Anzahl = h.Select(z => z.Zeile.UserId).Distinct().Count() })],
+        };
+    }
 
     private static IResult Fehlerzustand(Ich ich, Func<Fehlerzeile, bool> welche, int zustand, string? notiz)
     {
@@ -811,7 +919,7 @@ public static class Adminbetrieb
     private static Abolistenzeile Abozeile(Lager l, Nutzer n)
     {
         var stand = Postfach.Overlaystand(l, n.Id);
-        return new Abolistenzeile(n.Id, stand.Status, stand.ProbeBisAm, stand.GueltigBisAm, null, n.HandyProbeBisAm, null, null,
+        return new Abolistenzeile(n.Id, stand.Status, stand.ProbeBisAm, stand.GueltigBisAm, null, n.HandyProbeBisAm, null, (DateTime?)l.Akte(n.Id)["zuletztDa"],
             n.Name, "", "");
     }
 

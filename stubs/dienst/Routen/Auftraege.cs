@@ -231,7 +231,8 @@ public static class Auftraege
 
             var antwort = new Fahrtereignisantwort(gebucht, meldung.Art, betrag, beschreibung, zahltFahrer, false, "");
             if (Ereigniskennung.Pruefe(meldung.Meldungskennung) is { } neu)
-                gemeldet.Add(new JsonObject { ["id"] = ich.Lager.NeueId(), ["kennung"] = neu, ["antwort"] = JsonSerializer.SerializeToNode(antwort, Lager.Json) });
+                gemeldet.Add(new JsonObject { ["id"] = ich.Lager.NeueId(), ["kennung"] = neu, ["antwort"] = JsonSerializer.SerializeToNode(antwort, Lager.Json),
+                    ["_fahrt"] = (int?)laufend?["id"], ["_meldung"] = JsonSerializer.SerializeToNode(meldung, Lager.Json) });
             return antwort;
         });
 

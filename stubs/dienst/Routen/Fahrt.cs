@@ -83,6 +83,7 @@ public static class Fahrt
         {
             ich.Lager.Neu("fehlermeldungen", meldung, ich.FirmaId);
             ich.Lager.Sammlung("fehlermeldungen").Last()["_nutzer"] = ich.Nutzer.Id;
+            ich.Lager.Sammlung("fehlermeldungen").Last()["_am"] = DateTime.UtcNow;
             return Results.NoContent();
         });
     }

@@ -61,9 +61,9 @@ public partial class LageTeil : UserControl
         marken.Children.Add(BaueMarke("PsBrushPauseRand", "PsBrushPause", "Pausiert", "pausiert"));
 
         raster.Children.Add(BaueKnopf(2, new Thickness(10, 0, 0, 0), "PsIconKreuz",
-            "Fahrt abbrechen, der Fahrer bekommt eine Nachricht", "FahrtAbbrechenCommand"));
+            "Fahrt abbrechen, der Fahrer bekommt eine Nachricht", "LiegtAbbrechenCommand"));
         raster.Children.Add(BaueKnopf(3, new Thickness(2, 0, 0, 0), "PsIconMuell",
-            "Fahrt abbrechen und in den Papierkorb legen", "FahrtLoeschenCommand"));
+            "Fahrt abbrechen und in den Papierkorb legen", "LiegtLoeschenCommand"));
 
         return zeile;
     }
@@ -104,7 +104,7 @@ public partial class LageTeil : UserControl
         Ressource(knopf, Control.TagProperty, symbol);
         ToolTip.SetTip(knopf, hinweis);
         // Both buttons are hidden unless the panel allows intervention, independent of the row.
-        knopf.Bind(Visual.IsVisibleProperty, AusPanel("DarfEingreifen"));
+        knopf.Bind(Visual.IsVisibleProperty, AusPanel("DarfFahrtenAendern"));
         knopf.Bind(Button.CommandProperty, AusPanel(befehl));
         // An empty binding passes the row's own DataContext, so the command receives the driver
         // item it was clicked on.
@@ -114,7 +114,7 @@ public partial class LageTeil : UserControl
 
     /// <summary>
     /// Resolves against the DataContext of the nearest enclosing UserControl, i.e. the panel's view
-    /// model, not the row item, so commands and DarfEingreifen come from the panel while the row
+    /// model, not the row item, so commands and DarfFahrtenAendern come from the panel while the row
     /// stays the item.
     /// </summary>
     private static Binding AusPanel(string pfad) =>
