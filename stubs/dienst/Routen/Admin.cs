@@ -332,10 +332,11 @@ public static class Admin
     };
 
     /// <summary>
-    /// Der Verlauf der Akte, das Neueste zuerst (Aktenregeln.Verlaufzahl): was das Team am Konto geändert hat (Adminprotokoll mit ihm
-    /// als Ziel), und seine Fahrten, abgeliefert grün, abgebrochen rot, laufend cyan.
+    /// Der Verlauf der Akte, das Neueste zuerst (Aktenregeln.Verlaufzahl): was das Team am Konto geändert hat (Adminprotokoll unter
+    /// "benutzer"), und seine Fahrten, abgeliefert grün, abgebrochen rot, laufend cyan.
     /// </summary>
-    private static Akteneintrag[] Verlauf(Lager l, int nutzer, List<JsonObject> fahrten) => [.. l.Alle<Protokolleintrag>("adminprotokoll", o => (int?)o["zielUserId"] == nutzer)
+    private static Akteneintrag[] Verlauf(Lager l, int nutzer, List<JsonObject> fahrten) => [.. l.Alle<Protokolleintrag>("adminprotokoll",
+            o => (string?)o["tabelle"] == "benutzer" && (int?)o["eintragId"] == nutzer)
         .Select(e => new Akteneintrag { Text = $"{e.Aenderung}, von {e.Wer}", Zeitpunkt = e.Zeitpunkt, Farbe = e.Spalte == "gesperrt" && e.Nachher == "True" ? Aktenfarbe.Rot : Aktenfarbe.Gelb })
         .Concat(fahrten.Select(o => o.Als<JobRow>()).Select(j => new Akteneintrag
         {

@@ -1,0 +1,95 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using CommunityToolkit.Mvvm.Input;
+using MibeNix.Contracts.Companies;
+using MibeNix.Oberflaeche.Bereiche.Konto.Admin;
+using MibeNix.Oberflaeche.ViewModels;
+using MibeNix.Services;
+using MibeNix.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace MibeNix.Tests.Admin;
+
+[Collection(Dienstsammlung.Name)]
+public class AdminlageTests
+{
+	/// <summary>Die Übersicht zeigt unter den Gruppen je Bereich eine Kachel mit seiner Erklärung; die Kachel "Tickets" zählt Bens neues Ticket mit.</summary>
+	[AvaloniaFact]
+	public async Task Uebersicht_zeigt_Kacheln_der_Bereiche()
+	{
+		using var fahrer = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Ben);
+		await fahrer.GetRequiredService<ApiClient>().TicketAnlegenAsync(new Ticketwunsch("Spiegel " + Guid.NewGuid().ToString("N")[..6], "Der Spiegel wackelt."));
+
+		var (panel, vm) = await OeffnePanelAsync(Adminbereich.Dashboard);
+		await Programm.WarteAsync(() => Steht(panel, "Zahlen auffrischen"));
+		await ((IAsyncRelayCommand)Knopf(panel, "Zahlen auffrischen").Command!).ExecuteAsync(null);
+		Button? Kachel(Adminbereich bereich) => Programm.Bild(panel).OfType<Button>()
+			.FirstOrDefault(b => b.IsEffectivelyVisible && b.DataContext is Uebersichtskachel k && k.Bereich == bereich);
+		await Programm.WarteAsync(() => Kachel(Adminbereich.Tickets) is not null);
+
+		Assert.True(vm.Uebersicht!.OffeneTickets > 0);
+		Assert.Equal(vm.Uebersicht.OffeneTickets.ToString("N0"), ((Uebersichtskachel)Kachel(Adminbereich.Tickets)!.DataContext!).Zahl);
+		Assert.NotNull(Kachel(Adminbereich.Lage));
+		Assert.Contains(Adminbereiche.Info(Adminbereich.Lage).Erklaerung, Sichtbar(Kachel(Adminbereich.Lage)!));
+		panel.Close();
+	}
+
+	/// <summary>
+	/// Bens gemeldeter Stand mit Auftrag steht unter "Gerade unterwegs", Claras seit März offene Fahrt der Saat als liegengeblieben
+	/// ohne Lebenszeichen; der Abbrechen-Knopf ihrer Zeile bricht genau diese Fahrt ab, danach liegt sie nicht mehr.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Lage_zeigt_laufende_und_liegengebliebene_Fahrten()
+	{
+		using var fahrer = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Ben);
+		var api = fahrer.GetRequiredService<ApiClient>();
+		var fracht = "Lage " + Guid.NewGuid().ToString("N")[..6];
+		await api.MeldeFahrtAsync(new { Game = "ETS2", SpeedKmh = 83f, HasJob = true, CargoName = fracht, SourceCity = "Berlin", DestCity = "Hamburg", RestKm = 120f, IsPaused = false });
+		try
+		{
+			var (panel, vm) = await OeffnePanelAsync(Adminbereich.Lage);
+			await Programm.WarteAsync(() => Sichtbar(panel).Any(t => t?.Contains(fracht) == true));
+			Assert.Contains(Sichtbar(panel), t => t?.Contains(fracht) == true);
+			Assert.Contains(vm.Lage!.Unterwegs, z => z.Name == "Ben Kowalski" && z.Tempo == 83);
+
+			Button? Abbrechen() => Programm.Bild(panel).OfType<Button>().FirstOrDefault(b => b.IsEffectivelyVisible
+				&& b.DataContext is Liegengeblieben { Name: "Clara Vogt" } && Equals(ToolTip.GetTip(b), "Fahrt abbrechen, der Fahrer bekommt eine Nachricht"));
+			await Programm.WarteAsync(() => Abbrechen() is not null);
+			var liegt = (Liegengeblieben)Abbrechen()!.DataContext!;
+			Assert.True(liegt.OhneLebenszeichen);
+			await ((IAsyncRelayCommand)Abbrechen()!.Command!).ExecuteAsync(Abbrechen()!.CommandParameter);
+
+			Assert.DoesNotContain(vm.Lage!.Liegt, f => f.AuftragId == liegt.AuftragId);
+			Assert.Contains(await Programm.Dienste.GetRequiredService<ApiClient>().AdminFahrtenAsync("", Fahrtenfilter.Abgebrochen), f => f.Id == liegt.AuftragId);
+			panel.Close();
+		}
+		finally { await api.MeldeAbAsync(); }
+	}
+
+	static IEnumerable<string?> Sichtbar(Visual wurzel) =>
+		Programm.Bild(wurzel).OfType<TextBlock>().Where(t => t.IsEffectivelyVisible).Select(t => t.Text);
+
+	static Button Knopf(Visual wurzel, string text) =>
+		Programm.Bild(wurzel).OfType<Button>().First(b => b.IsEffectivelyVisible && Equals(b.Content, text));
+
+	static bool Steht(Visual wurzel, string knopf) =>
+		Programm.Bild(wurzel).OfType<Button>().Any(b => b.IsEffectivelyVisible && Equals(b.Content, knopf));
+
+	static async Task<(AdminpanelFenster, AdminpanelViewModel)> OeffnePanelAsync(Adminbereich bereich)
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		await Programm.WarteAsync(() => shell.HasCompany);
+		shell.OeffneAdminpanelCommand.Execute(null);
+		await Programm.WarteAsync(() => fenster.OwnedWindows.OfType<AdminpanelFenster>().Any());
+		var panel = fenster.OwnedWindows.OfType<AdminpanelFenster>().First();
+		var vm = (AdminpanelViewModel)panel.DataContext!;
+		vm.Bereich = bereich;
+		return (panel, vm);
+	}
+}
