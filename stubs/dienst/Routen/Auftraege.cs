@@ -241,7 +241,8 @@ public static class Auftraege
             var dienstart = art switch { Spielereignisart.Getankt => 9, Spielereignisart.Bussgeld or Spielereignisart.OhneLicht => 10, _ => meldung.Art };
             var antwort = new Fahrtereignisantwort(gebucht, dienstart, betrag, beschreibung, zahltFahrer, betriebstankstelle, stadt);
             if (Ereigniskennung.Pruefe(meldung.Meldungskennung) is { } neu)
-                gemeldet.Add(new JsonObject { ["id"] = ich.Lager.NeueId(), ["kennung"] = neu, ["antwort"] = JsonSerializer.SerializeToNode(antwort, Lager.Json) });
+                gemeldet.Add(new JsonObject { ["id"] = ich.Lager.NeueId(), ["kennung"] = neu, ["antwort"] = JsonSerializer.SerializeToNode(antwort, Lager.Json),
+                    ["_fahrt"] = (int?)laufend?["id"], ["_meldung"] = JsonSerializer.SerializeToNode(meldung, Lager.Json) });
             return antwort;
         });
 
