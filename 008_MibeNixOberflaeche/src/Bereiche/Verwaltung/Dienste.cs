@@ -23,7 +23,7 @@ public static class Dienste
         dienste.MeldeSeite<StatistikViewModel>(Bereich.Statistik, seite => seite.InitializeAsync());
         // Registers a named HttpClient under "Kartenquelle" with the client factory.
         dienste.AddHttpClient("Kartenquelle");
-        dienste.AddSingleton<IKartenquelle, Kartenquelle>();
+        dienste.AddSingleton<IKartenquelle, MibeNix.Dispo.Kartenquelle>();
         dienste.AddTransient<DispoViewModel>();
         dienste.MeldeSeite<DispoViewModel>(Bereich.Dispo, seite => seite.InitializeAsync());
     }
