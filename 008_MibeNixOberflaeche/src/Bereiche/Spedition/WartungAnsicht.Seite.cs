@@ -174,7 +174,23 @@ public partial class WartungAnsicht
         lager.Children.Add(Hinweis("Keine Bestellungen.", "KeineBestellungen"));
         var bestellungen = new ItemsControl();
         bestellungen.Bind(ItemsControl.ItemsSourceProperty, new Binding("Bestellungen"));
-        bestellungen.ItemTemplate = new FuncDataTemplate<object>((_, _) => Eintrag("Mengentext", "Niederlassung", "Kostentext"));
+        bestellungen.ItemTemplate = new FuncDataTemplate<object>((_, _) =>
+        {
+            // Eine offene Bestellung bricht ihr Knopf ab: der Befehl gehört dem Lager, die Zeile geht als Parameter mit.
+            var zeile = new DockPanel();
+            var abbrechen = new Button { Content = Uebersetzung.Text("Abbrechen"), Margin = new Thickness(8, 0, 0, 6), VerticalAlignment = VerticalAlignment.Center };
+            SetzeRessource(abbrechen, StyledElement.ThemeProperty, "PsQuietButton");
+            abbrechen.Bind(IsVisibleProperty, new Binding("ZeigeAbbrechen"));
+            abbrechen.Bind(Button.CommandProperty, new Binding("DataContext.BrichAbCommand")
+            {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ItemsControl) }
+            });
+            abbrechen.Bind(Button.CommandParameterProperty, new Binding());
+            DockPanel.SetDock(abbrechen, Dock.Right);
+            zeile.Children.Add(abbrechen);
+            zeile.Children.Add(Eintrag("Mengentext", "Niederlassung", "Kostentext"));
+            return zeile;
+        });
         lager.Children.Add(bestellungen);
         return lager;
     }
