@@ -33,6 +33,9 @@ public partial class App : Application
     public override void Initialize()
     {
         Uebersetzung.Starte();
+        // After the device language is read, as the Windows start does: numbers and dates are
+        // formatted and parsed as German whatever the system's locale, so "0,05" stays 0.05.
+        SetzeDeutscheFormate();
         // Uebersetzung.Starte runs before the XAML load, so anything the markup translates while
         // loading already finds the translation set up.
         AvaloniaXamlLoader.Load(this);
@@ -42,6 +45,15 @@ public partial class App : Application
         Nimm(new Bereiche.Verwaltung.Vorlagen());
         Nimm(new Bereiche.Niederlassungen.Vorlagen());
         Nimm(new Bereiche.Konto.Vorlagen());
+    }
+
+    private static void SetzeDeutscheFormate()
+    {
+        var kultur = new System.Globalization.CultureInfo("de-DE");
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = kultur;
+        System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = kultur;
+        System.Threading.Thread.CurrentThread.CurrentCulture = kultur;
+        System.Threading.Thread.CurrentThread.CurrentUICulture = kultur;
     }
 
     /// <summary>
