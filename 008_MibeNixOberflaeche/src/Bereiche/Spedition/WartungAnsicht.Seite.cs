@@ -204,7 +204,15 @@ public partial class WartungAnsicht
         form.Children.Add(new TextBlock { Theme = BuildSectionLabelTheme(), Text = Uebersetzung.Text("Menge") });
         var menge = new NumericUpDown { Minimum = 1, Increment = 1, FormatString = "0", HorizontalAlignment = HorizontalAlignment.Left, MinWidth = 140 };
         menge.Bind(NumericUpDown.MaximumProperty, new Binding("Hoechstmenge"));
-        menge.Bind(NumericUpDown.ValueProperty, new Binding("Menge") { Mode = BindingMode.TwoWay });
+        // Ein geleertes Feld hat keine Zahl (null), die int-Menge aber eine: dann gilt die kleinste Menge, statt dass die
+        // Bindung mit einer InvalidCastException scheitert und die alte Menge bestellbar bleibt.
+        menge.Bind(NumericUpDown.ValueProperty, new Binding("Menge")
+        {
+            Mode = BindingMode.TwoWay,
+            Converter = new FuncValueConverter<int, decimal?>(wert => wert, feld => feld is { } zahl ? (int)zahl : 1),
+        });
+        // Leer verlassen zeigt das Feld wieder die Menge, die gilt.
+        menge.LostFocus += (_, _) => { if (menge.Value is null) menge.SetCurrentValue(NumericUpDown.ValueProperty, menge.Minimum); };
         form.Children.Add(menge);
         form.Children.Add(Zeile("Ladungshinweis", "PsMessname"));
         form.Children.Add(Zeile("Hinweis", "PsBody"));
