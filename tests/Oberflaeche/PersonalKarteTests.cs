@@ -1,0 +1,58 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using MibeNix.Contracts.Companies;
+using MibeNix.Oberflaeche.Bereiche.Spedition;
+using MibeNix.Oberflaeche.ViewModels;
+using MibeNix.Services;
+using MibeNix.Spedition;
+using MibeNix.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace MibeNix.Tests.Oberflaeche;
+
+[Collection(Dienstsammlung.Name)]
+public class PersonalKarteTests
+{
+	/// <summary>Ein Fahrer, den sonst kein Test kennt: der Stand-in legt ihn bei der Anmeldung als „Fahrer 0601“ an.</summary>
+	private const string Neuer = "76561198000000601";
+
+	/// <summary>
+	/// Ein neuer Fahrer bewirbt sich bei Nordlicht, Anna nimmt ihn an, er tritt ein; auf seiner Karte unter Personal entlässt
+	/// Anna ihn mit Nachfrage und Grund, und der Dienst führt ihn nicht mehr unter den Mitgliedern.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Mitglied_wird_auf_seiner_Karte_entlassen()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Dashboard;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		using (var neu = Programm.Baue())
+		{
+			await Dienststandin.AnmeldenAsync(neu, Neuer);
+			var bewerbung = Assert.Single(await neu.GetRequiredService<ApiClient>().ApplyAsync(new ApplyRequest(1, "Ich fahre gern für euch.")));
+			await api.BewerbungAnnehmenAsync(bewerbung.Id);
+			await neu.GetRequiredService<ApiClient>().ConfirmJoinAsync(bewerbung.Id);
+		}
+
+		// Eine neue Speditionsseite lädt das Personal mit dem Neuen.
+		shell.Bereich = Bereich.Spedition;
+		await Programm.WarteAsync(() => shell.CurrentPage is SpeditionViewModel s && s.Personal.Alle.Any(k => k.Name == "Fahrer 0601"));
+		var seite = (SpeditionViewModel)shell.CurrentPage!;
+		seite.Bereich = Speditionsbereich.Personal;
+		seite.Personal.GewaehltesMitglied = seite.Personal.Alle.Single(k => k.Name == "Fahrer 0601");
+		Button? Knopf(string text) => Programm.Bild(fenster).OfType<PersonalAnsicht>().SelectMany(Programm.Bild).OfType<Button>()
+			.FirstOrDefault(b => b.IsEffectivelyVisible && Equals(b.Content, text));
+
+		await Programm.WarteAsync(() => Knopf("Fahrer 0601 entlassen") is not null);
+		Knopf("Fahrer 0601 entlassen")!.Command!.Execute(null);
+		await Programm.WarteAsync(() => Knopf("Entlassen") is not null);
+		Programm.Bild(fenster).OfType<PersonalAnsicht>().SelectMany(Programm.Bild).OfType<TextBox>().Single(t => t.IsEffectivelyVisible).Text = "Probezeit vorbei";
+		Knopf("Entlassen")!.Command!.Execute(null);
+
+		await Programm.WarteAsync(() => seite.Personal.Alle.All(k => k.Name != "Fahrer 0601"));
+		Assert.DoesNotContain(await api.MitgliederAsync(), m => m.Name == "Fahrer 0601");
+	}
+}
