@@ -174,7 +174,23 @@ public partial class WartungAnsicht
         lager.Children.Add(Hinweis("Keine Bestellungen.", "KeineBestellungen"));
         var bestellungen = new ItemsControl();
         bestellungen.Bind(ItemsControl.ItemsSourceProperty, new Binding("Bestellungen"));
-        bestellungen.ItemTemplate = new FuncDataTemplate<object>((_, _) => Eintrag("Mengentext", "Niederlassung", "Kostentext"));
+        bestellungen.ItemTemplate = new FuncDataTemplate<object>((_, _) =>
+        {
+            // Eine offene Bestellung bricht ihr Knopf ab: der Befehl gehört dem Lager, die Zeile geht als Parameter mit.
+            var zeile = new DockPanel();
+            var abbrechen = new Button { Content = Uebersetzung.Text("Abbrechen"), Margin = new Thickness(8, 0, 0, 6), VerticalAlignment = VerticalAlignment.Center };
+            SetzeRessource(abbrechen, StyledElement.ThemeProperty, "PsQuietButton");
+            abbrechen.Bind(IsVisibleProperty, new Binding("ZeigeAbbrechen"));
+            abbrechen.Bind(Button.CommandProperty, new Binding("DataContext.BrichAbCommand")
+            {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ItemsControl) }
+            });
+            abbrechen.Bind(Button.CommandParameterProperty, new Binding());
+            DockPanel.SetDock(abbrechen, Dock.Right);
+            zeile.Children.Add(abbrechen);
+            zeile.Children.Add(Eintrag("Mengentext", "Niederlassung", "Kostentext"));
+            return zeile;
+        });
         lager.Children.Add(bestellungen);
         return lager;
     }
@@ -188,7 +204,15 @@ public partial class WartungAnsicht
         form.Children.Add(new TextBlock { Theme = BuildSectionLabelTheme(), Text = Uebersetzung.Text("Menge") });
         var menge = new NumericUpDown { Minimum = 1, Increment = 1, FormatString = "0", HorizontalAlignment = HorizontalAlignment.Left, MinWidth = 140 };
         menge.Bind(NumericUpDown.MaximumProperty, new Binding("Hoechstmenge"));
-        menge.Bind(NumericUpDown.ValueProperty, new Binding("Menge") { Mode = BindingMode.TwoWay });
+        // Ein geleertes Feld hat keine Zahl (null), die int-Menge aber eine: dann gilt die kleinste Menge, statt dass die
+        // Bindung mit einer InvalidCastException scheitert und die alte Menge bestellbar bleibt.
+        menge.Bind(NumericUpDown.ValueProperty, new Binding("Menge")
+        {
+            Mode = BindingMode.TwoWay,
+            Converter = new FuncValueConverter<int, decimal?>(wert => wert, feld => feld is { } zahl ? (int)zahl : 1),
+        });
+        // Leer verlassen zeigt das Feld wieder die Menge, die gilt.
+        menge.LostFocus += (_, _) => { if (menge.Value is null) menge.SetCurrentValue(NumericUpDown.ValueProperty, menge.Minimum); };
         form.Children.Add(menge);
         form.Children.Add(Zeile("Ladungshinweis", "PsMessname"));
         form.Children.Add(Zeile("Hinweis", "PsBody"));
