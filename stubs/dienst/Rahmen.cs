@@ -45,6 +45,8 @@ public sealed class Ich
         var sitzung = lager.Sitzung(http.Request.Headers["X-Session"]) ?? throw Fehler.Abgemeldet();
         // Welche Fassung der Nutzer fährt (X-App-Version) und wann er zuletzt da war, für die Updateübersicht.
         lager.Akte(sitzung.NutzerId).Setze(new { fassung = http.Request.Headers["X-App-Version"].ToString(), zuletztDa = DateTime.UtcNow });
+        // Was inzwischen fällig ist (der Lohn am Zahltag, Versicherungsbeiträge, Erstattungen), bucht die erste Anfrage danach.
+        Geld.Faellig(lager, http.RequestServices.GetRequiredService<Melder>());
         return ValueTask.FromResult<Ich?>(new Ich
         {
             Lager = lager,

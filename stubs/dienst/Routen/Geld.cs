@@ -4,6 +4,9 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Finanzen;
+using MibeNix.Contracts.Jobs;
+using MibeNix.Contracts.Niederlassungen;
+using MibeNix.Contracts.Wartung;
 
 namespace MibeNix.Stubs.Dienst.Routen;
 
@@ -47,17 +50,32 @@ public static class Geld
         l.Sammlung(Buchungen).Where(o => (string?)o["_konto"] == konto).Select(o => o.Deserialize<Buchung>(Lager.Json)!)
             .Where(b => spiel is null || Waehrung.Normalisiere(b.Game) == Waehrung.Normalisiere(spiel));
 
-    public static long Stand(Lager l, string konto, string spiel) => Auszug(l, konto, spiel).Sum(b => b.AmountCents);
+    public static long Stand(Lager l, string konto, string spiel) => Auszug(l, konto, spiel).Sum(Wirkung);
+
+    /// <summary>Was eine Buchung am Stand ändert: beim Empfänger eines Lohns das Netto (der Betrag ist das Brutto), sonst der Betrag.</summary>
+    private static long Wirkung(Buchung b) => b.IstLohn && b.AmountCents > 0 ? b.NettoCents!.Value : b.AmountCents;
+
+    /// <summary>Lehnt mit dem Text der Regeln ab, wenn das Konto den Betrag in der Währung des Spiels nicht deckt.</summary>
+    public static void Deckt(Lager l, string konto, string spiel, long cents)
+    {
+        var stand = Stand(l, konto, spiel);
+        if (stand < cents)
+            throw Fehler.Ungueltig("zu_wenig_guthaben", MibeNix.Contracts.Niederlassungen.Ausbauregeln.Fehltext(stand / 100m, cents / 100m,
+                Waehrung.Normalisiere(spiel) == Waehrung.Ats ? 1 : 0));
+    }
 
     /// <summary>
     /// Bucht auf ein Konto; der Stand danach steht in der Buchung, ihre Art (wie Steuerregeln.Ordne sie zählt) unter "_art".
+    /// Ein Lohn trägt sein Netto: der Betrag ist auf beiden Seiten das Brutto.
     /// </summary>
     public static Buchung Buche(Lager l, string konto, string spiel, long cents, string zweck, string von,
-        string? nummer = null, string? vonName = null, string? vonIban = null, string? anName = null, string? anIban = null, string art = "")
+        string? nummer = null, string? vonName = null, string? vonIban = null, string? anName = null, string? anIban = null, string art = "",
+        long? netto = null)
     {
         spiel = Waehrung.Normalisiere(spiel);
-        var buchung = new Buchung(l.NeueId(), cents, Stand(l, konto, spiel) + cents, zweck, von, spiel, DateTime.UtcNow,
-            null, nummer!, vonName!, vonIban!, anName!, anIban!);
+        var buchung = new Buchung(l.NeueId(), cents, 0, zweck, von, spiel, DateTime.UtcNow,
+            netto, nummer!, vonName!, vonIban!, anName!, anIban!);
+        buchung = buchung with { BalanceCents = Stand(l, konto, spiel) + Wirkung(buchung) };
         var o = JsonSerializer.SerializeToNode(buchung, Lager.Json)!.AsObject();
         o["_konto"] = konto;
         o["_art"] = art;
@@ -82,10 +100,10 @@ public static class Geld
         Kontosumme Summe(string spiel)
         {
             var b = buchungen.Where(x => x.Game == spiel).ToArray();
-            long Ein(DateTime ab) => b.Where(x => x.CreatedAt >= ab && x.AmountCents > 0).Sum(x => x.AmountCents);
-            long Aus(DateTime ab) => -b.Where(x => x.CreatedAt >= ab && x.AmountCents < 0).Sum(x => x.AmountCents);
+            long Ein(DateTime ab) => b.Where(x => x.CreatedAt >= ab && x.AmountCents > 0).Sum(Wirkung);
+            long Aus(DateTime ab) => -b.Where(x => x.CreatedAt >= ab && x.AmountCents < 0).Sum(Wirkung);
             DateTime heute = jetzt.Date, woche = jetzt.Date.AddDays(-(((int)jetzt.DayOfWeek + 6) % 7)), monat = new(jetzt.Year, jetzt.Month, 1);
-            return new Kontosumme(spiel, b.Sum(x => x.AmountCents), Ein(DateTime.MinValue), Aus(DateTime.MinValue),
+            return new Kontosumme(spiel, b.Sum(Wirkung), Ein(DateTime.MinValue), Aus(DateTime.MinValue),
                 Ein(heute), Aus(heute), Ein(woche), Aus(woche), Ein(monat), Aus(monat));
         }
         var abzuege = l.Sammlung(Lohnabzuege).Where(o => (string?)o["_konto"] == konto).Select(o => o.Deserialize<Abzugsposten>(Lager.Json)!).ToArray();
@@ -213,20 +231,35 @@ public static class Geld
 
         app.MapGet("api/versicherung", (bool ats, Ich ich) => Versicherungsstand(ich, ats));
 
-        app.MapPost("api/versicherung/abschluss", (Versicherungswunsch wunsch, Ich ich) =>
+        // Ein neuer Tarif kostet für den Rest des Monats seinen Anteil sofort, ab dem nächsten Monat den vollen Beitrag (Beitraege).
+        app.MapPost("api/versicherung/abschluss", (Versicherungswunsch wunsch, Ich ich, Melder melder) =>
         {
-            Einstellung(ich, "versicherung-" + Steuerregeln.Spiel(wunsch.Ats))[wunsch.Art.ToString()] = (int)wunsch.Stufe;
+            var (spiel, firma, jetzt) = (Steuerregeln.Spiel(wunsch.Ats), ich.MeineFirma.Id, DateTime.UtcNow);
+            var wahl = Einstellung(ich, "versicherung-" + spiel);
+            if (Versicherungsregeln.Tarif(wunsch.Art, wunsch.Stufe) is { } tarif)
+            {
+                var cents = (long)Math.Round(Beitrag(ich.Lager, firma, wunsch.Ats, tarif) * Versicherungsregeln.Restanteil(jetzt), MidpointRounding.AwayFromZero);
+                Deckt(ich.Lager, Firmenkonto(firma), spiel, cents);
+                BucheFirma(ich.Lager, melder, firma, spiel, -cents, Beitragszweck(tarif, jetzt), "Versicherung", Versicherungsregeln.ArtBeitrag);
+                wahl[wunsch.Art + "-bezahlt"] = Steuerregeln.Monatsanfang(jetzt);
+            }
+            else if (wunsch.Stufe != Versicherungsstufe.Ohne) throw Fehler.Ungueltig("tarif");
+            wahl[wunsch.Art.ToString()] = (int)wunsch.Stufe;
             return Versicherungsstand(ich, wunsch.Ats);
         });
 
         app.MapPost("api/versicherung/antrag", (Schadenmeldung meldung, Ich ich) =>
         {
-            ich.Lager.Neu("versicherungsantraege", new Versicherungsantrag(0, meldung.Art,
-                Versicherungsregeln.Antragstext(meldung.Art, meldung.Bezug), 0, Antragsstatus.Offen, DateTime.UtcNow.AddDays(1), meldung.Ats), ich.MeineFirma.Id);
+            Beantrage(ich, Versicherungsstand(ich, meldung.Ats).Schaeden.FirstOrDefault(s => s.Art == meldung.Art && s.Bezug == meldung.Bezug)
+                           ?? throw Fehler.NichtDa());
             return Versicherungsstand(ich, meldung.Ats);
         });
 
-        app.MapPost("api/versicherung/alle", (Versicherungswunsch wunsch, Ich ich) => Versicherungsstand(ich, wunsch.Ats));
+        app.MapPost("api/versicherung/alle", (Versicherungswunsch wunsch, Ich ich) =>
+        {
+            foreach (var fall in Versicherungsstand(ich, wunsch.Ats).Schaeden.Where(s => s.Beantragbar)) Beantrage(ich, fall);
+            return Versicherungsstand(ich, wunsch.Ats);
+        });
 
         // — Lohn, Fahrzeuggeld, Lebenskosten, Fahrersteuer des Fahrers —
 
@@ -285,17 +318,193 @@ public static class Geld
     private static string Quelle(Ich ich, Kontoart art) =>
         art == Kontoart.Privat ? Privatkonto(ich.Nutzer.Id) : Firmenkonto(ich.MeineFirma.Id);
 
+    private static JsonObject Einstellung(Ich ich, string name) => Einstellung(ich.Lager, ich.MeineFirma.Id, name);
+
     /// <summary>Ein Satz Einstellungen der Firma (Sammlung "einstellungen", je Firma und Name).</summary>
-    private static JsonObject Einstellung(Ich ich, string name)
+    private static JsonObject Einstellung(Lager l, int firma, string name)
     {
-        var firma = ich.MeineFirma.Id;
-        var liste = ich.Lager.Sammlung("einstellungen");
+        var liste = l.Sammlung("einstellungen");
         var o = liste.FirstOrDefault(e => (int?)e[Lager.Firmenfeld] == firma && (string?)e["name"] == name);
-        if (o is null) liste.Add(o = new JsonObject { ["id"] = ich.Lager.NeueId(), [Lager.Firmenfeld] = firma, ["name"] = name });
+        if (o is null) liste.Add(o = new JsonObject { ["id"] = l.NeueId(), [Lager.Firmenfeld] = firma, ["name"] = name });
         return o;
     }
 
-    private static int Lohntag(Ich ich) => ich.Firma is null ? 1 : (int?)Einstellung(ich, "lohntag")["tag"] ?? 1;
+    private static int Lohntag(Ich ich) => ich.Firma is null ? 1 : Lohntag(ich.Lager, ich.Firma.Id);
+
+    private static int Lohntag(Lager l, int firma) => (int?)Einstellung(l, firma, "lohntag")["tag"] ?? Lohntagregeln.Standard;
+
+    // — Was fällig wird, sobald nach seiner Zeit die erste Anfrage kommt (Ich.BindAsync) —
+
+    /// <summary>Bucht für alle Firmen, was inzwischen fällig ist: Löhne, Versicherungsbeiträge, Erstattungen.</summary>
+    public static void Faellig(Lager l, Melder melder)
+    {
+        foreach (var firma in l.Firmen.ToArray())
+        {
+            Lohnlauf(l, melder, firma);
+            foreach (var ats in new[] { false, true }) Beitraege(l, melder, firma.Id, ats);
+        }
+        Erstattungen(l, melder);
+    }
+
+    /// <summary>
+    /// Der Lohnlauf am Zahltag (dem Lohntag der Firma in diesem Monat, vor ihm dem im letzten): jedes Mitglied bekommt für jede
+    /// Gehaltsperiode (Lohnperioden), die im Monat vor dem Zahltag zu Ende ging, ab Kilometergeldregeln.Beginn und seinem Eintritt
+    /// den Lohn einer Auszahlung nach dem Lohnzettel seiner Rolle (Lohnrechner) aus der Kasse aufs eigene Konto; eine Periode, deren
+    /// Lohn schon gebucht ist (ihr Bezug), zahlt er nicht noch einmal. Mit dem Lohn gehen die offenen Abzüge an die Kasse zurück,
+    /// am Zahltag auch die Rate jedes LKW-Darlehens.
+    /// </summary>
+    private static void Lohnlauf(Lager l, Melder melder, Firma firma)
+    {
+        var heute = DateOnly.FromDateTime(DateTime.UtcNow);
+        var zahltag = new DateOnly(heute.Year, heute.Month, Lohntagregeln.Pruefe(Lohntag(l, firma.Id)));
+        if (zahltag > heute) zahltag = zahltag.AddMonths(-1);
+        var kasse = Firmenkonto(firma.Id);
+        var gebucht = false;
+        foreach (var mitglied in l.Mitglieder.Where(m => m.FirmaId == firma.Id).ToArray())
+        {
+            var (konto, name) = (Privatkonto(mitglied.NutzerId), l.NutzerMit(mitglied.NutzerId).Name);
+            var zettel = Lohnrechner.Rechne(l.Rollen.FirstOrDefault(r => r.Id == mitglied.RolleId)?.Bruttolohn ?? 0);
+            var (brutto, netto) = (Cents(zettel.BruttoJeAuszahlung), Cents(zettel.NettoJeAuszahlung));
+            var schon = Auszug(l, konto).Where(b => b.IstLohn).Select(b => b.Reference).ToHashSet();
+            var lohn = false;
+            for (var p = Lohnperioden.Fuer(zahltag.AddMonths(-1)); p.Ende < zahltag; p = Lohnperioden.Fuer(p.Ende.AddDays(1)))
+            {
+                var bezug = Lohnperioden.Bezug(p.Start, p.Ende);
+                if (brutto <= 0 || !Kilometergeldregeln.Laeuft(p.Start) || p.Start < DateOnly.FromDateTime(mitglied.DabeiSeit) || schon.Contains(bezug))
+                    continue;
+                Buche(l, kasse, Waehrung.Ets2, -brutto, bezug, name, art: "Lohn", netto: netto);
+                Buche(l, konto, Waehrung.Ets2, brutto, bezug, firma.Name, netto: netto);
+                lohn = true;
+            }
+            if (lohn)
+                foreach (var o in l.Sammlung(Lohnabzuege).Where(o => (string?)o["_konto"] == konto).ToArray())
+                {
+                    var posten = o.Deserialize<Abzugsposten>(Lager.Json)!;
+                    Buche(l, konto, Waehrung.Ets2, -posten.EuroCents, posten.Was, firma.Name);
+                    Buche(l, kasse, Waehrung.Ets2, posten.EuroCents, posten.Was, name);
+                    l.Sammlung(Lohnabzuege).Remove(o);
+                }
+            gebucht |= Raten(l, firma, mitglied.NutzerId, name, zahltag) | lohn;
+        }
+        if (gebucht) melder.AnFirma(firma.Id, "SpeditionskasseGeaendert");
+    }
+
+    /// <summary>Die Rate jedes LKW-Darlehens des Fahrers bei der Firma, einmal je Zahltag, nie mehr als auf seinem Konto liegt (Darlehensregeln).</summary>
+    private static bool Raten(Lager l, Firma firma, int nutzer, string name, DateOnly zahltag)
+    {
+        var gebucht = false;
+        var konto = Privatkonto(nutzer);
+        foreach (var o in l.Sammlung(Laden.Darlehen).Where(o => (int?)o["_nutzer"] == nutzer && (int?)o[Lager.Firmenfeld] == firma.Id
+                     && DateOnly.FromDateTime((DateTime)o["_seit"]!) < zahltag && (string?)o["_zahltag"] != zahltag.ToString("O")))
+        {
+            var darlehen = o.Deserialize<Lkwdarlehen>(Lager.Json)!;
+            var rate = Darlehensregeln.Abzug(darlehen.RestCents, darlehen.RateCents, Stand(l, konto, Waehrung.Ets2));
+            o["_zahltag"] = zahltag.ToString("O");
+            if (rate <= 0) continue;
+            var (wagen, spiel) = ((string)o["_wagen"]!, (string)o["_spiel"]!);
+            Buche(l, konto, Waehrung.Ets2, -rate, Darlehensregeln.Bezugrate(wagen), firma.Name);
+            Buche(l, Firmenkonto(firma.Id), spiel, Waehrung.Rechne(rate, Waehrung.Ets2, spiel), Darlehensregeln.Bezugrueckzahlung(wagen, name), name, art: "Loan");
+            o["restCents"] = darlehen.RestCents - rate;
+            gebucht = true;
+        }
+        return gebucht;
+    }
+
+    private static readonly Versicherungsart[] Versicherungsarten =
+        [Versicherungsart.Gueter, Versicherungsart.Werkstatt, Versicherungsart.LkwKasko, Versicherungsart.AufliegerKasko];
+
+    /// <summary>Der gewählte Tarif der Art; ohne Versicherung keiner.</summary>
+    private static Versicherungstarif? Tarif(JsonObject wahl, Versicherungsart art) =>
+        (int?)wahl[art.ToString()] is { } stufe ? Versicherungsregeln.Tarif(art, (Versicherungsstufe)stufe) : null;
+
+    /// <summary>Wie viele LKW (oder Auflieger, je nach Art) die Niederlassungen der Firma im Spiel haben.</summary>
+    private static int Einheiten(Lager l, int firma, bool ats, Versicherungsart art) =>
+        l.Liste<Niederlassungszeile>("niederlassungen", firma).Where(n => n.Spiel == (ats ? 1 : 0))
+            .Sum(n => (Versicherungsregeln.JeAuflieger(art) ? n.Anhaengerliste : n.Lkws)?.Length ?? 0);
+
+    private static Versicherungsantrag[] Antraege(Lager l, int firma, bool ats) =>
+        l.Liste<Versicherungsantrag>("versicherungsantraege", firma).Where(a => a.Ats == ats).ToArray();
+
+    /// <summary>Der Beitragsfaktor aus den Anträgen der Art im Schadenfenster, je Einheit.</summary>
+    private static decimal Faktor(Lager l, int firma, bool ats, Versicherungsart art) => Versicherungsregeln.Schadenfaktor(
+        Antraege(l, firma, ats).Count(a => a.Art == art && a.AuszahlungAm >= DateTime.UtcNow.AddDays(-Versicherungsregeln.SchadenfensterTage)),
+        Einheiten(l, firma, ats, art));
+
+    /// <summary>Der Monatsbeitrag des Tarifs für die Fahrzeuge der Firma.</summary>
+    private static long Beitrag(Lager l, int firma, bool ats, Versicherungstarif tarif) =>
+        Versicherungsregeln.BeitragCents(tarif, Einheiten(l, firma, ats, tarif.Art), Faktor(l, firma, ats, tarif.Art), ats);
+
+    private static string Beitragszweck(Versicherungstarif tarif, DateTime monat) => $"{tarif.Name}, {Steuerregeln.Monatsname(monat)}";
+
+    /// <summary>Mit dem neuen Monat der volle Beitrag jedes gewählten Tarifs, einmal je Monat.</summary>
+    private static void Beitraege(Lager l, Melder melder, int firma, bool ats)
+    {
+        var (spiel, monat) = (Steuerregeln.Spiel(ats), Steuerregeln.Monatsanfang(DateTime.UtcNow));
+        var wahl = Einstellung(l, firma, "versicherung-" + spiel);
+        foreach (var art in Versicherungsarten)
+            if (Tarif(wahl, art) is { } tarif && (DateTime?)wahl[art + "-bezahlt"] < monat)
+            {
+                BucheFirma(l, melder, firma, spiel, -Beitrag(l, firma, ats, tarif), Beitragszweck(tarif, monat), "Versicherung", Versicherungsregeln.ArtBeitrag);
+                wahl[art + "-bezahlt"] = monat;
+            }
+    }
+
+    /// <summary>
+    /// Die Schäden des Monats (bis zur Meldefrist): was von den abgeschlossenen Fahrten der Firma als Fracht- und Aufliegerschaden
+    /// abging, und die Rechnungen ihrer Werkstattaufträge (der Basisvertrag zählt nur Prüfungen und Reifen), je mit der Erstattung
+    /// des gewählten Tarifs. Beantragen lässt sich, was versichert ist, etwas erstattet und noch nicht beantragt ist.
+    /// </summary>
+    private static Schadenfall[] Schaeden(Lager l, int firma, bool ats, JsonObject wahl, Versicherungsantrag[] antraege)
+    {
+        var jetzt = DateTime.UtcNow;
+        var fahrten = l.Sammlung(Auftraege.Fahrten).Where(o => (int?)o[Lager.Firmenfeld] == firma).Select(o => o.Deserialize<JobRow>(Lager.Json)!)
+            .Where(j => j.Status == JobStatus.Abgeschlossen && j.Game == (ats ? SpielArt.Ats : SpielArt.Ets2)
+                        && j.FinishedAt is { } am && Versicherungsregeln.Meldefrist(am) > jetzt)
+            .SelectMany(j => new[]
+            {
+                (Art: Versicherungsart.Gueter, Bezug: $"Auftrag #{j.Id}", Text: $"{j.FrachtschadenLabel}, {j.CargoName}", Am: j.FinishedAt!.Value,
+                    Schaden: j.Frachtschaden, Versichert: j.Frachtschaden),
+                (Art: Versicherungsart.AufliegerKasko, Bezug: $"Auftrag #{j.Id}", Text: $"{j.AnhaengerschadenLabel}, {j.CargoName}",
+                    Am: j.FinishedAt!.Value, Schaden: j.Anhaengerschaden, Versichert: j.Anhaengerschaden),
+            });
+        var pruefungen = Tarif(wahl, Versicherungsart.Werkstatt)?.NurPruefungenUndReifen == true;
+        var werkstatt = l.Liste<Werkstattauftrag>("werkstattauftraege", firma)
+            .Where(a => a.Spiel == (ats ? 1 : 0) && Versicherungsregeln.Meldefrist(a.ErteiltAm) > jetzt)
+            .Select(a => (Art: Versicherungsart.Werkstatt, Bezug: $"Werkstatt #{a.Id}", Text: $"Werkstatt {a.Niederlassung}: {a.Fahrzeug} {a.Kennzeichen}".Trim(),
+                Am: a.ErteiltAm, Schaden: a.Kosten, Versichert: a.Posten.Where(p => Versicherungsregeln.ZaehltFuerWerkstatt(p.Name)
+                    && (!pruefungen || Versicherungsregeln.IstPruefungOderReifen(p.Name))).Sum(p => p.Kosten)));
+        return fahrten.Concat(werkstatt).Where(s => s.Schaden > 0).Select(s =>
+        {
+            var tarif = Tarif(wahl, s.Art);
+            var erstattung = tarif is null ? 0 : Versicherungsregeln.ErstattungCents(tarif, Cents(s.Versichert), ats);
+            var grund = tarif is null ? "ohne Police"
+                : antraege.Any(a => a.Text == Versicherungsregeln.Antragstext(s.Art, s.Bezug)) ? "schon beantragt"
+                : erstattung <= 0 ? "keine Erstattung nach dem Tarif" : "";
+            return new Schadenfall(s.Art, s.Bezug, s.Text, s.Am, Cents(s.Schaden), erstattung, grund, ats);
+        }).ToArray();
+    }
+
+    /// <summary>Stellt die Erstattung eines Schadens; ausgezahlt wird sie nach WartetageMindestens bis WartetageHoechstens Tagen.</summary>
+    private static void Beantrage(Ich ich, Schadenfall fall)
+    {
+        if (!fall.Beantragbar) throw Fehler.Ungueltig("nicht_beantragbar", fall.Grund);
+        var wartetage = Random.Shared.Next(Versicherungsregeln.WartetageMindestens, Versicherungsregeln.WartetageHoechstens + 1);
+        ich.Lager.Neu("versicherungsantraege", new Versicherungsantrag(0, fall.Art, Versicherungsregeln.Antragstext(fall.Art, fall.Bezug),
+            fall.ErstattungCents, Antragsstatus.Offen, DateTime.UtcNow.AddDays(wartetage), fall.Ats), ich.MeineFirma.Id);
+    }
+
+    /// <summary>Eine Erstattung, deren Auszahlungstag da ist, kommt in die Kasse ihres Spiels.</summary>
+    private static void Erstattungen(Lager l, Melder melder)
+    {
+        foreach (var o in l.Sammlung("versicherungsantraege")
+                     .Where(o => (int?)o["status"] == (int)Antragsstatus.Offen && (DateTime?)o["auszahlungAm"] <= DateTime.UtcNow).ToArray())
+        {
+            var antrag = o.Deserialize<Versicherungsantrag>(Lager.Json)!;
+            BucheFirma(l, melder, (int)o[Lager.Firmenfeld]!, Steuerregeln.Spiel(antrag.Ats), antrag.ErstattungCents, antrag.Text, "Versicherung",
+                Versicherungsregeln.ArtErstattung);
+            o["status"] = (int)Antragsstatus.Ausgezahlt;
+        }
+    }
 
     private static decimal Ruecklage(Ich ich, bool ats)
     {
@@ -348,21 +557,26 @@ public static class Geld
             0, Steuerregeln.Uebungsmonat(jetzt), bescheide);
     }
 
+    /// <summary>Die Tarife mit dem Beitrag für die Fahrzeuge der Firma und ihrem Schadenfaktor, die Schäden des Monats, die Anträge.</summary>
     private static Versicherungsstand Versicherungsstand(Ich ich, bool ats)
     {
+        var (l, firma) = (ich.Lager, ich.MeineFirma.Id);
         var wahl = Einstellung(ich, "versicherung-" + Steuerregeln.Spiel(ats));
-        var bereiche = new[] { Versicherungsart.Gueter, Versicherungsart.Werkstatt, Versicherungsart.LkwKasko, Versicherungsart.AufliegerKasko }
+        var bereiche = Versicherungsarten
             .Select(art =>
             {
                 var aktuell = (Versicherungsstufe?)(int?)wahl[art.ToString()] ?? Versicherungsstufe.Ohne;
+                var (einheiten, faktor) = (Einheiten(l, firma, ats, art), Faktor(l, firma, ats, art));
                 return new Versicherungsbereichszeile(art, Versicherungsregeln.Titel(art), Versicherungsregeln.Erklaerung(art), aktuell,
-                    Versicherungsregeln.Faktortext(1m), Versicherungsregeln.Tarife.Where(t => t.Art == art).Select(t =>
-                        new Tarifzeile(art, t.Stufe, t.Name, Versicherungsregeln.BeitragCents(t, 1, 1m, ats),
-                            Versicherungsregeln.Beitragsrechnung(t, 1, 1m, ats), Versicherungsregeln.Punkte(t, ats),
+                    Versicherungsregeln.Faktortext(faktor), Versicherungsregeln.Tarife.Where(t => t.Art == art).Select(t =>
+                        new Tarifzeile(art, t.Stufe, t.Name, Versicherungsregeln.BeitragCents(t, einheiten, faktor, ats),
+                            Versicherungsregeln.Beitragsrechnung(t, einheiten, faktor, ats), Versicherungsregeln.Punkte(t, ats),
                             t.Stufe == aktuell, false, ats)).ToArray());
             }).ToArray();
-        var antraege = ich.Lager.Liste<Versicherungsantrag>("versicherungsantraege", ich.MeineFirma.Id).Where(a => a.Ats == ats).ToArray();
-        return new Versicherungsstand(bereiche, [], antraege, 0, 0, 0, ats);
+        var antraege = Antraege(l, firma, ats);
+        var schaeden = Schaeden(l, firma, ats, wahl, antraege);
+        var offen = schaeden.Where(s => s.Beantragbar).ToArray();
+        return new Versicherungsstand(bereiche, schaeden, antraege, schaeden.Length, offen.Length, offen.Sum(s => s.ErstattungCents), ats);
     }
 
     private static Fahrersteuerstand Fahrersteuerstand(Ich ich)

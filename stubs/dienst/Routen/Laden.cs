@@ -3,17 +3,22 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Finanzen;
 
 namespace MibeNix.Stubs.Dienst.Routen;
 
 /// <summary>
-/// Ein Kauf wird hier nie bezahlt: jede Kaufroute antwortet mit <see cref="Unbezahlt"/> und ändert nichts.
+/// Mit Spielgeld bezahlt der Dienst selbst: vom Konto, das die Frage des Programms nennt (Privatkonto in Euro, Speditionskasse in
+/// der Währung des Spiels), zum Preis nach den Regeln; reicht das Guthaben nicht, lehnt er mit dem Text der Regeln ab (Geld.Deckt).
+/// Käufe mit echtem Geld (Handy-App, Apple) werden hier nie bezahlt: sie antworten mit <see cref="Unbezahlt"/> und ändern nichts.
 /// Sammlungen je Spieler (unter "_nutzer"): "schmuck" (Schmuckbesitz), "privatwagen" (Privatwagen), "fuehrerscheine"
-/// (Fuehrerschein), "academy" (Academyzeile); für alle: "privatkatalog" (Privatkatalogwagen).
+/// (Fuehrerschein), "academy" (Academyzeile), "lkwdarlehen" (Lkwdarlehen, je Firma); für alle: "privatkatalog" (Privatkatalogwagen).
 /// </summary>
 public static class Laden
 {
     private const string Nutzerfeld = "_nutzer";
+
+    public const string Darlehen = "lkwdarlehen";
 
     public static void Melde(WebApplication app)
     {
@@ -32,7 +37,17 @@ public static class Laden
         // — Privatshop: Schmuck —
 
         app.MapGet("api/privatshop", (Ich ich) => Privatshop(ich));
-        app.MapPost("api/privatshop/kauf", (Schmuckkauf _, Ich ich) => Unbezahlt());
+        // Einmal gekauft, gehört es ihm und er trägt es sofort (Schmuckregeln.Kaufhinweis).
+        app.MapPost("api/privatshop/kauf", (Schmuckkauf kauf, Ich ich) =>
+        {
+            var stueck = Schmuckregeln.Finde(kauf.Art, kauf.Wert) ?? throw Fehler.NichtDa();
+            var eigene = Eigene(ich, "schmuck").Where(o => (int?)o["art"] == (int)kauf.Art).ToList();
+            if (eigene.Any(o => (int?)o["wert"] == kauf.Wert)) throw Fehler.Ungueltig("schon_gekauft");
+            Zahle(ich, kauf.Ats ? Waehrung.Ats : Waehrung.Ets2, kauf.Ats ? stueck.PreisAtsCents : stueck.PreisCents, stueck.Name, "Privatshop");
+            foreach (var o in eigene) o["getragen"] = false;
+            Lege(ich, "schmuck", new Schmuckbesitz(kauf.Art, kauf.Wert, true));
+            return Privatshop(ich);
+        });
 
         app.MapPost("api/privatshop/tragen", (Schmucktragen w, Ich ich) =>
         {
@@ -45,9 +60,54 @@ public static class Laden
         // — Privater LKW —
 
         app.MapGet("api/privatlkw", (Ich ich) => Privatlkw(ich));
-        app.MapPost("api/privatlkw/kauf", (Privatlkwkauf _, Ich ich) => Unbezahlt());
-        app.MapPost("api/privatlkw/{id:int}/versichern", (int id, Privatlkwschalter _, Ich ich) => Unbezahlt());
-        app.MapPost("api/privatlkw/{id:int}/reparieren", (int id, Privatlkwschalter _, Ich ich) => Unbezahlt());
+        // Preis und erster Monat Versicherung vom Privatkonto; mit Darlehen legt die Kasse der Spedition den Preis aus, und er zahlt
+        // ihn in Raten am Zahltag zurück (Geld.Raten).
+        app.MapPost("api/privatlkw/kauf", (Privatlkwkauf kauf, Ich ich, Melder melder) =>
+        {
+            var wagen = ich.Lager.Eintrag<Privatkatalogwagen>("privatkatalog", kauf.DefinitionId, null) ?? throw Fehler.NichtDa();
+            var (preis, beitrag, spiel) = (Waehrung.InEuro(wagen.PreisCents, wagen.Ats), Waehrung.InEuro(Privatlkwregeln.Beitrag(wagen.Ats), wagen.Ats),
+                Privatlkwregeln.Kuerzel(wagen.Ats));
+            if (kauf.MitDarlehen && !Privatlkw(ich).DarlehenMoeglich) throw Fehler.Verboten("kein_darlehen");
+            Geld.Deckt(ich.Lager, Geld.Privatkonto(ich.Nutzer.Id), Waehrung.Ets2, kauf.MitDarlehen ? beitrag : preis + beitrag);
+            if (kauf.MitDarlehen)
+            {
+                Geld.Deckt(ich.Lager, Geld.Firmenkonto(ich.MeineFirma.Id), spiel, wagen.PreisCents);
+                Geld.BucheFirma(ich.Lager, melder, ich.MeineFirma.Id, spiel, -wagen.PreisCents, Darlehensregeln.Bezugauszahlung(wagen.Name, ich.Nutzer.Name),
+                    ich.Nutzer.Name, "Loan");
+            }
+            else Zahle(ich, Waehrung.Ets2, preis, Privatlkwregeln.Bezugkauf(wagen.Name), "Autohaus");
+            Zahle(ich, Waehrung.Ets2, beitrag, Privatlkwregeln.Bezugversicherung(wagen.Name), "Versicherung");
+            var neu = Lege(ich, "privatwagen", new Privatwagen(0, wagen.Spiel, wagen.Name, 0, wagen.PreisCents,
+                DateTime.UtcNow + Privatlkwregeln.Zeitraum, false, false));
+            if (kauf.MitDarlehen)
+                Lege(ich, Darlehen, new Lkwdarlehen(0, (int)neu["id"]!, ich.MeineFirma.Name, preis, preis, Darlehensregeln.Rate(preis)))
+                    .Setze(new { _firma = ich.MeineFirma.Id, _seit = DateTime.UtcNow, _wagen = wagen.Name, _spiel = spiel });
+            return Privatlkw(ich);
+        });
+
+        // Ein Monat Versicherung mehr, ab dem alten Ende oder ab jetzt; die Sperre fällt.
+        app.MapPost("api/privatlkw/{id:int}/versichern", (int id, Privatlkwschalter _, Ich ich) =>
+        {
+            var o = Wagen(ich, id);
+            var wagen = Als<Privatwagen>(o);
+            Zahle(ich, Waehrung.Ets2, Waehrung.InEuro(wagen.BeitragCents, wagen.Ats), Privatlkwregeln.Bezugversicherung(wagen.Name), "Versicherung");
+            var jetzt = DateTime.UtcNow;
+            o["versichertBis"] = (wagen.VersichertBis > jetzt ? wagen.VersichertBis : jetzt) + Privatlkwregeln.Zeitraum;
+            o["gesperrt"] = false;
+            return Privatlkw(ich);
+        });
+
+        // Die fremde Werkstatt repariert, was Privatlkwregeln.Reparatur berechnet: die Teile ab 1 %, die Reifen ab 30 %.
+        app.MapPost("api/privatlkw/{id:int}/reparieren", (int id, Privatlkwschalter _, Ich ich) =>
+        {
+            var o = Wagen(ich, id);
+            var wagen = Als<Privatwagen>(o);
+            Zahle(ich, Waehrung.Ets2, Waehrung.InEuro(wagen.ReparaturCents, wagen.Ats), Privatlkwregeln.Bezugwerkstatt(wagen.Name), "Werkstatt");
+            foreach (var (teil, ab) in new[] { ("motor", Privatlkwregeln.ServiceAbProzent), ("getriebe", Privatlkwregeln.ServiceAbProzent),
+                         ("kabine", Privatlkwregeln.ServiceAbProzent), ("fahrgestell", Privatlkwregeln.ServiceAbProzent), ("reifen", Privatlkwregeln.ReifenAbProzent) })
+                if ((float?)o[teil] >= ab) o[teil] = 0f;
+            return Privatlkw(ich);
+        });
 
         app.MapPost("api/privatlkw/{id:int}/schalter", (int id, Privatlkwschalter s, Ich ich) =>
         {
@@ -60,7 +120,11 @@ public static class Laden
 
         app.MapPost("api/privatlkw/{id:int}/verkaufen", (int id, Privatlkwschalter _, Ich ich) =>
         {
-            ich.Lager.Sammlung("privatwagen").Remove(Wagen(ich, id));
+            var o = Wagen(ich, id);
+            var wagen = Als<Privatwagen>(o);
+            Geld.Buche(ich.Lager, Geld.Privatkonto(ich.Nutzer.Id), Waehrung.Ets2, Waehrung.InEuro(wagen.VerkaufCents, wagen.Ats),
+                Privatlkwregeln.Bezugverkauf(wagen.Name), "Autohaus");
+            ich.Lager.Sammlung("privatwagen").Remove(o);
             return Privatlkw(ich);
         });
 
@@ -77,14 +141,33 @@ public static class Laden
             return Privatlkw(ich);
         });
 
-        // — Führerschein: verlängern kostet, also bleibt es beim alten Stand —
+        // — Führerschein: verlängern geht nur, solange die Regeln es erlauben (Verlaengerbar), um drei Monate (Fuehrerscheinregeln.Neu) —
 
         app.MapGet("api/fuehrerschein", (Ich ich) => new Fuehrerscheinstand(Eigene(ich, "fuehrerscheine").Select(Als<Fuehrerschein>).ToArray()));
-        app.MapPost("api/fuehrerschein/verlaengern", (Fuehrerscheinwunsch _, Ich ich) => Unbezahlt());
-        app.MapPost("api/fuehrerschein/{userId:int}/spedition", (int userId, Fuehrerscheinwunsch _, Ich ich) =>
+
+        app.MapPost("api/fuehrerschein/verlaengern", (Fuehrerscheinwunsch w, Ich ich) =>
         {
-            ich.Lager.MitgliedMit(ich.MeineFirma.Id, userId);
-            return Unbezahlt();
+            var (o, schein) = Schein(ich.Lager, ich.Nutzer.Id, w.Spiel);
+            var bis = Fuehrerscheinregeln.Neu(schein.GueltigBis, DateTime.UtcNow);
+            Zahle(ich, Waehrung.Ets2, Fuehrerscheinregeln.Privatpreis(schein.Ats), Fuehrerscheinregeln.Bezug(schein.Ats, bis), "Führerscheinstelle");
+            o["gueltigBis"] = bis;
+            return new Fuehrerscheinstand(Eigene(ich, "fuehrerscheine").Select(Als<Fuehrerschein>).ToArray());
+        });
+
+        // Die Spedition zahlt für ein Mitglied aus der Kasse, in der Währung des Spiels; er bekommt Bescheid ins Postfach.
+        app.MapPost("api/fuehrerschein/{userId:int}/spedition", (int userId, Fuehrerscheinwunsch w, Ich ich, Melder melder) =>
+        {
+            var firma = ich.MeineFirma;
+            ich.Lager.MitgliedMit(firma.Id, userId);
+            var (o, schein) = Schein(ich.Lager, userId, w.Spiel);
+            var (bis, spiel, preis) = (Fuehrerscheinregeln.Neu(schein.GueltigBis, DateTime.UtcNow), Fuehrerscheinregeln.Kuerzel(schein.Ats),
+                Fuehrerscheinregeln.Preis(schein.Ats));
+            Geld.Deckt(ich.Lager, Geld.Firmenkonto(firma.Id), spiel, preis);
+            Geld.BucheFirma(ich.Lager, melder, firma.Id, spiel, -preis, Fuehrerscheinregeln.Bezug(schein.Ats, bis), ich.Lager.NutzerMit(userId).Name);
+            o["gueltigBis"] = bis;
+            Zeilen.Post(ich.Lager, melder, userId, "Spedition", Fuehrerscheinregeln.Speditionstitel(schein.Ats),
+                Fuehrerscheinregeln.Speditionstext(firma.Name, schein.Ats, bis));
+            return Als<Fuehrerschein>(o);
         });
 
         // — Academy —
@@ -114,12 +197,36 @@ public static class Laden
         });
     }
 
-    /// <summary>Die Antwort jeder Kaufroute: nicht bezahlt, nichts gekauft.</summary>
+    /// <summary>Die Antwort jeder Kaufroute mit echtem Geld: nicht bezahlt, nichts gekauft.</summary>
     private static IResult Unbezahlt() => throw new Fehler(StatusCodes.Status402PaymentRequired, "nicht_bezahlt",
         "Die Zahlung ist nicht zustande gekommen; es wurde nichts gekauft.");
 
+    /// <summary>Bucht einen Kauf vom Privatkonto, wenn das Guthaben reicht.</summary>
+    private static void Zahle(Ich ich, string spiel, long cents, string zweck, string an)
+    {
+        Geld.Deckt(ich.Lager, Geld.Privatkonto(ich.Nutzer.Id), spiel, cents);
+        Geld.Buche(ich.Lager, Geld.Privatkonto(ich.Nutzer.Id), spiel, -cents, zweck, an);
+    }
+
+    /// <summary>Der Führerschein des Nutzers für das Spiel, wenn er sich verlängern lässt; sonst der Text der Regeln.</summary>
+    private static (JsonObject, Fuehrerschein) Schein(Lager l, int nutzer, string spiel)
+    {
+        var o = l.Sammlung("fuehrerscheine").FirstOrDefault(o => (int?)o[Nutzerfeld] == nutzer && (string?)o["spiel"] == spiel) ?? throw Fehler.NichtDa();
+        var schein = Als<Fuehrerschein>(o);
+        return schein.Verlaengerbar ? (o, schein) : throw Fehler.Ungueltig("zu_frueh", Fuehrerscheinregeln.Zukurztext);
+    }
+
     private static IEnumerable<JsonObject> Eigene(Ich ich, string sammlung) =>
         ich.Lager.Sammlung(sammlung).Where(o => (int?)o[Nutzerfeld] == ich.Nutzer.Id);
+
+    /// <summary>Legt einen Eintrag des Anrufers an (mit neuer Nummer).</summary>
+    private static JsonObject Lege<T>(Ich ich, string sammlung, T wert)
+    {
+        ich.Lager.Neu(sammlung, wert, null);
+        var o = ich.Lager.Sammlung(sammlung).Last();
+        o[Nutzerfeld] = ich.Nutzer.Id;
+        return o;
+    }
 
     private static T Als<T>(JsonObject o) => o.Deserialize<T>(Lager.Json)!;
 
@@ -139,7 +246,8 @@ public static class Laden
         Eigene(ich, "privatwagen").Select(Als<Privatwagen>).ToArray(),
         ich.FirmaId is null ? [] : Niederlassungen.Meine(ich).Where(n => n.Werkstattplaetze > 0)
             .Select(n => new Privatwerkstatt(n.Id, n.Stadt, n.Spiel, n.Lager.Any(k => k.Teil == MibeNix.Contracts.Wartung.Ersatzteil.Reifenset))).ToArray(),
-        ich.Firma is { } firma && Spedition.Blatt(ich.Lager, firma).LkwDarlehen, ich.Firma?.Name);
+        ich.Firma is { } firma && Spedition.Blatt(ich.Lager, firma).LkwDarlehen, ich.Firma?.Name,
+        Eigene(ich, Darlehen).Where(o => (long?)o["restCents"] > 0).Select(Als<Lkwdarlehen>).ToArray());
 
     /// <summary>Wer keine Zeile hat, von dem zeigt Steam nichts: sein Profil gilt als nicht öffentlich.</summary>
     private static Academystand Academy(Ich ich) => new(Eigene(ich, "academy").Select(Als<Academyzeile>).ToArray(), !Eigene(ich, "academy").Any(),
