@@ -2,6 +2,7 @@ using System.Windows.Input;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using MibeNix.Contracts.Companies;
 using MibeNix.Fahrt;
 using MibeNix.Oberflaeche.Bereiche.Spedition;
 using MibeNix.Oberflaeche.ViewModels;
@@ -58,7 +59,10 @@ public class PapiereTests
 		Assert.Empty((await api.PrivatlkwAsync()).Eigene);
 	}
 
-	/// <summary>Die Inhaberin verlängert Bens abgelaufenen Führerschein (Saat) auf seiner Personalkarte aus der Kasse; der Dienst lässt die Zahlung nicht zu.</summary>
+	/// <summary>
+	/// Die Inhaberin verlängert Claras abgelaufenen Führerschein (Saat) auf ihrer Personalkarte aus der Kasse; der Dienst bucht den
+	/// Preis und verlängert ihn um drei Monate ab heute (Fuehrerscheinregeln.Neu).
+	/// </summary>
 	[AvaloniaFact]
 	public async Task Fuehrerschein_eines_Fahrers_wird_aus_der_Kasse_gezahlt()
 	{
@@ -69,19 +73,23 @@ public class PapiereTests
 		await Programm.WarteAsync(() => shell.CurrentPage is SpeditionViewModel);
 		var seite = (SpeditionViewModel)shell.CurrentPage!;
 		seite.Bereich = Speditionsbereich.Personal;
-		await Programm.WarteAsync(() => seite.Personal.Alle.Any(k => k.Name == "Ben Kowalski"));
-		seite.Personal.GewaehltesMitglied = seite.Personal.Alle.Single(k => k.Name == "Ben Kowalski");
+		await Programm.WarteAsync(() => seite.Personal.Alle.Any(k => k.Name == "Clara Vogt"));
+		seite.Personal.GewaehltesMitglied = seite.Personal.Alle.Single(k => k.Name == "Clara Vogt");
 		Visual Seite() => Programm.Bild(fenster).OfType<PersonalAnsicht>().FirstOrDefault() ?? (Visual)fenster;
 
 		await Programm.WarteAsync(() => Knopf(Seite(), "aus der Kasse zahlen") is not null);
 		Knopf(Seite(), "aus der Kasse zahlen")!.Command!.Execute(null);
 		await Programm.WarteAsync(() => Knopf(Seite(), "Zahlen") is not null);
 		Knopf(Seite(), "Zahlen")!.Command!.Execute(null);
-		await Programm.WarteAsync(() => seite.Personal.Fehler.Length > 0);
-		Assert.Equal("Die Zahlung ist nicht zustande gekommen; es wurde nichts gekauft.", seite.Personal.Fehler);
+		await Programm.WarteAsync(() => seite.Personal.Meldung.Length > 0 || seite.Personal.Fehler.Length > 0);
+		Assert.Equal($"Der Führerschein ETS2 von Clara Vogt gilt jetzt bis {Fuehrerscheinregeln.Neu(DateTime.MinValue, DateTime.UtcNow).ToLocalTime():dd.MM.yyyy}.",
+			seite.Personal.Meldung);
 	}
 
-	/// <summary>Ben verlängert seinen abgelaufenen Führerschein (Saat) unter Papiere im Profil; der Dienst lässt die Zahlung nicht zu, die Seite zeigt es.</summary>
+	/// <summary>
+	/// Ben verlängert seinen abgelaufenen Führerschein (Saat) unter Papiere im Profil; der Dienst bucht den Preis von seinem Ersparten
+	/// (Saat), die Seite zeigt den neuen Ablauf.
+	/// </summary>
 	[AvaloniaFact]
 	public async Task Eigener_Fuehrerschein_wird_unter_Papiere_verlaengert()
 	{
@@ -92,7 +100,9 @@ public class PapiereTests
 		Button? Verlaengern() => Programm.Bild(fenster).OfType<Button>().FirstOrDefault(b => b.IsEffectivelyVisible && Equals(b.Content, "Verlängern"));
 		await Programm.WarteAsync(() => Verlaengern() is not null);
 		Verlaengern()!.Command!.Execute(null);
-		await Programm.WarteAsync(() => Programm.Bild(fenster).OfType<TextBlock>()
-			.Any(t => t.IsEffectivelyVisible && t.Text == "Die Zahlung ist nicht zustande gekommen; es wurde nichts gekauft."));
+		var gueltig = $"Führerschein ETS2: Gültig bis {Fuehrerscheinregeln.Neu(DateTime.MinValue, DateTime.UtcNow).ToLocalTime():dd.MM.yyyy}";
+		bool Verlaengert() => Programm.Bild(fenster).OfType<TextBlock>().Any(t => t.IsEffectivelyVisible && t.Text == gueltig);
+		await Programm.WarteAsync(Verlaengert);
+		Assert.True(Verlaengert());
 	}
 }

@@ -1,0 +1,90 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Finanzen;
+using MibeNix.Fahrt;
+using MibeNix.Finanzen;
+using MibeNix.Oberflaeche.ViewModels;
+using MibeNix.Profil;
+using MibeNix.Services;
+using MibeNix.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace MibeNix.Tests.Finanzen;
+
+/// <summary>Was der Webdienst-Stand-in mit dem Spielgeld bucht: Käufe vom Privatkonto und den Lohn am Zahltag.</summary>
+[Collection(Dienstsammlung.Name)]
+public class SpielgeldTests
+{
+	/// <summary>
+	/// Anna kauft unter Papiere im Profil vom Ersparten (Saat) einen eigenen LKW: der Dienst bucht Preis und ersten Monat
+	/// Versicherung vom Privatkonto und führt den LKW; den nächsten, für den das Guthaben nicht mehr reicht, lehnt er mit dem Text
+	/// der Regeln ab, die Seite zeigt ihn.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Eigener_LKW_wird_vom_Privatkonto_gekauft_oder_abgelehnt()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Dashboard;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		shell.Bereich = Bereich.Profil;
+		await Programm.WarteAsync(() => shell.CurrentPage is ProfilViewModel p && p.Privatlkw.Katalog.Count > 0);
+		var profil = (ProfilViewModel)shell.CurrentPage!;
+		profil.IstPapiere = true;
+		var lkw = profil.Privatlkw;
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		Button? Knopf(System.Windows.Input.ICommand befehl) => Programm.Bild(fenster).OfType<Button>()
+			.FirstOrDefault(b => b.IsEffectivelyVisible && b.IsEffectivelyEnabled && b.Command == befehl);
+		async Task KaufeAsync(Privatkatalogwagen wagen)
+		{
+			lkw.Auswahl = wagen;
+			await Programm.WarteAsync(() => Knopf(lkw.FrageKaufCommand) is not null);
+			Knopf(lkw.FrageKaufCommand)!.Command!.Execute(null);
+			await Programm.WarteAsync(() => Knopf(lkw.KaufeCommand) is not null);
+			Knopf(lkw.KaufeCommand)!.Command!.Execute(null);
+		}
+
+		var scania = lkw.Katalog.Single(w => w.Name == "Scania R");
+		var vorher = (await api.PrivatshopAsync()).GuthabenCents;
+		await KaufeAsync(scania);
+		await Programm.WarteAsync(() => lkw.Eigene.Any(z => z.Wagen.Name == scania.Name));
+		Assert.Contains(lkw.Eigene, z => z.Wagen.Name == scania.Name);
+		Assert.Equal(vorher - scania.PreisCents - Privatlkwregeln.Beitrag(false), (await api.PrivatshopAsync()).GuthabenCents);
+
+		await KaufeAsync(lkw.Katalog.Single(w => w.Name == "Volvo FH"));
+		await Programm.WarteAsync(() => lkw.HatFehler);
+		Assert.StartsWith("Dafür reicht das Guthaben nicht, es fehlen ", lkw.Fehler);
+		Assert.DoesNotContain(lkw.Eigene, z => z.Wagen.Name == "Volvo FH");
+	}
+
+	/// <summary>
+	/// Die Inhaberin legt auf der Finanzseite den Lohntag auf heute: mit der nächsten Anfrage zahlt der Dienst aus der Kasse den Lohn
+	/// der Gehaltsperioden davor; auf ihrem eigenen Konto steht er als Lohnbuchung mit Brutto und Netto einer Auszahlung ihres
+	/// Gehalts (Lohnrechner).
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Lohn_kommt_am_Zahltag_aufs_eigene_Konto()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		shell.Bereich = Bereich.Finanzen;
+		bool Kasse(Kontokarte k) => k.Wahl.Art == Kontoart.Speditionskonto && k.Wahl.Spiel == "ETS2";
+		await Programm.WarteAsync(() => shell.CurrentPage is FinanzenViewModel f && f.Karten.Any(Kasse));
+		var finanzen = (FinanzenViewModel)shell.CurrentPage!;
+		finanzen.WaehleKarteCommand.Execute(finanzen.Karten.First(Kasse));
+		finanzen.Lohntag = Lohntagregeln.Pruefe(DateTime.UtcNow.Day);
+		await finanzen.SpeichereLohntagCommand.ExecuteAsync(null);
+		Assert.Equal("", finanzen.Fehler);
+
+		finanzen.WaehleKarteCommand.Execute(finanzen.Karten.First(k => k.Wahl.Art == Kontoart.Privat));
+		IEnumerable<Buchung> Lohn() => finanzen.Tage.SelectMany(t => t.Buchungen).Select(z => z.Buchung).Where(b => b.IstLohn);
+		await Programm.WarteAsync(() => Lohn().Any());
+		var zettel = Lohnrechner.Rechne((await Programm.Dienste.GetRequiredService<ApiClient>().GehaltAsync()).Brutto);
+		var lohn = Assert.IsType<Buchung>(Lohn().FirstOrDefault());
+		Assert.StartsWith("Gehalt · ", lohn.Zweck);
+		Assert.Equal((zettel.BruttoJeAuszahlung, zettel.NettoJeAuszahlung), (lohn.Bruttolohn, lohn.Nettolohn));
+	}
+}
