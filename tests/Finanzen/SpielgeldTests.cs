@@ -80,6 +80,7 @@ public class SpielgeldTests
 		Assert.Equal("", finanzen.Fehler);
 
 		finanzen.WaehleKarteCommand.Execute(finanzen.Karten.First(k => k.Wahl.Art == Kontoart.Privat));
+		await finanzen.LadeCommand.ExecuteAsync(null);
 		IEnumerable<Buchung> Lohn() => finanzen.Tage.SelectMany(t => t.Buchungen).Select(z => z.Buchung).Where(b => b.IstLohn);
 		await Programm.WarteAsync(() => Lohn().Any());
 		var zettel = Lohnrechner.Rechne((await Programm.Dienste.GetRequiredService<ApiClient>().GehaltAsync()).Brutto);

@@ -282,11 +282,13 @@ public static class Geld
 
         app.MapGet("api/kilometergeld/lohntag", (Ich ich) => new Lohntagstand(Lohntag(ich), ich.Firma?.InhaberId == ich.Nutzer.Id));
 
-        app.MapPost("api/kilometergeld/lohntag", (Lohntagwunsch wunsch, Ich ich) =>
+        app.MapPost("api/kilometergeld/lohntag", (Lohntagwunsch wunsch, Ich ich, Melder melder) =>
         {
             if (ich.MeineFirma.InhaberId != ich.Nutzer.Id) throw Fehler.Verboten();
             if (wunsch.Tag is < 1 or > 28) throw Fehler.Ungueltig("lohntag");
             Einstellung(ich, "lohntag")["tag"] = wunsch.Tag;
+            // Ist der neue Zahltag schon da, geht der Lohn gleich hinaus.
+            Faellig(ich.Lager, melder);
             return new Lohntagstand(wunsch.Tag, true);
         });
 
