@@ -508,21 +508,24 @@ public static class Geld
         }
     }
 
-    private static decimal Ruecklage(Ich ich, bool ats)
+    private static decimal Ruecklage(Ich ich, bool ats) => Ruecklage(ich.Lager, ich.MeineFirma.Id, ats);
+
+    /// <summary>Die Steuerrücklage der Kasse je Spiel: ihr Satz von den Einnahmen, abzüglich des Verbrauchten.</summary>
+    public static decimal Ruecklage(Lager l, int firma, bool ats)
     {
         var spiel = Steuerregeln.Spiel(ats);
-        var prozent = (int?)Einstellung(ich, "steuersatz-" + spiel)["prozent"] ?? 0;
-        var einnahmen = Steuersummen(ich, ats, _ => true).Einnahmen;
-        var verbraucht = ich.Lager.Eintraege("steuerbescheide", ich.FirmaId).Sum(o => (decimal?)o["_ruecklage"] ?? 0);
+        var prozent = (int?)Einstellung(l, firma, "steuersatz-" + spiel)["prozent"] ?? 0;
+        var einnahmen = Steuersummen(l, firma, ats, _ => true).Einnahmen;
+        var verbraucht = l.Eintraege("steuerbescheide", firma).Sum(o => (decimal?)o["_ruecklage"] ?? 0);
         return Steuerregeln.RuecklageCents(einnahmen, prozent) / 100m - verbraucht;
     }
 
     /// <summary>Einnahmen und Ausgaben der Kasse je Spiel, jede Buchung nach ihrer Art gezählt: Kredite, Überweisungen an andere und die Steuer selbst zählen nicht.</summary>
-    private static (long Einnahmen, long Ausgaben) Steuersummen(Ich ich, bool ats, Func<DateTime, bool> wann)
+    public static (long Einnahmen, long Ausgaben) Steuersummen(Lager l, int firma, bool ats, Func<DateTime, bool> wann)
     {
-        var konto = Firmenkonto(ich.MeineFirma.Id);
+        var konto = Firmenkonto(firma);
         var spiel = Steuerregeln.Spiel(ats);
-        return Steuerregeln.Zaehle(ich.Lager.Sammlung(Buchungen).Where(o => (string?)o["_konto"] == konto)
+        return Steuerregeln.Zaehle(l.Sammlung(Buchungen).Where(o => (string?)o["_konto"] == konto)
             .Select(o => (Buchung: o.Deserialize<Buchung>(Lager.Json)!, Art: (string?)o["_art"] ?? ""))
             .Where(x => Waehrung.Normalisiere(x.Buchung.Game) == spiel && wann(x.Buchung.CreatedAt))
             .Select(x => (x.Art, x.Buchung.AmountCents)));
@@ -531,7 +534,7 @@ public static class Geld
     private static Steuerzahlen Steuerzahlen(Ich ich, bool ats, DateTime monat)
     {
         monat = Steuerregeln.Monatsanfang(monat);
-        var (einnahmen, ausgaben) = Steuersummen(ich, ats, am => Steuerregeln.Monatsanfang(am) == monat);
+        var (einnahmen, ausgaben) = Steuersummen(ich.Lager, ich.MeineFirma.Id, ats, am => Steuerregeln.Monatsanfang(am) == monat);
         return new Steuerzahlen(monat, ats, einnahmen / 100m, ausgaben / 100m);
     }
 

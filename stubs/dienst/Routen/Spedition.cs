@@ -157,7 +157,7 @@ public static class Spedition
                 Schulden = l.Liste<Kreditzeile>("kredite", firma.Id).Where(k => k.Laeuft && k.Rest > 0)
                     .Select(k => new Uebertragungsschuld($"Kredit #{k.Id}", Geld.Cents(k.Rest), Steuerregeln.Spiel(k.Ats))).ToArray(),
                 Steuer = [.. Steuer(l, firma, false, jetzt), .. Steuer(l, firma, true, jetzt)],
-                SteuerKasseEts2Cents = Ruecklage(l, firma.Id, false), SteuerKasseAtsCents = Ruecklage(l, firma.Id, true),
+                SteuerKasseEts2Cents = Geld.Cents(Geld.Ruecklage(l, firma.Id, false)), SteuerKasseAtsCents = Geld.Cents(Geld.Ruecklage(l, firma.Id, true)),
                 HatApiZugang = firma.Zugang is not null,
             };
         });
@@ -341,27 +341,11 @@ public static class Spedition
         {
             if (monat is not { } m || m < Steuerregeln.Stichtag || erklaert.Contains(m)
                 || Steuerregeln.IstProbemonat(m, gegruendet)) continue;
-            var (einnahmen, ausgaben) = Steuersummen(l, firma.Id, spiel, am => Steuerregeln.Monatsanfang(am) == m);
+            var (einnahmen, ausgaben) = Geld.Steuersummen(l, firma.Id, ats, am => Steuerregeln.Monatsanfang(am) == m);
             var steuer = Steuerregeln.Rechne(einnahmen, ausgaben, ats ? 1 : 0).SteuerCents;
             if (steuer > 0) yield return new Uebertragungsschuld("Steuer " + Steuerregeln.Monatsname(m), steuer, spiel);
         }
     }
-
-    /// <summary>Die Steuerrücklage der Kasse je Spiel, wie Geld sie dem Steuerblatt nennt: ihr Satz von den Einnahmen, abzüglich des Verbrauchten.</summary>
-    private static long Ruecklage(Lager l, int firma, bool ats)
-    {
-        var spiel = Steuerregeln.Spiel(ats);
-        var prozent = (int?)l.Sammlung("einstellungen").FirstOrDefault(e => (int?)e[Lager.Firmenfeld] == firma && (string?)e["name"] == "steuersatz-" + spiel)?["prozent"] ?? 0;
-        var verbraucht = l.Eintraege("steuerbescheide", firma).Sum(o => (decimal?)o["_ruecklage"] ?? 0);
-        return Steuerregeln.RuecklageCents(Steuersummen(l, firma, spiel, _ => true).Einnahmen, prozent) - Geld.Cents(verbraucht);
-    }
-
-    /// <summary>Einnahmen und Ausgaben der Kasse in dem Spiel, jede Buchung nach ihrer Art (Steuerregeln.Zaehle).</summary>
-    private static (long Einnahmen, long Ausgaben) Steuersummen(Lager l, int firma, string spiel, Func<DateTime, bool> wann) =>
-        Steuerregeln.Zaehle(l.Sammlung(Geld.Buchungen).Where(o => (string?)o["_konto"] == Geld.Firmenkonto(firma))
-            .Select(o => (Buchung: o.Deserialize<Buchung>(Lager.Json)!, Art: (string?)o["_art"] ?? ""))
-            .Where(x => Waehrung.Normalisiere(x.Buchung.Game) == spiel && wann(x.Buchung.CreatedAt))
-            .Select(x => (x.Art, x.Buchung.AmountCents)));
 
     private static Xpstand Xp(Ich ich)
     {

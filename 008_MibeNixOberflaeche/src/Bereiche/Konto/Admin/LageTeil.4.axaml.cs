@@ -99,13 +99,9 @@ public partial class LageTeil : UserControl
         Grid.SetColumn(knopf, spalte);
         Ressource(knopf, StyledElement.ThemeProperty, "PsVerweisknopf");
         Ressource(knopf, Button.ForegroundProperty, "PsBrushTextQuiet");
-        // The icon resource goes into Tag; the PsVerweisknopf theme draws no glyph of its own, so the
-        // button's content draws it as a line in the button's foreground.
+        // The icon resource goes into Tag, which the PsVerweisknopf theme is expected to render as
+        // the glyph.
         Ressource(knopf, Control.TagProperty, symbol);
-        var glyphe = new Avalonia.Controls.Shapes.Path { Width = 12, Height = 12, Stretch = Stretch.Uniform, StrokeThickness = 1.5 };
-        Ressource(glyphe, Avalonia.Controls.Shapes.Path.DataProperty, symbol);
-        glyphe.Bind(Avalonia.Controls.Shapes.Shape.StrokeProperty, new Binding("Foreground") { Source = knopf });
-        knopf.Content = glyphe;
         ToolTip.SetTip(knopf, hinweis);
         // Both buttons are hidden unless the panel allows intervention, independent of the row.
         knopf.Bind(Visual.IsVisibleProperty, AusPanel("DarfFahrtenAendern"));
