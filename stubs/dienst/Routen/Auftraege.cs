@@ -216,7 +216,10 @@ public static class Auftraege
             }
             else if (gebucht && ich.Firma is { } firma)
                 Geld.BucheFirma(ich.Lager, melder, firma.Id, meldung.Spiel == 1 ? Waehrung.Ats : Waehrung.Ets2, -Geld.Cents(betrag),
-                    beschreibung, ich.Nutzer.Name);
+                    beschreibung, ich.Nutzer.Name, art switch
+                    {
+                        Spielereignisart.Bussgeld or Spielereignisart.OhneLicht => "Bussgeld", Spielereignisart.Getankt => "Kraftstoff", _ => "",
+                    });
             else gebucht = false;
 
             // Was die Regeln der Firma dem Fahrer auferlegen, legt die Firma aus und zieht es vom nächsten Lohn ab.
