@@ -58,7 +58,7 @@ public partial class PersonalAnsicht : UserControl
             {
                 Stretch = Stretch.UniformToFill
             };
-            bild.Bind(Bildquelle.AdresseProperty, new Binding("BildAdresse"));
+            bild.Bind(Bildquelle.AdresseProperty, new Binding("AvatarUrl"));
             // This sets the picture source width to 96, more than twice the 42-pixel frame, so
             // UniformToFill has enough detail after cropping.
             Bildquelle.SetBreite(bild, 96);
@@ -87,7 +87,7 @@ public partial class PersonalAnsicht : UserControl
                 Theme = (ControlTheme?)ansicht.FindResource("PsMessname"),
                 Margin = new Thickness(0, 2, 0, 0)
             };
-            unterzeile.Bind(TextBlock.TextProperty, new Binding("Unterzeile"));
+            unterzeile.Bind(TextBlock.TextProperty, new Binding("Untertitel"));
             namensSpalte.Children.Add(unterzeile);
 
             var rolle = new ContentControl
@@ -121,7 +121,7 @@ public partial class PersonalAnsicht : UserControl
                 FontSize = 12
             };
             Grid.SetColumn(hinweis, 4);
-            hinweis.Bind(TextBlock.TextProperty, new Binding("Hinweis"));
+            hinweis.Bind(TextBlock.TextProperty, new Binding("Gehaltstext"));
             zeile.Children.Add(hinweis);
 
             return zeile;

@@ -22,6 +22,7 @@ public partial class PersonalAnsicht
         dienste.PushParent(this);
         Anfragenliste.ItemTemplate = new FuncDataTemplate<Rollenwechselanfrage>((_, _) => (Control)XamlClosure_51.Build_37(dienste));
         Filterliste.ItemTemplate = new FuncDataTemplate<Rollenfilter>((_, _) => (Control)XamlClosure_51.Build_38(dienste));
+        Mitgliederliste.ItemTemplate = new FuncDataTemplate<MitgliedkarteViewModel>((_, _) => PersonalZeile.Bauen(this));
         Rollenknoepfe.ItemTemplate = new FuncDataTemplate<Rollenknopf>((_, _) => (Control)XamlClosure_51.Build_40(dienste)!);
         Scheinkarten.ItemTemplate = new FuncDataTemplate<Scheinstand>((_, _) => (Control)XamlClosure_51.Build_41(dienste)!);
         Rollenliste.ItemTemplate = new FuncDataTemplate<RollenkarteViewModel>((_, _) => BaueRollenkarte(dienste));
