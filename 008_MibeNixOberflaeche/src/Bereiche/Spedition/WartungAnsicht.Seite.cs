@@ -32,7 +32,8 @@ public partial class WartungAnsicht
 
     private Control BaueSeite()
     {
-        var seite = new StackPanel { Spacing = 12 };
+        // Rechts bleibt Platz für die Bildlaufleiste, die über dem Inhalt liegt: sonst deckt sie die Karte rechts und die Knöpfe am Rand.
+        var seite = new StackPanel { Spacing = 12, Margin = new Thickness(0, 0, 16, 0) };
 
         var reiter = new WrapPanel();
         reiter.Children.Add(Reiter("Werkstatt", "IstWerkstatt", XamlVorlagen.ErstelleWerkzeugSymbol()));
