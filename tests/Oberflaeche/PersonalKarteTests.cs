@@ -1,6 +1,8 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Media;
 using MibeNix.Contracts.Companies;
+using MibeNix.Oberflaeche.Bausteine;
 using MibeNix.Oberflaeche.Bereiche.Spedition;
 using MibeNix.Oberflaeche.ViewModels;
 using MibeNix.Services;
@@ -54,5 +56,24 @@ public class PersonalKarteTests
 
 		await Programm.WarteAsync(() => seite.Personal.Alle.All(k => k.Name != "Fahrer 0601"));
 		Assert.DoesNotContain(await api.MitgliederAsync(), m => m.Name == "Fahrer 0601");
+	}
+
+	/// <summary>Unter Personal trägt Bens Zeile seinen Schmuck aus dem Dienst: den Titel „Alter Hase“ vor dem Namen, im Silber-Rahmen.</summary>
+	[AvaloniaFact]
+	public async Task Mitgliederzeile_zeigt_den_Schmuck()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Dashboard;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		shell.Bereich = Bereich.Spedition;
+		await Programm.WarteAsync(() => shell.CurrentPage is SpeditionViewModel);
+		((SpeditionViewModel)shell.CurrentPage!).Bereich = Speditionsbereich.Personal;
+		Schmuckname? Ben() => Programm.Bild(fenster).OfType<PersonalAnsicht>().SelectMany(Programm.Bild).OfType<Schmuckname>()
+			.FirstOrDefault(n => n.IsEffectivelyVisible && n.Text == "Ben Kowalski");
+
+		await Programm.WarteAsync(() => Ben() is not null);
+		Assert.StartsWith("Alter Hase Ben Kowalski", Assert.Single(Programm.Texte(Ben()!)));
+		Assert.Contains(Programm.Bild(Ben()!).OfType<Border>(), rahmen => rahmen.BorderBrush == Brushes.Silver);
 	}
 }
