@@ -10,7 +10,8 @@ using MibeNix.Contracts.Wartung;
 namespace MibeNix.Stubs.Dienst.Routen;
 
 /// <summary>
-/// Sammlungen: "dispo" (Fahrauftrag), "frachtangebote" (Frachtangebot), "leerfahrten" (Dispoleerfahrt),
+/// Sammlungen: "dispo" (Fahrauftrag; einer für Teile trägt unter "teilebestellung" die Nummer der Bestellung),
+/// "frachtangebote" (Frachtangebot), "leerfahrten" (Dispoleerfahrt),
 /// "buslinien" (Buslinienplan), "kartendlcs" (Kartendlc), "spielstrecken" (Spielstrecke, Spiel unter "spiel"),
 /// "stadtkuerzel" (Stadtkuerzel, Spiel unter "spiel"), "etappenbeginne" (Etappenbeginn unter der Nummer der Etappe).
 /// Jede Änderung meldet DispoGeaendert an die Firma.
@@ -374,6 +375,7 @@ public static class Dispo
         var alt = ich.Lager.Eintraege(Auftraege, ich.MeineFirma.Id).First(o => (int?)o["id"] == auftrag.Id);
         var o = JsonSerializer.SerializeToNode(auftrag, Genau)!.AsObject();
         o[Lager.Firmenfeld] = alt[Lager.Firmenfeld]?.DeepClone();
+        if (alt["teilebestellung"] is { } bestellung) o["teilebestellung"] = bestellung.DeepClone();
         liste[liste.IndexOf(alt)] = o;
     }
 
@@ -453,6 +455,8 @@ public static class Dispo
         }
         if (gefahren && auftrag.AlleEtappen.All(e => e.Erledigt)) auftrag = auftrag with { Zustand = Fahrauftragszustand.Erledigt };
         Setze(ich, auftrag);
+        // Ein erledigter Fahrauftrag für Teile bringt sie ins Lager der Niederlassung.
+        Niederlassungen.Lagerstand(ich);
         // Der Anhänger steht danach am Ziel der Etappe.
         if (auftrag.Zuteilungen.FirstOrDefault(z => z.Etappen.Any(e => e.Id == etappe.Id)) is { AnhaengerId: > 0 } zuteilung)
             Abstellen(ich, melder, zuteilung.AnhaengerId, etappe.Nach, etappe.NachFirma);
@@ -490,6 +494,7 @@ public static class Dispo
         NeuerAuftrag(ich, Neu(ich, nach.Spiel, bestellung.VonStadt, bestellung.VonFirma, nach.Stadt, nach.Firma, Frachtvorschlag.FuerTeil(bestellung.Teil),
             (decimal)Lagerregeln.GewichtKg(bestellung.Teil, bestellung.Menge) / 1000m, Km(ich, nach.Spiel, bestellung.VonStadt, nach.Stadt),
             Ladungsart.Plane) with { Bemerkung = bestellung.Mengentext }, ich.MeineFirma.Id);
+        ich.Lager.Sammlung(Auftraege)[^1]["teilebestellung"] = bestellung.Id;
         melder.AnFirma(ich.FirmaId, "DispoGeaendert");
     }
 

@@ -1,6 +1,7 @@
 // Stand-in for the program's web service: branches and their fleet (api/niederlassungen/*, api/wartung/*,
 // api/werkstatt/*, api/lager/*).
 using System.Text.Json;
+using MibeNix.Contracts.Dispo;
 using MibeNix.Contracts.Finanzen;
 using MibeNix.Contracts.Niederlassungen;
 using MibeNix.Contracts.Wartung;
@@ -20,6 +21,7 @@ public static class Niederlassungen
         app.MapGet("api/niederlassungen", (int spiel, Ich ich) =>
         {
             Werkstattstand(ich);
+            Lagerstand(ich);
             return new Niederlassungsblatt(
                 Meine(ich).Where(n => n.Spiel == spiel).ToArray(),
                 ich.Lager.Liste<Kaufstadt>("kaufstaedte", null).Where(s => s.Spiel == spiel).ToArray(),
@@ -248,9 +250,13 @@ public static class Niederlassungen
 
         // — Teilelager —
 
-        app.MapGet("api/lager/{niederlassung:int}", (int niederlassung, Ich ich) => Zweig(ich, niederlassung).Lager);
+        app.MapGet("api/lager/{niederlassung:int}", (int niederlassung, Ich ich) => { Lagerstand(ich); return Zweig(ich, niederlassung).Lager; });
 
-        app.Liste<Teilebestellung>("api/lager/bestellungen", "teilebestellungen");
+        app.MapGet("api/lager/bestellungen", (Ich ich) =>
+        {
+            Lagerstand(ich);
+            return ich.Lager.Liste<Teilebestellung>("teilebestellungen", ich.FirmaId);
+        });
 
         app.MapPost("api/lager/bestellen", (Bestellwunsch w, Ich ich, Melder melder) =>
         {
@@ -260,9 +266,11 @@ public static class Niederlassungen
             var kosten = Lagerregeln.Kosten(w.Teil, w.Menge, w.Weg);
             Zahle(ich, melder, zweig.Spiel, Geld.Cents(kosten), $"Ersatzteile: {w.Menge} × {Ersatzteilkatalog.Name(w.Teil)}");
             // Selbst geholt steht der Fahrauftrag von der Abholfirma zur Niederlassung in der Dispo.
+            // Zusammengestellt ist die Bestellung nach der Rüstzeit ihres Wegs.
+            var jetzt = DateTime.UtcNow;
             var bestellung = ich.Lager.Neu("teilebestellungen", new Teilebestellung(0, zweig.Id, zweig.Ort, w.Teil, w.Menge, w.Weg,
-                Bestellzustand.WirdZusammengestellt, kosten, DateTime.UtcNow, null, w.VonStadt ?? "", w.VonFirma ?? "", zweig.Spiel == 1,
-                InDispo: w.Weg == Bestellweg.Selbstholen), ich.FirmaId);
+                Bestellzustand.WirdZusammengestellt, kosten, jetzt, jetzt + Lagerregeln.RuestzeitFuer(w.Weg, w.Teil, w.Menge),
+                w.VonStadt ?? "", w.VonFirma ?? "", zweig.Spiel == 1, InDispo: w.Weg == Bestellweg.Selbstholen), ich.FirmaId);
             if (bestellung.InDispo) Dispo.Teilefahrt(ich, melder, bestellung, zweig);
             return ich.Lager.Liste<Teilebestellung>("teilebestellungen", ich.FirmaId);
         });
@@ -278,9 +286,11 @@ public static class Niederlassungen
             if (kosten > 0) Zahle(ich, melder, nach.Spiel, Geld.Cents(kosten), $"Umlagerung: {w.Menge} × {Ersatzteilkatalog.Name(w.Teil)}");
             Setze(ich, von with { Lager = von.Lager.Select(k => k.Teil == w.Teil ? k with { Bestand = k.Bestand - w.Menge } : k).Where(k => k.Bestand > 0).ToArray() });
             // Selbst gefahren steht der Fahrauftrag von der einen Niederlassung zur anderen in der Dispo.
+            // Zusammengestellt ist die Bestellung nach der Rüstzeit ihres Wegs.
+            var jetzt = DateTime.UtcNow;
             var bestellung = ich.Lager.Neu("teilebestellungen", new Teilebestellung(0, nach.Id, nach.Ort, w.Teil, w.Menge, w.Weg,
-                Bestellzustand.WirdZusammengestellt, kosten, DateTime.UtcNow, null, von.Stadt, von.Firma, nach.Spiel == 1, Umlagerung: true,
-                InDispo: w.Weg == Bestellweg.Selbstholen), ich.FirmaId);
+                Bestellzustand.WirdZusammengestellt, kosten, jetzt, jetzt + Lagerregeln.RuestzeitFuer(w.Weg, w.Teil, w.Menge),
+                von.Stadt, von.Firma, nach.Spiel == 1, Umlagerung: true, InDispo: w.Weg == Bestellweg.Selbstholen), ich.FirmaId);
             if (bestellung.InDispo) Dispo.Teilefahrt(ich, melder, bestellung, nach);
             return ich.Lager.Liste<Teilebestellung>("teilebestellungen", ich.FirmaId);
         });
@@ -314,6 +324,35 @@ public static class Niederlassungen
                 SpGeprueftAm = posten.Any(p => p.Art == Werkstattpostenart.Sicherheitspruefung) ? jetzt : f.SpGeprueftAm,
                 HuGeprueftAm = posten.Any(p => p.Art == Werkstattpostenart.Hauptuntersuchung) ? jetzt : f.HuGeprueftAm,
             });
+        }
+    }
+
+    /// <summary>
+    /// Was das Lager inzwischen geschafft hat: eine zusammengestellte Bestellung, die selbst geholt oder umgelagert wird, liegt bereit und
+    /// trägt den Fahrer ihres Fahrauftrags in der Dispo; sie kommt an, wenn der Fahrauftrag erledigt ist, eine gelieferte nach der Lieferzeit
+    /// (Teilebestellung.FertigUm). Angekommen liegen die Teile im Lager der Niederlassung, die sie bestellt hat.
+    /// </summary>
+    internal static void Lagerstand(Ich ich)
+    {
+        foreach (var bestellung in ich.Lager.Liste<Teilebestellung>("teilebestellungen", ich.FirmaId).Where(b => b.Offen))
+        {
+            var fahrt = ich.Lager.Eintraege("dispo", ich.FirmaId).FirstOrDefault(o => (int?)o["teilebestellung"] == bestellung.Id)
+                ?.Deserialize<Fahrauftrag>(Dispo.Genau);
+            var da = bestellung.InDispo ? fahrt?.Zustand == Fahrauftragszustand.Erledigt : bestellung.FertigUm <= DateTime.UtcNow;
+            var neu = bestellung with
+            {
+                Zustand = da ? Bestellzustand.Angekommen : bestellung.InDispo && bestellung.Verpackt ? Bestellzustand.Bereit : bestellung.Zustand,
+                Dispofahrer = fahrt?.Zuteilungen.FirstOrDefault()?.Fahrer ?? "",
+            };
+            if (neu == bestellung) continue;
+            ich.Lager.Setze("teilebestellungen", bestellung.Id, neu, ich.FirmaId);
+            if (neu.Zustand == Bestellzustand.Angekommen && Meine(ich).FirstOrDefault(n => n.Id == bestellung.NiederlassungId) is { } zweig)
+                Setze(ich, zweig with
+                {
+                    Lager = zweig.Lager.Any(k => k.Teil == bestellung.Teil)
+                        ? zweig.Lager.Select(k => k.Teil == bestellung.Teil ? k with { Bestand = k.Bestand + bestellung.Menge } : k).ToArray()
+                        : [.. zweig.Lager, new Lagerkarte(bestellung.Teil, bestellung.Menge)],
+                });
         }
     }
 
