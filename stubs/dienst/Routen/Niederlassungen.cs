@@ -300,6 +300,10 @@ public static class Niederlassungen
         {
             var bestellung = ich.Lager.Eintrag<Teilebestellung>("teilebestellungen", id, ich.FirmaId) ?? throw Fehler.NichtDa();
             ich.Lager.Entferne("teilebestellungen", id, ich.FirmaId);
+            // Eine abgebrochene Umlagerung legt die Teile zurück in die Niederlassung, aus der sie kamen.
+            if (bestellung.Umlagerung && Meine(ich).FirstOrDefault(n => n.Spiel == (bestellung.Ats ? 1 : 0)
+                    && n.Stadt == bestellung.VonStadt && n.Firma == bestellung.VonFirma) is { } von)
+                LegeEin(ich, von, bestellung.Teil, bestellung.Menge);
             if (bestellung.Kosten > 0)
                 Geld.BucheFirma(ich.Lager, melder, ich.MeineFirma.Id, bestellung.Ats ? Waehrung.Ats : Waehrung.Ets2, Geld.Cents(bestellung.Kosten),
                     $"Bestellung abgebrochen: {bestellung.Mengentext}", ich.Nutzer.Name);
@@ -347,14 +351,18 @@ public static class Niederlassungen
             if (neu == bestellung) continue;
             ich.Lager.Setze("teilebestellungen", bestellung.Id, neu, ich.FirmaId);
             if (neu.Zustand == Bestellzustand.Angekommen && Meine(ich).FirstOrDefault(n => n.Id == bestellung.NiederlassungId) is { } zweig)
-                Setze(ich, zweig with
-                {
-                    Lager = zweig.Lager.Any(k => k.Teil == bestellung.Teil)
-                        ? zweig.Lager.Select(k => k.Teil == bestellung.Teil ? k with { Bestand = k.Bestand + bestellung.Menge } : k).ToArray()
-                        : [.. zweig.Lager, new Lagerkarte(bestellung.Teil, bestellung.Menge)],
-                });
+                LegeEin(ich, zweig, bestellung.Teil, bestellung.Menge);
         }
     }
+
+    /// <summary>Legt Teile ins Lager der Niederlassung.</summary>
+    private static void LegeEin(Ich ich, Niederlassungszeile zweig, Ersatzteil teil, int menge) =>
+        Setze(ich, zweig with
+        {
+            Lager = zweig.Lager.Any(k => k.Teil == teil)
+                ? zweig.Lager.Select(k => k.Teil == teil ? k with { Bestand = k.Bestand + menge } : k).ToArray()
+                : [.. zweig.Lager, new Lagerkarte(teil, menge)],
+        });
 
     /// <summary>Speichert den Auftrag und seine Abschrift am Fahrzeug, damit Fahrzeugkarte und Werkstattplätze ihm folgen.</summary>
     private static void SetzeAuftrag(Ich ich, Werkstattauftrag auftrag, Func<Fahrzeugzeile, Fahrzeugzeile>? fahrzeug = null)
