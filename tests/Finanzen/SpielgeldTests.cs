@@ -79,6 +79,8 @@ public class SpielgeldTests
 		await finanzen.SpeichereLohntagCommand.ExecuteAsync(null);
 		Assert.Equal("", finanzen.Fehler);
 
+		// Wie jemand, der wartet, bis die Kasse steht: ein Laden, das noch läuft, ließe das des eigenen Kontos fallen.
+		await Programm.WarteAsync(() => !finanzen.Laedt);
 		finanzen.WaehleKarteCommand.Execute(finanzen.Karten.First(k => k.Wahl.Art == Kontoart.Privat));
 		await finanzen.LadeCommand.ExecuteAsync(null);
 		IEnumerable<Buchung> Lohn() => finanzen.Tage.SelectMany(t => t.Buchungen).Select(z => z.Buchung).Where(b => b.IstLohn);

@@ -54,8 +54,9 @@ public class TeilelagerTests
 		Assert.NotNull(auftrag);
 		await api.FahrauftragZuteilenAsync(auftrag.Id, 1, 0);
 		var buch = Programm.Dienste.GetRequiredService<IAuftragsbuch>();
-		var fahrt = await buch.StarteAsync(new Auftragsstart(auftrag.Fracht, "Dresden", "Hamburg", auftrag.VonFirma, "Posped", 480, 30, 0, "Scania", "R", 0, 0));
-		await buch.BeendeAsync(fahrt.Id, new Auftragsende(0, 482, 0, 0, 0, 0, 80, "Scania", "R", "Dresden", "Hamburg", auftrag.VonFirma, "Posped", 30));
+		// Gefahren wird die Strecke des Fahrauftrags: lädt die Seite beim Öffnen zweimal, setzt das zweite Laden die Abholstadt zurück.
+		var fahrt = await buch.StarteAsync(new Auftragsstart(auftrag.Fracht, auftrag.VonStadt, auftrag.NachStadt, auftrag.VonFirma, auftrag.NachFirma, 480, 30, 0, "Scania", "R", 0, 0));
+		await buch.BeendeAsync(fahrt.Id, new Auftragsende(0, 482, 0, 0, 0, 0, 80, "Scania", "R", auftrag.VonStadt, auftrag.NachStadt, auftrag.VonFirma, auftrag.NachFirma, 30));
 
 		seite.Bereich = Speditionsbereich.Personal;
 		seite.Bereich = Speditionsbereich.Wartung;
