@@ -49,9 +49,18 @@ sealed class Szenario
     /// <summary>Millisekunden zwischen zwei Bildern.</summary>
     public int Takt { get; init; } = 100;
     public Lkw Lkw { get; init; } = new();
+    /// <summary>Wo der Lkw zu Beginn steht; ohne Angabe abseits jeder Stadt.</summary>
+    public Ort Start { get; init; } = new() { X = -30_000, Z = 10_000 };
     /// <summary>Das Profil des Spielers, in das der Schritt speichern den Spielstand legt.</summary>
     public Profil? Profil { get; init; }
     public List<Schritt> Schritte { get; init; } = [];
+}
+
+/// <summary>Ein Ort der Welt des Spiels (world_placement x und z), etwa ein Platz einer Firma auf der Karte des Dienstes.</summary>
+sealed class Ort
+{
+    public double X { get; init; }
+    public double Z { get; init; }
 }
 
 sealed class Lkw
@@ -84,11 +93,14 @@ sealed class Auftrag
     /// <summary>cargo_market (eigener Anhänger), freight_market oder quick_job (Firmenauflieger).</summary>
     public string Markt { get; init; } = "freight_market";
     public uint FristMinuten { get; init; } = 1440;
+    /// <summary>Der Platz der Zielfirma: die Fahrten des Auftrags führen dorthin und erreichen ihn mit seinem letzten Kilometer.</summary>
+    public Ort? Nach { get; init; }
 }
 
 /// <summary>
-/// warten, annehmen (mit auftrag), fahren (km, kmh), tanken (liter), abliefern, abbrechen (betrag),
-/// ereignis (art, betrag, text1, text2), speichern (der Schnellspeicher des Profils). Jeder Schritt dauert <see cref="Sekunden"/>.
+/// warten, annehmen (mit auftrag), fahren (km, kmh, nach), tanken (liter), abliefern, abbrechen (betrag),
+/// ereignis (art, betrag, text1, text2), pausieren (das Spiel steht in der Pause), speichern (der Schnellspeicher des Profils).
+/// Jeder Schritt dauert <see cref="Sekunden"/>.
 /// </summary>
 sealed class Schritt
 {
@@ -97,6 +109,8 @@ sealed class Schritt
     public Auftrag? Auftrag { get; init; }
     public float Km { get; init; }
     public float Kmh { get; init; } = 80;
+    /// <summary>Wo die Fahrt endet (eine Leerfahrt); ohne Angabe fährt der Lkw zum Ziel des Auftrags, ohne Auftrag geradeaus.</summary>
+    public Ort? Nach { get; init; }
     public float Liter { get; init; }
     public float Betrag { get; init; }
     /// <summary>Frachtschaden, der während der Fahrt hinzukommt, 0 bis 1.</summary>
@@ -113,11 +127,11 @@ sealed class Spiel(MemoryMappedViewAccessor sicht, Szenario szenario)
     private uint _folge;
     private float _minuten = 8 * 60;
     private Auftrag? _auftrag;
-    private bool _anhaenger, _abgeliefert, _abgebrochen;
+    private bool _anhaenger, _abgeliefert, _abgebrochen, _pausiert;
     private float _tempo, _tank = szenario.Lkw.TankLiter, _tacho = szenario.Lkw.TachoKm, _restMeter, _schaden, _verschleiss;
     private float _gefahren;
     private uint _frist;
-    private double _x = -30_000, _z = 10_000;
+    private double _x = szenario.Start.X, _z = szenario.Start.Z;
 
     public void Fuehre(Schritt s)
     {
@@ -160,6 +174,11 @@ sealed class Spiel(MemoryMappedViewAccessor sicht, Szenario szenario)
                 Melde(s.Art, s.Betrag, 0, 0, 0, s.Text1, s.Text2);
                 Halte(s.Sekunden);
                 break;
+            case "pausieren":
+                _pausiert = true;
+                Halte(s.Sekunden);
+                _pausiert = false;
+                break;
             case "speichern":
                 var stand = Spielstand.Speichere(szenario.Profil ?? throw new InvalidDataException("speichern braucht ein profil"),
                     szenario.Spiel == 2, (long)_minuten, _auftrag?.FrachtKennung);
@@ -191,12 +210,16 @@ sealed class Spiel(MemoryMappedViewAccessor sicht, Szenario szenario)
     {
         var bilder = Bilder(s.Sekunden);
         var km = s.Km / bilder;
+        var ziel = s.Nach ?? _auftrag?.Nach;
         for (var n = 0; n < bilder; n++)
         {
             _tempo = s.Kmh / 3.6f;
             _tacho += km;
             _gefahren += km;
-            _x += km * 1000;
+            // Zum Ziel des Schritts in gleichen Teilen bis zu seinem Ende, zum Ziel des Auftrags um den Anteil an dessen Reststrecke.
+            var anteil = s.Nach is not null ? 1.0 / (bilder - n) : Math.Min(1, km * 1000 / Math.Max(1, _restMeter));
+            if (ziel is null) _x += km * 1000;
+            else (_x, _z) = (_x + (ziel.X - _x) * anteil, _z + (ziel.Z - _z) * anteil);
             _restMeter = Math.Max(_auftrag is null ? 0 : 1, _restMeter - km * 1000);
             _tank = Math.Max(0, _tank - km * _lkw.Verbrauch);
             _verschleiss = Math.Min(1, _verschleiss + km * 0.00002f);
@@ -241,7 +264,7 @@ sealed class Spiel(MemoryMappedViewAccessor sicht, Szenario szenario)
         var steht = _tempo == 0;
         sicht.Write(SdkFeld.Fassung, SdkFeld.ErwarteteFassung);
         sicht.Write(SdkFeld.SdkAktiv, (byte)1);
-        sicht.Write(SdkFeld.Pausiert, (byte)0);
+        sicht.Write(SdkFeld.Pausiert, (byte)(_pausiert ? 1 : 0));
         sicht.Write(SdkFeld.Spiel, szenario.Spiel);
         sicht.Write(SdkFeld.Spielzeit, (uint)_minuten);
         sicht.Write(SdkFeld.GeplantKm, a?.Km ?? 0u);
