@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using CommunityToolkit.Mvvm.Input;
 using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Jobs;
 using MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 using MibeNix.Oberflaeche.ViewModels;
 using MibeNix.Services;
@@ -68,6 +69,38 @@ public class AdminlageTests
 			panel.Close();
 		}
 		finally { await api.MeldeAbAsync(); }
+	}
+
+	/// <summary>
+	/// Die Chips der Fahrten: "Auffällig" listet Bens eben in unter einer Minute abgelieferte Fahrt, "Über 1 Tag offen" nicht (abgeliefert,
+	/// nicht abgerechnet), sondern genau die Fahrten, die länger als Fahrtenregeln.OffenTage laufen; die Zahl am Chip zählt dieselben.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Fahrtenchips_listen_offene_und_auffaellige_Fahrten()
+	{
+		using var fahrer = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Ben);
+		var api = fahrer.GetRequiredService<ApiClient>();
+		var schnell = await api.AuftragStartenAsync(new Auftragsstart("Chips", "Berlin", "Hamburg", "Tradeaux", "Posped", 290, 12000, 15000, "Scania", "R", 0, 0));
+		await api.AuftragBeendenAsync(schnell.Id, new Auftragsende(15000, 240, 0, 0, 0, 0, 95, "Scania", "R", "Berlin", "Hamburg", "Tradeaux", "Posped", 12000));
+
+		var (panel, vm) = await OeffnePanelAsync(Adminbereich.Fahrten);
+		await Programm.WarteAsync(() => vm.FahrtenListe.Any(f => f.Id == schnell.Id));
+		var offen = vm.FahrtenListe.Where(f => f.Laeuft && DateTime.UtcNow - f.Gestartet > TimeSpan.FromDays(Fahrtenregeln.OffenTage)).Select(f => f.Id).ToList();
+		async Task<List<int>> Chip(Fahrtenfilter filter)
+		{
+			Button? Knopf() => Programm.Bild(panel).OfType<Button>().FirstOrDefault(b => b.IsEffectivelyVisible && b.DataContext is Fahrtenfilterchip c && c.Filter == filter);
+			await Programm.WarteAsync(() => Knopf() is not null);
+			Knopf()!.Command!.Execute(Knopf()!.CommandParameter);
+			await Programm.WarteAsync(() => vm.Fahrtenfilterliste.Any(c => c.Filter == filter && c.Gewaehlt));
+			Assert.Equal("", vm.Fehler);
+			Assert.Equal($"{Fahrtenregeln.Filtername(filter)} {vm.FahrtenListe.Count}", vm.Fahrtenfilterliste.Single(c => c.Filter == filter).Text);
+			return [.. vm.FahrtenListe.Select(f => f.Id)];
+		}
+
+		Assert.Contains(schnell.Id, await Chip(Fahrtenfilter.Auffaellig));
+		Assert.Equal(offen, await Chip(Fahrtenfilter.Liegt));
+		panel.Close();
 	}
 
 	static IEnumerable<string?> Sichtbar(Visual wurzel) =>

@@ -51,7 +51,7 @@ public static class Admin
             return new Lagebild
             {
                 Online = InDerApp(l), Fahren = staende.Count(s => s.HasJob && !s.IsPaused), Pausiert = staende.Count(s => s.HasJob && s.IsPaused),
-                ImSpielOhneAuftrag = staende.Count(s => !s.HasJob), Benutzer = l.Nutzer.Count, NeueBenutzerWoche = l.Nutzer.Count(n => n.Angelegt >= jetzt.AddDays(-7)),
+                ImSpielOhneAuftrag = staende.Count(s => !s.HasJob && !string.IsNullOrEmpty(s.Game)), Benutzer = l.Nutzer.Count, NeueBenutzerWoche = l.Nutzer.Count(n => n.Angelegt >= jetzt.AddDays(-7)),
                 Gesperrte = l.Sammlung("akten").Count(o => (bool?)o["gesperrt"] == true), Speditionen = l.Firmen.Count,
                 LaufendeFahrten = fahrten.Count(f => f.Zeile.Status == JobStatus.Laeuft),
                 OffeneAbrechnungen = fahrten.Count(f => f.Zeile.Status == JobStatus.Abgeschlossen && !f.Zeile.IsSettled),
@@ -384,6 +384,10 @@ public static class Admin
             Teamnotizen = akte["teamnotizen"]?.Deserialize<Teamnotiz[]>(Lager.Json) ?? [],
             Verwarnungen = akte["verwarnungen"]?.Deserialize<Verwarnung[]>(Lager.Json) ?? [],
             Verlauf = Verlauf(l, n.Id, fahrten),
+            // Die LKW, die der Fuhrpark seiner Spedition ihm zugewiesen hat.
+            Lkw = firma is null ? [] : [.. l.Liste<MibeNix.Contracts.Niederlassungen.Niederlassungszeile>("niederlassungen", firma.Id)
+                .SelectMany(z => z.Lkws ?? []).Where(f => f.FahrerId == n.Id).Select(f => new ZugewiesenerLkw
+                    { Spiel = f.Spiel, Marke = f.Marke, Modell = f.Modell, Eigenname = f.Eigenname, Kennzeichen = f.Kennzeichen ?? "", IstMiete = f.IstMiete })],
         };
     }
 }

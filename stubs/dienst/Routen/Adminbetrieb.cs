@@ -483,8 +483,10 @@ public static class Adminbetrieb
 
     private static void Fahrten(RouteGroupBuilder g)
     {
-        g.MapGet("", (string? suche, int? zustand, Fahrtenfilter? filter, Ich ich) => Adminfahrten(ich.Lager, suche)
-            .Where(f => f.GeloeschtAm is null && (zustand is null || f.Status == zustand) && Passt(ich.Lager, f, filter ?? Fahrtenfilter.Alle)));
+        // Der Filter kommt als Wort (Fahrtenregeln.Filterwort); ein anderes Wort oder keines heißt alle.
+        g.MapGet("", (string? suche, int? zustand, string? filter, Ich ich) => Adminfahrten(ich.Lager, suche)
+            .Where(f => f.GeloeschtAm is null && (zustand is null || f.Status == zustand)
+                && Passt(ich.Lager, f, Enum.GetValues<Fahrtenfilter>().FirstOrDefault(a => Fahrtenregeln.Filterwort(a) == filter))));
         g.MapGet("papierkorb", (string? suche, Ich ich) => Adminfahrten(ich.Lager, suche).Where(f => f.GeloeschtAm is not null));
         g.MapGet("zahlen", (string? suche, Ich ich) =>
         {
@@ -551,7 +553,8 @@ public static class Adminbetrieb
     private static bool Passt(Lager l, Adminfahrt f, Fahrtenfilter filter) => filter switch
     {
         Fahrtenfilter.Laufend => f.Status == (int)JobStatus.Laeuft,
-        Fahrtenfilter.Liegt => f.Status == (int)JobStatus.Abgeschlossen && !f.Abgerechnet,
+        // Über 1 Tag offen: noch laufend, länger als Fahrtenregeln.OffenTage.
+        Fahrtenfilter.Liegt => f.Laeuft && DateTime.UtcNow - f.Gestartet > TimeSpan.FromDays(Fahrtenregeln.OffenTage),
         Fahrtenfilter.Abgeliefert => f.Status == (int)JobStatus.Abgeschlossen,
         Fahrtenfilter.Abgebrochen => f.Status == (int)JobStatus.Abgebrochen,
         // Auffällig ist, was die Ablieferung als Fall geführt hat (Auffaelliges.Pruefe).
