@@ -69,6 +69,8 @@ public static class Auftraege
                 Busfahrt = start.Busfahrt, Fahrgaeste = start.Fahrgaeste, EigenerAnhaenger = start.EigenerAnhaenger, TruckMode = start.Fahrzeugart,
             }, firma.Id);
             melder.AnFirma(firma.Id, "AuftragGeaendert");
+            // Die Erkennung im Dispoplan (Dispo.Plan) folgt der laufenden Fahrt.
+            melder.AnNutzer(ich.Nutzer.Id, "DispoGeaendert");
             return new LaufenderAuftrag(zeile.Id, zeile.CargoName, zeile.SourceCity, zeile.DestinationCity, zeile.PlannedDistanceKm,
                 zeile.CargoMassKg, start.Spiel, false);
         });
@@ -100,6 +102,7 @@ public static class Auftraege
             var (o, zeile) = Laufend(ich, id);
             Schreibe(o, zeile with { Status = JobStatus.Abgebrochen, FinishedAt = DateTime.UtcNow, IsPaused = false });
             Geaendert(melder, o);
+            melder.AnNutzer(ich.Nutzer.Id, "DispoGeaendert");
             return Results.NoContent();
         });
 
@@ -132,6 +135,7 @@ public static class Auftraege
             // Die Ablieferung ist die Ankunft der Etappe der Dispo, die der Fahrer zwischen den Städten fährt; jede bringt der Firma XP.
             var disponiert = !zeile.Busfahrt && Dispo.Abgeliefert(ich, melder, zeile.SourceCity, zeile.DestinationCity);
             if ((int?)o[Lager.Firmenfeld] is { } xpFirma) Xp(ich.Lager, xpFirma, zeile, disponiert);
+            if (!disponiert) melder.AnNutzer(ich.Nutzer.Id, "DispoGeaendert");
             Geaendert(melder, o, zaehler: true);
             Auffaelliges.Pruefe(ich, melder, o, zeile, ende);
             return new Auftragsergebnis(zeile.GrossIncome, zeile.CargoDamagePercent, zeile.TrailerDamagePercent, false, false, false);

@@ -408,10 +408,19 @@ public static class Dispo
         if (offen.Count == 0) return Dispoplan.Keiner;
         var (auftrag, jetzt) = offen[0];
         var danach = offen.Skip(1).FirstOrDefault(p => p.Auftrag.Id == auftrag.Id).Etappe;
+        // Ob der Plan zum Spiel passt: die laufende Fahrt, die der Fahrer gemeldet hat, ist die jetzige Etappe (Fracht, und die Städte wie
+        // bei der Ablieferung nach Disporegeln.NaechsteBeladene); ohne laufende Fahrt in diesem Spiel gibt es nichts zu erkennen.
+        var fahrt = ich.Lager.Liste<JobRow>("fahrten", null)
+            .Where(j => j.UserId == ich.Nutzer.Id && j.Status == JobStatus.Laeuft && !j.Busfahrt && (int)j.Game == auftrag.Spiel).MaxBy(j => j.Id);
+        var erkannt = fahrt is not null && string.Equals(fahrt.CargoName, auftrag.Fracht, StringComparison.OrdinalIgnoreCase)
+            && Disporegeln.NaechsteBeladene([jetzt], fahrt.SourceCity, fahrt.DestinationCity) is not null;
+        var erkennungstext = fahrt is null ? "" : erkannt ? $"Erkannt: die Fahrt im Spiel ist diese Etappe ({fahrt.CargoName}, {fahrt.SourceCity} → {fahrt.DestinationCity})."
+            : $"Die Fahrt im Spiel ({fahrt.CargoName}, {fahrt.SourceCity} → {fahrt.DestinationCity}) passt nicht zum Plan.";
         return new Dispoplan(auftrag.Id, auftrag.Spiel, auftrag.Fracht, $"{auftrag.VonStadt} → {auftrag.NachStadt}", jetzt, danach,
             auftrag.TonnenGefahren, auftrag.Tonnen, auftrag.FaelligAm, jetzt.Faehrt || Meine(ich).Any(p => p.Auftrag.Id == auftrag.Id && p.Etappe.Erledigt),
             // Die Ziele: die Plätze der Firma, zu der die Etappe fährt (Kaufstädte).
             [.. Plaetze(ich, auftrag.Spiel, jetzt.Nach, jetzt.NachFirma).Select(p => new Zielpunkt(p.Platz.X, p.Platz.Z))],
+            Erkennung: erkannt ? Fahrterkennungsstand.Erkannt : Fahrterkennungsstand.Keine, Erkennungstext: erkennungstext,
             Kette: offen.Where(p => p.Auftrag.Id == auftrag.Id)
                 .Select(p => new Planfahrt(p.Etappe.Art, p.Etappe.Von, p.Etappe.VonFirma, p.Etappe.Nach, p.Etappe.NachFirma, p.Etappe.Tonnen, auftrag.Fracht)).ToArray());
     }
