@@ -287,6 +287,9 @@ public static class Geld
             if (ich.MeineFirma.InhaberId != ich.Nutzer.Id) throw Fehler.Verboten();
             if (wunsch.Tag is < 1 or > 28) throw Fehler.Ungueltig("lohntag");
             Einstellung(ich, "lohntag")["tag"] = wunsch.Tag;
+            // Alle Fahrer bekommen Bescheid (Kilometergeldregeln.Lohntagtitel/Lohntagtext), nur der nicht, der ihn setzt.
+            foreach (var m in ich.Lager.Mitglieder.Where(m => m.FirmaId == ich.MeineFirma.Id && m.NutzerId != ich.Nutzer.Id).ToArray())
+                Zeilen.Post(ich.Lager, melder, m.NutzerId, "Spedition", Kilometergeldregeln.Lohntagtitel, Kilometergeldregeln.Lohntagtext(ich.MeineFirma.Name, wunsch.Tag));
             // Ist der neue Zahltag schon da, geht der Lohn gleich hinaus.
             Faellig(ich.Lager, melder);
             return new Lohntagstand(wunsch.Tag, true);
