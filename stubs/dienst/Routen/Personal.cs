@@ -42,7 +42,7 @@ public static class Personal
             var firma = ich.MeineFirma;
             ich.Lager.Rollen.Add(new Rolle
             {
-                Id = ich.Lager.NeueId(), FirmaId = firma.Id, Name = wunsch.Name, Farbe = wunsch.Farbe, Rechte = wunsch.Rechte,
+                Id = ich.Lager.NeueId(), FirmaId = firma.Id, Name = Name(wunsch.Name), Farbe = wunsch.Farbe, Rechte = wunsch.Rechte,
                 Bruttolohn = wunsch.Bruttolohn,
                 Reihenfolge = ich.Lager.Rollen.Where(r => r.FirmaId == firma.Id).Select(r => r.Reihenfolge + 1).DefaultIfEmpty(0).Max(),
             });
@@ -59,7 +59,7 @@ public static class Personal
         app.MapPut("api/rollen/{id:int}", (int id, RolleAendernRequest wunsch, Ich ich, Melder melder) =>
         {
             var rolle = ich.Lager.RolleMit(ich.MeineFirma.Id, id);
-            (rolle.Name, rolle.Farbe, rolle.Rechte, rolle.Bruttolohn) = (wunsch.Name, wunsch.Farbe, wunsch.Rechte, wunsch.Bruttolohn);
+            (rolle.Name, rolle.Farbe, rolle.Rechte, rolle.Bruttolohn) = (Name(wunsch.Name), wunsch.Farbe, wunsch.Rechte, wunsch.Bruttolohn);
             melder.AnFirma(rolle.FirmaId, "RechteGeaendert");
             return Rollen(ich);
         });
@@ -107,6 +107,10 @@ public static class Personal
             return Results.NoContent();
         });
     }
+
+    /// <summary>Der Rollenname nach Rollenregeln.PruefeName; ein ungültiger wird mit dem Text der Regel abgewiesen.</summary>
+    static string Name(string? roh) => Rollenregeln.PruefeName(roh) is var (gueltig, fehler, normal) && gueltig
+        ? normal : throw Fehler.Ungueltig("name_ungueltig", fehler);
 
     public static MitgliedRow[] Mitglieder(Ich ich)
     {
