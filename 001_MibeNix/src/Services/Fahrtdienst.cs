@@ -480,7 +480,8 @@ public sealed class Fahrtdienst : IAsyncDisposable, IDisposable
         float tankAnteil = stand.TankAnteil;
         // Ohne Auftrag kein Frachtschaden.
         float schaden = stand.AuftragLaeuft ? stand.FrachtSchaden : 0f;
-        bool pausiert = stand.Zustand == TelemetrieZustand.Pausiert;
+        // Das Menü hält das Spiel an wie die Pause (der Leser gibt den Pausenschalter des Spiels als Menue).
+        bool pausiert = stand.Zustand is TelemetrieZustand.Pausiert or TelemetrieZustand.Menue;
         bool hatLkw = stand.HatFahrzeug;
         string lkwMarke = stand.LkwMarke;
         string lkwName = stand.LkwName;
