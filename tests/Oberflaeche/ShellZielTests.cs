@@ -4,6 +4,8 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Microsoft.Extensions.DependencyInjection;
+using MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 using Xunit;
 
 namespace MibeNix.Tests.Oberflaeche;
@@ -32,5 +34,29 @@ public class ShellZielTests
 		await Programm.WarteAsync(() => Zeigt("Nur Fahrten aus dem Euro Truck Simulator 2 zählen. Gerechnet wird in Euro."));
 		Assert.True(ziel.IsOpen);
 		Assert.True(Zeigt("Nur Fahrten aus dem Euro Truck Simulator 2 zählen. Gerechnet wird in Euro."));
+	}
+
+	/// <summary>
+	/// Das unter Profil > Einstellungen > Hintergrundbild gewählte Bild (nach der Dateiwahl: UebernimmHintergrund) liegt
+	/// mit der gewählten Deckung in der Shell hinter der Seite; entfernt ist es wieder weg.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Eigenes_Hintergrundbild_liegt_in_der_Shell()
+	{
+		var fenster = Programm.Zeige();
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		var profil = Programm.Dienste.GetRequiredService<MacProfileinstellungen>();
+		var bild = Programm.Bild(fenster).OfType<Image>().Single(b => b.Name == "EigenerHintergrund");
+		try
+		{
+			profil.UebernimmHintergrund(Path.Combine(Standin.Ordner(".."), "008_MibeNixOberflaeche", "src", "Assets", "Logo.png"));
+			profil.Hintergrunddeckung = 0.4;
+			await Programm.WarteAsync(() => bild.IsEffectivelyVisible && bild.Source is not null);
+			Assert.True(bild.IsEffectivelyVisible);
+			Assert.NotNull(bild.Source);
+			Assert.Equal(0.4, bild.Opacity);
+		}
+		finally { profil.VergissHintergrund(); }
+		Assert.False(bild.IsVisible);
 	}
 }
