@@ -49,3 +49,34 @@ public sealed class NichtSichtbar : IValueConverter
     public object? ConvertBack(object? value, Type? ziel, object? hinweis, System.Globalization.CultureInfo? kultur)
         => throw new System.NotSupportedException();
 }
+
+/// <summary>
+/// Eine Zahl im Eingabefeld (Zahlfeld oder Textfeld, für decimal und int): ein geleertes Feld gilt als 0, statt dass die
+/// Bindung mit einer InvalidCastException scheitert und die alte Zahl gilt; Buchstaben (oder Nachkommastellen für int)
+/// lassen die Zahl stehen und melden sich als "keine gültige Zahl", nicht mit dem Text einer Ausnahme.
+/// </summary>
+public sealed class Betragsfeld : IValueConverter
+{
+    public static Betragsfeld Wert { get; } = new();
+
+    public object? Convert(object? value, Type? ziel, object? hinweis, System.Globalization.CultureInfo? kultur) => value;
+
+    public object? ConvertBack(object? value, Type? ziel, object? hinweis, System.Globalization.CultureInfo? kultur)
+    {
+        decimal? zahl = value switch
+        {
+            null => 0m,
+            decimal wert => wert,
+            string text when string.IsNullOrWhiteSpace(text) => 0m,
+            string text when decimal.TryParse(text, System.Globalization.NumberStyles.Number, kultur, out var wert) => wert,
+            _ => null,
+        };
+        if (zahl is { } z && ziel == typeof(int))
+            return z == decimal.Truncate(z) && z is >= int.MinValue and <= int.MaxValue ? (int)z : Fehler();
+        return zahl is { } betrag ? betrag : Fehler();
+    }
+
+    // DataValidationErrors zeigt von einer DataValidationException nur den Text.
+    private static BindingNotification Fehler() =>
+        new(new DataValidationException(MibeNix.Uebersetzung.Text("keine gültige Zahl")), BindingErrorType.DataValidationError);
+}
