@@ -4,6 +4,7 @@ using Avalonia.Headless.XUnit;
 using CommunityToolkit.Mvvm.Input;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Jobs;
+using MibeNix.Contracts.Telemetrie;
 using MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 using MibeNix.Oberflaeche.ViewModels;
 using MibeNix.Services;
@@ -69,6 +70,29 @@ public class AdminlageTests
 			panel.Close();
 		}
 		finally { await api.MeldeAbAsync(); }
+	}
+
+	/// <summary>
+	/// Steht Bens Spiel mitten im Auftrag im Menü (der Pausenschalter des Spiels), meldet sein Fahrtdienst die Pause, und die Lage zählt
+	/// ihn unter "Pausiert" statt unter "Fahren gerade".
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Pause_im_Spiel_steht_in_der_Lage()
+	{
+		using var fahrer = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Ben);
+		var fracht = "Pause " + Guid.NewGuid().ToString("N")[..6];
+		await fahrer.GetRequiredService<Fahrtdienst>().MeldeAsync(new TelemetrieStand(TelemetrieZustand.Menue, "Euro Truck Simulator 2")
+			{ Fracht = fracht, AnhaengerDran = true, FrachtKg = 18000, VonStadt = "Berlin", NachStadt = "Hamburg" });
+		try
+		{
+			var (panel, vm) = await OeffnePanelAsync(Adminbereich.Lage);
+			await Programm.WarteAsync(() => vm.Lage?.Unterwegs.Any(z => z.Fracht == fracht) == true);
+			Assert.True(vm.Lage!.Unterwegs.Single(z => z.Fracht == fracht).Pausiert);
+			Assert.True(vm.Lage.Pausiert >= 1);
+			panel.Close();
+		}
+		finally { await fahrer.GetRequiredService<ApiClient>().MeldeAbAsync(); }
 	}
 
 	/// <summary>
