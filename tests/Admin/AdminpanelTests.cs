@@ -27,6 +27,9 @@ public class AdminpanelTests
 		var fenster = Programm.Zeige();
 		var shell = (ShellViewModel)fenster.DataContext!;
 		shell.Bereich = Bereich.Finanzen;
+		// Der Start setzt die abgelegte Sitzung (die eines früheren Tests, etwa Annas) fort; käme die Antwort erst nach
+		// der Anmeldung, stünde sie über ihr. Wie im Programm, das die Anmeldung erst nach dem Start zeigt: erst danach anmelden.
+		await Programm.WarteAsync(() => !shell.IsStarting);
 		await Dienststandin.AnmeldenAsync(Programm.Dienste, steamId);
 		await Programm.WarteAsync(() => shell.HasCompany);
 		shell.OeffneAdminpanelCommand.Execute(null);

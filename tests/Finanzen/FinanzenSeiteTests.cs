@@ -35,7 +35,9 @@ public class FinanzenSeiteTests
 		var finanzen = (FinanzenViewModel)shell.CurrentPage!;
 		finanzen.WaehleKarteCommand.Execute(finanzen.Karten.First(Ats));
 		var seite = Programm.Bild(fenster).OfType<FinanzenAnsicht>().Single();
-		await Programm.WarteAsync(() => Programm.Bild(seite).OfType<Button>().Any(b => b.IsEffectivelyVisible && Equals(b.Content, "Kredit")));
+		// Solange die Seite lädt (nach dem Öffnen, nach jeder Buchung auf der Kasse, auch der anderer Tests), lässt sie den Knopf
+		// "Kredit aufnehmen" aus. Bis zum Aufnehmen läuft der Test danach ohne await: kein neues Laden kommt dazwischen.
+		await Programm.WarteAsync(() => !finanzen.Laedt && Programm.Bild(seite).OfType<Button>().Any(b => b.IsEffectivelyVisible && Equals(b.Content, "Kredit")));
 		var kredit = Knopf(seite, "Kredit");
 		kredit.Command!.Execute(kredit.CommandParameter);
 		seite.UpdateLayout();
