@@ -136,7 +136,7 @@ public class AdminlageTests
 	static bool Steht(Visual wurzel, string knopf) =>
 		Programm.Bild(wurzel).OfType<Button>().Any(b => b.IsEffectivelyVisible && Equals(b.Content, knopf));
 
-	static async Task<(AdminpanelFenster, AdminpanelViewModel)> OeffnePanelAsync(Adminbereich bereich)
+	internal static async Task<(AdminpanelFenster, AdminpanelViewModel)> OeffnePanelAsync(Adminbereich bereich)
 	{
 		var fenster = Programm.Zeige();
 		var shell = (ShellViewModel)fenster.DataContext!;

@@ -5,7 +5,6 @@ using Avalonia.Media;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Diagnose;
 using MibeNix.Oberflaeche.Bereiche.Konto.Admin;
-using MibeNix.Oberflaeche.ViewModels;
 using MibeNix.Services;
 using MibeNix.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
@@ -27,14 +26,7 @@ public class EreignisseTests
 		await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Ben);
 		await fahrer.GetRequiredService<ApiClient>().MeldeFehlerAsync(new Fehlermeldung("Update", "Einspielen", "Datei gesperrt"));
 
-		var fenster = Programm.Zeige();
-		var shell = (ShellViewModel)fenster.DataContext!;
-		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
-		await Programm.WarteAsync(() => shell.HasCompany);
-		shell.OeffneAdminpanelCommand.Execute(null);
-		await Programm.WarteAsync(() => fenster.OwnedWindows.OfType<AdminpanelFenster>().Any());
-		var panel = fenster.OwnedWindows.OfType<AdminpanelFenster>().First();
-		((AdminpanelViewModel)panel.DataContext!).Bereich = Adminbereich.Ereignisse;
+		var (panel, _) = await AdminlageTests.OeffnePanelAsync(Adminbereich.Ereignisse);
 
 		List<Border> Balken() => [.. Programm.Bild(panel).OfType<Border>().Where(b => b.IsEffectivelyVisible && b.DataContext is Ereignisstunde && !double.IsNaN(b.Height))];
 		Ellipse? Punkt() => Programm.Bild(panel).OfType<Ellipse>().FirstOrDefault(e => e.IsEffectivelyVisible && e.DataContext is Ereignisampel { Bereich: "Update" });
