@@ -130,7 +130,7 @@ public class AdminpanelTests
 		panel.Close();
 	}
 
-	/// <summary>Ein Klick auf Ben in der Benutzerliste zeigt seine Akte statt der Liste.</summary>
+	/// <summary>Ein Klick auf Ben in der Benutzerliste zeigt seine Akte statt der Liste, mit dem LKW, den der Fuhrpark ihm zugewiesen hat.</summary>
 	[AvaloniaFact]
 	public async Task Benutzerzeile_zeigt_Akte()
 	{
@@ -139,6 +139,7 @@ public class AdminpanelTests
 		await vm.OeffneBenutzerCommand.ExecuteAsync(vm.Benutzerliste.First(z => z.Name == "Ben Kowalski"));
 		await Programm.WarteAsync(() => Sichtbar(panel).Contains(vm.Akte?.Kopfzeile));
 		Assert.Contains(vm.Akte!.Kopfzeile, Sichtbar(panel));
+		Assert.Contains(Sichtbar(panel), t => t?.StartsWith("ETS2 · Scania R (Nordlicht 1) · ") == true);
 		panel.Close();
 	}
 
