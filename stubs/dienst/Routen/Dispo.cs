@@ -404,10 +404,16 @@ public static class Dispo
 
     private static Dispoplan Plan(Ich ich)
     {
-        var offen = Meine(ich).Where(p => !p.Etappe.Erledigt).ToList();
+        // Die offenen Etappen und die eigenständigen Leerfahrten des Fahrers, in der Reihenfolge, in der die Dispo die Kette legt.
+        var leer = ich.FirmaId is null ? [] : ich.Lager.Liste<Dispoleerfahrt>("leerfahrten", ich.FirmaId).Where(l => l.FahrerId == ich.Nutzer.Id).ToArray();
+        var offen = Meine(ich).Where(p => !p.Etappe.Erledigt).Concat(leer.Select(l => (Auftrag: (Fahrauftrag)null!, Etappe: l.AlsEtappe())))
+            .OrderBy(p => p.Etappe.Kettenstelle).ToList();
         if (offen.Count == 0) return Dispoplan.Keiner;
         var (auftrag, jetzt) = offen[0];
-        var danach = offen.Skip(1).FirstOrDefault(p => p.Auftrag.Id == auftrag.Id).Etappe;
+        if (auftrag is null && leer.First(l => l.Id == jetzt.Id) is { } l)
+            return new Dispoplan(0, l.Spiel, "", $"{l.VonStadt} → {l.NachStadt}", jetzt, null, 0, null, null, l.Begonnen,
+                [.. Plaetze(ich, l.Spiel, l.NachStadt, l.NachFirma).Select(p => new Zielpunkt(p.Platz.X, p.Platz.Z))], Eigenstaendig: true);
+        var danach = offen.Skip(1).FirstOrDefault(p => p.Auftrag?.Id == auftrag.Id).Etappe;
         // Ob der Plan zum Spiel passt: die laufende Fahrt, die der Fahrer gemeldet hat, ist die jetzige Etappe (Fracht, und die Städte wie
         // bei der Ablieferung nach Disporegeln.NaechsteBeladene); ohne laufende Fahrt in diesem Spiel gibt es nichts zu erkennen.
         var fahrt = ich.Lager.Liste<JobRow>("fahrten", null)
@@ -421,7 +427,7 @@ public static class Dispo
             // Die Ziele: die Plätze der Firma, zu der die Etappe fährt (Kaufstädte).
             [.. Plaetze(ich, auftrag.Spiel, jetzt.Nach, jetzt.NachFirma).Select(p => new Zielpunkt(p.Platz.X, p.Platz.Z))],
             Erkennung: erkannt ? Fahrterkennungsstand.Erkannt : Fahrterkennungsstand.Keine, Erkennungstext: erkennungstext,
-            Kette: offen.Where(p => p.Auftrag.Id == auftrag.Id)
+            Kette: offen.Where(p => p.Auftrag?.Id == auftrag.Id)
                 .Select(p => new Planfahrt(p.Etappe.Art, p.Etappe.Von, p.Etappe.VonFirma, p.Etappe.Nach, p.Etappe.NachFirma, p.Etappe.Tonnen, auftrag.Fracht)).ToArray());
     }
 
