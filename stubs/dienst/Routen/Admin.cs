@@ -384,6 +384,10 @@ public static class Admin
             Teamnotizen = akte["teamnotizen"]?.Deserialize<Teamnotiz[]>(Lager.Json) ?? [],
             Verwarnungen = akte["verwarnungen"]?.Deserialize<Verwarnung[]>(Lager.Json) ?? [],
             Verlauf = Verlauf(l, n.Id, fahrten),
+            // Seine Meldungen der letzten Aktenregeln.Logtage Tage je Bereich und Aktion, die jüngste zuerst.
+            Ereignislogs = [.. Adminbetrieb.Fehlerzeilen(l).Where(f => f.UserId == n.Id && f.Zeitpunkt > DateTime.UtcNow.AddDays(-Aktenregeln.Logtage))
+                .GroupBy(f => (f.Bereich, f.Aktion)).Select(h => new Aktenlog { Bereich = h.Key.Bereich, Aktion = h.Key.Aktion, Anzahl = h.Count(), Zuletzt = h.Max(f => f.Zeitpunkt) })
+                .OrderByDescending(a => a.Zuletzt)],
             // Die LKW, die der Fuhrpark seiner Spedition ihm zugewiesen hat.
             Lkw = firma is null ? [] : [.. l.Liste<MibeNix.Contracts.Niederlassungen.Niederlassungszeile>("niederlassungen", firma.Id)
                 .SelectMany(z => z.Lkws ?? []).Where(f => f.FahrerId == n.Id).Select(f => new ZugewiesenerLkw

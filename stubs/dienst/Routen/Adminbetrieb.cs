@@ -833,6 +833,8 @@ public static class Adminbetrieb
         g.MapGet("gruppe", (string regel, Ich ich) => new Ereignisdetail
         {
             Gruppe = Gruppen(ich.Lager).FirstOrDefault(r => r.Regel == regel) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa(), DarfGefixt = true,
+            // Erklärung und Schritte aus der Regel der Gruppe, wie Gruppen sie einordnet.
+            Erklaerung = Einordnen(Fehlerzeilen(ich.Lager).Last(f => Regel(f) == regel)).Erklaerung, Schritte = Einordnen(Fehlerzeilen(ich.Lager).Last(f => Regel(f) == regel)).Schritte,
             Roh = string.Join("\n", Fehlerzeilen(ich.Lager).Where(f => Regel(f) == regel).Select(f => f.Meldung)),
             Leute = Fehlerzeilen(ich.Lager).Where(f => Regel(f) == regel && f.UserId > 0).GroupBy(f => f.UserId).Select(h => new Ereignisperson
                 { UserId = h.Key, Name = h.First().Wer, Zeile = $"{h.Count()}-mal gemeldet", Fassung = (string?)ich.Lager.Akte(h.Key)["fassung"] ?? "" }).ToArray(),
@@ -867,7 +869,8 @@ public static class Adminbetrieb
         double Stelle(DateTime wann) => 1 - (jetzt - wann).TotalHours / 24;
         return new Ereignislage
         {
-            Stand = jetzt, Gruppen = Gruppen(l).ToArray(),
+            // Nur Gruppen mit Meldungen, die noch nicht gefixt (Zustand 2) sind.
+            Stand = jetzt, Gruppen = Gruppen(l).Where(g => g.Zustand < 2).ToArray(),
             Ampeln = [.. Ereignisbereiche.Alle.Select(bereich =>
             {
                 var hier = tag.Where(z => z.Regel.Ampelbereich == bereich).ToList();

@@ -140,7 +140,9 @@ public static class Fahrt
     }
 
     private static Fahrerstand[] Fahrer(Lager l, int firma) =>
-        l.Sammlung(Staende).Select(o => o.Deserialize<Fahrerstand>(Lager.Json)!).Where(f => f.CompanyId == firma).Select(f => Geschmueckt(l, f)).ToArray();
+        l.Sammlung(Staende).Select(o => o.Deserialize<Fahrerstand>(Lager.Json)!).Where(f => f.CompanyId == firma)
+            // Nur wer jetzt Mitglied ist: der abgelegte Stand eines Ausgetretenen oder Entlassenen bleibt draußen.
+            .Where(f => l.Mitglieder.Any(m => m.FirmaId == firma && m.NutzerId == f.UserId)).Select(f => Geschmueckt(l, f)).ToArray();
 
     /// <summary>Der Stand mit dem, was der Fahrer jetzt trägt (Personal.Schmuck), und ob er Beta-Tester ist.</summary>
     private static Fahrerstand Geschmueckt(Lager l, Fahrerstand f)
