@@ -5,6 +5,7 @@ using System.Text.Json.Nodes;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Finanzen;
 using MibeNix.Contracts.Jobs;
+using MibeNix.Contracts.Karte;
 using MibeNix.Contracts.Telemetrie;
 
 namespace MibeNix.Stubs.Dienst.Routen;
@@ -192,7 +193,12 @@ public static class Auftraege
                 return alt["antwort"].Deserialize<Fahrtereignisantwort>(Lager.Json)! with { Nachgemeldet = true };
 
             var art = (Spielereignisart)meldung.Art;
-            var betrag = Math.Round((decimal)meldung.Betrag, 2);
+            // Getankt wird in der Stadt, in der der Ort der Meldung liegt (Karte.Stadt); die Meldung trägt dann die Liter
+            // (Spielereignis.Liter), gerechnet zum Spritpreis des Landes der Stadt, sonst zum Mittel (Spritpreise.Kosten).
+            var stadt = art == Spielereignisart.Getankt ? Karte.Stadt(ich.Lager, meldung.Spiel, meldung.WeltX, meldung.WeltZ) ?? "" : "";
+            var land = Karte.Staedte(ich.Lager, meldung.Spiel).FirstOrDefault(s => s.Name == stadt)?.Land;
+            var betrag = art == Spielereignisart.Getankt ? Spritpreise.Kosten(meldung.Betrag, Laendernamen.Englisch(land) ?? "", meldung.Spiel == 1)
+                : Math.Round((decimal)meldung.Betrag, 2);
             var laufend = ich.Lager.Sammlung(Fahrten).Where(o => (int?)o["userId"] == ich.Nutzer.Id && (int?)o["status"] == (int)JobStatus.Laeuft)
                 .MaxBy(o => (int?)o["id"]);
             var beschreibung = art switch
@@ -239,9 +245,7 @@ public static class Auftraege
                 ich.Lager.Sammlung(Geld.Lohnabzuege).Add(posten);
             }
 
-            // Getankt wird in der Stadt, in der der Ort der Meldung liegt (Karte.Stadt); hat die Firma dort eine Niederlassung mit
-            // Tankstelle, an ihrer Betriebstankstelle.
-            var stadt = art == Spielereignisart.Getankt ? Karte.Stadt(ich.Lager, meldung.Spiel, meldung.WeltX, meldung.WeltZ) ?? "" : "";
+            // Hat die Firma in der Stadt des Tankens eine Niederlassung mit Tankstelle, wurde an ihrer Betriebstankstelle getankt.
             var betriebstankstelle = stadt.Length > 0 && ich.Firma is not null && Niederlassungen.Meine(ich)
                 .Any(n => n.Spiel == meldung.Spiel && n.HatTankstelle && string.Equals(n.Stadt, stadt, StringComparison.OrdinalIgnoreCase));
             // Die Antwort zählt die Arten des Dienstes: Tanken 9, Strafen 10 (Fahrtereignisantwort.Meldung).

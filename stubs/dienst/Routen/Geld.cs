@@ -286,12 +286,9 @@ public static class Geld
         {
             if (ich.MeineFirma.InhaberId != ich.Nutzer.Id) throw Fehler.Verboten();
             if (wunsch.Tag is < 1 or > 28) throw Fehler.Ungueltig("lohntag");
-            Einstellung(ich, "lohntag")["tag"] = wunsch.Tag;
-            // Alle Fahrer bekommen Bescheid (Kilometergeldregeln.Lohntagtitel/Lohntagtext), nur der nicht, der ihn setzt.
-            foreach (var m in ich.Lager.Mitglieder.Where(m => m.FirmaId == ich.MeineFirma.Id && m.NutzerId != ich.Nutzer.Id).ToArray())
-                Zeilen.Post(ich.Lager, melder, m.NutzerId, "Spedition", Kilometergeldregeln.Lohntagtitel, Kilometergeldregeln.Lohntagtext(ich.MeineFirma.Name, wunsch.Tag));
-            // Ist der neue Zahltag schon da, geht der Lohn gleich hinaus.
-            Faellig(ich.Lager, melder);
+            var blatt = Spedition.Blatt(ich.Lager, ich.MeineFirma);
+            ich.Lager.Setze("speditionen", blatt.Id, blatt with { Lohntag = wunsch.Tag }, blatt.Id);
+            NeuerLohntag(ich, melder, wunsch.Tag);
             return new Lohntagstand(wunsch.Tag, true);
         });
 
@@ -334,9 +331,21 @@ public static class Geld
         return o;
     }
 
-    private static int Lohntag(Ich ich) => ich.Firma is null ? 1 : Lohntag(ich.Lager, ich.Firma.Id);
+    private static int Lohntag(Ich ich) => ich.Firma is null ? 1 : Lohntag(ich.Lager, ich.Firma);
 
-    private static int Lohntag(Lager l, int firma) => (int?)Einstellung(l, firma, "lohntag")["tag"] ?? Lohntagregeln.Standard;
+    /// <summary>Der Zahltag fürs Gehalt ist einer: der Lohntag im Blatt der Firma (api/spedition, api/kilometergeld/lohntag).</summary>
+    private static int Lohntag(Lager l, Firma firma) => Spedition.Blatt(l, firma).Lohntag;
+
+    /// <summary>
+    /// Nach einem neuen Lohntag bekommen alle Fahrer Bescheid (Kilometergeldregeln.Lohntagtitel/Lohntagtext), nur der nicht, der ihn
+    /// setzt; ist der neue Zahltag schon da, geht der Lohn gleich hinaus.
+    /// </summary>
+    public static void NeuerLohntag(Ich ich, Melder melder, int tag)
+    {
+        foreach (var m in ich.Lager.Mitglieder.Where(m => m.FirmaId == ich.MeineFirma.Id && m.NutzerId != ich.Nutzer.Id).ToArray())
+            Zeilen.Post(ich.Lager, melder, m.NutzerId, "Spedition", Kilometergeldregeln.Lohntagtitel, Kilometergeldregeln.Lohntagtext(ich.MeineFirma.Name, tag));
+        Faellig(ich.Lager, melder);
+    }
 
     // — Was fällig wird, sobald nach seiner Zeit die erste Anfrage kommt (Ich.BindAsync) —
 
@@ -361,7 +370,7 @@ public static class Geld
     private static void Lohnlauf(Lager l, Melder melder, Firma firma)
     {
         var heute = DateOnly.FromDateTime(DateTime.UtcNow);
-        var zahltag = new DateOnly(heute.Year, heute.Month, Lohntagregeln.Pruefe(Lohntag(l, firma.Id)));
+        var zahltag = new DateOnly(heute.Year, heute.Month, Lohntagregeln.Pruefe(Lohntag(l, firma)));
         if (zahltag > heute) zahltag = zahltag.AddMonths(-1);
         var kasse = Firmenkonto(firma.Id);
         var gebucht = false;

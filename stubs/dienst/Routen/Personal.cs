@@ -16,6 +16,10 @@ public static class Personal
             if (firma.InhaberId == userId) throw Fehler.Verboten();
             ich.Lager.Mitglieder.Remove(ich.Lager.MitgliedMit(firma.Id, userId));
             melder.AnNutzer(userId, "Entlassen", grund ?? "");
+            // Wer bei Entlassung benachrichtigt werden will (Recht.NachrichtBeiKuendigung), bekommt den Grund ins Postfach; nur der nicht, der entlässt.
+            foreach (var m in ich.Lager.Mitglieder.Where(m => m.FirmaId == firma.Id && m.NutzerId != ich.Nutzer.Id && Rechtekatalog.Erlaubt(
+                         ich.Lager.Rollen.FirstOrDefault(r => r.Id == m.RolleId)?.Rechte ?? 0, Recht.NachrichtBeiKuendigung)).ToArray())
+                Zeilen.Post(ich.Lager, melder, m.NutzerId, "Spedition", $"{ich.Lager.NutzerMit(userId).Name} wurde aus {firma.Name} entlassen", grund ?? "");
             melder.FahrerGeaendert(firma.Id);
             return Mitglieder(ich);
         });

@@ -20,13 +20,13 @@ public static class Spedition
     {
         app.MapGet("api/spedition", (Ich ich) => Blatt(ich.Lager, ich.MeineFirma));
 
-        app.MapPut("api/spedition", (SpeditionAendernRequest w, Ich ich) =>
+        app.MapPut("api/spedition", (SpeditionAendernRequest w, Ich ich, Melder melder) =>
         {
             var firma = ich.MeineFirma;
             if (w.Name.Trim().Length == 0 || w.Tag.Trim().Length == 0) throw Fehler.Ungueltig("invalid_name");
             (firma.Name, firma.Tag, firma.Beschreibung, firma.NimmtBewerbungen) = (w.Name.Trim(), w.Tag.Trim(), w.Beschreibung, w.NimmtBewerbungen);
             var alt = Blatt(ich.Lager, firma);
-            return ich.Lager.Setze("speditionen", firma.Id, alt with
+            var blatt = ich.Lager.Setze("speditionen", firma.Id, alt with
             {
                 Name = firma.Name, Tag = firma.Tag, Beschreibung = firma.Beschreibung, NimmtBewerbungen = firma.NimmtBewerbungen,
                 DiscordWebhook = w.DiscordWebhook, DiscordBewerbungsWebhook = w.DiscordBewerbungsWebhook ?? alt.DiscordBewerbungsWebhook,
@@ -36,6 +36,9 @@ public static class Spedition
                 KmZeitraum = w.KmZeitraum ?? alt.KmZeitraum, Lohntag = w.Lohntag ?? alt.Lohntag, LkwDarlehen = w.LkwDarlehen ?? alt.LkwDarlehen,
                 Darlehensaustritt = w.Darlehensaustritt ?? alt.Darlehensaustritt,
             }, firma.Id);
+            // Der Lohntag ist der Zahltag fürs Gehalt, den auch die Finanzen setzen (Geld.NeuerLohntag).
+            if (blatt.Lohntag != alt.Lohntag) Geld.NeuerLohntag(ich, melder, blatt.Lohntag);
+            return blatt;
         });
 
         app.MapDelete("api/spedition", (string? name, Ich ich, Melder melder) =>
