@@ -58,6 +58,46 @@ public class PersonalKarteTests
 		Assert.DoesNotContain(await api.MitgliederAsync(), m => m.Name == "Fahrer 0601");
 	}
 
+	/// <summary>
+	/// Anna legt eine Rolle an, die nur „Personal sehen“ trägt, und gibt sie einem neuen Mitglied; angemeldet sieht es
+	/// unter Personal die Mitglieder, Bens Zeile darunter.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Personal_sehen_zeigt_die_Mitglieder()
+	{
+		const string sieht = "76561198000000602";
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Dashboard;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		var rolle = (await api.RolleAnlegenAsync(new RolleAnlegenRequest("Personalsicht", "#808080", (long)Recht.MitgliederSehen, 2000)))
+			.Single(r => r.Name == "Personalsicht");
+		using (var neu = Programm.Baue())
+		{
+			await Dienststandin.AnmeldenAsync(neu, sieht);
+			var bewerbung = Assert.Single(await neu.GetRequiredService<ApiClient>().ApplyAsync(new ApplyRequest(1, "Ich schaue gern zu.")));
+			await api.BewerbungAnnehmenAsync(bewerbung.Id);
+			await neu.GetRequiredService<ApiClient>().ConfirmJoinAsync(bewerbung.Id);
+		}
+		var id = (await api.MitgliederAsync()).Single(m => m.Name == "Fahrer 0602").UserId;
+		await api.RolleZuweisenAsync(id, rolle.Id);
+
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, sieht);
+		shell.Bereich = Bereich.Spedition;
+		await Programm.WarteAsync(() => shell.CurrentPage is SpeditionViewModel);
+		((SpeditionViewModel)shell.CurrentPage!).Bereich = Speditionsbereich.Personal;
+		bool Ben() => Programm.Bild(fenster).OfType<PersonalAnsicht>().SelectMany(Programm.Bild).OfType<Schmuckname>()
+			.Any(n => n.IsEffectivelyVisible && n.Text == "Ben Kowalski");
+		await Programm.WarteAsync(Ben);
+		Assert.True(Ben());
+
+		// Die anderen Tests finden Nordlicht wieder ohne ihn und seine Rolle.
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		await api.MitgliedEntlassenAsync(id, "");
+		await api.RolleLoeschenAsync(rolle.Id);
+	}
+
 	/// <summary>Unter Personal trägt Bens Zeile seinen Schmuck aus dem Dienst: den Titel „Alter Hase“ vor dem Namen, im Silber-Rahmen.</summary>
 	[AvaloniaFact]
 	public async Task Mitgliederzeile_zeigt_den_Schmuck()

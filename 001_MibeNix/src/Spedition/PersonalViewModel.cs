@@ -228,7 +228,7 @@ public sealed partial class PersonalViewModel : ObservableObject, ISeitenabschie
         => Rollenregeln.DarfMitgliedAendern(IchBinInhaber, mitglied.UserId == IchSelbst,
             mitglied.IstInhaber || (rolle?.IstInhaberrolle ?? false));
 
-    public bool DarfSehen => _sitzung.Darf(Recht.SpeditionVerwalten);
+    public bool DarfSehen => _sitzung.Darf(Recht.MitgliederSehen);
     /// <summary>
     /// Raises all permission properties after the session's rights change; without DarfSehen every
     /// loaded list and selection is emptied, and regaining it triggers a load only if nothing is

@@ -346,7 +346,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
 
     /// <summary>
     /// Knopf und Schritt aus dem Steckbrief. Die meisten Eingriffe öffnen ihren Dialog,
-    /// das zweite Fenster schaltet sofort, Tickets und Firmensteckbrief wechseln den Bereich.
+    /// das zweite Fenster schaltet sofort, Tickets, Logs und Firmensteckbrief wechseln den Bereich.
     /// </summary>
     private async Task FuehreEingriffAusAsync(Benutzereingriffknopf knopf, Aktenschritt? schritt = null)
     {
@@ -402,6 +402,9 @@ public sealed partial class AdminpanelViewModel : ObservableObject
                 break;
             case Benutzereingriff.Firmensteckbrief:
                 Bereich = Adminbereich.Suche;
+                break;
+            case Benutzereingriff.LogsOeffnen:
+                Bereich = Adminbereich.Fehlerberichte;
                 break;
         }
     }
