@@ -142,6 +142,22 @@ public class AdminpanelTests
 		panel.Close();
 	}
 
+	/// <summary>"Logs öffnen" in Bens Akte wechselt in den Bereich Fehler.</summary>
+	[AvaloniaFact]
+	public async Task Logs_oeffnen_wechselt_zu_Fehler()
+	{
+		var (panel, vm) = await OeffnePanelAsync(Adminbereich.Benutzer);
+		await Programm.WarteAsync(() => vm.Benutzerliste.Any(z => z.Name == "Ben Kowalski"));
+		await vm.OeffneBenutzerCommand.ExecuteAsync(vm.Benutzerliste.First(z => z.Name == "Ben Kowalski"));
+		Button? Logs() => Programm.Bild(panel).OfType<Button>()
+			.FirstOrDefault(b => b.IsEffectivelyVisible && b.DataContext is Benutzereingriffknopf { Eingriff: Benutzereingriff.LogsOeffnen });
+		await Programm.WarteAsync(() => Logs() is not null);
+		Logs()!.Command!.Execute(Logs()!.CommandParameter);
+		await Programm.WarteAsync(() => vm.Bereich == Adminbereich.Fehler);
+		Assert.Equal(Adminbereich.Fehler, vm.Bereich);
+		panel.Close();
+	}
+
 	/// <summary>Die Speditionen stehen als Karten unter den Filtern.</summary>
 	[AvaloniaFact]
 	public async Task Speditionen_stehen_als_Karten()
