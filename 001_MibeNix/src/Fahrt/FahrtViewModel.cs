@@ -1616,7 +1616,8 @@ public sealed partial class FahrtViewModel : ObservableObject
     /// </summary>
     public string ZustandText => Zustand switch
     {
-        TelemetrieZustand.Pausiert => Uebersetzung.Text( "Pause" ),
+        // Der Leser gibt den Pausenschalter des Spiels als Menue.
+        TelemetrieZustand.Pausiert or TelemetrieZustand.Menue => Uebersetzung.Text( "Pause" ),
         TelemetrieZustand.Verbunden => Uebersetzung.Text( "Verbunden" ),
         _ => Uebersetzung.Text( "Keine Verbindung" ),
     };
