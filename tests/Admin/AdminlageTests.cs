@@ -96,6 +96,31 @@ public class AdminlageTests
 	}
 
 	/// <summary>
+	/// Ben verlässt das Spiel, dessen Prozess noch läuft: sein Fahrtdienst hält den Stand ohne Spiel im Nachlauf zurück und meldet ihn danach,
+	/// und die Lage zählt Ben nicht mehr unterwegs.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Spielende_steht_nach_dem_Nachlauf_in_der_Lage()
+	{
+		using var fahrer = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Ben);
+		var szenario = Path.Combine(Path.GetTempPath(), $"szenario-{Guid.NewGuid():N}.json");
+		File.WriteAllText(szenario, """{ "schritte": [ { "was": "warten", "sekunden": 60 } ] }""");
+		using var spiel = new Standin(Standin.Programm("spiel", "eurotrucks2"), "Speicher", szenario);
+		await spiel.Bereit;
+		// Das Programm liest das Spiel mit; als Anna angemeldet meldet es nicht für Ben.
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		var fracht = "Ende " + Guid.NewGuid().ToString("N")[..6];
+		var dienst = fahrer.GetRequiredService<Fahrtdienst>();
+		await dienst.MeldeAsync(new TelemetrieStand(TelemetrieZustand.Fahrt, "Euro Truck Simulator 2") { Fracht = fracht, AnhaengerDran = true, FrachtKg = 18000, NachStadt = "Hamburg" });
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		Assert.Contains((await api.LageAsync()).Unterwegs, z => z.Fracht == fracht);
+		await dienst.MeldeAsync(new TelemetrieStand(TelemetrieZustand.KeinSpiel, null, 0));
+		await Task.Delay(Fahrtdienst.Spielnachlauf + TimeSpan.FromSeconds(2), TestContext.Current.CancellationToken);
+		Assert.DoesNotContain((await api.LageAsync()).Unterwegs, z => z.Fracht == fracht);
+	}
+
+	/// <summary>
 	/// Die Chips der Fahrten: "Auffällig" listet Bens eben in unter einer Minute abgelieferte Fahrt, "Über 1 Tag offen" nicht (abgeliefert,
 	/// nicht abgerechnet), sondern genau die Fahrten, die länger als Fahrtenregeln.OffenTage laufen; die Zahl am Chip zählt dieselben.
 	/// </summary>

@@ -67,6 +67,8 @@ public sealed class Fahrtdienst : IAsyncDisposable, IDisposable
 
     private readonly Dauerhaft _wiederkehr = new(null);
     private DateTime _zuletztImSpiel = DateTime.MinValue;
+    /// <summary>Der im Nachlauf zurückgehaltene Stand ohne Spiel.</summary>
+    private TelemetrieStand? _zurueckgehalten;
     private readonly Meldeschranke _schranke = new();
     private readonly Lock _abschiedsschloss = new();
 
@@ -458,9 +460,15 @@ public sealed class Fahrtdienst : IAsyncDisposable, IDisposable
         if (_getrennt || _sitzung.User?.CompanyId is null) return;
         // Reports with no game are held back for 25 seconds after the last game report while the
         // game process still runs, so a short gap in telemetry does not reach the server as
-        // leaving the game.
+        // leaving the game; when the game does not come back within them, the held-back report goes out.
+        _zurueckgehalten = null;
         if (!string.IsNullOrEmpty(stand.Spiel)) _zuletztImSpiel = DateTime.UtcNow;
-        else if (DateTime.UtcNow - _zuletztImSpiel < Spielnachlauf && Spielprozess.Laeuft()) return;
+        else if (DateTime.UtcNow - _zuletztImSpiel < Spielnachlauf && Spielprozess.Laeuft())
+        {
+            _zurueckgehalten = stand;
+            _ = Task.Delay(Spielnachlauf).ContinueWith(_ => _zurueckgehalten == stand ? MeldeAsync(stand) : Task.CompletedTask);
+            return;
+        }
         // Any game name containing "American" reports as ATS, every other name as ETS2; a null
         // game reports as an empty string.
         string spiel = stand.Spiel == null ? "" : stand.Spiel.Contains("American") ? "ATS" : "ETS2";
