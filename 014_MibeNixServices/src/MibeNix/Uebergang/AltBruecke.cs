@@ -22,6 +22,8 @@ public sealed class AltBruecke : IAsyncDisposable, IDisposable
 	private string _letzteMeldung = "";
 	private DateTime _letzteSendung = DateTime.MinValue;
 	private DateTime _zuletztImSpiel = DateTime.MinValue;
+	/// <summary>Der im Nachlauf zurückgehaltene Stand ohne Spiel.</summary>
+	private TelemetrieStand? _zurueckgehalten;
 	private IReadOnlyList<AltFahrer> _bekannt = Array.Empty<AltFahrer>();
 	private bool _getrennt;
 
@@ -115,10 +117,16 @@ public sealed class AltBruecke : IAsyncDisposable, IDisposable
 		var spiel = stand.Spiel;
 		// A non-empty game name refreshes the timestamp. An empty or missing one is skipped only
 		// within 25 s of it and while the game process runs; after that it is reported.
+		_zurueckgehalten = null;
 		if (spiel is not null && spiel.Length > 0) _zuletztImSpiel = DateTime.UtcNow;
 		else if (DateTime.UtcNow - _zuletztImSpiel < Spielnachlauf && MibeNix.Services.Spielprozess.Laeuft())
-			// Läuft das Spiel noch, wird ein kurz fehlender Spielname innerhalb des Nachlaufs übergangen
+		{
+			// Läuft das Spiel noch, wird ein kurz fehlender Spielname innerhalb des Nachlaufs übergangen; kommt das Spiel
+			// darin nicht wieder, geht der zurückgehaltene Stand danach hinaus
+			_zurueckgehalten = stand;
+			_ = Task.Delay(Spielnachlauf).ContinueWith(_ => _zurueckgehalten == stand ? MeldeAsync(stand, userId, name, avatarUrl) : Task.CompletedTask);
 			return;
+		}
 
 		_userId = userId;
 		var auftrag = new
