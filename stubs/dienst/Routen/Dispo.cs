@@ -251,13 +251,7 @@ public static class Dispo
 
         app.MapDelete("api/dispo/{id:int}", (int id, string? markt, Ich ich, Melder melder) =>
         {
-            var auftrag = Auftrag(ich, id);
-            // Ein begonnener Auftrag kostet die Strafe, die die Seite ansagt (Fahrauftrag.Loeschstrafe nach Disporegeln.Loeschstrafe).
-            if (auftrag.Loeschstrafe > 0)
-                Geld.BucheFirma(ich.Lager, melder, ich.MeineFirma.Id, auftrag.Spiel == 1 ? Waehrung.Ats : Waehrung.Ets2, -auftrag.Loeschstrafe,
-                    $"Dispo-Auftrag #{auftrag.Id} gelöscht: {auftrag.Fracht}", ich.Nutzer.Name);
-            ich.Lager.Entferne(Auftraege, id, ich.FirmaId);
-            foreach (var z in auftrag.Zuteilungen) melder.AnNutzer(z.FahrerId, "DispoGeaendert");
+            Loesche(ich, melder, Auftrag(ich, id));
             return Geaendert(ich, melder, markt);
         });
 
@@ -511,6 +505,25 @@ public static class Dispo
             Ladungsart.Plane) with { Bemerkung = bestellung.Mengentext }, ich.MeineFirma.Id);
         ich.Lager.Sammlung(Auftraege)[^1]["teilebestellung"] = bestellung.Id;
         melder.AnFirma(ich.FirmaId, "DispoGeaendert");
+    }
+
+    /// <summary>Eine abgebrochene Teilebestellung nimmt ihren Fahrauftrag aus der Dispo, wie ihn das Löschen dort nähme.</summary>
+    public static void OhneTeilefahrt(Ich ich, Melder melder, Teilebestellung bestellung)
+    {
+        if (ich.Lager.Eintraege(Auftraege, ich.FirmaId).FirstOrDefault(o => (int?)o["teilebestellung"] == bestellung.Id) is not { } fahrt) return;
+        Loesche(ich, melder, fahrt.Deserialize<Fahrauftrag>(Genau)!);
+        melder.AnFirma(ich.FirmaId, "DispoGeaendert");
+    }
+
+    /// <summary>Löscht einen Fahrauftrag und meldet es seinen Fahrern.</summary>
+    private static void Loesche(Ich ich, Melder melder, Fahrauftrag auftrag)
+    {
+        // Ein begonnener Auftrag kostet die Strafe, die die Seite ansagt (Fahrauftrag.Loeschstrafe nach Disporegeln.Loeschstrafe).
+        if (auftrag.Loeschstrafe > 0)
+            Geld.BucheFirma(ich.Lager, melder, ich.MeineFirma.Id, auftrag.Spiel == 1 ? Waehrung.Ats : Waehrung.Ets2, -auftrag.Loeschstrafe,
+                $"Dispo-Auftrag #{auftrag.Id} gelöscht: {auftrag.Fracht}", ich.Nutzer.Name);
+        ich.Lager.Entferne(Auftraege, auftrag.Id, ich.FirmaId);
+        foreach (var z in auftrag.Zuteilungen) melder.AnNutzer(z.FahrerId, "DispoGeaendert");
     }
 
     /// <summary>Die Buslinien der Firma; eine offene, deren Frist um ist, ist abgelaufen (Buslinienregeln.Status).</summary>

@@ -300,6 +300,7 @@ public static class Niederlassungen
         {
             var bestellung = ich.Lager.Eintrag<Teilebestellung>("teilebestellungen", id, ich.FirmaId) ?? throw Fehler.NichtDa();
             ich.Lager.Entferne("teilebestellungen", id, ich.FirmaId);
+            if (bestellung.InDispo) Dispo.OhneTeilefahrt(ich, melder, bestellung);
             // Eine abgebrochene Umlagerung legt die Teile zurück in die Niederlassung, aus der sie kamen.
             if (bestellung.Umlagerung && Meine(ich).FirstOrDefault(n => n.Spiel == (bestellung.Ats ? 1 : 0)
                     && n.Stadt == bestellung.VonStadt && n.Firma == bestellung.VonFirma) is { } von)
