@@ -187,9 +187,9 @@ public partial class PersonalAnsicht : UserControl
             var rand = new Border { Name = "Rand" }.RegisterInNameScope(namensraum);
             rand.SetValue(Border.CornerRadiusProperty, new CornerRadius(14), Avalonia.Data.BindingPriority.Template);
             rand[~Decorator.PaddingProperty] = eintrag[~TemplatedControl.PaddingProperty];
-            rand[~Border.BackgroundProperty] = new DynamicResourceExtension("PsBrushSurface");
+            rand.Bind(Border.BackgroundProperty, rand.GetResourceObservable("PsBrushSurface"), Avalonia.Data.BindingPriority.Template);
             rand.SetValue(Border.BorderThicknessProperty, new Thickness(1), Avalonia.Data.BindingPriority.Template);
-            rand[~Border.BorderBrushProperty] = new DynamicResourceExtension("PsBrushBorder");
+            rand.Bind(Border.BorderBrushProperty, rand.GetResourceObservable("PsBrushBorder"), Avalonia.Data.BindingPriority.Template);
 
             var inhalt = new ContentPresenter { Name = "PART_ContentPresenter" }.RegisterInNameScope(namensraum);
             inhalt[~ContentPresenter.ContentProperty] = eintrag[~ContentControl.ContentProperty];
