@@ -593,7 +593,8 @@ public sealed class Fahrtdienst : IAsyncDisposable, IDisposable
     public void Dispose()
     {
         // Disposes only the connection: it sends no sign-off to the server and does not set
-        // _getrennt.
+        // _getrennt; a report held back in the Nachlauf no longer goes out.
+        _zurueckgehalten = null;
         HubConnection? hub = Interlocked.Exchange(ref _hub, null);
         try { if (hub is not null) hub.DisposeAsync().AsTask().Wait(TimeSpan.FromSeconds(1)); }
         catch { }

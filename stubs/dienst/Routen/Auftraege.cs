@@ -196,7 +196,7 @@ public static class Auftraege
             // Getankt wird in der Stadt, in der der Ort der Meldung liegt (Karte.Stadt); die Meldung trägt dann die Liter
             // (Spielereignis.Liter), gerechnet zum Spritpreis des Landes der Stadt, sonst zum Mittel (Spritpreise.Kosten).
             var stadt = art == Spielereignisart.Getankt ? Karte.Stadt(ich.Lager, meldung.Spiel, meldung.WeltX, meldung.WeltZ) ?? "" : "";
-            var land = Karte.Staedte(ich.Lager, meldung.Spiel).FirstOrDefault(s => s.Name == stadt)?.Land;
+            var land = stadt.Length > 0 ? Karte.Staedte(ich.Lager, meldung.Spiel).FirstOrDefault(s => s.Name == stadt)?.Land : null;
             var betrag = art == Spielereignisart.Getankt ? Spritpreise.Kosten(meldung.Betrag, Laendernamen.Englisch(land) ?? "", meldung.Spiel == 1)
                 : Math.Round((decimal)meldung.Betrag, 2);
             var laufend = ich.Lager.Sammlung(Fahrten).Where(o => (int?)o["userId"] == ich.Nutzer.Id && (int?)o["status"] == (int)JobStatus.Laeuft)

@@ -51,10 +51,7 @@ public static class Firmen
         {
             var firma = ich.MeineFirma;
             ich.Lager.Mitglieder.Remove(ich.Lager.MitgliedMit(firma.Id, ich.Nutzer.Id));
-            // Wer bei Austritt benachrichtigt werden will (Recht.NachrichtBeiKuendigung), bekommt den Grund ins Postfach.
-            foreach (var m in ich.Lager.Mitglieder.Where(m => m.FirmaId == firma.Id && Rechtekatalog.Erlaubt(
-                         ich.Lager.Rollen.FirstOrDefault(r => r.Id == m.RolleId)?.Rechte ?? 0, Recht.NachrichtBeiKuendigung)).ToArray())
-                Zeilen.Post(ich.Lager, melder, m.NutzerId, "Spedition", $"{ich.Nutzer.Name} hat {firma.Name} verlassen", wunsch.Message);
+            Personal.Kuendigung(ich, melder, firma.Id, $"{ich.Nutzer.Name} hat {firma.Name} verlassen", wunsch.Message);
             melder.FahrerGeaendert(firma.Id);
             return ich.Lager.Sitzungsnutzer(ich.Nutzer);
         });

@@ -16,10 +16,7 @@ public static class Personal
             if (firma.InhaberId == userId) throw Fehler.Verboten();
             ich.Lager.Mitglieder.Remove(ich.Lager.MitgliedMit(firma.Id, userId));
             melder.AnNutzer(userId, "Entlassen", grund ?? "");
-            // Wer bei Entlassung benachrichtigt werden will (Recht.NachrichtBeiKuendigung), bekommt den Grund ins Postfach; nur der nicht, der entlässt.
-            foreach (var m in ich.Lager.Mitglieder.Where(m => m.FirmaId == firma.Id && m.NutzerId != ich.Nutzer.Id && Rechtekatalog.Erlaubt(
-                         ich.Lager.Rollen.FirstOrDefault(r => r.Id == m.RolleId)?.Rechte ?? 0, Recht.NachrichtBeiKuendigung)).ToArray())
-                Zeilen.Post(ich.Lager, melder, m.NutzerId, "Spedition", $"{ich.Lager.NutzerMit(userId).Name} wurde aus {firma.Name} entlassen", grund ?? "");
+            Kuendigung(ich, melder, firma.Id, $"{ich.Lager.NutzerMit(userId).Name} wurde aus {firma.Name} entlassen", grund ?? "");
             melder.FahrerGeaendert(firma.Id);
             return Mitglieder(ich);
         });
@@ -115,6 +112,17 @@ public static class Personal
     /// <summary>Der Rollenname nach Rollenregeln.PruefeName; ein ungültiger wird mit dem Text der Regel abgewiesen.</summary>
     static string Name(string? roh) => Rollenregeln.PruefeName(roh) is var (gueltig, fehler, normal) && gueltig
         ? normal : throw Fehler.Ungueltig("name_ungueltig", fehler);
+
+    /// <summary>
+    /// Wer bei Austritt oder Entlassung benachrichtigt werden will (Recht.NachrichtBeiKuendigung), bekommt es mit dem Grund ins
+    /// Postfach; nur der nicht, der austritt oder entlässt.
+    /// </summary>
+    public static void Kuendigung(Ich ich, Melder melder, int firma, string titel, string grund)
+    {
+        foreach (var m in ich.Lager.Mitglieder.Where(m => m.FirmaId == firma && m.NutzerId != ich.Nutzer.Id && Rechtekatalog.Erlaubt(
+                     ich.Lager.Rollen.FirstOrDefault(r => r.Id == m.RolleId)?.Rechte ?? 0, Recht.NachrichtBeiKuendigung)).ToArray())
+            Zeilen.Post(ich.Lager, melder, m.NutzerId, "Spedition", titel, grund);
+    }
 
     public static MitgliedRow[] Mitglieder(Ich ich)
     {
