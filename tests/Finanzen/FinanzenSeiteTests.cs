@@ -1,12 +1,14 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
+using Microsoft.Extensions.DependencyInjection;
 using MibeNix.Contracts.Finanzen;
 using MibeNix.Finanzen;
 using MibeNix.Oberflaeche.Bausteine;
 using MibeNix.Oberflaeche.Bereiche.Verwaltung;
 using MibeNix.Statistik;
 using MibeNix.Oberflaeche.ViewModels;
+using MibeNix.Services;
 using MibeNix.ViewModels;
 using Xunit;
 
@@ -53,6 +55,32 @@ public class FinanzenSeiteTests
 		bool Gebucht() => Programm.Texte(seite).Any(t => t.Contains(stand)) && Programm.Texte(seite).Any(t => t.StartsWith("Kredit #"));
 		await Programm.WarteAsync(Gebucht);
 		Assert.True(Gebucht());
+	}
+
+	/// <summary>
+	/// Wird während des Ladens des Privatkontos das Speditionskonto gewählt, zeigt die Seite danach den Auszug der Spedition,
+	/// nicht den privaten, der zuletzt ankommt.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Kontowechsel_waehrend_des_Ladens_zeigt_das_gewaehlte_Konto()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		shell.Bereich = Bereich.Finanzen;
+		bool Ets(Kontokarte k) => k.Wahl.Art == Kontoart.Speditionskonto && k.Wahl.Spiel == "ETS2" && k.Standtext.Length > 0;
+		await Programm.WarteAsync(() => shell.CurrentPage is FinanzenViewModel f && f.Karten.Any(Ets) && !f.Laedt);
+		var finanzen = (FinanzenViewModel)shell.CurrentPage!;
+		var spedition = finanzen.Karten.First(Ets);
+		finanzen.WaehleKarteCommand.Execute(finanzen.Karten.First(k => k.Wahl.Art == Kontoart.Privat));
+		await Programm.WarteAsync(() => !finanzen.Laedt);
+		// Ohne await dazwischen: das Privatkonto lädt, und die Spedition wird gewählt, bevor seine Antwort da ist.
+		finanzen.LadeCommand.Execute(null);
+		finanzen.WaehleKarteCommand.Execute(spedition);
+
+		await Programm.WarteAsync(() => !finanzen.Laedt);
+		var auszug = await Programm.Dienste.GetRequiredService<ApiClient>().SpeditionskontoAsync();
+		Assert.Equal(auszug.IbanFuer("ETS2"), finanzen.Iban);
 	}
 
 	/// <summary>

@@ -574,13 +574,20 @@ public sealed partial class FinanzenViewModel
             return;
 
         // The private account is always fetched with the session's own login.
-        _auszug = await HoleAuszugAsync(konto);
-        UebernimmStaende(konto, _auszug);
+        var auszug = await HoleAuszugAsync(konto);
+        UebernimmStaende(konto, auszug);
         // Living costs are fetched once per private load; company accounts show the value
         // remembered last time.
         if (Konto == Kontoart.Privat)
             _gemerkteLebenskosten = await HoleLebenskostenAsync();
-        Zeige(_auszug);
+        // Another account was chosen while this awaited; its own load was dropped, since this one
+        // was running, so the statement of the account now chosen is fetched instead.
+        if (GewaehltesKonto is { } jetzt && Schluessel(jetzt) != Schluessel(konto))
+        {
+            await HoleAsync();
+            return;                              // überholt
+        }
+        Zeige(auszug);
         // Ein gewählter Monat hat eigene Buchungen.
         if (GewaehlterMonat is not null)
             await HoleMonatAsync();
