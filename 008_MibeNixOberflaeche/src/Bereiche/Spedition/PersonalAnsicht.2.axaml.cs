@@ -142,7 +142,7 @@ public partial class PersonalAnsicht : UserControl
             rand.SetValue(Border.CornerRadiusProperty, new CornerRadius(8), Avalonia.Data.BindingPriority.Template);
             // This template has no border thickness or border brush, so hover only changes the
             // background.
-            rand[~Border.BackgroundProperty] = new DynamicResourceExtension("PsBrushInputBg");
+            rand.Bind(Border.BackgroundProperty, rand.GetResourceObservable("PsBrushInputBg"), Avalonia.Data.BindingPriority.Template);
 
             var inhalt = new ContentPresenter { Name = "PART_ContentPresenter" }.RegisterInNameScope(namensraum);
             // Only content is passed through; content templates and foreground set on the button
