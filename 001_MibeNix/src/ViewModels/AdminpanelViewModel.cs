@@ -234,7 +234,7 @@ namespace MibeNix.ViewModels
 
         [ObservableProperty] private Benutzerakte? _akte;
         [ObservableProperty] private IReadOnlyList<string>? _finanzzeilen;
-        [ObservableProperty] private IReadOnlyList<string>? _finanzbuchungen;
+        [ObservableProperty] private IReadOnlyList<string>? _finanzbuchungen = [];
         [ObservableProperty] private bool _buchungenOffen;
 
         /// <summary>
