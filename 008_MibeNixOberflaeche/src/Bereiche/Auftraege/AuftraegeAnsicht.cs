@@ -112,7 +112,8 @@ public partial class AuftraegeAnsicht : UserControl
         {
             Theme = (ControlTheme?)Ressource(dienste, "PsWertBalken"),
             Margin = new Thickness(0.0, 12.0, 0.0, 0.0),
-            Height = 6.0
+            Height = 6.0,
+            Maximum = 1.0
         };
         stapel.Children.Add(balken);
         // When no Fahrt is present the bar falls back to 0 instead of keeping a stale value.
@@ -166,6 +167,7 @@ public partial class AuftraegeAnsicht : UserControl
     private static Run Lauf(Binding bindung)
     {
         var lauf = new Run();
+        bindung.Mode = BindingMode.OneWay;
         lauf.Bind(Run.TextProperty, bindung);
         return lauf;
     }

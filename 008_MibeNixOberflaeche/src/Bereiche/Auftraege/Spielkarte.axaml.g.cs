@@ -191,7 +191,7 @@ public partial class Spielkarte : global::Avalonia.Controls.UserControl
         SetzeText(NeuerText(route, "PsLabel"), TextBlock.TextProperty, "ROUTE", dienste);
         NeueZeile(route, "PsBody", "Start", kuerzen: true);
         NeueZeile(route, "PsBody", "Ziel", kuerzen: true);
-        var fortschritt = new ProgressBar { Margin = new Thickness(0, 6, 0, 4) };
+        var fortschritt = new ProgressBar { Margin = new Thickness(0, 6, 0, 4), Maximum = 1 };
         route.Children.Add(fortschritt);
         SetzeThema(fortschritt, "PsWertBalken");
         Binde(fortschritt, RangeBase.ValueProperty, "Fortschritt", BindingMode.OneWay);
