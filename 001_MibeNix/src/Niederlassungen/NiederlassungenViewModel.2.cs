@@ -133,7 +133,9 @@ public sealed partial class NiederlassungenViewModel : ObservableObject, ISeiten
 			Firmenart art = zeile.Art;
 			Niederlassungszeile[] ergebnis = await Dienst(zeile.Art).FirmaNachtragenAsync(zeile.Id, firma.Kennung);
 			Uebernimm(art, ergebnis);
-			SammleLaender(); Siebe(); SammleZiele();
+			SammleLaender();
+			Siebe();
+			SammleZiele();
 			_meldungen.Erfolg(Uebersetzung.Text("{0}: {1} eingetragen. Laufende Fahrten werden jetzt nachgetragen.", zeile.Stadt, firma.Name));
 		}
 		catch (Exception fehler)
