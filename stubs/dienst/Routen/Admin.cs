@@ -237,16 +237,9 @@ public static class Admin
             var umfrage = o.Als<Umfrage>();
             var werte = ich.Lager.Sammlung("umfragewerte").Where(w => (int?)w["_umfrage"] == id).ToList();
             return new Umfrageauswertung(id, umfrage.Titel, umfrage.Einleitung ?? "", (bool?)o["_aktiv"] == true, Antwortende(ich.Lager, id).Count(),
-                umfrage.Fragen.Select(f =>
-                {
-                    var zu = werte.Where(w => (int?)w["frageId"] == f.Id).ToList();
-                    var sterne = zu.Select(w => (int?)w["sterne"]).OfType<int>().ToList();
-                    return new Umfragefrageauswertung(f.Id, f.Nummer, f.Text, f.Art, zu.Count, sterne.Count == 0 ? 0 : (decimal)sterne.Average(),
-                        Enumerable.Range(1, 5).Select(s => sterne.Count(x => x == s)).ToArray(),
-                        zu.Where(w => !string.IsNullOrWhiteSpace((string?)w["text"])).Select(w => new Umfragetext((string?)w["von"] ?? "",
-                            (DateTime?)w["am"] ?? default, (string)w["text"]!, (int?)w["userId"] ?? 0, (int)w["id"]!,
-                            (Umfrageeinordnung)((int?)w["einordnung"] ?? 0), (string?)w["antwort"], (int?)w["ticketId"])).ToArray());
-                }).ToArray(), ich.Lager.Nutzer.Count);
+                umfrage.Fragen.Select(f => Umfrageregeln.Auswerte(f, werte.Select(w => new Umfragerohwert((int)w["frageId"]!, (int?)w["sterne"],
+                    (string?)w["text"] ?? "", (string?)w["von"] ?? "", (DateTime?)w["am"] ?? default, (int?)w["userId"] ?? 0, (int)w["id"]!,
+                    (Umfrageeinordnung)((int?)w["einordnung"] ?? 0), (string?)w["antwort"], (int?)w["ticketId"])))).ToArray(), ich.Lager.Nutzer.Count);
         });
         umfragen.MapPost("werte/{id:int}/einordnung", (int id, Umfrageeinordnungswunsch wunsch, Ich ich) =>
             Ok(ich.Lager.Zeile("umfragewerte", id)["einordnung"] = (int)wunsch.Einordnung));

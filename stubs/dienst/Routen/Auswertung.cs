@@ -170,13 +170,15 @@ public static class Auswertung
     private static Speditionsziel Laufendes(Ich ich, string spiel) =>
         Ziele(ich).FirstOrDefault(z => z.BeendetAm is null && Zielregeln.PasstZumSpiel(z.Spiel, spiel)) ?? throw Fehler.NichtDa();
 
-    /// <summary>Die Ziele der Firma mit dem Erreichten aus den Fahrten seit dem Start; ein erreichtes oder abgelaufenes endet.</summary>
+    /// <summary>Die Ziele der Firma mit dem Erreichten aus den Fahrten seit dem Start; ein erreichtes oder abgelaufenes endet
+    /// und steht danach noch Zielregeln.NachleseTage Tage.</summary>
     private static Zielansicht Ansicht(Ich ich)
     {
         var jetzt = DateTime.UtcNow;
         var firma = ich.MeineFirma.Id;
         var tafeln = new List<Zieltafel>();
-        foreach (var ziel in Ziele(ich).OrderByDescending(z => z.StartAt))
+        foreach (var ziel in Ziele(ich).Where(z => z.BeendetAm is null || z.BeendetAm > jetzt.AddDays(-Zielregeln.NachleseTage))
+                     .OrderByDescending(z => z.StartAt))
         {
             var bis = ziel.BeendetAm ?? ziel.LaeuftBis;
             var fahrten = ich.Lager.Liste<JobRow>(Auftraege.Fahrten, firma).Where(j => j.Status == JobStatus.Abgeschlossen
