@@ -29,6 +29,8 @@ public static class Postfach
         {
             var form = await anfrage.ReadFormAsync();
             var datei = form.Files["datei"] ?? throw Fehler.Ungueltig("bild_fehlt");
+            if (!Ticketregeln.BildtypTaugt(datei.FileName)) throw Fehler.Ungueltig("bild_falscher_typ");
+            if (datei.Length > Ticketregeln.BildHoechstensBytes) throw Fehler.Ungueltig("bild_zu_gross");
             using var inhalt = new MemoryStream();
             await datei.CopyToAsync(inhalt);
             var name = $"{Lager.Zufall(8)}{Path.GetExtension(datei.FileName)}";
@@ -184,7 +186,10 @@ public static class Postfach
 
     private static IResult Nachschub(Ich ich, Melder melder, int id, string text, string? bild)
     {
-        Schreibe(ich.Lager, EigenesTicket(ich, id), ich.Nutzer, text, bild, false, Ticketzustand.Offen);
+        var ticket = EigenesTicket(ich, id);
+        // Ein geschlossenes Ticket nimmt nichts mehr an; der Fahrer macht ein neues auf.
+        if (!ticket.Als<Ticket>().IstOffen) throw Fehler.Ungueltig("ticket_geschlossen");
+        Schreibe(ich.Lager, ticket, ich.Nutzer, text, bild, false, Ticketzustand.Offen);
         Zeilen.AnTeam(ich.Lager, melder, Adminbereich.Tickets, "TicketGeaendert");
         return Results.NoContent();
     }
