@@ -199,6 +199,13 @@ public static class Auswertung
                     BeendetAm = erreicht >= ziel.ZielCents ? jetzt : ziel.LaeuftBis,
                 };
                 ich.Lager.Setze("ziele", ziel.Id, stand, firma);
+                // Ist das Ziel voll, wird der Bonus sofort aus der Kasse ausgezahlt (Zielregeln.Verteile); abgelaufen gibt es keinen.
+                if (stand.Zustand == Zielzustand.Erreicht)
+                    foreach (var (nutzer, cents) in Zielregeln.Verteile(ziel.Bonusart, ziel.Bonuswert, beitraege, ziel.Art))
+                    {
+                        Geld.Buche(ich.Lager, Geld.Firmenkonto(firma), ziel.Spiel, -cents, $"Zielbonus {ziel.Titel}", beitraege.First(b => b.UserId == nutzer).Name);
+                        Geld.Buche(ich.Lager, Geld.Privatkonto(nutzer), ziel.Spiel, cents, $"Zielbonus {ziel.Titel}", ich.MeineFirma.Name);
+                    }
             }
             tafeln.Add(new Zieltafel(stand, beitraege, beitraege.FirstOrDefault(b => b.UserId == ich.Nutzer.Id)?.Cents ?? 0));
         }
