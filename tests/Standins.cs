@@ -116,6 +116,14 @@ sealed class Standin : IDisposable
 	public static string Programm(string ordner, string name) =>
 		Path.Combine(Ordner(ordner), Path.GetRelativePath(Tests.FullName, AppContext.BaseDirectory), name);
 
+	/// <summary>Das Spiel-Stand-in mit dem Szenario des Tests, in einer eigenen Datei im Temp-Ordner.</summary>
+	public static Standin Spiel(string szenario, string bereitBei = "Speicher")
+	{
+		var datei = Path.Combine(Path.GetTempPath(), $"szenario-{Guid.NewGuid():N}.json");
+		File.WriteAllText(datei, szenario);
+		return new Standin(Programm("spiel", "eurotrucks2"), bereitBei, datei);
+	}
+
 	/// <param name="bereitBei">die Zeile der Ausgabe, ab der der Stand-in bereit ist</param>
 	public Standin(string programm, string bereitBei, params string[] argumente)
 	{

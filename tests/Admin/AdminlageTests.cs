@@ -104,9 +104,7 @@ public class AdminlageTests
 	{
 		using var fahrer = Programm.Baue();
 		await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Ben);
-		var szenario = Path.Combine(Path.GetTempPath(), $"szenario-{Guid.NewGuid():N}.json");
-		File.WriteAllText(szenario, """{ "schritte": [ { "was": "warten", "sekunden": 60 } ] }""");
-		using var spiel = new Standin(Standin.Programm("spiel", "eurotrucks2"), "Speicher", szenario);
+		using var spiel = Standin.Spiel("""{ "schritte": [ { "was": "warten", "sekunden": 60 } ] }""");
 		await spiel.Bereit;
 		// Das Programm liest das Spiel mit; als Anna angemeldet meldet es nicht für Ben.
 		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);

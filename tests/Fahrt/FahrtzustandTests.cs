@@ -17,11 +17,9 @@ public class FahrtzustandTests
 		var fenster = Programm.Zeige();
 		((ShellViewModel)fenster.DataContext!).Bereich = Bereich.Fahrt;
 		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Ben);
-		var szenario = Path.Combine(Path.GetTempPath(), $"szenario-{Guid.NewGuid():N}.json");
-		File.WriteAllText(szenario, """
+		using var spiel = Standin.Spiel("""
 			{ "takt": 50, "schritte": [ { "was": "warten", "sekunden": 2 }, { "was": "pausieren", "sekunden": 15 } ] }
 			""");
-		using var spiel = new Standin(Standin.Programm("spiel", "eurotrucks2"), "Speicher", szenario);
 		await spiel.Bereit;
 		bool Pause() => Programm.Bild(fenster).OfType<FahrtAnsicht>().SelectMany(Programm.Bild).OfType<TextBlock>()
 			.Any(t => t.IsEffectivelyVisible && t.Text == "Pause");

@@ -24,12 +24,10 @@ public class PannenhilfeTests
 		var shell = (ShellViewModel)fenster.DataContext!;
 		shell.Bereich = Bereich.Fahrt;
 		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Ben);
-		var szenario = Path.Combine(Path.GetTempPath(), $"szenario-{Guid.NewGuid():N}.json");
-		File.WriteAllText(szenario, """
+		using var spiel = Standin.Spiel("""
 			{ "takt": 50, "lkw": { "marke": "Scania", "name": "R", "tankGroesse": 800, "tankLiter": 4, "verbrauch": 0.33 },
 			  "schritte": [ { "was": "warten", "sekunden": 3 }, { "was": "fahren", "km": 20, "kmh": 80, "sekunden": 4 }, { "was": "warten", "sekunden": 40 } ] }
 			""");
-		using var spiel = new Standin(Standin.Programm("spiel", "eurotrucks2"), "Speicher", szenario);
 		await spiel.Bereit;
 		Button? Rufen() => Programm.Bild(fenster).OfType<FahrtAnsicht>().SelectMany(Programm.Bild).OfType<Button>()
 			.FirstOrDefault(b => b.IsEffectivelyVisible && b.Content is string s && s.StartsWith("Pannendienst rufen"));

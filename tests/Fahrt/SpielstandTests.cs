@@ -19,12 +19,10 @@ public class SpielstandTests
 		Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("mibenix-home-").FullName);
 		try
 		{
-			var szenario = Path.Combine(Path.GetTempPath(), $"szenario-{Guid.NewGuid():N}.json");
-			File.WriteAllText(szenario, """
+			using (var spiel = Standin.Spiel("""
 				{ "takt": 50, "profil": { "name": "Ben", "anhaenger": "curtainside", "firmen": { "berlin": [ "tradeaux" ], "dresden": [ "sellplan" ] } },
 				  "schritte": [ { "was": "speichern" } ] }
-				""");
-			using (var spiel = new Standin(Standin.Programm("spiel", "eurotrucks2"), "Gespeichert", szenario))
+				""", "Gespeichert"))
 				await spiel.Ende.WaitAsync(TimeSpan.FromSeconds(20), TestContext.Current.CancellationToken);
 			var dienste = Programm.Baue();
 			var fahrt = dienste.GetRequiredService<FahrtViewModel>();

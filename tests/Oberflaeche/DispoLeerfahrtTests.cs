@@ -26,13 +26,11 @@ public class DispoLeerfahrtTests
 		{
 			await api.LeerfahrtAnlegenAsync(new Leerfahrtwunsch(211, 2, "Berlin", "Sellplan"));
 			await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Ben);
-			var szenario = Path.Combine(Path.GetTempPath(), $"szenario-{Guid.NewGuid():N}.json");
-			File.WriteAllText(szenario, """
+			using (var spiel = Standin.Spiel("""
 				{ "takt": 50, "start": { "x": 10250.5, "z": -8410.2 },
 				  "schritte": [ { "was": "warten", "sekunden": 3 }, { "was": "fahren", "km": 1, "kmh": 30, "sekunden": 2, "nach": { "x": 10612.3, "z": -8120.9 } },
 				    { "was": "warten", "sekunden": 5 } ] }
-				""");
-			using (var spiel = new Standin(Standin.Programm("spiel", "eurotrucks2"), "Speicher", szenario))
+				"""))
 				await spiel.Ende.WaitAsync(TimeSpan.FromSeconds(30), TestContext.Current.CancellationToken);
 			var plane = Assert.Single((await api.DispoAsync()).Anhaenger, a => a.Id == 211);
 			Assert.Equal(("Berlin", "Sellplan"), (plane.Stadt, plane.Firma));

@@ -18,15 +18,13 @@ public class MitschriftTests
 		{
 			if (e.PropertyName == nameof(FahrtViewModel.ZeigeOhneMitschrift)) gemeldet.Add(fahrt.ZeigeOhneMitschrift);
 		};
-		var szenario = Path.Combine(Path.GetTempPath(), $"szenario-{Guid.NewGuid():N}.json");
-		File.WriteAllText(szenario, """
+		using var spiel = Standin.Spiel("""
 			{ "takt": 100, "lkw": { "marke": "Scania", "name": "R" },
 			  "schritte": [
 			    { "was": "warten", "sekunden": 1 },
 			    { "was": "annehmen", "sekunden": 16, "auftrag": { "fracht": "Stahl", "frachtKennung": "steel", "vonStadt": "Berlin",
 			        "nachStadt": "Hamburg", "km": 290, "kg": 18000, "erloes": 12400 } } ] }
 			""");
-		using var spiel = new Standin(Standin.Programm("spiel", "eurotrucks2"), "Speicher", szenario);
 		await spiel.Bereit;
 		await Programm.WarteAsync(() => fahrt.Stand.IstSpielauftrag);
 		Assert.False(fahrt.ZeigeOhneMitschrift);

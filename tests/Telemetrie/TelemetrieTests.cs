@@ -16,8 +16,7 @@ public class TelemetrieTests
 	{
 		// Eine eigene Fracht je Lauf: ein liegengebliebener Speicher eines früheren Laufs zählt nicht.
 		var fracht = "Testfracht " + Guid.NewGuid().ToString("N")[..6];
-		var szenario = Path.Combine(Path.GetTempPath(), $"szenario-{Guid.NewGuid():N}.json");
-		File.WriteAllText(szenario, $$"""
+		using var spiel = Standin.Spiel($$"""
 			{ "takt": 50, "lkw": { "marke": "Volvo", "name": "FH16", "kennzeichen": "HH T 1" },
 			  "schritte": [
 			    { "was": "warten", "sekunden": 1.5 },
@@ -27,7 +26,6 @@ public class TelemetrieTests
 			    { "was": "ereignis", "art": "Maut", "betrag": 35, "sekunden": 1 },
 			    { "was": "abliefern", "sekunden": 1 } ] }
 			""");
-		using var spiel = new Standin(Standin.Programm("spiel", "eurotrucks2"), "Speicher", szenario);
 		await spiel.Bereit;
 		// Spielwache prüft höchstens alle 3 s, und der Leser von App fragt schon seit dem Start.
 		await Programm.WarteAsync(() => Spielwache.SpielLaeuft);
