@@ -132,6 +132,7 @@ public partial class DispoAnsicht
         var knopf = new Button { Theme = Thema("Wahlkarte") };
         knopf.Bind(IsEnabledProperty, new Binding("Waehlbar"));
         knopf.Bind(ToolTip.TipProperty, new Binding("Hinweis"));
+        ToolTip.SetShowOnDisabled(knopf, true);
         knopf.Bind(Button.CommandProperty, ViewModelBefehl("LeerfahrtWaehlenCommand"));
         knopf.Bind(Button.CommandParameterProperty, new Binding());
         var stadt = new TextBlock { Theme = Thema("Messname") };
