@@ -12,11 +12,12 @@ public class DispoLeerfahrtTests
 {
 	/// <summary>
 	/// Anna nimmt Ben den Auftrag #430 der Saat ab, damit die Leerfahrt vorn in der Kette von „Plane 1“ liegt, und plant sie für ihn von Tradeaux
-	/// zu Sellplan in Berlin. Bens Programm bekommt sie in seinem Plan; das Spiel fährt den Lkw hin, die Etappenwache meldet Beginn und Ankunft,
-	/// und der Anhänger steht bei Sellplan. Danach hat Ben #430 wieder.
+	/// zu Sellplan in Berlin. Bens Programm bekommt sie in seinem Plan; das Spiel rollt den Lkw an (Beginn, auch wenn der Plan erst nach dem Start
+	/// kommt) und fährt ihn mit 2,5 km auf dem Tacho hin (Ankunft), wie die Etappenwache sie meldet: der Anhänger steht bei Sellplan, und die
+	/// Kasse hat die 2,5 km bezahlt (Leerfahrtregeln.BezahlungCents). Danach hat Ben #430 wieder.
 	/// </summary>
 	[AvaloniaFact]
-	public async Task Leerfahrt_kommt_in_Bens_Plan_und_stellt_den_Anhaenger_am_Ziel_ab()
+	public async Task Leerfahrt_kommt_in_Bens_Plan_stellt_den_Anhaenger_am_Ziel_ab_und_wird_bezahlt()
 	{
 		using var anna = Programm.Baue();
 		await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
@@ -24,16 +25,19 @@ public class DispoLeerfahrtTests
 		await api.FahrauftragZuteilungEntfernenAsync(430, 2);
 		try
 		{
-			await api.LeerfahrtAnlegenAsync(new Leerfahrtwunsch(211, 2, "Berlin", "Sellplan"));
+			var leer = (await api.LeerfahrtAnlegenAsync(new Leerfahrtwunsch(211, 2, "Berlin", "Sellplan"))).Leerfahrten!.MaxBy(l => l.Id)!;
 			await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Ben);
 			using (var spiel = Standin.Spiel("""
 				{ "takt": 50, "start": { "x": 10250.5, "z": -8410.2 },
-				  "schritte": [ { "was": "warten", "sekunden": 3 }, { "was": "fahren", "km": 1, "kmh": 30, "sekunden": 2, "nach": { "x": 10612.3, "z": -8120.9 } },
-				    { "was": "warten", "sekunden": 5 } ] }
+				  "schritte": [ { "was": "warten", "sekunden": 3 }, { "was": "fahren", "km": 0, "kmh": 5, "sekunden": 0, "nach": { "x": 10260.5, "z": -8410.2 } },
+				    { "was": "warten", "sekunden": 2 },
+				    { "was": "fahren", "km": 2.5, "kmh": 30, "sekunden": 0, "nach": { "x": 10612.3, "z": -8120.9 } }, { "was": "warten", "sekunden": 5 } ] }
 				"""))
 				await spiel.Ende.WaitAsync(TimeSpan.FromSeconds(30), TestContext.Current.CancellationToken);
 			var plane = Assert.Single((await api.DispoAsync()).Anhaenger, a => a.Id == 211);
 			Assert.Equal(("Berlin", "Sellplan"), (plane.Stadt, plane.Firma));
+			var buchung = Assert.Single((await api.SpeditionskontoAsync()).Buchungen, b => b.Reference.StartsWith($"Leerfahrt #{leer.Id}:"));
+			Assert.Equal(Leerfahrtregeln.BezahlungCents(2.5), buchung.AmountCents);
 		}
 		finally { await api.FahrauftragZuteilenAsync(430, 2, 211); }
 	}

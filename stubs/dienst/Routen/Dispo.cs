@@ -13,7 +13,7 @@ namespace MibeNix.Stubs.Dienst.Routen;
 /// Sammlungen: "dispo" (Fahrauftrag; einer für Teile trägt unter "teilebestellung" die Nummer der Bestellung),
 /// "frachtangebote" (Frachtangebot), "leerfahrten" (Dispoleerfahrt),
 /// "buslinien" (Buslinienplan), "kartendlcs" (Kartendlc), "spielstrecken" (Spielstrecke, Spiel unter "spiel"),
-/// "stadtkuerzel" (Stadtkuerzel, Spiel unter "spiel"), "etappenbeginne" (Etappenbeginn unter der Nummer der Etappe).
+/// "stadtkuerzel" (Stadtkuerzel, Spiel unter "spiel"), "etappenbeginne" (Etappenbeginn unter der Nummer der Etappe oder Leerfahrt).
 /// Jede Änderung meldet DispoGeaendert an die Firma.
 /// </summary>
 public static class Dispo
@@ -184,11 +184,7 @@ public static class Dispo
         app.MapPost("api/dispo/etappen/{id:int}/beginn", (int id, Etappenbeginn beginn, Ich ich, Melder melder) =>
         {
             AendereEtappe(ich, id, e => e with { Faehrt = true });
-            // Tacho und Ort des Beginns, gegen die die Ankunft gerechnet wird.
-            var beginne = ich.Lager.Sammlung("etappenbeginne");
-            beginne.RemoveAll(o => (int?)o["id"] == id);
-            beginne.Add(JsonSerializer.SerializeToNode(beginn, Lager.Json)!.AsObject());
-            beginne[^1]["id"] = id;
+            Beginn(ich, id, beginn);
             melder.AnFirma(ich.FirmaId, "DispoGeaendert");
             return Results.NoContent();
         });
@@ -197,11 +193,7 @@ public static class Dispo
         {
             var (auftrag, etappe) = Meine(ich).FirstOrDefault(p => p.Etappe.Id == id);
             if (auftrag is null || etappe.Erledigt) throw Fehler.NichtDa();
-            // Die Ankunft zählt nach den Ankunftsregeln: ohne Sprung und mit so vielen km auf dem Tacho seit dem Beginn, wie die Luftlinie
-            // vom Ort des Beginns verlangt.
-            var beginn = ich.Lager.Sammlung("etappenbeginne").FirstOrDefault(o => (int?)o["id"] == id)?.Deserialize<Etappenbeginn>(Lager.Json);
-            var grund = Ankunftsregeln.Grund(m.Sprung, beginn is null || Ankunftsregeln.KilometerReichen(m.TachoKm - beginn.TachoKm, m.FaehreKm,
-                Ankunftsregeln.MindestKm(beginn.X, beginn.Z, m.X, m.Z)));
+            var (grund, _) = Gewertet(ich, id, m);
             Ankunft(ich, melder, auftrag, etappe, grund.Length == 0);
             return new Ankunftsergebnis(grund.Length == 0, grund);
         });
@@ -260,6 +252,8 @@ public static class Dispo
         app.MapPost("api/dispo/leerfahrten", (string? markt, Leerfahrtwunsch w, Ich ich, Melder melder) =>
         {
             var a = Anhaenger(ich).FirstOrDefault(x => x.Id == w.AnhaengerId) ?? throw Fehler.NichtDa();
+            if (ich.Lager.Liste<Dispoleerfahrt>("leerfahrten", ich.MeineFirma.Id).Count(l => l.AnhaengerId == a.Id) >= Leerfahrtregeln.OffenHoechstens)
+                throw Fehler.Ungueltig("zu_viele_leerfahrten");
             // Die Leerfahrt fährt vom Ende der Kette los und hängt dort an (Trailerzeile.Ende, Leerfahrtregeln.Leerziele).
             var (stadt, firma) = Ende(ich, a);
             ich.Lager.Neu("leerfahrten", new Dispoleerfahrt(0, a.Id, w.FahrerId, ich.Lager.NutzerMit(w.FahrerId).Name, a.Spiel, Naechste(ich, a),
@@ -274,21 +268,27 @@ public static class Dispo
             return Geaendert(ich, melder, markt);
         });
 
-        app.MapPost("api/dispo/leerfahrten/{id:int}/beginn", (int id, Etappenbeginn _, Ich ich, Melder melder) =>
+        app.MapPost("api/dispo/leerfahrten/{id:int}/beginn", (int id, Etappenbeginn beginn, Ich ich, Melder melder) =>
         {
             var fahrt = ich.Lager.Eintrag<Dispoleerfahrt>("leerfahrten", id, ich.MeineFirma.Id) ?? throw Fehler.NichtDa();
             ich.Lager.Setze("leerfahrten", id, fahrt with { Begonnen = true }, ich.FirmaId);
+            Beginn(ich, id, beginn);
             melder.AnFirma(ich.FirmaId, "DispoGeaendert");
             return Results.NoContent();
         });
 
-        app.MapPost("api/dispo/leerfahrten/{id:int}/ankunft", (int id, Ankunftsmeldung _, Ich ich, Melder melder) =>
+        app.MapPost("api/dispo/leerfahrten/{id:int}/ankunft", (int id, Ankunftsmeldung m, Ich ich, Melder melder) =>
         {
             var fahrt = ich.Lager.Eintrag<Dispoleerfahrt>("leerfahrten", id, ich.MeineFirma.Id) ?? throw Fehler.NichtDa();
             ich.Lager.Entferne("leerfahrten", id, ich.FirmaId);
             Abstellen(ich, melder, fahrt.AnhaengerId, fahrt.NachStadt, fahrt.NachFirma);
+            // Zählt die Ankunft, bekommt die Kasse die km seit dem Beginn bezahlt (Leerfahrtregeln.BezahlungCents).
+            var (grund, km) = Gewertet(ich, id, m);
+            if (grund.Length == 0 && Leerfahrtregeln.BezahlungCents(km) is var cents and > 0)
+                Geld.BucheFirma(ich.Lager, melder, ich.MeineFirma.Id, fahrt.Spiel == 1 ? Waehrung.Ats : Waehrung.Ets2, cents,
+                    $"Leerfahrt #{fahrt.Id}: {fahrt.VonStadt} → {fahrt.NachStadt}", ich.Nutzer.Name, "JobIncome");
             melder.AnFirma(ich.FirmaId, "DispoGeaendert");
-            return new Ankunftsergebnis(true, "");
+            return new Ankunftsergebnis(grund.Length == 0, grund);
         });
 
         // — Buslinien —
@@ -423,6 +423,26 @@ public static class Dispo
             Erkennung: erkannt ? Fahrterkennungsstand.Erkannt : Fahrterkennungsstand.Keine, Erkennungstext: erkennungstext,
             Kette: offen.Where(p => p.Auftrag?.Id == auftrag.Id)
                 .Select(p => new Planfahrt(p.Etappe.Art, p.Etappe.Von, p.Etappe.VonFirma, p.Etappe.Nach, p.Etappe.NachFirma, p.Etappe.Tonnen, auftrag.Fracht)).ToArray());
+    }
+
+    /// <summary>Merkt Tacho und Ort des Beginns einer Etappe oder Leerfahrt, gegen die ihre Ankunft gerechnet wird.</summary>
+    private static void Beginn(Ich ich, int id, Etappenbeginn beginn)
+    {
+        var beginne = ich.Lager.Sammlung("etappenbeginne");
+        beginne.RemoveAll(o => (int?)o["id"] == id);
+        beginne.Add(JsonSerializer.SerializeToNode(beginn, Lager.Json)!.AsObject());
+        beginne[^1]["id"] = id;
+    }
+
+    /// <summary>
+    /// Warum die Ankunft nicht zählt ("" wenn sie zählt), nach den Ankunftsregeln: ohne Sprung und mit so vielen km auf dem Tacho seit dem
+    /// Beginn, wie die Luftlinie vom Ort des Beginns verlangt; dazu die km auf dem Tacho seit dem Beginn.
+    /// </summary>
+    private static (string Grund, double Km) Gewertet(Ich ich, int id, Ankunftsmeldung m)
+    {
+        var beginn = ich.Lager.Sammlung("etappenbeginne").FirstOrDefault(o => (int?)o["id"] == id)?.Deserialize<Etappenbeginn>(Lager.Json);
+        return (Ankunftsregeln.Grund(m.Sprung, beginn is null || Ankunftsregeln.KilometerReichen(m.TachoKm - beginn.TachoKm, m.FaehreKm,
+            Ankunftsregeln.MindestKm(beginn.X, beginn.Z, m.X, m.Z))), beginn is null ? 0 : m.TachoKm - beginn.TachoKm);
     }
 
     private static void AendereEtappe(Ich ich, int id, Func<Etappe, Etappe> wie)
