@@ -5,7 +5,9 @@ using Avalonia.Headless.XUnit;
 using MibeNix.Contracts.Auth;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Dispo;
+using MibeNix.Contracts.Telemetrie;
 using MibeNix.Dispo;
+using MibeNix.Oberflaeche.Bereiche.Auftraege;
 using MibeNix.Oberflaeche.Bereiche.Verwaltung;
 using MibeNix.Oberflaeche.ViewModels;
 using MibeNix.Services;
@@ -122,5 +124,47 @@ public class DispoSeiteTests
 		bool Strecke() => Programm.Bild(fenster).OfType<TextBlock>().SelectMany(t => t.Inlines ?? []).OfType<Run>().Any(r => r.Text == "Berlin → Hamburg");
 		await Programm.WarteAsync(Strecke);
 		Assert.True(Strecke());
+	}
+
+	/// <summary>
+	/// Anna teilt Ben 5 t „Möbel“ zu (Saat: Angebot #421, Berlin → Hamburg), Ben beginnt die Etappe und sein Fahrtdienst meldet die Fahrt;
+	/// auf der Karte der Dispo ihm gefolgt, zeigt das Blatt neben der Karte seine Namenszeile, die Fracht und die Strecke.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Karte_zeigt_im_Blatt_Bens_Fracht_und_Strecke()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		var auftrag = (await api.AngebotUebernehmenAsync(421, 5m)).Auftraege.Where(a => a.Fracht == "Möbel").MaxBy(a => a.Id)!;
+		await api.FahrauftragZuteilenAsync(auftrag.Id, 2, 0);
+		using var ben = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(ben, Dienststandin.Ben);
+		try
+		{
+			var etappe = (await api.DispoAsync()).Auftraege.Single(a => a.Id == auftrag.Id).AlleEtappen.First(e => e.Beladen);
+			await ben.GetRequiredService<ApiClient>().EtappeBeginnenAsync(etappe.Id, new Etappenbeginn(0, 10250.5, -8410.2));
+			shell.Bereich = Bereich.Dispo;
+			await Programm.WarteAsync(() => shell.CurrentPage is DispoViewModel);
+			((DispoViewModel)shell.CurrentPage!).IstKarte = true;
+			await Programm.WarteAsync(() => Programm.Bild(fenster).OfType<Kartenflaeche>().Any(f => f.IsEffectivelyVisible));
+			Programm.Bild(fenster).OfType<Kartenflaeche>().Single(f => f.IsEffectivelyVisible).Verfolge(2);
+			await ben.GetRequiredService<Fahrtdienst>().MeldeAsync(new TelemetrieStand(TelemetrieZustand.Fahrt, "Euro Truck Simulator 2", 80)
+			{
+				Fracht = "Möbel", AnhaengerDran = true, FrachtKg = 5000, VonStadt = "Berlin", VonFirma = "Tradeaux",
+				NachStadt = "Hamburg", NachFirma = "Posped", GeplantKm = 290, RestKm = 235, WeltX = 10250.5, WeltZ = -8410.2,
+			});
+			IEnumerable<string> Blatt() => Programm.Bild(fenster).OfType<Border>().Where(b => b.Name == "Blatt" && b.IsEffectivelyVisible)
+				.SelectMany(Programm.Bild).OfType<TextBlock>().Where(t => t.IsEffectivelyVisible).Select(t => t.Text ?? "");
+			string[] erwartet = ["[NLL] Ben Kowalski", "Möbel", "Berlin · Tradeaux", "Hamburg · Posped"];
+			await Programm.WarteAsync(() => erwartet.All(Blatt().Contains));
+			Assert.Subset(Blatt().ToHashSet(), erwartet.ToHashSet());
+		}
+		finally
+		{
+			await ben.GetRequiredService<ApiClient>().MeldeAbAsync();
+			await api.FahrauftragAbbrechenAsync(auftrag.Id);
+		}
 	}
 }

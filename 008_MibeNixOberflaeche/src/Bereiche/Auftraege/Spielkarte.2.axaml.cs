@@ -75,13 +75,13 @@ public partial class Spielkarte : UserControl
                 new TextBlock {
                     Theme = this.FindResource("PsBody") as ControlTheme,
                     HorizontalAlignment = HorizontalAlignment.Center,
-                    [!TextBlock.TextProperty] = new Binding("Bezeichnung"),
+                    [!TextBlock.TextProperty] = new Binding("Name"),
                 },
                 balken,
                 new TextBlock {
                     Theme = this.FindResource("PsMessname") as ControlTheme,
                     HorizontalAlignment = HorizontalAlignment.Center,
-                    [!TextBlock.TextProperty] = new Binding("Wert"),
+                    [!TextBlock.TextProperty] = new Binding("Text"),
                 },
             },
         };

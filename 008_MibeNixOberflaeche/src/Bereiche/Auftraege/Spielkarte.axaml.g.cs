@@ -114,7 +114,7 @@ public partial class Spielkarte : global::Avalonia.Controls.UserControl
         Grid.SetColumn(titelSpalte, 1);
         kopf.Children.Add(titelSpalte);
 
-        var titel = NeueZeile(titelSpalte, "PsBody", "Titel", kuerzen: true);
+        var titel = NeueZeile(titelSpalte, "PsBody", "Namenszeile", kuerzen: true);
         titel.FontSize = 14.5d;
         titel.FontWeight = FontWeight.Bold;
 
@@ -124,14 +124,8 @@ public partial class Spielkarte : global::Avalonia.Controls.UserControl
         var zustandszeile = Benenne(NeuerText(titelSpalte, "PsMessname"), "Zustandszeile", namen);
         var zeilenTeile = zustandszeile.Inlines ??= new InlineCollection();
         var zustand = new Run();
-        Binde(zustand, Run.TextProperty, "Zustand");
+        Binde(zustand, Run.TextProperty, "ZustandText");
         zeilenTeile.Add(zustand);
-        zeilenTeile.Add(" ");
-        zeilenTeile.Add(new Run(" · "));
-        zeilenTeile.Add(" ");
-        var ort = new Run();
-        Binde(ort, Run.TextProperty, "Ort");
-        zeilenTeile.Add(ort);
 
         var entfolgen = new Button
         {
@@ -171,34 +165,30 @@ public partial class Spielkarte : global::Avalonia.Controls.UserControl
         var daten = Benenne(new StackPanel(), "Daten", namen);
         inhalt.Children.Add(daten);
 
-        var linie = NeuerKasten(daten, "HatLinie");
+        var linie = NeuerKasten(daten, "Bus");
         SetzeText(NeuerText(linie, "PsLabel"), TextBlock.TextProperty, "LINIE", dienste);
-        NeueZeile(linie, "PsBody", "Linie", kuerzen: true);
-        NeueZeile(linie, "PsBody", "Fahrzeug", kuerzen: true);
-        NeueZeile(linie, "PsMessname", "Fahrer");
+        NeueZeile(linie, "PsBody", "Linientext", kuerzen: true);
+        NeueZeile(linie, "PsBody", "Lkw", kuerzen: true);
+        NeueZeile(linie, "PsMessname", "Name");
         NeueZeile(linie, "PsMessname", "Kennzeichen");
-        NeueZeile(linie, "PsMessname", "Stand", kuerzen: true);
 
-        var ladung = NeuerKasten(daten, "HatLadung");
+        var ladung = NeuerKasten(daten, "ZeigeLadung");
         SetzeText(NeuerText(ladung, "PsLabel"), TextBlock.TextProperty, "LADUNG", dienste);
-        NeueZeile(ladung, "PsBody", "Ladung", kuerzen: true);
-        NeueZeile(ladung, "PsMessname", "Gewicht");
-        var wert = NeueZeile(ladung, "PsMessname", "Wert");
-        Binde(wert, Visual.IsVisibleProperty, "HatWert");
-        NeueZeile(ladung, "PsMessname", "Stand", kuerzen: true);
+        NeueZeile(ladung, "PsBody", "Fracht", kuerzen: true);
+        NeueZeile(ladung, "PsMessname", "FrachtGewichtText");
 
-        var route = NeuerKasten(daten, "HatRoute");
+        var route = NeuerKasten(daten, "ZeigeStrecke");
         SetzeText(NeuerText(route, "PsLabel"), TextBlock.TextProperty, "ROUTE", dienste);
-        NeueZeile(route, "PsBody", "Start", kuerzen: true);
-        NeueZeile(route, "PsBody", "Ziel", kuerzen: true);
+        NeueZeile(route, "PsBody", "VonZeile", kuerzen: true);
+        NeueZeile(route, "PsBody", "NachZeile", kuerzen: true);
         var fortschritt = new ProgressBar { Margin = new Thickness(0, 6, 0, 4), Maximum = 1 };
         route.Children.Add(fortschritt);
         SetzeThema(fortschritt, "PsWertBalken");
         Binde(fortschritt, RangeBase.ValueProperty, "Fortschritt", BindingMode.OneWay);
-        NeueZeile(route, "PsMessname", "Restweg");
-        NeueZeile(route, "PsMessname", "Ankunft");
+        NeueZeile(route, "PsMessname", "Reststrecke");
+        NeueZeile(route, "PsMessname", "EtaText");
 
-        var schaden = NeuerKasten(daten, "HatSchaden");
+        var schaden = NeuerKasten(daten, "ZeigeMesswerte");
         SetzeText(NeuerText(schaden, "PsLabel"), TextBlock.TextProperty, "SCHADEN", dienste);
         var schaeden = new ItemsControl
         {
@@ -206,7 +196,7 @@ public partial class Spielkarte : global::Avalonia.Controls.UserControl
             ItemTemplate = new FuncDataTemplate<Messwert>((_, _) => (Control)XamlClosure_5.Build_4(dienste))
         };
         schaden.Children.Add(schaeden);
-        Binde(schaeden, ItemsControl.ItemsSourceProperty, "Schaeden");
+        Binde(schaeden, ItemsControl.ItemsSourceProperty, "Messwerte");
 
         var sperre = Benenne(new Border { IsVisible = false }, "Sperre", namen);
         buehne.Children.Add(sperre);
