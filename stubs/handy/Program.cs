@@ -3,13 +3,16 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Logging;
 using Avalonia.Threading;
 using MibeNix.Oberflaeche;
 
 var wirt = new Handywirt();
-AppBuilder.Configure<App>()
+var app = AppBuilder.Configure<App>()
     .UsePlatformDetect()
-    .WithInterFont()
+    .WithInterFont();
+// PS_PROTOKOLL=1 schreibt Avalonias Warnungen ([Binding] ...) nach stderr, wie der Desktop-Start.
+(Environment.GetEnvironmentVariable("PS_PROTOKOLL") == "1" ? app.LogToTextWriter(Console.Error, LogEventLevel.Warning) : app)
     .SetupWithLifetime(wirt);
 
 var ende = new CancellationTokenSource();
