@@ -1,5 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
 using MibeNix.Oberflaeche.Handy;
 using Xunit;
 
@@ -28,5 +29,10 @@ public class HandyTests
 		try { await modell.SteamAnmeldenCommand.ExecuteAsync(null); }
 		finally { Environment.SetEnvironmentVariable("PATH", pfad); }
 		Assert.Equal((Handyzustand.NichtFrei, ""), (modell.Zustand, modell.Fehler));
+
+		// Die Firmenseite entstand vor der Anmeldung; Anna ist Inhaberin, das Kürzel ist zu ändern.
+		var firma = ansicht.GetLogicalDescendants().OfType<HandyFirmaAnsicht>().Single();
+		Assert.True(firma.GetLogicalDescendants().OfType<TextBox>().First().IsEnabled);
 	}
+
 }

@@ -89,6 +89,7 @@ public sealed partial class SpeditionViewModel : ObservableObject, ISeitenabschi
             new LagerViewModel(api, fuhrpark, fuhrparkrechte, fuhrparkmeldung, lageruhr), api, werkstattuhr);
         if (_fahrtdienst is not null)
             _fahrtdienst.ZaehlerGeaendert += AufZaehler;
+        _sitzung.Changed += MeldeRechte;   // wer sich erst nach dem Bau anmeldet (das Handy), bekommt seine Rechte gemeldet
     }
 
     /// <summary>Der Faden der Ansicht, damit ein Ruf vom Dienst die Listen nicht auf einem anderen Faden anfasst.</summary>
