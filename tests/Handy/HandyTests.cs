@@ -35,4 +35,19 @@ public class HandyTests
 		Assert.True(firma.GetLogicalDescendants().OfType<TextBox>().First().IsEnabled);
 	}
 
+	/// <summary>Ein Werkstattauftrag aus der Vergabe: danach steht jedes Fahrzeug einmal in der Liste.</summary>
+	[AvaloniaFact]
+	public async Task Werkstattvergabe_zeigt_nach_dem_Auftrag_jedes_Fahrzeug_einmal()
+	{
+		var modell = (HandyViewModel)((Handywirt)Avalonia.Application.Current!.ApplicationLifetime!).MainView!.DataContext!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		modell.WerkstattAbgabe = true;
+		var vergabe = modell.Werkstattvergabe;
+		await Programm.WarteAsync(() => vergabe.Fahrzeuge.Count > 0 && !vergabe.Laedt);
+		var zahl = vergabe.Fahrzeuge.Count;
+		vergabe.WaehleCommand.Execute(vergabe.Fahrzeuge.First(f => f.Frei));
+		await vergabe.ErteileCommand.ExecuteAsync(null);
+		await Task.Delay(500, TestContext.Current.CancellationToken);
+		Assert.Equal(zahl, vergabe.Fahrzeuge.Count);
+	}
 }

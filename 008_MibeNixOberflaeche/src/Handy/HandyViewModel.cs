@@ -369,7 +369,7 @@ public sealed partial class HandyViewModel : ObservableObject
     /// </summary>
     private void AufWerkstattErteilt() => AufOberflaeche(() =>
     {
-        if (WerkstattAbgabe) Werkstattvergabe.LadeAsync(Werkstatt.Spiel);
+        // Die Vergabeliste lädt ErteileAsync selbst neu; ein zweites Laden zugleich legte jedes Fahrzeug doppelt hin.
         Werkstatt.InitializeAsync();
     });
 
