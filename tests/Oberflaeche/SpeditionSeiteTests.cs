@@ -173,4 +173,28 @@ public class SpeditionSeiteTests
 		Assert.Equal(zweig.Lagerstufen + 1, nachher.Meine.Single(n => n.Stadt == "Hamburg").Lagerstufen);
 		Assert.Equal(vorher.Guthaben - Ausbauregeln.Preis(Ausbauart.Lager, zweig.Lagerstufen), nachher.Guthaben);
 	}
+
+	/// <summary>
+	/// Ein neuer Nutzer gründet am Tor eine Spedition: ihre Jobagentur zeigt die Bewerber des Tages nach Jobagenturregeln.Tagesbewerber,
+	/// und mit leerer Kasse stellt sie keinen ein.
+	/// </summary>
+	[Fact]
+	public async Task Neue_Spedition_sieht_ihre_Tagesbewerber_und_stellt_ohne_Kasse_keinen_ein()
+	{
+		using var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, "76561198000000097");
+		var tor = dienste.GetRequiredService<MibeNix.Anmeldung.CompanyGateViewModel>();
+		(tor.Name, tor.Tag) = ("Ostwind Cargo", "OWC");
+		await tor.FoundCommand.ExecuteAsync(null);
+		var sitzung = dienste.GetRequiredService<SessionState>();
+		var agentur = new JobagenturViewModel(dienste.GetRequiredService<ApiClient>(), sitzung, dienste.GetRequiredService<Meldungsdienst>());
+		await agentur.LadeCommand.ExecuteAsync(null);
+		var heute = Jobagenturregeln.Tagesbewerber(sitzung.User!.CompanyId!.Value, DateOnly.FromDateTime(DateTime.UtcNow));
+		Assert.Equal(heute.Select(b => b.Name), agentur.Bewerber.Select(b => b.Name));
+
+		await agentur.StelleEinCommand.ExecuteAsync(agentur.Bewerber[0]);
+		Assert.NotEmpty(agentur.Fehler);
+		Assert.Equal(heute.Count, agentur.Bewerber.Count);
+		Assert.Equal(0, agentur.Guthaben);
+	}
 }

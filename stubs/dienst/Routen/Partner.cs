@@ -9,7 +9,7 @@ namespace MibeNix.Stubs.Dienst.Routen;
 
 /// <summary>
 /// Sammlungen: "partnerschaften" (<see cref="Bund"/>), "partnernachrichten" (Partnernachricht, Absender unter "von"),
-/// "geteilt" (GeteilteTour aus Sicht des Gebers), "kibewerber" (Kibewerber), "kifahrer" (Kifahrer).
+/// "geteilt" (GeteilteTour aus Sicht des Gebers), "kibewerber" (die eingestellten Kibewerber des Tages), "kifahrer" (Kifahrer).
 /// </summary>
 public static class Partner
 {
@@ -155,8 +155,9 @@ public static class Partner
         {
             var l = ich.Lager;
             var firma = ich.MeineFirma;
-            var bewerber = l.Eintrag<Kibewerber>("kibewerber", w.BewerberId, null) ?? throw Fehler.NichtDa();
-            l.Entferne("kibewerber", bewerber.Id, null);
+            var bewerber = Tagesbewerber(ich).FirstOrDefault(b => b.Id == w.BewerberId) ?? throw Fehler.NichtDa();
+            Geld.Deckt(l, Geld.Firmenkonto(firma.Id), Waehrung.Ets2, (long)(Jobagenturregeln.Vermittlungsgebuehr * 100));
+            l.Neu("kibewerber", bewerber, firma.Id);
             Geld.BucheFirma(l, melder, firma.Id, Waehrung.Ets2, -(long)(Jobagenturregeln.Vermittlungsgebuehr * 100),
                 "Vermittlung " + bewerber.Name, ich.Nutzer.Name);
             var nutzer = l.NeuerNutzer("", bewerber.Name);
@@ -288,13 +289,29 @@ public static class Partner
         var lkw = Niederlassungen.Meine(ich).SelectMany(n => n.Lkws ?? []).ToArray();
         var touren = ich.Lager.Liste<MibeNix.Contracts.Jobs.JobRow>(Auftraege.Fahrten, firma.Id)
             .Where(j => j.Status == MibeNix.Contracts.Jobs.JobStatus.Abgeschlossen).ToArray();
-        return new Jobagenturblatt(ich.Lager.Liste<Kibewerber>("kibewerber", null), ich.Lager.Liste<Kifahrer>("kifahrer", firma.Id)
+        return new Jobagenturblatt(Tagesbewerber(ich), ich.Lager.Liste<Kifahrer>("kifahrer", firma.Id)
                 .Select(k => k with
                 {
                     Fahrzeug = lkw.FirstOrDefault(f => f.FahrerId == k.UserId) is { } f ? $"{f.Marke} {f.Modell} {f.Kennzeichen}".Trim() : "",
                     Touren = touren.Count(j => j.UserId == k.UserId),
                 }).ToArray(),
-            Niederlassungen.Guthaben(ich.Lager, firma.Id, 0));
+            Niederlassungen.Guthaben(ich.Lager, firma.Id, 0), KiGesperrt(ich));
+    }
+
+    /// <summary>Von Jobagenturregeln.EchteFahrerGrenze echten Mitgliedern (ohne KI-Fahrer) an stellt die Jobagentur keinen mehr ein.</summary>
+    private static bool KiGesperrt(Ich ich) => Jobagenturregeln.KiGesperrt(
+        ich.Lager.Mitglieder.Count(m => m.FirmaId == ich.MeineFirma.Id) - ich.Lager.Eintraege("kifahrer", ich.MeineFirma.Id).Count());
+
+    /// <summary>
+    /// Die Bewerber des Tages nach Jobagenturregeln.Tagesbewerber, je Tag durchgezählt; wen die Firma schon eingestellt hat
+    /// ("kibewerber"), fehlt, und gesperrt (KiGesperrt) steht keiner da.
+    /// </summary>
+    private static Kibewerber[] Tagesbewerber(Ich ich)
+    {
+        var tag = DateOnly.FromDateTime(DateTime.UtcNow);
+        if (KiGesperrt(ich)) return [];
+        return Jobagenturregeln.Tagesbewerber(ich.MeineFirma.Id, tag).Select((b, i) => b with { Id = tag.DayNumber * Jobagenturregeln.BewerberJeTag + i + 1 })
+            .Where(b => ich.Lager.Eintrag<Kibewerber>("kibewerber", b.Id, ich.MeineFirma.Id) is null).ToArray();
     }
 
     private sealed record Teilenlage(bool Aktiv, GeteilteTour[] Eingehend, GeteilteTour[] Ausgehend);
