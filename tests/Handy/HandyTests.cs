@@ -1,7 +1,10 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
+using MibeNix.Contracts.Companies;
 using MibeNix.Oberflaeche.Handy;
+using MibeNix.Services;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace MibeNix.Tests.Handy;
@@ -49,5 +52,21 @@ public class HandyTests
 		await vergabe.ErteileCommand.ExecuteAsync(null);
 		await Task.Delay(500, TestContext.Current.CancellationToken);
 		Assert.Equal(zahl, vergabe.Fahrzeuge.Count);
+	}
+
+	/// <summary>Das Postfach des Handys: seine Liste führt die Nachrichten, die PostfachViewModel lädt, jede mit Titel und Text.</summary>
+	[AvaloniaFact]
+	public async Task Postfach_zeigt_die_Nachrichten()
+	{
+		var ansicht = (HandyAnsicht)((Handywirt)Avalonia.Application.Current!.ApplicationLifetime!).MainView!;
+		var modell = (HandyViewModel)ansicht.DataContext!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		await Programm.Dienste.GetRequiredService<ApiClient>().AdminNachrichtAsync(1, new Nachrichtenwunsch("Neue Tour", "Morgen nach Dresden."));
+		await modell.Postfach.LadeCommand.ExecuteAsync(null);
+		var liste = Assert.IsType<ItemsControl>(ansicht.FindControl<ItemsControl>("Postfachliste"));
+		Assert.Same(modell.Postfach.Eintraege, liste.ItemsSource);
+		var fenster = new Window { Content = new ContentControl { Content = modell.Postfach.Eintraege.First(z => z.Titel == "Neue Tour"), ContentTemplate = liste.ItemTemplate } };
+		fenster.Show();
+		Assert.Equal(["Neue Tour", "Morgen nach Dresden."], Programm.Texte(fenster).Where(t => t is "Neue Tour" or "Morgen nach Dresden."));
 	}
 }
