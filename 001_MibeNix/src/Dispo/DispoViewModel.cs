@@ -54,6 +54,7 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
         _dienst.DispoGeaendert -= AufAenderung;
         _dienst.FahrerGeaendert -= AufFahrer;
         _dienst.AnhaengerGeaendert -= AufAnhaenger;
+        if (IstKarte) _ = _dienst.KarteZuAsync();
         // Stops a pending search delay, so no market run starts after leaving.
         _suchwarten?.Cancel();
     }
@@ -478,6 +479,13 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
     /// <summary>Meldung an den Fahrer.</summary>
     [ObservableProperty, NotifyPropertyChangedFor(nameof(ZeigeMeldung))]
     private string _meldung = "";
+
+    /// <summary>Solange die Karte anliegt, hört die Verbindung im Kartenraum die Lagen der Fahrer mit.</summary>
+    partial void OnBereichChanged(Dispobereich oldValue, Dispobereich newValue)
+    {
+        if (oldValue == Dispobereich.Karte) _ = _dienst.KarteZuAsync();
+        if (newValue == Dispobereich.Karte) _ = _dienst.KarteOffenAsync();
+    }
 
     /// <summary>Merkt sich den Frachtbereich, siebt beim Markt neu und lädt die Karte.</summary>
     partial void OnBereichChanged(Dispobereich value)

@@ -24,6 +24,8 @@ public sealed partial class LivekartenfensterViewModel : ObservableObject
         _anhaengerkarte = anhaengerkarte;
         _fahrtdienst.FahrerGeaendert += AufFahrer;
         _fahrtdienst.AnhaengerGeaendert += AufAnhaenger;
+        // Solange das Fenster offen ist, hoert die Verbindung im Kartenraum die Lagen der Fahrer mit.
+        _ = _fahrtdienst.KarteOffenAsync();
         // The list must be filled first, because the rules pick the game from these drivers.
         Uebernimm(_fahrtdienst.Bekannt);
         // Welches Spiel die Karte zeigt, entscheiden die Regeln.
@@ -41,6 +43,7 @@ public sealed partial class LivekartenfensterViewModel : ObservableObject
     {
         _fahrtdienst.FahrerGeaendert -= AufFahrer;
         _fahrtdienst.AnhaengerGeaendert -= AufAnhaenger;
+        _ = _fahrtdienst.KarteZuAsync();
     }
 
     /// <summary>Neue Anhaengerlage: auf der Oberflaeche neu laden, wenn es eine gibt.</summary>
