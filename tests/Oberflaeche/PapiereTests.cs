@@ -93,7 +93,8 @@ public class PapiereTests
 	[AvaloniaFact]
 	public async Task Eigener_Fuehrerschein_wird_unter_Papiere_verlaengert()
 	{
-		var (fenster, _) = await OeffnePapiereAsync(_ => true);
+		var (fenster, profil) = await OeffnePapiereAsync(p => p.Guthabentext.Length > 0);
+		var guthaben = profil.Guthabentext;
 
 		await Programm.WarteAsync(() => Knopf(fenster, "Verlängern, ") is not null);
 		Knopf(fenster, "Verlängern, ")!.Command!.Execute(null);
@@ -104,5 +105,8 @@ public class PapiereTests
 		bool Verlaengert() => Programm.Bild(fenster).OfType<TextBlock>().Any(t => t.IsEffectivelyVisible && t.Text == gueltig);
 		await Programm.WarteAsync(Verlaengert);
 		Assert.True(Verlaengert());
+		// Das Guthaben im Shop derselben Seite zeigt den Preis schon abgezogen.
+		await Programm.WarteAsync(() => profil.Guthabentext != guthaben);
+		Assert.NotEqual(guthaben, profil.Guthabentext);
 	}
 }

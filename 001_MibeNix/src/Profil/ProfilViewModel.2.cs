@@ -179,6 +179,8 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
         {
             OnPropertyChanged(nameof(OffenePapiere));
             OnPropertyChanged(nameof(HatOffenePapiere));
+            // Papers and truck are paid from the private account, whose balance the shop shows.
+            _ = LadePrivatshopAsync();
         }
     }
 
