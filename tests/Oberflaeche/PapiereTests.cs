@@ -109,4 +109,31 @@ public class PapiereTests
 		await Programm.WarteAsync(() => profil.Guthabentext != guthaben);
 		Assert.NotEqual(guthaben, profil.Guthabentext);
 	}
+
+	/// <summary>
+	/// Das Team lehnt Bens Namensantrag ab: sein Profil zeigt den Antrag ohne Seitenwechsel nicht mehr als laufend (der Hub meldet
+	/// RechteGeaendert). Ben in einem eigenen Programm, dessen Hub mit seiner Sitzung verbunden ist.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Entschiedener_Namensantrag_steht_ohne_Seitenwechsel()
+	{
+		using var ben = Programm.Baue();
+		var shell = ben.GetRequiredService<ShellViewModel>();
+		await Programm.WarteAsync(() => !shell.IsStarting);
+		await Dienststandin.AnmeldenAsync(ben, Dienststandin.Ben);
+		await ben.GetRequiredService<Fahrtdienst>().StarteAsync();
+		shell.Bereich = Bereich.Profil;
+		await Programm.WarteAsync(() => shell.CurrentPage is ProfilViewModel);
+		var profil = (ProfilViewModel)shell.CurrentPage!;
+		profil.Wunschname = "Ben " + Guid.NewGuid().ToString("N")[..6];
+		await profil.BeantrageNamenCommand.ExecuteAsync(null);
+		Assert.True(profil.AntragLaeuft);
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Anna);
+		var api = team.GetRequiredService<ApiClient>();
+		var antrag = (await api.AdminAntraegeAsync(true)).Single(a => a.NeuerName == profil.Wunschname);
+		await api.AdminAntragEntscheidenAsync(antrag.Id, new Antragsentscheidung(false, "Bitte den vollen Namen."));
+		await Programm.WarteAsync(() => !profil.AntragLaeuft);
+		Assert.False(profil.AntragLaeuft);
+	}
 }

@@ -917,6 +917,8 @@ public static class Adminbetrieb
         Zeilen.Vermerke(ich, "antraege", id, "zustand", antrag.Zustand, zustand, antrag.UserId);
         if (zustand != Antragszustand.Offen)
             Zeilen.Post(ich.Lager, melder, antrag.UserId, "Antrag", zustand == Antragszustand.Angenommen ? "Antrag angenommen" : "Antrag abgelehnt", grund ?? "");
+        // Der laufende Client des Antragstellers liest seinen Nutzer (Name) und damit seinen Antrag neu, wie nach einer neuen Rolle.
+        melder.AnNutzer(antrag.UserId, "RechteGeaendert");
         Zeilen.AnTeam(ich.Lager, melder, Adminbereich.Antraege, "EingangGeaendert");
         return Results.NoContent();
     }
