@@ -210,7 +210,7 @@ public class AdminpanelTests
 		panel.Close();
 	}
 
-	/// <summary>Ein neues Ticket von Ben steht ohne Seitenwechsel in Annas Ticketliste (der Hub meldet TicketGeaendert).</summary>
+	/// <summary>Ein neues Ticket von Ben steht ohne Seitenwechsel in Annas Ticketliste (der Hub meldet TicketGeaendert); ein alt gelöstes nicht mehr.</summary>
 	[AvaloniaFact]
 	public async Task Neues_Ticket_steht_ohne_Seitenwechsel()
 	{
@@ -222,6 +222,8 @@ public class AdminpanelTests
 		await fahrer.GetRequiredService<ApiClient>().TicketAnlegenAsync(new Ticketwunsch(betreff, "Die Bremse quietscht."));
 		await Programm.WarteAsync(() => Sichtbar(panel).Any(t => t?.Contains(betreff) == true));
 		Assert.Contains(Sichtbar(panel), t => t?.Contains(betreff) == true);
+		// Claras im März gelöstes Ticket (Saat) ist nach Ticketregeln.GeloestSichtbar nicht mehr auf der Tafel.
+		Assert.DoesNotContain(Sichtbar(panel), t => t?.Contains("Tacho zeigt falsch") == true);
 		panel.Close();
 	}
 

@@ -273,7 +273,9 @@ public static class Admin
     public static void Liste(JsonObject o, string feld, object wert) =>
         (o[feld] ??= new JsonArray()).AsArray().Add(System.Text.Json.JsonSerializer.SerializeToNode(wert, Lager.Json));
 
-    private static Ticket[] Tickets(Lager l) => l.Alle<Ticket>("tickets");
+    /// <summary>Ein gelöstes Ticket bleibt Ticketregeln.GeloestSichtbar stehen, dann ist es weg.</summary>
+    private static Ticket[] Tickets(Lager l) => l.Alle<Ticket>("tickets")
+        .Where(t => t.Zustand != Ticketzustand.Geschlossen || DateTime.UtcNow - t.Geaendert < Ticketregeln.GeloestSichtbar).ToArray();
 
     private static int Antraege(Lager l) => l.Sammlung("antraege").Count(o => (int?)o["zustand"] is null or 0);
 
