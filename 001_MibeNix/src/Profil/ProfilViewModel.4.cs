@@ -416,7 +416,7 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
             // The overlay state is reloaded so the page shows the running trial.
             await LadeOverlaystandAsync();
         }
-        catch (ApiException ex) { Melde(ex.Message); }
+        catch (ApiException ex) { Fehler = ex.Message; }
     }
 
     [RelayCommand]
@@ -547,6 +547,7 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
             Uebersetzung.Text("Ich kaufe {0} für {1}.", stueck.Name, preis));
         // Nothing is bought unless the user agreed in the dialog.
         if (zustimmung is null) return;
+        Fehler = "";
         try
         {
             var stand = await _api.SchmuckKaufenAsync(new Schmuckkauf(stueck.Art, stueck.Wert, false));
@@ -554,7 +555,7 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
             Privatshop = stand;
             Melde(Uebersetzung.Text("{0} ist gekauft.", stueck.Name));
         }
-        catch (ApiException ex) { Melde(ex.Message); }
+        catch (ApiException ex) { Fehler = ex.Message; }
     }
 
     /// <summary>Der Stand kurz, für die Kachel.</summary>
