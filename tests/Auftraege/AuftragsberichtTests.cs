@@ -1,3 +1,4 @@
+using MibeNix.Auftraege;
 using MibeNix.Auftragswache;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Jobs;
@@ -37,6 +38,27 @@ public class AuftragsberichtTests(Dienststandin dienst)
 		Assert.Equal(fahrtenVorher + 1, (await api.StatistikSpeditionenAsync(0, "", ct)).Single(z => z.Id == 1).Fahrten);
 		var buchung = Assert.Single((await api.SpeditionskontoAsync(ct)).Buchungen, b => b.Reference.StartsWith($"Auftrag #{laufend.Id}:"));
 		Assert.Equal((long)(zeile.Nettoerloes * 100), buchung.AmountCents);
+	}
+
+	/// <summary>Nach dem Abrechnen lässt die Karte keinen Beleg mehr anhängen (Fahrtbildregeln.DarfAnhaengen): der Knopf erfährt es.</summary>
+	[Fact]
+	public async Task Abgerechneter_Auftrag_bietet_keinen_Beleg_mehr_an()
+	{
+		var ct = TestContext.Current.CancellationToken;
+		using var dienste = await dienst.AngemeldetAsync(Dienststandin.Anna);
+		var buch = dienste.GetRequiredService<IAuftragsbuch>();
+		var laufend = await buch.StarteAsync(new Auftragsstart("Beleg", "Berlin", "Hamburg", "", "", 290, 18000, 12400, "Scania", "R", 0, 1), ct);
+		await buch.BeendeAsync(laufend.Id, new Auftragsende(12400, 290, 0, 0, 0, 0, 80, "Scania", "R", "Berlin", "Hamburg", "", "", 18000), ct);
+		var seite = dienste.GetRequiredService<AuftraegeViewModel>();
+		await seite.InitializeAsync();
+		var karte = seite.Alle.Single(k => k.Nummer == laufend.Id);
+		Assert.True(karte.ZeigeBelege);
+		var gemeldet = new List<string?>();
+		karte.PropertyChanged += (_, e) => gemeldet.Add(e.PropertyName);
+
+		await seite.AbrechnenAsync(karte);
+		Assert.False(karte.DarfBelegen);
+		Assert.Contains(nameof(Auftragskarte.ZeigeBelege), gemeldet);
 	}
 
 	/// <summary>Ohne passende Firma sperrt der Dienst den Start; der Wächter zeigt dann den festen Grund.</summary>

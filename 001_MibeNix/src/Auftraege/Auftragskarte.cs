@@ -21,7 +21,7 @@ public sealed partial class Auftragskarte(
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(DarfAbrechnen), nameof(DarfLoeschen), nameof(ZeigeKnoepfe),
-        nameof(Zettel), nameof(Pausiert))]
+        nameof(Zettel), nameof(Pausiert), nameof(DarfBelegen), nameof(ZeigeBelege))]
     private JobRow _zeile = zeile;
     [ObservableProperty] private bool _offen;
     [ObservableProperty] private bool _karteAktiv;
