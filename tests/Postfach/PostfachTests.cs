@@ -33,6 +33,27 @@ public class PostfachTests(Dienststandin dienst)
 		Assert.Equal("forbidden", verboten.Code);
 	}
 
+	/// <summary>Eine Ankündigung nur für die Open Beta bekommt ein Fahrer erst zu sehen, wenn er auf der Open Beta ist.</summary>
+	[Fact]
+	public async Task Ankuendigung_nur_fuer_die_Open_Beta_sieht_nur_wer_auf_ihr_ist()
+	{
+		var ct = TestContext.Current.CancellationToken;
+		using var fahrer = await dienst.AngemeldetAsync(Dienststandin.Ben);
+		using var team = await dienst.AngemeldetAsync(Dienststandin.Anna);
+		var ben = fahrer.GetRequiredService<ApiClient>();
+		var anna = team.GetRequiredService<ApiClient>();
+		var titel = "Beta " + Guid.NewGuid().ToString("N")[..6];
+		await anna.AnkuendigungErstellenAsync(new Ankuendigungswunsch(titel, "Neu in der Beta.", Ankuendigungsstufe.Hinweis, null) { NurOpenBeta = true }, ct);
+		var id = (await anna.AnkuendigungsverwaltungAsync(ct)).Single(a => a.Titel == titel).Id;
+
+		await ben.OverlayKanalMeldenAsync(false, ct);
+		Assert.DoesNotContain(await ben.AnkuendigungenAsync(ct), a => a.Id == id);
+		await ben.OverlayKanalMeldenAsync(true, ct);
+		Assert.Contains(await ben.AnkuendigungenAsync(ct), a => a.Id == id);
+		await ben.OverlayKanalMeldenAsync(false, ct);
+		await anna.AnkuendigungAbschaltenAsync(id, ct);
+	}
+
 	private static readonly Postfachzeile[] Zeilen =
 	[
 		new() { Art = "Ticket", Titel = "Antwort auf Ticket", Text = "Der Tacho geht wieder." },

@@ -205,6 +205,7 @@ public static class Postfach
         return ich.Lager.Sammlung("ankuendigungen").Where(o => (bool?)o["sichtbar"] == true
             && !((DateTime?)o["ab"] > jetzt) && !((DateTime?)o["bis"] < jetzt)
             && ((int?)o["companyId"] is null || (int?)o["companyId"] == ich.FirmaId)
+            && ((bool?)o["nurOpenBeta"] != true || (bool?)ich.Lager.Akte(ich.Nutzer.Id)["openBeta"] == true)
             && !(o["_aus"]?.AsArray().Any(n => (int?)n == ich.Nutzer.Id) ?? false)).ToList();
     }
 
