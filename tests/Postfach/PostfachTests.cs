@@ -33,7 +33,7 @@ public class PostfachTests(Dienststandin dienst)
 		Assert.Equal("forbidden", verboten.Code);
 	}
 
-	/// <summary>Eine Ankündigung nur für die Open Beta bekommt ein Fahrer erst zu sehen, wenn er auf der Open Beta ist.</summary>
+	/// <summary>Eine Ankündigung nur für die Open Beta bekommt ein Fahrer erst zu sehen, wenn er auf der Open Beta ist; sie zählt nur diese als Empfänger.</summary>
 	[Fact]
 	public async Task Ankuendigung_nur_fuer_die_Open_Beta_sieht_nur_wer_auf_ihr_ist()
 	{
@@ -43,10 +43,13 @@ public class PostfachTests(Dienststandin dienst)
 		var ben = fahrer.GetRequiredService<ApiClient>();
 		var anna = team.GetRequiredService<ApiClient>();
 		var titel = "Beta " + Guid.NewGuid().ToString("N")[..6];
-		await anna.AnkuendigungErstellenAsync(new Ankuendigungswunsch(titel, "Neu in der Beta.", Ankuendigungsstufe.Hinweis, null) { NurOpenBeta = true }, ct);
-		var id = (await anna.AnkuendigungsverwaltungAsync(ct)).Single(a => a.Titel == titel).Id;
-
 		await ben.OverlayKanalMeldenAsync(false, ct);
+		await anna.AnkuendigungErstellenAsync(new Ankuendigungswunsch(titel, "Neu in der Beta.", Ankuendigungsstufe.Hinweis, null) { NurOpenBeta = true }, ct);
+		var neu = (await anna.AnkuendigungsverwaltungAsync(ct)).Single(a => a.Titel == titel);
+		var id = neu.Id;
+		// Die Reichweite zählt, wer auf der Open Beta ist, wie die Maske beim Schreiben.
+		Assert.Equal((await anna.AnkuendigungsempfaengerAsync(ct)).OpenBeta, neu.Empfaengerzahl);
+
 		Assert.DoesNotContain(await ben.AnkuendigungenAsync(ct), a => a.Id == id);
 		await ben.OverlayKanalMeldenAsync(true, ct);
 		Assert.Contains(await ben.AnkuendigungenAsync(ct), a => a.Id == id);

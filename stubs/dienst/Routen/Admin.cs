@@ -197,7 +197,8 @@ public static class Admin
                 Stufe = wunsch.Stufe, Titel = wunsch.Titel, Text = wunsch.Text, Von = ich.Nutzer.Name, Erstellt = DateTime.UtcNow,
                 Ab = wunsch.Ab, Bis = wunsch.Bis, Sichtbar = true, CompanyId = wunsch.CompanyId, NurOpenBeta = wunsch.NurOpenBeta,
                 Spedition = wunsch.CompanyId is { } f ? ich.Lager.FirmaMit(f).Name : null,
-                Empfaengerzahl = wunsch.CompanyId is { } g ? ich.Lager.Mitglieder.Count(m => m.FirmaId == g) : ich.Lager.Nutzer.Count,
+                Empfaengerzahl = wunsch.CompanyId is { } g ? ich.Lager.Mitglieder.Count(m => m.FirmaId == g)
+                    : wunsch.NurOpenBeta ? ich.Lager.Sammlung("akten").Count(o => (bool?)o["openBeta"] == true) : ich.Lager.Nutzer.Count,
             });
             Zeilen.Vermerke(ich, "ankuendigungen", (int)neu["id"]!, "titel", null, wunsch.Titel);
             melder.AnAlle("AnkuendigungGeaendert");
@@ -212,7 +213,8 @@ public static class Admin
             {
                 a.Titel, a.Text, a.Stufe, a.Ab, a.Bis, a.CompanyId, a.Sichtbar, NurOpenBeta = a.NurOpenBeta == true,
                 Spedition = a.CompanyId is { } f ? ich.Lager.FirmaMit(f).Name : null,
-                Empfaengerzahl = a.CompanyId is { } g ? ich.Lager.Mitglieder.Count(m => m.FirmaId == g) : ich.Lager.Nutzer.Count,
+                Empfaengerzahl = a.CompanyId is { } g ? ich.Lager.Mitglieder.Count(m => m.FirmaId == g)
+                    : a.NurOpenBeta == true ? ich.Lager.Sammlung("akten").Count(o => (bool?)o["openBeta"] == true) : ich.Lager.Nutzer.Count,
             });
             Zeilen.Vermerke(ich, "ankuendigungen", id, "sichtbar", null, a.Sichtbar);
             melder.AnAlle("AnkuendigungGeaendert");
