@@ -197,7 +197,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
     public IReadOnlyList<int> RegelLohntage { get; } = Lohntagregeln.Tage;
     public IReadOnlyList<string> RegelKmZeitraeume { get; } = Kmzeitraum.Alle;
     public IReadOnlyList<string> RegelBussgeldarten { get; } = Fahrtkostenregeln.BussgeldRegeln;
-    public IReadOnlyList<string> RegelAustrittsarten { get; } = ["0.33", "0.5", "0.66", "1"];
+    public IReadOnlyList<string> RegelAustrittsarten { get; } = [.. Darlehensregeln.Arten.Select(art => art.Name)];
 
 
     /// <summary>
