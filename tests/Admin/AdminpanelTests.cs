@@ -181,6 +181,10 @@ public class AdminpanelTests
 		Assert.Contains(vm.Firmenniederlassungen[0].Stadt, Sichtbar(panel));
 		Assert.Contains("Ben Kowalski", Sichtbar(panel));
 		Assert.DoesNotContain("Südwind Spedition", Sichtbar(panel));
+		// Die Auswahl "Darlehen beim Austritt" nennt die Arten der Regel, deren Stelle sie speichert.
+		vm.WaehleFirmenreiterCommand.Execute(Firmenreiter.Einstellungen);
+		await Programm.WarteAsync(() => Sichtbar(panel).Contains(Darlehensregeln.Arten[vm.RegelAustritt].Name));
+		Assert.Contains(Darlehensregeln.Arten[vm.RegelAustritt].Name, Sichtbar(panel));
 		panel.Close();
 	}
 
@@ -261,6 +265,25 @@ public class AdminpanelTests
 
 		Assert.False(vm.ZeigeFahrtdialog);
 		Assert.Equal(neu, vm.FahrtenListe.Single(f => f.Id == fahrt.Id).Fracht);
+		panel.Close();
+	}
+
+	/// <summary>Bens Namensantrag zeigt in den Anträgen seine Spedition; unter den früheren Änderungen steht er nicht selbst.</summary>
+	[AvaloniaFact]
+	public async Task Namensantrag_zeigt_Spedition_und_fruehere_Aenderungen()
+	{
+		using var ben = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(ben, Dienststandin.Ben);
+		var name = "Ben " + Guid.NewGuid().ToString("N")[..6];
+		await ben.GetRequiredService<ApiClient>().BeantrageBenutzernameAsync(new Antragswunsch(name));
+		var (panel, vm) = await OeffnePanelAsync(Adminbereich.Antraege);
+		await Programm.WarteAsync(() => vm.Antraegeliste.Any(a => a.NeuerName == name));
+		vm.GewaehlterAntrag = vm.Antraegeliste.Single(a => a.NeuerName == name);
+		await Programm.WarteAsync(() => Sichtbar(panel).Contains(vm.GewaehlterAntrag.Detailzeile) && (vm.AntragsverlaufLeer || vm.Antragsverlauf.Count > 0));
+		Assert.Contains(vm.GewaehlterAntrag.Detailzeile, Sichtbar(panel));
+		Assert.StartsWith("Ben Kowalski · Nordlicht Logistik · ", vm.GewaehlterAntrag.Detailzeile);
+		Assert.DoesNotContain(vm.Antragsverlauf, a => a.Id == vm.GewaehlterAntrag.Id);
+		await Programm.Dienste.GetRequiredService<ApiClient>().AdminAntragEntscheidenAsync(vm.GewaehlterAntrag.Id, new Antragsentscheidung(false, "Test"));
 		panel.Close();
 	}
 

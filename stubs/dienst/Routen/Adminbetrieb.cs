@@ -46,7 +46,7 @@ public static class Adminbetrieb
         antraege.MapGet("", (bool? offen, Ich ich) => ich.Lager.Alle<Namensantrag>("antraege")
             .Where(a => offen != true || a.Zustand == Antragszustand.Offen));
         antraege.MapGet("{id:int}/verlauf", (int id, Ich ich) => ich.Lager.Alle<Namensantrag>("antraege",
-            o => (int?)o["userId"] == (int?)ich.Lager.Zeile("antraege", id)["userId"]));
+            o => (int?)o["userId"] == (int?)ich.Lager.Zeile("antraege", id)["userId"] && (int?)o["id"] != id));
         antraege.MapPut("{id:int}", (int id, Antragsentscheidung wunsch, Ich ich, Melder melder) => Entscheide(ich, melder, id,
             wunsch.Annehmen ? Antragszustand.Angenommen : Antragszustand.Abgelehnt, wunsch.Grund));
         antraege.MapPost("{id:int}/rueckgaengig", (int id, Ich ich, Melder melder) => Entscheide(ich, melder, id, Antragszustand.Offen, null));

@@ -373,7 +373,7 @@ public static class Spedition
         ich.Lager.Neu("antraege", new Namensantrag
         {
             Antragsteller = ich.Nutzer.Name, UserId = ich.Nutzer.Id, CompanyId = firma,
-            Firma = firma is null ? null : ich.Lager.FirmaMit(firma.Value).Name, Art = art, AlterName = alt, NeuerName = name,
+            Firma = firma is null ? ich.Firma?.Name : ich.Lager.FirmaMit(firma.Value).Name, Art = art, AlterName = alt, NeuerName = name,
             Zustand = Antragszustand.Offen, Eingereicht = DateTime.UtcNow,
         }, null);
         melder.AnAlle("EingangGeaendert");
