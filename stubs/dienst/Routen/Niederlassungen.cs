@@ -239,10 +239,12 @@ public static class Niederlassungen
             return ich.Lager.Liste<Werkstattauftrag>("werkstattauftraege", ich.FirmaId);
         });
 
-        app.MapDelete("api/werkstatt/auftraege/{id:int}", (int id, Ich ich) =>
+        app.MapDelete("api/werkstatt/auftraege/{id:int}", (int id, Ich ich, Melder melder) =>
         {
             var auftrag = ich.Lager.Eintrag<Werkstattauftrag>("werkstattauftraege", id, ich.MeineFirma.Id) ?? throw Fehler.NichtDa();
             ich.Lager.Entferne("werkstattauftraege", id, ich.FirmaId);
+            // Abgebrochen kommt der Preis zurück in die Kasse, wie der Client es ansagt („Geld und Teile sind zurück").
+            if (auftrag.Kosten > 0) Zahle(ich, melder, auftrag.Spiel, -Geld.Cents(auftrag.Kosten), "Werkstattauftrag abgebrochen: " + auftrag.Fahrzeug);
             AendereFahrzeug(ich, auftrag.FahrzeugId, auftrag.Fahrzeugart == Fahrzeugart.Anhaenger,
                 f => f with { InWerkstattSeit = null, Werkstattauftrag = null });
             return ich.Lager.Liste<Werkstattauftrag>("werkstattauftraege", ich.FirmaId);
