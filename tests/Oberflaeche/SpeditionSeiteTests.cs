@@ -174,6 +174,35 @@ public class SpeditionSeiteTests
 		Assert.Equal(vorher.Guthaben - Ausbauregeln.Preis(Ausbauart.Lager, zweig.Lagerstufen), nachher.Guthaben);
 	}
 
+	/// <summary>Eine aufgelöste Niederlassung (Dresden, eben gekauft) bringt 60 % ihres Kaufpreises zurück: die Seite zeigt die Kasse, die der Dienst führt.</summary>
+	[AvaloniaFact]
+	public async Task Aufgeloeste_Niederlassung_zeigt_die_Rueckgabe_in_der_Kasse()
+	{
+		var (_, modell) = await OeffneNiederlassungAsync("Berlin");
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		await api.NiederlassungKaufenAsync(402, "sellplan");
+		await Programm.WarteAsync(() => !modell.Laedt);
+		await modell.LadeCommand.ExecuteAsync(null);
+		await modell.LoeseAufCommand.ExecuteAsync(modell.Meine.Single(k => k.Stadt == "Dresden"));
+		Assert.Equal((await api.NiederlassungenAsync(0)).Guthaben, modell.Guthaben);
+	}
+
+	/// <summary>Ein wartender Werkstattauftrag, in der Wartung abgebrochen: sein Preis kommt zurück in die Kasse, wie die Meldung sagt.</summary>
+	[AvaloniaFact]
+	public async Task Abgebrochener_Werkstattauftrag_bringt_seinen_Preis_zurueck()
+	{
+		var (_, seite) = await OeffneAsync(Speditionsbereich.Wartung);
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		var anhaenger = (await api.NiederlassungenAsync(0)).Meine.SelectMany(n => n.AlleFahrzeuge).First(f => f.IstAnhaenger);
+		var vorher = (await api.NiederlassungenAsync(0)).Guthaben;
+		await api.WerkstattauftragErteilenAsync(new Werkstattauftragswunsch(anhaenger.Id, true, false, [new(Werkstattpostenart.Sicherheitspruefung)]));
+		await seite.Wartung.InitializeAsync();
+		seite.Wartung.Gewaehlt = seite.Wartung.Auftraege.Where(a => a.Offen).MaxBy(a => a.Id);
+		Assert.True(seite.Wartung.Gewaehlt!.Auftrag.Kosten > 0);
+		await seite.Wartung.BrichAbCommand.ExecuteAsync(null);
+		Assert.Equal(vorher, (await api.NiederlassungenAsync(0)).Guthaben);
+	}
+
 	/// <summary>
 	/// Ein neuer Nutzer gründet am Tor eine Spedition: ihre Jobagentur zeigt die Bewerber des Tages nach Jobagenturregeln.Tagesbewerber,
 	/// und mit leerer Kasse stellt sie keinen ein.

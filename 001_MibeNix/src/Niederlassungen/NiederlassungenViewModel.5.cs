@@ -66,6 +66,9 @@ public sealed partial class NiederlassungenViewModel : ObservableObject, ISeiten
         {
             Firmenart art = karte.Art;
             Uebernimm(art, await Dienst(karte.Art).LoeseAufAsync(karte.Id));
+            // Zurück kommen 60 % vom Kaufpreis der Stadt, wie die Frage es ansagt; die Kasse zeigt sie wie einen Verkaufserlös.
+            if (_kaufstaedte.GetValueOrDefault(art)?.FirstOrDefault(s => s.Spiel == karte.Zeile.Spiel && string.Equals(s.Stadt, karte.Stadt, StringComparison.OrdinalIgnoreCase)) is { } stadt)
+                Zahle(art, -Niederlassungsregeln.Rueckgabe(stadt.Preis));
             _meldungen.Erfolg(Uebersetzung.Text("Niederlassung in {0} aufgelöst.", Stadtanzeige.Name(karte.Stadt)));
             SammleLaender();
             Siebe();
