@@ -184,6 +184,24 @@ public class AdminpanelTests
 		panel.Close();
 	}
 
+	/// <summary>Ein neuer Lohntag in den Regeln der Firmenseite geht, wie auf der Finanzseite, als Nachricht an ihre Mitglieder.</summary>
+	[AvaloniaFact]
+	public async Task Lohntag_der_Firmenseite_geht_an_die_Mitglieder()
+	{
+		var (panel, vm) = await OeffnePanelAsync(Adminbereich.Speditionen);
+		await Programm.WarteAsync(() => vm.Speditionskarten.Any(k => k.Name == "Nordlicht Logistik"));
+		await vm.OeffneSpeditionskarteCommand.ExecuteAsync(vm.Speditionskarten.First(k => k.Name == "Nordlicht Logistik"));
+		vm.RegelLohntag = vm.RegelLohntag == 28 ? 27 : 28;
+		await vm.RegelnSpeichernCommand.ExecuteAsync(null);
+		Assert.Equal("", vm.Fehler);
+
+		using var ben = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(ben, Dienststandin.Ben);
+		var post = await ben.GetRequiredService<ApiClient>().PostfachAsync();
+		Assert.Contains(post, p => p.Text == Kilometergeldregeln.Lohntagtext("Nordlicht Logistik", vm.RegelLohntag));
+		panel.Close();
+	}
+
 	/// <summary>
 	/// Auf der Firmenseite sperrt "Sperren" über den Firmendialog mit Grund: der Sperrsatz mit dem Grund und "Entsperren"
 	/// stehen; "Entsperren" hebt die Sperre wieder auf.

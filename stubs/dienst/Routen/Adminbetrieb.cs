@@ -278,7 +278,7 @@ public static class Adminbetrieb
             };
         });
         // Die Regeln schreibt der Steckbrief der Firma, den auch ihre eigene Verwaltung liest (api/spedition).
-        g.MapPost("{id:int}/regeln", (int id, Speditionsregelwunsch w, Ich ich) =>
+        g.MapPost("{id:int}/regeln", (int id, Speditionsregelwunsch w, Ich ich, Melder melder) =>
         {
             var f = ich.Lager.FirmaMit(id);
             var alt = Spedition.Blatt(ich.Lager, f);
@@ -290,6 +290,7 @@ public static class Adminbetrieb
                 LkwDarlehen = w.LkwDarlehen, Darlehensaustritt = w.Darlehensaustritt, DiscordWebhook = w.WebhookBehalten ? alt.DiscordWebhook : "",
             }, f.Id);
             Zeilen.Vermerke(ich, "speditionen", id, Speditionsverlauf.Eingriff, null, "Regeln geändert");
+            if (w.Lohntag != alt.Lohntag) Geld.NeuerLohntag(ich, melder, f, w.Lohntag);
             return Results.NoContent();
         });
         g.MapPost("{id:int}/mitglieder/{userId:int}/rolle", (int id, int userId, Adminrollenwahl w, Ich ich, Melder melder) =>

@@ -288,7 +288,7 @@ public static class Geld
             if (wunsch.Tag is < 1 or > 28) throw Fehler.Ungueltig("lohntag");
             var blatt = Spedition.Blatt(ich.Lager, ich.MeineFirma);
             ich.Lager.Setze("speditionen", blatt.Id, blatt with { Lohntag = wunsch.Tag }, blatt.Id);
-            NeuerLohntag(ich, melder, wunsch.Tag);
+            NeuerLohntag(ich, melder, ich.MeineFirma, wunsch.Tag);
             return new Lohntagstand(wunsch.Tag, true);
         });
 
@@ -340,10 +340,10 @@ public static class Geld
     /// Nach einem neuen Lohntag bekommen alle Fahrer Bescheid (Kilometergeldregeln.Lohntagtitel/Lohntagtext), nur der nicht, der ihn
     /// setzt; ist der neue Zahltag schon da, geht der Lohn gleich hinaus.
     /// </summary>
-    public static void NeuerLohntag(Ich ich, Melder melder, int tag)
+    public static void NeuerLohntag(Ich ich, Melder melder, Firma firma, int tag)
     {
-        foreach (var m in ich.Lager.Mitglieder.Where(m => m.FirmaId == ich.MeineFirma.Id && m.NutzerId != ich.Nutzer.Id).ToArray())
-            Zeilen.Post(ich.Lager, melder, m.NutzerId, "Spedition", Kilometergeldregeln.Lohntagtitel, Kilometergeldregeln.Lohntagtext(ich.MeineFirma.Name, tag));
+        foreach (var m in ich.Lager.Mitglieder.Where(m => m.FirmaId == firma.Id && m.NutzerId != ich.Nutzer.Id).ToArray())
+            Zeilen.Post(ich.Lager, melder, m.NutzerId, "Spedition", Kilometergeldregeln.Lohntagtitel, Kilometergeldregeln.Lohntagtext(firma.Name, tag));
         Faellig(ich.Lager, melder);
     }
 

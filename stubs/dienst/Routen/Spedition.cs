@@ -37,7 +37,7 @@ public static class Spedition
                 Darlehensaustritt = w.Darlehensaustritt ?? alt.Darlehensaustritt,
             }, firma.Id);
             // Der Lohntag ist der Zahltag fürs Gehalt, den auch die Finanzen setzen (Geld.NeuerLohntag).
-            if (blatt.Lohntag != alt.Lohntag) Geld.NeuerLohntag(ich, melder, blatt.Lohntag);
+            if (blatt.Lohntag != alt.Lohntag) Geld.NeuerLohntag(ich, melder, firma, blatt.Lohntag);
             return blatt;
         });
 
