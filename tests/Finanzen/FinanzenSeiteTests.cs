@@ -106,4 +106,25 @@ public class FinanzenSeiteTests
 		Assert.Contains("Anna Brandt", Namen());
 		Assert.Contains("Ben Kowalski", Namen());
 	}
+
+	/// <summary>
+	/// Das Schild ein zweites Mal gebucht (»Um 7 Tage verlängern«) läuft eine Woche über sein bisheriges Ende hinaus
+	/// (Werberegeln.NeuesEnde). Die zwei Wochen bezahlt ein Kredit der ETS2-Kasse, die so den anderen Tests bleibt, wie sie war.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Werbung_verlaengert_ab_ihrem_Ende()
+	{
+		using var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, Dienststandin.Anna);
+		var api = dienste.GetRequiredService<ApiClient>();
+		var werbung = new Werbebereich(api);
+		await werbung.ZeigeAsync(false);
+		Werbeangebot Schild() => werbung.Angebote.Single(a => a.Art == Werbeart.Schild);
+		await api.KreditAufnehmenAsync(new Kreditwunsch(2 * Schild().PreisCents / 100m, false));
+
+		await werbung.BuchenCommand.ExecuteAsync(Schild());
+		var bis = Schild().AktivBis!.Value;
+		await werbung.BuchenCommand.ExecuteAsync(Schild());
+		Assert.Equal(bis + Werberegeln.Dauer, Schild().AktivBis);
+	}
 }

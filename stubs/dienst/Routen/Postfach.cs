@@ -95,7 +95,8 @@ public static class Postfach
             var angebot = ich.Lager.Alle<Werbeangebot>("werbeangebote", o => (bool?)o["ats"] == wunsch.Ats).FirstOrDefault(a => a.Art == wunsch.Art)
                           ?? throw Fehler.NichtDa();
             Geld.BucheFirma(ich.Lager, melder, firma.Id, Steuerregeln.Spiel(wunsch.Ats), -angebot.PreisCents, "Werbung: " + angebot.Name, "Werbung");
-            ich.Lager.Neu("werbebuchungen", new { _firma = firma.Id, wunsch.Art, wunsch.Ats, wunsch.Spruch, bis = DateTime.UtcNow.AddDays(7) });
+            ich.Lager.Neu("werbebuchungen", new { _firma = firma.Id, wunsch.Art, wunsch.Ats, wunsch.Spruch,
+                bis = Werberegeln.NeuesEnde(DateTime.UtcNow, Werbestand(ich, wunsch.Ats).Angebote.First(a => a.Art == wunsch.Art).AktivBis) });
             melder.AnAlle("WerbungGeaendert");
             return Werbestand(ich, wunsch.Ats);
         });
