@@ -59,4 +59,27 @@ public class ShellZielTests
 		finally { profil.VergissHintergrund(); }
 		Assert.False(bild.IsVisible);
 	}
+
+	/// <summary>☰ und ✉ gehen mit einem Klick daneben zu und stehen dann nicht mehr gedrückt (sonst ginge das Menü beim Sprachwechsel von selbst auf).</summary>
+	[AvaloniaFact]
+	public async Task Menue_und_Postfach_gehen_mit_Klick_daneben_ganz_zu()
+	{
+		var fenster = Programm.Zeige();
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		await Programm.WarteAsync(() => Programm.Texte(fenster).Contains("Nordlicht Logistik"));
+		// Erst mit ✉ (nach der Anmeldung) rückt ☰ an seinen Platz.
+		await Task.Delay(300, TestContext.Current.CancellationToken);
+		foreach (var name in new[] { "Menueknopf", "Postfachknopf" })
+		{
+			var knopf = Programm.Bild(fenster).OfType<ToggleButton>().Single(k => k.Name == name);
+			var klapp = Programm.Bild(fenster).OfType<Popup>().Single(p => p.PlacementTarget == knopf);
+			var mitte = knopf.TranslatePoint(new Point(knopf.Bounds.Width / 2, knopf.Bounds.Height / 2), fenster)!.Value;
+			fenster.MouseDown(mitte, MouseButton.Left);
+			fenster.MouseUp(mitte, MouseButton.Left);
+			Assert.True(klapp.IsOpen && knopf.IsChecked == true);
+			fenster.MouseDown(new Point(20, 400), MouseButton.Left);
+			fenster.MouseUp(new Point(20, 400), MouseButton.Left);
+			Assert.False(klapp.IsOpen || knopf.IsChecked == true);
+		}
+	}
 }
