@@ -275,8 +275,8 @@ public static class JobSlip
         var feld = new Section();
         feld.Blocks.Add(Feldbezeichnung("8 · Abrechnung"));
         feld.Blocks.Add(Geldzeile("Bruttoerlös", $"{zeile.GrossIncome:N2} €", fett: true));
-        // The tax line is optional. All other deduction lines always appear, even when their text
-        // is a placeholder.
+        // The tax line is optional, like the ferry and train lines. All other deduction lines always
+        // appear, even when their text is a placeholder.
         if (zeile.ZeigeSteuer)
         {
             feld.Blocks.Add(Geldzeile("./. Steuer 19 %", zeile.SteuerText));
@@ -286,6 +286,15 @@ public static class JobSlip
         feld.Blocks.Add(Geldzeile("./. " + zeile.AnhaengerschadenLabel, zeile.AnhaengerschadenText));
         feld.Blocks.Add(Geldzeile("./. Kraftstoff", zeile.KraftstoffText));
         feld.Blocks.Add(Geldzeile("./. Maut", zeile.MautText));
+        if (zeile.ZeigeFaehre)
+        {
+            feld.Blocks.Add(Geldzeile("./. Fähre", zeile.FaehreText));
+        }
+
+        if (zeile.ZeigeZug)
+        {
+            feld.Blocks.Add(Geldzeile("./. Zug", zeile.ZugText));
+        }
 
         // A thin top rule and a heavy bottom rule frame the net total like a summed line on a
         // paper form.

@@ -1,7 +1,10 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
 using MibeNix.Auftraege;
 using MibeNix.Auftragswache;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Jobs;
+using MibeNix.Oberflaeche.Bereiche.Auftraege;
 using MibeNix.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -59,6 +62,24 @@ public class AuftragsberichtTests(Dienststandin dienst)
 		await seite.AbrechnenAsync(karte);
 		Assert.False(karte.DarfBelegen);
 		Assert.Contains(nameof(Auftragskarte.ZeigeBelege), gemeldet);
+	}
+
+	/// <summary>Eine Fähre auf dem Weg zieht 60 € vom Nettoerlös ab: der Auftragszettel der Auftragsseite führt sie als Zeile.</summary>
+	[AvaloniaFact]
+	public async Task Auftragszettel_zeigt_die_Faehre()
+	{
+		var ct = TestContext.Current.CancellationToken;
+		using var dienste = await dienst.AngemeldetAsync(Dienststandin.Anna);
+		var buch = dienste.GetRequiredService<IAuftragsbuch>();
+		var laufend = await buch.StarteAsync(new Auftragsstart("Fähre", "Berlin", "Hamburg", "", "", 290, 18000, 12400, "Scania", "R", 0, 1), ct);
+		await buch.BeendeAsync(laufend.Id, new Auftragsende(12400, 290, 0, 0, 0, 0, 80, "Scania", "R", "Berlin", "Hamburg", "", "", 18000) { FaehreKosten = 60 }, ct);
+		var seite = dienste.GetRequiredService<AuftraegeViewModel>();
+		await seite.InitializeAsync();
+		var zettel = new Window { Content = Frachtbrief.Erzeuge(seite.Alle.Single(k => k.Nummer == laufend.Id).Zeile) };
+		zettel.Show();
+		Assert.Contains("./. Fähre", Programm.Texte(zettel));
+		Assert.Contains("− 60,00 €", Programm.Texte(zettel));
+		zettel.Close();
 	}
 
 	/// <summary>Ohne passende Firma sperrt der Dienst den Start; der Wächter zeigt dann den festen Grund.</summary>

@@ -271,6 +271,10 @@ public sealed record JobRow(
     /// <summary>Das Minuszeichen gehört zum Abzug: Maut wird abgezogen.</summary>
     public string MautText => Faehrt ? "—" : $"− {Maut:N2} €";
 
+    /// <summary>Fähre und Zug als Abzug wie die Maut; ihre Zeilen stehen nur, wo <see cref="ZeigeFaehre"/> und <see cref="ZeigeZug"/> es sagen.</summary>
+    public string FaehreText => Faehrt ? "—" : $"− {Faehre:N2} €";
+    public string ZugText    => Faehrt ? "—" : $"− {Zug:N2} €";
+
     /// <summary>Der Vermerk hinter der Mautzeile, wo die Maut nachgemeldet wurde.</summary>
     public string MautVermerk => Nachmeldung.Vermerk(MautNachgemeldetUm);
 

@@ -221,6 +221,10 @@ public static class Frachtbrief
         block.Children.Add(Geldzeile(Uebersetzung.Text("./. {0}", zeile.AnhaengerschadenLabel), zeile.AnhaengerschadenText));
         block.Children.Add(Geldzeile(Uebersetzung.Text("./. Kraftstoff"), zeile.KraftstoffText));
         block.Children.Add(Geldzeile(Uebersetzung.Text("./. Maut"), zeile.MautText));
+        if (zeile.ZeigeFaehre)
+            block.Children.Add(Geldzeile(Uebersetzung.Text("./. Fähre"), zeile.FaehreText));
+        if (zeile.ZeigeZug)
+            block.Children.Add(Geldzeile(Uebersetzung.Text("./. Zug"), zeile.ZugText));
         var endsumme = new TextBlock { FontFamily = Serif, FontSize = 12.5, Foreground = Tinte };
         endsumme.Inlines!.Add(new Run(Uebersetzung.Text("Nettoerlös an die Spedition")) { FontWeight = FontWeight.Bold });
         // Four spaces between label and amount. The bold Mono run is set inline, so the sum stays
