@@ -166,8 +166,8 @@ sealed class Standin : IDisposable
 /// </summary>
 public sealed class Dienststandin : IAsyncLifetime
 {
-	/// <summary>Die Steam-Kennungen der Saat: Anna Brandt (Inhaberin, Superadmin) und Ben Kowalski (Fahrer).</summary>
-	public const string Anna = "76561198000000001", Ben = "76561198000000002";
+	/// <summary>Die Steam-Kennungen der Saat: Anna Brandt (Inhaberin, Superadmin), Ben Kowalski (Fahrer) und Clara Vogt (Supervisor).</summary>
+	public const string Anna = "76561198000000001", Ben = "76561198000000002", Clara = "76561198000000003";
 
 	private Standin? _dienst;
 

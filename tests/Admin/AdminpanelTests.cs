@@ -232,6 +232,22 @@ public class AdminpanelTests
 		panel.Close();
 	}
 
+	/// <summary>Claras Sperre einer Spedition steht in ihrem Protokoll unter "Speditionen", mit "Spedition öffnen" (Protokollregeln).</summary>
+	[AvaloniaFact]
+	public async Task Protokoll_nennt_Bereich_und_Ziel()
+	{
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Clara);
+		await team.GetRequiredService<ApiClient>().SpeditionSperrenAsync(3, "Protokollprobe");
+		await team.GetRequiredService<ApiClient>().SpeditionEntsperrenAsync(3);
+		var vm = team.GetRequiredService<AdminpanelViewModel>();
+		vm.Bereich = Adminbereich.Protokoll;
+		await Programm.WarteAsync(() => vm.Protokolleintraege.Any(e => e.Nachher == "Protokollprobe"));
+		var eintrag = Assert.Single(vm.Protokolleintraege, e => e.Nachher == "Protokollprobe");
+		Assert.Equal("Speditionen", eintrag.Bereichname);
+		Assert.Equal("Spedition öffnen", eintrag.Zielknopf);
+	}
+
 	/// <summary>Ein neues Ticket von Ben steht ohne Seitenwechsel in Annas Ticketliste (der Hub meldet TicketGeaendert); ein alt gelöstes nicht mehr.</summary>
 	[AvaloniaFact]
 	public async Task Neues_Ticket_steht_ohne_Seitenwechsel()

@@ -100,9 +100,11 @@ public static class Adminbetrieb
         app.Bereich("protokoll", Adminbereich.Protokoll).MapGet("", (Protokollbereich bereich, Protokollzeitraum zeitraum, int person, string? suche, int vor, Ich ich) =>
         {
             var ab = zeitraum switch { Protokollzeitraum.Heute => DateTime.UtcNow.Date, Protokollzeitraum.Woche => DateTime.UtcNow.AddDays(-7), Protokollzeitraum.Monat => DateTime.UtcNow.AddMonths(-1), _ => DateTime.MinValue };
-            var alle = ich.Lager.Alle<Protokolleintrag>("adminprotokoll").Reverse()
+            // Die Tabelle unter dem Namen, den Protokollregeln ihrem Bereich gibt (speditionen: Companies), sonst unter ihrem eigenen.
+            var alle = ich.Lager.Sammlung("adminprotokoll").AsEnumerable().Reverse().Select(o => o.DeepClone().AsObject().Setze(new { tabelle =
+                    Enum.TryParse<Protokollbereich>((string?)o["tabelle"], true, out var b) && Protokollregeln.Tabellen(b) is [var t, ..] ? t : (string?)o["tabelle"] }).Als<Protokolleintrag>())
                 .Where(e => e.Zeitpunkt >= ab && (person == 0 || e.UserId == person) && (vor == 0 || e.Id < vor)
-                            && (bereich == Protokollbereich.Alle || e.Tabelle.Equals(bereich.ToString(), StringComparison.OrdinalIgnoreCase))
+                            && (bereich == Protokollbereich.Alle || e.Bereich == bereich)
                             && (string.IsNullOrWhiteSpace(suche) || $"{e.Wer} {e.Spalte} {e.Vorher} {e.Nachher} {e.Zielname}".Contains(suche.Trim(), StringComparison.OrdinalIgnoreCase)))
                 .ToList();
             return new Protokollseite
