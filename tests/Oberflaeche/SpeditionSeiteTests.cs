@@ -53,6 +53,21 @@ public class SpeditionSeiteTests
 	private static Button Knopf(Visual wurzel, Func<string, bool> text) =>
 		Programm.Bild(wurzel).OfType<Button>().First(b => b.IsEffectivelyVisible && b.Content is string s && text(s));
 
+	/// <summary>Die verlassene Firmenseite hört die Sitzung nicht mehr mit; sonst hielte die Sitzung jede alte Seite am Leben.</summary>
+	[AvaloniaFact]
+	public async Task Verlassene_Firmenseite_hoert_die_Sitzung_nicht_mehr()
+	{
+		var (fenster, seite) = await OeffneAsync(Speditionsbereich.Allgemein);
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Profil;
+		await Programm.WarteAsync(() => shell.CurrentPage is not SpeditionViewModel);
+		var gemeldet = new List<string?>();
+		seite.PropertyChanged += (_, e) => gemeldet.Add(e.PropertyName);
+		var sitzung = Programm.Dienste.GetRequiredService<SessionState>();
+		sitzung.Set(sitzung.User!);
+		Assert.Empty(gemeldet);
+	}
+
 	/// <summary>
 	/// Im Lager wird ein Teil gewählt, gezählt und geliefert bestellt; die Bestellung steht danach unter Bestellungen,
 	/// und die Kasse trägt ihren Preis auch, wenn die Seite wieder geöffnet wird.

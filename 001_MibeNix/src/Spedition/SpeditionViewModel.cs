@@ -35,6 +35,7 @@ public sealed partial class SpeditionViewModel : ObservableObject, ISeitenabschi
     {
         if (_fahrtdienst is not null)
             _fahrtdienst.ZaehlerGeaendert -= AufZaehler;
+        _sitzung.Changed -= MeldeRechte;
         Personal.Verlasse();
         Bewerbungen.Verlasse();
         Partnerschaft.Verlasse();
