@@ -409,6 +409,7 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
             Uebersetzung.Text("Ich habe das gelesen und möchte die Probezeit jetzt starten."));
         // A null answer means the user declined, so no trial is started.
         if (zustimmung is null) return;
+        Fehler = "";
         try
         {
             await _api.OverlayProbezeitStartenAsync(new Overlayprobezeitwunsch("1.0", zustimmung.DetailGeoeffnet));
