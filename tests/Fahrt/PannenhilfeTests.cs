@@ -38,5 +38,9 @@ public class PannenhilfeTests
 		var api = Programm.Dienste.GetRequiredService<ApiClient>();
 		await Programm.WarteAsync(() => Programm.Texte(fenster).Contains("Pannendienst unterwegs"));
 		Assert.Equal(Pannenstand.Bestellt, (await api.FahrzeuglageAsync(0, "Scania", "R", TestContext.Current.CancellationToken)).Panne);
+		// Er kommt nach Eingriffsregeln.Pannendienstdauer, und die Spedition zahlt seinen Preis aus der Kasse.
+		Assert.Contains("Er ist in 15 Minuten da.", Programm.Texte(fenster));
+		Assert.Contains((await api.SpeditionskontoAsync(TestContext.Current.CancellationToken)).Buchungen,
+			b => b.Reference == "Pannendienst" && b.AmountCents == -1_200_000);
 	}
 }

@@ -3,6 +3,7 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using MibeNix.Contracts.Diagnose;
+using MibeNix.Contracts.Finanzen;
 using MibeNix.Contracts.Jobs;
 using MibeNix.Contracts.Telemetrie;
 using MibeNix.Contracts.Updates;
@@ -73,11 +74,17 @@ public static class Fahrt
 
         app.MapPost("api/fahrzeuglage/panne", (Pannenmeldung meldung, Ich ich) =>
             SetzeLage(ich, meldung.LkwId, l => l with { Panne = Pannenstand.Liegen, Grund = meldung.Grund, PannendienstBis = null }));
-        app.MapPost("api/fahrzeuglage/pannendienst", (Pannenwunsch wunsch, Ich ich) =>
-            SetzeLage(ich, wunsch.LkwId, l => l with { Panne = Pannenstand.Bestellt, PannendienstBis = DateTime.UtcNow.AddMinutes(5) }));
+        app.MapPost("api/fahrzeuglage/pannendienst", (Pannenwunsch wunsch, Ich ich, Melder melder) =>
+        {
+            Bezahle(ich, melder, wunsch.LkwId, Eingriffsregeln.Pannendienst, "Pannendienst");
+            return SetzeLage(ich, wunsch.LkwId, l => l with { Panne = Pannenstand.Bestellt, PannendienstBis = DateTime.UtcNow.Add(Eingriffsregeln.Pannendienstdauer) });
+        });
         foreach (var ende in new[] { "geholfen", "getankt", "abgeschleppt" })
-            app.MapPost("api/fahrzeuglage/" + ende, (Pannenwunsch wunsch, Ich ich) =>
-                SetzeLage(ich, wunsch.LkwId, l => l with { Panne = Pannenstand.Keine, Grund = Pannengrund.Keine, PannendienstBis = null }));
+            app.MapPost("api/fahrzeuglage/" + ende, (Pannenwunsch wunsch, Ich ich, Melder melder) =>
+            {
+                if (ende == "abgeschleppt") Bezahle(ich, melder, wunsch.LkwId, Eingriffsregeln.Abschleppen, "Abschleppen");
+                return SetzeLage(ich, wunsch.LkwId, l => l with { Panne = Pannenstand.Keine, Grund = Pannengrund.Keine, PannendienstBis = null });
+            });
 
         app.MapPost("api/protokoll", (Fehlermeldung meldung, Ich ich) =>
         {
@@ -162,6 +169,13 @@ public static class Fahrt
         ich.FirmaId is null ? null : Niederlassungen.Meine(ich).SelectMany(n => n.Lkws ?? []).Where(l => l.FahrerId == ich.Nutzer.Id && welcher(l))
             .Select(l => Fahrzeuglage.Keine with { LkwId = l.Id, Bezeichnung = $"{l.Marke} {l.Modell}", Kennzeichen = l.Kennzeichen, Kennzeichenland = l.Land })
             .FirstOrDefault();
+
+    /// <summary>Was die Spedition für den Pannendienst oder das Abschleppen ihres LKW zahlt (Eingriffsregeln), aus der Kasse im Geld seines Spiels.</summary>
+    private static void Bezahle(Ich ich, Melder melder, int lkwId, Func<bool, decimal> preis, string art)
+    {
+        var ats = Niederlassungen.Meine(ich).SelectMany(n => n.Lkws ?? []).FirstOrDefault(l => l.Id == lkwId)?.Spiel == 1;
+        Geld.BucheFirma(ich.Lager, melder, ich.MeineFirma.Id, ats ? Waehrung.Ats : Waehrung.Ets2, -Geld.Cents(preis(ats)), art, ich.Nutzer.Name, art);
+    }
 
     private static Fahrzeuglage SetzeLage(Ich ich, int lkwId, Func<Fahrzeuglage, Fahrzeuglage> wie)
     {
