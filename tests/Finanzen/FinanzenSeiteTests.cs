@@ -85,7 +85,7 @@ public class FinanzenSeiteTests
 
 	/// <summary>
 	/// Die Statistikseite, auf »Alle Spieler« und die Gesamtwertung umgestellt, listet die Fahrer der Saat in der Rangliste
-	/// (ihre Fahrten liegen vor der laufenden Saison).
+	/// (ihre Fahrten liegen vor der laufenden Saison); unter »Spedition« stehen alle Mitglieder, auch Clara ohne abgelieferte Fahrt.
 	/// </summary>
 	[AvaloniaFact]
 	public async Task Rangliste_zeigt_die_Fahrer_der_Saat()
@@ -105,6 +105,10 @@ public class FinanzenSeiteTests
 		await Programm.WarteAsync(() => Namen().Contains("Anna Brandt") && Namen().Contains("Ben Kowalski"));
 		Assert.Contains("Anna Brandt", Namen());
 		Assert.Contains("Ben Kowalski", Namen());
+
+		Programm.Bild(seite).OfType<RadioButton>().Single(r => r.GroupName == "Statistikbereich" && Equals(r.Content, "Spedition")).IsChecked = true;
+		await Programm.WarteAsync(() => Namen().Contains("Clara Vogt"));
+		Assert.Contains("Clara Vogt", Namen());
 	}
 
 	/// <summary>

@@ -29,7 +29,10 @@ public static class Auswertung
             var eigene = Geliefert(ich.Lager, spiel, s).Where(f => f.Firma == firma.Id).ToArray();
             var rang = Speditionen(ich.Lager, spiel, s);
             var platz = Array.FindIndex(rang, z => z.Id == firma.Id) + 1;
-            return new Speditionsstatistik(Spieler(ich.Lager, eigene),
+            // Alle Mitglieder stehen in der Liste, wer in der Saison nicht gefahren ist mit leerer Zeile (Bestenliste stellt sie nach hinten).
+            var fahrer = Spieler(ich.Lager, eigene);
+            return new Speditionsstatistik([.. fahrer, .. ich.Lager.Mitglieder.Where(m => m.FirmaId == firma.Id && fahrer.All(z => z.Id != m.NutzerId))
+                    .Select(m => Zeile(ich.Lager, m.NutzerId, []))],
                 Summe(Vorsaison(ich.Lager, spiel, s).Where(f => f.Firma == firma.Id).ToArray()),
                 Wochen(s, eigene), platz == 0 ? rang.Length + 1 : platz, Math.Max(rang.Length, ich.Lager.Firmen.Count));
         });
@@ -45,7 +48,7 @@ public static class Auswertung
             var rangAlle = Spieler(ich.Lager, alle);
             var rangFirma = Spieler(ich.Lager, alle.Where(f => f.Firma == firma?.Id));
             return new Spielerblatt(kopf,
-                eigene.OrderByDescending(f => f.Zeile.FinishedAt).Take(10).Select(f => new Fahrtzeile(f.Zeile.Id, f.Zeile.CargoName,
+                eigene.OrderByDescending(f => f.Zeile.FinishedAt).Take(15).Select(f => new Fahrtzeile(f.Zeile.Id, f.Zeile.CargoName,
                     f.Zeile.SourceCity, f.Zeile.DestinationCity, f.Zeile.StreckenKm, f.Zeile.Nettoerloes, f.Zeile.CargoDamagePercent,
                     (int)f.Zeile.Game, f.Zeile.FinishedAt, f.Zeile.Busfahrt)).ToArray(),
                 new Spielerextra(Summe(Vorsaison(ich.Lager, spiel, s).Where(f => f.Zeile.UserId == id).ToArray()),
@@ -199,13 +202,17 @@ public static class Auswertung
                     BeendetAm = erreicht >= ziel.ZielCents ? jetzt : ziel.LaeuftBis,
                 };
                 ich.Lager.Setze("ziele", ziel.Id, stand, firma);
-                // Ist das Ziel voll, wird der Bonus sofort aus der Kasse ausgezahlt (Zielregeln.Verteile); abgelaufen gibt es keinen.
+                // Ist das Ziel voll, bekommt die Firma Xpregeln.ZielXp und der Bonus wird sofort aus der Kasse ausgezahlt (Zielregeln.Verteile);
+                // abgelaufen gibt es keinen.
                 if (stand.Zustand == Zielzustand.Erreicht)
+                {
+                    ich.Lager.Neu("xp", new Xpeintrag(jetzt, Xpregeln.QuelleZiel, ziel.Id, Xpregeln.ZielXp, $"{Zielregeln.Titel} {ziel.Titel}", ich.MeineFirma.Name), firma);
                     foreach (var (nutzer, cents) in Zielregeln.Verteile(ziel.Bonusart, ziel.Bonuswert, beitraege, ziel.Art))
                     {
                         Geld.Buche(ich.Lager, Geld.Firmenkonto(firma), ziel.Spiel, -cents, $"Zielbonus {ziel.Titel}", beitraege.First(b => b.UserId == nutzer).Name);
                         Geld.Buche(ich.Lager, Geld.Privatkonto(nutzer), ziel.Spiel, cents, $"Zielbonus {ziel.Titel}", ich.MeineFirma.Name);
                     }
+                }
             }
             tafeln.Add(new Zieltafel(stand, beitraege, beitraege.FirstOrDefault(b => b.UserId == ich.Nutzer.Id)?.Cents ?? 0));
         }
