@@ -124,6 +124,13 @@ public class DispoSeiteTests
 		bool Strecke() => Programm.Bild(fenster).OfType<TextBlock>().SelectMany(t => t.Inlines ?? []).OfType<Run>().Any(r => r.Text == "Berlin → Hamburg");
 		await Programm.WarteAsync(Strecke);
 		Assert.True(Strecke());
+		// Ein Halt gleich dem Start ist zweimal dieselbe Stadt hintereinander: der Dienst lehnt nach Buslinienregeln ab.
+		(linien.GewaehlterFahrer, linien.NeuerHalt) = (linien.Fahrer[0], "Berlin");
+		linien.HaltDazuCommand.Execute(null);
+		Anlegen()!.Command!.Execute(null);
+		await Programm.WarteAsync(() => linien.HatFehler);
+		Assert.Equal("Zwei Halte hintereinander sind dieselbe Stadt.", linien.Fehler);
+		Assert.Single(linien.Linien);
 	}
 
 	/// <summary>

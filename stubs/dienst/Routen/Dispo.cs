@@ -297,6 +297,7 @@ public static class Dispo
 
         app.MapPost("api/dispo/buslinien", (Buslinienwunsch w, Ich ich, Melder melder) =>
         {
+            if (Buslinienregeln.Fehler(w) is { } fehler) throw Fehler.Ungueltig("buslinie_ungueltig", fehler);
             ich.Lager.Neu("buslinien", new Buslinienplan(0, w.FahrerId, ich.Lager.NutzerMit(w.FahrerId).Name, w.VonStadt, w.NachStadt,
                 DateTime.UtcNow.AddDays(Math.Max(1, w.Tage)), w.Notiz, Buslinienstatus.Offen, w.Halte) { KannEntfernen = true }, ich.MeineFirma.Id);
             melder.AnFirma(ich.FirmaId, "DispoGeaendert");
