@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
+using MibeNix.Contracts.Auth;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Niederlassungen;
 using MibeNix.Contracts.Wartung;
@@ -9,6 +10,7 @@ using MibeNix.Niederlassungen;
 using MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 using MibeNix.Oberflaeche.Bereiche.Spedition;
 using MibeNix.Oberflaeche.ViewModels;
+using MibeNix.Profil;
 using MibeNix.Services;
 using MibeNix.Spedition;
 using MibeNix.ViewModels;
@@ -66,6 +68,29 @@ public class SpeditionSeiteTests
 		var sitzung = Programm.Dienste.GetRequiredService<SessionState>();
 		sitzung.Set(sitzung.User!);
 		Assert.Empty(gemeldet);
+	}
+
+	/// <summary>Wer Spedition und Busunternehmen hat, sieht im Profil unter Konto den Reiter der Firma gewählt, in der er gerade ist.</summary>
+	[AvaloniaFact]
+	public async Task Profil_waehlt_den_Reiter_der_aktiven_Firma()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Dashboard;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, "76561198000000232");
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		await api.CompleteOnboardingAsync(new OnboardingRequest("Zwei Firmen", "de", "1"));
+		await api.FoundCompanyAsync(new CreateCompanyRequest("Probe Logistik", "PRL", "", Firmenart.Spedition));
+		Programm.Dienste.GetRequiredService<SessionState>()
+			.Set(await api.FoundCompanyAsync(new CreateCompanyRequest("Probe Linien", "PRB", "", Firmenart.Busunternehmen)));
+		shell.Bereich = Bereich.Profil;
+		await Programm.WarteAsync(() => shell.CurrentPage is ProfilViewModel);
+		var profil = (ProfilViewModel)shell.CurrentPage!;
+		profil.IstKonto = true;
+		RadioButton? Bus() => Programm.Bild(fenster).OfType<RadioButton>().FirstOrDefault(r => r.IsEffectivelyVisible && Equals(r.Content, "Busunternehmen"));
+		await Programm.WarteAsync(() => Bus() is { IsChecked: true });
+		Assert.True(Bus()?.IsChecked);
+		Assert.Equal("Probe Linien", profil.Firmenname);
 	}
 
 	/// <summary>

@@ -255,6 +255,8 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
             Firmenrolle = Rolle;
             // HatFirmenreiter is raised by hand after the company fields it reads have been set.
             OnPropertyChanged(nameof(HatFirmenreiter));
+            // Beim ersten Mal gilt der Reiter der Firma, in der du gerade bist.
+            if (Firma == Firmenart.None && nutzer is not null) Firma = nutzer.Firmenart;
             ZeigeFirmaAsync();
             // No company gives no missing kind. Otherwise a null SpeditionId marks the Spedition
             // as missing, then a null BusunternehmenId marks the Busunternehmen. When both ids are
