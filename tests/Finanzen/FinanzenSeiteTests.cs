@@ -2,6 +2,8 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
 using Microsoft.Extensions.DependencyInjection;
+using MibeNix.Contracts.Auth;
+using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Finanzen;
 using MibeNix.Finanzen;
 using MibeNix.Oberflaeche.Bausteine;
@@ -55,6 +57,27 @@ public class FinanzenSeiteTests
 		bool Gebucht() => Programm.Texte(seite).Any(t => t.Contains(stand)) && Programm.Texte(seite).Any(t => t.StartsWith("Kredit #"));
 		await Programm.WarteAsync(Gebucht);
 		Assert.True(Gebucht());
+	}
+
+	/// <summary>Vom Privatkonto an ein Busunternehmen: die Seite erkennt dessen IBAN als die eines Busunternehmens.</summary>
+	[AvaloniaFact]
+	public async Task Ueberweisung_erkennt_das_Konto_eines_Busunternehmens()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, "76561198000000233");
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		await api.CompleteOnboardingAsync(new OnboardingRequest("Bus Konto", "de", "1"));
+		Programm.Dienste.GetRequiredService<SessionState>()
+			.Set(await api.FoundCompanyAsync(new CreateCompanyRequest("Konto Reisen", "KTR", "", Firmenart.Busunternehmen)));
+		shell.Bereich = Bereich.Finanzen;
+		await Programm.WarteAsync(() => shell.CurrentPage is FinanzenViewModel f && f.Karten.Any(k => k.Wahl.Art == Kontoart.Privat));
+		var finanzen = (FinanzenViewModel)shell.CurrentPage!;
+		finanzen.WaehleKarteCommand.Execute(finanzen.Karten.First(k => k.Wahl.Art == Kontoart.Privat));
+		await Programm.WarteAsync(() => finanzen.Empfaenger.Any(e => e.Name == "Konto Reisen"));
+		finanzen.GewaehlterEmpfaenger = finanzen.Empfaenger.First(e => e.Name == "Konto Reisen");
+		await Programm.WarteAsync(() => finanzen.ErkennungGruen);
+		Assert.Equal("Konto Reisen · Busunternehmen · Euro Truck Simulator 2", finanzen.Erkennungstext);
 	}
 
 	/// <summary>

@@ -141,7 +141,8 @@ public static class Geld
             if (AusIban(ich.Lager, iban) is not { } ziel) return new Ueberweisungspruefung(false, Hinweis: "Diese IBAN gibt es nicht.");
             var eigenes = ziel.Konto == Quelle(ich, quelle);
             return new Ueberweisungspruefung(true, Inhaber(ich.Lager, ziel.Konto),
-                ziel.Konto.StartsWith("firma") ? "Spedition" : "Privat", ziel.Spiel, eigenes && Waehrung.Normalisiere(spiel) == ziel.Spiel);
+                ziel.Konto.StartsWith("firma") ? ich.Lager.Firmen.First(f => Firmenkonto(f.Id) == ziel.Konto).Art == Firmenart.Busunternehmen
+                    ? "Busunternehmen" : "Spedition" : "Privat", ziel.Spiel, eigenes && Waehrung.Normalisiere(spiel) == ziel.Spiel);
         });
 
         app.MapPost("api/finanzen/ueberweisung", (Ueberweisung wunsch, Ich ich, Melder melder) =>
