@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
 using Microsoft.Extensions.DependencyInjection;
+using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Finanzen;
 using MibeNix.Finanzen;
 using MibeNix.Oberflaeche.Bausteine;
@@ -105,6 +106,37 @@ public class FinanzenSeiteTests
 		await Programm.WarteAsync(() => Namen().Contains("Anna Brandt") && Namen().Contains("Ben Kowalski"));
 		Assert.Contains("Anna Brandt", Namen());
 		Assert.Contains("Ben Kowalski", Namen());
+	}
+
+	/// <summary>
+	/// Ben steht in einer Rolle mit „Speditionskonten sehen“ und sieht auf der Finanzseite die Konten der Spedition; nimmt
+	/// Anna das Recht, legt die offene Seite sie nach dem Neulesen der Sitzung weg.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Genommenes_Recht_nimmt_die_Speditionskonten()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Dashboard;
+		using var anna = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
+		var api = anna.GetRequiredService<ApiClient>();
+		var rolle = (await api.RolleAnlegenAsync(new RolleAnlegenRequest("Kassensicht", "#808080", (long)Recht.SpeditionskontoSehen, 2000)))
+			.Single(r => r.Name == "Kassensicht");
+		var ben = (await api.MitgliederAsync()).Single(m => m.Name == "Ben Kowalski");
+		await api.RolleZuweisenAsync(ben.UserId, rolle.Id);
+
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Ben);
+		shell.Bereich = Bereich.Finanzen;
+		bool Firmenkonto() => shell.CurrentPage is FinanzenViewModel f && f.Karten.Any(k => k.Wahl.Art == Kontoart.Speditionskonto);
+		await Programm.WarteAsync(Firmenkonto);
+		await api.RolleAendernAsync(rolle.Id, new RolleAendernRequest("Kassensicht", "#808080", 0, 2000));
+		Programm.Dienste.GetRequiredService<SessionState>().Set(await Programm.Dienste.GetRequiredService<ApiClient>().ResumeSessionAsync());
+		Assert.False(Firmenkonto());
+
+		// Die anderen Tests finden Ben wieder als Fahrer und Nordlicht ohne die Rolle.
+		await api.RolleZuweisenAsync(ben.UserId, (await api.RollenAsync()).Single(r => r.Name == "Fahrer").Id);
+		await api.RolleLoeschenAsync(rolle.Id);
 	}
 
 	/// <summary>

@@ -59,6 +59,7 @@ public sealed partial class FinanzenViewModel : ObservableObject, ISeitenabschie
         _dienst = dienst;
         if (_dienst is not null)
             _dienst.SpeditionskasseGeaendert += AufKasse;
+        _sitzung.Changed += AufRechte;
         Steuer = new Steuerbereich(api);
         Versicherung = new Versicherungsbereich(api);
         Werbung = new Werbebereich(api);
@@ -71,6 +72,7 @@ public sealed partial class FinanzenViewModel : ObservableObject, ISeitenabschie
         BeendeErkennung();
         if (_dienst is not null)
             _dienst.SpeditionskasseGeaendert -= AufKasse;
+        _sitzung.Changed -= AufRechte;
     }
 
     /// <summary>
