@@ -47,6 +47,7 @@ public sealed partial class ApiZugangViewModel : ObservableObject, ISeitenabschi
         _api = api;
         _sitzung = sitzung;
         _ablage = ablage;
+        _sitzung.Changed += MeldeRechte;
         // Fire-and-forget: a failure here never throws out of the constructor, because LadeAsync
         // catches every exception and writes it to Fehler. Without an owner login it returns
         // before Laedt is set.

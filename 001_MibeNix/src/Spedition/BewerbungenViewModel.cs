@@ -43,6 +43,7 @@ public sealed partial class BewerbungenViewModel : ObservableObject, ISeitenabsc
     {
         _api = api;
         _sitzung = sitzung;
+        _sitzung.Changed += MeldeRechte;
     }
 
     private void MeldeRechte()

@@ -34,6 +34,7 @@ public sealed partial class JobagenturViewModel : ObservableObject, ISeitenabsch
         _sitzung = sitzung;
         _meldungen = meldungen;
         _fahrtdienst = fahrtdienst;
+        _sitzung.Changed += MeldeRechte;
         if (_fahrtdienst is not null)
             _fahrtdienst.DispoGeaendert += AufDispo;
         // The constructor starts a load and does not await it; failures land in Fehler via

@@ -32,6 +32,7 @@ public sealed partial class PartnerschaftViewModel : ObservableObject, ISeitenab
     {
         _api = api;
         _sitzung = sitzung;
+        _sitzung.Changed += MeldeRechte;
         // The first load starts without awaiting, and LadeAsync writes its errors to Fehler.
         // Without management rights it does nothing and the lists stay empty.
         _ = LadeAsync();

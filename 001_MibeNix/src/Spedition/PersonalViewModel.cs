@@ -231,8 +231,8 @@ public sealed partial class PersonalViewModel : ObservableObject, ISeitenabschie
     public bool DarfSehen => _sitzung.Darf(Recht.MitgliederSehen);
     /// <summary>
     /// Raises all permission properties after the session's rights change; without DarfSehen every
-    /// loaded list and selection is emptied, and regaining it triggers a load only if nothing is
-    /// loaded.
+    /// loaded list and selection is emptied, otherwise the cards are built anew, since each card
+    /// takes the rights it shows when it is built.
     /// </summary>
     private void AufRechte()
     {
@@ -255,7 +255,7 @@ public sealed partial class PersonalViewModel : ObservableObject, ISeitenabschie
             return;
         }
         // The load is started without awaiting; InitializeAsync handles ApiException itself.
-        if (Karten.Count == 0) _ = InitializeAsync();
+        _ = InitializeAsync();
     }
 
     public async Task InitializeAsync()
@@ -539,5 +539,5 @@ public sealed partial class PersonalViewModel : ObservableObject, ISeitenabschie
         if (Meldung == text) Meldung = "";
     }
 
-    public void Verlasse() { }
+    public void Verlasse() => _sitzung.Changed -= AufRechte;
 }
