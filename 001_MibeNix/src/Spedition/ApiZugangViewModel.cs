@@ -59,6 +59,7 @@ public sealed partial class ApiZugangViewModel : ObservableObject, ISeitenabschi
     {
         // Hides the plain key whenever the page is left, so it is not shown again on return.
         NeuerSchluessel = "";
+        _sitzung.Changed -= MeldeRechte;
     }
 
     /// <summary>Nur die Geschäftsführung legt den Zugang an oder nimmt ihn weg.</summary>

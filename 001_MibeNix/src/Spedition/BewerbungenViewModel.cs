@@ -31,6 +31,7 @@ public sealed partial class BewerbungenViewModel : ObservableObject, ISeitenabsc
     /// <summary>Beim Verlassen der Seite gibt es nichts aufzuräumen</summary>
     public void Verlasse()
     {
+        _sitzung.Changed -= MeldeRechte;
     }
 
     /// <summary>Die Bewerbungskarten der Spedition</summary>

@@ -48,6 +48,7 @@ public sealed partial class JobagenturViewModel : ObservableObject, ISeitenabsch
         // the handler; without it a left page would keep reloading on every dispatch change.
         if (_fahrtdienst is not null)
             _fahrtdienst.DispoGeaendert -= AufDispo;
+        _sitzung.Changed -= MeldeRechte;
     }
 
     /// <summary>Der Faden der Ansicht, damit ein Ruf vom Dienst nicht denselben Code auf einem anderen Faden anstößt.</summary>

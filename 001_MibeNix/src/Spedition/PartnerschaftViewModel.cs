@@ -38,7 +38,7 @@ public sealed partial class PartnerschaftViewModel : ObservableObject, ISeitenab
         _ = LadeAsync();
     }
 
-    public void Verlasse() { }
+    public void Verlasse() => _sitzung.Changed -= MeldeRechte;
 
     /// <summary>
     /// Schaltet die Abschiedsfrage bei einem anderen Knoten aus, sobald man dort hinklickt.
