@@ -34,6 +34,7 @@ public sealed partial class JobagenturViewModel : ObservableObject, ISeitenabsch
         _sitzung = sitzung;
         _meldungen = meldungen;
         _fahrtdienst = fahrtdienst;
+        _sitzung.Changed += MeldeRechte;
         if (_fahrtdienst is not null)
             _fahrtdienst.DispoGeaendert += AufDispo;
         // The constructor starts a load and does not await it; failures land in Fehler via
@@ -47,6 +48,7 @@ public sealed partial class JobagenturViewModel : ObservableObject, ISeitenabsch
         // the handler; without it a left page would keep reloading on every dispatch change.
         if (_fahrtdienst is not null)
             _fahrtdienst.DispoGeaendert -= AufDispo;
+        _sitzung.Changed -= MeldeRechte;
     }
 
     /// <summary>Der Faden der Ansicht, damit ein Ruf vom Dienst nicht denselben Code auf einem anderen Faden anstößt.</summary>

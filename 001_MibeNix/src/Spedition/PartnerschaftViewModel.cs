@@ -32,12 +32,13 @@ public sealed partial class PartnerschaftViewModel : ObservableObject, ISeitenab
     {
         _api = api;
         _sitzung = sitzung;
+        _sitzung.Changed += MeldeRechte;
         // The first load starts without awaiting, and LadeAsync writes its errors to Fehler.
         // Without management rights it does nothing and the lists stay empty.
         _ = LadeAsync();
     }
 
-    public void Verlasse() { }
+    public void Verlasse() => _sitzung.Changed -= MeldeRechte;
 
     /// <summary>
     /// Schaltet die Abschiedsfrage bei einem anderen Knoten aus, sobald man dort hinklickt.
