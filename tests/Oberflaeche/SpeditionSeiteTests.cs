@@ -93,6 +93,34 @@ public class SpeditionSeiteTests
 		Assert.Equal("Probe Linien", profil.Firmenname);
 	}
 
+	/// <summary>Wer Spedition und Busunternehmen hat, wählt im Kaufzauber, für welche Firma er kauft; der Zauber rechnet dann mit deren Konto.</summary>
+	[AvaloniaFact]
+	public async Task Kaufzauber_waehlt_zwischen_Spedition_und_Busunternehmen()
+	{
+		var fenster = Programm.Zeige();
+		var shell = (ShellViewModel)fenster.DataContext!;
+		shell.Bereich = Bereich.Dashboard;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, "76561198000000234");
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		await api.CompleteOnboardingAsync(new OnboardingRequest("Zwei Kassen", "de", "1"));
+		await api.FoundCompanyAsync(new CreateCompanyRequest("Kauf Logistik", "KFL", "", Firmenart.Spedition));
+		Programm.Dienste.GetRequiredService<SessionState>()
+			.Set(await api.FoundCompanyAsync(new CreateCompanyRequest("Kauf Linien", "KFB", "", Firmenart.Busunternehmen)));
+		shell.Bereich = Bereich.Spedition;
+		await Programm.WarteAsync(() => shell.CurrentPage is SpeditionViewModel);
+		((SpeditionViewModel)shell.CurrentPage!).Bereich = Speditionsbereich.Niederlassungen;
+		NiederlassungenViewModel? Modell() => Programm.Bild(fenster).OfType<NiederlassungenAnsicht>().FirstOrDefault()?.DataContext as NiederlassungenViewModel;
+		await Programm.WarteAsync(() => Modell() is { Gemischt: true, Laedt: false, DarfAnlegen: true });
+		var modell = Modell()!;
+		modell.OeffneKaufCommand.Execute(null);
+		RadioButton? Bus() => Programm.Bild(fenster).OfType<RadioButton>()
+			.FirstOrDefault(r => r.DataContext == modell && r.IsEffectivelyVisible && Equals(r.Content, "Busunternehmen"));
+		await Programm.WarteAsync(() => Bus() is not null);
+		Assert.EndsWith("Speditionskonto", modell.Guthabentext);
+		Bus()!.IsChecked = true;
+		Assert.EndsWith("Buskonto", modell.Guthabentext);
+	}
+
 	/// <summary>
 	/// Im Lager wird ein Teil gewählt, gezählt und geliefert bestellt; die Bestellung steht danach unter Bestellungen,
 	/// und die Kasse trägt ihren Preis auch, wenn die Seite wieder geöffnet wird.
