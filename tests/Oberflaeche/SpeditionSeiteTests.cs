@@ -119,6 +119,13 @@ public class SpeditionSeiteTests
 		Assert.EndsWith("Speditionskonto", modell.Guthabentext);
 		Bus()!.IsChecked = true;
 		Assert.EndsWith("Buskonto", modell.Guthabentext);
+
+		// Die erste Niederlassung des Busunternehmens ist geschenkt: sie geht auch mit leerer Kasse.
+		await Programm.WarteAsync(() => modell.Staedte.Count > 0);
+		modell.GewaehlteStadt = modell.Staedte[0];
+		await Programm.WarteAsync(() => modell.KannKaufen);
+		await modell.KaufeCommand.ExecuteAsync(null);
+		Assert.Equal("", modell.Fehler);
 	}
 
 	/// <summary>

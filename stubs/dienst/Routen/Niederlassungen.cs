@@ -48,7 +48,8 @@ public static class Niederlassungen
             var stadt = ich.Lager.Eintrag<Kaufstadt>("kaufstaedte", kauf.StadtId, null) ?? throw Fehler.NichtDa();
             var firma = kauf.Firma is null ? "" : Firmenname(ich, stadt.Spiel, stadt.Stadt, kauf.Firma);
             if (Niederlassungsregeln.SchonDa(Meine(ich), stadt, firma)) throw Fehler.Ungueltig("schon_da", Niederlassungsregeln.Belegthinweis);
-            Zahle(ich, melder, stadt.Spiel, stadt.PreisCents, "Niederlassung " + stadt.Stadt);
+            // Die erste Niederlassung der Firma in einem Spiel ist geschenkt, wie der Kaufzauber sagt (ErsteIstGeschenkt).
+            if (Meine(ich).Any(n => n.Spiel == stadt.Spiel)) Zahle(ich, melder, stadt.Spiel, stadt.PreisCents, "Niederlassung " + stadt.Stadt);
             ich.Lager.Neu(Zweige, new Niederlassungszeile(0, stadt.Stadt, stadt.Land, stadt.Spiel, firma, 1, 1, 1, 0, 0,
                 DateTime.UtcNow, [], [], 1, []), ich.MeineFirma.Id);
             melder.AnFirma(ich.FirmaId, "DispoGeaendert");
