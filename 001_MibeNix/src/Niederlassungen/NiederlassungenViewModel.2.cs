@@ -158,7 +158,7 @@ public sealed partial class NiederlassungenViewModel : ObservableObject, ISeiten
 			"DarfSehen", "DarfAnlegen", "DarfEntfernen", "DarfFuhrpark", "DarfBearbeiten", "DarfAnhaengerBearbeiten", "DarfVerkaufen",
 			"DarfLkwVerkaufen", "DarfAnhaengerVerkaufen", "DarfKaufen", "DarfLkwKaufen", "DarfAnhaengerKaufen", "ZeigeHandel", "DarfReparieren", "DarfFuhrparkSehen",
 			"DarfModLkwAufnehmen", "ZeigeAufnahme", "ZeigeGefahrenen", "GefahrenerBekannt", "SpielFehlt",
-			"DarfOffenesBearbeiten", "DarfOffenesZuweisen", "DarfOffenesVerkaufen", "DarfOffenesAbloesen", "ZeigeOffenWerkstatt", "Fahrzeugwort", "Haendlertitel", "Gemischt"
+			"DarfOffenesBearbeiten", "DarfOffenesZuweisen", "DarfOffenesVerkaufen", "DarfOffenesAbloesen", "ZeigeOffenWerkstatt", "Fahrzeugwort", "Haendlertitel", "Gemischt", "ZeigeKaufartwahl"
 		})
 			OnPropertyChanged(name);
 		// Cards are rebuilt from their rows because the permission flags are fixed when a card is
