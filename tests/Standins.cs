@@ -9,6 +9,8 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using MibeNix.Contracts.Auth;
+using MibeNix.Contracts.Companies;
 using MibeNix.Oberflaeche;
 using MibeNix.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -203,6 +205,21 @@ public sealed class Dienststandin : IAsyncLifetime
 		var zustand = dienste.GetRequiredService<SessionState>();
 		zustand.MerkeSchluessel(sitzung);
 		zustand.Set(antwort.User);
+	}
+
+	/// <summary>
+	/// Ein neuer Nutzer meldet sich bei Programm.Dienste an, richtet sich ein und gründet die Firmen; die Sitzung steht danach
+	/// in der zuletzt gegründeten.
+	/// </summary>
+	public static async Task<ApiClient> GruendeAsync(string steamId, string name, params CreateCompanyRequest[] firmen)
+	{
+		await AnmeldenAsync(Programm.Dienste, steamId);
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		await api.CompleteOnboardingAsync(new OnboardingRequest(name, "de", "1"));
+		SessionUser? nutzer = null;
+		foreach (var firma in firmen) nutzer = await api.FoundCompanyAsync(firma);
+		Programm.Dienste.GetRequiredService<SessionState>().Set(nutzer!);
+		return api;
 	}
 
 	public ValueTask DisposeAsync()

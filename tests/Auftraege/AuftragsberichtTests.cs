@@ -49,12 +49,7 @@ public class AuftragsberichtTests(Dienststandin dienst)
 	{
 		var ct = TestContext.Current.CancellationToken;
 		using var dienste = await dienst.AngemeldetAsync(Dienststandin.Anna);
-		var buch = dienste.GetRequiredService<IAuftragsbuch>();
-		var laufend = await buch.StarteAsync(new Auftragsstart("Beleg", "Berlin", "Hamburg", "", "", 290, 18000, 12400, "Scania", "R", 0, 1), ct);
-		await buch.BeendeAsync(laufend.Id, new Auftragsende(12400, 290, 0, 0, 0, 0, 80, "Scania", "R", "Berlin", "Hamburg", "", "", 18000), ct);
-		var seite = dienste.GetRequiredService<AuftraegeViewModel>();
-		await seite.InitializeAsync();
-		var karte = seite.Alle.Single(k => k.Nummer == laufend.Id);
+		var (seite, karte) = await GefahrenAsync(dienste, "Beleg", null, ct);
 		Assert.True(karte.ZeigeBelege);
 		var gemeldet = new List<string?>();
 		karte.PropertyChanged += (_, e) => gemeldet.Add(e.PropertyName);
@@ -70,16 +65,23 @@ public class AuftragsberichtTests(Dienststandin dienst)
 	{
 		var ct = TestContext.Current.CancellationToken;
 		using var dienste = await dienst.AngemeldetAsync(Dienststandin.Anna);
-		var buch = dienste.GetRequiredService<IAuftragsbuch>();
-		var laufend = await buch.StarteAsync(new Auftragsstart("Fähre", "Berlin", "Hamburg", "", "", 290, 18000, 12400, "Scania", "R", 0, 1), ct);
-		await buch.BeendeAsync(laufend.Id, new Auftragsende(12400, 290, 0, 0, 0, 0, 80, "Scania", "R", "Berlin", "Hamburg", "", "", 18000) { FaehreKosten = 60 }, ct);
-		var seite = dienste.GetRequiredService<AuftraegeViewModel>();
-		await seite.InitializeAsync();
-		var zettel = new Window { Content = Frachtbrief.Erzeuge(seite.Alle.Single(k => k.Nummer == laufend.Id).Zeile) };
+		var (_, karte) = await GefahrenAsync(dienste, "Fähre", 60, ct);
+		var zettel = new Window { Content = Frachtbrief.Erzeuge(karte.Zeile) };
 		zettel.Show();
 		Assert.Contains("./. Fähre", Programm.Texte(zettel));
 		Assert.Contains("− 60,00 €", Programm.Texte(zettel));
 		zettel.Close();
+	}
+
+	/// <summary>Fährt über das Auftragsbuch einen Auftrag Berlin → Hamburg und gibt die Auftragsseite mit seiner Karte.</summary>
+	private static async Task<(AuftraegeViewModel Seite, Auftragskarte Karte)> GefahrenAsync(ServiceProvider dienste, string fracht, decimal? faehre, CancellationToken ct)
+	{
+		var buch = dienste.GetRequiredService<IAuftragsbuch>();
+		var laufend = await buch.StarteAsync(new Auftragsstart(fracht, "Berlin", "Hamburg", "", "", 290, 18000, 12400, "Scania", "R", 0, 1), ct);
+		await buch.BeendeAsync(laufend.Id, new Auftragsende(12400, 290, 0, 0, 0, 0, 80, "Scania", "R", "Berlin", "Hamburg", "", "", 18000) { FaehreKosten = faehre }, ct);
+		var seite = dienste.GetRequiredService<AuftraegeViewModel>();
+		await seite.InitializeAsync();
+		return (seite, seite.Alle.Single(k => k.Nummer == laufend.Id));
 	}
 
 	/// <summary>Ohne passende Firma sperrt der Dienst den Start; der Wächter zeigt dann den festen Grund.</summary>

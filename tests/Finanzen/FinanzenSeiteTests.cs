@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
 using Microsoft.Extensions.DependencyInjection;
-using MibeNix.Contracts.Auth;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Finanzen;
 using MibeNix.Finanzen;
@@ -65,11 +64,7 @@ public class FinanzenSeiteTests
 	{
 		var fenster = Programm.Zeige();
 		var shell = (ShellViewModel)fenster.DataContext!;
-		await Dienststandin.AnmeldenAsync(Programm.Dienste, "76561198000000233");
-		var api = Programm.Dienste.GetRequiredService<ApiClient>();
-		await api.CompleteOnboardingAsync(new OnboardingRequest("Bus Konto", "de", "1"));
-		Programm.Dienste.GetRequiredService<SessionState>()
-			.Set(await api.FoundCompanyAsync(new CreateCompanyRequest("Konto Reisen", "KTR", "", Firmenart.Busunternehmen)));
+		await Dienststandin.GruendeAsync("76561198000000233", "Bus Konto", new CreateCompanyRequest("Konto Reisen", "KTR", "", Firmenart.Busunternehmen));
 		shell.Bereich = Bereich.Finanzen;
 		await Programm.WarteAsync(() => shell.CurrentPage is FinanzenViewModel f && f.Karten.Any(k => k.Wahl.Art == Kontoart.Privat));
 		var finanzen = (FinanzenViewModel)shell.CurrentPage!;

@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Documents;
 using Avalonia.Headless.XUnit;
-using MibeNix.Contracts.Auth;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Dispo;
 using MibeNix.Contracts.Telemetrie;
@@ -109,11 +108,7 @@ public class DispoSeiteTests
 	{
 		var fenster = Programm.Zeige();
 		var shell = (ShellViewModel)fenster.DataContext!;
-		await Dienststandin.AnmeldenAsync(Programm.Dienste, "76561198000000231");
-		var api = Programm.Dienste.GetRequiredService<ApiClient>();
-		await api.CompleteOnboardingAsync(new OnboardingRequest("Bus Probe", "de", "1"));
-		Programm.Dienste.GetRequiredService<SessionState>()
-			.Set(await api.FoundCompanyAsync(new CreateCompanyRequest("Probe Reisen", "PRR", "", Firmenart.Busunternehmen)));
+		var api = await Dienststandin.GruendeAsync("76561198000000231", "Bus Probe", new CreateCompanyRequest("Probe Reisen", "PRR", "", Firmenart.Busunternehmen));
 		shell.Bereich = Bereich.Dispo;
 		await Programm.WarteAsync(() => shell.CurrentPage is DispoViewModel { Buslinien.Staedte.Count: > 0 });
 		var linien = ((DispoViewModel)shell.CurrentPage!).Buslinien;

@@ -2,7 +2,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
-using MibeNix.Contracts.Auth;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Niederlassungen;
 using MibeNix.Contracts.Wartung;
@@ -77,12 +76,8 @@ public class SpeditionSeiteTests
 		var fenster = Programm.Zeige();
 		var shell = (ShellViewModel)fenster.DataContext!;
 		shell.Bereich = Bereich.Dashboard;
-		await Dienststandin.AnmeldenAsync(Programm.Dienste, "76561198000000232");
-		var api = Programm.Dienste.GetRequiredService<ApiClient>();
-		await api.CompleteOnboardingAsync(new OnboardingRequest("Zwei Firmen", "de", "1"));
-		await api.FoundCompanyAsync(new CreateCompanyRequest("Probe Logistik", "PRL", "", Firmenart.Spedition));
-		Programm.Dienste.GetRequiredService<SessionState>()
-			.Set(await api.FoundCompanyAsync(new CreateCompanyRequest("Probe Linien", "PRB", "", Firmenart.Busunternehmen)));
+		await Dienststandin.GruendeAsync("76561198000000232", "Zwei Firmen", new("Probe Logistik", "PRL", "", Firmenart.Spedition),
+			new("Probe Linien", "PRB", "", Firmenart.Busunternehmen));
 		shell.Bereich = Bereich.Profil;
 		await Programm.WarteAsync(() => shell.CurrentPage is ProfilViewModel);
 		var profil = (ProfilViewModel)shell.CurrentPage!;
@@ -100,12 +95,8 @@ public class SpeditionSeiteTests
 		var fenster = Programm.Zeige();
 		var shell = (ShellViewModel)fenster.DataContext!;
 		shell.Bereich = Bereich.Dashboard;
-		await Dienststandin.AnmeldenAsync(Programm.Dienste, "76561198000000234");
-		var api = Programm.Dienste.GetRequiredService<ApiClient>();
-		await api.CompleteOnboardingAsync(new OnboardingRequest("Zwei Kassen", "de", "1"));
-		await api.FoundCompanyAsync(new CreateCompanyRequest("Kauf Logistik", "KFL", "", Firmenart.Spedition));
-		Programm.Dienste.GetRequiredService<SessionState>()
-			.Set(await api.FoundCompanyAsync(new CreateCompanyRequest("Kauf Linien", "KFB", "", Firmenart.Busunternehmen)));
+		await Dienststandin.GruendeAsync("76561198000000234", "Zwei Kassen", new("Kauf Logistik", "KFL", "", Firmenart.Spedition),
+			new("Kauf Linien", "KFB", "", Firmenart.Busunternehmen));
 		shell.Bereich = Bereich.Spedition;
 		await Programm.WarteAsync(() => shell.CurrentPage is SpeditionViewModel);
 		((SpeditionViewModel)shell.CurrentPage!).Bereich = Speditionsbereich.Niederlassungen;

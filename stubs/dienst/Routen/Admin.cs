@@ -184,8 +184,7 @@ public static class Admin
         // — Ankündigungen —
         var ankuendigungen = app.Bereich("ankuendigungen", Adminbereich.Ankuendigungen);
         ankuendigungen.MapGet("", (Ich ich) => ich.Lager.Alle<Ankuendigung>("ankuendigungen").Reverse());
-        ankuendigungen.MapGet("empfaenger", (Ich ich) => new Ankuendigungsempfaenger(ich.Lager.Nutzer.Count,
-            ich.Lager.Sammlung("akten").Count(o => (bool?)o["openBeta"] == true)));
+        ankuendigungen.MapGet("empfaenger", (Ich ich) => new Ankuendigungsempfaenger(ich.Lager.Nutzer.Count, OpenBeta(ich.Lager)));
         ankuendigungen.MapGet("speditionen", (string? q, Ich ich) => ich.Lager.Firmen
             .Where(f => string.IsNullOrWhiteSpace(q) || f.Name.Contains(q.Trim(), StringComparison.OrdinalIgnoreCase) || f.Tag.Contains(q.Trim(), StringComparison.OrdinalIgnoreCase))
             .Select(f => new CompanySummary(f.Id, f.Name, f.Tag, f.Beschreibung, ich.Lager.Mitglieder.Count(m => m.FirmaId == f.Id),
@@ -197,8 +196,7 @@ public static class Admin
                 Stufe = wunsch.Stufe, Titel = wunsch.Titel, Text = wunsch.Text, Von = ich.Nutzer.Name, Erstellt = DateTime.UtcNow,
                 Ab = wunsch.Ab, Bis = wunsch.Bis, Sichtbar = true, CompanyId = wunsch.CompanyId, NurOpenBeta = wunsch.NurOpenBeta,
                 Spedition = wunsch.CompanyId is { } f ? ich.Lager.FirmaMit(f).Name : null,
-                Empfaengerzahl = wunsch.CompanyId is { } g ? ich.Lager.Mitglieder.Count(m => m.FirmaId == g)
-                    : wunsch.NurOpenBeta ? ich.Lager.Sammlung("akten").Count(o => (bool?)o["openBeta"] == true) : ich.Lager.Nutzer.Count,
+                Empfaengerzahl = Empfaengerzahl(ich.Lager, wunsch.CompanyId, wunsch.NurOpenBeta),
             });
             Zeilen.Vermerke(ich, "ankuendigungen", (int)neu["id"]!, "titel", null, wunsch.Titel);
             melder.AnAlle("AnkuendigungGeaendert");
@@ -213,8 +211,7 @@ public static class Admin
             {
                 a.Titel, a.Text, a.Stufe, a.Ab, a.Bis, a.CompanyId, a.Sichtbar, NurOpenBeta = a.NurOpenBeta == true,
                 Spedition = a.CompanyId is { } f ? ich.Lager.FirmaMit(f).Name : null,
-                Empfaengerzahl = a.CompanyId is { } g ? ich.Lager.Mitglieder.Count(m => m.FirmaId == g)
-                    : a.NurOpenBeta == true ? ich.Lager.Sammlung("akten").Count(o => (bool?)o["openBeta"] == true) : ich.Lager.Nutzer.Count,
+                Empfaengerzahl = Empfaengerzahl(ich.Lager, a.CompanyId, a.NurOpenBeta == true),
             });
             Zeilen.Vermerke(ich, "ankuendigungen", id, "sichtbar", null, a.Sichtbar);
             melder.AnAlle("AnkuendigungGeaendert");
@@ -278,6 +275,13 @@ public static class Admin
     /// <summary>Ein gelöstes Ticket bleibt Ticketregeln.GeloestSichtbar stehen, dann ist es weg.</summary>
     private static Ticket[] Tickets(Lager l) => l.Alle<Ticket>("tickets")
         .Where(t => t.Zustand != Ticketzustand.Geschlossen || DateTime.UtcNow - t.Geaendert < Ticketregeln.GeloestSichtbar).ToArray();
+
+    /// <summary>An wen eine Ankündigung geht: die Mitglieder ihrer Firma, sonst die auf der Open Beta, sonst alle.</summary>
+    private static int Empfaengerzahl(Lager l, int? firma, bool nurOpenBeta) =>
+        firma is { } f ? l.Mitglieder.Count(m => m.FirmaId == f) : nurOpenBeta ? OpenBeta(l) : l.Nutzer.Count;
+
+    /// <summary>Wer auf der Open Beta ist (api/overlay/kanal).</summary>
+    private static int OpenBeta(Lager l) => l.Sammlung("akten").Count(o => (bool?)o["openBeta"] == true);
 
     private static int Antraege(Lager l) => l.Sammlung("antraege").Count(o => (int?)o["zustand"] is null or 0);
 

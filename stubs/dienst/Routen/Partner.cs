@@ -156,9 +156,10 @@ public static class Partner
             var l = ich.Lager;
             var firma = ich.MeineFirma;
             var bewerber = Tagesbewerber(ich).FirstOrDefault(b => b.Id == w.BewerberId) ?? throw Fehler.NichtDa();
-            Geld.Deckt(l, Geld.Firmenkonto(firma.Id), Waehrung.Ets2, (long)(Jobagenturregeln.Vermittlungsgebuehr * 100));
+            var gebuehr = Geld.Cents(Jobagenturregeln.Vermittlungsgebuehr);
+            Geld.Deckt(l, Geld.Firmenkonto(firma.Id), Waehrung.Ets2, gebuehr);
             l.Neu("kibewerber", bewerber, firma.Id);
-            Geld.BucheFirma(l, melder, firma.Id, Waehrung.Ets2, -(long)(Jobagenturregeln.Vermittlungsgebuehr * 100),
+            Geld.BucheFirma(l, melder, firma.Id, Waehrung.Ets2, -gebuehr,
                 "Vermittlung " + bewerber.Name, ich.Nutzer.Name);
             var nutzer = l.NeuerNutzer("", bewerber.Name);
             nutzer.Eingerichtet = true;
