@@ -1,7 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using MibeNix.Bausteine;
 using MibeNix.Contracts.Telemetrie;
+using MibeNix.Services;
 
 namespace MibeNix.Profil;
 
@@ -24,6 +26,15 @@ public partial class ProfilView : UserControl
     private void AufKuerzelKlick(object sender, RoutedEventArgs e)
     {
         if (Modell is not null) Modell.HoertAufTaste = true;
+    }
+
+    /// <summary>Ein Klick auf die Bildmarke einer Ticketnachricht zeigt das Bild groß.</summary>
+    private void AufBildGeklickt(object sender, MouseButtonEventArgs e)
+    {
+        if (sender is not FrameworkElement { DataContext: Ticketzeile zeile })
+            return;
+        Bildschau.Zeige(zeile.Bildpfad, Window.GetWindow(this));
+        e.Handled = true;
     }
 
     private void AufKuerzelTaste(object sender, KeyEventArgs e)
