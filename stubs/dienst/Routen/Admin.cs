@@ -31,8 +31,11 @@ public static class Admin
             Auffaellig = Auffaelliges.Faelle(ich.Lager).Count(f => f.Stand == Auffaelligstand.Offen),
             Bewerbungen = ich.Lager.Sammlung("betabewerbungen").Count(o => (int?)o["status"] == 0),
             InDerApp = InDerApp(ich.Lager), Fahren = Staende(ich.Lager).Count(s => s.HasJob && !s.IsPaused), Fassung = Fassung,
-            Posten = Tickets(ich.Lager).Where(t => t.IstOffen && t.WartetAufTeam)
-                .Select(t => new Eingangsposten(Adminbereich.Tickets, t.Kartentitel, Kachelton.Hinweis, t.Geaendert)).ToArray(),
+            // Je Quelle die neuesten offenen: Tickets, Namensanträge und Fehlergruppen (wie die Ereignislage sie bildet).
+            Posten = [.. Posten(Adminbereich.Tickets, Tickets(ich.Lager).Where(t => t.IstOffen && t.WartetAufTeam).Select(t => (t.Kartentitel, t.Geaendert))),
+                .. Posten(Adminbereich.Antraege, ich.Lager.Alle<Namensantrag>("antraege").Where(a => a.IstOffen).Select(a => (a.Bildtitel, a.Eingereicht))),
+                .. Posten(Adminbereich.Fehler, Adminbetrieb.Fehlerzeilen(ich.Lager).GroupBy(f => (f.Bereich, f.Aktion)).Where(h => h.Min(f => f.Zustand) == 0)
+                    .Select(h => (h.First().Meldung, h.Max(f => f.Zeitpunkt))))],
         });
         start.MapPost("eingang/gelesen", (Eingangsquittung _, Ich ich, Melder melder) =>
         {
@@ -284,6 +287,10 @@ public static class Admin
     private static int OpenBeta(Lager l) => l.Sammlung("akten").Count(o => (bool?)o["openBeta"] == true);
 
     private static int Antraege(Lager l) => l.Sammlung("antraege").Count(o => (int?)o["zustand"] is null or 0);
+
+    /// <summary>Was eine Quelle dem Eingang gibt: ihre neuesten Eingangsregeln.PostenJeQuelle, im Ton ihres Bereichs.</summary>
+    private static IEnumerable<Eingangsposten> Posten(Adminbereich bereich, IEnumerable<(string Titel, DateTime Zeit)> offen) =>
+        offen.OrderByDescending(p => p.Zeit).Take(Eingangsregeln.PostenJeQuelle).Select(p => new Eingangsposten(bereich, p.Titel, Eingangsregeln.Ton(bereich), p.Zeit));
 
     private static int Fehlerzahl(Lager l, int zustand) => Adminbetrieb.Fehlerzeilen(l).Count(f => f.Zustand == zustand);
 
