@@ -160,11 +160,13 @@ public static class Auftraege
         app.MapPost("api/jobs/{jobId:int}/bilder", async (int jobId, HttpRequest anfrage, Ich ich) =>
         {
             var (_, zeile) = Fahrt(ich, jobId);
+            if (zeile.IsSettled) throw Beleg("fahrt_zu");
             if (!Fahrtbildregeln.DarfAnhaengen((int)zeile.Status, zeile.IsSettled)) throw Fehler.Ungueltig("nicht_erlaubt");
             var form = await anfrage.ReadFormAsync();
-            var datei = form.Files["datei"] ?? throw Fehler.Ungueltig("keine_datei");
-            if (!Fahrtbildregeln.TypTaugt(datei.FileName) || datei.Length > Fahrtbildregeln.HoechstensBytes) throw Fehler.Ungueltig("datei_taugt_nicht");
-            if (Bilder(ich, jobId).Length >= Fahrtbildregeln.HoechstensJeFahrt) throw Fehler.Ungueltig("zu_viele_bilder");
+            var datei = form.Files["datei"] ?? throw Beleg("kein_bild");
+            if (!Fahrtbildregeln.TypTaugt(datei.FileName)) throw Beleg("bild_falscher_typ");
+            if (datei.Length > Fahrtbildregeln.HoechstensBytes) throw Beleg("bild_zu_gross");
+            if (Bilder(ich, jobId).Length >= Fahrtbildregeln.HoechstensJeFahrt) throw Beleg("zu_viele_bilder");
             using var inhalt = new MemoryStream();
             await datei.CopyToAsync(inhalt);
             ich.Lager.Neu("fahrtbilder", new Fahrtbild(0, jobId, ich.Nutzer.Id, ich.Nutzer.Name,
@@ -324,6 +326,9 @@ public static class Auftraege
         Fahrt(ich, jobId);
         return ich.Lager.Liste<Fahrtbild>("fahrtbilder", null).Where(b => b.JobId == jobId).ToArray();
     }
+
+    /// <summary>Ein abgelehntes Bild: der Client gibt die Meldung an Belegtext.Fehler, sie trägt dessen Wort für den Grund.</summary>
+    private static Fehler Beleg(string wort) => Fehler.Ungueltig(wort, wort);
 
     private static JsonObject Bild(Ich ich, int bildId)
     {

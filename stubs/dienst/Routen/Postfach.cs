@@ -94,6 +94,7 @@ public static class Postfach
             // Die Woche kostet den Preis, den das Angebot nennt, aus der Kasse des Spiels.
             var angebot = ich.Lager.Alle<Werbeangebot>("werbeangebote", o => (bool?)o["ats"] == wunsch.Ats).FirstOrDefault(a => a.Art == wunsch.Art)
                           ?? throw Fehler.NichtDa();
+            Geld.Deckt(ich.Lager, Geld.Firmenkonto(firma.Id), Steuerregeln.Spiel(wunsch.Ats), angebot.PreisCents);
             Geld.BucheFirma(ich.Lager, melder, firma.Id, Steuerregeln.Spiel(wunsch.Ats), -angebot.PreisCents, "Werbung: " + angebot.Name, "Werbung");
             ich.Lager.Neu("werbebuchungen", new { _firma = firma.Id, wunsch.Art, wunsch.Ats, wunsch.Spruch,
                 bis = Werberegeln.NeuesEnde(DateTime.UtcNow, Werbestand(ich, wunsch.Ats).Angebote.First(a => a.Art == wunsch.Art).AktivBis) });
