@@ -59,6 +59,19 @@ public class AuftragsberichtTests(Dienststandin dienst)
 		Assert.Contains(nameof(Auftragskarte.ZeigeBelege), gemeldet);
 	}
 
+	/// <summary>Ein Bild über Fahrtbildregeln.HoechstensBytes weist der Dienst ab; die Karte zeigt dazu Belegtexts Grund, nicht den allgemeinen Fehler.</summary>
+	[Fact]
+	public async Task Zu_grosser_Beleg_nennt_den_Grund()
+	{
+		var ct = TestContext.Current.CancellationToken;
+		using var dienste = await dienst.AngemeldetAsync(Dienststandin.Anna);
+		var (_, karte) = await GefahrenAsync(dienste, "Groß", null, ct);
+		var datei = Path.ChangeExtension(Path.GetTempFileName(), ".png");
+		await File.WriteAllBytesAsync(datei, new byte[Fahrtbildregeln.HoechstensBytes + 1], ct);
+		var fehler = await Assert.ThrowsAsync<ApiException>(() => dienste.GetRequiredService<ApiClient>().FahrtbildAnhaengenAsync(karte.Zeile.Id, datei, "", ct));
+		Assert.Equal(Belegtext.Fehler("bild_zu_gross"), Belegtext.Fehler(fehler.Message));
+	}
+
 	/// <summary>Eine Fähre auf dem Weg zieht 60 € vom Nettoerlös ab: der Auftragszettel der Auftragsseite führt sie als Zeile.</summary>
 	[AvaloniaFact]
 	public async Task Auftragszettel_zeigt_die_Faehre()

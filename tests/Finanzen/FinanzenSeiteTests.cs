@@ -180,4 +180,16 @@ public class FinanzenSeiteTests
 		await werbung.BuchenCommand.ExecuteAsync(Schild());
 		Assert.Equal(bis + Werberegeln.Dauer, Schild().AktivBis);
 	}
+
+	/// <summary>Eine neue Spedition mit leerer Kasse bucht kein Schild: der Dienst lehnt mit dem Text der Regeln ab, und das Schild bleibt aus.</summary>
+	[AvaloniaFact]
+	public async Task Werbung_ohne_Guthaben_wird_abgelehnt()
+	{
+		var api = await Dienststandin.GruendeAsync("76561198000000235", "Leere Kasse", new CreateCompanyRequest("Leer Logistik", "LRL", "", Firmenart.Spedition));
+		var werbung = new Werbebereich(api);
+		await werbung.ZeigeAsync(false);
+		await werbung.BuchenCommand.ExecuteAsync(werbung.Angebote.Single(a => a.Art == Werbeart.Schild));
+		Assert.StartsWith("Dafür reicht das Guthaben nicht", werbung.Fehler);
+		Assert.Null(werbung.Angebote.Single(a => a.Art == Werbeart.Schild).AktivBis);
+	}
 }
