@@ -321,6 +321,30 @@ public class AdminpanelTests
 		panel.Close();
 	}
 
+	/// <summary>Nach einer angenommenen Namensänderung prüft die Karte von Bens nächstem Antrag: einmal in den letzten 30 Tagen geändert.</summary>
+	[AvaloniaFact]
+	public async Task Namensantrag_nach_angenommener_Aenderung_ist_schon_geaendert()
+	{
+		using var ben = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(ben, Dienststandin.Ben);
+		var (erster, zweiter) = ("Ben " + Guid.NewGuid().ToString("N")[..6], "Benno " + Guid.NewGuid().ToString("N")[..6]);
+		await ben.GetRequiredService<ApiClient>().BeantrageBenutzernameAsync(new Antragswunsch(erster));
+		var (panel, vm) = await OeffnePanelAsync(Adminbereich.Antraege);
+		var team = Programm.Dienste.GetRequiredService<ApiClient>();
+		await Programm.WarteAsync(() => vm.Antraegeliste.Any(a => a.NeuerName == erster));
+		var angenommen = vm.Antraegeliste.Single(a => a.NeuerName == erster).Id;
+		await team.AdminAntragEntscheidenAsync(angenommen, new Antragsentscheidung(true, ""));
+		await ben.GetRequiredService<ApiClient>().BeantrageBenutzernameAsync(new Antragswunsch(zweiter));
+		await Programm.WarteAsync(() => vm.Antraegeliste.Any(a => a.NeuerName == zweiter));
+		var antrag = vm.Antraegeliste.Single(a => a.NeuerName == zweiter);
+		// Ben heißt danach wieder wie vorher.
+		await team.AdminAntragEntscheidenAsync(antrag.Id, new Antragsentscheidung(false, "Test"));
+		await team.AdminAntragRueckgaengigAsync(angenommen);
+		await team.AdminAntragEntscheidenAsync(angenommen, new Antragsentscheidung(false, "Test"));
+		panel.Close();
+		Assert.Contains(antrag.Pruefpunkte, p => p.Titel == "Schon geändert" && p.Text == "einmal in den letzten 30 Tagen");
+	}
+
 	static IEnumerable<string?> Sichtbar(Visual wurzel) =>
 		Programm.Bild(wurzel).OfType<TextBlock>().Where(t => t.IsEffectivelyVisible).Select(t => t.Text);
 

@@ -43,10 +43,10 @@ public static class Adminbetrieb
 
         // — Namensanträge —
         var antraege = app.Bereich("antraege", Adminbereich.Antraege);
-        antraege.MapGet("", (bool? offen, Ich ich) => ich.Lager.Alle<Namensantrag>("antraege")
+        antraege.MapGet("", (bool? offen, Ich ich) => Antraege(ich.Lager)
             .Where(a => offen != true || a.Zustand == Antragszustand.Offen));
-        antraege.MapGet("{id:int}/verlauf", (int id, Ich ich) => ich.Lager.Alle<Namensantrag>("antraege",
-            o => (int?)o["userId"] == (int?)ich.Lager.Zeile("antraege", id)["userId"] && (int?)o["id"] != id));
+        antraege.MapGet("{id:int}/verlauf", (int id, Ich ich) => Antraege(ich.Lager)
+            .Where(a => a.UserId == (int?)ich.Lager.Zeile("antraege", id)["userId"] && a.Id != id).ToArray());
         antraege.MapPut("{id:int}", (int id, Antragsentscheidung wunsch, Ich ich, Melder melder) => Entscheide(ich, melder, id,
             wunsch.Annehmen ? Antragszustand.Angenommen : Antragszustand.Abgelehnt, wunsch.Grund));
         antraege.MapPost("{id:int}/rueckgaengig", (int id, Ich ich, Melder melder) => Entscheide(ich, melder, id, Antragszustand.Offen, null));
@@ -901,6 +901,25 @@ public static class Adminbetrieb
     }
 
     // — Anträge, Abos —
+
+    /// <summary>
+    /// Die Anträge mit dem, was Antragspruefung an ihnen liest: Aenderungen zählt die angenommenen Anträge derselben Art für
+    /// denselben Nutzer (Benutzername) oder dieselbe Spedition (Name, Logo), entschieden in den letzten Antragsregeln.Aenderungstage
+    /// Tagen; NameVergeben, ob eine andere Spedition den erbetenen Speditionsnamen trägt oder ein anderer offener Antrag ihn erbittet.
+    /// </summary>
+    private static Namensantrag[] Antraege(Lager l)
+    {
+        var alle = l.Alle<Namensantrag>("antraege");
+        bool Gleich(string a, string b) => string.Equals(Antragsregeln.Bereinigt(a), Antragsregeln.Bereinigt(b), StringComparison.OrdinalIgnoreCase);
+        return l.Sammlung("antraege").Zip(alle, (o, antrag) => o.DeepClone().AsObject().Setze(new
+        {
+            aenderungen = antrag.IstAcademy ? 0 : alle.Count(a => a.Id != antrag.Id && a.Art == antrag.Art && a.IstAngenommen
+                && (antrag.Art == Antragsart.Benutzer ? a.UserId == antrag.UserId : a.CompanyId == antrag.CompanyId)
+                && a.Entschieden >= DateTime.UtcNow.AddDays(-Antragsregeln.Aenderungstage)),
+            nameVergeben = antrag.Art == Antragsart.Speditionsname && (l.Firmen.Any(f => f.Id != antrag.CompanyId && Gleich(f.Name, antrag.NeuerName))
+                || alle.Any(a => a.Id != antrag.Id && a.Art == Antragsart.Speditionsname && a.IstOffen && Gleich(a.NeuerName, antrag.NeuerName))),
+        }).Als<Namensantrag>()).ToArray();
+    }
 
     private static IResult Entscheide(Ich ich, Melder melder, int id, Antragszustand zustand, string? grund)
     {
