@@ -302,9 +302,9 @@ public class AdminpanelTests
 		panel.Close();
 	}
 
-	/// <summary>Bens Namensantrag zeigt in den Anträgen seine Spedition; unter den früheren Änderungen steht er nicht selbst.</summary>
+	/// <summary>Bens Namensantrag steht im Eingang der Übersicht und zeigt in den Anträgen seine Spedition; unter den früheren Änderungen steht er nicht selbst.</summary>
 	[AvaloniaFact]
-	public async Task Namensantrag_zeigt_Spedition_und_fruehere_Aenderungen()
+	public async Task Namensantrag_steht_im_Eingang_und_zeigt_Spedition_und_fruehere_Aenderungen()
 	{
 		using var ben = Programm.Baue();
 		await Dienststandin.AnmeldenAsync(ben, Dienststandin.Ben);
@@ -317,6 +317,8 @@ public class AdminpanelTests
 		Assert.Contains(vm.GewaehlterAntrag.Detailzeile, Sichtbar(panel));
 		Assert.StartsWith("Ben Kowalski · Nordlicht Logistik · ", vm.GewaehlterAntrag.Detailzeile);
 		Assert.DoesNotContain(vm.Antragsverlauf, a => a.Id == vm.GewaehlterAntrag.Id);
+		await Programm.WarteAsync(() => vm.Eingangskarten.Any(k => k.Bereich == Adminbereich.Antraege && k.Titel.EndsWith(name)));
+		Assert.Contains(vm.Eingangskarten, k => k.Bereich == Adminbereich.Antraege && k.Titel.EndsWith(name));
 		await Programm.Dienste.GetRequiredService<ApiClient>().AdminAntragEntscheidenAsync(vm.GewaehlterAntrag.Id, new Antragsentscheidung(false, "Test"));
 		panel.Close();
 	}
