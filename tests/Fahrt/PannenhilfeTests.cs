@@ -1,3 +1,7 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using MibeNix.Contracts.Telemetrie;
@@ -42,5 +46,41 @@ public class PannenhilfeTests
 		Assert.Contains("Er ist in 15 Minuten da.", Programm.Texte(fenster));
 		Assert.Contains((await api.SpeditionskontoAsync(TestContext.Current.CancellationToken)).Buchungen,
 			b => b.Reference == "Pannendienst" && b.AmountCents == -1_200_000);
+	}
+
+	/// <summary>
+	/// Ist die Zeit des gerufenen Pannendienstes (Eingriffsregeln.Pannendienstdauer) um, hat er Bens leerem Tank geholfen:
+	/// der Dienst meldet keine Panne mehr. Die Bestellung liegt dafür schon abgelaufen in der Saat eines eigenen Dienstes.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Nach_dem_Pannendienst_bleibt_vom_leeren_Tank_keine_Panne()
+	{
+		var saat = JsonNode.Parse(File.ReadAllText(Path.Combine(Standin.Ordner("dienst"), "saat.json")), null,
+			new() { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true })!;
+		var lage = JsonSerializer.SerializeToNode(Fahrzeuglage.Keine with { LkwId = 210, Panne = Pannenstand.Bestellt,
+			Grund = Pannengrund.TankLeer, PannendienstBis = DateTime.UtcNow }, JsonSerializerOptions.Web)!;
+		lage["_nutzer"] = 2;
+		saat["sammlungen"]!["fahrzeuglagen"] = new JsonArray(lage);
+		var datei = Path.Combine(Path.GetTempPath(), $"saat-{Guid.NewGuid():N}.json");
+		File.WriteAllText(datei, saat.ToJsonString());
+		var hoerer = new TcpListener(IPAddress.Loopback, 0);
+		hoerer.Start();
+		var port = ((IPEndPoint)hoerer.LocalEndpoint).Port;
+		hoerer.Stop();
+		using var dienst = new Standin(Standin.Programm("dienst", "dienst"), "Application started", port.ToString(), datei);
+		await dienst.Bereit;
+		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
+		Environment.SetEnvironmentVariable("MIBENIX_API_URL", $"http://127.0.0.1:{port}");
+		try
+		{
+			using var dienste = Programm.Baue();
+			await Dienststandin.AnmeldenAsync(dienste, Dienststandin.Ben);
+			var jetzt = await dienste.GetRequiredService<ApiClient>().FahrzeuglageAsync(0, "Scania", "R", TestContext.Current.CancellationToken);
+			Assert.Equal((210, Pannenstand.Keine), (jetzt.LkwId, jetzt.Panne));
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
+		}
 	}
 }

@@ -162,7 +162,16 @@ public static class Fahrt
     }
 
     private static Fahrzeuglage? Lage(Ich ich) =>
-        ich.Lager.Sammlung("fahrzeuglagen").FirstOrDefault(o => (int?)o["_nutzer"] == ich.Nutzer.Id)?.Deserialize<Fahrzeuglage>(Lager.Json);
+        Geholfen(ich.Lager.Sammlung("fahrzeuglagen").FirstOrDefault(o => (int?)o["_nutzer"] == ich.Nutzer.Id)?.Deserialize<Fahrzeuglage>(Lager.Json));
+
+    /// <summary>
+    /// Ist der bestellte Pannendienst da (PannendienstBis vorbei), bleibt, was er hinterlässt: Notlauf mit dem Grund, wenn der
+    /// eine Werkstatt braucht (Eingriffsregeln.BrauchtWerkstatt), sonst keine Panne.
+    /// </summary>
+    private static Fahrzeuglage? Geholfen(Fahrzeuglage? lage) =>
+        lage is not { Panne: Pannenstand.Bestellt, PannendienstBis: { } bis } || bis > DateTime.UtcNow ? lage
+        : Eingriffsregeln.BrauchtWerkstatt(lage.Grund) ? lage with { Panne = Pannenstand.Notlauf }
+        : lage with { Panne = Pannenstand.Keine, Grund = Pannengrund.Keine, PannendienstBis = null };
 
     /// <summary>Der LKW der Firma, den der Fahrer fährt (Fahrzeugzeile.FahrerId in den Niederlassungen), als Lage ohne Panne.</summary>
     private static Fahrzeuglage? Firmenwagen(Ich ich, Func<MibeNix.Contracts.Niederlassungen.Fahrzeugzeile, bool> welcher) =>
