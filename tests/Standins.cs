@@ -175,16 +175,23 @@ public sealed class Dienststandin : IAsyncLifetime
 
 	public async ValueTask InitializeAsync()
 	{
+		(_dienst, var adresse) = await StarteAsync();
+		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
+		Environment.SetEnvironmentVariable("MIBENIX_KARTEN_URL", adresse + "/karte");
+		// Die Ablage der Sitzung und die Einstellungen liegen unter XDG_CONFIG_HOME: nicht in der echten.
+		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("mibenix-").FullName);
+	}
+
+	/// <summary>Startet den Webdienst auf einem freien Port, mit der eigenen Saat, wo eine genannt ist; gibt ihn und seine Adresse.</summary>
+	internal static async Task<(Standin Dienst, string Adresse)> StarteAsync(params string[] saat)
+	{
 		var hoerer = new TcpListener(IPAddress.Loopback, 0);
 		hoerer.Start();
 		var port = ((IPEndPoint)hoerer.LocalEndpoint).Port;
 		hoerer.Stop();
-		_dienst = new Standin(Standin.Programm("dienst", "dienst"), "Application started", port.ToString());
-		await _dienst.Bereit;
-		Environment.SetEnvironmentVariable("MIBENIX_API_URL", $"http://127.0.0.1:{port}");
-		Environment.SetEnvironmentVariable("MIBENIX_KARTEN_URL", $"http://127.0.0.1:{port}/karte");
-		// Die Ablage der Sitzung und die Einstellungen liegen unter XDG_CONFIG_HOME: nicht in der echten.
-		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("mibenix-").FullName);
+		var dienst = new Standin(Standin.Programm("dienst", "dienst"), "Application started", [port.ToString(), .. saat]);
+		await dienst.Bereit;
+		return (dienst, $"http://127.0.0.1:{port}");
 	}
 
 	/// <summary>Die Dienste eines Programms, dessen ApiClient über api/auth/steam-login angemeldet ist, mit der Kennung, die der Anbieter bestätigt.</summary>

@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Avalonia.Controls;
@@ -63,14 +61,10 @@ public class PannenhilfeTests
 		saat["sammlungen"]!["fahrzeuglagen"] = new JsonArray(lage);
 		var datei = Path.Combine(Path.GetTempPath(), $"saat-{Guid.NewGuid():N}.json");
 		File.WriteAllText(datei, saat.ToJsonString());
-		var hoerer = new TcpListener(IPAddress.Loopback, 0);
-		hoerer.Start();
-		var port = ((IPEndPoint)hoerer.LocalEndpoint).Port;
-		hoerer.Stop();
-		using var dienst = new Standin(Standin.Programm("dienst", "dienst"), "Application started", port.ToString(), datei);
-		await dienst.Bereit;
+		var (dienst, adresse) = await Dienststandin.StarteAsync(datei);
+		using var _ = dienst;
 		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
-		Environment.SetEnvironmentVariable("MIBENIX_API_URL", $"http://127.0.0.1:{port}");
+		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
 		try
 		{
 			using var dienste = Programm.Baue();
