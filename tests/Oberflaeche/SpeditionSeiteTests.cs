@@ -117,6 +117,8 @@ public class SpeditionSeiteTests
 		await Programm.WarteAsync(() => modell.KannKaufen);
 		await modell.KaufeCommand.ExecuteAsync(null);
 		Assert.Equal("", modell.Fehler);
+		// Sie kommt mit den LKW- und Anhängerplätzen, die eine Niederlassung ohne Ausbau hat (Ausbauregeln.Grundplaetze).
+		Assert.Equal((Ausbauregeln.Grundplaetze, Ausbauregeln.Grundplaetze), (modell.Gewaehlte!.Zeile.Lkwplaetze, modell.Gewaehlte.Zeile.Anhaengerplaetze));
 	}
 
 	/// <summary>

@@ -50,8 +50,9 @@ public static class Niederlassungen
             if (Niederlassungsregeln.SchonDa(Meine(ich), stadt, firma)) throw Fehler.Ungueltig("schon_da", Niederlassungsregeln.Belegthinweis);
             // Die erste Niederlassung der Firma in einem Spiel ist geschenkt, wie der Kaufzauber sagt (ErsteIstGeschenkt).
             if (Meine(ich).Any(n => n.Spiel == stadt.Spiel)) Zahle(ich, melder, stadt.Spiel, stadt.PreisCents, "Niederlassung " + stadt.Stadt);
-            ich.Lager.Neu(Zweige, new Niederlassungszeile(0, stadt.Stadt, stadt.Land, stadt.Spiel, firma, 1, 1, 1, 0, 0,
-                DateTime.UtcNow, [], [], 1, []), ich.MeineFirma.Id);
+            // Sie kommt mit den Plätzen und Stufen, die eine Niederlassung ohne Ausbau schon hat (Ausbauregeln).
+            ich.Lager.Neu(Zweige, new Niederlassungszeile(0, stadt.Stadt, stadt.Land, stadt.Spiel, firma, Ausbauregeln.Grundplaetze,
+                Ausbauregeln.Grundplaetze, Ausbauregeln.GrundplaetzeWerkstatt, 0, 0, DateTime.UtcNow, [], [], Ausbauregeln.Grundstufen, []), ich.MeineFirma.Id);
             melder.AnFirma(ich.FirmaId, "DispoGeaendert");
             return Meine(ich);
         });
