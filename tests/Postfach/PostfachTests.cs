@@ -1,5 +1,6 @@
 using MibeNix.Contracts.Companies;
 using MibeNix.Services;
+using MibeNix.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -55,6 +56,35 @@ public class PostfachTests(Dienststandin dienst)
 		Assert.Contains(await ben.AnkuendigungenAsync(ct), a => a.Id == id);
 		await ben.OverlayKanalMeldenAsync(false, ct);
 		await anna.AnkuendigungAbschaltenAsync(id, ct);
+	}
+
+	/// <summary>
+	/// Ben hat dieselbe Umfrage in zwei Fenstern offen und schickt beide ab: beide gelten als gesendet (der Dienst sagt beim
+	/// zweiten schon_beantwortet), die Auswertung zählt seine Sterne einmal.
+	/// </summary>
+	[Fact]
+	public async Task Umfrage_aus_zwei_Fenstern_zaehlt_einmal()
+	{
+		var ct = TestContext.Current.CancellationToken;
+		using var fahrer = await dienst.AngemeldetAsync(Dienststandin.Ben);
+		using var team = await dienst.AngemeldetAsync(Dienststandin.Anna);
+		var ben = fahrer.GetRequiredService<ApiClient>();
+		var anna = team.GetRequiredService<ApiClient>();
+		var titel = "Zufrieden " + Guid.NewGuid().ToString("N")[..6];
+		await anna.UmfrageErstellenAsync(new Umfragewunsch(titel, null, [new Umfragefragewunsch("Wie gefällt dir die App?", Umfragefrageart.Sterne)]), ct);
+		var umfrage = (await ben.OffeneUmfragenAsync(ct)).Single(u => u.Titel == titel);
+		var gesendet = 0;
+		foreach (var fenster in new[] { new UmfragefensterViewModel(ben, umfrage), new UmfragefensterViewModel(ben, umfrage) })
+		{
+			fenster.Gesendet += () => gesendet++;
+			fenster.Fragen[0].Sterne = 5;
+			await fenster.SendenCommand.ExecuteAsync(null);
+		}
+
+		Assert.Equal(2, gesendet);
+		var id = (await anna.UmfrageverwaltungAsync(ct)).Single(u => u.Titel == titel).Id;
+		Assert.Equal(1, Assert.Single((await anna.UmfrageauswertungAsync(id, ct)).Fragen).Antworten);
+		await anna.UmfrageSchliessenAsync(id, ct);
 	}
 
 	private static readonly Postfachzeile[] Zeilen =

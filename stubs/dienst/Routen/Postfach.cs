@@ -80,6 +80,9 @@ public static class Postfach
         app.MapPost("api/umfragen/{id:int}/antwort", (int id, Umfrageantwortwunsch antwort, Ich ich) =>
         {
             if ((bool?)ich.Lager.Zeile("umfragen", id)["_aktiv"] != true) throw Fehler.Ungueltig("umfrage_geschlossen");
+            // Wer sie schon beantwortet hat (etwa aus einem zweiten Fenster), zählt nicht noch einmal in die Auswertung.
+            if (ich.Lager.Sammlung("umfragewerte").Any(w => (int?)w["_umfrage"] == id && (int?)w["userId"] == ich.Nutzer.Id))
+                throw Fehler.Ungueltig("schon_beantwortet", Umfrageregeln.Fehlertext("schon_beantwortet"));
             foreach (var wert in antwort.Werte)
                 ich.Lager.Neu("umfragewerte", new { wert.FrageId, wert.Sterne, wert.Text, UserId = ich.Nutzer.Id })
                     .Setze(new { _umfrage = id, am = DateTime.UtcNow, von = ich.Nutzer.Name });
