@@ -1,3 +1,5 @@
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using MibeNix.Contracts.Companies;
@@ -89,5 +91,40 @@ public class SpielgeldTests
 		var lohn = Assert.IsType<Buchung>(Lohn().FirstOrDefault());
 		Assert.StartsWith("Gehalt · ", lohn.Zweck);
 		Assert.Equal((zettel.BruttoJeAuszahlung, zettel.NettoJeAuszahlung), (lohn.Bruttolohn, lohn.Nettolohn));
+	}
+
+	/// <summary>
+	/// Die Wochenraten eines Kredits gehen aus der Kasse, sobald sie fällig sind: zwei verstrichene Raten (ein Kredit der
+	/// Spedition in der Saat eines eigenen Dienstes, vor fünfzehn Tagen aufgenommen) mindern den Rest um zwei Raten, und die nächste
+	/// ist in der Zukunft.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Faellige_Kreditraten_gehen_aus_der_Kasse()
+	{
+		var saat = JsonNode.Parse(File.ReadAllText(Path.Combine(Standin.Ordner("dienst"), "saat.json")), null,
+			new() { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true })!;
+		var (schuld, jetzt) = (Kreditregeln.Schuld(10000), DateTime.UtcNow);
+		var kredit = JsonSerializer.SerializeToNode(new Kreditzeile(900, 10000, schuld, schuld, Kreditregeln.Rate(schuld), jetzt.AddDays(-15),
+			jetzt.AddDays(-8), true, false), JsonSerializerOptions.Web)!;
+		kredit["_firma"] = 1;
+		saat["sammlungen"]!["kredite"] = new JsonArray(kredit);
+		var datei = Path.Combine(Path.GetTempPath(), $"saat-{Guid.NewGuid():N}.json");
+		File.WriteAllText(datei, saat.ToJsonString());
+		var (dienst, adresse) = await Dienststandin.StarteAsync(datei);
+		using var _ = dienst;
+		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
+		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
+		try
+		{
+			using var dienste = Programm.Baue();
+			await Dienststandin.AnmeldenAsync(dienste, Dienststandin.Anna);
+			var stand = Assert.Single(await dienste.GetRequiredService<ApiClient>().KrediteAsync());
+			Assert.Equal(schuld - 2 * Kreditregeln.Rate(schuld), stand.Rest);
+			Assert.True(stand.NaechsteRate > DateTime.UtcNow);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
+		}
 	}
 }

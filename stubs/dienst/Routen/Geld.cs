@@ -350,7 +350,7 @@ public static class Geld
 
     // — Was fällig wird, sobald nach seiner Zeit die erste Anfrage kommt (Ich.BindAsync) —
 
-    /// <summary>Bucht für alle Firmen, was inzwischen fällig ist: Löhne, Versicherungsbeiträge, Erstattungen.</summary>
+    /// <summary>Bucht für alle Firmen, was inzwischen fällig ist: Löhne, Versicherungsbeiträge, Kreditraten, Erstattungen.</summary>
     public static void Faellig(Lager l, Melder melder)
     {
         foreach (var firma in l.Firmen.ToArray())
@@ -358,7 +358,27 @@ public static class Geld
             Lohnlauf(l, melder, firma);
             foreach (var ats in new[] { false, true }) Beitraege(l, melder, firma.Id, ats);
         }
+        Kreditraten(l, melder);
         Erstattungen(l, melder);
+    }
+
+    /// <summary>
+    /// Jede fällige Wochenrate eines laufenden Kredits (Kreditzeile.NaechsteRate, Kreditregeln.Woche), höchstens der Rest, aus der
+    /// Kasse seines Spiels; ist der Rest bezahlt, läuft der Kredit nicht mehr.
+    /// </summary>
+    private static void Kreditraten(Lager l, Melder melder)
+    {
+        foreach (var o in l.Sammlung("kredite").Where(o => (bool?)o["laeuft"] == true && (DateTime?)o["naechsteRate"] <= DateTime.UtcNow).ToArray())
+        {
+            var (kredit, firma) = (o.Deserialize<Kreditzeile>(Lager.Json)!, (int)o[Lager.Firmenfeld]!);
+            while (kredit.Laeuft && kredit.NaechsteRate <= DateTime.UtcNow)
+            {
+                var rate = Math.Min(kredit.Rate, kredit.Rest);
+                BucheFirma(l, melder, firma, Steuerregeln.Spiel(kredit.Ats), -Cents(rate), $"Rate Kredit #{kredit.Id}", "Bank", "LoanRate");
+                kredit = kredit with { Rest = kredit.Rest - rate, NaechsteRate = kredit.NaechsteRate + Kreditregeln.Woche, Laeuft = kredit.Rest > rate };
+            }
+            l.Setze("kredite", kredit.Id, kredit, firma);
+        }
     }
 
     /// <summary>
