@@ -101,13 +101,41 @@ public class SpielgeldTests
 	[AvaloniaFact]
 	public async Task Faellige_Kreditraten_gehen_aus_der_Kasse()
 	{
-		var saat = JsonNode.Parse(File.ReadAllText(Path.Combine(Standin.Ordner("dienst"), "saat.json")), null,
-			new() { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true })!;
 		var (schuld, jetzt) = (Kreditregeln.Schuld(10000), DateTime.UtcNow);
 		var kredit = JsonSerializer.SerializeToNode(new Kreditzeile(900, 10000, schuld, schuld, Kreditregeln.Rate(schuld), jetzt.AddDays(-15),
 			jetzt.AddDays(-8), true, false), JsonSerializerOptions.Web)!;
 		kredit["_firma"] = 1;
-		saat["sammlungen"]!["kredite"] = new JsonArray(kredit);
+		await MitSaatAsync("kredite", kredit, Dienststandin.Anna, async api =>
+		{
+			var stand = Assert.Single(await api.KrediteAsync());
+			Assert.Equal(schuld - 2 * Kreditregeln.Rate(schuld), stand.Rest);
+			Assert.True(stand.NaechsteRate > DateTime.UtcNow);
+		});
+	}
+
+	/// <summary>
+	/// Ist die Versicherung von Claras eigenem LKW (Saat eines eigenen Dienstes) abgelaufen und ihr Privatkonto leer, sperrt der Dienst
+	/// den LKW, statt ihn weiter versichert zu führen, und sagt es ihr im Postfach (Privatlkwregeln.Sperrnachricht).
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Eigener_LKW_ohne_Geld_fuer_die_Versicherung_wird_gesperrt()
+	{
+		var wagen = JsonSerializer.SerializeToNode(new Privatwagen(900, 0, "MAN TGX", 1000, 9_000_000, DateTime.UtcNow.AddDays(-1), false, true),
+			JsonSerializerOptions.Web)!;
+		wagen["_nutzer"] = 3;
+		await MitSaatAsync("privatwagen", wagen, Dienststandin.Clara, async api =>
+		{
+			Assert.True(Assert.Single((await api.PrivatlkwAsync()).Eigene).Gesperrt);
+			Assert.Contains(await api.PostfachAsync(), z => z.Titel == Privatlkwregeln.Sperrtitel);
+		});
+	}
+
+	/// <summary>Meldet den Spieler bei einem eigenen Dienst an, dessen Saat die Sammlung mit dem einen Eintrag trägt, und prüft dort.</summary>
+	private static async Task MitSaatAsync(string sammlung, JsonNode eintrag, string spieler, Func<ApiClient, Task> pruefe)
+	{
+		var saat = JsonNode.Parse(File.ReadAllText(Path.Combine(Standin.Ordner("dienst"), "saat.json")), null,
+			new() { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true })!;
+		saat["sammlungen"]![sammlung] = new JsonArray(eintrag);
 		var datei = Path.Combine(Path.GetTempPath(), $"saat-{Guid.NewGuid():N}.json");
 		File.WriteAllText(datei, saat.ToJsonString());
 		var (dienst, adresse) = await Dienststandin.StarteAsync(datei);
@@ -117,10 +145,8 @@ public class SpielgeldTests
 		try
 		{
 			using var dienste = Programm.Baue();
-			await Dienststandin.AnmeldenAsync(dienste, Dienststandin.Anna);
-			var stand = Assert.Single(await dienste.GetRequiredService<ApiClient>().KrediteAsync());
-			Assert.Equal(schuld - 2 * Kreditregeln.Rate(schuld), stand.Rest);
-			Assert.True(stand.NaechsteRate > DateTime.UtcNow);
+			await Dienststandin.AnmeldenAsync(dienste, spieler);
+			await pruefe(dienste.GetRequiredService<ApiClient>());
 		}
 		finally
 		{

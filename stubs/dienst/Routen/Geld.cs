@@ -350,7 +350,10 @@ public static class Geld
 
     // — Was fällig wird, sobald nach seiner Zeit die erste Anfrage kommt (Ich.BindAsync) —
 
-    /// <summary>Bucht für alle Firmen, was inzwischen fällig ist: Löhne, Versicherungsbeiträge, Kreditraten, Erstattungen.</summary>
+    /// <summary>
+    /// Bucht für alle Firmen, was inzwischen fällig ist: Löhne, Versicherungsbeiträge, Kreditraten, Erstattungen; für alle Spieler die
+    /// Versicherung ihres eigenen LKW.
+    /// </summary>
     public static void Faellig(Lager l, Melder melder)
     {
         foreach (var firma in l.Firmen.ToArray())
@@ -360,6 +363,7 @@ public static class Geld
         }
         Kreditraten(l, melder);
         Erstattungen(l, melder);
+        Laden.Versicherungen(l, melder);
     }
 
     /// <summary>

@@ -197,6 +197,33 @@ public static class Laden
         });
     }
 
+    /// <summary>
+    /// Ist die Versicherung eines eigenen LKW abgelaufen, bucht die erste Anfrage danach den nächsten Monatsbeitrag vom Privatkonto
+    /// (Privatlkwregeln.Zeitraum je Abbuchung); reicht das Guthaben nicht, ist der LKW gesperrt, bis er sie im Profil bezahlt, und
+    /// der Fahrer bekommt Bescheid ins Postfach (Privatlkwregeln.Sperrnachricht).
+    /// </summary>
+    public static void Versicherungen(Lager l, Melder melder)
+    {
+        foreach (var o in l.Sammlung("privatwagen").Where(o => (bool?)o["gesperrt"] != true && (DateTime?)o["versichertBis"] <= DateTime.UtcNow).ToArray())
+        {
+            var (wagen, nutzer) = (Als<Privatwagen>(o), (int)o[Nutzerfeld]!);
+            var (konto, beitrag) = (Geld.Privatkonto(nutzer), Waehrung.InEuro(Privatlkwregeln.Beitrag(wagen.Ats), wagen.Ats));
+            while (!wagen.Gesperrt && wagen.VersichertBis <= DateTime.UtcNow)
+                if (Geld.Stand(l, konto, Waehrung.Ets2) >= beitrag)
+                {
+                    Geld.Buche(l, konto, Waehrung.Ets2, -beitrag, Privatlkwregeln.Bezugversicherung(wagen.Name), "Versicherung");
+                    wagen = wagen with { VersichertBis = wagen.VersichertBis + Privatlkwregeln.Zeitraum };
+                }
+                else
+                {
+                    wagen = wagen with { Gesperrt = true };
+                    Zeilen.Post(l, melder, nutzer, "Versicherung", Privatlkwregeln.Sperrtitel, Privatlkwregeln.Sperrnachricht(wagen.Name, wagen.Ats));
+                }
+            o["versichertBis"] = wagen.VersichertBis;
+            o["gesperrt"] = wagen.Gesperrt;
+        }
+    }
+
     /// <summary>Die Antwort jeder Kaufroute mit echtem Geld: nicht bezahlt, nichts gekauft.</summary>
     private static IResult Unbezahlt() => throw new Fehler(StatusCodes.Status402PaymentRequired, "nicht_bezahlt",
         "Die Zahlung ist nicht zustande gekommen; es wurde nichts gekauft.");
