@@ -4,6 +4,7 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Finanzen;
+using MibeNix.Contracts.Niederlassungen;
 using MibeNix.Fahrt;
 using MibeNix.Finanzen;
 using MibeNix.Oberflaeche.ViewModels;
@@ -111,6 +112,23 @@ public class SpielgeldTests
 			Assert.Equal(schuld - 2 * Kreditregeln.Rate(schuld), stand.Rest);
 			Assert.True(stand.NaechsteRate > DateTime.UtcNow);
 		});
+	}
+
+	/// <summary>
+	/// Ein vor acht Tagen gemieteter LKW (Saat eines eigenen Dienstes: Nordlichts einzige Niederlassung) kostet je angebrochene Woche
+	/// seine Wochenmiete (Mietregeln.Hinweis: „je Woche, die erste sofort“): in der Kasse stehen zwei.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Mietwagen_kostet_jede_Woche_seine_Miete()
+	{
+		var lkw = new Fahrzeugzeile(701, "MAN", "TGX", "", "", 400_000, DateTime.UtcNow.AddDays(-8), KaufpreisCents: 10_000_000, IstMiete: true,
+			NiederlassungId: 700);
+		var zweig = JsonSerializer.SerializeToNode(new Niederlassungszeile(700, "Berlin", "Deutschland", 0, "", 3, 3, 1, 1, 0,
+			DateTime.UtcNow.AddDays(-30), [lkw], []), JsonSerializerOptions.Web)!;
+		zweig["_firma"] = 1;
+		await MitSaatAsync("niederlassungen", zweig, Dienststandin.Anna, async api =>
+			Assert.Equal([-(long)(Mietregeln.Wochenmiete(100_000) * 100), -(long)(Mietregeln.Wochenmiete(100_000) * 100)],
+				(await api.SpeditionskontoAsync()).Buchungen.Where(b => b.Reference == "Miete MAN TGX").Select(b => b.AmountCents)));
 	}
 
 	/// <summary>

@@ -351,7 +351,7 @@ public static class Geld
     // — Was fällig wird, sobald nach seiner Zeit die erste Anfrage kommt (Ich.BindAsync) —
 
     /// <summary>
-    /// Bucht für alle Firmen, was inzwischen fällig ist: Löhne, Versicherungsbeiträge, Kreditraten, Erstattungen; für alle Spieler die
+    /// Bucht für alle Firmen, was inzwischen fällig ist: Löhne, Versicherungsbeiträge, Kreditraten, Mieten, Erstattungen; für alle Spieler die
     /// Versicherung ihres eigenen LKW.
     /// </summary>
     public static void Faellig(Lager l, Melder melder)
@@ -362,6 +362,7 @@ public static class Geld
             foreach (var ats in new[] { false, true }) Beitraege(l, melder, firma.Id, ats);
         }
         Kreditraten(l, melder);
+        Niederlassungen.Mieten(l, melder);
         Erstattungen(l, melder);
         Laden.Versicherungen(l, melder);
     }

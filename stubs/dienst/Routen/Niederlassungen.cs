@@ -131,6 +131,7 @@ public static class Niederlassungen
             var fahrzeug = new Fahrzeugzeile(ich.Lager.NeueId(), modell.Marke, modell.Modell, kauf.Eigenname ?? "",
                 kauf.FuerMich ? ich.Nutzer.Name : "", kauf.AlsMiete ? Mietregeln.Kilometerstand(Random.Shared) : 0, DateTime.UtcNow, kauf.Anhaenger, kauf.Kennzeichen, zweig.Spiel, zweig.Land,
                 modell.PreisCents, IstMiete: kauf.AlsMiete, NiederlassungId: zweig.Id, FahrerId: kauf.FuerMich ? ich.Nutzer.Id : null);
+            if (kauf.AlsMiete) ich.Lager.Sammlung(Geld.Buchungen).Last()[Mietfeld] = fahrzeug.Id;
             return Fahrzeugwechsel(ich, melder, kauf.Anhaenger, () => Setze(ich, Mit(zweig, fahrzeug, hinzu: true)));
         });
 
@@ -314,6 +315,25 @@ public static class Niederlassungen
                     $"Bestellung abgebrochen: {bestellung.Mengentext}", ich.Nutzer.Name);
             return ich.Lager.Liste<Teilebestellung>("teilebestellungen", ich.FirmaId);
         });
+    }
+
+    /// <summary>Das Mietfahrzeug, dessen Wochenmiete eine Buchung ist.</summary>
+    private const string Mietfeld = "_fahrzeug";
+
+    /// <summary>
+    /// Die Wochenmiete jedes Mietfahrzeugs (Mietregeln.Hinweis: je Woche, die erste sofort): jede seit dem Mieten angebrochene Woche,
+    /// deren Miete noch nicht gebucht ist, aus der Kasse seines Spiels.
+    /// </summary>
+    public static void Mieten(Lager l, Melder melder)
+    {
+        foreach (var firma in l.Firmen.ToArray())
+            foreach (var f in l.Liste<Niederlassungszeile>(Zweige, firma.Id).SelectMany(n => n.AlleFahrzeuge).Where(f => f.IstMiete).ToArray())
+                for (var woche = l.Sammlung(Geld.Buchungen).Count(o => (int?)o[Mietfeld] == f.Id); woche <= (DateTime.UtcNow - f.Gekauft).Days / 7; woche++)
+                {
+                    Geld.BucheFirma(l, melder, firma.Id, f.Spiel == 1 ? Waehrung.Ats : Waehrung.Ets2,
+                        -(long)(Mietregeln.Wochenmiete(f.KaufpreisCents / 100m) * 100), $"Miete {f.Marke} {f.Modell}", "Vermietung");
+                    l.Sammlung(Geld.Buchungen).Last()[Mietfeld] = f.Id;
+                }
     }
 
     /// <summary>
