@@ -3,6 +3,8 @@ using System.Reflection;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
@@ -192,6 +194,30 @@ public sealed class Dienststandin : IAsyncLifetime
 		var dienst = new Standin(Standin.Programm("dienst", "dienst"), "Application started", [port.ToString(), .. saat]);
 		await dienst.Bereit;
 		return (dienst, $"http://127.0.0.1:{port}");
+	}
+
+	/// <summary>Meldet den Spieler bei einem eigenen Dienst an, dessen Saat die Sammlung mit dem einen Eintrag trägt, und prüft dort.</summary>
+	public static async Task MitSaatAsync(string sammlung, JsonNode eintrag, string spieler, Func<ApiClient, Task> pruefe)
+	{
+		var saat = JsonNode.Parse(File.ReadAllText(Path.Combine(Standin.Ordner("dienst"), "saat.json")), null,
+			new() { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true })!;
+		saat["sammlungen"]![sammlung] = new JsonArray(eintrag);
+		var datei = Path.Combine(Path.GetTempPath(), $"saat-{Guid.NewGuid():N}.json");
+		File.WriteAllText(datei, saat.ToJsonString());
+		var (dienst, adresse) = await StarteAsync(datei);
+		using var _ = dienst;
+		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
+		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
+		try
+		{
+			using var dienste = Programm.Baue();
+			await AnmeldenAsync(dienste, spieler);
+			await pruefe(dienste.GetRequiredService<ApiClient>());
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
+		}
 	}
 
 	/// <summary>Die Dienste eines Programms, dessen ApiClient über api/auth/steam-login angemeldet ist, mit der Kennung, die der Anbieter bestätigt.</summary>

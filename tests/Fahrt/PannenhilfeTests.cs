@@ -1,5 +1,4 @@
 using System.Text.Json;
-using System.Text.Json.Nodes;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using MibeNix.Contracts.Telemetrie;
@@ -53,28 +52,13 @@ public class PannenhilfeTests
 	[AvaloniaFact]
 	public async Task Nach_dem_Pannendienst_bleibt_vom_leeren_Tank_keine_Panne()
 	{
-		var saat = JsonNode.Parse(File.ReadAllText(Path.Combine(Standin.Ordner("dienst"), "saat.json")), null,
-			new() { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true })!;
 		var lage = JsonSerializer.SerializeToNode(Fahrzeuglage.Keine with { LkwId = 210, Panne = Pannenstand.Bestellt,
 			Grund = Pannengrund.TankLeer, PannendienstBis = DateTime.UtcNow }, JsonSerializerOptions.Web)!;
 		lage["_nutzer"] = 2;
-		saat["sammlungen"]!["fahrzeuglagen"] = new JsonArray(lage);
-		var datei = Path.Combine(Path.GetTempPath(), $"saat-{Guid.NewGuid():N}.json");
-		File.WriteAllText(datei, saat.ToJsonString());
-		var (dienst, adresse) = await Dienststandin.StarteAsync(datei);
-		using var _ = dienst;
-		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
-		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
-		try
+		await Dienststandin.MitSaatAsync("fahrzeuglagen", lage, Dienststandin.Ben, async api =>
 		{
-			using var dienste = Programm.Baue();
-			await Dienststandin.AnmeldenAsync(dienste, Dienststandin.Ben);
-			var jetzt = await dienste.GetRequiredService<ApiClient>().FahrzeuglageAsync(0, "Scania", "R", TestContext.Current.CancellationToken);
+			var jetzt = await api.FahrzeuglageAsync(0, "Scania", "R", TestContext.Current.CancellationToken);
 			Assert.Equal((210, Pannenstand.Keine), (jetzt.LkwId, jetzt.Panne));
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
-		}
+		});
 	}
 }

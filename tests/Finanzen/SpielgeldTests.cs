@@ -1,5 +1,4 @@
 using System.Text.Json;
-using System.Text.Json.Nodes;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using MibeNix.Contracts.Companies;
@@ -106,7 +105,7 @@ public class SpielgeldTests
 		var kredit = JsonSerializer.SerializeToNode(new Kreditzeile(900, 10000, schuld, schuld, Kreditregeln.Rate(schuld), jetzt.AddDays(-15),
 			jetzt.AddDays(-8), true, false), JsonSerializerOptions.Web)!;
 		kredit["_firma"] = 1;
-		await MitSaatAsync("kredite", kredit, Dienststandin.Anna, async api =>
+		await Dienststandin.MitSaatAsync("kredite", kredit, Dienststandin.Anna, async api =>
 		{
 			var stand = Assert.Single(await api.KrediteAsync());
 			Assert.Equal(schuld - 2 * Kreditregeln.Rate(schuld), stand.Rest);
@@ -126,7 +125,7 @@ public class SpielgeldTests
 		var zweig = JsonSerializer.SerializeToNode(new Niederlassungszeile(700, "Berlin", "Deutschland", 0, "", 3, 3, 1, 1, 0,
 			DateTime.UtcNow.AddDays(-30), [lkw], []), JsonSerializerOptions.Web)!;
 		zweig["_firma"] = 1;
-		await MitSaatAsync("niederlassungen", zweig, Dienststandin.Anna, async api =>
+		await Dienststandin.MitSaatAsync("niederlassungen", zweig, Dienststandin.Anna, async api =>
 			Assert.Equal([-(long)(Mietregeln.Wochenmiete(100_000) * 100), -(long)(Mietregeln.Wochenmiete(100_000) * 100)],
 				(await api.SpeditionskontoAsync()).Buchungen.Where(b => b.Reference == "Miete MAN TGX").Select(b => b.AmountCents)));
 	}
@@ -141,34 +140,10 @@ public class SpielgeldTests
 		var wagen = JsonSerializer.SerializeToNode(new Privatwagen(900, 0, "MAN TGX", 1000, 9_000_000, DateTime.UtcNow.AddDays(-1), false, true),
 			JsonSerializerOptions.Web)!;
 		wagen["_nutzer"] = 3;
-		await MitSaatAsync("privatwagen", wagen, Dienststandin.Clara, async api =>
+		await Dienststandin.MitSaatAsync("privatwagen", wagen, Dienststandin.Clara, async api =>
 		{
 			Assert.True(Assert.Single((await api.PrivatlkwAsync()).Eigene).Gesperrt);
 			Assert.Contains(await api.PostfachAsync(), z => z.Titel == Privatlkwregeln.Sperrtitel);
 		});
-	}
-
-	/// <summary>Meldet den Spieler bei einem eigenen Dienst an, dessen Saat die Sammlung mit dem einen Eintrag trägt, und prüft dort.</summary>
-	private static async Task MitSaatAsync(string sammlung, JsonNode eintrag, string spieler, Func<ApiClient, Task> pruefe)
-	{
-		var saat = JsonNode.Parse(File.ReadAllText(Path.Combine(Standin.Ordner("dienst"), "saat.json")), null,
-			new() { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true })!;
-		saat["sammlungen"]![sammlung] = new JsonArray(eintrag);
-		var datei = Path.Combine(Path.GetTempPath(), $"saat-{Guid.NewGuid():N}.json");
-		File.WriteAllText(datei, saat.ToJsonString());
-		var (dienst, adresse) = await Dienststandin.StarteAsync(datei);
-		using var _ = dienst;
-		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
-		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
-		try
-		{
-			using var dienste = Programm.Baue();
-			await Dienststandin.AnmeldenAsync(dienste, spieler);
-			await pruefe(dienste.GetRequiredService<ApiClient>());
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
-		}
 	}
 }
