@@ -102,6 +102,36 @@ public class DispoSeiteTests
 		foreach (var teil in teile) await api.FahrauftragAbbrechenAsync(teil.Id);
 	}
 
+	/// <summary>
+	/// Anna wählt im Frachtmarkt „Papier“ (Saat: Angebot #420), das sie inzwischen an anderer Stelle ganz holt; „Nehmen“ auf der alten Karte
+	/// sagt, dass die Fracht vergriffen ist. Ein eigener Dienst mit der Saat, damit #420 den anderen Tests bleibt.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Vergriffene_Fracht_sagt_die_Seite_an()
+	{
+		var (dienst, adresse) = await Dienststandin.StarteAsync();
+		using var _ = dienst;
+		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
+		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
+		try
+		{
+			using var anna = Programm.Baue();
+			await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
+			var dispo = anna.GetRequiredService<DispoViewModel>();
+			await dispo.InitializeAsync();
+			dispo.Bereich = Dispobereich.Angebote;
+			await Programm.WarteAsync(() => dispo.Markt.Any(a => a.Id == 420));
+			dispo.GewaehltesAngebot = dispo.Markt.Single(a => a.Id == 420);
+			await anna.GetRequiredService<ApiClient>().AngebotUebernehmenAsync(420);
+			await dispo.AngebotNehmenCommand.ExecuteAsync(null);
+			Assert.Equal(("Diese Fracht ist gerade vergriffen oder abgelaufen.", true), (dispo.Meldung, dispo.MeldungIstFehler));
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
+		}
+	}
+
 	/// <summary>Im Busunternehmen legt der Knopf der Seite eine Linie an, und ihre Strecke steht in der Liste der Seite.</summary>
 	[AvaloniaFact]
 	public async Task Buslinie_wird_angelegt_und_steht_in_der_Liste()

@@ -130,9 +130,11 @@ public static class Dispo
 
         app.MapPost("api/dispo/angebote/{id:int}/uebernehmen", (int id, decimal? tonnen, string? markt, Ich ich, Melder melder) =>
         {
-            var a = ich.Lager.Eintrag<Frachtangebot>("frachtangebote", id, null) ?? throw Fehler.NichtDa();
-            // Eine Teilmenge bekommt ihren Anteil am Preis; der Rest bleibt mit dem übrigen Preis im Markt.
+            // Was der Markt nicht mehr zeigt (schon geholt oder abgelaufen), ist vergriffen.
+            var a = Angebote(ich, null).FirstOrDefault(x => x.Id == id) ?? throw Fehler.Ungueltig("vergriffen");
+            // Eine Teilmenge bekommt ihren Anteil am Preis; der Rest bleibt mit dem übrigen Preis im Markt (Teil und Rest je 5 t).
             var teil = tonnen is { } t && t < a.Tonnen ? t : a.Tonnen;
+            if (!Frachtmarktregeln.TeilmengeTaugt(a.Tonnen, teil)) throw Fehler.Ungueltig("menge");
             var preis = Frachtmarktregeln.Teilpreis(a.PreisCents, a.Tonnen, teil);
             if (teil < a.Tonnen) ich.Lager.Setze("frachtangebote", id, a with { Tonnen = a.Tonnen - teil, PreisCents = a.PreisCents - preis }, null);
             else ich.Lager.Entferne("frachtangebote", id, null);
