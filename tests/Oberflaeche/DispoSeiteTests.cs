@@ -102,6 +102,19 @@ public class DispoSeiteTests
 		foreach (var teil in teile) await api.FahrauftragAbbrechenAsync(teil.Id);
 	}
 
+	/// <summary>Plane 1 der Saat fährt fest für Ben: an den Fahrten ihrer Kette (Auftrag #430) lässt die Seite keinen anderen Fahrer wählen.</summary>
+	[AvaloniaFact]
+	public async Task Fester_Fahrer_des_Anhaengers_bleibt_an_seinen_Fahrten()
+	{
+		using var anna = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
+		var dispo = anna.GetRequiredService<DispoViewModel>();
+		await dispo.InitializeAsync();
+		var fahrten = dispo.Trailer.Single(z => z.AnhaengerId == 211).Kette.Where(g => g.Auftrag?.Id == 430).ToArray();
+		Assert.NotEmpty(fahrten);
+		Assert.All(fahrten.Select(g => g.KannFahrerWaehlen), Assert.False);
+	}
+
 	/// <summary>
 	/// Anna wählt im Frachtmarkt „Papier“ (Saat: Angebot #420), das sie inzwischen an anderer Stelle ganz holt; „Nehmen“ auf der alten Karte
 	/// sagt, dass die Fracht vergriffen ist. Ein eigener Dienst mit der Saat, damit #420 den anderen Tests bleibt.

@@ -314,7 +314,10 @@ public static class Dispo
         var firma = ich.MeineFirma;
         var zweige = Niederlassungen.Meine(ich);
         var anhaenger = Anhaenger(ich);
-        return new Dispoansicht(Liste(ich.Lager, firma.Id), markt == "nein" ? [] : Angebote(ich, null).ToArray(),
+        // Jede Zuteilung trägt den festen Fahrer ihres Anhängers, wie er jetzt steht (Disporegeln.ErlaubteFahrer).
+        var auftraege = Liste(ich.Lager, firma.Id).Select(a => a with { Zuteilungen = [.. a.Zuteilungen
+            .Select(z => z with { FesterFahrerId = anhaenger.FirstOrDefault(x => x.Id == z.AnhaengerId)?.FahrerId })] }).ToArray();
+        return new Dispoansicht(auftraege, markt == "nein" ? [] : Angebote(ich, null).ToArray(),
             Personal.Mitglieder(ich).Select(m =>
             {
                 var a = anhaenger.FirstOrDefault(x => x.FahrerId == m.UserId);
