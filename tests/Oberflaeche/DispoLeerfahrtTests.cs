@@ -41,4 +41,38 @@ public class DispoLeerfahrtTests
 		}
 		finally { await api.FahrauftragZuteilenAsync(430, 2, 211); }
 	}
+
+	/// <summary>
+	/// Anna plant Ben zu #430 erst die Anfahrt von Sellplan zu Tradeaux in Berlin, dann die beladene Fahrt nach Dresden. Ist die Anfahrt da,
+	/// meldet Bens Programm, sobald das Spiel rollt, den Beginn der beladenen Fahrt: die Dispo sieht sie gefahren. Danach hat Ben #430 wieder.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Nach_der_Anfahrt_meldet_Bens_Programm_den_Beginn_der_beladenen_Fahrt()
+	{
+		using var anna = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
+		var api = anna.GetRequiredService<ApiClient>();
+		try
+		{
+			await api.FahrauftragEtappenAsync(430, 2, new Etappenplanwunsch([new(Etappenart.LeerHin, "Berlin", "Berlin", 0, "Sellplan", "Tradeaux"),
+				new(Etappenart.Beladen, "Berlin", "Dresden", 20, "Tradeaux", "Sellplan")]));
+			await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Ben);
+			var ben = Programm.Dienste.GetRequiredService<ApiClient>();
+			await ben.AnkunftMeldenAsync((await ben.DispoplanAsync()).Jetzt!.Id, new Ankunftsmeldung(0, 10250.5, -8410.2, false, 0));
+			await Programm.Dienste.GetRequiredService<Etappenwache>().LadeAsync();
+			using (var spiel = Standin.Spiel("""
+				{ "takt": 50, "start": { "x": 10250.5, "z": -8410.2 },
+				  "schritte": [ { "was": "warten", "sekunden": 3 }, { "was": "fahren", "km": 0.5, "kmh": 30, "sekunden": 0, "nach": { "x": 10300.5, "z": -8410.2 } },
+				    { "was": "warten", "sekunden": 2 } ] }
+				"""))
+				await spiel.Ende.WaitAsync(TimeSpan.FromSeconds(30), TestContext.Current.CancellationToken);
+			var fahrt = (await api.DispoAsync()).Auftraege.Single(a => a.Id == 430).AlleEtappen.Single(e => e.Beladen);
+			Assert.True(fahrt.Faehrt);
+		}
+		finally
+		{
+			await api.FahrauftragZuteilungEntfernenAsync(430, 2);
+			await api.FahrauftragZuteilenAsync(430, 2, 211);
+		}
+	}
 }

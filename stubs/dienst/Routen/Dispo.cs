@@ -423,7 +423,8 @@ public static class Dispo
         var erkennungstext = fahrt is null ? "" : erkannt ? $"Erkannt: die Fahrt im Spiel ist diese Etappe ({fahrt.CargoName}, {fahrt.SourceCity} → {fahrt.DestinationCity})."
             : $"Die Fahrt im Spiel ({fahrt.CargoName}, {fahrt.SourceCity} → {fahrt.DestinationCity}) passt nicht zum Plan.";
         return new Dispoplan(auftrag.Id, auftrag.Spiel, auftrag.Fracht, $"{auftrag.VonStadt} → {auftrag.NachStadt}", jetzt, danach,
-            auftrag.TonnenGefahren, auftrag.Tonnen, auftrag.FaelligAm, jetzt.Faehrt || Meine(ich).Any(p => p.Auftrag.Id == auftrag.Id && p.Etappe.Erledigt),
+            // Begonnen: der Beginn der jetzigen Etappe ist gemeldet (wie bei der Leerfahrt); bis dahin meldet ihn die Etappenwache.
+            auftrag.TonnenGefahren, auftrag.Tonnen, auftrag.FaelligAm, jetzt.Faehrt,
             // Die Ziele: die Plätze der Firma, zu der die Etappe fährt (Kaufstädte).
             [.. Plaetze(ich, auftrag.Spiel, jetzt.Nach, jetzt.NachFirma).Select(p => new Zielpunkt(p.Platz.X, p.Platz.Z))],
             Erkennung: erkannt ? Fahrterkennungsstand.Erkannt : Fahrterkennungsstand.Keine, Erkennungstext: erkennungstext,
