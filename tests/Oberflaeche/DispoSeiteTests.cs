@@ -78,6 +78,36 @@ public class DispoSeiteTests
 	}
 
 	/// <summary>
+	/// Zu #430 legt Anna an anderer Stelle eine Rückfracht an, während die Seite noch den Knopf dafür zeigt: gedrückt, sagt die Seite, dass
+	/// es sie schon gibt. Ein eigener Dienst mit der Saat, damit #430 den anderen Tests ohne Rückfracht bleibt.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Schon_angelegte_Rueckfracht_sagt_die_Seite_an()
+	{
+		var (dienst, adresse) = await Dienststandin.StarteAsync();
+		using var _ = dienst;
+		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
+		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
+		try
+		{
+			using var anna = Programm.Baue();
+			await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
+			var dispo = anna.GetRequiredService<DispoViewModel>();
+			await dispo.InitializeAsync();
+			var zeile = dispo.Trailer.Single(z => z.Rueckfrachthin?.Id == 430);
+			var api = anna.GetRequiredService<ApiClient>();
+			var start = (await api.RueckfrachtauswahlAsync(430, zeile.AnhaengerId)).Starts[0];
+			await api.RueckfrachtAnlegenAsync(430, new Rueckfrachtwunsch(zeile.AnhaengerId, start.Firma, start.Ladungen[0].Fracht, start.Ladungen[0].Ziele[0]));
+			await dispo.RueckfrachtWaehlenCommand.ExecuteAsync(zeile);
+			Assert.Equal(("Zu dieser Fracht gibt es schon eine Rückfracht.", true), (dispo.Meldung, dispo.MeldungIstFehler));
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
+		}
+	}
+
+	/// <summary>
 	/// Die Fracht „Bauholz“ (Saat: Angebot #422, Berlin → Dresden) in zwei Teilen geholt und der erste „Plane 1“ zugeteilt, bietet die Seite
 	/// den zweiten zum Dazuladen an; gedrückt, fahren beide als Sammelladung. Danach sind beide gestrichen, damit Bens Plan der der Saat bleibt.
 	/// </summary>

@@ -216,14 +216,12 @@ public static class Dispo
         });
 
         app.MapGet("api/dispo/{id:int}/rueckfracht/{anhaengerId:int}", (int id, int anhaengerId, Ich ich) =>
-            Rueckauswahl(ich, Auftrag(ich, id), Anhaenger(ich).FirstOrDefault(x => x.Id == anhaengerId) ?? throw Fehler.NichtDa()));
+            Rueckauswahl(ich, Rueckfrachthin(ich, id, anhaengerId), Anhaenger(ich).FirstOrDefault(x => x.Id == anhaengerId) ?? throw Fehler.NichtDa()));
 
         app.MapPost("api/dispo/{id:int}/rueckfracht", (int id, string? markt, Rueckfrachtwunsch w, Ich ich, Melder melder) =>
         {
-            var hin = Auftrag(ich, id);
+            var hin = Rueckfrachthin(ich, id, w.AnhaengerId);
             var a = Anhaenger(ich).FirstOrDefault(x => x.Id == w.AnhaengerId) ?? throw Fehler.NichtDa();
-            if (Liste(ich.Lager, ich.MeineFirma.Id).Any(x => x.RueckfrachtZu == hin.Id && x.Zustand != Fahrauftragszustand.Abgebrochen))
-                throw Fehler.Ungueltig("rueckfracht_da");
             var auswahl = Rueckauswahl(ich, hin, a);
             if (!Rueckfrachtregeln.Passt(auswahl, w)) throw Fehler.Ungueltig("rueckfracht_ungueltig");
             NeuerAuftrag(ich, Neu(ich, hin.Spiel, hin.NachStadt, w.VonFirma, hin.VonStadt, w.NachFirma, w.Fracht, auswahl.Tonnen,
@@ -592,6 +590,18 @@ public static class Dispo
             Firmen(ich, a.Spiel, stadt).Select(f => new Spielfirma(f, Kennung(f))),
             Orte(ich, a.Spiel).Where(o => o.Firma.Length > 0).Distinct().Select(o => new Ortsfirma(o.Stadt, o.Firma, Kennung(o.Firma))),
             km, frachten, zuordnungen, a.Kapazitaet, a.Ladung, a.Spiel));
+    }
+
+    /// <summary>
+    /// Die Hinfracht, zu der auf dem Anhänger eine Rückfracht geht (Rueckfrachtregeln.Moeglich); hat sie schon eine, rueckfracht_da,
+    /// sonst keine_rueckfracht.
+    /// </summary>
+    private static Fahrauftrag Rueckfrachthin(Ich ich, int id, int anhaengerId)
+    {
+        var alle = Liste(ich.Lager, ich.MeineFirma.Id);
+        var hin = alle.FirstOrDefault(a => a.Id == id) ?? throw Fehler.NichtDa();
+        if (alle.Any(x => x.RueckfrachtZu == hin.Id && x.Zustand != Fahrauftragszustand.Abgebrochen)) throw Fehler.Ungueltig("rueckfracht_da");
+        return Rueckfrachtregeln.Moeglich(hin, anhaengerId, alle) ? hin : throw Fehler.Ungueltig("keine_rueckfracht");
     }
 
     /// <summary>Die Rückfracht zur Hinfracht: von deren Ziel zu deren Start, mit den Frachten, die dort auf den Anhänger passen.</summary>
