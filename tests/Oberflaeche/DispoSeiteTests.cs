@@ -20,6 +20,29 @@ namespace MibeNix.Tests.Oberflaeche;
 [Collection(Dienstsammlung.Name)]
 public class DispoSeiteTests
 {
+	/// <summary>
+	/// Annas Dispo gegen einen eigenen Dienst mit der Saat, für einen Test, der die Saat ändert, die die anderen Tests brauchen.
+	/// </summary>
+	private static async Task MitEigenemDienstAsync(Func<ServiceProvider, DispoViewModel, Task> was)
+	{
+		var (dienst, adresse) = await Dienststandin.StarteAsync();
+		using var _ = dienst;
+		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
+		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
+		try
+		{
+			using var anna = Programm.Baue();
+			await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
+			var dispo = anna.GetRequiredService<DispoViewModel>();
+			await dispo.InitializeAsync();
+			await was(anna, dispo);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
+		}
+	}
+
 	/// <summary>Klappt die Aufträge der Planung auf, wie der Knopf „Aufträge“ neben ihrem Titel; zu Beginn sind sie zugeklappt.</summary>
 	private static async Task KlappeAuftraegeAufAsync(Window fenster)
 	{
@@ -84,27 +107,15 @@ public class DispoSeiteTests
 	[AvaloniaFact]
 	public async Task Schon_angelegte_Rueckfracht_sagt_die_Seite_an()
 	{
-		var (dienst, adresse) = await Dienststandin.StarteAsync();
-		using var _ = dienst;
-		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
-		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
-		try
+		await MitEigenemDienstAsync(async (anna, dispo) =>
 		{
-			using var anna = Programm.Baue();
-			await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
-			var dispo = anna.GetRequiredService<DispoViewModel>();
-			await dispo.InitializeAsync();
 			var zeile = dispo.Trailer.Single(z => z.Rueckfrachthin?.Id == 430);
 			var api = anna.GetRequiredService<ApiClient>();
 			var start = (await api.RueckfrachtauswahlAsync(430, zeile.AnhaengerId)).Starts[0];
 			await api.RueckfrachtAnlegenAsync(430, new Rueckfrachtwunsch(zeile.AnhaengerId, start.Firma, start.Ladungen[0].Fracht, start.Ladungen[0].Ziele[0]));
 			await dispo.RueckfrachtWaehlenCommand.ExecuteAsync(zeile);
 			Assert.Equal(("Zu dieser Fracht gibt es schon eine Rückfracht.", true), (dispo.Meldung, dispo.MeldungIstFehler));
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
-		}
+		});
 	}
 
 	/// <summary>
@@ -152,27 +163,15 @@ public class DispoSeiteTests
 	[AvaloniaFact]
 	public async Task Vergriffene_Fracht_sagt_die_Seite_an()
 	{
-		var (dienst, adresse) = await Dienststandin.StarteAsync();
-		using var _ = dienst;
-		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
-		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
-		try
+		await MitEigenemDienstAsync(async (anna, dispo) =>
 		{
-			using var anna = Programm.Baue();
-			await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
-			var dispo = anna.GetRequiredService<DispoViewModel>();
-			await dispo.InitializeAsync();
 			dispo.Bereich = Dispobereich.Angebote;
 			await Programm.WarteAsync(() => dispo.Markt.Any(a => a.Id == 420));
 			dispo.GewaehltesAngebot = dispo.Markt.Single(a => a.Id == 420);
 			await anna.GetRequiredService<ApiClient>().AngebotUebernehmenAsync(420);
 			await dispo.AngebotNehmenCommand.ExecuteAsync(null);
 			Assert.Equal(("Diese Fracht ist gerade vergriffen oder abgelaufen.", true), (dispo.Meldung, dispo.MeldungIstFehler));
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
-		}
+		});
 	}
 
 	/// <summary>Im Busunternehmen legt der Knopf der Seite eine Linie an, und ihre Strecke steht in der Liste der Seite.</summary>
