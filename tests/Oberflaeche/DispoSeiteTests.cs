@@ -20,6 +20,29 @@ namespace MibeNix.Tests.Oberflaeche;
 [Collection(Dienstsammlung.Name)]
 public class DispoSeiteTests
 {
+	/// <summary>
+	/// Annas Dispo gegen einen eigenen Dienst mit der Saat, für einen Test, der die Saat ändert, die die anderen Tests brauchen.
+	/// </summary>
+	private static async Task MitEigenemDienstAsync(Func<ServiceProvider, DispoViewModel, Task> was)
+	{
+		var (dienst, adresse) = await Dienststandin.StarteAsync();
+		using var _ = dienst;
+		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
+		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
+		try
+		{
+			using var anna = Programm.Baue();
+			await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
+			var dispo = anna.GetRequiredService<DispoViewModel>();
+			await dispo.InitializeAsync();
+			await was(anna, dispo);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
+		}
+	}
+
 	/// <summary>Klappt die Aufträge der Planung auf, wie der Knopf „Aufträge“ neben ihrem Titel; zu Beginn sind sie zugeklappt.</summary>
 	private static async Task KlappeAuftraegeAufAsync(Window fenster)
 	{
@@ -78,6 +101,24 @@ public class DispoSeiteTests
 	}
 
 	/// <summary>
+	/// Zu #430 legt Anna an anderer Stelle eine Rückfracht an, während die Seite noch den Knopf dafür zeigt: gedrückt, sagt die Seite, dass
+	/// es sie schon gibt. Ein eigener Dienst mit der Saat, damit #430 den anderen Tests ohne Rückfracht bleibt.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Schon_angelegte_Rueckfracht_sagt_die_Seite_an()
+	{
+		await MitEigenemDienstAsync(async (anna, dispo) =>
+		{
+			var zeile = dispo.Trailer.Single(z => z.Rueckfrachthin?.Id == 430);
+			var api = anna.GetRequiredService<ApiClient>();
+			var start = (await api.RueckfrachtauswahlAsync(430, zeile.AnhaengerId)).Starts[0];
+			await api.RueckfrachtAnlegenAsync(430, new Rueckfrachtwunsch(zeile.AnhaengerId, start.Firma, start.Ladungen[0].Fracht, start.Ladungen[0].Ziele[0]));
+			await dispo.RueckfrachtWaehlenCommand.ExecuteAsync(zeile);
+			Assert.Equal(("Zu dieser Fracht gibt es schon eine Rückfracht.", true), (dispo.Meldung, dispo.MeldungIstFehler));
+		});
+	}
+
+	/// <summary>
 	/// Die Fracht „Bauholz“ (Saat: Angebot #422, Berlin → Dresden) in zwei Teilen geholt und der erste „Plane 1“ zugeteilt, bietet die Seite
 	/// den zweiten zum Dazuladen an; gedrückt, fahren beide als Sammelladung. Danach sind beide gestrichen, damit Bens Plan der der Saat bleibt.
 	/// </summary>
@@ -100,6 +141,37 @@ public class DispoSeiteTests
 		await Programm.WarteAsync(Sammelladung);
 		Assert.True(Sammelladung());
 		foreach (var teil in teile) await api.FahrauftragAbbrechenAsync(teil.Id);
+	}
+
+	/// <summary>Plane 1 der Saat fährt fest für Ben: an den Fahrten ihrer Kette (Auftrag #430) lässt die Seite keinen anderen Fahrer wählen.</summary>
+	[AvaloniaFact]
+	public async Task Fester_Fahrer_des_Anhaengers_bleibt_an_seinen_Fahrten()
+	{
+		using var anna = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
+		var dispo = anna.GetRequiredService<DispoViewModel>();
+		await dispo.InitializeAsync();
+		var fahrten = dispo.Trailer.Single(z => z.AnhaengerId == 211).Kette.Where(g => g.Auftrag?.Id == 430).ToArray();
+		Assert.NotEmpty(fahrten);
+		Assert.All(fahrten.Select(g => g.KannFahrerWaehlen), Assert.False);
+	}
+
+	/// <summary>
+	/// Anna wählt im Frachtmarkt „Papier“ (Saat: Angebot #420), das sie inzwischen an anderer Stelle ganz holt; „Nehmen“ auf der alten Karte
+	/// sagt, dass die Fracht vergriffen ist. Ein eigener Dienst mit der Saat, damit #420 den anderen Tests bleibt.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Vergriffene_Fracht_sagt_die_Seite_an()
+	{
+		await MitEigenemDienstAsync(async (anna, dispo) =>
+		{
+			dispo.Bereich = Dispobereich.Angebote;
+			await Programm.WarteAsync(() => dispo.Markt.Any(a => a.Id == 420));
+			dispo.GewaehltesAngebot = dispo.Markt.Single(a => a.Id == 420);
+			await anna.GetRequiredService<ApiClient>().AngebotUebernehmenAsync(420);
+			await dispo.AngebotNehmenCommand.ExecuteAsync(null);
+			Assert.Equal(("Diese Fracht ist gerade vergriffen oder abgelaufen.", true), (dispo.Meldung, dispo.MeldungIstFehler));
+		});
 	}
 
 	/// <summary>Im Busunternehmen legt der Knopf der Seite eine Linie an, und ihre Strecke steht in der Liste der Seite.</summary>

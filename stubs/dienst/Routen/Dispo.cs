@@ -130,9 +130,11 @@ public static class Dispo
 
         app.MapPost("api/dispo/angebote/{id:int}/uebernehmen", (int id, decimal? tonnen, string? markt, Ich ich, Melder melder) =>
         {
-            var a = ich.Lager.Eintrag<Frachtangebot>("frachtangebote", id, null) ?? throw Fehler.NichtDa();
-            // Eine Teilmenge bekommt ihren Anteil am Preis; der Rest bleibt mit dem übrigen Preis im Markt.
+            // Was der Markt nicht mehr zeigt (schon geholt oder abgelaufen), ist vergriffen.
+            var a = Angebote(ich, null).FirstOrDefault(x => x.Id == id) ?? throw Fehler.Ungueltig("vergriffen");
+            // Eine Teilmenge bekommt ihren Anteil am Preis; der Rest bleibt mit dem übrigen Preis im Markt (Teil und Rest je 5 t).
             var teil = tonnen is { } t && t < a.Tonnen ? t : a.Tonnen;
+            if (!Frachtmarktregeln.TeilmengeTaugt(a.Tonnen, teil)) throw Fehler.Ungueltig("menge");
             var preis = Frachtmarktregeln.Teilpreis(a.PreisCents, a.Tonnen, teil);
             if (teil < a.Tonnen) ich.Lager.Setze("frachtangebote", id, a with { Tonnen = a.Tonnen - teil, PreisCents = a.PreisCents - preis }, null);
             else ich.Lager.Entferne("frachtangebote", id, null);
@@ -214,14 +216,12 @@ public static class Dispo
         });
 
         app.MapGet("api/dispo/{id:int}/rueckfracht/{anhaengerId:int}", (int id, int anhaengerId, Ich ich) =>
-            Rueckauswahl(ich, Auftrag(ich, id), Anhaenger(ich).FirstOrDefault(x => x.Id == anhaengerId) ?? throw Fehler.NichtDa()));
+            Rueckauswahl(ich, Rueckfrachthin(ich, id, anhaengerId), Anhaenger(ich).FirstOrDefault(x => x.Id == anhaengerId) ?? throw Fehler.NichtDa()));
 
         app.MapPost("api/dispo/{id:int}/rueckfracht", (int id, string? markt, Rueckfrachtwunsch w, Ich ich, Melder melder) =>
         {
-            var hin = Auftrag(ich, id);
+            var hin = Rueckfrachthin(ich, id, w.AnhaengerId);
             var a = Anhaenger(ich).FirstOrDefault(x => x.Id == w.AnhaengerId) ?? throw Fehler.NichtDa();
-            if (Liste(ich.Lager, ich.MeineFirma.Id).Any(x => x.RueckfrachtZu == hin.Id && x.Zustand != Fahrauftragszustand.Abgebrochen))
-                throw Fehler.Ungueltig("rueckfracht_da");
             var auswahl = Rueckauswahl(ich, hin, a);
             if (!Rueckfrachtregeln.Passt(auswahl, w)) throw Fehler.Ungueltig("rueckfracht_ungueltig");
             NeuerAuftrag(ich, Neu(ich, hin.Spiel, hin.NachStadt, w.VonFirma, hin.VonStadt, w.NachFirma, w.Fracht, auswahl.Tonnen,
@@ -312,7 +312,10 @@ public static class Dispo
         var firma = ich.MeineFirma;
         var zweige = Niederlassungen.Meine(ich);
         var anhaenger = Anhaenger(ich);
-        return new Dispoansicht(Liste(ich.Lager, firma.Id), markt == "nein" ? [] : Angebote(ich, null).ToArray(),
+        // Jede Zuteilung trägt den festen Fahrer ihres Anhängers, wie er jetzt steht (Disporegeln.ErlaubteFahrer).
+        var auftraege = Liste(ich.Lager, firma.Id).Select(a => a with { Zuteilungen = [.. a.Zuteilungen
+            .Select(z => z with { FesterFahrerId = anhaenger.FirstOrDefault(x => x.Id == z.AnhaengerId)?.FahrerId })] }).ToArray();
+        return new Dispoansicht(auftraege, markt == "nein" ? [] : Angebote(ich, null).ToArray(),
             Personal.Mitglieder(ich).Select(m =>
             {
                 var a = anhaenger.FirstOrDefault(x => x.FahrerId == m.UserId);
@@ -418,7 +421,8 @@ public static class Dispo
         var erkennungstext = fahrt is null ? "" : erkannt ? $"Erkannt: die Fahrt im Spiel ist diese Etappe ({fahrt.CargoName}, {fahrt.SourceCity} → {fahrt.DestinationCity})."
             : $"Die Fahrt im Spiel ({fahrt.CargoName}, {fahrt.SourceCity} → {fahrt.DestinationCity}) passt nicht zum Plan.";
         return new Dispoplan(auftrag.Id, auftrag.Spiel, auftrag.Fracht, $"{auftrag.VonStadt} → {auftrag.NachStadt}", jetzt, danach,
-            auftrag.TonnenGefahren, auftrag.Tonnen, auftrag.FaelligAm, jetzt.Faehrt || Meine(ich).Any(p => p.Auftrag.Id == auftrag.Id && p.Etappe.Erledigt),
+            // Begonnen: der Beginn der jetzigen Etappe ist gemeldet (wie bei der Leerfahrt); bis dahin meldet ihn die Etappenwache.
+            auftrag.TonnenGefahren, auftrag.Tonnen, auftrag.FaelligAm, jetzt.Faehrt,
             // Die Ziele: die Plätze der Firma, zu der die Etappe fährt (Kaufstädte).
             [.. Plaetze(ich, auftrag.Spiel, jetzt.Nach, jetzt.NachFirma).Select(p => new Zielpunkt(p.Platz.X, p.Platz.Z))],
             Erkennung: erkannt ? Fahrterkennungsstand.Erkannt : Fahrterkennungsstand.Keine, Erkennungstext: erkennungstext,
@@ -586,6 +590,18 @@ public static class Dispo
             Firmen(ich, a.Spiel, stadt).Select(f => new Spielfirma(f, Kennung(f))),
             Orte(ich, a.Spiel).Where(o => o.Firma.Length > 0).Distinct().Select(o => new Ortsfirma(o.Stadt, o.Firma, Kennung(o.Firma))),
             km, frachten, zuordnungen, a.Kapazitaet, a.Ladung, a.Spiel));
+    }
+
+    /// <summary>
+    /// Die Hinfracht, zu der auf dem Anhänger eine Rückfracht geht (Rueckfrachtregeln.Moeglich); hat sie schon eine, rueckfracht_da,
+    /// sonst keine_rueckfracht.
+    /// </summary>
+    private static Fahrauftrag Rueckfrachthin(Ich ich, int id, int anhaengerId)
+    {
+        var alle = Liste(ich.Lager, ich.MeineFirma.Id);
+        var hin = alle.FirstOrDefault(a => a.Id == id) ?? throw Fehler.NichtDa();
+        if (alle.Any(x => x.RueckfrachtZu == hin.Id && x.Zustand != Fahrauftragszustand.Abgebrochen)) throw Fehler.Ungueltig("rueckfracht_da");
+        return Rueckfrachtregeln.Moeglich(hin, anhaengerId, alle) ? hin : throw Fehler.Ungueltig("keine_rueckfracht");
     }
 
     /// <summary>Die Rückfracht zur Hinfracht: von deren Ziel zu deren Start, mit den Frachten, die dort auf den Anhänger passen.</summary>
