@@ -204,7 +204,13 @@ public sealed class Dienststandin : IAsyncLifetime
 		saat["sammlungen"]![sammlung] = new JsonArray(eintrag);
 		var datei = Path.Combine(Path.GetTempPath(), $"saat-{Guid.NewGuid():N}.json");
 		File.WriteAllText(datei, saat.ToJsonString());
-		var (dienst, adresse) = await StarteAsync(datei);
+		await MitEigenemDienstAsync(spieler, dienste => pruefe(dienste.GetRequiredService<ApiClient>()), datei);
+	}
+
+	/// <summary>Meldet den Spieler bei einem eigenen Dienst an, mit der genannten Saat oder der des Dienstes, und prüft dort.</summary>
+	public static async Task MitEigenemDienstAsync(string spieler, Func<ServiceProvider, Task> pruefe, params string[] saat)
+	{
+		var (dienst, adresse) = await StarteAsync(saat);
 		using var _ = dienst;
 		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
 		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
@@ -212,7 +218,7 @@ public sealed class Dienststandin : IAsyncLifetime
 		{
 			using var dienste = Programm.Baue();
 			await AnmeldenAsync(dienste, spieler);
-			await pruefe(dienste.GetRequiredService<ApiClient>());
+			await pruefe(dienste);
 		}
 		finally
 		{

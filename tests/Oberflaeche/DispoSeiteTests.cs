@@ -23,25 +23,13 @@ public class DispoSeiteTests
 	/// <summary>
 	/// Annas Dispo gegen einen eigenen Dienst mit der Saat, für einen Test, der die Saat ändert, die die anderen Tests brauchen.
 	/// </summary>
-	private static async Task MitEigenemDienstAsync(Func<ServiceProvider, DispoViewModel, Task> was)
-	{
-		var (dienst, adresse) = await Dienststandin.StarteAsync();
-		using var _ = dienst;
-		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
-		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
-		try
+	private static Task MitEigenemDienstAsync(Func<ServiceProvider, DispoViewModel, Task> was) =>
+		Dienststandin.MitEigenemDienstAsync(Dienststandin.Anna, async anna =>
 		{
-			using var anna = Programm.Baue();
-			await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
 			var dispo = anna.GetRequiredService<DispoViewModel>();
 			await dispo.InitializeAsync();
 			await was(anna, dispo);
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
-		}
-	}
+		});
 
 	/// <summary>Klappt die Aufträge der Planung auf, wie der Knopf „Aufträge“ neben ihrem Titel; zu Beginn sind sie zugeklappt.</summary>
 	private static async Task KlappeAuftraegeAufAsync(Window fenster)
