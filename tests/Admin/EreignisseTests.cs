@@ -41,4 +41,29 @@ public class EreignisseTests
 		Assert.Equal(((ISolidColorBrush)panel.FindResource("PsBrushPause")!).Color, ((ISolidColorBrush)Punkt()!.Fill!).Color);
 		panel.Close();
 	}
+
+	/// <summary>
+	/// Ein Moderator öffnet eine Gruppe mit Ursache App: "Gefixt" bleibt zu (Ereigniswissen.DarfGefixt, erst ein Superadmin),
+	/// und setzt er sie doch, nennt die Absage den Grund aus Ereigniswissen.Gefixtsperre.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Moderator_setzt_App_Fehler_nicht_auf_gefixt()
+	{
+		using var fahrer = Programm.Baue();
+		using var team = Programm.Baue();
+		using var moderator = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Ben);
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Anna);
+		await Dienststandin.AnmeldenAsync(moderator, "76561198000000077");
+		await team.GetRequiredService<ApiClient>().SystemrolleSetzenAsync(moderator.GetRequiredService<SessionState>().User!.Id, Systemrolle.Moderator);
+		var aktion = "Speichern " + Guid.NewGuid().ToString("N")[..6];
+		await fahrer.GetRequiredService<ApiClient>().MeldeFehlerAsync(new Fehlermeldung("Fahrt", aktion, "Datei kaputt"));
+
+		var vm = moderator.GetRequiredService<AdminpanelViewModel>();
+		await vm.LadeEreignisseCommand.ExecuteAsync(null);
+		await vm.OeffneEreignisgruppeCommand.ExecuteAsync(vm.Ereignislage!.Gruppen.Single(g => g.Aktion == aktion));
+		Assert.False(vm.Ereignisdetail!.DarfGefixt);
+		await vm.MeldeEreignisGefixtCommand.ExecuteAsync(null);
+		Assert.Equal(Ereigniswissen.Gefixtsperre("App"), vm.Fehler);
+	}
 }

@@ -833,9 +833,11 @@ public static class Adminbetrieb
             };
         });
         g.MapGet("lage", (Ich ich) => Ereignislage(ich.Lager));
-        g.MapGet("gruppe", (string regel, Ich ich) => new Ereignisdetail
+        g.MapGet("gruppe", (string regel, Ich ich) => Gruppen(ich.Lager).FirstOrDefault(r => r.Regel == regel) is not { } gruppe ? throw MibeNix.Stubs.Dienst.Fehler.NichtDa() : new Ereignisdetail
         {
-            Gruppe = Gruppen(ich.Lager).FirstOrDefault(r => r.Regel == regel) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa(), DarfGefixt = true,
+            // Auf gefixt setzen darf nach Ereigniswissen.DarfGefixt, wer es darf (Server und App erst ein Superadmin); sonst sagt Gefixtsperre, warum nicht.
+            Gruppe = gruppe, DarfGefixt = Ereigniswissen.DarfGefixt(ich.Nutzer.Systemrolle, gruppe.Ursache),
+            Gefixtsperre = Ereigniswissen.DarfGefixt(ich.Nutzer.Systemrolle, gruppe.Ursache) ? "" : Ereigniswissen.Gefixtsperre(gruppe.Ursache),
             // Erklärung und Schritte aus der Regel der Gruppe, wie Gruppen sie einordnet.
             Erklaerung = Einordnen(Fehlerzeilen(ich.Lager).Last(f => Regel(f) == regel)).Erklaerung, Schritte = Einordnen(Fehlerzeilen(ich.Lager).Last(f => Regel(f) == regel)).Schritte,
             Roh = string.Join("\n", Fehlerzeilen(ich.Lager).Where(f => Regel(f) == regel).Select(f => f.Meldung)),
@@ -893,7 +895,11 @@ public static class Adminbetrieb
 
     private static IResult Fehlerzustand(Ich ich, Func<Fehlerzeile, bool> welche, int zustand, string? notiz)
     {
-        var ids = Fehlerzeilen(ich.Lager).Where(welche).Select(f => f.Id).ToHashSet();
+        var zeilen = Fehlerzeilen(ich.Lager).Where(welche).ToList();
+        // Gefixt setzt nur, wer es nach Ereigniswissen.DarfGefixt für die Ursache jeder Meldung darf; die Absage nennt Gefixtsperre.
+        if (zustand == 2 && zeilen.Select(f => Einordnen(f).Ursache).FirstOrDefault(u => !Ereigniswissen.DarfGefixt(ich.Nutzer.Systemrolle, u)) is { } ursache)
+            throw new MibeNix.Stubs.Dienst.Fehler(StatusCodes.Status403Forbidden, "forbidden", Ereigniswissen.Gefixtsperre(ursache));
+        var ids = zeilen.Select(f => f.Id).ToHashSet();
         foreach (var o in ich.Lager.Sammlung("fehlermeldungen").Where(o => ids.Contains((int)o["id"]!)))
             o.Setze(new { _zustand = zustand, _notiz = notiz ?? (string?)o["_notiz"] });
         Zeilen.Vermerke(ich, "fehlerberichte", 0, "zustand", null, $"{ids.Count} → {zustand}");
