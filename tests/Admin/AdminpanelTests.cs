@@ -143,6 +143,21 @@ public class AdminpanelTests
 		panel.Close();
 	}
 
+	/// <summary>Bens Akte prüft seinen Führerschein, wie er ihn unter Papiere hat, statt "keine Angabe".</summary>
+	[AvaloniaFact]
+	public async Task Akte_prueft_den_Fuehrerschein()
+	{
+		using var fahrer = Programm.Baue();
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Ben);
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Anna);
+		var schein = Assert.Single((await fahrer.GetRequiredService<ApiClient>().FuehrerscheinAsync()).Scheine);
+		var vm = team.GetRequiredService<AdminpanelViewModel>();
+		await vm.OeffneBenutzerCommand.ExecuteAsync(new Benutzerzeile { Id = fahrer.GetRequiredService<SessionState>().User!.Id });
+
+		Assert.Contains(vm.Akte!.Pruefungen, p => p.Titel.StartsWith("Führerschein") && p.Zeile.EndsWith(schein.GueltigBis.ToLocalTime().ToString("dd.MM.yyyy")));
+	}
+
 	/// <summary>"Logs öffnen" in Bens Akte wechselt in den Bereich Fehler.</summary>
 	[AvaloniaFact]
 	public async Task Logs_oeffnen_wechselt_zu_Fehler()

@@ -390,6 +390,8 @@ public static class Admin
             OffeneTickets = l.Alle<Ticket>("tickets", o => (int?)o["userId"] == n.Id).Where(t => t.IstOffen)
                 .Select(t => new Steckbriefticket { Id = t.Id, Betreff = t.Betreff }).ToArray(),
             Teamnotizen = akte["teamnotizen"]?.Deserialize<Teamnotiz[]>(Lager.Json) ?? [],
+            // Seine Führerscheine, wie api/fuehrerschein sie führt; die Akte prüft den knappsten (Aktenregeln.KnappsterSchein).
+            Fuehrerscheine = [.. l.Sammlung("fuehrerscheine").Where(o => (int?)o["_nutzer"] == n.Id).Select(o => o.Als<Fuehrerschein>())],
             Verwarnungen = akte["verwarnungen"]?.Deserialize<Verwarnung[]>(Lager.Json) ?? [],
             Verlauf = Verlauf(l, n.Id, fahrten),
             // Seine Meldungen der letzten Aktenregeln.Logtage Tage je Bereich und Aktion, die jüngste zuerst.
