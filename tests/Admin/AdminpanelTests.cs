@@ -158,6 +158,30 @@ public class AdminpanelTests
 		Assert.Contains(vm.Akte!.Pruefungen, p => p.Titel.StartsWith("Führerschein") && p.Zeile.EndsWith(schein.GueltigBis.ToLocalTime().ToString("dd.MM.yyyy")));
 	}
 
+	/// <summary>
+	/// Drei Konten melden dasselbe Gerät: das dritte steht unter Bot-Verdacht (Botregeln.Mehrfachkonten), und seine Akte zeigt die
+	/// Bot-Prüfung mit Punkten, Gerät und Konten.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Akte_zeigt_den_Bot_Verdacht()
+	{
+		var geraet = Guid.NewGuid().ToString("N");
+		var konten = new List<ServiceProvider>();
+		foreach (var steamId in new[] { "76561198000000081", "76561198000000082", "76561198000000083" })
+		{
+			konten.Add(Programm.Baue());
+			await Dienststandin.AnmeldenAsync(konten[^1], steamId);
+			await konten[^1].GetRequiredService<ApiClient>().GeraetMeldenAsync(geraet);
+		}
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Anna);
+		var vm = team.GetRequiredService<AdminpanelViewModel>();
+		await vm.OeffneBenutzerCommand.ExecuteAsync(new Benutzerzeile { Id = konten[^1].GetRequiredService<SessionState>().User!.Id });
+		konten.ForEach(k => k.Dispose());
+
+		Assert.Contains(vm.Akte!.Pruefungen, p => p.Titel == "Bot-Verdacht" && p.Zeile.StartsWith("30 Punkte, ") && p.Zeile.Contains("1 Gerät, 3 Konten"));
+	}
+
 	/// <summary>"Logs öffnen" in Bens Akte wechselt in den Bereich Fehler.</summary>
 	[AvaloniaFact]
 	public async Task Logs_oeffnen_wechselt_zu_Fehler()

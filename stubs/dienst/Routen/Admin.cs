@@ -392,6 +392,12 @@ public static class Admin
             Teamnotizen = akte["teamnotizen"]?.Deserialize<Teamnotiz[]>(Lager.Json) ?? [],
             // Seine Führerscheine, wie api/fuehrerschein sie führt; die Akte prüft den knappsten (Aktenregeln.KnappsterSchein).
             Fuehrerscheine = [.. l.Sammlung("fuehrerscheine").Where(o => (int?)o["_nutzer"] == n.Id).Select(o => o.Als<Fuehrerschein>())],
+            // Sein Bot-Verdacht (Auffaelliges.Kontonote) mit seinem Gerät und den Konten darauf; ohne Verdacht keine Bot-Prüfung.
+            Bot = l.Zeile("botverdacht", "userId", n.Id)?.Als<Botverdachtzeile>() is { } bot ? new Botzusammenfassung
+            {
+                Punkte = bot.Punkte, Stand = bot.Stand, Gruende = bot.Gruende, Geraete = n.Geraet is null ? 0 : 1,
+                Konten = n.Geraet is null ? 0 : l.Nutzer.Count(m => m.Geraet == n.Geraet),
+            } : null,
             Verwarnungen = akte["verwarnungen"]?.Deserialize<Verwarnung[]>(Lager.Json) ?? [],
             Verlauf = Verlauf(l, n.Id, fahrten),
             // Seine Meldungen der letzten Aktenregeln.Logtage Tage je Bereich und Aktion, die jüngste zuerst.
