@@ -182,6 +182,20 @@ public class AdminpanelTests
 		Assert.Contains(vm.Akte!.Pruefungen, p => p.Titel == "Bot-Verdacht" && p.Zeile.StartsWith("30 Punkte, ") && p.Zeile.Contains("1 Gerät, 3 Konten"));
 	}
 
+	/// <summary>Ein Stufenplan schaltet zu seinem Zeitpunkt von selbst ("Schaltet am … von selbst"): danach liest die App die Funktion auf dem Ziel, ohne Plan.</summary>
+	[AvaloniaFact]
+	public async Task Geplante_Funktion_schaltet_von_selbst()
+	{
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Anna);
+		var api = team.GetRequiredService<ApiClient>();
+		await api.FunktionPlanenAsync("HalloweenDeko", new Funktionsplanwunsch(Funktionsstufe.Beta, DateTime.UtcNow.AddSeconds(1)));
+		await Task.Delay(1500);
+
+		var deko = (await api.FunktionenAsync()).Single(f => f.Schluessel == "HalloweenDeko");
+		Assert.Equal((Funktionsstufe.Beta, (Funktionsstufe?)null), (deko.Stufe, deko.PlanZiel));
+	}
+
 	/// <summary>"Logs öffnen" in Bens Akte wechselt in den Bereich Fehler.</summary>
 	[AvaloniaFact]
 	public async Task Logs_oeffnen_wechselt_zu_Fehler()

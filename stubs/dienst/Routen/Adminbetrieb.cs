@@ -706,8 +706,11 @@ public static class Adminbetrieb
         g.MapGet("{schluessel}/verlauf", (string schluessel, Ich ich) => ich.Lager.Alle<Protokolleintrag>("adminprotokoll",
                 o => (string?)o["tabelle"] == "funktionen" && (string?)o["spalte"] == schluessel).Reverse()
             .Select(e => new Funktionsverlaufzeile { Am = e.Zeitpunkt, Vorher = e.Vorher ?? "", Nachher = e.Nachher ?? "", Wer = e.Wer ?? "" }));
-        g.MapPost("{schluessel}/plan", (string schluessel, Funktionsplanwunsch w, Ich ich) =>
-            Ersetze(ich, schluessel, new { planZiel = w.Ziel, planAm = w.Am, planVon = ich.Nutzer.Name }));
+        g.MapPost("{schluessel}/plan", (string schluessel, Funktionsplanwunsch w, Ich ich, Melder melder) =>
+        {
+            Plane(ich, melder, schluessel, w);
+            return Ersetze(ich, schluessel, new { planZiel = w.Ziel, planAm = w.Am, planVon = ich.Nutzer.Name });
+        });
         g.MapPost("{schluessel}/plan/loeschen", (string schluessel, Ich ich) =>
             Ersetze(ich, schluessel, new { planZiel = (Funktionsstufe?)null, planAm = (DateTime?)null, planVon = (string?)null }));
 
@@ -747,6 +750,23 @@ public static class Adminbetrieb
         ich.Lager.Funktionen[i] = JsonSerializer.SerializeToNode(ich.Lager.Funktionen[i], Lager.Json)!.AsObject().Setze(felder).Als<Funktionszeile>();
         return Results.NoContent();
     }
+
+    /// <summary>
+    /// Zum Zeitpunkt des Plans schaltet die Funktion von selbst, wie Stufe es tut, wenn der Plan dann noch so steht; Task.Delay
+    /// wartet höchstens gut 24 Tage, ein späterer Plan wartet danach weiter.
+    /// </summary>
+    private static void Plane(Ich ich, Melder melder, string schluessel, Funktionsplanwunsch w) =>
+        _ = Task.Delay(TimeSpan.FromMilliseconds(Math.Clamp((w.Am - DateTime.UtcNow).TotalMilliseconds, 0, int.MaxValue))).ContinueWith(_ => ich.Lager.Unter(() =>
+        {
+            if (ich.Lager.Funktionen.FirstOrDefault(f => f.Schluessel == schluessel) is not { PlanZiel: { } ziel, PlanAm: { } am } || ziel != w.Ziel || am != w.Am) return 0;
+            if (am > DateTime.UtcNow) Plane(ich, melder, schluessel, w);
+            else
+            {
+                Stufe(ich, melder, schluessel, ziel);
+                Ersetze(ich, schluessel, new { planZiel = (Funktionsstufe?)null, planAm = (DateTime?)null, planVon = (string?)null });
+            }
+            return 0;
+        }));
 
     private static IResult Stufe(Ich ich, Melder melder, string schluessel, Funktionsstufe stufe)
     {
