@@ -196,6 +196,25 @@ public class AdminpanelTests
 		Assert.Equal((Funktionsstufe.Beta, (Funktionsstufe?)null), (deko.Stufe, deko.PlanZiel));
 	}
 
+	/// <summary>Eine geplante Wartung läuft zu ihrem Beginn von selbst an, und der Betrieb sagt, wann sie von selbst endet.</summary>
+	[AvaloniaFact]
+	public async Task Geplante_Wartung_laeuft_von_selbst()
+	{
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Clara);
+		var api = team.GetRequiredService<ApiClient>();
+		var beginn = DateTime.UtcNow.AddSeconds(1);
+		await api.WartungPlanenAsync(new Wartungsplanwunsch(beginn, 15, 0, "Der Server bekommt ein Update."));
+		await Task.Delay(1500);
+		var vm = team.GetRequiredService<AdminpanelViewModel>();
+		vm.Bereich = Adminbereich.Betrieb;
+		await Programm.WarteAsync(() => vm.Betriebslage.IstWartung);
+		await api.WartungSetzenAsync(new Wartungswunsch(false, "Update fertig"));
+
+		Assert.Equal($"Wartung läuft seit {beginn.ToLocalTime():HH:mm}, endet um {beginn.AddMinutes(15).ToLocalTime():HH:mm} von selbst. Nur das Team kommt rein.",
+			vm.Betriebslage.Standtext);
+	}
+
 	/// <summary>"Logs öffnen" in Bens Akte wechselt in den Bereich Fehler.</summary>
 	[AvaloniaFact]
 	public async Task Logs_oeffnen_wechselt_zu_Fehler()

@@ -783,7 +783,7 @@ public static class Adminbetrieb
     private static void Betrieb(RouteGroupBuilder g)
     {
         g.MapGet("wartung", (Ich ich) => Wartung(ich.Lager).Als<Wartungsstand>());
-        g.MapPost("wartung", (Wartungswunsch w, Ich ich) => Wartung(ich, new { an = w.An, grund = w.Grund, seit = w.An ? DateTime.UtcNow : (DateTime?)null, von = ich.Nutzer.Name }));
+        g.MapPost("wartung", (Wartungswunsch w, Ich ich) => Wartung(ich, new { an = w.An, grund = w.Grund, seit = w.An ? DateTime.UtcNow : (DateTime?)null, von = ich.Nutzer.Name, ausPlan = false, bis = (DateTime?)null }));
         g.MapPost("wartung/plan", (Wartungsplanwunsch w, Ich ich) => Wartung(ich, new { planAb = w.Beginn, planMinuten = w.Minuten, planVorwarnung = w.Vorwarnung, planText = w.Text, planVon = ich.Nutzer.Name }));
         g.MapPost("wartung/plan/absagen", (object _, Ich ich) => Wartung(ich, new { planAb = (DateTime?)null, planMinuten = 0, planVorwarnung = 0, planText = "", planVon = (string?)null }));
         g.MapGet("steamname/{steamId}", (string steamId, Ich ich) =>
@@ -820,7 +820,17 @@ public static class Adminbetrieb
         });
     }
 
-    private static JsonObject Wartung(Lager l) => l.Sammlung("wartung").FirstOrDefault() ?? l.Neu("wartung", new Wartungsstand());
+    /// <summary>Der Wartungsstand; eine geplante Wartung läuft ab ihrem Beginn von selbst (AusPlan) ihre Minuten lang und endet dann (Bis) von selbst.</summary>
+    private static JsonObject Wartung(Lager l)
+    {
+        var o = l.Sammlung("wartung").FirstOrDefault() ?? l.Neu("wartung", new Wartungsstand());
+        if (o.Als<Wartungsstand>() is { PlanAb: { } ab } plan && ab <= DateTime.UtcNow)
+            o.Setze(new { an = true, seit = ab, von = plan.PlanVon, grund = plan.PlanText, ausPlan = true, bis = ab.AddMinutes(plan.PlanMinuten),
+                planAb = (DateTime?)null, planMinuten = 0, planVorwarnung = 0, planText = "", planVon = (string?)null });
+        if (o.Als<Wartungsstand>() is { An: true, AusPlan: true, Bis: { } bis } && bis <= DateTime.UtcNow)
+            o.Setze(new { an = false, seit = (DateTime?)null, ausPlan = false, bis = (DateTime?)null });
+        return o;
+    }
 
     private static Wartungsstand Wartung(Ich ich, object felder)
     {
