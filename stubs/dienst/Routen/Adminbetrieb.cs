@@ -697,7 +697,8 @@ public static class Adminbetrieb
     private static void Funktionen(RouteGroupBuilder g, RouteGroupBuilder handy)
     {
         g.MapGet("", (Ich ich) => ich.Lager.Funktionen);
-        g.MapGet("lage", (Ich ich) => new Funktionslage(ich.Lager.Funktionen.Count, ich.Lager.Funktionen.Count(f => !f.IsStable() && !f.IstAus),
+        // Wie viele Fahrer eine Funktion sähen (Funktionsregeln.Sehen): alle Nutzer, die auf der Open Beta (api/overlay/kanal).
+        g.MapGet("lage", (Ich ich) => new Funktionslage(ich.Lager.Nutzer.Count, ich.Lager.Sammlung("akten").Count(o => (bool?)o["openBeta"] == true),
             ich.Lager.Funktionen.Where(f => f.IsStable()).Select(f => f.Schluessel).ToArray()));
         g.MapPost("{schluessel}/umschalten", (string schluessel, Ich ich, Melder melder) =>
             Stufe(ich, melder, schluessel, Funktion(ich, schluessel).IstStable ? Funktionsstufe.Beta : Funktionsstufe.Alle));
