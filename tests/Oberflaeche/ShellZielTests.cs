@@ -5,7 +5,10 @@ using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Microsoft.Extensions.DependencyInjection;
+using MibeNix.Contracts.Ziele;
 using MibeNix.Oberflaeche.Bereiche.Niederlassungen;
+using MibeNix.Services;
+using MibeNix.ViewModels;
 using Xunit;
 
 namespace MibeNix.Tests.Oberflaeche;
@@ -80,6 +83,35 @@ public class ShellZielTests
 			fenster.MouseDown(new Point(20, 400), MouseButton.Left);
 			fenster.MouseUp(new Point(20, 400), MouseButton.Left);
 			Assert.False(klapp.IsOpen || knopf.IsChecked == true);
+		}
+	}
+
+	/// <summary>
+	/// Anna beendet das Ziel, das ein anderes Fenster schon beendet hat: die Zielseite sagt, dass für das Spiel keins läuft; mit
+	/// einem eigenen Dienst, damit das beendete Ziel nicht auf der Tafel der übrigen Tests steht.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Schon_beendetes_Ziel_laeuft_nicht_mehr()
+	{
+		var (dienst, adresse) = await Dienststandin.StarteAsync();
+		using var _ = dienst;
+		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
+		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
+		try
+		{
+			using var anna = Programm.Baue();
+			await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
+			var api = anna.GetRequiredService<ApiClient>();
+			await api.LegeZielAnAsync(new Zielanlage(1000, "ETS2", DateTime.UtcNow.AddDays(7), Bonusart.Keiner, 0, false, 0, Zielart.Kilometer));
+			await api.BrichZielAbAsync("ETS2");
+			var ziele = anna.GetRequiredService<ZielViewModel>();
+			await ziele.BrichAbCommand.ExecuteAsync("ETS2");
+
+			Assert.Equal("Für dieses Spiel läuft gerade kein Ziel.", ziele.Fehler);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
 		}
 	}
 }

@@ -170,8 +170,9 @@ public static class Auswertung
 
     private static Speditionsziel[] Ziele(Ich ich) => ich.Lager.Liste<Speditionsziel>("ziele", ich.MeineFirma.Id);
 
+    /// <summary>Das laufende Ziel des Spiels; ohne eines die Absage, die ZielViewModel kennt (kein_ziel).</summary>
     private static Speditionsziel Laufendes(Ich ich, string spiel) =>
-        Ziele(ich).FirstOrDefault(z => z.BeendetAm is null && Zielregeln.PasstZumSpiel(z.Spiel, spiel)) ?? throw Fehler.NichtDa();
+        Ziele(ich).FirstOrDefault(z => z.BeendetAm is null && Zielregeln.PasstZumSpiel(z.Spiel, spiel)) ?? throw Fehler.Ungueltig("kein_ziel");
 
     /// <summary>Die Ziele der Firma mit dem Erreichten aus den Fahrten seit dem Start; ein erreichtes oder abgelaufenes endet
     /// und steht danach noch Zielregeln.NachleseTage Tage.</summary>
