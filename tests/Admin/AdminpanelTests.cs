@@ -402,6 +402,23 @@ public class AdminpanelTests
 		panel.Close();
 	}
 
+	/// <summary>Speichern ohne etwas anders zu stellen: die Seite sagt, dass nichts geändert wurde, statt es als Änderung zu vermerken.</summary>
+	[AvaloniaFact]
+	public async Task Unveraenderte_Fahrt_wird_nicht_vermerkt()
+	{
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Anna);
+		var vm = team.GetRequiredService<AdminpanelViewModel>();
+		vm.Bereich = Adminbereich.Fahrten;
+		await Programm.WarteAsync(() => vm.FahrtenListe.Any(f => f.Id == 102));
+		vm.OeffneFahrtCommand.Execute(vm.FahrtenListe.Single(f => f.Id == 102));
+		vm.FrageFahrtRichtigstellenCommand.Execute(null);
+		vm.FahrtFormGrund = "Nur nachgesehen";
+		await vm.FahrtSpeichernCommand.ExecuteAsync(null);
+
+		Assert.StartsWith("Es wurde nichts geändert.", vm.Fehler);
+	}
+
 	/// <summary>Bens Namensantrag steht im Eingang der Übersicht und zeigt in den Anträgen seine Spedition; unter den früheren Änderungen steht er nicht selbst.</summary>
 	[AvaloniaFact]
 	public async Task Namensantrag_steht_im_Eingang_und_zeigt_Spedition_und_fruehere_Aenderungen()

@@ -521,11 +521,19 @@ public static class Adminbetrieb
         g.MapGet("{id:int}/verlauf", (int id, Ich ich) => ich.Lager.Alle<Protokolleintrag>("adminprotokoll",
             o => (string?)o["tabelle"] == "fahrten" && (int?)o["eintragId"] == id).Reverse()
             .Select(e => new Fahrtverlaufzeile { Id = e.Id, Spalte = e.Spalte, Vorher = e.Vorher, Nachher = e.Nachher, Von = e.Wer ?? "", Zeitpunkt = e.Zeitpunkt }));
-        g.MapPost("{id:int}/aendern", (int id, Fahrtaenderung w, Ich ich, Melder melder) => Fahrtaenderung(ich, melder, id, w.Grund, new
+        g.MapPost("{id:int}/aendern", (int id, Fahrtaenderung w, Ich ich, Melder melder) =>
         {
-            status = w.Status, actualDistanceKm = w.StreckeKm, cargoName = w.Fracht, sourceCity = w.VonStadt, destinationCity = w.NachStadt,
-            cargoMassKg = w.GewichtKg, cargoDamagePercent = w.FrachtSchadenProzent, trailerDamagePercent = w.AnhaengerSchadenProzent,
-        }));
+            // Stellt die Richtigstellung nichts anders, sagt der Dienst es (nichts_geaendert), statt nur ihren Grund zu vermerken.
+            var j = ich.Lager.Zeile("fahrten", id).Als<JobRow>();
+            if ((int)j.Status == w.Status && j.ActualDistanceKm == w.StreckeKm && (j.CargoName ?? "") == w.Fracht && (j.SourceCity ?? "") == w.VonStadt
+                && (j.DestinationCity ?? "") == w.NachStadt && j.CargoMassKg == w.GewichtKg && j.CargoDamagePercent == w.FrachtSchadenProzent
+                && j.TrailerDamagePercent == w.AnhaengerSchadenProzent) throw MibeNix.Stubs.Dienst.Fehler.Ungueltig("nichts_geaendert");
+            return Fahrtaenderung(ich, melder, id, w.Grund, new
+            {
+                status = w.Status, actualDistanceKm = w.StreckeKm, cargoName = w.Fracht, sourceCity = w.VonStadt, destinationCity = w.NachStadt,
+                cargoMassKg = w.GewichtKg, cargoDamagePercent = w.FrachtSchadenProzent, trailerDamagePercent = w.AnhaengerSchadenProzent,
+            });
+        });
         g.MapPost("{id:int}/loeschen", (int id, Fahrtloeschung w, Ich ich, Melder melder) =>
             Fahrtaenderung(ich, melder, id, w.Grund, new { _geloescht = DateTime.UtcNow, _grund = w.Grund, _von = ich.Nutzer.Name }));
         g.MapPost("{id:int}/abbrechen", async (int id, HttpRequest anfrage, Ich ich, Melder melder) =>
