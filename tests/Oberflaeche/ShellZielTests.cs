@@ -87,31 +87,23 @@ public class ShellZielTests
 	}
 
 	/// <summary>
-	/// Anna beendet das Ziel, das ein anderes Fenster schon beendet hat: die Zielseite sagt, dass für das Spiel keins läuft; mit
-	/// einem eigenen Dienst, damit das beendete Ziel nicht auf der Tafel der übrigen Tests steht.
+	/// Eine neue Spedition beendet ihr Ziel, das ein anderes Fenster schon beendet hat: die Zielseite sagt, dass für das Spiel keins
+	/// läuft. Eine eigene Firma, damit das beendete Ziel nicht auf Annas Tafel steht.
 	/// </summary>
 	[AvaloniaFact]
 	public async Task Schon_beendetes_Ziel_laeuft_nicht_mehr()
 	{
-		var (dienst, adresse) = await Dienststandin.StarteAsync();
-		using var _ = dienst;
-		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
-		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
-		try
-		{
-			using var anna = Programm.Baue();
-			await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
-			var api = anna.GetRequiredService<ApiClient>();
-			await api.LegeZielAnAsync(new Zielanlage(1000, "ETS2", DateTime.UtcNow.AddDays(7), Bonusart.Keiner, 0, false, 0, Zielart.Kilometer));
-			await api.BrichZielAbAsync("ETS2");
-			var ziele = anna.GetRequiredService<ZielViewModel>();
-			await ziele.BrichAbCommand.ExecuteAsync("ETS2");
+		using var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, "76561198000000078");
+		var tor = dienste.GetRequiredService<MibeNix.Anmeldung.CompanyGateViewModel>();
+		(tor.Name, tor.Tag) = ("Zielwerk Logistik", "ZWL");
+		await tor.FoundCommand.ExecuteAsync(null);
+		var api = dienste.GetRequiredService<ApiClient>();
+		await api.LegeZielAnAsync(new Zielanlage(1000, "ETS2", DateTime.UtcNow.AddDays(7), Bonusart.Keiner, 0, false, 0, Zielart.Kilometer));
+		await api.BrichZielAbAsync("ETS2");
+		var ziele = dienste.GetRequiredService<ZielViewModel>();
+		await ziele.BrichAbCommand.ExecuteAsync("ETS2");
 
-			Assert.Equal("Für dieses Spiel läuft gerade kein Ziel.", ziele.Fehler);
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
-		}
+		Assert.Equal("Für dieses Spiel läuft gerade kein Ziel.", ziele.Fehler);
 	}
 }
