@@ -217,30 +217,24 @@ public class AdminpanelTests
 
 	/// <summary>
 	/// Die Stufenleiter der Funktionen zählt Fahrer, alle und die auf der Open Beta, wie die Empfänger einer Ankündigung, nicht
-	/// Funktionen; mit einem eigenen Dienst aus der Saat, in dem die Zahl der Nutzer feststeht.
+	/// Funktionen: ein neuer Nutzer zählt einen mehr.
 	/// </summary>
 	[AvaloniaFact]
 	public async Task Funktionsleiter_zaehlt_Fahrer()
 	{
-		var (dienst, adresse) = await Dienststandin.StarteAsync();
-		using var _ = dienst;
-		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
-		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
-		try
-		{
-			using var team = Programm.Baue();
-			await Dienststandin.AnmeldenAsync(team, Dienststandin.Anna);
-			var vm = team.GetRequiredService<AdminpanelViewModel>();
-			vm.Bereich = Adminbereich.Funktionen;
-			await Programm.WarteAsync(() => vm.Funktionsakte.Karten.Count > 0);
-			var empfaenger = await team.GetRequiredService<ApiClient>().AnkuendigungsempfaengerAsync();
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Anna);
+		var vm = team.GetRequiredService<AdminpanelViewModel>();
+		vm.Bereich = Adminbereich.Funktionen;
+		await Programm.WarteAsync(() => vm.Funktionsakte.Karten.Count > 0);
+		var vorher = vm.Funktionsakte.Lage.Alle;
+		using var neu = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(neu, "76561198000000079");
+		await vm.LadeFunktionenCommand.ExecuteAsync(null);
+		var empfaenger = await team.GetRequiredService<ApiClient>().AnkuendigungsempfaengerAsync();
 
-			Assert.Equal((empfaenger.Alle, empfaenger.OpenBeta), (vm.Funktionsakte.Lage.Alle, vm.Funktionsakte.Lage.Beta));
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
-		}
+		Assert.Equal(vorher + 1, vm.Funktionsakte.Lage.Alle);
+		Assert.Equal((empfaenger.Alle, empfaenger.OpenBeta), (vm.Funktionsakte.Lage.Alle, vm.Funktionsakte.Lage.Beta));
 	}
 
 	/// <summary>"Logs öffnen" in Bens Akte wechselt in den Bereich Fehler.</summary>
