@@ -143,6 +143,100 @@ public class AdminpanelTests
 		panel.Close();
 	}
 
+	/// <summary>Bens Akte prüft seinen Führerschein, wie er ihn unter Papiere hat, statt "keine Angabe".</summary>
+	[AvaloniaFact]
+	public async Task Akte_prueft_den_Fuehrerschein()
+	{
+		using var fahrer = Programm.Baue();
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Ben);
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Anna);
+		var schein = Assert.Single((await fahrer.GetRequiredService<ApiClient>().FuehrerscheinAsync()).Scheine);
+		var vm = team.GetRequiredService<AdminpanelViewModel>();
+		await vm.OeffneBenutzerCommand.ExecuteAsync(new Benutzerzeile { Id = fahrer.GetRequiredService<SessionState>().User!.Id });
+
+		Assert.Contains(vm.Akte!.Pruefungen, p => p.Titel.StartsWith("Führerschein") && p.Zeile.EndsWith(schein.GueltigBis.ToLocalTime().ToString("dd.MM.yyyy")));
+	}
+
+	/// <summary>
+	/// Drei Konten melden dasselbe Gerät: das dritte steht unter Bot-Verdacht (Botregeln.Mehrfachkonten), und seine Akte zeigt die
+	/// Bot-Prüfung mit Punkten, Gerät und Konten.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Akte_zeigt_den_Bot_Verdacht()
+	{
+		var geraet = Guid.NewGuid().ToString("N");
+		var konten = new List<ServiceProvider>();
+		foreach (var steamId in new[] { "76561198000000081", "76561198000000082", "76561198000000083" })
+		{
+			konten.Add(Programm.Baue());
+			await Dienststandin.AnmeldenAsync(konten[^1], steamId);
+			await konten[^1].GetRequiredService<ApiClient>().GeraetMeldenAsync(geraet);
+		}
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Anna);
+		var vm = team.GetRequiredService<AdminpanelViewModel>();
+		await vm.OeffneBenutzerCommand.ExecuteAsync(new Benutzerzeile { Id = konten[^1].GetRequiredService<SessionState>().User!.Id });
+		konten.ForEach(k => k.Dispose());
+
+		Assert.Contains(vm.Akte!.Pruefungen, p => p.Titel == "Bot-Verdacht" && p.Zeile.StartsWith("30 Punkte, ") && p.Zeile.Contains("1 Gerät, 3 Konten"));
+	}
+
+	/// <summary>Ein Stufenplan schaltet zu seinem Zeitpunkt von selbst ("Schaltet am … von selbst"): danach liest die App die Funktion auf dem Ziel, ohne Plan.</summary>
+	[AvaloniaFact]
+	public async Task Geplante_Funktion_schaltet_von_selbst()
+	{
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Anna);
+		var api = team.GetRequiredService<ApiClient>();
+		await api.FunktionPlanenAsync("HalloweenDeko", new Funktionsplanwunsch(Funktionsstufe.Beta, DateTime.UtcNow.AddSeconds(1)));
+		await Task.Delay(1500);
+
+		var deko = (await api.FunktionenAsync()).Single(f => f.Schluessel == "HalloweenDeko");
+		Assert.Equal((Funktionsstufe.Beta, (Funktionsstufe?)null), (deko.Stufe, deko.PlanZiel));
+	}
+
+	/// <summary>Eine geplante Wartung läuft zu ihrem Beginn von selbst an, und der Betrieb sagt, wann sie von selbst endet.</summary>
+	[AvaloniaFact]
+	public async Task Geplante_Wartung_laeuft_von_selbst()
+	{
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Clara);
+		var api = team.GetRequiredService<ApiClient>();
+		var beginn = DateTime.UtcNow.AddSeconds(1);
+		await api.WartungPlanenAsync(new Wartungsplanwunsch(beginn, 15, 0, "Der Server bekommt ein Update."));
+		await Task.Delay(1500);
+		var vm = team.GetRequiredService<AdminpanelViewModel>();
+		vm.Bereich = Adminbereich.Betrieb;
+		await Programm.WarteAsync(() => vm.Betriebslage.IstWartung);
+		await api.WartungSetzenAsync(new Wartungswunsch(false, "Update fertig"));
+
+		Assert.Equal($"Wartung läuft seit {beginn.ToLocalTime():HH:mm}, endet um {beginn.AddMinutes(15).ToLocalTime():HH:mm} von selbst. Nur das Team kommt rein.",
+			vm.Betriebslage.Standtext);
+	}
+
+	/// <summary>
+	/// Die Stufenleiter der Funktionen zählt Fahrer, alle und die auf der Open Beta, wie die Empfänger einer Ankündigung, nicht
+	/// Funktionen: ein neuer Nutzer zählt einen mehr.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Funktionsleiter_zaehlt_Fahrer()
+	{
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Anna);
+		var vm = team.GetRequiredService<AdminpanelViewModel>();
+		vm.Bereich = Adminbereich.Funktionen;
+		await Programm.WarteAsync(() => vm.Funktionsakte.Karten.Count > 0);
+		var vorher = vm.Funktionsakte.Lage.Alle;
+		using var neu = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(neu, "76561198000000079");
+		await vm.LadeFunktionenCommand.ExecuteAsync(null);
+		var empfaenger = await team.GetRequiredService<ApiClient>().AnkuendigungsempfaengerAsync();
+
+		Assert.Equal(vorher + 1, vm.Funktionsakte.Lage.Alle);
+		Assert.Equal((empfaenger.Alle, empfaenger.OpenBeta), (vm.Funktionsakte.Lage.Alle, vm.Funktionsakte.Lage.Beta));
+	}
+
 	/// <summary>"Logs öffnen" in Bens Akte wechselt in den Bereich Fehler.</summary>
 	[AvaloniaFact]
 	public async Task Logs_oeffnen_wechselt_zu_Fehler()
@@ -300,6 +394,23 @@ public class AdminpanelTests
 		Assert.False(vm.ZeigeFahrtdialog);
 		Assert.Equal(neu, vm.FahrtenListe.Single(f => f.Id == fahrt.Id).Fracht);
 		panel.Close();
+	}
+
+	/// <summary>Speichern ohne etwas anders zu stellen: die Seite sagt, dass nichts geändert wurde, statt es als Änderung zu vermerken.</summary>
+	[AvaloniaFact]
+	public async Task Unveraenderte_Fahrt_wird_nicht_vermerkt()
+	{
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Anna);
+		var vm = team.GetRequiredService<AdminpanelViewModel>();
+		vm.Bereich = Adminbereich.Fahrten;
+		await Programm.WarteAsync(() => vm.FahrtenListe.Any(f => f.Id == 102));
+		vm.OeffneFahrtCommand.Execute(vm.FahrtenListe.Single(f => f.Id == 102));
+		vm.FrageFahrtRichtigstellenCommand.Execute(null);
+		vm.FahrtFormGrund = "Nur nachgesehen";
+		await vm.FahrtSpeichernCommand.ExecuteAsync(null);
+
+		Assert.StartsWith("Es wurde nichts geändert.", vm.Fehler);
 	}
 
 	/// <summary>Bens Namensantrag steht im Eingang der Übersicht und zeigt in den Anträgen seine Spedition; unter den früheren Änderungen steht er nicht selbst.</summary>

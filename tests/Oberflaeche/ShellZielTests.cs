@@ -5,7 +5,10 @@ using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Microsoft.Extensions.DependencyInjection;
+using MibeNix.Contracts.Ziele;
 using MibeNix.Oberflaeche.Bereiche.Niederlassungen;
+using MibeNix.Services;
+using MibeNix.ViewModels;
 using Xunit;
 
 namespace MibeNix.Tests.Oberflaeche;
@@ -81,5 +84,26 @@ public class ShellZielTests
 			fenster.MouseUp(new Point(20, 400), MouseButton.Left);
 			Assert.False(klapp.IsOpen || knopf.IsChecked == true);
 		}
+	}
+
+	/// <summary>
+	/// Eine neue Spedition beendet ihr Ziel, das ein anderes Fenster schon beendet hat: die Zielseite sagt, dass für das Spiel keins
+	/// läuft. Eine eigene Firma, damit das beendete Ziel nicht auf Annas Tafel steht.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Schon_beendetes_Ziel_laeuft_nicht_mehr()
+	{
+		using var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, "76561198000000078");
+		var tor = dienste.GetRequiredService<MibeNix.Anmeldung.CompanyGateViewModel>();
+		(tor.Name, tor.Tag) = ("Zielwerk Logistik", "ZWL");
+		await tor.FoundCommand.ExecuteAsync(null);
+		var api = dienste.GetRequiredService<ApiClient>();
+		await api.LegeZielAnAsync(new Zielanlage(1000, "ETS2", DateTime.UtcNow.AddDays(7), Bonusart.Keiner, 0, false, 0, Zielart.Kilometer));
+		await api.BrichZielAbAsync("ETS2");
+		var ziele = dienste.GetRequiredService<ZielViewModel>();
+		await ziele.BrichAbCommand.ExecuteAsync("ETS2");
+
+		Assert.Equal("Für dieses Spiel läuft gerade kein Ziel.", ziele.Fehler);
 	}
 }

@@ -521,11 +521,19 @@ public static class Adminbetrieb
         g.MapGet("{id:int}/verlauf", (int id, Ich ich) => ich.Lager.Alle<Protokolleintrag>("adminprotokoll",
             o => (string?)o["tabelle"] == "fahrten" && (int?)o["eintragId"] == id).Reverse()
             .Select(e => new Fahrtverlaufzeile { Id = e.Id, Spalte = e.Spalte, Vorher = e.Vorher, Nachher = e.Nachher, Von = e.Wer ?? "", Zeitpunkt = e.Zeitpunkt }));
-        g.MapPost("{id:int}/aendern", (int id, Fahrtaenderung w, Ich ich, Melder melder) => Fahrtaenderung(ich, melder, id, w.Grund, new
+        g.MapPost("{id:int}/aendern", (int id, Fahrtaenderung w, Ich ich, Melder melder) =>
         {
-            status = w.Status, actualDistanceKm = w.StreckeKm, cargoName = w.Fracht, sourceCity = w.VonStadt, destinationCity = w.NachStadt,
-            cargoMassKg = w.GewichtKg, cargoDamagePercent = w.FrachtSchadenProzent, trailerDamagePercent = w.AnhaengerSchadenProzent,
-        }));
+            // Stellt die Richtigstellung nichts anders, sagt der Dienst es (nichts_geaendert), statt nur ihren Grund zu vermerken.
+            var j = ich.Lager.Zeile("fahrten", id).Als<JobRow>();
+            if ((int)j.Status == w.Status && j.ActualDistanceKm == w.StreckeKm && (j.CargoName ?? "") == w.Fracht && (j.SourceCity ?? "") == w.VonStadt
+                && (j.DestinationCity ?? "") == w.NachStadt && j.CargoMassKg == w.GewichtKg && j.CargoDamagePercent == w.FrachtSchadenProzent
+                && j.TrailerDamagePercent == w.AnhaengerSchadenProzent) throw MibeNix.Stubs.Dienst.Fehler.Ungueltig("nichts_geaendert");
+            return Fahrtaenderung(ich, melder, id, w.Grund, new
+            {
+                status = w.Status, actualDistanceKm = w.StreckeKm, cargoName = w.Fracht, sourceCity = w.VonStadt, destinationCity = w.NachStadt,
+                cargoMassKg = w.GewichtKg, cargoDamagePercent = w.FrachtSchadenProzent, trailerDamagePercent = w.AnhaengerSchadenProzent,
+            });
+        });
         g.MapPost("{id:int}/loeschen", (int id, Fahrtloeschung w, Ich ich, Melder melder) =>
             Fahrtaenderung(ich, melder, id, w.Grund, new { _geloescht = DateTime.UtcNow, _grund = w.Grund, _von = ich.Nutzer.Name }));
         g.MapPost("{id:int}/abbrechen", async (int id, HttpRequest anfrage, Ich ich, Melder melder) =>
@@ -697,7 +705,8 @@ public static class Adminbetrieb
     private static void Funktionen(RouteGroupBuilder g, RouteGroupBuilder handy)
     {
         g.MapGet("", (Ich ich) => ich.Lager.Funktionen);
-        g.MapGet("lage", (Ich ich) => new Funktionslage(ich.Lager.Funktionen.Count, ich.Lager.Funktionen.Count(f => !f.IsStable() && !f.IstAus),
+        // Wie viele Fahrer eine Funktion sähen (Funktionsregeln.Sehen): alle Nutzer, die auf der Open Beta (api/overlay/kanal).
+        g.MapGet("lage", (Ich ich) => new Funktionslage(ich.Lager.Nutzer.Count, ich.Lager.Sammlung("akten").Count(o => (bool?)o["openBeta"] == true),
             ich.Lager.Funktionen.Where(f => f.IsStable()).Select(f => f.Schluessel).ToArray()));
         g.MapPost("{schluessel}/umschalten", (string schluessel, Ich ich, Melder melder) =>
             Stufe(ich, melder, schluessel, Funktion(ich, schluessel).IstStable ? Funktionsstufe.Beta : Funktionsstufe.Alle));
@@ -706,8 +715,11 @@ public static class Adminbetrieb
         g.MapGet("{schluessel}/verlauf", (string schluessel, Ich ich) => ich.Lager.Alle<Protokolleintrag>("adminprotokoll",
                 o => (string?)o["tabelle"] == "funktionen" && (string?)o["spalte"] == schluessel).Reverse()
             .Select(e => new Funktionsverlaufzeile { Am = e.Zeitpunkt, Vorher = e.Vorher ?? "", Nachher = e.Nachher ?? "", Wer = e.Wer ?? "" }));
-        g.MapPost("{schluessel}/plan", (string schluessel, Funktionsplanwunsch w, Ich ich) =>
-            Ersetze(ich, schluessel, new { planZiel = w.Ziel, planAm = w.Am, planVon = ich.Nutzer.Name }));
+        g.MapPost("{schluessel}/plan", (string schluessel, Funktionsplanwunsch w, Ich ich, Melder melder) =>
+        {
+            Plane(ich, melder, schluessel, w);
+            return Ersetze(ich, schluessel, new { planZiel = w.Ziel, planAm = w.Am, planVon = ich.Nutzer.Name });
+        });
         g.MapPost("{schluessel}/plan/loeschen", (string schluessel, Ich ich) =>
             Ersetze(ich, schluessel, new { planZiel = (Funktionsstufe?)null, planAm = (DateTime?)null, planVon = (string?)null }));
 
@@ -748,6 +760,23 @@ public static class Adminbetrieb
         return Results.NoContent();
     }
 
+    /// <summary>
+    /// Zum Zeitpunkt des Plans schaltet die Funktion von selbst, wie Stufe es tut, wenn der Plan dann noch so steht; Task.Delay
+    /// wartet höchstens gut 24 Tage, ein späterer Plan wartet danach weiter.
+    /// </summary>
+    private static void Plane(Ich ich, Melder melder, string schluessel, Funktionsplanwunsch w) =>
+        _ = Task.Delay(TimeSpan.FromMilliseconds(Math.Clamp((w.Am - DateTime.UtcNow).TotalMilliseconds, 0, int.MaxValue))).ContinueWith(_ => ich.Lager.Unter(() =>
+        {
+            if (ich.Lager.Funktionen.FirstOrDefault(f => f.Schluessel == schluessel) is not { PlanZiel: { } ziel, PlanAm: { } am } || ziel != w.Ziel || am != w.Am) return 0;
+            if (am > DateTime.UtcNow) Plane(ich, melder, schluessel, w);
+            else
+            {
+                Stufe(ich, melder, schluessel, ziel);
+                Ersetze(ich, schluessel, new { planZiel = (Funktionsstufe?)null, planAm = (DateTime?)null, planVon = (string?)null });
+            }
+            return 0;
+        }));
+
     private static IResult Stufe(Ich ich, Melder melder, string schluessel, Funktionsstufe stufe)
     {
         var alt = Funktion(ich, schluessel);
@@ -763,7 +792,7 @@ public static class Adminbetrieb
     private static void Betrieb(RouteGroupBuilder g)
     {
         g.MapGet("wartung", (Ich ich) => Wartung(ich.Lager).Als<Wartungsstand>());
-        g.MapPost("wartung", (Wartungswunsch w, Ich ich) => Wartung(ich, new { an = w.An, grund = w.Grund, seit = w.An ? DateTime.UtcNow : (DateTime?)null, von = ich.Nutzer.Name }));
+        g.MapPost("wartung", (Wartungswunsch w, Ich ich) => Wartung(ich, new { an = w.An, grund = w.Grund, seit = w.An ? DateTime.UtcNow : (DateTime?)null, von = ich.Nutzer.Name, ausPlan = false, bis = (DateTime?)null }));
         g.MapPost("wartung/plan", (Wartungsplanwunsch w, Ich ich) => Wartung(ich, new { planAb = w.Beginn, planMinuten = w.Minuten, planVorwarnung = w.Vorwarnung, planText = w.Text, planVon = ich.Nutzer.Name }));
         g.MapPost("wartung/plan/absagen", (object _, Ich ich) => Wartung(ich, new { planAb = (DateTime?)null, planMinuten = 0, planVorwarnung = 0, planText = "", planVon = (string?)null }));
         g.MapGet("steamname/{steamId}", (string steamId, Ich ich) =>
@@ -800,7 +829,17 @@ public static class Adminbetrieb
         });
     }
 
-    private static JsonObject Wartung(Lager l) => l.Sammlung("wartung").FirstOrDefault() ?? l.Neu("wartung", new Wartungsstand());
+    /// <summary>Der Wartungsstand; eine geplante Wartung läuft ab ihrem Beginn von selbst (AusPlan) ihre Minuten lang und endet dann (Bis) von selbst.</summary>
+    private static JsonObject Wartung(Lager l)
+    {
+        var o = l.Sammlung("wartung").FirstOrDefault() ?? l.Neu("wartung", new Wartungsstand());
+        if (o.Als<Wartungsstand>() is { PlanAb: { } ab } plan && ab <= DateTime.UtcNow)
+            o.Setze(new { an = true, seit = ab, von = plan.PlanVon, grund = plan.PlanText, ausPlan = true, bis = ab.AddMinutes(plan.PlanMinuten),
+                planAb = (DateTime?)null, planMinuten = 0, planVorwarnung = 0, planText = "", planVon = (string?)null });
+        if (o.Als<Wartungsstand>() is { An: true, AusPlan: true, Bis: { } bis } && bis <= DateTime.UtcNow)
+            o.Setze(new { an = false, seit = (DateTime?)null, ausPlan = false, bis = (DateTime?)null });
+        return o;
+    }
 
     private static Wartungsstand Wartung(Ich ich, object felder)
     {
@@ -833,9 +872,11 @@ public static class Adminbetrieb
             };
         });
         g.MapGet("lage", (Ich ich) => Ereignislage(ich.Lager));
-        g.MapGet("gruppe", (string regel, Ich ich) => new Ereignisdetail
+        g.MapGet("gruppe", (string regel, Ich ich) => Gruppen(ich.Lager).FirstOrDefault(r => r.Regel == regel) is not { } gruppe ? throw MibeNix.Stubs.Dienst.Fehler.NichtDa() : new Ereignisdetail
         {
-            Gruppe = Gruppen(ich.Lager).FirstOrDefault(r => r.Regel == regel) ?? throw MibeNix.Stubs.Dienst.Fehler.NichtDa(), DarfGefixt = true,
+            // Auf gefixt setzen darf nach Ereigniswissen.DarfGefixt, wer es darf (Server und App erst ein Superadmin); sonst sagt Gefixtsperre, warum nicht.
+            Gruppe = gruppe, DarfGefixt = Ereigniswissen.DarfGefixt(ich.Nutzer.Systemrolle, gruppe.Ursache),
+            Gefixtsperre = Ereigniswissen.DarfGefixt(ich.Nutzer.Systemrolle, gruppe.Ursache) ? "" : Ereigniswissen.Gefixtsperre(gruppe.Ursache),
             // Erklärung und Schritte aus der Regel der Gruppe, wie Gruppen sie einordnet.
             Erklaerung = Einordnen(Fehlerzeilen(ich.Lager).Last(f => Regel(f) == regel)).Erklaerung, Schritte = Einordnen(Fehlerzeilen(ich.Lager).Last(f => Regel(f) == regel)).Schritte,
             Roh = string.Join("\n", Fehlerzeilen(ich.Lager).Where(f => Regel(f) == regel).Select(f => f.Meldung)),
@@ -893,7 +934,11 @@ public static class Adminbetrieb
 
     private static IResult Fehlerzustand(Ich ich, Func<Fehlerzeile, bool> welche, int zustand, string? notiz)
     {
-        var ids = Fehlerzeilen(ich.Lager).Where(welche).Select(f => f.Id).ToHashSet();
+        var zeilen = Fehlerzeilen(ich.Lager).Where(welche).ToList();
+        // Gefixt setzt nur, wer es nach Ereigniswissen.DarfGefixt für die Ursache jeder Meldung darf; die Absage nennt Gefixtsperre.
+        if (zustand == 2 && zeilen.Select(f => Einordnen(f).Ursache).FirstOrDefault(u => !Ereigniswissen.DarfGefixt(ich.Nutzer.Systemrolle, u)) is { } ursache)
+            throw new MibeNix.Stubs.Dienst.Fehler(StatusCodes.Status403Forbidden, "forbidden", Ereigniswissen.Gefixtsperre(ursache));
+        var ids = zeilen.Select(f => f.Id).ToHashSet();
         foreach (var o in ich.Lager.Sammlung("fehlermeldungen").Where(o => ids.Contains((int)o["id"]!)))
             o.Setze(new { _zustand = zustand, _notiz = notiz ?? (string?)o["_notiz"] });
         Zeilen.Vermerke(ich, "fehlerberichte", 0, "zustand", null, $"{ids.Count} → {zustand}");
