@@ -226,6 +226,13 @@ public sealed class Dienststandin : IAsyncLifetime
 		}
 	}
 
+	/// <summary>Schließt das Ticket mit dem Betreff, das der Spieler dieser Dienste angelegt hat (Ticketregeln.HoechsteOffene).</summary>
+	public static async Task SchliesseAsync(IServiceProvider dienste, string betreff)
+	{
+		var api = dienste.GetRequiredService<ApiClient>();
+		await api.TicketSchliessenAsync((await api.TicketsAsync()).Single(t => t.Betreff == betreff).Id);
+	}
+
 	/// <summary>Die Dienste eines Programms, dessen ApiClient über api/auth/steam-login angemeldet ist, mit der Kennung, die der Anbieter bestätigt.</summary>
 	public async Task<ServiceProvider> AngemeldetAsync(string steamId)
 	{

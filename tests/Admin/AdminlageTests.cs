@@ -23,7 +23,8 @@ public class AdminlageTests
 	{
 		using var fahrer = Programm.Baue();
 		await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Ben);
-		await fahrer.GetRequiredService<ApiClient>().TicketAnlegenAsync(new Ticketwunsch("Spiegel " + Guid.NewGuid().ToString("N")[..6], "Der Spiegel wackelt."));
+		var betreff = "Spiegel " + Guid.NewGuid().ToString("N")[..6];
+		await fahrer.GetRequiredService<ApiClient>().TicketAnlegenAsync(new Ticketwunsch(betreff, "Der Spiegel wackelt."));
 
 		var (panel, vm) = await OeffnePanelAsync(Adminbereich.Dashboard);
 		await Programm.WarteAsync(() => Steht(panel, "Zahlen auffrischen"));
@@ -37,6 +38,7 @@ public class AdminlageTests
 		Assert.NotNull(Kachel(Adminbereich.Lage));
 		Assert.Contains(Adminbereiche.Info(Adminbereich.Lage).Erklaerung, Sichtbar(Kachel(Adminbereich.Lage)!));
 		panel.Close();
+		await Dienststandin.SchliesseAsync(fahrer, betreff);
 	}
 
 	/// <summary>

@@ -67,6 +67,7 @@ public class AdminpanelTests
 		vm.Beende();
 		Assert.Equal(["Die Kupplung rutscht.", "Bitte die Kupplung neu einstellen."], vm.Verlauf.Select(z => z.Text));
 		Assert.Equal(0, fremd);
+		await fahrer.GetRequiredService<ApiClient>().TicketSchliessenAsync(ticket.Id);
 	}
 
 	/// <summary>"Neu laden" der Ereignislogs liest den Filter, der leer anfängt.</summary>
@@ -357,6 +358,7 @@ public class AdminpanelTests
 		// Claras im März gelöstes Ticket (Saat) ist nach Ticketregeln.GeloestSichtbar nicht mehr auf der Tafel.
 		Assert.DoesNotContain(Sichtbar(panel), t => t?.Contains("Tacho zeigt falsch") == true);
 		panel.Close();
+		await Dienststandin.SchliesseAsync(fahrer, betreff);
 	}
 
 	/// <summary>Ein Klick auf Bens Betatesterkarte öffnet die Schublade mit seinem Namen und dem Notizfeld, nicht nur den Schleier.</summary>

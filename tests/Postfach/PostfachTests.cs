@@ -1,4 +1,6 @@
+using Avalonia.Headless.XUnit;
 using MibeNix.Contracts.Companies;
+using MibeNix.Profil;
 using MibeNix.Services;
 using MibeNix.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
@@ -32,6 +34,20 @@ public class PostfachTests(Dienststandin dienst)
 		// Wer keine Stufe im Team hat, darf nicht antworten.
 		var verboten = await Assert.ThrowsAsync<ApiException>(() => ben.AdminTicketAntwortAsync(ticket.Id, new Ticketantwort("?", false), ct));
 		Assert.Equal("forbidden", verboten.Code);
+		await ben.TicketSchliessenAsync(ticket.Id, ct);
+	}
+
+	/// <summary>Mit Ticketregeln.HoechsteOffene offenen Tickets nimmt der Dienst kein weiteres an (zu_viele_offene); das Profil sagt, warum.</summary>
+	[AvaloniaFact]
+	public async Task Mit_drei_offenen_Tickets_geht_kein_viertes()
+	{
+		using var dienste = await dienst.AngemeldetAsync("76561198000000236");
+		for (var i = 0; i < Ticketregeln.HoechsteOffene; i++)
+			await dienste.GetRequiredService<ApiClient>().TicketAnlegenAsync(new Ticketwunsch("", $"Frage Nummer {i}"));
+		var profil = dienste.GetRequiredService<ProfilViewModel>();
+		profil.Tickettext = "Noch eine Frage.";
+		await profil.SchickeTicketCommand.ExecuteAsync(null);
+		Assert.Equal("Du hast schon drei offene Tickets. Warte bitte, bis eines beantwortet ist.", profil.Fehler);
 	}
 
 	/// <summary>Eine Ankündigung nur für die Open Beta bekommt ein Fahrer erst zu sehen, wenn er auf der Open Beta ist; sie zählt nur diese als Empfänger.</summary>

@@ -17,6 +17,9 @@ public static class Postfach
 
         app.MapPost("api/tickets", (Ticketwunsch wunsch, HttpRequest anfrage, Ich ich, Melder melder) =>
         {
+            // Mehr als Ticketregeln.HoechsteOffene offene Tickets hat keiner; ein neues geht, sobald eins geschlossen ist.
+            var offen = ich.Lager.Alle<Ticket>("tickets", o => (int?)o["userId"] == ich.Nutzer.Id).Count(t => t.IstOffen);
+            if (offen >= Ticketregeln.HoechsteOffene) throw Fehler.Ungueltig("zu_viele_offene", Ticketregeln.Grenzsatz(offen));
             NeuesTicket(ich.Lager, ich.Nutzer, wunsch.Betreff is { Length: > 0 } ? wunsch.Betreff : Ticketregeln.BetreffAus(wunsch.Text), wunsch.Text, anfrage.Headers["X-App-Version"].ToString());
             Zeilen.AnTeam(ich.Lager, melder, Adminbereich.Tickets, "TicketGeaendert");
             return Results.NoContent();
