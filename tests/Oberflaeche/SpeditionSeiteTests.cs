@@ -294,4 +294,19 @@ public class SpeditionSeiteTests
 		Assert.Equal(heute.Count, agentur.Bewerber.Count);
 		Assert.Equal(0, agentur.Guthaben);
 	}
+
+	/// <summary>Eine neue Spedition beantragt den Namen einer anderen: die Seite sagt, dass es ihn schon gibt.</summary>
+	[Fact]
+	public async Task Namensantrag_auf_den_Namen_einer_anderen_Spedition_ist_vergeben()
+	{
+		using var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, "76561198000000261");
+		var tor = dienste.GetRequiredService<MibeNix.Anmeldung.CompanyGateViewModel>();
+		(tor.Name, tor.Tag) = ("Westwind Cargo", "WWC");
+		await tor.FoundCommand.ExecuteAsync(null);
+		var seite = dienste.GetRequiredService<SpeditionViewModel>();
+		seite.Wunschname = "Nordlicht Logistik";
+		await seite.BeantrageNamenCommand.ExecuteAsync(null);
+		Assert.Equal("Diesen Namen gibt es schon. Bitte einen anderen wählen.", seite.Fehler);
+	}
 }

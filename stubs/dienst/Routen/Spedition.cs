@@ -369,6 +369,19 @@ public static class Spedition
     {
         var name = neu.Trim();
         if (name.Length == 0) throw Fehler.Ungueltig("invalid_name");
+        // Ein Name taugt nach Antragsregeln, ist nicht der bisherige, trägt kein Wort des Namensfilters (Betriebsregeln) und ist,
+        // als Speditionsname, keiner anderen Spedition ihrer; ein Logo kommt hier mit seiner Adresse.
+        if (art != Antragsart.Speditionslogo)
+        {
+            if (!(art == Antragsart.Benutzer ? Antragsregeln.BenutzernameTaugt(name) : Antragsregeln.SpeditionsnameTaugt(name)))
+                throw Fehler.Ungueltig("name_taugt_nicht");
+            if (Antragsregeln.Bereinigt(name) == Antragsregeln.Bereinigt(alt)) throw Fehler.Ungueltig("gleicher_name");
+            if (Betriebsregeln.ErstesVerbotenesWort(name, ich.Lager.Alle<Filterwort>("filterwoerter").Select(w => w.Wort)) is not null)
+                throw Fehler.Ungueltig("wort_verboten");
+            if (art == Antragsart.Speditionsname && ich.Lager.Firmen.Any(f => f.Id != firma && string.Equals(Antragsregeln.Bereinigt(f.Name),
+                    Antragsregeln.Bereinigt(name), StringComparison.OrdinalIgnoreCase)))
+                throw Fehler.Ungueltig("name_vergeben");
+        }
         if (Antraege(ich, a => a.Art == art).Offener is not null) throw Fehler.Ungueltig("antrag_laeuft", "Es läuft schon ein Antrag.");
         ich.Lager.Neu("antraege", new Namensantrag
         {
