@@ -309,4 +309,17 @@ public class SpeditionSeiteTests
 		await seite.BeantrageNamenCommand.ExecuteAsync(null);
 		Assert.Equal("Diesen Namen gibt es schon. Bitte einen anderen wählen.", seite.Fehler);
 	}
+
+	/// <summary>Ein Logo, das kein Bild ist, weist die Seite mit ihrem Text ab, der die Regeln fürs Bild nennt.</summary>
+	[Fact]
+	public async Task Logo_ohne_Bild_wird_mit_den_Bildregeln_abgewiesen()
+	{
+		using var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, Dienststandin.Anna);
+		var datei = Path.Combine(Path.GetTempPath(), $"logo-{Guid.NewGuid():N}.png");
+		await File.WriteAllTextAsync(datei, "kein Bild");
+		var seite = dienste.GetRequiredService<SpeditionViewModel>();
+		await seite.LadeLogoHochCommand.ExecuteAsync(datei);
+		Assert.Equal("Nur PNG oder JPG, höchstens 4096 Pixel breit und hoch.", seite.Logofehler);
+	}
 }

@@ -258,10 +258,11 @@ public static class Spedition
             var firma = ich.MeineFirma;
             var form = await anfrage.ReadFormAsync();
             var datei = form.Files.GetFile("datei") ?? throw Fehler.Ungueltig("datei_fehlt");
-            if (datei.Length > Logoregeln.HoechstensBytes) throw Fehler.Ungueltig("zu_gross", "Das Bild ist zu groß.");
+            // Abgewiesen mit den Wörtern, die die Seite kennt: zu groß, oder kein PNG/JPEG in tauglichen Maßen (Logoregeln).
+            if (datei.Length > Logoregeln.HoechstensBytes) throw Fehler.Ungueltig("bild_zu_gross", "Das Bild ist zu groß.");
             using var puffer = new MemoryStream();
             await datei.CopyToAsync(puffer);
-            var endung = Logoregeln.Endung(puffer.ToArray()) ?? throw Fehler.Ungueltig("kein_bild", "Nur PNG oder JPEG.");
+            var endung = Logoregeln.Endung(puffer.ToArray()) ?? throw Fehler.Ungueltig("bild_falscher_typ", "Nur PNG oder JPEG.");
             var name = Lager.Zufall(16) + endung;
             ich.Lager.Sammlung("logos").Add(new JsonObject { ["id"] = ich.Lager.NeueId(), ["datei"] = name, ["_inhalt"] = Convert.ToBase64String(puffer.ToArray()) });
             ich.Lager.Sammlung("antraege").RemoveAll(o => (int?)o["art"] == (int)Antragsart.Speditionslogo && (int?)o["companyId"] == firma.Id
