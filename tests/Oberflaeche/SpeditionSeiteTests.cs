@@ -322,4 +322,33 @@ public class SpeditionSeiteTests
 		await seite.LadeLogoHochCommand.ExecuteAsync(datei);
 		Assert.Equal("Nur PNG oder JPG, höchstens 4096 Pixel breit und hoch.", seite.Logofehler);
 	}
+
+	/// <summary>Zwei neue Speditionen vereinbaren 5 % Partneranteil; schlägt eine danach denselben Satz vor, sagt die Seite, dass er schon gilt.</summary>
+	[Fact]
+	public async Task Vereinbarter_Partneranteil_laesst_sich_nicht_noch_einmal_vorschlagen()
+	{
+		async Task<ServiceProvider> GruendeAsync(string steamId, string name, string tag)
+		{
+			var dienste = Programm.Baue();
+			await Dienststandin.AnmeldenAsync(dienste, steamId);
+			var tor = dienste.GetRequiredService<MibeNix.Anmeldung.CompanyGateViewModel>();
+			(tor.Name, tor.Tag) = (name, tag);
+			await tor.FoundCommand.ExecuteAsync(null);
+			return dienste;
+		}
+		using var ost = await GruendeAsync("76561198000000262", "Anteil Ost", "ANO");
+		using var west = await GruendeAsync("76561198000000263", "Anteil West", "ANW");
+		var (vonOst, vonWest) = (ost.GetRequiredService<ApiClient>(), west.GetRequiredService<ApiClient>());
+		await vonOst.PartnerAnfragenAsync(new Partnerwunsch(west.GetRequiredService<SessionState>().User!.CompanyId!.Value, ""));
+		await vonWest.PartnerAnnehmenAsync((await vonWest.PartnerlageAsync()).Eingehend.Single().Id);
+		var bund = (await vonOst.PartnerlageAsync()).Partner.Single().Id;
+		await vonOst.PartneranteilVorschlagenAsync(bund, 5);
+		await vonWest.PartneranteilAnnehmenAsync(bund, 5);
+
+		var seite = new PartnerschaftViewModel(vonOst, ost.GetRequiredService<SessionState>());
+		await Programm.WarteAsync(() => !seite.Laedt && seite.Partner.Count == 1);
+		seite.AnteilVorschlagText = "5";
+		await seite.SchlageAnteilVorCommand.ExecuteAsync(seite.Partner.Single());
+		Assert.Equal("Dieser Satz ist schon vereinbart.", seite.Fehler);
+	}
 }

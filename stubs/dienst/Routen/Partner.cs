@@ -56,12 +56,29 @@ public static class Partner
             // Der Client schickt den Vorschlag gestückelt (ohne Länge); die übrigen Schritte kommen ohne Inhalt.
             var prozent = anfrage.HasJsonContentType() ? (await anfrage.ReadFromJsonAsync<Anteilwunsch>(Lager.Json))?.Prozent ?? 0 : 0;
             var firma = ich.MeineFirma.Id;
+            // Ein Satz nach Partneranteilregeln: 1 bis 10 %, mit den Sätzen der übrigen Partnerschaften jeder der beiden Firmen
+            // höchstens HoechsteSumme; angenommen wird nur der Vorschlag, den der Annehmende gesehen hat.
+            void Pruefe(Bund b, int satz)
+            {
+                int Uebrige(int f) => Buende(ich.Lager, f).Where(x => x.Id != b.Id && x.Seit is not null).Sum(x => x.Anteil);
+                if (!Partneranteilregeln.SummePasst(Uebrige(firma), satz)) throw Fehler.Ungueltig("summe_eigene");
+                if (!Partneranteilregeln.SummePasst(Uebrige(b.Andere(firma)), satz)) throw Fehler.Ungueltig("summe_partner");
+            }
             return Aendere(ich, melder, id, b => b.Seit is not null, b =>
             {
                 switch (schritt)
                 {
-                    case "vorschlagen": (b.Vorschlag, b.VorschlagVon) = (Math.Clamp(prozent, 0, 100), firma); break;
-                    case "annehmen" when b.VorschlagVon is { } von && von != firma: (b.Anteil, b.Vorschlag, b.VorschlagVon) = (b.Vorschlag, 0, null); break;
+                    case "vorschlagen":
+                        if (!Partneranteilregeln.SatzTaugt(prozent)) throw Fehler.Ungueltig("satz_ungueltig",
+                            $"Der Satz muss eine ganze Zahl von {Partneranteilregeln.KleinsterSatz} bis {Partneranteilregeln.GroessterSatz} sein.");
+                        if (b.VorschlagVon is not null) throw Fehler.Ungueltig("vorschlag_offen");
+                        if (prozent == b.Anteil) throw Fehler.Ungueltig("schon_vereinbart");
+                        Pruefe(b, prozent);
+                        (b.Vorschlag, b.VorschlagVon) = (prozent, firma); break;
+                    case "annehmen":
+                        if (b.VorschlagVon is not { } von || von == firma || prozent != b.Vorschlag) throw Fehler.Ungueltig("anteil_geaendert");
+                        Pruefe(b, b.Vorschlag);
+                        (b.Anteil, b.Vorschlag, b.VorschlagVon) = (b.Vorschlag, 0, null); break;
                     case "ablehnen" or "zurueckziehen": (b.Vorschlag, b.VorschlagVon) = (0, null); break;
                     case "beenden": (b.Anteil, b.Vorschlag, b.VorschlagVon) = (0, 0, null); break;
                     default: throw Fehler.Ungueltig("schritt");
