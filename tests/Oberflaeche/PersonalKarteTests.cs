@@ -156,4 +156,20 @@ public class PersonalKarteTests
 		Assert.StartsWith("Alter Hase Ben Kowalski", Assert.Single(Programm.Texte(Ben()!)));
 		Assert.Contains(Programm.Bild(Ben()!).OfType<Border>(), rahmen => rahmen.BorderBrush == Brushes.Silver);
 	}
+
+	/// <summary>Eine neue Spedition legt zwei Rollen an: die zweite heißt „Neue Rolle 2“, nicht wie die erste.</summary>
+	[Fact]
+	public async Task Zweite_neue_Rolle_bekommt_einen_freien_Namen()
+	{
+		using var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, "76561198000000264");
+		var tor = dienste.GetRequiredService<MibeNix.Anmeldung.CompanyGateViewModel>();
+		(tor.Name, tor.Tag) = ("Rollen Probe", "RPR");
+		await tor.FoundCommand.ExecuteAsync(null);
+		var personal = new PersonalViewModel(dienste.GetRequiredService<ApiClient>(), dienste.GetRequiredService<SessionState>(),
+			dienste.GetRequiredService<Meldungsdienst>());
+		await personal.LegeAnCommand.ExecuteAsync(null);
+		await personal.LegeAnCommand.ExecuteAsync(null);
+		Assert.Equal(["Neue Rolle", "Neue Rolle 2"], personal.Karten.Select(k => k.Name).Where(n => n.StartsWith("Neue Rolle")));
+	}
 }

@@ -43,7 +43,9 @@ public static class Personal
             var firma = ich.MeineFirma;
             ich.Lager.Rollen.Add(new Rolle
             {
-                Id = ich.Lager.NeueId(), FirmaId = firma.Id, Name = Name(wunsch.Name), Farbe = wunsch.Farbe, Rechte = wunsch.Rechte,
+                // Ein Name, den die Firma schon hat, bekommt die erste freie Nummer dahinter (Rollenregeln.FreierName).
+                Id = ich.Lager.NeueId(), FirmaId = firma.Id, Farbe = wunsch.Farbe, Rechte = wunsch.Rechte,
+                Name = Rollenregeln.FreierName(Name(wunsch.Name), ich.Lager.Rollen.Where(r => r.FirmaId == firma.Id).Select(r => r.Name).ToArray()),
                 Bruttolohn = wunsch.Bruttolohn,
                 Reihenfolge = ich.Lager.Rollen.Where(r => r.FirmaId == firma.Id).Select(r => r.Reihenfolge + 1).DefaultIfEmpty(0).Max(),
             });
