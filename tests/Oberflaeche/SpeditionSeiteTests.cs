@@ -34,6 +34,26 @@ public class SpeditionSeiteTests
 		return (fenster, seite);
 	}
 
+	/// <summary>Eigene Dienste eines neuen Nutzers, der am Tor eine Spedition gegründet hat.</summary>
+	private static async Task<ServiceProvider> GruendeAsync(string steamId, string name, string tag)
+	{
+		var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, steamId);
+		var tor = dienste.GetRequiredService<MibeNix.Anmeldung.CompanyGateViewModel>();
+		(tor.Name, tor.Tag) = (name, tag);
+		await tor.FoundCommand.ExecuteAsync(null);
+		return dienste;
+	}
+
+	/// <summary>Die Spedition des ApiClients fragt die der Dienste an, die nimmt an; gibt die Partnerschaft.</summary>
+	private static async Task<int> PartnerAsync(ApiClient von, ServiceProvider an)
+	{
+		var api = an.GetRequiredService<ApiClient>();
+		await von.PartnerAnfragenAsync(new Partnerwunsch(an.GetRequiredService<SessionState>().User!.CompanyId!.Value, ""));
+		await api.PartnerAnnehmenAsync((await api.PartnerlageAsync()).Eingehend.Single().Id);
+		return (await von.PartnerlageAsync()).Partner.Single().Id;
+	}
+
 	/// <summary>Öffnet die Niederlassungen als Anna und wählt die der Stadt.</summary>
 	private static async Task<(NiederlassungenAnsicht Ansicht, NiederlassungenViewModel Modell)> OeffneNiederlassungAsync(string stadt)
 	{
@@ -299,11 +319,7 @@ public class SpeditionSeiteTests
 	[Fact]
 	public async Task Namensantrag_auf_den_Namen_einer_anderen_Spedition_ist_vergeben()
 	{
-		using var dienste = Programm.Baue();
-		await Dienststandin.AnmeldenAsync(dienste, "76561198000000261");
-		var tor = dienste.GetRequiredService<MibeNix.Anmeldung.CompanyGateViewModel>();
-		(tor.Name, tor.Tag) = ("Westwind Cargo", "WWC");
-		await tor.FoundCommand.ExecuteAsync(null);
+		using var dienste = await GruendeAsync("76561198000000261", "Westwind Cargo", "WWC");
 		var seite = dienste.GetRequiredService<SpeditionViewModel>();
 		seite.Wunschname = "Nordlicht Logistik";
 		await seite.BeantrageNamenCommand.ExecuteAsync(null);
@@ -327,21 +343,10 @@ public class SpeditionSeiteTests
 	[Fact]
 	public async Task Vereinbarter_Partneranteil_laesst_sich_nicht_noch_einmal_vorschlagen()
 	{
-		async Task<ServiceProvider> GruendeAsync(string steamId, string name, string tag)
-		{
-			var dienste = Programm.Baue();
-			await Dienststandin.AnmeldenAsync(dienste, steamId);
-			var tor = dienste.GetRequiredService<MibeNix.Anmeldung.CompanyGateViewModel>();
-			(tor.Name, tor.Tag) = (name, tag);
-			await tor.FoundCommand.ExecuteAsync(null);
-			return dienste;
-		}
 		using var ost = await GruendeAsync("76561198000000262", "Anteil Ost", "ANO");
 		using var west = await GruendeAsync("76561198000000263", "Anteil West", "ANW");
 		var (vonOst, vonWest) = (ost.GetRequiredService<ApiClient>(), west.GetRequiredService<ApiClient>());
-		await vonOst.PartnerAnfragenAsync(new Partnerwunsch(west.GetRequiredService<SessionState>().User!.CompanyId!.Value, ""));
-		await vonWest.PartnerAnnehmenAsync((await vonWest.PartnerlageAsync()).Eingehend.Single().Id);
-		var bund = (await vonOst.PartnerlageAsync()).Partner.Single().Id;
+		var bund = await PartnerAsync(vonOst, west);
 		await vonOst.PartneranteilVorschlagenAsync(bund, 5);
 		await vonWest.PartneranteilAnnehmenAsync(bund, 5);
 
@@ -350,5 +355,20 @@ public class SpeditionSeiteTests
 		seite.AnteilVorschlagText = "5";
 		await seite.SchlageAnteilVorCommand.ExecuteAsync(seite.Partner.Single());
 		Assert.Equal("Dieser Satz ist schon vereinbart.", seite.Fehler);
+	}
+
+	/// <summary>Löst der Partner seine Spedition auf, lädt die Partnerschaftsseite ohne ihn und ohne Fehler.</summary>
+	[Fact]
+	public async Task Aufgeloester_Partner_faellt_aus_der_Partnerschaft()
+	{
+		using var nord = await GruendeAsync("76561198000000265", "Bleibt Logistik", "BLL");
+		using var sued = await GruendeAsync("76561198000000266", "Geht Logistik", "GHL");
+		await PartnerAsync(nord.GetRequiredService<ApiClient>(), sued);
+		await sued.GetRequiredService<ApiClient>().SpeditionAufloesenAsync("Geht Logistik");
+
+		var seite = new PartnerschaftViewModel(nord.GetRequiredService<ApiClient>(), nord.GetRequiredService<SessionState>());
+		await Programm.WarteAsync(() => !seite.Laedt);
+		Assert.Equal("", seite.Fehler);
+		Assert.Empty(seite.Partner);
 	}
 }

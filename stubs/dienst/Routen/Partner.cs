@@ -228,6 +228,17 @@ public static class Partner
             firma == b.A ? b.KarteA : b.KarteB, firma == b.A ? b.KarteB : b.KarteA, andere.LogoUrl, b.Anteil, b.Vorschlag, b.VorschlagVon == firma);
     }).ToArray();
 
+    /// <summary>Eine aufgelöste Firma hat keine Partnerschaften und Anfragen mehr; ihre Partner hören es.</summary>
+    public static void Aufgeloest(Lager l, Melder melder, int firma)
+    {
+        foreach (var bund in Buende(l, firma).ToArray())
+        {
+            l.Entferne("partnerschaften", bund.Id, null);
+            l.Sammlung("partnernachrichten").RemoveAll(o => (int?)o["partnerschaftId"] == bund.Id);
+            Melde(melder, bund);
+        }
+    }
+
     private static IEnumerable<Bund> Buende(Lager l, int firma) =>
         l.Liste<Bund>("partnerschaften", null).Where(b => b.A == firma || b.B == firma);
 

@@ -54,6 +54,7 @@ public static class Spedition
             l.Bewerbungen.RemoveAll(b => b.FirmaId == firma.Id);
             l.Firmen.Remove(firma);
             foreach (var liste in l.Sammlungen.Values) liste.RemoveAll(o => (int?)o[Lager.Firmenfeld] == firma.Id);
+            Partner.Aufgeloest(l, melder, firma.Id);
             return l.Sitzungsnutzer(ich.Nutzer);
         });
 
