@@ -172,4 +172,31 @@ public class PersonalKarteTests
 		await personal.LegeAnCommand.ExecuteAsync(null);
 		Assert.Equal(["Neue Rolle", "Neue Rolle 2"], personal.Karten.Select(k => k.Name).Where(n => n.StartsWith("Neue Rolle")));
 	}
+
+	/// <summary>
+	/// Ben verlässt Nordlicht: sein Firmen-LKW und sein Anhänger (Saat) stehen danach im Fuhrpark niemandem zugewiesen. Auf einem
+	/// eigenen Dienst, damit Ben für die anderen Tests bleibt.
+	/// </summary>
+	[Fact]
+	public async Task Wer_die_Spedition_verlaesst_gibt_ihre_Fahrzeuge_frei()
+	{
+		var (dienst, adresse) = await Dienststandin.StarteAsync();
+		using var _ = dienst;
+		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
+		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
+		try
+		{
+			using var ben = Programm.Baue();
+			using var anna = Programm.Baue();
+			await Dienststandin.AnmeldenAsync(ben, Dienststandin.Ben);
+			await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
+			await ben.GetRequiredService<ApiClient>().SpeditionVerlassenAsync(new LeaveCompanyRequest("Ich fahre jetzt im Süden."));
+			var fuhrpark = (await anna.GetRequiredService<ApiClient>().NiederlassungenAsync(0)).Meine.SelectMany(n => n.AlleFahrzeuge);
+			Assert.Equal(["Niemandem zugewiesen", "Niemandem zugewiesen"], fuhrpark.Select(f => f.Fahrertext));
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
+		}
+	}
 }

@@ -51,6 +51,7 @@ public static class Firmen
         {
             var firma = ich.MeineFirma;
             ich.Lager.Mitglieder.Remove(ich.Lager.MitgliedMit(firma.Id, ich.Nutzer.Id));
+            Personal.Freigeben(ich.Lager, firma.Id, ich.Nutzer.Id);
             Personal.Kuendigung(ich, melder, firma.Id, $"{ich.Nutzer.Name} hat {firma.Name} verlassen", wunsch.Message);
             melder.FahrerGeaendert(firma.Id);
             return ich.Lager.Sitzungsnutzer(ich.Nutzer);

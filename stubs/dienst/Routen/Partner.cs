@@ -196,6 +196,7 @@ public static class Partner
             var eintrag = l.Eintraege("kifahrer", firma.Id).FirstOrDefault(o => (int?)o["userId"] == userId) ?? throw Fehler.NichtDa();
             l.Sammlung("kifahrer").Remove(eintrag);
             l.Mitglieder.RemoveAll(m => m.FirmaId == firma.Id && m.NutzerId == userId);
+            Personal.Freigeben(l, firma.Id, userId);
             melder.FahrerGeaendert(firma.Id);
             melder.AnFirma(firma.Id, "DispoGeaendert");
             return Results.NoContent();

@@ -1,5 +1,6 @@
 // Stand-in for the program's web service: staff and roles (api/mitglieder/*, api/rollen/*, api/rollenwechsel/*).
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using MibeNix.Contracts.Companies;
 
 namespace MibeNix.Stubs.Dienst.Routen;
@@ -15,6 +16,7 @@ public static class Personal
             var firma = ich.MeineFirma;
             if (firma.InhaberId == userId) throw Fehler.Verboten();
             ich.Lager.Mitglieder.Remove(ich.Lager.MitgliedMit(firma.Id, userId));
+            Freigeben(ich.Lager, firma.Id, userId);
             melder.AnNutzer(userId, "Entlassen", grund ?? "");
             Kuendigung(ich, melder, firma.Id, $"{ich.Lager.NutzerMit(userId).Name} wurde aus {firma.Name} entlassen", grund ?? "");
             melder.FahrerGeaendert(firma.Id);
@@ -124,6 +126,15 @@ public static class Personal
         foreach (var m in ich.Lager.Mitglieder.Where(m => m.FirmaId == firma && m.NutzerId != ich.Nutzer.Id && Rechtekatalog.Erlaubt(
                      ich.Lager.Rollen.FirstOrDefault(r => r.Id == m.RolleId)?.Rechte ?? 0, Recht.NachrichtBeiKuendigung)).ToArray())
             Zeilen.Post(ich.Lager, melder, m.NutzerId, "Spedition", titel, grund);
+    }
+
+    /// <summary>Wer geht, verliert die Fahrzeuge, die ihm in der Firma zugewiesen waren, wie beim Entfernen durch das Team.</summary>
+    public static void Freigeben(Lager l, int firma, int nutzer)
+    {
+        foreach (var fahrzeug in l.Sammlung("niederlassungen").Where(n => (int?)n[Lager.Firmenfeld] == firma)
+                     .SelectMany(n => new[] { n["lkws"], n["anhaengerliste"] }.OfType<JsonArray>().SelectMany(a => a.OfType<JsonObject>()))
+                     .Where(f => (int?)f["fahrerId"] == nutzer))
+            fahrzeug.Setze(new { fahrerId = (int?)null, fahrer = "" });
     }
 
     public static MitgliedRow[] Mitglieder(Ich ich)
