@@ -371,4 +371,24 @@ public class SpeditionSeiteTests
 		Assert.Equal("", seite.Fehler);
 		Assert.Empty(seite.Partner);
 	}
+
+	/// <summary>Ein Mitglied, dessen Rolle nur „Spedition verwalten“ (Einstellungen bearbeiten) trägt, darf das Aussehen der Spedition ändern.</summary>
+	[Fact]
+	public async Task Spedition_verwalten_darf_das_Aussehen_aendern()
+	{
+		using var chef = await GruendeAsync("76561198000000267", "Aussehen Probe", "AUP");
+		using var mitglied = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(mitglied, "76561198000000268");
+		var (oben, unten) = (chef.GetRequiredService<ApiClient>(), mitglied.GetRequiredService<ApiClient>());
+		var bewerbung = Assert.Single(await unten.ApplyAsync(new ApplyRequest(chef.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Ich verwalte gern.")));
+		await oben.BewerbungAnnehmenAsync(bewerbung.Id);
+		await unten.ConfirmJoinAsync(bewerbung.Id);
+		var rolle = (await oben.RolleAnlegenAsync(new RolleAnlegenRequest("Verwaltung", "#C8C8C8", (long)Recht.EinstellungenBearbeiten, 0)))
+			.Single(r => r.Name == "Verwaltung");
+		await oben.RolleZuweisenAsync(mitglied.GetRequiredService<SessionState>().User!.Id, rolle.Id);
+
+		var xp = new SpeditionsxpViewModel(unten, mitglied.GetRequiredService<SessionState>());
+		await xp.LadeAsync();
+		Assert.True(xp.DarfAendern);
+	}
 }

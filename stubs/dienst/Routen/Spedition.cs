@@ -361,7 +361,9 @@ public static class Spedition
         var auswahl = ich.Lager.Eintrag<Aussehenwunsch>("aussehen", firma.Id, firma.Id) ?? new Aussehenwunsch();
         var rechte = ich.SessionUser.Permissions;
         var frei = ich.Lager.Liste<Xpfreischaltung>("xpfreischaltungen", firma.Id);
-        return new Xpstand(true, firma.Art == Firmenart.Busunternehmen, firma.InhaberId == ich.Nutzer.Id || rechte == Rechtekatalog.Alle,
+        // Ändern dürfen der Inhaber und wer das Recht „Einstellungen bearbeiten“ hat, wie die Seite sagt.
+        return new Xpstand(true, firma.Art == Firmenart.Busunternehmen,
+            firma.InhaberId == ich.Nutzer.Id || Rechtekatalog.Erlaubt(rechte, Recht.EinstellungenBearbeiten),
             xp, level, level, Xpregeln.Schwelle(level), Xpregeln.Schwelle(level + 1), Xpregeln.XpBisNaechstesLevel(xp), auswahl,
             eintraege.OrderByDescending(e => e.Zeitpunkt).Take(20).ToArray(), frei, Xpregeln.Freigeschaltetes(level, frei),
             Xpregeln.Katalog.ToArray());
