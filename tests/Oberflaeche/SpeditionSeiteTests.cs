@@ -315,6 +315,18 @@ public class SpeditionSeiteTests
 		Assert.Equal(0, agentur.Guthaben);
 	}
 
+	/// <summary>Am Tor lässt sich keine zweite Spedition mit Nordlichts Namen gründen; das Tor sagt, dass es ihn schon gibt.</summary>
+	[Fact]
+	public async Task Gruendung_unter_vergebenem_Namen_wird_abgewiesen()
+	{
+		using var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, "76561198000000269");
+		var tor = dienste.GetRequiredService<MibeNix.Anmeldung.CompanyGateViewModel>();
+		(tor.Name, tor.Tag) = ("nordlicht  logistik", "NL2");
+		await tor.FoundCommand.ExecuteAsync(null);
+		Assert.Equal("Diesen Namen gibt es schon. Bitte einen anderen wählen.", tor.ErrorText);
+	}
+
 	/// <summary>Eine neue Spedition beantragt den Namen einer anderen: die Seite sagt, dass es ihn schon gibt.</summary>
 	[Fact]
 	public async Task Namensantrag_auf_den_Namen_einer_anderen_Spedition_ist_vergeben()

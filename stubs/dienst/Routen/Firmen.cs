@@ -17,6 +17,9 @@ public static class Firmen
             var l = ich.Lager;
             if (wunsch.Name.Trim().Length == 0 || wunsch.Tag.Trim().Length == 0) throw Fehler.Ungueltig("invalid_name");
             if (l.AktiveFirma(ich.Nutzer, wunsch.Art) is { } alt && alt.Art == wunsch.Art) throw Fehler.Ungueltig("schon_in_firma");
+            // Den Namen darf keine andere Firma tragen (Antragsregeln: eindeutig prüft erst der Server); das Tor zeigt die Meldung.
+            if (l.Firmen.Any(f => string.Equals(Antragsregeln.Bereinigt(f.Name), Antragsregeln.Bereinigt(wunsch.Name), StringComparison.OrdinalIgnoreCase)))
+                throw Fehler.Ungueltig("name_vergeben", "Diesen Namen gibt es schon. Bitte einen anderen wählen.");
             var firma = new Firma
             {
                 Id = l.NeueId(), Name = wunsch.Name.Trim(), Tag = wunsch.Tag.Trim(), Beschreibung = wunsch.Description,
