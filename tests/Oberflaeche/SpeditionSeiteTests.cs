@@ -45,6 +45,18 @@ public class SpeditionSeiteTests
 		return dienste;
 	}
 
+	/// <summary>Eigene Dienste eines neuen Nutzers, der sich bei der Spedition der Dienste bewirbt, angenommen wird und eintritt.</summary>
+	private static async Task<ServiceProvider> TrittBeiAsync(ServiceProvider chef, string steamId)
+	{
+		var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, steamId);
+		var api = dienste.GetRequiredService<ApiClient>();
+		var bewerbung = Assert.Single(await api.ApplyAsync(new ApplyRequest(chef.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Ich fahre gern für euch.")));
+		await chef.GetRequiredService<ApiClient>().BewerbungAnnehmenAsync(bewerbung.Id);
+		await api.ConfirmJoinAsync(bewerbung.Id);
+		return dienste;
+	}
+
 	/// <summary>Die Spedition des ApiClients fragt die der Dienste an, die nimmt an; gibt die Partnerschaft.</summary>
 	private static async Task<int> PartnerAsync(ApiClient von, ServiceProvider an)
 	{
@@ -389,12 +401,8 @@ public class SpeditionSeiteTests
 	public async Task Spedition_verwalten_darf_das_Aussehen_aendern()
 	{
 		using var chef = await GruendeAsync("76561198000000267", "Aussehen Probe", "AUP");
-		using var mitglied = Programm.Baue();
-		await Dienststandin.AnmeldenAsync(mitglied, "76561198000000268");
+		using var mitglied = await TrittBeiAsync(chef, "76561198000000268");
 		var (oben, unten) = (chef.GetRequiredService<ApiClient>(), mitglied.GetRequiredService<ApiClient>());
-		var bewerbung = Assert.Single(await unten.ApplyAsync(new ApplyRequest(chef.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Ich verwalte gern.")));
-		await oben.BewerbungAnnehmenAsync(bewerbung.Id);
-		await unten.ConfirmJoinAsync(bewerbung.Id);
 		var rolle = (await oben.RolleAnlegenAsync(new RolleAnlegenRequest("Verwaltung", "#C8C8C8", (long)Recht.EinstellungenBearbeiten, 0)))
 			.Single(r => r.Name == "Verwaltung");
 		await oben.RolleZuweisenAsync(mitglied.GetRequiredService<SessionState>().User!.Id, rolle.Id);
@@ -402,5 +410,22 @@ public class SpeditionSeiteTests
 		var xp = new SpeditionsxpViewModel(unten, mitglied.GetRequiredService<SessionState>());
 		await xp.LadeAsync();
 		Assert.True(xp.DarfAendern);
+	}
+
+	/// <summary>Eine Mitteilung unter Personal kommt im Postfach des Mitglieds an; eine zweite gleich danach weist die Seite ab.</summary>
+	[Fact]
+	public async Task Mitteilung_kommt_ins_Postfach_der_Mitglieder()
+	{
+		using var chef = await GruendeAsync("76561198000000270", "Mitteilung Probe", "MTP");
+		using var mitglied = await TrittBeiAsync(chef, "76561198000000271");
+		var personal = new PersonalViewModel(chef.GetRequiredService<ApiClient>(), chef.GetRequiredService<SessionState>(),
+			chef.GetRequiredService<Meldungsdienst>());
+		(personal.MitteilungTitel, personal.MitteilungText) = ("Betriebsfeier", "Freitag ab 18 Uhr im Hof.");
+		await personal.SendeMitteilungCommand.ExecuteAsync(null);
+		Assert.Contains(await mitglied.GetRequiredService<ApiClient>().PostfachAsync(), z => z.Titel == "Betriebsfeier");
+
+		(personal.MitteilungTitel, personal.MitteilungText) = ("Nachtrag", "Bringt Stühle mit.");
+		await personal.SendeMitteilungCommand.ExecuteAsync(null);
+		Assert.Equal("Höchstens eine Mitteilung alle 5 Minuten.", personal.MitteilungFehler);
 	}
 }

@@ -61,9 +61,14 @@ public static class Spedition
         app.MapPost("api/spedition/mitteilung", (Speditionsmitteilung m, Ich ich, Melder melder) =>
         {
             if (m.Titel.Trim().Length == 0 || m.Text.Trim().Length == 0) throw Fehler.Ungueltig("leer");
-            ich.Lager.Neu("mitteilungen", m, ich.MeineFirma.Id);
-            ich.Lager.Sammlung("mitteilungen").Last()["von"] = ich.Nutzer.Name;
-            melder.AnFirma(ich.FirmaId, "PostfachGeaendert");
+            // Höchstens eine je Mitteilungsregeln.Pause; sie geht jedem Mitglied der Firma ins Postfach.
+            var firma = ich.MeineFirma.Id;
+            if (Mitteilungsregeln.ZuOft(ich.Lager.Eintraege("mitteilungen", firma).Select(o => (DateTime?)o["am"]).Max(), DateTime.UtcNow))
+                throw Fehler.Ungueltig("zu_oft", $"Höchstens eine Mitteilung alle {Mitteilungsregeln.Pause.TotalMinutes} Minuten.");
+            ich.Lager.Neu("mitteilungen", m, firma);
+            ich.Lager.Sammlung("mitteilungen").Last().Setze(new { von = ich.Nutzer.Name, am = DateTime.UtcNow });
+            foreach (var mitglied in ich.Lager.Mitglieder.Where(x => x.FirmaId == firma).ToArray())
+                Zeilen.Post(ich.Lager, melder, mitglied.NutzerId, "Spedition", m.Titel.Trim(), m.Text.Trim());
             return Results.NoContent();
         });
 
