@@ -381,6 +381,21 @@ public class SpeditionSeiteTests
 		Assert.Equal("Dieser Satz ist schon vereinbart.", seite.Fehler);
 	}
 
+	/// <summary>Fragt die andere Spedition an, während die Seite sie noch zur Wahl zeigt, sagt die Seite, dass schon eine Anfrage läuft.</summary>
+	[Fact]
+	public async Task Anfrage_an_wen_schon_angefragt_hat_nennt_die_laufende_Anfrage()
+	{
+		using var ost = await GruendeAsync("76561198000000272", "Frage Ost", "FRO");
+		using var west = await GruendeAsync("76561198000000273", "Frage West", "FRW");
+		var seite = new PartnerschaftViewModel(ost.GetRequiredService<ApiClient>(), ost.GetRequiredService<SessionState>());
+		await Programm.WarteAsync(() => !seite.Laedt && seite.Treffer.Any(t => t.Name == "Frage West"));
+		await west.GetRequiredService<ApiClient>().PartnerAnfragenAsync(new Partnerwunsch(ost.GetRequiredService<SessionState>().User!.CompanyId!.Value, ""));
+
+		seite.WaehleCommand.Execute(seite.Treffer.Single(t => t.Name == "Frage West"));
+		await seite.FrageAnCommand.ExecuteAsync(null);
+		Assert.Equal("Es läuft schon eine Anfrage zwischen euch.", seite.Fehler);
+	}
+
 	/// <summary>Löst der Partner seine Spedition auf, lädt die Partnerschaftsseite ohne ihn und ohne Fehler.</summary>
 	[Fact]
 	public async Task Aufgeloester_Partner_faellt_aus_der_Partnerschaft()

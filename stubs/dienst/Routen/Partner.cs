@@ -30,7 +30,10 @@ public static class Partner
         {
             var firma = ich.MeineFirma;
             var ziel = ich.Lager.FirmaMit(w.SpeditionId);
-            if (ziel.Id == firma.Id || Buende(ich.Lager, firma.Id).Any(b => b.Andere(firma.Id) == ziel.Id)) throw Fehler.Ungueltig("schon_da");
+            // Abgewiesen mit den Wörtern, die die Seite kennt: die eigene Firma, eine laufende Anfrage, eine bestehende Partnerschaft.
+            if (ziel.Id == firma.Id) throw Fehler.Ungueltig("eigene_spedition");
+            if (Buende(ich.Lager, firma.Id).FirstOrDefault(b => b.Andere(firma.Id) == ziel.Id) is { } da)
+                throw Fehler.Ungueltig(da.Seit is null ? "schon_gefragt" : "schon_partner");
             var bund = ich.Lager.Neu("partnerschaften", new Bund { A = firma.Id, B = ziel.Id, Nachricht = w.Nachricht, Gestellt = DateTime.UtcNow }, null);
             Melde(melder, bund);
             return Results.NoContent();
