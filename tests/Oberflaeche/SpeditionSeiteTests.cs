@@ -443,4 +443,19 @@ public class SpeditionSeiteTests
 		await personal.SendeMitteilungCommand.ExecuteAsync(null);
 		Assert.Equal("Höchstens eine Mitteilung alle 5 Minuten.", personal.MitteilungFehler);
 	}
+
+	/// <summary>Ist ein Bewerber der Jobagentur inzwischen eingestellt, sagt die noch offene Seite beim Einstellen, dass er vergeben ist.</summary>
+	[Fact]
+	public async Task Schon_eingestellter_Bewerber_ist_vergeben()
+	{
+		using var dienste = await GruendeAsync("76561198000000274", "Agentur Probe", "AGP");
+		var api = dienste.GetRequiredService<ApiClient>();
+		await api.KreditAufnehmenAsync(new MibeNix.Contracts.Finanzen.Kreditwunsch(50_000, false));
+		var agentur = new JobagenturViewModel(api, dienste.GetRequiredService<SessionState>(), dienste.GetRequiredService<Meldungsdienst>());
+		await agentur.LadeCommand.ExecuteAsync(null);
+		await api.KiFahrerEinstellenAsync(new Einstellungswunsch(agentur.Bewerber[0].Id));
+
+		await agentur.StelleEinCommand.ExecuteAsync(agentur.Bewerber[0]);
+		Assert.Equal("Dieser Bewerber ist schon vergeben.", agentur.Fehler);
+	}
 }

@@ -175,6 +175,7 @@ public static class Partner
         {
             var l = ich.Lager;
             var firma = ich.MeineFirma;
+            if (l.Eintrag<Kibewerber>("kibewerber", w.BewerberId, firma.Id) is not null) throw Fehler.Ungueltig("schon_eingestellt");
             var bewerber = Tagesbewerber(ich).FirstOrDefault(b => b.Id == w.BewerberId) ?? throw Fehler.NichtDa();
             var gebuehr = Geld.Cents(Jobagenturregeln.Vermittlungsgebuehr);
             Geld.Deckt(l, Geld.Firmenkonto(firma.Id), Waehrung.Ets2, gebuehr);
