@@ -35,7 +35,7 @@ public class SpeditionSeiteTests
 	}
 
 	/// <summary>Eigene Dienste eines neuen Nutzers, der am Tor eine Spedition gegründet hat.</summary>
-	private static async Task<ServiceProvider> GruendeAsync(string steamId, string name, string tag)
+	internal static async Task<ServiceProvider> GruendeAsync(string steamId, string name, string tag)
 	{
 		var dienste = Programm.Baue();
 		await Dienststandin.AnmeldenAsync(dienste, steamId);

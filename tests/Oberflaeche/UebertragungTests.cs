@@ -87,6 +87,23 @@ public class UebertragungTests
 		Assert.DoesNotContain(await quelle.AnfragenAsync(), a => a.VonId == 1);
 	}
 
+	/// <summary>Sendet eine neue Spedition ihre Übertragung an eine andere, zeigt die Seite der anderen aus der Anfrage des Dienstes, was mitgeht.</summary>
+	[Fact]
+	public async Task Eingehende_Uebertragung_vom_Dienst_zeigt_was_mitgeht()
+	{
+		using var von = await SpeditionSeiteTests.GruendeAsync("76561198000000275", "Quelle Logistik", "QLL");
+		using var nach = await SpeditionSeiteTests.GruendeAsync("76561198000000276", "Ziel Logistik", "ZLL");
+		var quelle = new Apiuebertragung(von.GetRequiredService<ApiClient>());
+		var rollen = (await quelle.AngebotAsync()).Rollen.Select(r => r.Id).ToArray();
+		await quelle.AnfrageSendenAsync(new Uebertragungswunsch(nach.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Quelle Logistik",
+			new Uebertragungsauswahl { Rollen = rollen }));
+
+		var modell = new UebertragungViewModel(new Apiuebertragung(nach.GetRequiredService<ApiClient>()), nach.GetRequiredService<SessionState>(),
+			nach.GetRequiredService<Meldungsdienst>(), () => Task.CompletedTask, true);
+		await modell.LadeAsync();
+		Assert.Contains("1 Rolle", modell.Eingehend!.GehtMit);
+	}
+
 	/// <summary>Die Quelle des Programms, die sich merkt, was gesendet wurde.</summary>
 	private sealed class Mitschrift(IUebertragungsquelle echt) : IUebertragungsquelle
 	{

@@ -112,7 +112,8 @@ public static class Spedition
 
         // — Übertragung an eine andere Firma derselben Art —
 
-        app.MapGet("api/spedition/uebertragung/angebot", (Ich ich) =>
+        app.MapGet("api/spedition/uebertragung/angebot", (Ich ich) => Angebot(ich));
+        Uebertragungsangebot Angebot(Ich ich)
         {
             var l = ich.Lager;
             var firma = ich.MeineFirma;
@@ -169,7 +170,7 @@ public static class Spedition
                 SteuerKasseEts2Cents = Geld.Cents(Geld.Ruecklage(l, firma.Id, false)), SteuerKasseAtsCents = Geld.Cents(Geld.Ruecklage(l, firma.Id, true)),
                 HatApiZugang = firma.Zugang is not null,
             };
-        });
+        }
 
         app.MapGet("api/spedition/uebertragung/ziele", (string? suche, Ich ich) =>
         {
@@ -187,8 +188,11 @@ public static class Spedition
             var ziel = ich.Lager.FirmaMit(w.ZielId);
             if (firma.InhaberId != ich.Nutzer.Id || ziel.Art != firma.Art) throw Fehler.Verboten();
             if (w.Name.Trim() != firma.Name) throw Fehler.Ungueltig("name_falsch", "Der Name stimmt nicht.");
+            // Was mitgeht, was gelöscht wird und welche Schulden mitkommen, nach dem Angebot (Uebertragungsregeln.Vorschau).
+            var vorschau = Uebertragungsregeln.Vorschau(Angebot(ich), w.Auswahl);
             var anfrage = ich.Lager.Neu("uebertragungen", new Uebertragungsanfrage
             {
+                GehtMit = vorschau.GehtMit, WirdGeloescht = vorschau.WirdGeloescht, Schulden = vorschau.Schulden,
                 VonId = firma.Id, VonName = firma.Name, NachId = ziel.Id, NachName = ziel.Name, Starter = ich.Nutzer.Name,
                 Zustand = Uebertragungszustand.Wartet, Erstellt = DateTime.UtcNow, Verfaellt = DateTime.UtcNow.AddDays(7),
                 Pruefwert = Lager.Zufall(8),
