@@ -104,6 +104,17 @@ public class UebertragungTests
 		Assert.Contains("1 Rolle", modell.Eingehend!.GehtMit);
 	}
 
+	/// <summary>Eine neue Spedition sendet ihre Übertragung an eine andere: deren Inhaber findet die Anfrage in seinem Postfach.</summary>
+	[Fact]
+	public async Task Uebertragungsanfrage_kommt_ins_Postfach_des_Ziels()
+	{
+		using var von = await SpeditionSeiteTests.GruendeAsync("76561198000000277", "Absender Logistik", "ABL");
+		using var nach = await SpeditionSeiteTests.GruendeAsync("76561198000000278", "Empfang Logistik", "EML");
+		await new Apiuebertragung(von.GetRequiredService<ApiClient>()).AnfrageSendenAsync(new Uebertragungswunsch(
+			nach.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Absender Logistik", new Uebertragungsauswahl()));
+		Assert.Contains(await nach.GetRequiredService<ApiClient>().PostfachAsync(), z => z.Titel == "Übertragung von Absender Logistik");
+	}
+
 	/// <summary>Die Quelle des Programms, die sich merkt, was gesendet wurde.</summary>
 	private sealed class Mitschrift(IUebertragungsquelle echt) : IUebertragungsquelle
 	{

@@ -198,7 +198,9 @@ public static class Spedition
                 Pruefwert = Lager.Zufall(8),
             }, null);
             ich.Lager.Sammlung("uebertragungen").Last()["_auswahl"] = JsonSerializer.SerializeToNode(w.Auswahl, Lager.Json);
-            melder.AnNutzer(ziel.InhaberId, "PostfachGeaendert");
+            // Die Anfrage, ihre Ablehnung und ihr Rückzug kommen der anderen Seite ins Postfach, mit den Texten der Uebertragungsregeln.
+            Zeilen.Post(ich.Lager, melder, ziel.InhaberId, "Spedition", Uebertragungsregeln.Anfragetitel(firma.Name),
+                Uebertragungsregeln.Anfragetext(firma.Name, ich.Nutzer.Name));
             return anfrage;
         });
 
@@ -221,15 +223,24 @@ public static class Spedition
             return anfrage;
         });
 
-        app.MapPost("api/spedition/uebertragung/{id:int}/ablehnen", (int id, Ich ich) =>
+        app.MapPost("api/spedition/uebertragung/{id:int}/ablehnen", (int id, Ich ich, Melder melder) =>
         {
-            ich.Lager.Sammlung("uebertragungen").Remove(Uebertragung(ich, id, eingehend: true));
+            var o = Uebertragung(ich, id, eingehend: true);
+            ich.Lager.Sammlung("uebertragungen").Remove(o);
+            var anfrage = Als(o);
+            Zeilen.Post(ich.Lager, melder, ich.Lager.FirmaMit(anfrage.VonId).InhaberId, "Spedition", Uebertragungsregeln.Anfragetitel(anfrage.VonName),
+                Uebertragungsregeln.Abgelehnttext(anfrage.NachName, ich.Nutzer.Name));
             return Results.NoContent();
         });
 
-        app.MapPost("api/spedition/uebertragung/{id:int}/zurueckziehen", (int id, Ich ich) =>
+        app.MapPost("api/spedition/uebertragung/{id:int}/zurueckziehen", (int id, Ich ich, Melder melder) =>
         {
-            ich.Lager.Sammlung("uebertragungen").Remove(Uebertragung(ich, id, eingehend: false));
+            var o = Uebertragung(ich, id, eingehend: false);
+            ich.Lager.Sammlung("uebertragungen").Remove(o);
+            var anfrage = Als(o);
+            if (ich.Lager.Firmen.FirstOrDefault(f => f.Id == anfrage.NachId) is { } ziel)
+                Zeilen.Post(ich.Lager, melder, ziel.InhaberId, "Spedition", Uebertragungsregeln.Anfragetitel(anfrage.VonName),
+                    Uebertragungsregeln.Zurueckgezogentext(anfrage.VonName));
             return Results.NoContent();
         });
 
