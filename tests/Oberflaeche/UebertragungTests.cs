@@ -115,6 +115,19 @@ public class UebertragungTests
 		Assert.Contains(await nach.GetRequiredService<ApiClient>().PostfachAsync(), z => z.Titel == "Übertragung von Absender Logistik");
 	}
 
+	/// <summary>Mit einem offenen Namensantrag der Firma nennt das Übertragungsblatt die Sperre der Uebertragungsregeln, und senden geht nicht.</summary>
+	[Fact]
+	public async Task Offener_Namensantrag_sperrt_die_Uebertragung()
+	{
+		using var dienste = await SpeditionSeiteTests.GruendeAsync("76561198000000279", "Antrag Logistik", "ANL");
+		var api = dienste.GetRequiredService<ApiClient>();
+		await api.BeantrageSpeditionsnameAsync(new Antragswunsch("Antrag Cargo"));
+		var modell = new UebertragungViewModel(new Apiuebertragung(api), dienste.GetRequiredService<SessionState>(),
+			dienste.GetRequiredService<Meldungsdienst>(), () => Task.CompletedTask, true);
+		await modell.OeffneCommand.ExecuteAsync(null);
+		Assert.Contains("Ein Namensantrag ist noch offen.", modell.Sperren);
+	}
+
 	/// <summary>Die Quelle des Programms, die sich merkt, was gesendet wurde.</summary>
 	private sealed class Mitschrift(IUebertragungsquelle echt) : IUebertragungsquelle
 	{

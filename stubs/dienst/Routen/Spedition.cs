@@ -169,6 +169,7 @@ public static class Spedition
                 Steuer = [.. Steuer(l, firma, false, jetzt), .. Steuer(l, firma, true, jetzt)],
                 SteuerKasseEts2Cents = Geld.Cents(Geld.Ruecklage(l, firma.Id, false)), SteuerKasseAtsCents = Geld.Cents(Geld.Ruecklage(l, firma.Id, true)),
                 HatApiZugang = firma.Zugang is not null,
+                Sperren = Uebertragungsregeln.Sperren(Sperrlage(l, firma), new Uebertragungslage()),
             };
         }
 
@@ -188,6 +189,7 @@ public static class Spedition
             var ziel = ich.Lager.FirmaMit(w.ZielId);
             if (firma.InhaberId != ich.Nutzer.Id || ziel.Art != firma.Art) throw Fehler.Verboten();
             if (w.Name.Trim() != firma.Name) throw Fehler.Ungueltig("name_falsch", "Der Name stimmt nicht.");
+            if (Uebertragungsregeln.Sperren(Sperrlage(ich.Lager, firma), Sperrlage(ich.Lager, ziel)) is [var sperre, ..]) throw Fehler.Ungueltig("gesperrt", sperre);
             // Was mitgeht, was gelöscht wird und welche Schulden mitkommen, nach dem Angebot (Uebertragungsregeln.Vorschau).
             var vorschau = Uebertragungsregeln.Vorschau(Angebot(ich), w.Auswahl);
             var anfrage = ich.Lager.Neu("uebertragungen", new Uebertragungsanfrage
@@ -336,6 +338,21 @@ public static class Spedition
             NimmtBewerbungen = firma.NimmtBewerbungen, Mitglieder = l.Mitglieder.Count(m => m.FirmaId == firma.Id),
         };
     }
+
+    /// <summary>
+    /// Was an der Firma eine Übertragung sperrt (Uebertragungsregeln.Sperren): die Sperre des Teams, offene Rollenwechsel, Anträge
+    /// der Firma und Inhaberwechsel, angenommene oder fahrende geteilte Touren und Übertragungen, an denen sie schon hängt.
+    /// </summary>
+    private static Uebertragungslage Sperrlage(Lager l, Firma firma) => new()
+    {
+        Gesperrt = (bool?)l.Zeile("speditionsakten", Lager.Firmenfeld, firma.Id)?["gesperrt"] ?? false,
+        OffeneRollenwechsel = l.Rollenwechsel.Count(w => w.FirmaId == firma.Id),
+        OffeneNamensantraege = l.Liste<Namensantrag>("antraege", null).Count(a => a.CompanyId == firma.Id && a.Zustand == Antragszustand.Offen),
+        OffeneGeteilteTouren = l.Liste<GeteilteTour>("geteilt", null).Count(t => (t.VonCompanyId == firma.Id || t.AnCompanyId == firma.Id)
+                                                                              && t.Stand is Teilstand.Angenommen or Teilstand.Unterwegs),
+        OffeneInhaberwechsel = l.Liste<Inhaberwechsel>("inhaberwechsel", firma.Id).Count(),
+        AndereAnfragen = l.Sammlung("uebertragungen").Count(o => (int?)o["vonId"] == firma.Id || (int?)o["nachId"] == firma.Id),
+    };
 
     private static Inhaberwechsel? Wechsel(Ich ich) => ich.Lager.Liste<Inhaberwechsel>("inhaberwechsel", ich.MeineFirma.Id).FirstOrDefault();
 
