@@ -156,4 +156,47 @@ public class PersonalKarteTests
 		Assert.StartsWith("Alter Hase Ben Kowalski", Assert.Single(Programm.Texte(Ben()!)));
 		Assert.Contains(Programm.Bild(Ben()!).OfType<Border>(), rahmen => rahmen.BorderBrush == Brushes.Silver);
 	}
+
+	/// <summary>Eine neue Spedition legt zwei Rollen an: die zweite heißt „Neue Rolle 2“, nicht wie die erste.</summary>
+	[Fact]
+	public async Task Zweite_neue_Rolle_bekommt_einen_freien_Namen()
+	{
+		using var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, "76561198000000264");
+		var tor = dienste.GetRequiredService<MibeNix.Anmeldung.CompanyGateViewModel>();
+		(tor.Name, tor.Tag) = ("Rollen Probe", "RPR");
+		await tor.FoundCommand.ExecuteAsync(null);
+		var personal = new PersonalViewModel(dienste.GetRequiredService<ApiClient>(), dienste.GetRequiredService<SessionState>(),
+			dienste.GetRequiredService<Meldungsdienst>());
+		await personal.LegeAnCommand.ExecuteAsync(null);
+		await personal.LegeAnCommand.ExecuteAsync(null);
+		Assert.Equal(["Neue Rolle", "Neue Rolle 2"], personal.Karten.Select(k => k.Name).Where(n => n.StartsWith("Neue Rolle")));
+	}
+
+	/// <summary>
+	/// Ben verlässt Nordlicht: sein Firmen-LKW und sein Anhänger (Saat) stehen danach im Fuhrpark niemandem zugewiesen. Auf einem
+	/// eigenen Dienst, damit Ben für die anderen Tests bleibt.
+	/// </summary>
+	[Fact]
+	public async Task Wer_die_Spedition_verlaesst_gibt_ihre_Fahrzeuge_frei()
+	{
+		var (dienst, adresse) = await Dienststandin.StarteAsync();
+		using var _ = dienst;
+		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
+		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
+		try
+		{
+			using var ben = Programm.Baue();
+			using var anna = Programm.Baue();
+			await Dienststandin.AnmeldenAsync(ben, Dienststandin.Ben);
+			await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
+			await ben.GetRequiredService<ApiClient>().SpeditionVerlassenAsync(new LeaveCompanyRequest("Ich fahre jetzt im Süden."));
+			var fuhrpark = (await anna.GetRequiredService<ApiClient>().NiederlassungenAsync(0)).Meine.SelectMany(n => n.AlleFahrzeuge);
+			Assert.Equal(["Niemandem zugewiesen", "Niemandem zugewiesen"], fuhrpark.Select(f => f.Fahrertext));
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
+		}
+	}
 }

@@ -34,6 +34,38 @@ public class SpeditionSeiteTests
 		return (fenster, seite);
 	}
 
+	/// <summary>Eigene Dienste eines neuen Nutzers, der am Tor eine Spedition gegründet hat.</summary>
+	internal static async Task<ServiceProvider> GruendeAsync(string steamId, string name, string tag)
+	{
+		var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, steamId);
+		var tor = dienste.GetRequiredService<MibeNix.Anmeldung.CompanyGateViewModel>();
+		(tor.Name, tor.Tag) = (name, tag);
+		await tor.FoundCommand.ExecuteAsync(null);
+		return dienste;
+	}
+
+	/// <summary>Eigene Dienste eines neuen Nutzers, der sich bei der Spedition der Dienste bewirbt, angenommen wird und eintritt.</summary>
+	private static async Task<ServiceProvider> TrittBeiAsync(ServiceProvider chef, string steamId)
+	{
+		var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, steamId);
+		var api = dienste.GetRequiredService<ApiClient>();
+		var bewerbung = Assert.Single(await api.ApplyAsync(new ApplyRequest(chef.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Ich fahre gern für euch.")));
+		await chef.GetRequiredService<ApiClient>().BewerbungAnnehmenAsync(bewerbung.Id);
+		await api.ConfirmJoinAsync(bewerbung.Id);
+		return dienste;
+	}
+
+	/// <summary>Die Spedition des ApiClients fragt die der Dienste an, die nimmt an; gibt die Partnerschaft.</summary>
+	private static async Task<int> PartnerAsync(ApiClient von, ServiceProvider an)
+	{
+		var api = an.GetRequiredService<ApiClient>();
+		await von.PartnerAnfragenAsync(new Partnerwunsch(an.GetRequiredService<SessionState>().User!.CompanyId!.Value, ""));
+		await api.PartnerAnnehmenAsync((await api.PartnerlageAsync()).Eingehend.Single().Id);
+		return (await von.PartnerlageAsync()).Partner.Single().Id;
+	}
+
 	/// <summary>Öffnet die Niederlassungen als Anna und wählt die der Stadt.</summary>
 	private static async Task<(NiederlassungenAnsicht Ansicht, NiederlassungenViewModel Modell)> OeffneNiederlassungAsync(string stadt)
 	{
@@ -293,5 +325,137 @@ public class SpeditionSeiteTests
 		Assert.NotEmpty(agentur.Fehler);
 		Assert.Equal(heute.Count, agentur.Bewerber.Count);
 		Assert.Equal(0, agentur.Guthaben);
+	}
+
+	/// <summary>Am Tor lässt sich keine zweite Spedition mit Nordlichts Namen gründen; das Tor sagt, dass es ihn schon gibt.</summary>
+	[Fact]
+	public async Task Gruendung_unter_vergebenem_Namen_wird_abgewiesen()
+	{
+		using var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, "76561198000000269");
+		var tor = dienste.GetRequiredService<MibeNix.Anmeldung.CompanyGateViewModel>();
+		(tor.Name, tor.Tag) = ("nordlicht  logistik", "NL2");
+		await tor.FoundCommand.ExecuteAsync(null);
+		Assert.Equal("Diesen Namen gibt es schon. Bitte einen anderen wählen.", tor.ErrorText);
+	}
+
+	/// <summary>Eine neue Spedition beantragt den Namen einer anderen: die Seite sagt, dass es ihn schon gibt.</summary>
+	[Fact]
+	public async Task Namensantrag_auf_den_Namen_einer_anderen_Spedition_ist_vergeben()
+	{
+		using var dienste = await GruendeAsync("76561198000000261", "Westwind Cargo", "WWC");
+		var seite = dienste.GetRequiredService<SpeditionViewModel>();
+		seite.Wunschname = "Nordlicht Logistik";
+		await seite.BeantrageNamenCommand.ExecuteAsync(null);
+		Assert.Equal("Diesen Namen gibt es schon. Bitte einen anderen wählen.", seite.Fehler);
+	}
+
+	/// <summary>Ein Logo, das kein Bild ist, weist die Seite mit ihrem Text ab, der die Regeln fürs Bild nennt.</summary>
+	[Fact]
+	public async Task Logo_ohne_Bild_wird_mit_den_Bildregeln_abgewiesen()
+	{
+		using var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, Dienststandin.Anna);
+		var datei = Path.Combine(Path.GetTempPath(), $"logo-{Guid.NewGuid():N}.png");
+		await File.WriteAllTextAsync(datei, "kein Bild");
+		var seite = dienste.GetRequiredService<SpeditionViewModel>();
+		await seite.LadeLogoHochCommand.ExecuteAsync(datei);
+		Assert.Equal("Nur PNG oder JPG, höchstens 4096 Pixel breit und hoch.", seite.Logofehler);
+	}
+
+	/// <summary>Zwei neue Speditionen vereinbaren 5 % Partneranteil; schlägt eine danach denselben Satz vor, sagt die Seite, dass er schon gilt.</summary>
+	[Fact]
+	public async Task Vereinbarter_Partneranteil_laesst_sich_nicht_noch_einmal_vorschlagen()
+	{
+		using var ost = await GruendeAsync("76561198000000262", "Anteil Ost", "ANO");
+		using var west = await GruendeAsync("76561198000000263", "Anteil West", "ANW");
+		var (vonOst, vonWest) = (ost.GetRequiredService<ApiClient>(), west.GetRequiredService<ApiClient>());
+		var bund = await PartnerAsync(vonOst, west);
+		await vonOst.PartneranteilVorschlagenAsync(bund, 5);
+		await vonWest.PartneranteilAnnehmenAsync(bund, 5);
+
+		var seite = new PartnerschaftViewModel(vonOst, ost.GetRequiredService<SessionState>());
+		await Programm.WarteAsync(() => !seite.Laedt && seite.Partner.Count == 1);
+		seite.AnteilVorschlagText = "5";
+		await seite.SchlageAnteilVorCommand.ExecuteAsync(seite.Partner.Single());
+		Assert.Equal("Dieser Satz ist schon vereinbart.", seite.Fehler);
+	}
+
+	/// <summary>Fragt die andere Spedition an, während die Seite sie noch zur Wahl zeigt, sagt die Seite, dass schon eine Anfrage läuft.</summary>
+	[Fact]
+	public async Task Anfrage_an_wen_schon_angefragt_hat_nennt_die_laufende_Anfrage()
+	{
+		using var ost = await GruendeAsync("76561198000000272", "Frage Ost", "FRO");
+		using var west = await GruendeAsync("76561198000000273", "Frage West", "FRW");
+		var seite = new PartnerschaftViewModel(ost.GetRequiredService<ApiClient>(), ost.GetRequiredService<SessionState>());
+		await Programm.WarteAsync(() => !seite.Laedt && seite.Treffer.Any(t => t.Name == "Frage West"));
+		await west.GetRequiredService<ApiClient>().PartnerAnfragenAsync(new Partnerwunsch(ost.GetRequiredService<SessionState>().User!.CompanyId!.Value, ""));
+
+		seite.WaehleCommand.Execute(seite.Treffer.Single(t => t.Name == "Frage West"));
+		await seite.FrageAnCommand.ExecuteAsync(null);
+		Assert.Equal("Es läuft schon eine Anfrage zwischen euch.", seite.Fehler);
+	}
+
+	/// <summary>Löst der Partner seine Spedition auf, lädt die Partnerschaftsseite ohne ihn und ohne Fehler.</summary>
+	[Fact]
+	public async Task Aufgeloester_Partner_faellt_aus_der_Partnerschaft()
+	{
+		using var nord = await GruendeAsync("76561198000000265", "Bleibt Logistik", "BLL");
+		using var sued = await GruendeAsync("76561198000000266", "Geht Logistik", "GHL");
+		await PartnerAsync(nord.GetRequiredService<ApiClient>(), sued);
+		await sued.GetRequiredService<ApiClient>().SpeditionAufloesenAsync("Geht Logistik");
+
+		var seite = new PartnerschaftViewModel(nord.GetRequiredService<ApiClient>(), nord.GetRequiredService<SessionState>());
+		await Programm.WarteAsync(() => !seite.Laedt);
+		Assert.Equal("", seite.Fehler);
+		Assert.Empty(seite.Partner);
+	}
+
+	/// <summary>Ein Mitglied, dessen Rolle nur „Spedition verwalten“ (Einstellungen bearbeiten) trägt, darf das Aussehen der Spedition ändern.</summary>
+	[Fact]
+	public async Task Spedition_verwalten_darf_das_Aussehen_aendern()
+	{
+		using var chef = await GruendeAsync("76561198000000267", "Aussehen Probe", "AUP");
+		using var mitglied = await TrittBeiAsync(chef, "76561198000000268");
+		var (oben, unten) = (chef.GetRequiredService<ApiClient>(), mitglied.GetRequiredService<ApiClient>());
+		var rolle = (await oben.RolleAnlegenAsync(new RolleAnlegenRequest("Verwaltung", "#C8C8C8", (long)Recht.EinstellungenBearbeiten, 0)))
+			.Single(r => r.Name == "Verwaltung");
+		await oben.RolleZuweisenAsync(mitglied.GetRequiredService<SessionState>().User!.Id, rolle.Id);
+
+		var xp = new SpeditionsxpViewModel(unten, mitglied.GetRequiredService<SessionState>());
+		await xp.LadeAsync();
+		Assert.True(xp.DarfAendern);
+	}
+
+	/// <summary>Eine Mitteilung unter Personal kommt im Postfach des Mitglieds an; eine zweite gleich danach weist die Seite ab.</summary>
+	[Fact]
+	public async Task Mitteilung_kommt_ins_Postfach_der_Mitglieder()
+	{
+		using var chef = await GruendeAsync("76561198000000270", "Mitteilung Probe", "MTP");
+		using var mitglied = await TrittBeiAsync(chef, "76561198000000271");
+		var personal = new PersonalViewModel(chef.GetRequiredService<ApiClient>(), chef.GetRequiredService<SessionState>(),
+			chef.GetRequiredService<Meldungsdienst>());
+		(personal.MitteilungTitel, personal.MitteilungText) = ("Betriebsfeier", "Freitag ab 18 Uhr im Hof.");
+		await personal.SendeMitteilungCommand.ExecuteAsync(null);
+		Assert.Contains(await mitglied.GetRequiredService<ApiClient>().PostfachAsync(), z => z.Titel == "Betriebsfeier");
+
+		(personal.MitteilungTitel, personal.MitteilungText) = ("Nachtrag", "Bringt Stühle mit.");
+		await personal.SendeMitteilungCommand.ExecuteAsync(null);
+		Assert.Equal("Höchstens eine Mitteilung alle 5 Minuten.", personal.MitteilungFehler);
+	}
+
+	/// <summary>Ist ein Bewerber der Jobagentur inzwischen eingestellt, sagt die noch offene Seite beim Einstellen, dass er vergeben ist.</summary>
+	[Fact]
+	public async Task Schon_eingestellter_Bewerber_ist_vergeben()
+	{
+		using var dienste = await GruendeAsync("76561198000000274", "Agentur Probe", "AGP");
+		var api = dienste.GetRequiredService<ApiClient>();
+		await api.KreditAufnehmenAsync(new MibeNix.Contracts.Finanzen.Kreditwunsch(50_000, false));
+		var agentur = new JobagenturViewModel(api, dienste.GetRequiredService<SessionState>(), dienste.GetRequiredService<Meldungsdienst>());
+		await agentur.LadeCommand.ExecuteAsync(null);
+		await api.KiFahrerEinstellenAsync(new Einstellungswunsch(agentur.Bewerber[0].Id));
+
+		await agentur.StelleEinCommand.ExecuteAsync(agentur.Bewerber[0]);
+		Assert.Equal("Dieser Bewerber ist schon vergeben.", agentur.Fehler);
 	}
 }

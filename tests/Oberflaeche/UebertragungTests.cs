@@ -87,6 +87,47 @@ public class UebertragungTests
 		Assert.DoesNotContain(await quelle.AnfragenAsync(), a => a.VonId == 1);
 	}
 
+	/// <summary>Sendet eine neue Spedition ihre Übertragung an eine andere, zeigt die Seite der anderen aus der Anfrage des Dienstes, was mitgeht.</summary>
+	[Fact]
+	public async Task Eingehende_Uebertragung_vom_Dienst_zeigt_was_mitgeht()
+	{
+		using var von = await SpeditionSeiteTests.GruendeAsync("76561198000000275", "Quelle Logistik", "QLL");
+		using var nach = await SpeditionSeiteTests.GruendeAsync("76561198000000276", "Ziel Logistik", "ZLL");
+		var quelle = new Apiuebertragung(von.GetRequiredService<ApiClient>());
+		var rollen = (await quelle.AngebotAsync()).Rollen.Select(r => r.Id).ToArray();
+		await quelle.AnfrageSendenAsync(new Uebertragungswunsch(nach.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Quelle Logistik",
+			new Uebertragungsauswahl { Rollen = rollen }));
+
+		var modell = new UebertragungViewModel(new Apiuebertragung(nach.GetRequiredService<ApiClient>()), nach.GetRequiredService<SessionState>(),
+			nach.GetRequiredService<Meldungsdienst>(), () => Task.CompletedTask, true);
+		await modell.LadeAsync();
+		Assert.Contains("1 Rolle", modell.Eingehend!.GehtMit);
+	}
+
+	/// <summary>Eine neue Spedition sendet ihre Übertragung an eine andere: deren Inhaber findet die Anfrage in seinem Postfach.</summary>
+	[Fact]
+	public async Task Uebertragungsanfrage_kommt_ins_Postfach_des_Ziels()
+	{
+		using var von = await SpeditionSeiteTests.GruendeAsync("76561198000000277", "Absender Logistik", "ABL");
+		using var nach = await SpeditionSeiteTests.GruendeAsync("76561198000000278", "Empfang Logistik", "EML");
+		await new Apiuebertragung(von.GetRequiredService<ApiClient>()).AnfrageSendenAsync(new Uebertragungswunsch(
+			nach.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Absender Logistik", new Uebertragungsauswahl()));
+		Assert.Contains(await nach.GetRequiredService<ApiClient>().PostfachAsync(), z => z.Titel == "Übertragung von Absender Logistik");
+	}
+
+	/// <summary>Mit einem offenen Namensantrag der Firma nennt das Übertragungsblatt die Sperre der Uebertragungsregeln, und senden geht nicht.</summary>
+	[Fact]
+	public async Task Offener_Namensantrag_sperrt_die_Uebertragung()
+	{
+		using var dienste = await SpeditionSeiteTests.GruendeAsync("76561198000000279", "Antrag Logistik", "ANL");
+		var api = dienste.GetRequiredService<ApiClient>();
+		await api.BeantrageSpeditionsnameAsync(new Antragswunsch("Antrag Cargo"));
+		var modell = new UebertragungViewModel(new Apiuebertragung(api), dienste.GetRequiredService<SessionState>(),
+			dienste.GetRequiredService<Meldungsdienst>(), () => Task.CompletedTask, true);
+		await modell.OeffneCommand.ExecuteAsync(null);
+		Assert.Contains("Ein Namensantrag ist noch offen.", modell.Sperren);
+	}
+
 	/// <summary>Die Quelle des Programms, die sich merkt, was gesendet wurde.</summary>
 	private sealed class Mitschrift(IUebertragungsquelle echt) : IUebertragungsquelle
 	{

@@ -30,7 +30,10 @@ public static class Partner
         {
             var firma = ich.MeineFirma;
             var ziel = ich.Lager.FirmaMit(w.SpeditionId);
-            if (ziel.Id == firma.Id || Buende(ich.Lager, firma.Id).Any(b => b.Andere(firma.Id) == ziel.Id)) throw Fehler.Ungueltig("schon_da");
+            // Abgewiesen mit den Wörtern, die die Seite kennt: die eigene Firma, eine laufende Anfrage, eine bestehende Partnerschaft.
+            if (ziel.Id == firma.Id) throw Fehler.Ungueltig("eigene_spedition");
+            if (Buende(ich.Lager, firma.Id).FirstOrDefault(b => b.Andere(firma.Id) == ziel.Id) is { } da)
+                throw Fehler.Ungueltig(da.Seit is null ? "schon_gefragt" : "schon_partner");
             var bund = ich.Lager.Neu("partnerschaften", new Bund { A = firma.Id, B = ziel.Id, Nachricht = w.Nachricht, Gestellt = DateTime.UtcNow }, null);
             Melde(melder, bund);
             return Results.NoContent();
@@ -56,12 +59,29 @@ public static class Partner
             // Der Client schickt den Vorschlag gestückelt (ohne Länge); die übrigen Schritte kommen ohne Inhalt.
             var prozent = anfrage.HasJsonContentType() ? (await anfrage.ReadFromJsonAsync<Anteilwunsch>(Lager.Json))?.Prozent ?? 0 : 0;
             var firma = ich.MeineFirma.Id;
+            // Ein Satz nach Partneranteilregeln: 1 bis 10 %, mit den Sätzen der übrigen Partnerschaften jeder der beiden Firmen
+            // höchstens HoechsteSumme; angenommen wird nur der Vorschlag, den der Annehmende gesehen hat.
+            void Pruefe(Bund b, int satz)
+            {
+                int Uebrige(int f) => Buende(ich.Lager, f).Where(x => x.Id != b.Id && x.Seit is not null).Sum(x => x.Anteil);
+                if (!Partneranteilregeln.SummePasst(Uebrige(firma), satz)) throw Fehler.Ungueltig("summe_eigene");
+                if (!Partneranteilregeln.SummePasst(Uebrige(b.Andere(firma)), satz)) throw Fehler.Ungueltig("summe_partner");
+            }
             return Aendere(ich, melder, id, b => b.Seit is not null, b =>
             {
                 switch (schritt)
                 {
-                    case "vorschlagen": (b.Vorschlag, b.VorschlagVon) = (Math.Clamp(prozent, 0, 100), firma); break;
-                    case "annehmen" when b.VorschlagVon is { } von && von != firma: (b.Anteil, b.Vorschlag, b.VorschlagVon) = (b.Vorschlag, 0, null); break;
+                    case "vorschlagen":
+                        if (!Partneranteilregeln.SatzTaugt(prozent)) throw Fehler.Ungueltig("satz_ungueltig",
+                            $"Der Satz muss eine ganze Zahl von {Partneranteilregeln.KleinsterSatz} bis {Partneranteilregeln.GroessterSatz} sein.");
+                        if (b.VorschlagVon is not null) throw Fehler.Ungueltig("vorschlag_offen");
+                        if (prozent == b.Anteil) throw Fehler.Ungueltig("schon_vereinbart");
+                        Pruefe(b, prozent);
+                        (b.Vorschlag, b.VorschlagVon) = (prozent, firma); break;
+                    case "annehmen":
+                        if (b.VorschlagVon is not { } von || von == firma || prozent != b.Vorschlag) throw Fehler.Ungueltig("anteil_geaendert");
+                        Pruefe(b, b.Vorschlag);
+                        (b.Anteil, b.Vorschlag, b.VorschlagVon) = (b.Vorschlag, 0, null); break;
                     case "ablehnen" or "zurueckziehen": (b.Vorschlag, b.VorschlagVon) = (0, null); break;
                     case "beenden": (b.Anteil, b.Vorschlag, b.VorschlagVon) = (0, 0, null); break;
                     default: throw Fehler.Ungueltig("schritt");
@@ -155,6 +175,7 @@ public static class Partner
         {
             var l = ich.Lager;
             var firma = ich.MeineFirma;
+            if (l.Eintrag<Kibewerber>("kibewerber", w.BewerberId, firma.Id) is not null) throw Fehler.Ungueltig("schon_eingestellt");
             var bewerber = Tagesbewerber(ich).FirstOrDefault(b => b.Id == w.BewerberId) ?? throw Fehler.NichtDa();
             var gebuehr = Geld.Cents(Jobagenturregeln.Vermittlungsgebuehr);
             Geld.Deckt(l, Geld.Firmenkonto(firma.Id), Waehrung.Ets2, gebuehr);
@@ -179,6 +200,7 @@ public static class Partner
             var eintrag = l.Eintraege("kifahrer", firma.Id).FirstOrDefault(o => (int?)o["userId"] == userId) ?? throw Fehler.NichtDa();
             l.Sammlung("kifahrer").Remove(eintrag);
             l.Mitglieder.RemoveAll(m => m.FirmaId == firma.Id && m.NutzerId == userId);
+            Personal.Freigeben(l, firma.Id, userId);
             melder.FahrerGeaendert(firma.Id);
             melder.AnFirma(firma.Id, "DispoGeaendert");
             return Results.NoContent();
@@ -210,6 +232,17 @@ public static class Partner
         return new Partnerzeile(b.Id, andere.Id, andere.Name, andere.Tag, l.Mitglieder.Count(m => m.FirmaId == andere.Id), b.Seit!.Value,
             firma == b.A ? b.KarteA : b.KarteB, firma == b.A ? b.KarteB : b.KarteA, andere.LogoUrl, b.Anteil, b.Vorschlag, b.VorschlagVon == firma);
     }).ToArray();
+
+    /// <summary>Eine aufgelöste Firma hat keine Partnerschaften und Anfragen mehr; ihre Partner hören es.</summary>
+    public static void Aufgeloest(Lager l, Melder melder, int firma)
+    {
+        foreach (var bund in Buende(l, firma).ToArray())
+        {
+            l.Entferne("partnerschaften", bund.Id, null);
+            l.Sammlung("partnernachrichten").RemoveAll(o => (int?)o["partnerschaftId"] == bund.Id);
+            Melde(melder, bund);
+        }
+    }
 
     private static IEnumerable<Bund> Buende(Lager l, int firma) =>
         l.Liste<Bund>("partnerschaften", null).Where(b => b.A == firma || b.B == firma);

@@ -54,15 +54,21 @@ public static class Spedition
             l.Bewerbungen.RemoveAll(b => b.FirmaId == firma.Id);
             l.Firmen.Remove(firma);
             foreach (var liste in l.Sammlungen.Values) liste.RemoveAll(o => (int?)o[Lager.Firmenfeld] == firma.Id);
+            Partner.Aufgeloest(l, melder, firma.Id);
             return l.Sitzungsnutzer(ich.Nutzer);
         });
 
         app.MapPost("api/spedition/mitteilung", (Speditionsmitteilung m, Ich ich, Melder melder) =>
         {
             if (m.Titel.Trim().Length == 0 || m.Text.Trim().Length == 0) throw Fehler.Ungueltig("leer");
-            ich.Lager.Neu("mitteilungen", m, ich.MeineFirma.Id);
-            ich.Lager.Sammlung("mitteilungen").Last()["von"] = ich.Nutzer.Name;
-            melder.AnFirma(ich.FirmaId, "PostfachGeaendert");
+            // Höchstens eine je Mitteilungsregeln.Pause; sie geht jedem Mitglied der Firma ins Postfach.
+            var firma = ich.MeineFirma.Id;
+            if (Mitteilungsregeln.ZuOft(ich.Lager.Eintraege("mitteilungen", firma).Select(o => (DateTime?)o["am"]).Max(), DateTime.UtcNow))
+                throw Fehler.Ungueltig("zu_oft", $"Höchstens eine Mitteilung alle {Mitteilungsregeln.Pause.TotalMinutes} Minuten.");
+            ich.Lager.Neu("mitteilungen", m, firma);
+            ich.Lager.Sammlung("mitteilungen").Last().Setze(new { von = ich.Nutzer.Name, am = DateTime.UtcNow });
+            foreach (var mitglied in ich.Lager.Mitglieder.Where(x => x.FirmaId == firma).ToArray())
+                Zeilen.Post(ich.Lager, melder, mitglied.NutzerId, "Spedition", m.Titel.Trim(), m.Text.Trim());
             return Results.NoContent();
         });
 
@@ -106,7 +112,8 @@ public static class Spedition
 
         // — Übertragung an eine andere Firma derselben Art —
 
-        app.MapGet("api/spedition/uebertragung/angebot", (Ich ich) =>
+        app.MapGet("api/spedition/uebertragung/angebot", (Ich ich) => Angebot(ich));
+        Uebertragungsangebot Angebot(Ich ich)
         {
             var l = ich.Lager;
             var firma = ich.MeineFirma;
@@ -162,8 +169,9 @@ public static class Spedition
                 Steuer = [.. Steuer(l, firma, false, jetzt), .. Steuer(l, firma, true, jetzt)],
                 SteuerKasseEts2Cents = Geld.Cents(Geld.Ruecklage(l, firma.Id, false)), SteuerKasseAtsCents = Geld.Cents(Geld.Ruecklage(l, firma.Id, true)),
                 HatApiZugang = firma.Zugang is not null,
+                Sperren = Uebertragungsregeln.Sperren(Sperrlage(l, firma), new Uebertragungslage()),
             };
-        });
+        }
 
         app.MapGet("api/spedition/uebertragung/ziele", (string? suche, Ich ich) =>
         {
@@ -181,14 +189,20 @@ public static class Spedition
             var ziel = ich.Lager.FirmaMit(w.ZielId);
             if (firma.InhaberId != ich.Nutzer.Id || ziel.Art != firma.Art) throw Fehler.Verboten();
             if (w.Name.Trim() != firma.Name) throw Fehler.Ungueltig("name_falsch", "Der Name stimmt nicht.");
+            if (Uebertragungsregeln.Sperren(Sperrlage(ich.Lager, firma), Sperrlage(ich.Lager, ziel)) is [var sperre, ..]) throw Fehler.Ungueltig("gesperrt", sperre);
+            // Was mitgeht, was gelöscht wird und welche Schulden mitkommen, nach dem Angebot (Uebertragungsregeln.Vorschau).
+            var vorschau = Uebertragungsregeln.Vorschau(Angebot(ich), w.Auswahl);
             var anfrage = ich.Lager.Neu("uebertragungen", new Uebertragungsanfrage
             {
+                GehtMit = vorschau.GehtMit, WirdGeloescht = vorschau.WirdGeloescht, Schulden = vorschau.Schulden,
                 VonId = firma.Id, VonName = firma.Name, NachId = ziel.Id, NachName = ziel.Name, Starter = ich.Nutzer.Name,
                 Zustand = Uebertragungszustand.Wartet, Erstellt = DateTime.UtcNow, Verfaellt = DateTime.UtcNow.AddDays(7),
                 Pruefwert = Lager.Zufall(8),
             }, null);
             ich.Lager.Sammlung("uebertragungen").Last()["_auswahl"] = JsonSerializer.SerializeToNode(w.Auswahl, Lager.Json);
-            melder.AnNutzer(ziel.InhaberId, "PostfachGeaendert");
+            // Die Anfrage, ihre Ablehnung und ihr Rückzug kommen der anderen Seite ins Postfach, mit den Texten der Uebertragungsregeln.
+            Zeilen.Post(ich.Lager, melder, ziel.InhaberId, "Spedition", Uebertragungsregeln.Anfragetitel(firma.Name),
+                Uebertragungsregeln.Anfragetext(firma.Name, ich.Nutzer.Name));
             return anfrage;
         });
 
@@ -211,15 +225,24 @@ public static class Spedition
             return anfrage;
         });
 
-        app.MapPost("api/spedition/uebertragung/{id:int}/ablehnen", (int id, Ich ich) =>
+        app.MapPost("api/spedition/uebertragung/{id:int}/ablehnen", (int id, Ich ich, Melder melder) =>
         {
-            ich.Lager.Sammlung("uebertragungen").Remove(Uebertragung(ich, id, eingehend: true));
+            var o = Uebertragung(ich, id, eingehend: true);
+            ich.Lager.Sammlung("uebertragungen").Remove(o);
+            var anfrage = Als(o);
+            Zeilen.Post(ich.Lager, melder, ich.Lager.FirmaMit(anfrage.VonId).InhaberId, "Spedition", Uebertragungsregeln.Anfragetitel(anfrage.VonName),
+                Uebertragungsregeln.Abgelehnttext(anfrage.NachName, ich.Nutzer.Name));
             return Results.NoContent();
         });
 
-        app.MapPost("api/spedition/uebertragung/{id:int}/zurueckziehen", (int id, Ich ich) =>
+        app.MapPost("api/spedition/uebertragung/{id:int}/zurueckziehen", (int id, Ich ich, Melder melder) =>
         {
-            ich.Lager.Sammlung("uebertragungen").Remove(Uebertragung(ich, id, eingehend: false));
+            var o = Uebertragung(ich, id, eingehend: false);
+            ich.Lager.Sammlung("uebertragungen").Remove(o);
+            var anfrage = Als(o);
+            if (ich.Lager.Firmen.FirstOrDefault(f => f.Id == anfrage.NachId) is { } ziel)
+                Zeilen.Post(ich.Lager, melder, ziel.InhaberId, "Spedition", Uebertragungsregeln.Anfragetitel(anfrage.VonName),
+                    Uebertragungsregeln.Zurueckgezogentext(anfrage.VonName));
             return Results.NoContent();
         });
 
@@ -258,10 +281,11 @@ public static class Spedition
             var firma = ich.MeineFirma;
             var form = await anfrage.ReadFormAsync();
             var datei = form.Files.GetFile("datei") ?? throw Fehler.Ungueltig("datei_fehlt");
-            if (datei.Length > Logoregeln.HoechstensBytes) throw Fehler.Ungueltig("zu_gross", "Das Bild ist zu groß.");
+            // Abgewiesen mit den Wörtern, die die Seite kennt: zu groß, oder kein PNG/JPEG in tauglichen Maßen (Logoregeln).
+            if (datei.Length > Logoregeln.HoechstensBytes) throw Fehler.Ungueltig("bild_zu_gross", "Das Bild ist zu groß.");
             using var puffer = new MemoryStream();
             await datei.CopyToAsync(puffer);
-            var endung = Logoregeln.Endung(puffer.ToArray()) ?? throw Fehler.Ungueltig("kein_bild", "Nur PNG oder JPEG.");
+            var endung = Logoregeln.Endung(puffer.ToArray()) ?? throw Fehler.Ungueltig("bild_falscher_typ", "Nur PNG oder JPEG.");
             var name = Lager.Zufall(16) + endung;
             ich.Lager.Sammlung("logos").Add(new JsonObject { ["id"] = ich.Lager.NeueId(), ["datei"] = name, ["_inhalt"] = Convert.ToBase64String(puffer.ToArray()) });
             ich.Lager.Sammlung("antraege").RemoveAll(o => (int?)o["art"] == (int)Antragsart.Speditionslogo && (int?)o["companyId"] == firma.Id
@@ -315,6 +339,21 @@ public static class Spedition
         };
     }
 
+    /// <summary>
+    /// Was an der Firma eine Übertragung sperrt (Uebertragungsregeln.Sperren): die Sperre des Teams, offene Rollenwechsel, Anträge
+    /// der Firma und Inhaberwechsel, angenommene oder fahrende geteilte Touren und Übertragungen, an denen sie schon hängt.
+    /// </summary>
+    private static Uebertragungslage Sperrlage(Lager l, Firma firma) => new()
+    {
+        Gesperrt = (bool?)l.Zeile("speditionsakten", Lager.Firmenfeld, firma.Id)?["gesperrt"] ?? false,
+        OffeneRollenwechsel = l.Rollenwechsel.Count(w => w.FirmaId == firma.Id),
+        OffeneNamensantraege = l.Liste<Namensantrag>("antraege", null).Count(a => a.CompanyId == firma.Id && a.Zustand == Antragszustand.Offen),
+        OffeneGeteilteTouren = l.Liste<GeteilteTour>("geteilt", null).Count(t => (t.VonCompanyId == firma.Id || t.AnCompanyId == firma.Id)
+                                                                              && t.Stand is Teilstand.Angenommen or Teilstand.Unterwegs),
+        OffeneInhaberwechsel = l.Liste<Inhaberwechsel>("inhaberwechsel", firma.Id).Count(),
+        AndereAnfragen = l.Sammlung("uebertragungen").Count(o => (int?)o["vonId"] == firma.Id || (int?)o["nachId"] == firma.Id),
+    };
+
     private static Inhaberwechsel? Wechsel(Ich ich) => ich.Lager.Liste<Inhaberwechsel>("inhaberwechsel", ich.MeineFirma.Id).FirstOrDefault();
 
     private static IEnumerable<JsonObject> Uebertragungen(Ich ich)
@@ -359,7 +398,9 @@ public static class Spedition
         var auswahl = ich.Lager.Eintrag<Aussehenwunsch>("aussehen", firma.Id, firma.Id) ?? new Aussehenwunsch();
         var rechte = ich.SessionUser.Permissions;
         var frei = ich.Lager.Liste<Xpfreischaltung>("xpfreischaltungen", firma.Id);
-        return new Xpstand(true, firma.Art == Firmenart.Busunternehmen, firma.InhaberId == ich.Nutzer.Id || rechte == Rechtekatalog.Alle,
+        // Ändern dürfen der Inhaber und wer das Recht „Einstellungen bearbeiten“ hat, wie die Seite sagt.
+        return new Xpstand(true, firma.Art == Firmenart.Busunternehmen,
+            firma.InhaberId == ich.Nutzer.Id || Rechtekatalog.Erlaubt(rechte, Recht.EinstellungenBearbeiten),
             xp, level, level, Xpregeln.Schwelle(level), Xpregeln.Schwelle(level + 1), Xpregeln.XpBisNaechstesLevel(xp), auswahl,
             eintraege.OrderByDescending(e => e.Zeitpunkt).Take(20).ToArray(), frei, Xpregeln.Freigeschaltetes(level, frei),
             Xpregeln.Katalog.ToArray());
@@ -369,6 +410,19 @@ public static class Spedition
     {
         var name = neu.Trim();
         if (name.Length == 0) throw Fehler.Ungueltig("invalid_name");
+        // Ein Name taugt nach Antragsregeln, ist nicht der bisherige, trägt kein Wort des Namensfilters (Betriebsregeln) und ist,
+        // als Speditionsname, keiner anderen Spedition ihrer; ein Logo kommt hier mit seiner Adresse.
+        if (art != Antragsart.Speditionslogo)
+        {
+            if (!(art == Antragsart.Benutzer ? Antragsregeln.BenutzernameTaugt(name) : Antragsregeln.SpeditionsnameTaugt(name)))
+                throw Fehler.Ungueltig("name_taugt_nicht");
+            if (Antragsregeln.Bereinigt(name) == Antragsregeln.Bereinigt(alt)) throw Fehler.Ungueltig("gleicher_name");
+            if (Betriebsregeln.ErstesVerbotenesWort(name, ich.Lager.Alle<Filterwort>("filterwoerter").Select(w => w.Wort)) is not null)
+                throw Fehler.Ungueltig("wort_verboten");
+            if (art == Antragsart.Speditionsname && ich.Lager.Firmen.Any(f => f.Id != firma && string.Equals(Antragsregeln.Bereinigt(f.Name),
+                    Antragsregeln.Bereinigt(name), StringComparison.OrdinalIgnoreCase)))
+                throw Fehler.Ungueltig("name_vergeben");
+        }
         if (Antraege(ich, a => a.Art == art).Offener is not null) throw Fehler.Ungueltig("antrag_laeuft", "Es läuft schon ein Antrag.");
         ich.Lager.Neu("antraege", new Namensantrag
         {
