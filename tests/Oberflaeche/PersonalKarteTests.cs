@@ -180,23 +180,13 @@ public class PersonalKarteTests
 	[Fact]
 	public async Task Wer_die_Spedition_verlaesst_gibt_ihre_Fahrzeuge_frei()
 	{
-		var (dienst, adresse) = await Dienststandin.StarteAsync();
-		using var _ = dienst;
-		var bisher = Environment.GetEnvironmentVariable("MIBENIX_API_URL");
-		Environment.SetEnvironmentVariable("MIBENIX_API_URL", adresse);
-		try
+		await Dienststandin.MitEigenemDienstAsync(Dienststandin.Ben, async ben =>
 		{
-			using var ben = Programm.Baue();
 			using var anna = Programm.Baue();
-			await Dienststandin.AnmeldenAsync(ben, Dienststandin.Ben);
 			await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
 			await ben.GetRequiredService<ApiClient>().SpeditionVerlassenAsync(new LeaveCompanyRequest("Ich fahre jetzt im Süden."));
 			var fuhrpark = (await anna.GetRequiredService<ApiClient>().NiederlassungenAsync(0)).Meine.SelectMany(n => n.AlleFahrzeuge);
 			Assert.Equal(["Niemandem zugewiesen", "Niemandem zugewiesen"], fuhrpark.Select(f => f.Fahrertext));
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("MIBENIX_API_URL", bisher);
-		}
+		});
 	}
 }
