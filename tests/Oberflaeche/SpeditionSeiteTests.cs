@@ -305,9 +305,9 @@ public class SpeditionSeiteTests
 
 	/// <summary>
 	/// Ein neuer Nutzer gründet am Tor eine Spedition: ihre Jobagentur zeigt die Bewerber des Tages nach Jobagenturregeln.Tagesbewerber,
-	/// und mit leerer Kasse stellt sie keinen ein.
+	/// und mit leerer Kasse stellt sie keinen ein. Auf der Oberfläche, damit das Laden des Konstruktors und das des Knopfs nacheinander laufen.
 	/// </summary>
-	[Fact]
+	[AvaloniaFact]
 	public async Task Neue_Spedition_sieht_ihre_Tagesbewerber_und_stellt_ohne_Kasse_keinen_ein()
 	{
 		using var dienste = Programm.Baue();

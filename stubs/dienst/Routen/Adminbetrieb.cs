@@ -341,6 +341,7 @@ public static class Adminbetrieb
             ich.Lager.Bewerbungen.RemoveAll(b => b.FirmaId == id);
             // Niederlassungen mit ihren Fahrzeugen und alles andere der Firma sind weg, wie beim Auflösen durch den Inhaber.
             foreach (var liste in ich.Lager.Sammlungen.Values) liste.RemoveAll(o => (int?)o[Lager.Firmenfeld] == id);
+            Partner.Aufgeloest(ich.Lager, melder, id);
             Zeilen.Vermerke(ich, "speditionen", id, Speditionsverlauf.Eingriff, null, $"{f.Name} aufgelöst: {w.Grund}");
             return Results.NoContent();
         });
