@@ -38,6 +38,35 @@ public class HandyTests
 		Assert.True(firma.GetLogicalDescendants().OfType<TextBox>().First().IsEnabled);
 	}
 
+	/// <summary>
+	/// Nimmt der Adminbereich Ben die Freigabe, führt seine Anmeldung mit Steam am Handy zu "Kommt bald" (kommt_bald),
+	/// nicht zur Sperre eines unbezahlten Handys.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Handy_ohne_Freigabe_kommt_bald()
+	{
+		var modell = (HandyViewModel)((Handywirt)Avalonia.Application.Current!.ApplicationLifetime!).MainView!.DataContext!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		var ben = (await api.AdminHandyfreigabeHinzufuegenAsync(Dienststandin.Ben)).Konten.Single(k => k.Name == "Ben Kowalski");
+		await api.AdminHandyfreigabeEntfernenAsync(ben.UserId);
+		var (pfad, kennung) = (Environment.GetEnvironmentVariable("PATH"), Environment.GetEnvironmentVariable("MIBENIX_STEAM_ID"));
+		Environment.SetEnvironmentVariable("PATH", Standin.Ordner("anmeldung") + ":" + pfad);
+		Environment.SetEnvironmentVariable("MIBENIX_STEAM_ID", Dienststandin.Ben);
+		try
+		{
+			await modell.SteamAnmeldenCommand.ExecuteAsync(null);
+			Assert.Equal(Handyzustand.KommtBald, modell.Zustand);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("PATH", pfad);
+			Environment.SetEnvironmentVariable("MIBENIX_STEAM_ID", kennung);
+			await api.AdminHandyfreigabeHinzufuegenAsync(Dienststandin.Ben);
+			modell.Zustand = Handyzustand.Anmeldung;
+		}
+	}
+
 	/// <summary>Ein Werkstattauftrag aus der Vergabe: danach steht jedes Fahrzeug einmal in der Liste.</summary>
 	[AvaloniaFact]
 	public async Task Werkstattvergabe_zeigt_nach_dem_Auftrag_jedes_Fahrzeug_einmal()

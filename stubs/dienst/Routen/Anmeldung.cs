@@ -19,7 +19,7 @@ public static class Anmeldung
             if (steamId.Length == 0 || !steamId.All(char.IsAsciiDigit)) throw Fehler.Abgemeldet();
             var nutzer = l.Nutzer.FirstOrDefault(n => n.SteamId == steamId)
                          ?? l.NeuerNutzer(steamId, "Fahrer " + steamId[^Math.Min(4, steamId.Length)..]);
-            if (wunsch.HandyGeraet is { } geraet) Koppele(nutzer, geraet);
+            if (wunsch.HandyGeraet is { } geraet) Koppele(l, nutzer, geraet);
             return l.Oeffne(nutzer, wunsch.HandyGeraet is not null);
         });
 
@@ -69,7 +69,7 @@ public static class Anmeldung
             if (!l.Kopplungen.Remove(code, out var kopplung) || kopplung.Bis < DateTime.UtcNow)
                 throw Fehler.Ungueltig("code_ungueltig", "Der Code ist falsch oder abgelaufen.");
             var nutzer = l.NutzerMit(kopplung.Nutzer);
-            Koppele(nutzer, wunsch.Geraet);
+            Koppele(l, nutzer, wunsch.Geraet);
             return l.Oeffne(nutzer, handy: true);
         });
 
@@ -82,7 +82,7 @@ public static class Anmeldung
         });
 
         app.MapGet("api/handy/stand", (Ich ich) => new Handystand(ich.Nutzer.HandyGekauft, ich.Nutzer.HandyProbeBisAm,
-            ich.Nutzer.Handy, ich.Nutzer.GekoppeltAm, ich.Nutzer.HandyFreigegeben));
+            ich.Nutzer.Handy, ich.Nutzer.GekoppeltAm, Frei(ich.Lager, ich.Nutzer)));
 
         app.MapPost("api/handy/geraet", (Handygeraetwunsch wunsch, Ich ich) =>
         {
@@ -96,7 +96,7 @@ public static class Anmeldung
             var nutzer = l.Nutzer.FirstOrDefault(n => n.AppleKennung == wunsch.IdentityToken)
                          ?? l.NeuerNutzer("", "Fahrer");
             nutzer.AppleKennung = wunsch.IdentityToken;
-            Koppele(nutzer, wunsch.Geraet);
+            Koppele(l, nutzer, wunsch.Geraet);
             return l.Oeffne(nutzer, handy: true);
         });
 
@@ -117,9 +117,15 @@ public static class Anmeldung
         app.MapGet("api/handy/apple/konto", (Ich ich) => new Applekonto(ich.Nutzer.AppleToken));
     }
 
-    private static void Koppele(Nutzer nutzer, string geraet)
+    /// <summary>Ein Handy koppelt nur ein freigegebenes Konto; sonst zeigt die Handy-App "Kommt bald" (kommt_bald).</summary>
+    private static void Koppele(Lager l, Nutzer nutzer, string geraet)
     {
+        if (!Frei(l, nutzer)) throw Fehler.Ungueltig("kommt_bald", Handyregeln.KommtBaldText);
         nutzer.Handy = geraet;
         nutzer.GekoppeltAm = DateTime.UtcNow;
     }
+
+    /// <summary>Handyregeln.IstFreigegeben: die Stufe des Adminbereichs, die Liste der Freigaben, die Open Beta (api/overlay/kanal), das Team.</summary>
+    private static bool Frei(Lager l, Nutzer nutzer) => Handyregeln.IstFreigegeben((Handystufe)((int?)l.Akte(0)["handystufe"] ?? 0),
+        nutzer.HandyFreigegeben, (bool?)l.Akte(nutzer.Id)["openBeta"] == true, nutzer.Systemrolle > Systemrolle.Keine);
 }
