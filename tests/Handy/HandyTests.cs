@@ -83,6 +83,21 @@ public class HandyTests
 		Assert.Equal(zahl, vergabe.Fahrzeuge.Count);
 	}
 
+	/// <summary>Schließt das Ticket, während das Handy es zeigt, nennt die abgelehnte Antwort den Grund: ein neues aufmachen.</summary>
+	[AvaloniaFact]
+	public async Task Support_Antwort_auf_geschlossenes_Ticket_nennt_den_Grund()
+	{
+		var support = ((HandyViewModel)((Handywirt)Avalonia.Application.Current!.ApplicationLifetime!).MainView!.DataContext!).Support;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		support.Text = "Die Karte lädt nicht.";
+		await support.SendeNeuCommand.ExecuteAsync(null);
+		await support.OeffneCommand.ExecuteAsync(support.Tickets.First());
+		await Programm.Dienste.GetRequiredService<ApiClient>().TicketSchliessenAsync(support.OffenesTicket!.Id);
+		support.Antwort = "Noch da?";
+		await support.AntworteCommand.ExecuteAsync(null);
+		Assert.Equal("Das Ticket ist geschlossen. Mache bitte ein neues auf.", support.Fehler);
+	}
+
 	/// <summary>Das Postfach des Handys: seine Liste führt die Nachrichten, die PostfachViewModel lädt, jede mit Titel und Text.</summary>
 	[AvaloniaFact]
 	public async Task Postfach_zeigt_die_Nachrichten()

@@ -193,7 +193,7 @@ public static class Postfach
     {
         var ticket = EigenesTicket(ich, id);
         // Ein geschlossenes Ticket nimmt nichts mehr an; der Fahrer macht ein neues auf.
-        if (!ticket.Als<Ticket>().IstOffen) throw Fehler.Ungueltig("ticket_geschlossen");
+        if (!ticket.Als<Ticket>().IstOffen) throw Fehler.Ungueltig("ticket_geschlossen", "Das Ticket ist geschlossen. Mache bitte ein neues auf.");
         Schreibe(ich.Lager, ticket, ich.Nutzer, text, bild, false, Ticketzustand.Offen);
         Zeilen.AnTeam(ich.Lager, melder, Adminbereich.Tickets, "TicketGeaendert");
         return Results.NoContent();
