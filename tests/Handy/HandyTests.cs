@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
+using Avalonia.Logging;
 using MibeNix.Contracts.Companies;
 using MibeNix.Oberflaeche.Handy;
 using MibeNix.Services;
@@ -96,6 +97,28 @@ public class HandyTests
 		support.Antwort = "Noch da?";
 		await support.AntworteCommand.ExecuteAsync(null);
 		Assert.Equal("Das Ticket ist geschlossen. Mache bitte ein neues auf.", support.Fehler);
+	}
+
+	/// <summary>Die Karte eines Fahrers unterwegs liest die Städte seines Auftrags nur: keine [Binding]-Warnung, die PS_PROTOKOLL schriebe.</summary>
+	[AvaloniaFact]
+	public void Unterwegs_bindet_die_Staedte_ohne_Warnung()
+	{
+		var liste = ((HandyAnsicht)((Handywirt)Avalonia.Application.Current!.ApplicationLifetime!).MainView!).FindControl<ItemsControl>("Unterwegsliste")!;
+		var (vorher, warnungen) = (Logger.Sink, new Warnungen());
+		Logger.Sink = warnungen;
+		try { new Window { Content = new ContentControl { Content = new Fahrerzeile { DisplayName = "Anna Brandt" }, ContentTemplate = liste.ItemTemplate } }.Show(); }
+		finally { Logger.Sink = vorher; }
+		Assert.Empty(warnungen.Texte);
+	}
+
+	/// <summary>Sammelt Avalonias Warnungen der Bindungen.</summary>
+	private sealed class Warnungen : ILogSink
+	{
+		public List<string> Texte { get; } = [];
+		public bool IsEnabled(LogEventLevel level, string area) => level >= LogEventLevel.Warning && area == LogArea.Binding;
+		public void Log(LogEventLevel level, string area, object? source, string messageTemplate) => Texte.Add(messageTemplate);
+		public void Log(LogEventLevel level, string area, object? source, string messageTemplate, params object?[] propertyValues) =>
+			Texte.Add(string.Join(" ", propertyValues));
 	}
 
 	/// <summary>Das Postfach des Handys: seine Liste führt die Nachrichten, die PostfachViewModel lädt, jede mit Titel und Text.</summary>
