@@ -1,7 +1,9 @@
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
 using Avalonia.Logging;
+using Avalonia.Threading;
 using MibeNix.Contracts.Companies;
 using MibeNix.Oberflaeche.Handy;
 using MibeNix.Services;
@@ -119,6 +121,29 @@ public class HandyTests
 		public void Log(LogEventLevel level, string area, object? source, string messageTemplate) => Texte.Add(messageTemplate);
 		public void Log(LogEventLevel level, string area, object? source, string messageTemplate, params object?[] propertyValues) =>
 			Texte.Add(string.Join(" ", propertyValues));
+	}
+
+	/// <summary>"Mehr" öffnet das Menü jedes Mal; nach dem Schließen ist wieder der offene Reiter gewählt, nicht "Mehr".</summary>
+	[AvaloniaFact]
+	public void Mehr_oeffnet_das_Menue_jedes_Mal()
+	{
+		var ansicht = (HandyAnsicht)((Handywirt)Avalonia.Application.Current!.ApplicationLifetime!).MainView!;
+		new Window { Content = ansicht }.Show();
+		var modell = (HandyViewModel)ansicht.DataContext!;
+		modell.TabDashboard = true;
+		var reiter = ansicht.FindControl<UniformGrid>("Reiterleiste")!.Children.OfType<RadioButton>().ToArray();
+		var (dashboard, mehr) = (reiter[0], reiter[^1]);
+		for (var mal = 0; mal < 2; mal++)
+		{
+			// Wie ein Tippen auf den Reiter: RadioButton.Toggle, dann sein Befehl.
+			mehr.SetCurrentValue(ToggleButton.IsCheckedProperty, true);
+			mehr.Command?.Execute(null);
+			Dispatcher.UIThread.RunJobs();
+			Assert.True(modell.MenueOffen);
+			modell.MenueCommand.Execute(null);
+			Dispatcher.UIThread.RunJobs();
+		}
+		Assert.Equal((true, false), (dashboard.IsChecked, mehr.IsChecked));
 	}
 
 	/// <summary>Das Postfach des Handys: seine Liste führt die Nachrichten, die PostfachViewModel lädt, jede mit Titel und Text.</summary>

@@ -192,7 +192,7 @@ public sealed partial class HandyViewModel : ObservableObject
         LadeReiterAsync(value);
     }
 
-    [ObservableProperty] private bool _menueOffen;
+    [ObservableProperty] [NotifyPropertyChangedFor(nameof(TabMehr))] private bool _menueOffen;
     [ObservableProperty] private bool _schnellOffen;
 
     public BewerbungenViewModel Bewerbungen => Teil?.Firma.Bewerbungen ?? _bewerbungen;
@@ -469,8 +469,8 @@ public sealed partial class HandyViewModel : ObservableObject
 
     public bool TabMehr
     {
-        // The "more" tab counts as active for every page outside the bottom bar.
-        get => Reiter is not (Handyreiter.Unterwegs or Handyreiter.Dispo or Handyreiter.Finanzen or Handyreiter.Abrechnen);
+        // The "more" tab counts as active while the menu is open and for every page outside the bottom bar.
+        get => MenueOffen || Reiter is not (Handyreiter.Unterwegs or Handyreiter.Dispo or Handyreiter.Finanzen or Handyreiter.Abrechnen);
         set
         {
             // Unselecting is not accepted directly; the state is announced again on the next UI
