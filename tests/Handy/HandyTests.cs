@@ -5,6 +5,7 @@ using Avalonia.LogicalTree;
 using Avalonia.Logging;
 using Avalonia.Threading;
 using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Wartung;
 using MibeNix.Oberflaeche.Handy;
 using MibeNix.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -144,6 +145,25 @@ public class HandyTests
 			Dispatcher.UIThread.RunJobs();
 		}
 		Assert.Equal((true, false), (dashboard.IsChecked, mehr.IsChecked));
+	}
+
+	/// <summary>
+	/// Das Lager des Handys bestellt mit der Kasse, die es zuletzt las; reicht die echte nicht mehr, nennt die Ablehnung,
+	/// was fehlt (Ausbauregeln.Fehltext), wie der Ausbau am Handy.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Lager_nennt_was_zur_Lieferung_fehlt()
+	{
+		var modell = (HandyViewModel)((Handywirt)Avalonia.Application.Current!.ApplicationLifetime!).MainView!.DataContext!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		var lager = modell.Werkstatt.Lager;
+		await lager.InitializeAsync();
+		lager.GewaehltesTeil = lager.Teile.First();
+		lager.Menge = Lagerregeln.JeKarte(lager.GewaehltesTeil.Teil) - lager.GewaehltesTeil.Bestand;
+		// Inzwischen am PC ausgegeben: die Seite glaubt noch an eine volle Kasse.
+		lager.Guthaben = Lagerregeln.Kosten(lager.GewaehltesTeil.Teil, lager.Menge, Bestellweg.Liefern);
+		await lager.LiefernCommand.ExecuteAsync(null);
+		Assert.StartsWith("Dafür reicht das Guthaben nicht, es fehlen ", lager.Fehler);
 	}
 
 	/// <summary>Das Postfach des Handys: seine Liste führt die Nachrichten, die PostfachViewModel lädt, jede mit Titel und Text.</summary>

@@ -415,7 +415,7 @@ public static class Niederlassungen
     /// <summary>Bucht einen Kauf mit Spielgeld von der Kasse der Firma ab; ein negativer Betrag (Erlös, Rückgabe) kommt hinzu.</summary>
     private static void Zahle(Ich ich, Melder melder, int spiel, long cents, string zweck)
     {
-        if (Guthaben(ich.Lager, ich.MeineFirma.Id, spiel) * 100 < cents) throw Fehler.Ungueltig("guthaben", "Dafür reicht das Guthaben nicht.");
+        Geld.Deckt(ich.Lager, Geld.Firmenkonto(ich.MeineFirma.Id), spiel == 1 ? Waehrung.Ats : Waehrung.Ets2, cents);
         Geld.BucheFirma(ich.Lager, melder, ich.MeineFirma.Id, spiel == 1 ? Waehrung.Ats : Waehrung.Ets2, -cents, zweck, ich.Nutzer.Name);
     }
 
