@@ -71,6 +71,20 @@ public class HandyTests
 		}
 	}
 
+	/// <summary>Ein Apple Account, den noch kein Konto kennt, führt zu den Schritten des Verknüpfens, nicht in ein neues, leeres Konto.</summary>
+	[AvaloniaFact]
+	public async Task Apple_ohne_Verknuepfung_zeigt_die_Schritte()
+	{
+		var modell = (HandyViewModel)((Handywirt)Avalonia.Application.Current!.ApplicationLifetime!).MainView!.DataContext!;
+		HandyViewModel.AppleAnmeldung = () => Task.FromResult<Appleidentitaet?>(new("apple-" + Guid.NewGuid(), "einmal"));
+		try
+		{
+			await modell.AppleAnmeldenCommand.ExecuteAsync(null);
+			Assert.Equal((Anmeldeschritt.AppleUnbekannt, ""), (modell.Schritt, modell.Fehler));
+		}
+		finally { HandyViewModel.AppleAnmeldung = null; }
+	}
+
 	/// <summary>Ein Werkstattauftrag aus der Vergabe: danach steht jedes Fahrzeug einmal in der Liste.</summary>
 	[AvaloniaFact]
 	public async Task Werkstattvergabe_zeigt_nach_dem_Auftrag_jedes_Fahrzeug_einmal()

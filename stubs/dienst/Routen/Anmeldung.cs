@@ -90,12 +90,12 @@ public static class Anmeldung
             return Results.NoContent();
         });
 
-        // Apple: das Token wird nicht geprüft; es selbst ist die Kennung des Kontos.
+        // Apple: das Token wird nicht geprüft; es selbst ist die Kennung des Kontos. Ein unbekanntes verknüpft das Handy
+        // erst nach der Anmeldung mit Code oder Steam (apple/verknuepfen).
         app.MapPost("api/handy/apple/anmelden", (Appleanmeldewunsch wunsch, Lager l) =>
         {
             var nutzer = l.Nutzer.FirstOrDefault(n => n.AppleKennung == wunsch.IdentityToken)
-                         ?? l.NeuerNutzer("", "Fahrer");
-            nutzer.AppleKennung = wunsch.IdentityToken;
+                         ?? throw Fehler.Ungueltig("apple_unbekannt");
             Koppele(l, nutzer, wunsch.Geraet);
             return l.Oeffne(nutzer, handy: true);
         });
