@@ -180,6 +180,19 @@ public class HandyTests
 		Assert.StartsWith("Dafür reicht das Guthaben nicht, es fehlen ", lager.Fehler);
 	}
 
+	/// <summary>"Ältere Aufträge laden" steht auf der Seite Aufträge nur, solange der Zeitraum mehr hat, als geladen ist.</summary>
+	[AvaloniaFact]
+	public async Task Auftraege_zeigen_Aeltere_laden_nur_wenn_mehr_da()
+	{
+		var ansicht = (HandyAnsicht)((Handywirt)Avalonia.Application.Current!.ApplicationLifetime!).MainView!;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
+		var seite = ansicht.GetLogicalDescendants().OfType<HandyAbrechnungAnsicht>().Single();
+		var abrechnung = ((HandyViewModel)ansicht.DataContext!).Abrechnung;
+		await abrechnung.ZeigeOffeneAsync(HandyViewModel.Abrechnungstage);
+		var knopf = seite.GetLogicalDescendants().OfType<Button>().Single(b => b.Content is "Ältere Aufträge laden");
+		Assert.Equal((false, false), (abrechnung.MehrDa, knopf.IsVisible));
+	}
+
 	/// <summary>Das Postfach des Handys: seine Liste führt die Nachrichten, die PostfachViewModel lädt, jede mit Titel und Text.</summary>
 	[AvaloniaFact]
 	public async Task Postfach_zeigt_die_Nachrichten()
