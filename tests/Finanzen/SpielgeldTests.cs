@@ -94,6 +94,27 @@ public class SpielgeldTests
 	}
 
 	/// <summary>
+	/// Ein KI-Fahrer der Jobagentur (Saat eines eigenen Dienstes: Ben, als KI-Fahrer mit dem Monatsbrutto seiner Erfahrung) bekommt am
+	/// Zahltag heute den Lohn, den die Jobagentur bei ihm nennt, nicht den seiner Rolle: jede Lohnbuchung der Kasse an ihn ist das
+	/// Brutto einer Auszahlung dieses Lohns (Lohnrechner).
+	/// </summary>
+	[AvaloniaFact]
+	public async Task KI_Fahrer_bekommt_den_Lohn_der_Jobagentur()
+	{
+		var fahrer = JsonSerializer.SerializeToNode(new Kifahrer(2, "Ben Kowalski", 80, 20, Jobagenturregeln.Monatsbrutto(80), "", false, "", null),
+			JsonSerializerOptions.Web)!;
+		fahrer["_firma"] = 1;
+		await Dienststandin.MitSaatAsync("kifahrer", fahrer, Dienststandin.Anna, async api =>
+		{
+			await api.LohntagSetzenAsync(Lohntagregeln.Pruefe(DateTime.UtcNow.Day));
+			var ki = Assert.Single((await api.JobagenturAsync()).Fahrer);
+			var lohn = (await api.SpeditionskontoAsync()).Buchungen.Where(b => b.IstLohn && b.FromLabel == ki.Name).Select(b => b.AmountCents).ToArray();
+			Assert.NotEmpty(lohn);
+			Assert.All(lohn, cents => Assert.Equal(-(long)(Lohnrechner.Rechne(ki.Monatsbrutto).BruttoJeAuszahlung * 100), cents));
+		});
+	}
+
+	/// <summary>
 	/// Die Wochenraten eines Kredits gehen aus der Kasse, sobald sie fällig sind: zwei verstrichene Raten (ein Kredit der
 	/// Spedition in der Saat eines eigenen Dienstes, vor fünfzehn Tagen aufgenommen) mindern den Rest um zwei Raten, und die nächste
 	/// ist in der Zukunft.

@@ -389,7 +389,8 @@ public static class Geld
     /// <summary>
     /// Der Lohnlauf am Zahltag (dem Lohntag der Firma in diesem Monat, vor ihm dem im letzten): jedes Mitglied bekommt für jede
     /// Gehaltsperiode (Lohnperioden), die im Monat vor dem Zahltag zu Ende ging, ab Kilometergeldregeln.Beginn und seinem Eintritt
-    /// den Lohn einer Auszahlung nach dem Lohnzettel seiner Rolle (Lohnrechner) aus der Kasse aufs eigene Konto; eine Periode, deren
+    /// den Lohn einer Auszahlung nach dem Lohnzettel seiner Rolle (Lohnrechner), ein KI-Fahrer der Jobagentur nach seinem geforderten
+    /// Monatsbrutto (Kifahrer.Monatsbrutto), aus der Kasse aufs eigene Konto; eine Periode, deren
     /// Lohn schon gebucht ist (ihr Bezug), zahlt er nicht noch einmal. Mit dem Lohn gehen die offenen Abzüge an die Kasse zurück,
     /// am Zahltag auch die Rate jedes LKW-Darlehens.
     /// </summary>
@@ -403,7 +404,8 @@ public static class Geld
         foreach (var mitglied in l.Mitglieder.Where(m => m.FirmaId == firma.Id).ToArray())
         {
             var (konto, name) = (Privatkonto(mitglied.NutzerId), l.NutzerMit(mitglied.NutzerId).Name);
-            var zettel = Lohnrechner.Rechne(l.Rollen.FirstOrDefault(r => r.Id == mitglied.RolleId)?.Bruttolohn ?? 0);
+            var ki = l.Liste<Kifahrer>("kifahrer", firma.Id).FirstOrDefault(k => k.UserId == mitglied.NutzerId);
+            var zettel = Lohnrechner.Rechne(ki?.Monatsbrutto ?? l.Rollen.FirstOrDefault(r => r.Id == mitglied.RolleId)?.Bruttolohn ?? 0);
             var (brutto, netto) = (Cents(zettel.BruttoJeAuszahlung), Cents(zettel.NettoJeAuszahlung));
             var schon = Auszug(l, konto).Where(b => b.IstLohn).Select(b => b.Reference).ToHashSet();
             var lohn = false;
