@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Media;
@@ -187,6 +188,27 @@ public class PersonalKarteTests
 			await ben.GetRequiredService<ApiClient>().SpeditionVerlassenAsync(new LeaveCompanyRequest("Ich fahre jetzt im Süden."));
 			var fuhrpark = (await anna.GetRequiredService<ApiClient>().NiederlassungenAsync(0)).Meine.SelectMany(n => n.AlleFahrzeuge);
 			Assert.Equal(["Niemandem zugewiesen", "Niemandem zugewiesen"], fuhrpark.Select(f => f.Fahrertext));
+		});
+	}
+
+	/// <summary>
+	/// Ben verlässt Nordlicht mit offenem LKW-Darlehen für seinen DAF (Saat eines eigenen Dienstes); bei Nordlicht ist der Rest beim
+	/// Austritt sofort fällig (Voreinstellung): der Dienst zieht ihn vom Privatkonto ein, es bleibt kein Darlehen offen, und Ben liest
+	/// im Postfach, dass die Restschuld bezahlt ist.
+	/// </summary>
+	[Fact]
+	public async Task Wer_mit_offenem_Darlehen_geht_zahlt_den_Rest_sofort()
+	{
+		var darlehen = JsonSerializer.SerializeToNode(new Lkwdarlehen(900, 472, "Nordlicht Logistik", 11_800_000, 500_000,
+			Darlehensregeln.Rate(11_800_000)), JsonSerializerOptions.Web)!;
+		(darlehen["_nutzer"], darlehen["_firma"], darlehen["_seit"], darlehen["_wagen"], darlehen["_spiel"]) = (2, 1, DateTime.UtcNow, "DAF XF", "ETS2");
+		await Dienststandin.MitSaatAsync("lkwdarlehen", darlehen, Dienststandin.Ben, async api =>
+		{
+			await api.SpeditionVerlassenAsync(new LeaveCompanyRequest("Ich fahre jetzt im Süden."));
+			Assert.Empty((await api.PrivatlkwAsync()).Darlehen!);
+			Assert.Contains((await api.EigenesKontoAsync()).Buchungen, b => b.Reference == Darlehensregeln.Bezugrestschuld("DAF XF") && b.AmountCents == -500_000);
+			Assert.Contains(await api.PostfachAsync(), z => z.Titel == Darlehensregeln.Austrittstitel
+				&& z.Text == Darlehensregeln.Austrittsnachricht(Darlehensaustritt.SofortFaellig, "DAF XF", "Nordlicht Logistik", 0));
 		});
 	}
 }

@@ -392,7 +392,7 @@ public static class Geld
     /// den Lohn einer Auszahlung nach dem Lohnzettel seiner Rolle (Lohnrechner), ein KI-Fahrer der Jobagentur nach seinem geforderten
     /// Monatsbrutto (Kifahrer.Monatsbrutto), aus der Kasse aufs eigene Konto; eine Periode, deren
     /// Lohn schon gebucht ist (ihr Bezug), zahlt er nicht noch einmal. Mit dem Lohn gehen die offenen Abzüge an die Kasse zurück,
-    /// am Zahltag auch die Rate jedes LKW-Darlehens.
+    /// am Zahltag auch die Rate jedes LKW-Darlehens, auch der Darlehen derer, die gegangen sind (Austritte).
     /// </summary>
     private static void Lohnlauf(Lager l, Melder melder, Firma firma)
     {
@@ -400,7 +400,10 @@ public static class Geld
         var zahltag = new DateOnly(heute.Year, heute.Month, Lohntagregeln.Pruefe(Lohntag(l, firma)));
         if (zahltag > heute) zahltag = zahltag.AddMonths(-1);
         var kasse = Firmenkonto(firma.Id);
-        var gebucht = false;
+        var gebucht = Austritte(l, melder, firma);
+        foreach (var nutzer in l.Sammlung(Laden.Darlehen).Where(o => (int?)o[Lager.Firmenfeld] == firma.Id).Select(o => (int)o["_nutzer"]!)
+                     .Distinct().Where(n => !l.Mitglieder.Any(m => m.FirmaId == firma.Id && m.NutzerId == n)).ToArray())
+            gebucht |= Raten(l, firma, nutzer, l.NutzerMit(nutzer).Name, zahltag);
         foreach (var mitglied in l.Mitglieder.Where(m => m.FirmaId == firma.Id).ToArray())
         {
             var (konto, name) = (Privatkonto(mitglied.NutzerId), l.NutzerMit(mitglied.NutzerId).Name);
@@ -429,6 +432,41 @@ public static class Geld
             gebucht |= Raten(l, firma, mitglied.NutzerId, name, zahltag) | lohn;
         }
         if (gebucht) melder.AnFirma(firma.Id, "SpeditionskasseGeaendert");
+    }
+
+    /// <summary>
+    /// Wer mit offenem LKW-Darlehen der Firma nicht mehr ihr Mitglied ist (ausgetreten, entlassen), mit dessen Darlehen verfährt die
+    /// erste Anfrage danach nach der Art, die die Firma für den Austritt gewählt hat (Darlehensregeln.Austrittshinweis): sofort fällig
+    /// zahlt er den Rest vom Privatkonto, soweit es reicht, an die Kasse; LkwAnSpedition nimmt ihm den LKW, der Rest entfällt; sonst
+    /// laufen die Raten weiter (Raten). Den Satz dazu (Darlehensregeln.Austrittsnachricht) bekommt er ins Postfach.
+    /// </summary>
+    private static bool Austritte(Lager l, Melder melder, Firma firma)
+    {
+        var gebucht = false;
+        foreach (var o in l.Sammlung(Laden.Darlehen).Where(o => (int?)o[Lager.Firmenfeld] == firma.Id && o["_austritt"] is null
+                     && (long?)o["restCents"] > 0 && !l.Mitglieder.Any(m => m.FirmaId == firma.Id && m.NutzerId == (int?)o["_nutzer"])).ToArray())
+        {
+            var darlehen = o.Deserialize<Lkwdarlehen>(Lager.Json)!;
+            var (nutzer, wagen, spiel) = ((int)o["_nutzer"]!, (string)o["_wagen"]!, (string)o["_spiel"]!);
+            var (art, konto, rest) = (Darlehensregeln.Pruefe(Spedition.Blatt(l, firma).Darlehensaustritt), Privatkonto(nutzer), darlehen.RestCents);
+            if (art == Darlehensaustritt.LkwAnSpedition)
+            {
+                l.Sammlung("privatwagen").RemoveAll(w => (int?)w["_nutzer"] == nutzer && (int?)w["id"] == darlehen.PrivatlkwId);
+                rest = 0;
+            }
+            else if (art == Darlehensaustritt.SofortFaellig && Darlehensregeln.Abzug(rest, rest, Stand(l, konto, Waehrung.Ets2)) is var zahlung and > 0)
+            {
+                var name = l.NutzerMit(nutzer).Name;
+                Buche(l, konto, Waehrung.Ets2, -zahlung, Darlehensregeln.Bezugrestschuld(wagen), firma.Name);
+                Buche(l, Firmenkonto(firma.Id), spiel, Waehrung.Rechne(zahlung, Waehrung.Ets2, spiel), Darlehensregeln.Bezugrestschuld(wagen), name, art: "Loan");
+                rest -= zahlung;
+                gebucht = true;
+            }
+            o["restCents"] = rest;
+            o["_austritt"] = (int)art;
+            Zeilen.Post(l, melder, nutzer, "Spedition", Darlehensregeln.Austrittstitel, Darlehensregeln.Austrittsnachricht(art, wagen, firma.Name, rest));
+        }
+        return gebucht;
     }
 
     /// <summary>Die Rate jedes LKW-Darlehens des Fahrers bei der Firma, einmal je Zahltag, nie mehr als auf seinem Konto liegt (Darlehensregeln).</summary>
