@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.SignalR;
 namespace MibeNix.Stubs.Dienst;
 
 /// <summary>
-/// hubs/fahrt. Räume: nutzer-{id} (beim Verbinden), firma-{id} (TritteBei), runde-{id}
+/// hubs/fahrt. Räume: nutzer-{id} und am Handy handy-{id} (beim Verbinden), firma-{id} (TritteBei), runde-{id}
 /// (TritteFahrerrundeBei), admin-{id} (TritteAdminBei), karte-{id} (KarteOffen).
 /// </summary>
 public sealed class Fahrthub(Lager lager) : Hub
@@ -15,6 +15,7 @@ public sealed class Fahrthub(Lager lager) : Hub
                       ?? throw new HubException("unauthorized");
         Context.Items["nutzer"] = sitzung.NutzerId;
         await Groups.AddToGroupAsync(Context.ConnectionId, $"nutzer-{sitzung.NutzerId}");
+        if (sitzung.Handy) await Groups.AddToGroupAsync(Context.ConnectionId, $"handy-{sitzung.NutzerId}");
     }
 
     public Task TritteBei(int firma) => Groups.AddToGroupAsync(Context.ConnectionId, $"firma-{firma}");
@@ -66,6 +67,10 @@ public sealed class Melder(IHubContext<Fahrthub> fahrt, IHubContext<Updatehub> u
 
     public void AnNutzer(int nutzer, string ereignis, params object?[] werte) =>
         _ = fahrt.Clients.Group($"nutzer-{nutzer}").SendCoreAsync(ereignis, werte);
+
+    /// <summary>Nur an die Handys des Nutzers (HandyAbgemeldet), nicht an seine PC-App.</summary>
+    public void AnHandy(int nutzer, string ereignis, params object?[] werte) =>
+        _ = fahrt.Clients.Group($"handy-{nutzer}").SendCoreAsync(ereignis, werte);
 
     public void AnAlle(string ereignis, params object?[] werte) => _ = fahrt.Clients.All.SendCoreAsync(ereignis, werte);
 

@@ -85,6 +85,43 @@ public class HandyTests
 		finally { HandyViewModel.AppleAnmeldung = null; }
 	}
 
+	/// <summary>
+	/// Koppelt Ben ein zweites Handy, hört das erste HandyAbgemeldet mit Handyregeln.AnderesHandyText; "Trennen" in der PC-App
+	/// meldet das zweite ab, mit Handyregeln.GetrenntText. Die PC-App hört keins davon.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Anderes_Handy_und_Trennen_melden_das_Handy_ab()
+	{
+		using var pc = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(pc, Dienststandin.Ben);
+		var api = pc.GetRequiredService<ApiClient>();
+		async Task<(ServiceProvider, Task<string>)> KoppleAsync()
+		{
+			var handy = Programm.Baue();
+			var antwort = await handy.GetRequiredService<ApiClient>().HandyKoppelnAsync(new((await api.HandykopplungAsync()).Code, "Pixel 8"));
+			var sitzung = new StoredSession(antwort.UserId, antwort.SessionKey);
+			handy.GetRequiredService<ApiClient>().UseSession(sitzung);
+			handy.GetRequiredService<SessionState>().MerkeSchluessel(sitzung);
+			handy.GetRequiredService<SessionState>().Set(antwort.User);
+			var grund = new TaskCompletionSource<string>();
+			handy.GetRequiredService<Fahrtdienst>().HandyAbgemeldet += g => grund.TrySetResult(g);
+			await handy.GetRequiredService<Fahrtdienst>().StarteAsync();
+			return (handy, grund.Task);
+		}
+		var amPc = new TaskCompletionSource<string>();
+		pc.GetRequiredService<Fahrtdienst>().HandyAbgemeldet += g => amPc.TrySetResult(g);
+		await pc.GetRequiredService<Fahrtdienst>().StarteAsync();
+		var (erstes, ersterGrund) = await KoppleAsync();
+		var (zweites, zweiterGrund) = await KoppleAsync();
+		using (erstes) using (zweites)
+		{
+			Assert.Equal(Handyregeln.AnderesHandyText, await ersterGrund.WaitAsync(TimeSpan.FromSeconds(10), TestContext.Current.CancellationToken));
+			await api.HandyAbmeldenAsync(TestContext.Current.CancellationToken);
+			Assert.Equal(Handyregeln.GetrenntText, await zweiterGrund.WaitAsync(TimeSpan.FromSeconds(10), TestContext.Current.CancellationToken));
+			Assert.False(amPc.Task.IsCompleted);
+		}
+	}
+
 	/// <summary>Ein Werkstattauftrag aus der Vergabe: danach steht jedes Fahrzeug einmal in der Liste.</summary>
 	[AvaloniaFact]
 	public async Task Werkstattvergabe_zeigt_nach_dem_Auftrag_jedes_Fahrzeug_einmal()

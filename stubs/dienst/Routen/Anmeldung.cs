@@ -12,14 +12,14 @@ public static class Anmeldung
             Sprachen.Alle.Select(s => s.Kennung).ToArray(), l.Anmeldung.NameMin, l.Anmeldung.NameMax));
 
         // Die OpenID-Antwort wird nicht beim Anbieter nachgeprüft: die behauptete Kennung öffnet die Sitzung.
-        app.MapPost("api/auth/steam-login", (SteamLoginRequest wunsch, Lager l) =>
+        app.MapPost("api/auth/steam-login", (SteamLoginRequest wunsch, Lager l, Melder melder) =>
         {
             var kennung = wunsch.OpenIdParams.GetValueOrDefault("openid.claimed_id") ?? "";
             var steamId = kennung[(kennung.LastIndexOf('/') + 1)..];
             if (steamId.Length == 0 || !steamId.All(char.IsAsciiDigit)) throw Fehler.Abgemeldet();
             var nutzer = l.Nutzer.FirstOrDefault(n => n.SteamId == steamId)
                          ?? l.NeuerNutzer(steamId, "Fahrer " + steamId[^Math.Min(4, steamId.Length)..]);
-            if (wunsch.HandyGeraet is { } geraet) Koppele(l, nutzer, geraet);
+            if (wunsch.HandyGeraet is { } geraet) Koppele(l, nutzer, geraet, melder);
             return l.Oeffne(nutzer, wunsch.HandyGeraet is not null);
         });
 
@@ -63,21 +63,23 @@ public static class Anmeldung
             return new Handykopplung(code, bis);
         });
 
-        app.MapPost("api/handy/koppeln", (Handykoppelwunsch wunsch, Lager l) =>
+        app.MapPost("api/handy/koppeln", (Handykoppelwunsch wunsch, Lager l, Melder melder) =>
         {
             var code = wunsch.Code.Trim().ToUpperInvariant();
             if (!l.Kopplungen.Remove(code, out var kopplung) || kopplung.Bis < DateTime.UtcNow)
                 throw Fehler.Ungueltig("code_ungueltig", "Der Code ist falsch oder abgelaufen.");
             var nutzer = l.NutzerMit(kopplung.Nutzer);
-            Koppele(l, nutzer, wunsch.Geraet);
+            Koppele(l, nutzer, wunsch.Geraet, melder);
             return l.Oeffne(nutzer, handy: true);
         });
 
-        app.MapPost("api/handy/abmelden", (Ich ich) =>
+        // "Trennen" in der PC-App: das Handy meldet sich ab und zeigt den Grund.
+        app.MapPost("api/handy/abmelden", (Ich ich, Melder melder) =>
         {
             ich.Lager.Sitzungen.RemoveAll(s => s.NutzerId == ich.Nutzer.Id && s.Handy);
             ich.Nutzer.Handy = null;
             ich.Nutzer.GekoppeltAm = null;
+            melder.AnHandy(ich.Nutzer.Id, "HandyAbgemeldet", Handyregeln.GetrenntText);
             return Results.NoContent();
         });
 
@@ -92,11 +94,11 @@ public static class Anmeldung
 
         // Apple: das Token wird nicht geprüft; es selbst ist die Kennung des Kontos. Ein unbekanntes verknüpft das Handy
         // erst nach der Anmeldung mit Code oder Steam (apple/verknuepfen).
-        app.MapPost("api/handy/apple/anmelden", (Appleanmeldewunsch wunsch, Lager l) =>
+        app.MapPost("api/handy/apple/anmelden", (Appleanmeldewunsch wunsch, Lager l, Melder melder) =>
         {
             var nutzer = l.Nutzer.FirstOrDefault(n => n.AppleKennung == wunsch.IdentityToken)
                          ?? throw Fehler.Ungueltig("apple_unbekannt");
-            Koppele(l, nutzer, wunsch.Geraet);
+            Koppele(l, nutzer, wunsch.Geraet, melder);
             return l.Oeffne(nutzer, handy: true);
         });
 
@@ -117,10 +119,15 @@ public static class Anmeldung
         app.MapGet("api/handy/apple/konto", (Ich ich) => new Applekonto(ich.Nutzer.AppleToken));
     }
 
-    /// <summary>Ein Handy koppelt nur ein freigegebenes Konto; sonst zeigt die Handy-App "Kommt bald" (kommt_bald).</summary>
-    private static void Koppele(Lager l, Nutzer nutzer, string geraet)
+    /// <summary>
+    /// Ein Handy koppelt nur ein freigegebenes Konto; sonst zeigt die Handy-App "Kommt bald" (kommt_bald).
+    /// Das bisherige Handy wird dabei abgemeldet (Handyregeln.AnderesHandyText).
+    /// </summary>
+    private static void Koppele(Lager l, Nutzer nutzer, string geraet, Melder melder)
     {
         if (!Frei(l, nutzer)) throw Fehler.Ungueltig("kommt_bald", Handyregeln.KommtBaldText);
+        l.Sitzungen.RemoveAll(s => s.NutzerId == nutzer.Id && s.Handy);
+        melder.AnHandy(nutzer.Id, "HandyAbgemeldet", Handyregeln.AnderesHandyText);
         nutzer.Handy = geraet;
         nutzer.GekoppeltAm = DateTime.UtcNow;
     }
