@@ -1,6 +1,8 @@
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Web;
+using MibeNix.Contracts.Companies;
+using MibeNix.Oberflaeche.Bereiche.Konto;
 using MibeNix.Oberflaeche.Dienste;
 using MibeNix.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -45,6 +47,33 @@ public class AnmeldungTests
 		{
 			Environment.SetEnvironmentVariable("PATH", pfad);
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", konfig);
+		}
+	}
+
+	/// <summary>Während der Wartung, die Clara (Supervisor) startet, zeigt Bens Anmeldung den Text für die Fahrer; Clara kommt als Team rein.</summary>
+	[Fact]
+	public async Task Waehrend_der_Wartung_kommt_nur_das_Team_rein()
+	{
+		using var team = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(team, Dienststandin.Clara);
+		var api = team.GetRequiredService<ApiClient>();
+		await api.WartungSetzenAsync(new Wartungswunsch(true, "Der Server bekommt ein Update."), TestContext.Current.CancellationToken);
+		var (pfad, kennung) = (Environment.GetEnvironmentVariable("PATH"), Environment.GetEnvironmentVariable("MIBENIX_STEAM_ID"));
+		Environment.SetEnvironmentVariable("PATH", Standin.Ordner("anmeldung") + ":" + pfad);
+		Environment.SetEnvironmentVariable("MIBENIX_STEAM_ID", Dienststandin.Ben);
+		try
+		{
+			using var fahrer = Programm.Baue();
+			var anmeldung = fahrer.GetRequiredService<AnmeldungViewModel>();
+			await anmeldung.AnmeldenCommand.ExecuteAsync(null);
+			Assert.Equal(("Der Server bekommt ein Update.", null), (anmeldung.Fehler, fahrer.GetRequiredService<SessionState>().User));
+			await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Clara);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("PATH", pfad);
+			Environment.SetEnvironmentVariable("MIBENIX_STEAM_ID", kennung);
+			await api.WartungSetzenAsync(new Wartungswunsch(false, "Update fertig"), TestContext.Current.CancellationToken);
 		}
 	}
 

@@ -831,7 +831,7 @@ public static class Adminbetrieb
     }
 
     /// <summary>Der Wartungsstand; eine geplante Wartung läuft ab ihrem Beginn von selbst (AusPlan) ihre Minuten lang und endet dann (Bis) von selbst.</summary>
-    private static JsonObject Wartung(Lager l)
+    internal static JsonObject Wartung(Lager l)
     {
         var o = l.Sammlung("wartung").FirstOrDefault() ?? l.Neu("wartung", new Wartungsstand());
         if (o.Als<Wartungsstand>() is { PlanAb: { } ab } plan && ab <= DateTime.UtcNow)

@@ -17,8 +17,9 @@ public static class Anmeldung
             var kennung = wunsch.OpenIdParams.GetValueOrDefault("openid.claimed_id") ?? "";
             var steamId = kennung[(kennung.LastIndexOf('/') + 1)..];
             if (steamId.Length == 0 || !steamId.All(char.IsAsciiDigit)) throw Fehler.Abgemeldet();
-            var nutzer = l.Nutzer.FirstOrDefault(n => n.SteamId == steamId)
-                         ?? l.NeuerNutzer(steamId, "Fahrer " + steamId[^Math.Min(4, steamId.Length)..]);
+            var nutzer = l.Nutzer.FirstOrDefault(n => n.SteamId == steamId);
+            Offen(l, nutzer);
+            nutzer ??= l.NeuerNutzer(steamId, "Fahrer " + steamId[^Math.Min(4, steamId.Length)..]);
             if (wunsch.HandyGeraet is { } geraet) Koppele(l, nutzer, geraet, melder);
             return l.Oeffne(nutzer, wunsch.HandyGeraet is not null);
         });
@@ -69,6 +70,7 @@ public static class Anmeldung
             if (!l.Kopplungen.Remove(code, out var kopplung) || kopplung.Bis < DateTime.UtcNow)
                 throw Fehler.Ungueltig("code_ungueltig", "Der Code ist falsch oder abgelaufen.");
             var nutzer = l.NutzerMit(kopplung.Nutzer);
+            Offen(l, nutzer);
             Koppele(l, nutzer, wunsch.Geraet, melder);
             return l.Oeffne(nutzer, handy: true);
         });
@@ -98,6 +100,7 @@ public static class Anmeldung
         {
             var nutzer = l.Nutzer.FirstOrDefault(n => n.AppleKennung == wunsch.IdentityToken)
                          ?? throw Fehler.Ungueltig("apple_unbekannt");
+            Offen(l, nutzer);
             Koppele(l, nutzer, wunsch.Geraet, melder);
             return l.Oeffne(nutzer, handy: true);
         });
@@ -117,6 +120,16 @@ public static class Anmeldung
         app.MapGet("api/handy/apple/stand", (Ich ich) => new Applestand(ich.Nutzer.AppleKennung is not null));
 
         app.MapGet("api/handy/apple/konto", (Ich ich) => new Applekonto(ich.Nutzer.AppleToken));
+    }
+
+    /// <summary>
+    /// Während einer Wartung (Adminbereich Betrieb) kommt nur das Team rein; die anderen lesen bei der Anmeldung den Text
+    /// für die Fahrer (Wartungsstand.Grund). Wer schon angemeldet ist, bleibt es.
+    /// </summary>
+    private static void Offen(Lager l, Nutzer? nutzer)
+    {
+        if (Adminbetrieb.Wartung(l).Als<Wartungsstand>() is { An: true } wartung && !(nutzer?.Systemrolle > Systemrolle.Keine))
+            throw Fehler.Ungueltig("wartung", wartung.Grund);
     }
 
     /// <summary>
