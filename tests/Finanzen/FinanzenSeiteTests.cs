@@ -162,7 +162,7 @@ public class FinanzenSeiteTests
 
 	/// <summary>
 	/// Das Schild ein zweites Mal gebucht (»Um 7 Tage verlängern«) läuft eine Woche über sein bisheriges Ende hinaus
-	/// (Werberegeln.NeuesEnde). Die zwei Wochen bezahlt ein Kredit der ETS2-Kasse, die so den anderen Tests bleibt, wie sie war.
+	/// (Werberegeln.NeuesEnde). Die zwei Wochen bezahlt ein Kredit der ATS-Kasse, die so den anderen Tests bleibt, wie sie war.
 	/// </summary>
 	[AvaloniaFact]
 	public async Task Werbung_verlaengert_ab_ihrem_Ende()
@@ -171,9 +171,9 @@ public class FinanzenSeiteTests
 		await Dienststandin.AnmeldenAsync(dienste, Dienststandin.Anna);
 		var api = dienste.GetRequiredService<ApiClient>();
 		var werbung = new Werbebereich(api);
-		await werbung.ZeigeAsync(false);
+		await werbung.ZeigeAsync(true);
 		Werbeangebot Schild() => werbung.Angebote.Single(a => a.Art == Werbeart.Schild);
-		await api.KreditAufnehmenAsync(new Kreditwunsch(2 * Schild().PreisCents / 100m, false));
+		await api.KreditAufnehmenAsync(new Kreditwunsch(2 * Schild().PreisCents / 100m, true));
 
 		await werbung.BuchenCommand.ExecuteAsync(Schild());
 		var bis = Schild().AktivBis!.Value;

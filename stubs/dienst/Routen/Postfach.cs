@@ -98,12 +98,11 @@ public static class Postfach
         {
             var firma = ich.MeineFirma;
             // Die Woche kostet den Preis, den das Angebot nennt, aus der Kasse des Spiels.
-            var angebot = ich.Lager.Alle<Werbeangebot>("werbeangebote", o => (bool?)o["ats"] == wunsch.Ats).FirstOrDefault(a => a.Art == wunsch.Art)
-                          ?? throw Fehler.NichtDa();
+            var angebot = Werbestand(ich, wunsch.Ats).Angebote.FirstOrDefault(a => a.Art == wunsch.Art) ?? throw Fehler.NichtDa();
             Geld.Deckt(ich.Lager, Geld.Firmenkonto(firma.Id), Steuerregeln.Spiel(wunsch.Ats), angebot.PreisCents);
             Geld.BucheFirma(ich.Lager, melder, firma.Id, Steuerregeln.Spiel(wunsch.Ats), -angebot.PreisCents, "Werbung: " + angebot.Name, "Werbung");
             ich.Lager.Neu("werbebuchungen", new { _firma = firma.Id, wunsch.Art, wunsch.Ats, wunsch.Spruch,
-                bis = Werberegeln.NeuesEnde(DateTime.UtcNow, Werbestand(ich, wunsch.Ats).Angebote.First(a => a.Art == wunsch.Art).AktivBis) });
+                bis = Werberegeln.NeuesEnde(DateTime.UtcNow, angebot.AktivBis) });
             melder.AnAlle("WerbungGeaendert");
             return Werbestand(ich, wunsch.Ats);
         });
@@ -224,9 +223,9 @@ public static class Postfach
         var firma = ich.MeineFirma;
         var gebucht = ich.Lager.Sammlung("werbebuchungen").Where(o => (int?)o["_firma"] == firma.Id && (bool?)o["ats"] == ats
             && (DateTime?)o["bis"] > DateTime.UtcNow).ToList();
-        var angebote = ich.Lager.Alle<Werbeangebot>("werbeangebote", o => (bool?)o["ats"] == ats)
-            .Select(a => a with { AktivBis = gebucht.Where(g => (int?)g["art"] == (int)a.Art).Select(g => (DateTime?)g["bis"]).Max() })
-            .ToArray();
+        // Die Angebote nach den Werberegeln: Name, Beschreibung und Preis je Art und Spiel.
+        var angebote = Enum.GetValues<Werbeart>().Select(art => new Werbeangebot(art, Werberegeln.Name(art), Werberegeln.Beschreibung(art),
+            Werberegeln.PreisCents(art, ats), gebucht.Where(g => (int?)g["art"] == (int)art).Select(g => (DateTime?)g["bis"]).Max(), ats)).ToArray();
         return new Werbestand(angebote, Werberegeln.Sprueche,
             (int?)gebucht.LastOrDefault()?["spruch"] ?? 0, firma.LogoUrl is not null);
     }
