@@ -2,7 +2,9 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
+using MibeNix.Auftragswache;
 using MibeNix.Contracts.Companies;
+using MibeNix.Contracts.Jobs;
 using MibeNix.Contracts.Niederlassungen;
 using MibeNix.Contracts.Wartung;
 using MibeNix.Niederlassungen;
@@ -379,6 +381,25 @@ public class SpeditionSeiteTests
 		seite.AnteilVorschlagText = "5";
 		await seite.SchlageAnteilVorCommand.ExecuteAsync(seite.Partner.Single());
 		Assert.Equal("Dieser Satz ist schon vereinbart.", seite.Fehler);
+	}
+
+	/// <summary>Bei vereinbarten 5 % liefert ein Fahrer der einen Spedition ab: die Kasse des Partners bekommt 5 % vom Netto der Fahrt.</summary>
+	[Fact]
+	public async Task Ablieferung_bucht_den_Partneranteil_beim_Partner()
+	{
+		using var ost = await GruendeAsync("76561198000000731", "Abgabe Ost", "ABO");
+		using var west = await GruendeAsync("76561198000000732", "Abgabe West", "ABW");
+		var (vonOst, vonWest) = (ost.GetRequiredService<ApiClient>(), west.GetRequiredService<ApiClient>());
+		var bund = await PartnerAsync(vonOst, west);
+		await vonOst.PartneranteilVorschlagenAsync(bund, 5);
+		await vonWest.PartneranteilAnnehmenAsync(bund, 5);
+
+		var buch = ost.GetRequiredService<IAuftragsbuch>();
+		var fahrt = await buch.StarteAsync(new Auftragsstart("Anteil", "Berlin", "Hamburg", "", "", 290, 18000, 12400, "Scania", "R", 0, 1));
+		await buch.BeendeAsync(fahrt.Id, new Auftragsende(12400, 290, 0, 0, 0, 0, 80, "Scania", "R", "Berlin", "Hamburg", "", "", 18000));
+		var netto = (await vonOst.SpeditionskontoAsync()).Buchungen.Single(b => b.Reference.StartsWith($"Auftrag #{fahrt.Id}:")).AmountCents;
+		var anteil = Assert.Single((await vonWest.SpeditionskontoAsync()).Buchungen, b => b.Reference.StartsWith(Partneranteilregeln.Buchungsart));
+		Assert.Equal(Partneranteilregeln.Abgabe(netto, 5), anteil.AmountCents);
 	}
 
 	/// <summary>Fragt die andere Spedition an, während die Seite sie noch zur Wahl zeigt, sagt die Seite, dass schon eine Anfrage läuft.</summary>

@@ -13,7 +13,7 @@ namespace MibeNix.Stubs.Dienst.Routen;
 /// <summary>
 /// Fahrten liegen in der Sammlung "fahrten" (JobRow) mit ihrer Firma; neben der Zeile trägt ein Eintrag
 /// "_stil" (Bewertungsfahrt), "_protokoll" (Ablieferprotokoll), "_bussgelder" und "_ohneLicht".
-/// Eine Ablieferung bucht den Nettoerlös auf die Kasse der Firma.
+/// Eine Ablieferung bucht den Nettoerlös auf die Kasse der Firma und davon die Partneranteile (Partner.Anteile).
 /// </summary>
 public static class Auftraege
 {
@@ -131,8 +131,11 @@ public static class Auftraege
                 ende.StilZuSchnellSekunden ?? 0, ende.StilVollbremsungen ?? 0, ende.StilLiter, ende.FrachtSchadenProzent,
                 (int?)o["_bussgelder"] ?? 0, (int?)o["_ohneLicht"] ?? 0, ende.Autopark, ende.Autoload), Lager.Json);
             if ((int?)o[Lager.Firmenfeld] is { } firma)
+            {
                 Geld.BucheFirma(ich.Lager, melder, firma, Spiel(zeile.Game), Geld.Cents(zeile.Nettoerloes),
                     $"Auftrag #{zeile.Id}: {zeile.CargoName}, {zeile.SourceCity} → {zeile.DestinationCity}", zeile.DriverName, "JobIncome");
+                Partner.Anteile(ich.Lager, melder, firma, zeile);
+            }
             // Die Ablieferung ist die Ankunft der Etappe der Dispo, die der Fahrer zwischen den Städten fährt; jede bringt der Firma XP.
             var disponiert = !zeile.Busfahrt && Dispo.Abgeliefert(ich, melder, zeile.SourceCity, zeile.DestinationCity);
             if ((int?)o[Lager.Firmenfeld] is { } xpFirma) Xp(ich.Lager, xpFirma, zeile, disponiert);

@@ -233,6 +233,29 @@ public static class Partner
             firma == b.A ? b.KarteA : b.KarteB, firma == b.A ? b.KarteB : b.KarteA, andere.LogoUrl, b.Anteil, b.Vorschlag, b.VorschlagVon == firma);
     }).ToArray();
 
+    /// <summary>
+    /// Der Partneranteil einer Ablieferung (Partneranteilregeln): zählt die Fahrt (kein KI-Fahrer, keine angenommene geteilte Tour
+    /// des Fahrers mit ihrem Titel, Netto über 0), gibt die Firma jedem Partner den vereinbarten Satz vom Netto ab, auf beiden Kassen
+    /// als Buchungsart mit dem Zweck der Regeln.
+    /// </summary>
+    public static void Anteile(Lager l, Melder melder, int firma, MibeNix.Contracts.Jobs.JobRow zeile)
+    {
+        var strecke = $"{zeile.SourceCity} → {zeile.DestinationCity}";
+        var ki = l.Eintraege("kifahrer", firma).Any(o => (int?)o["userId"] == zeile.UserId);
+        var geteilt = l.Liste<GeteilteTour>("geteilt", null).Any(t => t.Stand == Teilstand.Angenommen && t.FahrerId == zeile.UserId
+            && t.Titel == $"{zeile.CargoName}: {strecke}");
+        if (!Partneranteilregeln.FahrtZaehlt(ki, zeile.Nettoerloes, geteilt)) return;
+        var ziele = Buende(l, firma).Where(b => b.Seit is not null && b.Anteil > 0)
+            .Select(b => new Anteilsziel(b.Id, b.Andere(firma), l.FirmaMit(b.Andere(firma)).Name, b.Anteil));
+        foreach (var abgabe in Partneranteilregeln.Verteile(Geld.Cents(zeile.Nettoerloes), ziele).Abgaben)
+        {
+            var zweck = Partneranteilregeln.Zweck(abgabe.Ziel.Name, abgabe.Ziel.Prozent, strecke);
+            Geld.BucheFirma(l, melder, firma, Auftraege.Spiel(zeile.Game), -abgabe.Cents, zweck, abgabe.Ziel.Name, Partneranteilregeln.Buchungsart);
+            Geld.BucheFirma(l, melder, abgabe.Ziel.Firma, Auftraege.Spiel(zeile.Game), abgabe.Cents, zweck, l.FirmaMit(firma).Name,
+                Partneranteilregeln.Buchungsart);
+        }
+    }
+
     /// <summary>Eine aufgelöste Firma hat keine Partnerschaften und Anfragen mehr; ihre Partner hören es.</summary>
     public static void Aufgeloest(Lager l, Melder melder, int firma)
     {
