@@ -59,6 +59,18 @@ public class AuftragsberichtTests(Dienststandin dienst)
 		Assert.Contains(nameof(Auftragskarte.ZeigeBelege), gemeldet);
 	}
 
+	/// <summary>Rechnet Anna eine Fahrt auf der Auftragsseite ab, nennt das Adminpanel bei der Fahrt, wann und von wem.</summary>
+	[Fact]
+	public async Task Abgerechnete_Fahrt_nennt_im_Adminpanel_wer_abrechnete()
+	{
+		var ct = TestContext.Current.CancellationToken;
+		using var dienste = await dienst.AngemeldetAsync(Dienststandin.Anna);
+		var (seite, karte) = await GefahrenAsync(dienste, "Abrechnung", null, ct);
+		await seite.AbrechnenAsync(karte);
+		var fahrt = Assert.Single(await dienste.GetRequiredService<ApiClient>().AdminFahrtenAsync("", null, ct), f => f.Id == karte.Zeile.Id);
+		Assert.Matches(@"^Abgerechnet am \d\d\.\d\d\.\d{4} \d\d:\d\d von Anna Brandt$", fahrt.Abrechnungszeile);
+	}
+
 	/// <summary>Ein Bild über Fahrtbildregeln.HoechstensBytes weist der Dienst ab; die Karte zeigt dazu Belegtexts Grund, nicht den allgemeinen Fehler.</summary>
 	[Fact]
 	public async Task Zu_grosser_Beleg_nennt_den_Grund()

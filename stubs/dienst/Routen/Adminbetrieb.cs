@@ -588,6 +588,7 @@ public static class Adminbetrieb
             LkwImFuhrpark = Fahrzeuge(l).Any(z => !z.Fahrzeug.IstAnhaenger && z.Fahrzeug.CompanyId == (int?)x.o[Lager.Firmenfeld]
                 && z.Fahrzeug.FahrerId == x.j.UserId && z.Fahrzeug.Bezeichnung == $"{x.j.TruckBrand} {x.j.TruckName}".Trim()),
             GeloeschtAm = (DateTime?)x.o["_geloescht"], Loeschgrund = (string?)x.o["_grund"]!, GeloeschtVon = (string?)x.o["_von"]!,
+            AbgerechnetAm = (DateTime?)x.o["_abgerechnetAm"], AbgerechnetVon = (string?)x.o["_abgerechnetVon"]!,
         });
 
     // — Beta-Tester —

@@ -12,7 +12,7 @@ namespace MibeNix.Stubs.Dienst.Routen;
 
 /// <summary>
 /// Fahrten liegen in der Sammlung "fahrten" (JobRow) mit ihrer Firma; neben der Zeile trägt ein Eintrag
-/// "_stil" (Bewertungsfahrt), "_protokoll" (Ablieferprotokoll), "_bussgelder" und "_ohneLicht".
+/// "_stil" (Bewertungsfahrt), "_protokoll" (Ablieferprotokoll), "_bussgelder", "_ohneLicht", "_abgerechnetAm" und "_abgerechnetVon".
 /// Eine Ablieferung bucht den Nettoerlös auf die Kasse der Firma und davon die Partneranteile (Partner.Anteile).
 /// </summary>
 public static class Auftraege
@@ -54,6 +54,9 @@ public static class Auftraege
             var (o, zeile) = Fahrt(ich, id);
             if (!zeile.Abrechenbar) throw Fehler.Ungueltig("nicht_abrechenbar", "Dieser Auftrag lässt sich nicht abrechnen.");
             Schreibe(o, zeile with { IsSettled = true });
+            // Wann und von wem, nennt das Adminpanel bei der Fahrt (Adminfahrt.Abrechnungszeile).
+            o["_abgerechnetAm"] = DateTime.UtcNow;
+            o["_abgerechnetVon"] = ich.Nutzer.Name;
             Geaendert(melder, o, zaehler: true);
             return Results.NoContent();
         });
