@@ -12,8 +12,8 @@ namespace MibeNix.Stubs.Dienst.Routen;
 
 /// <summary>
 /// Fahrten liegen in der Sammlung "fahrten" (JobRow) mit ihrer Firma; neben der Zeile trägt ein Eintrag
-/// "_stil" (Bewertungsfahrt), "_protokoll" (Ablieferprotokoll), "_bussgelder" und "_ohneLicht".
-/// Eine Ablieferung bucht den Nettoerlös auf die Kasse der Firma.
+/// "_stil" (Bewertungsfahrt), "_protokoll" (Ablieferprotokoll), "_bussgelder", "_ohneLicht", "_abgerechnetAm" und "_abgerechnetVon".
+/// Eine Ablieferung bucht den Nettoerlös auf die Kasse der Firma und davon die Partneranteile (Partner.Anteile).
 /// </summary>
 public static class Auftraege
 {
@@ -54,6 +54,9 @@ public static class Auftraege
             var (o, zeile) = Fahrt(ich, id);
             if (!zeile.Abrechenbar) throw Fehler.Ungueltig("nicht_abrechenbar", "Dieser Auftrag lässt sich nicht abrechnen.");
             Schreibe(o, zeile with { IsSettled = true });
+            // Wann und von wem, nennt das Adminpanel bei der Fahrt (Adminfahrt.Abrechnungszeile).
+            o["_abgerechnetAm"] = DateTime.UtcNow;
+            o["_abgerechnetVon"] = ich.Nutzer.Name;
             Geaendert(melder, o, zaehler: true);
             return Results.NoContent();
         });
@@ -131,8 +134,11 @@ public static class Auftraege
                 ende.StilZuSchnellSekunden ?? 0, ende.StilVollbremsungen ?? 0, ende.StilLiter, ende.FrachtSchadenProzent,
                 (int?)o["_bussgelder"] ?? 0, (int?)o["_ohneLicht"] ?? 0, ende.Autopark, ende.Autoload), Lager.Json);
             if ((int?)o[Lager.Firmenfeld] is { } firma)
+            {
                 Geld.BucheFirma(ich.Lager, melder, firma, Spiel(zeile.Game), Geld.Cents(zeile.Nettoerloes),
                     $"Auftrag #{zeile.Id}: {zeile.CargoName}, {zeile.SourceCity} → {zeile.DestinationCity}", zeile.DriverName, "JobIncome");
+                Partner.Anteile(ich.Lager, melder, firma, zeile);
+            }
             // Die Ablieferung ist die Ankunft der Etappe der Dispo, die der Fahrer zwischen den Städten fährt; jede bringt der Firma XP.
             var disponiert = !zeile.Busfahrt && Dispo.Abgeliefert(ich, melder, zeile.SourceCity, zeile.DestinationCity);
             if ((int?)o[Lager.Firmenfeld] is { } xpFirma) Xp(ich.Lager, xpFirma, zeile, disponiert);
