@@ -115,6 +115,27 @@ public class UebertragungTests
 		Assert.Contains(await nach.GetRequiredService<ApiClient>().PostfachAsync(), z => z.Titel == "Übertragung von Absender Logistik");
 	}
 
+	/// <summary>Sagt das Ziel zu, ist die Quelle aufgelöst (ihr Inhaber ohne Firma, mit der Nachricht der Uebertragungsregeln) und ihre gewählte Rolle beim Ziel.</summary>
+	[Fact]
+	public async Task Zusage_loest_die_Quelle_auf_und_uebernimmt_die_Auswahl()
+	{
+		using var von = await SpeditionSeiteTests.GruendeAsync("76561198000000280", "Abgabe Logistik", "AGL");
+		using var nach = await SpeditionSeiteTests.GruendeAsync("76561198000000281", "Aufnahme Logistik", "AFL");
+		var quelle = new Apiuebertragung(von.GetRequiredService<ApiClient>());
+		var rolle = (await quelle.AngebotAsync()).Rollen.First();
+		await quelle.AnfrageSendenAsync(new Uebertragungswunsch(nach.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Abgabe Logistik",
+			new Uebertragungsauswahl { Rollen = [rolle.Id] }));
+		var ziel = new Apiuebertragung(nach.GetRequiredService<ApiClient>());
+		var rollen = (await ziel.AngebotAsync()).Rollen.Length;
+		var anfrage = Assert.Single(await ziel.AnfragenAsync());
+		await ziel.ZusagenAsync(anfrage.Id, new Uebertragungszusage(anfrage.Pruefwert, []));
+
+		var api = von.GetRequiredService<ApiClient>();
+		Assert.Null((await api.ResumeSessionAsync())!.CompanyId);
+		Assert.Contains(await api.PostfachAsync(), z => z.Titel == "Abgabe Logistik ist jetzt bei Aufnahme Logistik");
+		Assert.Equal(rollen + 1, (await ziel.AngebotAsync()).Rollen.Length);
+	}
+
 	/// <summary>Mit einem offenen Namensantrag der Firma nennt das Übertragungsblatt die Sperre der Uebertragungsregeln, und senden geht nicht.</summary>
 	[Fact]
 	public async Task Offener_Namensantrag_sperrt_die_Uebertragung()

@@ -47,14 +47,7 @@ public static class Spedition
             var firma = ich.MeineFirma;
             if (firma.InhaberId != ich.Nutzer.Id) throw Fehler.Verboten();
             if (name?.Trim() != firma.Name) throw Fehler.Ungueltig("name_falsch", "Der Name stimmt nicht.");
-            foreach (var m in l.Mitglieder.Where(m => m.FirmaId == firma.Id && m.NutzerId != ich.Nutzer.Id))
-                melder.AnNutzer(m.NutzerId, "Entlassen", "Die Spedition wurde aufgelöst.");
-            l.Mitglieder.RemoveAll(m => m.FirmaId == firma.Id);
-            l.Rollen.RemoveAll(r => r.FirmaId == firma.Id);
-            l.Bewerbungen.RemoveAll(b => b.FirmaId == firma.Id);
-            l.Firmen.Remove(firma);
-            foreach (var liste in l.Sammlungen.Values) liste.RemoveAll(o => (int?)o[Lager.Firmenfeld] == firma.Id);
-            Partner.Aufgeloest(l, melder, firma.Id);
+            Aufloesen(l, melder, firma, ich.Nutzer.Id, "Die Spedition wurde aufgelöst.");
             return l.Sitzungsnutzer(ich.Nutzer);
         });
 
@@ -212,14 +205,64 @@ public static class Spedition
             var o = Uebertragung(ich, id, eingehend: true);
             var anfrage = Als(o);
             if (zusage.Pruefwert != anfrage.Pruefwert) throw Fehler.Ungueltig("pruefwert", "Die Übertragung hat sich geändert.");
-            var auswahl = o["_auswahl"]?.Deserialize<Uebertragungsauswahl>(Lager.Json) ?? new Uebertragungsauswahl();
-            foreach (var zweig in l.Sammlung("niederlassungen").Where(n => (int?)n[Lager.Firmenfeld] == anfrage.VonId
+            var von = l.FirmaMit(anfrage.VonId);
+            var jetzt = DateTime.UtcNow;
+            var auswahl = Uebertragungsregeln.Bereinigt(o["_auswahl"]?.Deserialize<Uebertragungsauswahl>(Lager.Json) ?? new Uebertragungsauswahl());
+            // Das Geld je Spiel, wie die Vorschau es rechnet: vom Guthaben nach der Steuerkasse die Auswahl, ein Minus voll
+            // (Uebertragungsregeln.Aenderung); die Steuer deckt die Rücklage, den Rest trägt die Zielfirma (VerrechneSteuer).
+            foreach (var ats in new[] { false, true })
+            {
+                var spiel = Steuerregeln.Spiel(ats);
+                var ruecklage = Geld.Cents(Geld.Ruecklage(l, von.Id, ats));
+                var saldo = Uebertragungsregeln.Effektiv(Geld.Stand(l, Geld.Firmenkonto(von.Id), spiel), ruecklage);
+                var aenderung = Uebertragungsregeln.Aenderung(saldo, ats ? auswahl.AtsGanz : auswahl.Ets2Ganz, ats ? auswahl.AtsCents : auswahl.Ets2Cents);
+                if (aenderung != 0) Geld.BucheFirma(l, melder, anfrage.NachId, spiel, aenderung, Uebertragungsregeln.Anfragetitel(von.Name), von.Name,
+                    Uebertragungsregeln.ArtBuchung);
+                var steuer = Steuer(l, von, ats, jetzt).ToArray();
+                var (_, nachgefordert) = Uebertragungsregeln.VerrechneSteuer(ruecklage, steuer.Select(s => s.Cents).ToArray());
+                for (var i = 0; i < steuer.Length; i++)
+                    if (nachgefordert[i] > 0) Geld.BucheFirma(l, melder, anfrage.NachId, spiel, -nachgefordert[i], steuer[i].Titel, von.Name, Steuerregeln.ArtSteuer);
+            }
+            // Die gewählten Niederlassungen mit ihren gewählten Fahrzeugen; die übrigen Fahrzeuge gehen mit der Firma.
+            foreach (var zweig in l.Sammlung("niederlassungen").Where(n => (int?)n[Lager.Firmenfeld] == von.Id
                                                                             && auswahl.Niederlassungen.Contains((int?)n["id"] ?? 0)))
+            {
                 zweig[Lager.Firmenfeld] = anfrage.NachId;
+                (zweig["lkws"] as JsonArray)?.RemoveAll(f => !auswahl.Lkw.Contains((int?)f?["id"] ?? 0));
+                (zweig["anhaengerliste"] as JsonArray)?.RemoveAll(f => !auswahl.Anhaenger.Contains((int?)f?["id"] ?? 0));
+            }
             var start = l.Rollen.Where(r => r.FirmaId == anfrage.NachId).OrderBy(r => !r.IstStandard).First();
-            foreach (var m in l.Mitglieder.Where(m => m.FirmaId == anfrage.VonId && auswahl.Mitglieder.Contains(m.NutzerId)))
-                (m.FirmaId, m.RolleId) = (anfrage.NachId, start.Id);
+            // Die gewählten Rollen (mit dem ersten freien Namen), die abgeschlossenen Fahrten der gewählten und der Pflichtmonate,
+            // die Kredite (Schulden kommen immer mit) und die gewählten Partnerschaften, wo die Zielfirma mit der anderen noch keine hat.
+            foreach (var r in l.Rollen.Where(r => r.FirmaId == von.Id && auswahl.Rollen.Contains(r.Id)))
+                (r.FirmaId, r.IstStandard, r.Name) = (anfrage.NachId, false,
+                    Rollenregeln.FreierName(r.Name, l.Rollen.Where(x => x.FirmaId == anfrage.NachId).Select(x => x.Name).ToArray()));
+            var monate = auswahl.Fahrtmonate.Concat(Uebertragungsregeln.PflichtMonate(jetzt, false)).ToHashSet();
+            foreach (var fahrt in l.Eintraege(Auftraege.Fahrten, von.Id).ToArray())
+                if (fahrt.Deserialize<MibeNix.Contracts.Jobs.JobRow>(Lager.Json) is { Status: MibeNix.Contracts.Jobs.JobStatus.Abgeschlossen, FinishedAt: { } am }
+                    && monate.Contains(Uebertragungsregeln.Monatsschluessel(am))) fahrt[Lager.Firmenfeld] = anfrage.NachId;
+            foreach (var kredit in l.Eintraege("kredite", von.Id).ToArray()) kredit[Lager.Firmenfeld] = anfrage.NachId;
+            var partner = Partner.Partnerschaften(l, anfrage.NachId).Select(p => p.SpeditionId).Append(anfrage.NachId).ToHashSet();
+            foreach (var bund in l.Sammlung("partnerschaften").Where(b => auswahl.Partnerschaften.Contains((int?)b["id"] ?? 0)))
+            {
+                var seite = (int?)bund["a"] == von.Id ? "a" : "b";
+                if (partner.Add((int?)bund[seite == "a" ? "b" : "a"] ?? 0)) bund[seite] = anfrage.NachId;
+            }
+            // Die gewählten Mitglieder bekommen die Startrolle des Ziels, alle erfahren es mit den Texten der Uebertragungsregeln.
+            foreach (var m in l.Mitglieder.Where(m => m.FirmaId == von.Id && m.NutzerId != von.InhaberId).ToArray())
+            {
+                var mit = auswahl.Mitglieder.Contains(m.NutzerId);
+                if (mit) (m.FirmaId, m.RolleId) = (anfrage.NachId, start.Id);
+                Zeilen.Post(l, melder, m.NutzerId, "Spedition", Uebertragungsregeln.Mitgliedertitel(von.Name, anfrage.NachName),
+                    mit ? Uebertragungsregeln.MitgliedMit(von.Name, anfrage.NachName) : Uebertragungsregeln.MitgliedOhne(von.Name, anfrage.NachName));
+                if (mit) melder.AnNutzer(m.NutzerId, "RechteGeaendert");
+            }
+            foreach (var inhaber in new[] { von.InhaberId, ich.Nutzer.Id })
+                Zeilen.Post(l, melder, inhaber, "Spedition", Uebertragungsregeln.Fertigtitel(von.Name, anfrage.NachName),
+                    Uebertragungsregeln.Fertigtext(von.Name, anfrage.NachName, []));
             l.Sammlung("uebertragungen").Remove(o);
+            // Danach ist die Quelle aufgelöst, wie beim Auflösen durch den Inhaber.
+            Aufloesen(l, melder, von, 0, Uebertragungsregeln.MitgliedOhne(von.Name, anfrage.NachName));
             melder.FahrerGeaendert(anfrage.VonId);
             melder.FahrerGeaendert(anfrage.NachId);
             return anfrage;
@@ -353,6 +396,19 @@ public static class Spedition
         OffeneInhaberwechsel = l.Liste<Inhaberwechsel>("inhaberwechsel", firma.Id).Count(),
         AndereAnfragen = l.Sammlung("uebertragungen").Count(o => (int?)o["vonId"] == firma.Id || (int?)o["nachId"] == firma.Id),
     };
+
+    /// <summary>Löst die Firma auf: ihre Mitglieder (außer dem, der es tut) erfahren es mit dem Grund, alles von ihr ist weg.</summary>
+    private static void Aufloesen(Lager l, Melder melder, Firma firma, int ohne, string grund)
+    {
+        foreach (var m in l.Mitglieder.Where(m => m.FirmaId == firma.Id && m.NutzerId != ohne))
+            melder.AnNutzer(m.NutzerId, "Entlassen", grund);
+        l.Mitglieder.RemoveAll(m => m.FirmaId == firma.Id);
+        l.Rollen.RemoveAll(r => r.FirmaId == firma.Id);
+        l.Bewerbungen.RemoveAll(b => b.FirmaId == firma.Id);
+        l.Firmen.Remove(firma);
+        foreach (var liste in l.Sammlungen.Values) liste.RemoveAll(o => (int?)o[Lager.Firmenfeld] == firma.Id);
+        Partner.Aufgeloest(l, melder, firma.Id);
+    }
 
     private static Inhaberwechsel? Wechsel(Ich ich) => ich.Lager.Liste<Inhaberwechsel>("inhaberwechsel", ich.MeineFirma.Id).FirstOrDefault();
 
