@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using System.Text.Json;
 using Avalonia.Headless.XUnit;
 using MibeNix.Contracts.Companies;
 using MibeNix.Oberflaeche.Bereiche.Spedition;
@@ -134,6 +135,16 @@ public class UebertragungTests
 		Assert.Null((await api.ResumeSessionAsync())!.CompanyId);
 		Assert.Contains(await api.PostfachAsync(), z => z.Titel == "Abgabe Logistik ist jetzt bei Aufnahme Logistik");
 		Assert.Equal(rollen + 1, (await ziel.AngebotAsync()).Rollen.Length);
+	}
+
+	/// <summary>Eine Anfrage ohne Antwort verfällt nach Uebertragungsregeln.Gueltigkeitstage: die Seite bekommt sie nicht mehr.</summary>
+	[Fact]
+	public async Task Verfallene_Uebertragung_steht_nicht_mehr_an()
+	{
+		var anfrage = JsonSerializer.SerializeToNode(new Uebertragungsanfrage { Id = 900, VonId = 3, VonName = "Südwind Spedition", NachId = 1,
+			NachName = "Nordlicht Logistik", Erstellt = DateTime.UtcNow.AddDays(-8), Verfaellt = DateTime.UtcNow.AddDays(-1) }, JsonSerializerOptions.Web)!;
+		await Dienststandin.MitSaatAsync("uebertragungen", anfrage, Dienststandin.Anna, async api =>
+			Assert.Empty(await new Apiuebertragung(api).AnfragenAsync()));
 	}
 
 	/// <summary>Mit einem offenen Namensantrag der Firma nennt das Übertragungsblatt die Sperre der Uebertragungsregeln, und senden geht nicht.</summary>

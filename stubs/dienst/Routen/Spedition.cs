@@ -394,7 +394,7 @@ public static class Spedition
         OffeneGeteilteTouren = l.Liste<GeteilteTour>("geteilt", null).Count(t => (t.VonCompanyId == firma.Id || t.AnCompanyId == firma.Id)
                                                                               && t.Stand is Teilstand.Angenommen or Teilstand.Unterwegs),
         OffeneInhaberwechsel = l.Liste<Inhaberwechsel>("inhaberwechsel", firma.Id).Count(),
-        AndereAnfragen = l.Sammlung("uebertragungen").Count(o => (int?)o["vonId"] == firma.Id || (int?)o["nachId"] == firma.Id),
+        AndereAnfragen = Offene(l).Count(o => (int?)o["vonId"] == firma.Id || (int?)o["nachId"] == firma.Id),
     };
 
     /// <summary>Löst die Firma auf: ihre Mitglieder (außer dem, der es tut) erfahren es mit dem Grund, alles von ihr ist weg.</summary>
@@ -415,7 +415,14 @@ public static class Spedition
     private static IEnumerable<JsonObject> Uebertragungen(Ich ich)
     {
         var firma = ich.MeineFirma.Id;
-        return ich.Lager.Sammlung("uebertragungen").Where(o => (int?)o["vonId"] == firma || (int?)o["nachId"] == firma);
+        return Offene(ich.Lager).Where(o => (int?)o["vonId"] == firma || (int?)o["nachId"] == firma);
+    }
+
+    /// <summary>Die Übertragungen, die noch gelten: eine verfällt nach Uebertragungsregeln.Gueltigkeitstage ohne Antwort.</summary>
+    private static List<JsonObject> Offene(Lager l)
+    {
+        l.Sammlung("uebertragungen").RemoveAll(o => Uebertragungsregeln.Abgelaufen((DateTime)o["verfaellt"]!, DateTime.UtcNow));
+        return l.Sammlung("uebertragungen");
     }
 
     private static JsonObject Uebertragung(Ich ich, int id, bool eingehend) =>
