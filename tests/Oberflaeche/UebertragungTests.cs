@@ -137,6 +137,27 @@ public class UebertragungTests
 		Assert.Equal(rollen + 1, (await ziel.AngebotAsync()).Rollen.Length);
 	}
 
+	/// <summary>Ein gewählter Lkw, dessen Niederlassung nicht mitgeht: das Ziel wählt einen freien Platz, und nach der Zusage steht er dort.</summary>
+	[AvaloniaFact]
+	public async Task Lkw_ohne_seine_Niederlassung_kommt_an_den_gewaehlten_Platz() => await Dienststandin.MitEigenemDienstAsync(Dienststandin.Anna, async anna =>
+	{
+		using var nach = await SpeditionSeiteTests.GruendeAsync("76561198000000282", "Platz Logistik", "PZL");
+		var api = nach.GetRequiredService<ApiClient>();
+		await api.NiederlassungKaufenAsync(400, null!);
+		await new Apiuebertragung(anna.GetRequiredService<ApiClient>()).AnfrageSendenAsync(new Uebertragungswunsch(
+			nach.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Nordlicht Logistik", new Uebertragungsauswahl { Lkw = [210] }));
+
+		var modell = new UebertragungViewModel(new Apiuebertragung(api), nach.GetRequiredService<SessionState>(),
+			nach.GetRequiredService<Meldungsdienst>(), () => Task.CompletedTask, true);
+		await modell.LadeAsync();
+		var wahl = Assert.Single(modell.Platzwahlen);
+		wahl.Gewaehlt = Assert.Single(wahl.Optionen);
+		modell.FrageZustimmungCommand.Execute(null);
+		await modell.StimmeZuCommand.ExecuteAsync(null);
+
+		Assert.Contains((await api.NiederlassungenAsync(0)).Meine.Single().Lkws!, f => f.Id == 210);
+	});
+
 	/// <summary>Eine Anfrage ohne Antwort verfällt nach Uebertragungsregeln.Gueltigkeitstage: die Seite bekommt sie nicht mehr.</summary>
 	[Fact]
 	public async Task Verfallene_Uebertragung_steht_nicht_mehr_an()

@@ -184,10 +184,17 @@ public static class Spedition
             if (w.Name.Trim() != firma.Name) throw Fehler.Ungueltig("name_falsch", "Der Name stimmt nicht.");
             if (Uebertragungsregeln.Sperren(Sperrlage(ich.Lager, firma), Sperrlage(ich.Lager, ziel)) is [var sperre, ..]) throw Fehler.Ungueltig("gesperrt", sperre);
             // Was mitgeht, was gelöscht wird und welche Schulden mitkommen, nach dem Angebot (Uebertragungsregeln.Vorschau).
-            var vorschau = Uebertragungsregeln.Vorschau(Angebot(ich), w.Auswahl);
+            var angebot = Angebot(ich);
+            var vorschau = Uebertragungsregeln.Vorschau(angebot, w.Auswahl);
+            // Gewählte Fahrzeuge, deren Niederlassung nicht mitgeht, brauchen einen Platz in einer Niederlassung des Ziels im selben Spiel.
+            var brauchen = Uebertragungsregeln.OhneStandort(angebot, w.Auswahl)
+                .Select(f => f with { Spiel = angebot.Niederlassungen.First(n => n.Id == f.Bezug).Spiel }).ToArray();
             var anfrage = ich.Lager.Neu("uebertragungen", new Uebertragungsanfrage
             {
-                GehtMit = vorschau.GehtMit, WirdGeloescht = vorschau.WirdGeloescht, Schulden = vorschau.Schulden,
+                GehtMit = vorschau.GehtMit, WirdGeloescht = vorschau.WirdGeloescht, Schulden = vorschau.Schulden, BrauchenPlatz = brauchen,
+                Zielstandorte = ich.Lager.Liste<MibeNix.Contracts.Niederlassungen.Niederlassungszeile>("niederlassungen", ziel.Id)
+                    .Select(n => new Uebertragungsstandort(n.Id, n.Stadt, n.SpielKurz, n.Lkwplaetze - (n.Lkws ?? []).Length,
+                        n.Anhaengerplaetze - (n.Anhaengerliste ?? []).Length)).ToArray(),
                 VonId = firma.Id, VonName = firma.Name, NachId = ziel.Id, NachName = ziel.Name, Starter = ich.Nutzer.Name,
                 Zustand = Uebertragungszustand.Wartet, Erstellt = DateTime.UtcNow, Verfaellt = DateTime.UtcNow.AddDays(7),
                 Pruefwert = Lager.Zufall(8),
@@ -222,6 +229,33 @@ public static class Spedition
                 var (_, nachgefordert) = Uebertragungsregeln.VerrechneSteuer(ruecklage, steuer.Select(s => s.Cents).ToArray());
                 for (var i = 0; i < steuer.Length; i++)
                     if (nachgefordert[i] > 0) Geld.BucheFirma(l, melder, anfrage.NachId, spiel, -nachgefordert[i], steuer[i].Titel, von.Name, Steuerregeln.ArtSteuer);
+            }
+            // Je Fahrzeug ohne mitgehende Niederlassung ein Platz (Uebertragungsregeln.PruefePlaetze) in einer Niederlassung des Ziels
+            // im Spiel des Fahrzeugs, mit so vielen freien Plätzen, wie dorthin gehen; dann zieht es dorthin um.
+            var brauchen = anfrage.BrauchenPlatz;
+            var plaetze = zusage.Plaetze ?? [];
+            if (Uebertragungsregeln.PruefePlaetze(new Uebertragungsangebot { Lkw = brauchen.Where(f => !f.Anhaenger).ToArray(), Anhaenger = brauchen.Where(f => f.Anhaenger).ToArray() },
+                    new Uebertragungsauswahl { Lkw = brauchen.Where(f => !f.Anhaenger).Select(f => f.Id).ToArray(), Anhaenger = brauchen.Where(f => f.Anhaenger).Select(f => f.Id).ToArray() },
+                    plaetze) is { } platzfehler) throw Fehler.Ungueltig("platz", platzfehler);
+            var zielzweige = l.Eintraege("niederlassungen", anfrage.NachId).ToArray();
+            foreach (var gruppe in plaetze.GroupBy(p => (p.NiederlassungId, p.Anhaenger)))
+            {
+                var zweig = zielzweige.FirstOrDefault(n => (int?)n["id"] == gruppe.Key.NiederlassungId)?.Deserialize<MibeNix.Contracts.Niederlassungen.Niederlassungszeile>(Lager.Json);
+                if (zweig is null || gruppe.Any(p => brauchen.First(f => f.Id == p.FahrzeugId && f.Anhaenger == p.Anhaenger).Spiel != zweig.SpielKurz))
+                    throw Fehler.Ungueltig("platz", Uebertragungsregeln.PlatzFremd);
+                if (gruppe.Count() > (gruppe.Key.Anhaenger ? zweig.Anhaengerplaetze - (zweig.Anhaengerliste ?? []).Length : zweig.Lkwplaetze - (zweig.Lkws ?? []).Length))
+                    throw Fehler.Ungueltig("platz", Uebertragungsregeln.PlatzVoll);
+            }
+            foreach (var platz in plaetze)
+            {
+                var feld = platz.Anhaenger ? "anhaengerliste" : "lkws";
+                var liste = l.Eintraege("niederlassungen", von.Id).Select(n => n[feld] as JsonArray)
+                    .FirstOrDefault(a => a?.Any(f => (int?)f?["id"] == platz.FahrzeugId) == true);
+                if (liste?.First(f => (int?)f?["id"] == platz.FahrzeugId) is not JsonObject fahrzeug) continue;
+                liste.Remove(fahrzeug);
+                fahrzeug["niederlassungId"] = platz.NiederlassungId;
+                var zweig = zielzweige.First(n => (int?)n["id"] == platz.NiederlassungId);
+                ((zweig[feld] ??= new JsonArray()) as JsonArray)!.Add(fahrzeug);
             }
             // Die gewählten Niederlassungen mit ihren gewählten Fahrzeugen; die übrigen Fahrzeuge gehen mit der Firma.
             foreach (var zweig in l.Sammlung("niederlassungen").Where(n => (int?)n[Lager.Firmenfeld] == von.Id
