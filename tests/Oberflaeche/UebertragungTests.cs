@@ -158,6 +158,23 @@ public class UebertragungTests
 		Assert.Contains((await api.NiederlassungenAsync(0)).Meine.Single().Lkws!, f => f.Id == 210);
 	});
 
+	/// <summary>Clara fährt noch für Nordlicht, als die Übertragung zugesagt wird: sie erfährt den Abbruch, die Inhaberin liest ihn in der Nachricht vom Abschluss.</summary>
+	[Fact]
+	public async Task Zusage_bricht_laufende_Fahrten_mit_Nachricht_ab() => await Dienststandin.MitEigenemDienstAsync(Dienststandin.Clara, async clara =>
+	{
+		using var anna = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
+		using var nach = await SpeditionSeiteTests.GruendeAsync("76561198000000283", "Abbruch Logistik", "ABR");
+		await new Apiuebertragung(anna.GetRequiredService<ApiClient>()).AnfrageSendenAsync(new Uebertragungswunsch(
+			nach.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Nordlicht Logistik", new Uebertragungsauswahl()));
+		var ziel = new Apiuebertragung(nach.GetRequiredService<ApiClient>());
+		var anfrage = Assert.Single(await ziel.AnfragenAsync());
+		await ziel.ZusagenAsync(anfrage.Id, new Uebertragungszusage(anfrage.Pruefwert, []));
+
+		Assert.Contains(await clara.GetRequiredService<ApiClient>().PostfachAsync(), z => z.Titel == Uebertragungsregeln.Fahrtabbruchtitel);
+		Assert.Contains(await anna.GetRequiredService<ApiClient>().PostfachAsync(), z => z.Text.Contains("Eine laufende Fahrt wurde abgebrochen."));
+	});
+
 	/// <summary>Eine Anfrage ohne Antwort verfällt nach Uebertragungsregeln.Gueltigkeitstage: die Seite bekommt sie nicht mehr.</summary>
 	[Fact]
 	public async Task Verfallene_Uebertragung_steht_nicht_mehr_an()

@@ -113,25 +113,7 @@ public static class Spedition
             var jetzt = DateTime.UtcNow;
             var zweige = l.Liste<MibeNix.Contracts.Niederlassungen.Niederlassungszeile>("niederlassungen", firma.Id);
             var fahrten = l.Liste<MibeNix.Contracts.Jobs.JobRow>(Auftraege.Fahrten, firma.Id);
-            // Was bei der Übertragung abgebrochen oder gelöscht wird (Uebertragungsregeln.Hindernisse), je Art mit seinen Zeilen.
-            var hindernisse = new Dictionary<string, string[]>
-            {
-                ["laufende-fahrten"] = fahrten.Where(j => j.Status == MibeNix.Contracts.Jobs.JobStatus.Laeuft).Select(Fahrtzeile).ToArray(),
-                ["nicht-abgerechnete-fahrten"] = fahrten.Where(j => j.Abrechenbar).Select(Fahrtzeile).ToArray(),
-                ["fahrzeuge-in-werkstatt"] = zweige.SelectMany(n => n.AlleFahrzeuge).Where(f => f.InWerkstattSeit is not null)
-                    .Select(f => $"{f.Marke} {f.Modell} {f.Kennzeichen}".Trim()).ToArray(),
-                ["werkstattauftraege"] = l.Liste<Werkstattauftrag>("werkstattauftraege", firma.Id)
-                    .Where(a => a.Zustand != Werkstattzustand.Fertig).Select(a => $"{a.Fahrzeug}, {a.Niederlassung}").ToArray(),
-                ["fahrauftraege"] = Dispo.Liste(l, firma.Id).Where(a => a.Zustand is Fahrauftragszustand.Offen
-                    or Fahrauftragszustand.Uebernommen).Select(a => $"{a.Fracht}, {a.VonStadt} – {a.NachStadt}").ToArray(),
-                ["teilebestellungen"] = l.Liste<Teilebestellung>("teilebestellungen", firma.Id).Where(b => b.Offen)
-                    .Select(b => $"{b.Mengentext}, {b.Niederlassung}").ToArray(),
-                ["leerfahrten"] = l.Liste<Dispoleerfahrt>("leerfahrten", firma.Id)
-                    .Select(e => $"{e.VonStadt} – {e.NachStadt} ({e.Fahrer})").ToArray(),
-                ["buslinien"] = l.Liste<Buslinienplan>("buslinien", firma.Id).Where(b => b.Status is
-                    Buslinienstatus.Offen or Buslinienstatus.Unterwegs)
-                    .Select(b => $"{b.VonStadt} – {b.NachStadt} ({b.Fahrer})").ToArray(),
-            };
+            var hindernisse = Hindernislisten(l, firma);
             int Anzahl(string art) => hindernisse[art].Length;
             // Die Monate der abgelieferten Fahrten; der laufende (und ein noch nicht abgerechneter Vormonat) gehen immer mit.
             var pflicht = Uebertragungsregeln.PflichtMonate(jetzt, false);
@@ -291,9 +273,18 @@ public static class Spedition
                     mit ? Uebertragungsregeln.MitgliedMit(von.Name, anfrage.NachName) : Uebertragungsregeln.MitgliedOhne(von.Name, anfrage.NachName));
                 if (mit) melder.AnNutzer(m.NutzerId, "RechteGeaendert");
             }
+            // Was mit der Quelle abgebrochen oder gelöscht wird, steht in der Nachricht an beide Inhaber (Bereinigungsnotizen);
+            // wer eine laufende Fahrt hatte, erfährt ihren Abbruch.
+            var weg = Hindernislisten(l, von);
+            var notizen = Uebertragungsregeln.Bereinigungsnotizen(new Uebertragungsbereinigung(weg["laufende-fahrten"].Length,
+                weg["nicht-abgerechnete-fahrten"].Length, weg["werkstattauftraege"].Length, weg["fahrzeuge-in-werkstatt"].Length,
+                weg["fahrauftraege"].Length, weg["teilebestellungen"].Length, weg["leerfahrten"].Length, weg["buslinien"].Length));
+            foreach (var j in l.Liste<MibeNix.Contracts.Jobs.JobRow>(Auftraege.Fahrten, von.Id).Where(j => j.Status == MibeNix.Contracts.Jobs.JobStatus.Laeuft))
+                Zeilen.Post(l, melder, j.UserId, "Spedition", Uebertragungsregeln.Fahrtabbruchtitel,
+                    Uebertragungsregeln.Fahrtabbruchtext(j.CargoName ?? "", $"{j.SourceCity} – {j.DestinationCity}".Trim(' ', '–')));
             foreach (var inhaber in new[] { von.InhaberId, ich.Nutzer.Id })
                 Zeilen.Post(l, melder, inhaber, "Spedition", Uebertragungsregeln.Fertigtitel(von.Name, anfrage.NachName),
-                    Uebertragungsregeln.Fertigtext(von.Name, anfrage.NachName, []));
+                    Uebertragungsregeln.Fertigtext(von.Name, anfrage.NachName, notizen));
             l.Sammlung("uebertragungen").Remove(o);
             // Danach ist die Quelle aufgelöst, wie beim Auflösen durch den Inhaber.
             Aufloesen(l, melder, von, 0, Uebertragungsregeln.MitgliedOhne(von.Name, anfrage.NachName));
@@ -442,6 +433,31 @@ public static class Spedition
         l.Firmen.Remove(firma);
         foreach (var liste in l.Sammlungen.Values) liste.RemoveAll(o => (int?)o[Lager.Firmenfeld] == firma.Id);
         Partner.Aufgeloest(l, melder, firma.Id);
+    }
+
+    /// <summary>Was bei der Übertragung abgebrochen oder gelöscht wird (Uebertragungsregeln.Hindernisse), je Art mit seinen Zeilen.</summary>
+    private static Dictionary<string, string[]> Hindernislisten(Lager l, Firma firma)
+    {
+        var zweige = l.Liste<MibeNix.Contracts.Niederlassungen.Niederlassungszeile>("niederlassungen", firma.Id);
+        var fahrten = l.Liste<MibeNix.Contracts.Jobs.JobRow>(Auftraege.Fahrten, firma.Id);
+        return new Dictionary<string, string[]>
+        {
+            ["laufende-fahrten"] = fahrten.Where(j => j.Status == MibeNix.Contracts.Jobs.JobStatus.Laeuft).Select(Fahrtzeile).ToArray(),
+            ["nicht-abgerechnete-fahrten"] = fahrten.Where(j => j.Abrechenbar).Select(Fahrtzeile).ToArray(),
+            ["fahrzeuge-in-werkstatt"] = zweige.SelectMany(n => n.AlleFahrzeuge).Where(f => f.InWerkstattSeit is not null)
+                .Select(f => $"{f.Marke} {f.Modell} {f.Kennzeichen}".Trim()).ToArray(),
+            ["werkstattauftraege"] = l.Liste<Werkstattauftrag>("werkstattauftraege", firma.Id)
+                .Where(a => a.Zustand != Werkstattzustand.Fertig).Select(a => $"{a.Fahrzeug}, {a.Niederlassung}").ToArray(),
+            ["fahrauftraege"] = Dispo.Liste(l, firma.Id).Where(a => a.Zustand is Fahrauftragszustand.Offen
+                or Fahrauftragszustand.Uebernommen).Select(a => $"{a.Fracht}, {a.VonStadt} – {a.NachStadt}").ToArray(),
+            ["teilebestellungen"] = l.Liste<Teilebestellung>("teilebestellungen", firma.Id).Where(b => b.Offen)
+                .Select(b => $"{b.Mengentext}, {b.Niederlassung}").ToArray(),
+            ["leerfahrten"] = l.Liste<Dispoleerfahrt>("leerfahrten", firma.Id)
+                .Select(e => $"{e.VonStadt} – {e.NachStadt} ({e.Fahrer})").ToArray(),
+            ["buslinien"] = l.Liste<Buslinienplan>("buslinien", firma.Id).Where(b => b.Status is
+                Buslinienstatus.Offen or Buslinienstatus.Unterwegs)
+                .Select(b => $"{b.VonStadt} – {b.NachStadt} ({b.Fahrer})").ToArray(),
+        };
     }
 
     private static Inhaberwechsel? Wechsel(Ich ich) => ich.Lager.Liste<Inhaberwechsel>("inhaberwechsel", ich.MeineFirma.Id).FirstOrDefault();
