@@ -175,6 +175,23 @@ public class UebertragungTests
 		Assert.Contains(await anna.GetRequiredService<ApiClient>().PostfachAsync(), z => z.Text.Contains("Eine laufende Fahrt wurde abgebrochen."));
 	});
 
+	/// <summary>Geht der API-Zugang mit, hat das Ziel ihn nach der Zusage, wie die Vorschau sagt.</summary>
+	[Fact]
+	public async Task Gewaehlter_Api_Zugang_geht_mit()
+	{
+		using var von = await SpeditionSeiteTests.GruendeAsync("76561198000000284", "Schluessel Logistik", "SLL");
+		using var nach = await SpeditionSeiteTests.GruendeAsync("76561198000000285", "Tuer Logistik", "TRL");
+		var api = nach.GetRequiredService<ApiClient>();
+		await von.GetRequiredService<ApiClient>().ZugangErzeugenAsync(new MibeNix.Contracts.Zugang.Zugangswunsch(1));
+		await new Apiuebertragung(von.GetRequiredService<ApiClient>()).AnfrageSendenAsync(new Uebertragungswunsch(
+			nach.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Schluessel Logistik", new Uebertragungsauswahl { ApiZugang = true }));
+		var ziel = new Apiuebertragung(api);
+		var anfrage = Assert.Single(await ziel.AnfragenAsync());
+		Assert.Contains(anfrage.GehtMit, z => z.StartsWith("API-Zugang"));
+		await ziel.ZusagenAsync(anfrage.Id, new Uebertragungszusage(anfrage.Pruefwert, []));
+		Assert.True((await api.ZugangsstandAsync()).Vorhanden);
+	}
+
 	/// <summary>Eine Anfrage ohne Antwort verfällt nach Uebertragungsregeln.Gueltigkeitstage: die Seite bekommt sie nicht mehr.</summary>
 	[Fact]
 	public async Task Verfallene_Uebertragung_steht_nicht_mehr_an()

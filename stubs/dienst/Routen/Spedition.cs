@@ -144,6 +144,7 @@ public static class Spedition
                 Steuer = [.. Steuer(l, firma, false, jetzt), .. Steuer(l, firma, true, jetzt)],
                 SteuerKasseEts2Cents = Geld.Cents(Geld.Ruecklage(l, firma.Id, false)), SteuerKasseAtsCents = Geld.Cents(Geld.Ruecklage(l, firma.Id, true)),
                 HatApiZugang = firma.Zugang is not null,
+                HatWebhooks = Blatt(l, firma) is { } blatt && (!string.IsNullOrEmpty(blatt.DiscordWebhook) || !string.IsNullOrEmpty(blatt.DiscordBewerbungsWebhook)),
                 Sperren = Uebertragungsregeln.Sperren(Sperrlage(l, firma), new Uebertragungslage()),
             };
         }
@@ -264,6 +265,15 @@ public static class Spedition
                 var seite = (int?)bund["a"] == von.Id ? "a" : "b";
                 if (partner.Add((int?)bund[seite == "a" ? "b" : "a"] ?? 0)) bund[seite] = anfrage.NachId;
             }
+            // API-Zugang und Discord-Webhooks, wenn gewählt, nur wo die Zielfirma keinen hat (wie die Vorschau sagt).
+            var ziel = ich.MeineFirma;
+            if (auswahl.ApiZugang) ziel.Zugang ??= von.Zugang;
+            if (auswahl.Webhooks && (Blatt(l, von), Blatt(l, ziel)) is var (alt, neu))
+                l.Setze("speditionen", ziel.Id, neu with
+                {
+                    DiscordWebhook = string.IsNullOrEmpty(neu.DiscordWebhook) ? alt.DiscordWebhook : neu.DiscordWebhook,
+                    DiscordBewerbungsWebhook = string.IsNullOrEmpty(neu.DiscordBewerbungsWebhook) ? alt.DiscordBewerbungsWebhook : neu.DiscordBewerbungsWebhook,
+                }, ziel.Id);
             // Die gewählten Mitglieder bekommen die Startrolle des Ziels, alle erfahren es mit den Texten der Uebertragungsregeln.
             foreach (var m in l.Mitglieder.Where(m => m.FirmaId == von.Id && m.NutzerId != von.InhaberId).ToArray())
             {
