@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using System.Text.Json;
 using Avalonia.Headless.XUnit;
 using MibeNix.Contracts.Companies;
 using MibeNix.Oberflaeche.Bereiche.Spedition;
@@ -113,6 +114,92 @@ public class UebertragungTests
 		await new Apiuebertragung(von.GetRequiredService<ApiClient>()).AnfrageSendenAsync(new Uebertragungswunsch(
 			nach.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Absender Logistik", new Uebertragungsauswahl()));
 		Assert.Contains(await nach.GetRequiredService<ApiClient>().PostfachAsync(), z => z.Titel == "Übertragung von Absender Logistik");
+	}
+
+	/// <summary>Sagt das Ziel zu, ist die Quelle aufgelöst (ihr Inhaber ohne Firma, mit der Nachricht der Uebertragungsregeln) und ihre gewählte Rolle beim Ziel.</summary>
+	[Fact]
+	public async Task Zusage_loest_die_Quelle_auf_und_uebernimmt_die_Auswahl()
+	{
+		using var von = await SpeditionSeiteTests.GruendeAsync("76561198000000280", "Abgabe Logistik", "AGL");
+		using var nach = await SpeditionSeiteTests.GruendeAsync("76561198000000281", "Aufnahme Logistik", "AFL");
+		var quelle = new Apiuebertragung(von.GetRequiredService<ApiClient>());
+		var rolle = (await quelle.AngebotAsync()).Rollen.First();
+		await quelle.AnfrageSendenAsync(new Uebertragungswunsch(nach.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Abgabe Logistik",
+			new Uebertragungsauswahl { Rollen = [rolle.Id] }));
+		var ziel = new Apiuebertragung(nach.GetRequiredService<ApiClient>());
+		var rollen = (await ziel.AngebotAsync()).Rollen.Length;
+		var anfrage = Assert.Single(await ziel.AnfragenAsync());
+		await ziel.ZusagenAsync(anfrage.Id, new Uebertragungszusage(anfrage.Pruefwert, []));
+
+		var api = von.GetRequiredService<ApiClient>();
+		Assert.Null((await api.ResumeSessionAsync())!.CompanyId);
+		Assert.Contains(await api.PostfachAsync(), z => z.Titel == "Abgabe Logistik ist jetzt bei Aufnahme Logistik");
+		Assert.Equal(rollen + 1, (await ziel.AngebotAsync()).Rollen.Length);
+	}
+
+	/// <summary>Ein gewählter Lkw, dessen Niederlassung nicht mitgeht: das Ziel wählt einen freien Platz, und nach der Zusage steht er dort.</summary>
+	[AvaloniaFact]
+	public async Task Lkw_ohne_seine_Niederlassung_kommt_an_den_gewaehlten_Platz() => await Dienststandin.MitEigenemDienstAsync(Dienststandin.Anna, async anna =>
+	{
+		using var nach = await SpeditionSeiteTests.GruendeAsync("76561198000000282", "Platz Logistik", "PZL");
+		var api = nach.GetRequiredService<ApiClient>();
+		await api.NiederlassungKaufenAsync(400, null!);
+		await new Apiuebertragung(anna.GetRequiredService<ApiClient>()).AnfrageSendenAsync(new Uebertragungswunsch(
+			nach.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Nordlicht Logistik", new Uebertragungsauswahl { Lkw = [210] }));
+
+		var modell = new UebertragungViewModel(new Apiuebertragung(api), nach.GetRequiredService<SessionState>(),
+			nach.GetRequiredService<Meldungsdienst>(), () => Task.CompletedTask, true);
+		await modell.LadeAsync();
+		var wahl = Assert.Single(modell.Platzwahlen);
+		wahl.Gewaehlt = Assert.Single(wahl.Optionen);
+		modell.FrageZustimmungCommand.Execute(null);
+		await modell.StimmeZuCommand.ExecuteAsync(null);
+
+		Assert.Contains((await api.NiederlassungenAsync(0)).Meine.Single().Lkws!, f => f.Id == 210);
+	});
+
+	/// <summary>Clara fährt noch für Nordlicht, als die Übertragung zugesagt wird: sie erfährt den Abbruch, die Inhaberin liest ihn in der Nachricht vom Abschluss.</summary>
+	[Fact]
+	public async Task Zusage_bricht_laufende_Fahrten_mit_Nachricht_ab() => await Dienststandin.MitEigenemDienstAsync(Dienststandin.Clara, async clara =>
+	{
+		using var anna = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
+		using var nach = await SpeditionSeiteTests.GruendeAsync("76561198000000283", "Abbruch Logistik", "ABR");
+		await new Apiuebertragung(anna.GetRequiredService<ApiClient>()).AnfrageSendenAsync(new Uebertragungswunsch(
+			nach.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Nordlicht Logistik", new Uebertragungsauswahl()));
+		var ziel = new Apiuebertragung(nach.GetRequiredService<ApiClient>());
+		var anfrage = Assert.Single(await ziel.AnfragenAsync());
+		await ziel.ZusagenAsync(anfrage.Id, new Uebertragungszusage(anfrage.Pruefwert, []));
+
+		Assert.Contains(await clara.GetRequiredService<ApiClient>().PostfachAsync(), z => z.Titel == Uebertragungsregeln.Fahrtabbruchtitel);
+		Assert.Contains(await anna.GetRequiredService<ApiClient>().PostfachAsync(), z => z.Text.Contains("Eine laufende Fahrt wurde abgebrochen."));
+	});
+
+	/// <summary>Geht der API-Zugang mit, hat das Ziel ihn nach der Zusage, wie die Vorschau sagt.</summary>
+	[Fact]
+	public async Task Gewaehlter_Api_Zugang_geht_mit()
+	{
+		using var von = await SpeditionSeiteTests.GruendeAsync("76561198000000284", "Schluessel Logistik", "SLL");
+		using var nach = await SpeditionSeiteTests.GruendeAsync("76561198000000285", "Tuer Logistik", "TRL");
+		var api = nach.GetRequiredService<ApiClient>();
+		await von.GetRequiredService<ApiClient>().ZugangErzeugenAsync(new MibeNix.Contracts.Zugang.Zugangswunsch(1));
+		await new Apiuebertragung(von.GetRequiredService<ApiClient>()).AnfrageSendenAsync(new Uebertragungswunsch(
+			nach.GetRequiredService<SessionState>().User!.CompanyId!.Value, "Schluessel Logistik", new Uebertragungsauswahl { ApiZugang = true }));
+		var ziel = new Apiuebertragung(api);
+		var anfrage = Assert.Single(await ziel.AnfragenAsync());
+		Assert.Contains(anfrage.GehtMit, z => z.StartsWith("API-Zugang"));
+		await ziel.ZusagenAsync(anfrage.Id, new Uebertragungszusage(anfrage.Pruefwert, []));
+		Assert.True((await api.ZugangsstandAsync()).Vorhanden);
+	}
+
+	/// <summary>Eine Anfrage ohne Antwort verfällt nach Uebertragungsregeln.Gueltigkeitstage: die Seite bekommt sie nicht mehr.</summary>
+	[Fact]
+	public async Task Verfallene_Uebertragung_steht_nicht_mehr_an()
+	{
+		var anfrage = JsonSerializer.SerializeToNode(new Uebertragungsanfrage { Id = 900, VonId = 3, VonName = "Südwind Spedition", NachId = 1,
+			NachName = "Nordlicht Logistik", Erstellt = DateTime.UtcNow.AddDays(-8), Verfaellt = DateTime.UtcNow.AddDays(-1) }, JsonSerializerOptions.Web)!;
+		await Dienststandin.MitSaatAsync("uebertragungen", anfrage, Dienststandin.Anna, async api =>
+			Assert.Empty(await new Apiuebertragung(api).AnfragenAsync()));
 	}
 
 	/// <summary>Mit einem offenen Namensantrag der Firma nennt das Übertragungsblatt die Sperre der Uebertragungsregeln, und senden geht nicht.</summary>

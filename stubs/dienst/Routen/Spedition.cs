@@ -47,14 +47,7 @@ public static class Spedition
             var firma = ich.MeineFirma;
             if (firma.InhaberId != ich.Nutzer.Id) throw Fehler.Verboten();
             if (name?.Trim() != firma.Name) throw Fehler.Ungueltig("name_falsch", "Der Name stimmt nicht.");
-            foreach (var m in l.Mitglieder.Where(m => m.FirmaId == firma.Id && m.NutzerId != ich.Nutzer.Id))
-                melder.AnNutzer(m.NutzerId, "Entlassen", "Die Spedition wurde aufgelöst.");
-            l.Mitglieder.RemoveAll(m => m.FirmaId == firma.Id);
-            l.Rollen.RemoveAll(r => r.FirmaId == firma.Id);
-            l.Bewerbungen.RemoveAll(b => b.FirmaId == firma.Id);
-            l.Firmen.Remove(firma);
-            foreach (var liste in l.Sammlungen.Values) liste.RemoveAll(o => (int?)o[Lager.Firmenfeld] == firma.Id);
-            Partner.Aufgeloest(l, melder, firma.Id);
+            Aufloesen(l, melder, firma, ich.Nutzer.Id, "Die Spedition wurde aufgelöst.");
             return l.Sitzungsnutzer(ich.Nutzer);
         });
 
@@ -120,25 +113,7 @@ public static class Spedition
             var jetzt = DateTime.UtcNow;
             var zweige = l.Liste<MibeNix.Contracts.Niederlassungen.Niederlassungszeile>("niederlassungen", firma.Id);
             var fahrten = l.Liste<MibeNix.Contracts.Jobs.JobRow>(Auftraege.Fahrten, firma.Id);
-            // Was bei der Übertragung abgebrochen oder gelöscht wird (Uebertragungsregeln.Hindernisse), je Art mit seinen Zeilen.
-            var hindernisse = new Dictionary<string, string[]>
-            {
-                ["laufende-fahrten"] = fahrten.Where(j => j.Status == MibeNix.Contracts.Jobs.JobStatus.Laeuft).Select(Fahrtzeile).ToArray(),
-                ["nicht-abgerechnete-fahrten"] = fahrten.Where(j => j.Abrechenbar).Select(Fahrtzeile).ToArray(),
-                ["fahrzeuge-in-werkstatt"] = zweige.SelectMany(n => n.AlleFahrzeuge).Where(f => f.InWerkstattSeit is not null)
-                    .Select(f => $"{f.Marke} {f.Modell} {f.Kennzeichen}".Trim()).ToArray(),
-                ["werkstattauftraege"] = l.Liste<Werkstattauftrag>("werkstattauftraege", firma.Id)
-                    .Where(a => a.Zustand != Werkstattzustand.Fertig).Select(a => $"{a.Fahrzeug}, {a.Niederlassung}").ToArray(),
-                ["fahrauftraege"] = Dispo.Liste(l, firma.Id).Where(a => a.Zustand is Fahrauftragszustand.Offen
-                    or Fahrauftragszustand.Uebernommen).Select(a => $"{a.Fracht}, {a.VonStadt} – {a.NachStadt}").ToArray(),
-                ["teilebestellungen"] = l.Liste<Teilebestellung>("teilebestellungen", firma.Id).Where(b => b.Offen)
-                    .Select(b => $"{b.Mengentext}, {b.Niederlassung}").ToArray(),
-                ["leerfahrten"] = l.Liste<Dispoleerfahrt>("leerfahrten", firma.Id)
-                    .Select(e => $"{e.VonStadt} – {e.NachStadt} ({e.Fahrer})").ToArray(),
-                ["buslinien"] = l.Liste<Buslinienplan>("buslinien", firma.Id).Where(b => b.Status is
-                    Buslinienstatus.Offen or Buslinienstatus.Unterwegs)
-                    .Select(b => $"{b.VonStadt} – {b.NachStadt} ({b.Fahrer})").ToArray(),
-            };
+            var hindernisse = Hindernislisten(l, firma);
             int Anzahl(string art) => hindernisse[art].Length;
             // Die Monate der abgelieferten Fahrten; der laufende (und ein noch nicht abgerechneter Vormonat) gehen immer mit.
             var pflicht = Uebertragungsregeln.PflichtMonate(jetzt, false);
@@ -169,6 +144,7 @@ public static class Spedition
                 Steuer = [.. Steuer(l, firma, false, jetzt), .. Steuer(l, firma, true, jetzt)],
                 SteuerKasseEts2Cents = Geld.Cents(Geld.Ruecklage(l, firma.Id, false)), SteuerKasseAtsCents = Geld.Cents(Geld.Ruecklage(l, firma.Id, true)),
                 HatApiZugang = firma.Zugang is not null,
+                HatWebhooks = Blatt(l, firma) is { } blatt && (!string.IsNullOrEmpty(blatt.DiscordWebhook) || !string.IsNullOrEmpty(blatt.DiscordBewerbungsWebhook)),
                 Sperren = Uebertragungsregeln.Sperren(Sperrlage(l, firma), new Uebertragungslage()),
             };
         }
@@ -191,10 +167,17 @@ public static class Spedition
             if (w.Name.Trim() != firma.Name) throw Fehler.Ungueltig("name_falsch", "Der Name stimmt nicht.");
             if (Uebertragungsregeln.Sperren(Sperrlage(ich.Lager, firma), Sperrlage(ich.Lager, ziel)) is [var sperre, ..]) throw Fehler.Ungueltig("gesperrt", sperre);
             // Was mitgeht, was gelöscht wird und welche Schulden mitkommen, nach dem Angebot (Uebertragungsregeln.Vorschau).
-            var vorschau = Uebertragungsregeln.Vorschau(Angebot(ich), w.Auswahl);
+            var angebot = Angebot(ich);
+            var vorschau = Uebertragungsregeln.Vorschau(angebot, w.Auswahl);
+            // Gewählte Fahrzeuge, deren Niederlassung nicht mitgeht, brauchen einen Platz in einer Niederlassung des Ziels im selben Spiel.
+            var brauchen = Uebertragungsregeln.OhneStandort(angebot, w.Auswahl)
+                .Select(f => f with { Spiel = angebot.Niederlassungen.First(n => n.Id == f.Bezug).Spiel }).ToArray();
             var anfrage = ich.Lager.Neu("uebertragungen", new Uebertragungsanfrage
             {
-                GehtMit = vorschau.GehtMit, WirdGeloescht = vorschau.WirdGeloescht, Schulden = vorschau.Schulden,
+                GehtMit = vorschau.GehtMit, WirdGeloescht = vorschau.WirdGeloescht, Schulden = vorschau.Schulden, BrauchenPlatz = brauchen,
+                Zielstandorte = ich.Lager.Liste<MibeNix.Contracts.Niederlassungen.Niederlassungszeile>("niederlassungen", ziel.Id)
+                    .Select(n => new Uebertragungsstandort(n.Id, n.Stadt, n.SpielKurz, n.Lkwplaetze - (n.Lkws ?? []).Length,
+                        n.Anhaengerplaetze - (n.Anhaengerliste ?? []).Length)).ToArray(),
                 VonId = firma.Id, VonName = firma.Name, NachId = ziel.Id, NachName = ziel.Name, Starter = ich.Nutzer.Name,
                 Zustand = Uebertragungszustand.Wartet, Erstellt = DateTime.UtcNow, Verfaellt = DateTime.UtcNow.AddDays(7),
                 Pruefwert = Lager.Zufall(8),
@@ -212,14 +195,109 @@ public static class Spedition
             var o = Uebertragung(ich, id, eingehend: true);
             var anfrage = Als(o);
             if (zusage.Pruefwert != anfrage.Pruefwert) throw Fehler.Ungueltig("pruefwert", "Die Übertragung hat sich geändert.");
-            var auswahl = o["_auswahl"]?.Deserialize<Uebertragungsauswahl>(Lager.Json) ?? new Uebertragungsauswahl();
-            foreach (var zweig in l.Sammlung("niederlassungen").Where(n => (int?)n[Lager.Firmenfeld] == anfrage.VonId
+            var von = l.FirmaMit(anfrage.VonId);
+            var jetzt = DateTime.UtcNow;
+            var auswahl = Uebertragungsregeln.Bereinigt(o["_auswahl"]?.Deserialize<Uebertragungsauswahl>(Lager.Json) ?? new Uebertragungsauswahl());
+            // Das Geld je Spiel, wie die Vorschau es rechnet: vom Guthaben nach der Steuerkasse die Auswahl, ein Minus voll
+            // (Uebertragungsregeln.Aenderung); die Steuer deckt die Rücklage, den Rest trägt die Zielfirma (VerrechneSteuer).
+            foreach (var ats in new[] { false, true })
+            {
+                var spiel = Steuerregeln.Spiel(ats);
+                var ruecklage = Geld.Cents(Geld.Ruecklage(l, von.Id, ats));
+                var saldo = Uebertragungsregeln.Effektiv(Geld.Stand(l, Geld.Firmenkonto(von.Id), spiel), ruecklage);
+                var aenderung = Uebertragungsregeln.Aenderung(saldo, ats ? auswahl.AtsGanz : auswahl.Ets2Ganz, ats ? auswahl.AtsCents : auswahl.Ets2Cents);
+                if (aenderung != 0) Geld.BucheFirma(l, melder, anfrage.NachId, spiel, aenderung, Uebertragungsregeln.Anfragetitel(von.Name), von.Name,
+                    Uebertragungsregeln.ArtBuchung);
+                var steuer = Steuer(l, von, ats, jetzt).ToArray();
+                var (_, nachgefordert) = Uebertragungsregeln.VerrechneSteuer(ruecklage, steuer.Select(s => s.Cents).ToArray());
+                for (var i = 0; i < steuer.Length; i++)
+                    if (nachgefordert[i] > 0) Geld.BucheFirma(l, melder, anfrage.NachId, spiel, -nachgefordert[i], steuer[i].Titel, von.Name, Steuerregeln.ArtSteuer);
+            }
+            // Je Fahrzeug ohne mitgehende Niederlassung ein Platz (Uebertragungsregeln.PruefePlaetze) in einer Niederlassung des Ziels
+            // im Spiel des Fahrzeugs, mit so vielen freien Plätzen, wie dorthin gehen; dann zieht es dorthin um.
+            var brauchen = anfrage.BrauchenPlatz;
+            var plaetze = zusage.Plaetze ?? [];
+            if (Uebertragungsregeln.PruefePlaetze(new Uebertragungsangebot { Lkw = brauchen.Where(f => !f.Anhaenger).ToArray(), Anhaenger = brauchen.Where(f => f.Anhaenger).ToArray() },
+                    new Uebertragungsauswahl { Lkw = brauchen.Where(f => !f.Anhaenger).Select(f => f.Id).ToArray(), Anhaenger = brauchen.Where(f => f.Anhaenger).Select(f => f.Id).ToArray() },
+                    plaetze) is { } platzfehler) throw Fehler.Ungueltig("platz", platzfehler);
+            var zielzweige = l.Eintraege("niederlassungen", anfrage.NachId).ToArray();
+            foreach (var gruppe in plaetze.GroupBy(p => (p.NiederlassungId, p.Anhaenger)))
+            {
+                var zweig = zielzweige.FirstOrDefault(n => (int?)n["id"] == gruppe.Key.NiederlassungId)?.Deserialize<MibeNix.Contracts.Niederlassungen.Niederlassungszeile>(Lager.Json);
+                if (zweig is null || gruppe.Any(p => brauchen.First(f => f.Id == p.FahrzeugId && f.Anhaenger == p.Anhaenger).Spiel != zweig.SpielKurz))
+                    throw Fehler.Ungueltig("platz", Uebertragungsregeln.PlatzFremd);
+                if (gruppe.Count() > (gruppe.Key.Anhaenger ? zweig.Anhaengerplaetze - (zweig.Anhaengerliste ?? []).Length : zweig.Lkwplaetze - (zweig.Lkws ?? []).Length))
+                    throw Fehler.Ungueltig("platz", Uebertragungsregeln.PlatzVoll);
+            }
+            foreach (var platz in plaetze)
+            {
+                var feld = platz.Anhaenger ? "anhaengerliste" : "lkws";
+                var liste = l.Eintraege("niederlassungen", von.Id).Select(n => n[feld] as JsonArray)
+                    .FirstOrDefault(a => a?.Any(f => (int?)f?["id"] == platz.FahrzeugId) == true);
+                if (liste?.First(f => (int?)f?["id"] == platz.FahrzeugId) is not JsonObject fahrzeug) continue;
+                liste.Remove(fahrzeug);
+                fahrzeug["niederlassungId"] = platz.NiederlassungId;
+                var zweig = zielzweige.First(n => (int?)n["id"] == platz.NiederlassungId);
+                ((zweig[feld] ??= new JsonArray()) as JsonArray)!.Add(fahrzeug);
+            }
+            // Die gewählten Niederlassungen mit ihren gewählten Fahrzeugen; die übrigen Fahrzeuge gehen mit der Firma.
+            foreach (var zweig in l.Sammlung("niederlassungen").Where(n => (int?)n[Lager.Firmenfeld] == von.Id
                                                                             && auswahl.Niederlassungen.Contains((int?)n["id"] ?? 0)))
+            {
                 zweig[Lager.Firmenfeld] = anfrage.NachId;
+                (zweig["lkws"] as JsonArray)?.RemoveAll(f => !auswahl.Lkw.Contains((int?)f?["id"] ?? 0));
+                (zweig["anhaengerliste"] as JsonArray)?.RemoveAll(f => !auswahl.Anhaenger.Contains((int?)f?["id"] ?? 0));
+            }
             var start = l.Rollen.Where(r => r.FirmaId == anfrage.NachId).OrderBy(r => !r.IstStandard).First();
-            foreach (var m in l.Mitglieder.Where(m => m.FirmaId == anfrage.VonId && auswahl.Mitglieder.Contains(m.NutzerId)))
-                (m.FirmaId, m.RolleId) = (anfrage.NachId, start.Id);
+            // Die gewählten Rollen (mit dem ersten freien Namen), die abgeschlossenen Fahrten der gewählten und der Pflichtmonate,
+            // die Kredite (Schulden kommen immer mit) und die gewählten Partnerschaften, wo die Zielfirma mit der anderen noch keine hat.
+            foreach (var r in l.Rollen.Where(r => r.FirmaId == von.Id && auswahl.Rollen.Contains(r.Id)))
+                (r.FirmaId, r.IstStandard, r.Name) = (anfrage.NachId, false,
+                    Rollenregeln.FreierName(r.Name, l.Rollen.Where(x => x.FirmaId == anfrage.NachId).Select(x => x.Name).ToArray()));
+            var monate = auswahl.Fahrtmonate.Concat(Uebertragungsregeln.PflichtMonate(jetzt, false)).ToHashSet();
+            foreach (var fahrt in l.Eintraege(Auftraege.Fahrten, von.Id).ToArray())
+                if (fahrt.Deserialize<MibeNix.Contracts.Jobs.JobRow>(Lager.Json) is { Status: MibeNix.Contracts.Jobs.JobStatus.Abgeschlossen, FinishedAt: { } am }
+                    && monate.Contains(Uebertragungsregeln.Monatsschluessel(am))) fahrt[Lager.Firmenfeld] = anfrage.NachId;
+            foreach (var kredit in l.Eintraege("kredite", von.Id).ToArray()) kredit[Lager.Firmenfeld] = anfrage.NachId;
+            var partner = Partner.Partnerschaften(l, anfrage.NachId).Select(p => p.SpeditionId).Append(anfrage.NachId).ToHashSet();
+            foreach (var bund in l.Sammlung("partnerschaften").Where(b => auswahl.Partnerschaften.Contains((int?)b["id"] ?? 0)))
+            {
+                var seite = (int?)bund["a"] == von.Id ? "a" : "b";
+                if (partner.Add((int?)bund[seite == "a" ? "b" : "a"] ?? 0)) bund[seite] = anfrage.NachId;
+            }
+            // API-Zugang und Discord-Webhooks, wenn gewählt, nur wo die Zielfirma keinen hat (wie die Vorschau sagt).
+            var ziel = ich.MeineFirma;
+            if (auswahl.ApiZugang) ziel.Zugang ??= von.Zugang;
+            if (auswahl.Webhooks && (Blatt(l, von), Blatt(l, ziel)) is var (alt, neu))
+                l.Setze("speditionen", ziel.Id, neu with
+                {
+                    DiscordWebhook = string.IsNullOrEmpty(neu.DiscordWebhook) ? alt.DiscordWebhook : neu.DiscordWebhook,
+                    DiscordBewerbungsWebhook = string.IsNullOrEmpty(neu.DiscordBewerbungsWebhook) ? alt.DiscordBewerbungsWebhook : neu.DiscordBewerbungsWebhook,
+                }, ziel.Id);
+            // Die gewählten Mitglieder bekommen die Startrolle des Ziels, alle erfahren es mit den Texten der Uebertragungsregeln.
+            foreach (var m in l.Mitglieder.Where(m => m.FirmaId == von.Id && m.NutzerId != von.InhaberId).ToArray())
+            {
+                var mit = auswahl.Mitglieder.Contains(m.NutzerId);
+                if (mit) (m.FirmaId, m.RolleId) = (anfrage.NachId, start.Id);
+                Zeilen.Post(l, melder, m.NutzerId, "Spedition", Uebertragungsregeln.Mitgliedertitel(von.Name, anfrage.NachName),
+                    mit ? Uebertragungsregeln.MitgliedMit(von.Name, anfrage.NachName) : Uebertragungsregeln.MitgliedOhne(von.Name, anfrage.NachName));
+                if (mit) melder.AnNutzer(m.NutzerId, "RechteGeaendert");
+            }
+            // Was mit der Quelle abgebrochen oder gelöscht wird, steht in der Nachricht an beide Inhaber (Bereinigungsnotizen);
+            // wer eine laufende Fahrt hatte, erfährt ihren Abbruch.
+            var weg = Hindernislisten(l, von);
+            var notizen = Uebertragungsregeln.Bereinigungsnotizen(new Uebertragungsbereinigung(weg["laufende-fahrten"].Length,
+                weg["nicht-abgerechnete-fahrten"].Length, weg["werkstattauftraege"].Length, weg["fahrzeuge-in-werkstatt"].Length,
+                weg["fahrauftraege"].Length, weg["teilebestellungen"].Length, weg["leerfahrten"].Length, weg["buslinien"].Length));
+            foreach (var j in l.Liste<MibeNix.Contracts.Jobs.JobRow>(Auftraege.Fahrten, von.Id).Where(j => j.Status == MibeNix.Contracts.Jobs.JobStatus.Laeuft))
+                Zeilen.Post(l, melder, j.UserId, "Spedition", Uebertragungsregeln.Fahrtabbruchtitel,
+                    Uebertragungsregeln.Fahrtabbruchtext(j.CargoName ?? "", $"{j.SourceCity} – {j.DestinationCity}".Trim(' ', '–')));
+            foreach (var inhaber in new[] { von.InhaberId, ich.Nutzer.Id })
+                Zeilen.Post(l, melder, inhaber, "Spedition", Uebertragungsregeln.Fertigtitel(von.Name, anfrage.NachName),
+                    Uebertragungsregeln.Fertigtext(von.Name, anfrage.NachName, notizen));
             l.Sammlung("uebertragungen").Remove(o);
+            // Danach ist die Quelle aufgelöst, wie beim Auflösen durch den Inhaber.
+            Aufloesen(l, melder, von, 0, Uebertragungsregeln.MitgliedOhne(von.Name, anfrage.NachName));
             melder.FahrerGeaendert(anfrage.VonId);
             melder.FahrerGeaendert(anfrage.NachId);
             return anfrage;
@@ -351,15 +429,60 @@ public static class Spedition
         OffeneGeteilteTouren = l.Liste<GeteilteTour>("geteilt", null).Count(t => (t.VonCompanyId == firma.Id || t.AnCompanyId == firma.Id)
                                                                               && t.Stand is Teilstand.Angenommen or Teilstand.Unterwegs),
         OffeneInhaberwechsel = l.Liste<Inhaberwechsel>("inhaberwechsel", firma.Id).Count(),
-        AndereAnfragen = l.Sammlung("uebertragungen").Count(o => (int?)o["vonId"] == firma.Id || (int?)o["nachId"] == firma.Id),
+        AndereAnfragen = Offene(l).Count(o => (int?)o["vonId"] == firma.Id || (int?)o["nachId"] == firma.Id),
     };
+
+    /// <summary>Löst die Firma auf: ihre Mitglieder (außer dem, der es tut) erfahren es mit dem Grund, alles von ihr ist weg.</summary>
+    private static void Aufloesen(Lager l, Melder melder, Firma firma, int ohne, string grund)
+    {
+        foreach (var m in l.Mitglieder.Where(m => m.FirmaId == firma.Id && m.NutzerId != ohne))
+            melder.AnNutzer(m.NutzerId, "Entlassen", grund);
+        l.Mitglieder.RemoveAll(m => m.FirmaId == firma.Id);
+        l.Rollen.RemoveAll(r => r.FirmaId == firma.Id);
+        l.Bewerbungen.RemoveAll(b => b.FirmaId == firma.Id);
+        l.Firmen.Remove(firma);
+        foreach (var liste in l.Sammlungen.Values) liste.RemoveAll(o => (int?)o[Lager.Firmenfeld] == firma.Id);
+        Partner.Aufgeloest(l, melder, firma.Id);
+    }
+
+    /// <summary>Was bei der Übertragung abgebrochen oder gelöscht wird (Uebertragungsregeln.Hindernisse), je Art mit seinen Zeilen.</summary>
+    private static Dictionary<string, string[]> Hindernislisten(Lager l, Firma firma)
+    {
+        var zweige = l.Liste<MibeNix.Contracts.Niederlassungen.Niederlassungszeile>("niederlassungen", firma.Id);
+        var fahrten = l.Liste<MibeNix.Contracts.Jobs.JobRow>(Auftraege.Fahrten, firma.Id);
+        return new Dictionary<string, string[]>
+        {
+            ["laufende-fahrten"] = fahrten.Where(j => j.Status == MibeNix.Contracts.Jobs.JobStatus.Laeuft).Select(Fahrtzeile).ToArray(),
+            ["nicht-abgerechnete-fahrten"] = fahrten.Where(j => j.Abrechenbar).Select(Fahrtzeile).ToArray(),
+            ["fahrzeuge-in-werkstatt"] = zweige.SelectMany(n => n.AlleFahrzeuge).Where(f => f.InWerkstattSeit is not null)
+                .Select(f => $"{f.Marke} {f.Modell} {f.Kennzeichen}".Trim()).ToArray(),
+            ["werkstattauftraege"] = l.Liste<Werkstattauftrag>("werkstattauftraege", firma.Id)
+                .Where(a => a.Zustand != Werkstattzustand.Fertig).Select(a => $"{a.Fahrzeug}, {a.Niederlassung}").ToArray(),
+            ["fahrauftraege"] = Dispo.Liste(l, firma.Id).Where(a => a.Zustand is Fahrauftragszustand.Offen
+                or Fahrauftragszustand.Uebernommen).Select(a => $"{a.Fracht}, {a.VonStadt} – {a.NachStadt}").ToArray(),
+            ["teilebestellungen"] = l.Liste<Teilebestellung>("teilebestellungen", firma.Id).Where(b => b.Offen)
+                .Select(b => $"{b.Mengentext}, {b.Niederlassung}").ToArray(),
+            ["leerfahrten"] = l.Liste<Dispoleerfahrt>("leerfahrten", firma.Id)
+                .Select(e => $"{e.VonStadt} – {e.NachStadt} ({e.Fahrer})").ToArray(),
+            ["buslinien"] = l.Liste<Buslinienplan>("buslinien", firma.Id).Where(b => b.Status is
+                Buslinienstatus.Offen or Buslinienstatus.Unterwegs)
+                .Select(b => $"{b.VonStadt} – {b.NachStadt} ({b.Fahrer})").ToArray(),
+        };
+    }
 
     private static Inhaberwechsel? Wechsel(Ich ich) => ich.Lager.Liste<Inhaberwechsel>("inhaberwechsel", ich.MeineFirma.Id).FirstOrDefault();
 
     private static IEnumerable<JsonObject> Uebertragungen(Ich ich)
     {
         var firma = ich.MeineFirma.Id;
-        return ich.Lager.Sammlung("uebertragungen").Where(o => (int?)o["vonId"] == firma || (int?)o["nachId"] == firma);
+        return Offene(ich.Lager).Where(o => (int?)o["vonId"] == firma || (int?)o["nachId"] == firma);
+    }
+
+    /// <summary>Die Übertragungen, die noch gelten: eine verfällt nach Uebertragungsregeln.Gueltigkeitstage ohne Antwort.</summary>
+    private static List<JsonObject> Offene(Lager l)
+    {
+        l.Sammlung("uebertragungen").RemoveAll(o => Uebertragungsregeln.Abgelaufen((DateTime)o["verfaellt"]!, DateTime.UtcNow));
+        return l.Sammlung("uebertragungen");
     }
 
     private static JsonObject Uebertragung(Ich ich, int id, bool eingehend) =>
