@@ -162,6 +162,22 @@ public class DispoSeiteTests
 		});
 	}
 
+	/// <summary>
+	/// Anna wählt für „Plane 1“ die Leerfahrt zur Niederlassung, die inzwischen an anderer Stelle schon geplant ist: die alte Wahl sagt, dass
+	/// der Anhänger dann schon dort steht (Leerfahrtregeln.Leerziele), statt eine Leerfahrt von dort nach dort anzuhängen.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Leerfahrt_dorthin_wo_die_Kette_schon_endet_sagt_die_Seite_an()
+	{
+		await MitEigenemDienstAsync(async (anna, dispo) =>
+		{
+			var knopf = dispo.Trailer.Single(z => z.AnhaengerId == 211).Leerziele.First(k => k.Ziel.IstNiederlassung && k.Waehlbar);
+			await anna.GetRequiredService<ApiClient>().LeerfahrtAnlegenAsync(new Leerfahrtwunsch(211, 2, knopf.Stadt, knopf.Firma));
+			await dispo.LeerfahrtWaehlenCommand.ExecuteAsync(knopf);
+			Assert.Equal(("Der Anhänger steht dann schon dort.", true), (dispo.Meldung, dispo.MeldungIstFehler));
+		});
+	}
+
 	/// <summary>Im Busunternehmen legt der Knopf der Seite eine Linie an, und ihre Strecke steht in der Liste der Seite.</summary>
 	[AvaloniaFact]
 	public async Task Buslinie_wird_angelegt_und_steht_in_der_Liste()

@@ -254,8 +254,10 @@ public static class Dispo
             var a = Anhaenger(ich).FirstOrDefault(x => x.Id == w.AnhaengerId) ?? throw Fehler.NichtDa();
             if (ich.Lager.Liste<Dispoleerfahrt>("leerfahrten", ich.MeineFirma.Id).Count(l => l.AnhaengerId == a.Id) >= Leerfahrtregeln.OffenHoechstens)
                 throw Fehler.Ungueltig("zu_viele_leerfahrten");
-            // Die Leerfahrt fährt vom Ende der Kette los und hängt dort an (Trailerzeile.Ende, Leerfahrtregeln.Leerziele).
+            // Die Leerfahrt fährt vom Ende der Kette los und hängt dort an (Trailerzeile.Ende, Leerfahrtregeln.Leerziele); dorthin, wo
+            // die Kette schon endet, ist sie kein Leerziel (schon_da).
             var (stadt, firma) = Ende(ich, a);
+            if (Leerfahrtregeln.GleicherOrt(w.NachStadt, w.NachFirma, stadt, firma)) throw Fehler.Ungueltig("schon_da");
             ich.Lager.Neu("leerfahrten", new Dispoleerfahrt(0, a.Id, w.FahrerId, ich.Lager.NutzerMit(w.FahrerId).Name, a.Spiel, Naechste(ich, a),
                 stadt, firma, w.NachStadt, w.NachFirma, false), ich.MeineFirma.Id);
             melder.AnNutzer(w.FahrerId, "DispoGeaendert");
