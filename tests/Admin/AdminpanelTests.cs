@@ -144,7 +144,7 @@ public class AdminpanelTests
 		panel.Close();
 	}
 
-	/// <summary>Bens Akte prüft seinen Führerschein, wie er ihn unter Papiere hat, statt "keine Angabe".</summary>
+	/// <summary>Bens Akte prüft seinen zuerst ablaufenden Führerschein (ATS), wie er ihn unter Papiere hat, statt "keine Angabe".</summary>
 	[AvaloniaFact]
 	public async Task Akte_prueft_den_Fuehrerschein()
 	{
@@ -152,7 +152,7 @@ public class AdminpanelTests
 		using var team = Programm.Baue();
 		await Dienststandin.AnmeldenAsync(fahrer, Dienststandin.Ben);
 		await Dienststandin.AnmeldenAsync(team, Dienststandin.Anna);
-		var schein = Assert.Single((await fahrer.GetRequiredService<ApiClient>().FuehrerscheinAsync()).Scheine);
+		var schein = Assert.Single((await fahrer.GetRequiredService<ApiClient>().FuehrerscheinAsync()).Scheine, s => s.Ats);
 		var vm = team.GetRequiredService<AdminpanelViewModel>();
 		await vm.OeffneBenutzerCommand.ExecuteAsync(new Benutzerzeile { Id = fahrer.GetRequiredService<SessionState>().User!.Id });
 

@@ -121,4 +121,17 @@ public class AuftragsberichtTests(Dienststandin dienst)
 				TestContext.Current.CancellationToken));
 		Assert.Equal(busfahrt ? Firmenarten.OhneBusunternehmen : Firmenarten.OhneSpedition, gesperrt.Message);
 	}
+
+	/// <summary>Mit abgelaufenem Führerschein (Claras ETS2-Schein der Saat, im eigenen Dienst) sperrt der Dienst den Start mit dem Sperrtext.</summary>
+	[Fact]
+	public async Task Start_mit_abgelaufenem_Fuehrerschein_ist_gesperrt()
+	{
+		await Dienststandin.MitEigenemDienstAsync(Dienststandin.Clara, async dienste =>
+		{
+			var gesperrt = await Assert.ThrowsAsync<AuftragsstartGesperrtException>(() => dienste.GetRequiredService<IAuftragsbuch>()
+				.StarteAsync(new Auftragsstart("Stahl", "Berlin", "Hamburg", "Tradeaux", "Posped", 290, 12000, 15000, "Scania", "R", 0, 0),
+					TestContext.Current.CancellationToken));
+			Assert.Equal(Fuehrerscheinregeln.Sperrtext(false), gesperrt.Message);
+		});
+	}
 }

@@ -87,7 +87,7 @@ public class PapiereTests
 	}
 
 	/// <summary>
-	/// Ben verlängert seinen abgelaufenen Führerschein (Saat) unter Papiere im Profil; der Dienst bucht den Preis von seinem Ersparten
+	/// Ben verlängert seinen abgelaufenen ATS-Führerschein (Saat) unter Papiere im Profil; der Dienst bucht den Preis von seinem Ersparten
 	/// (Saat), die Seite zeigt den neuen Ablauf.
 	/// </summary>
 	[AvaloniaFact]
@@ -101,7 +101,7 @@ public class PapiereTests
 		Button? Verlaengern() => Programm.Bild(fenster).OfType<Button>().FirstOrDefault(b => b.IsEffectivelyVisible && Equals(b.Content, "Verlängern"));
 		await Programm.WarteAsync(() => Verlaengern() is not null);
 		Verlaengern()!.Command!.Execute(null);
-		var gueltig = $"Führerschein ETS2: Gültig bis {Fuehrerscheinregeln.Neu(DateTime.MinValue, DateTime.UtcNow).ToLocalTime():dd.MM.yyyy}";
+		var gueltig = $"Führerschein ATS: Gültig bis {Fuehrerscheinregeln.Neu(DateTime.MinValue, DateTime.UtcNow).ToLocalTime():dd.MM.yyyy}";
 		bool Verlaengert() => Programm.Bild(fenster).OfType<TextBlock>().Any(t => t.IsEffectivelyVisible && t.Text == gueltig);
 		await Programm.WarteAsync(Verlaengert);
 		Assert.True(Verlaengert());

@@ -21,7 +21,7 @@ public sealed class Auftragsbuch : IAuftragsbuch
         {
             return await _api.AuftragStartenAsync(start, ct).ConfigureAwait(false);
         }
-        catch (ApiException ex) when (ex.Code is "no_company" or "no_bus_company" or "lkw_passt_nicht" or "miet_lkw_gesperrt" or "kein_lkw")
+        catch (ApiException ex) when (ex.Code is "no_company" or "no_bus_company" or "lkw_passt_nicht" or "miet_lkw_gesperrt" or "kein_lkw" or "fuehrerschein")
         {
             throw new AuftragsstartGesperrtException(Sperrtext(ex));
         }

@@ -66,6 +66,7 @@ public static class Auftraege
             var firma = start.Busfahrt
                 ? ich.Lager.AktiveFirma(ich.Nutzer, Firmenart.Busunternehmen) is { Art: Firmenart.Busunternehmen } bus ? bus : throw Fehler.Ungueltig("no_bus_company")
                 : ich.Firma ?? throw Fehler.Ungueltig("no_company");
+            Laden.PruefeSchein(ich.Lager, ich.Nutzer.Id, start.Spiel == (int)SpielArt.Ats);
             var zeile = ich.Lager.Neu(Fahrten, new JobRow(0, start.Fracht, start.VonStadt, start.NachStadt, start.VonFirma, start.NachFirma,
                 start.GeplantKm, 0, start.Erloes, JobStatus.Laeuft, DateTime.UtcNow, null, start.FrachtKg, 0, 0, start.LkwMarke, start.LkwName,
                 false, ich.Nutzer.Name, ich.Nutzer.Id, (SpielArt)start.Spiel)

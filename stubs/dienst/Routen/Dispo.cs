@@ -185,6 +185,8 @@ public static class Dispo
 
         app.MapPost("api/dispo/etappen/{id:int}/beginn", (int id, Etappenbeginn beginn, Ich ich, Melder melder) =>
         {
+            var (auftrag, _) = Meine(ich).FirstOrDefault(p => p.Etappe.Id == id);
+            if (auftrag is not null) Laden.PruefeSchein(ich.Lager, ich.Nutzer.Id, auftrag.Spiel == 1);
             AendereEtappe(ich, id, e => e with { Faehrt = true });
             Beginn(ich, id, beginn);
             melder.AnFirma(ich.FirmaId, "DispoGeaendert");
@@ -273,6 +275,7 @@ public static class Dispo
         app.MapPost("api/dispo/leerfahrten/{id:int}/beginn", (int id, Etappenbeginn beginn, Ich ich, Melder melder) =>
         {
             var fahrt = ich.Lager.Eintrag<Dispoleerfahrt>("leerfahrten", id, ich.MeineFirma.Id) ?? throw Fehler.NichtDa();
+            Laden.PruefeSchein(ich.Lager, ich.Nutzer.Id, fahrt.Spiel == 1);
             ich.Lager.Setze("leerfahrten", id, fahrt with { Begonnen = true }, ich.FirmaId);
             Beginn(ich, id, beginn);
             melder.AnFirma(ich.FirmaId, "DispoGeaendert");

@@ -243,6 +243,17 @@ public static class Laden
         return schein.Verlaengerbar ? (o, schein) : throw Fehler.Ungueltig("zu_frueh", Fuehrerscheinregeln.Zukurztext);
     }
 
+    /// <summary>
+    /// Mit abgelaufenem Schein für das Spiel gibt es keine Aufträge (Fuehrerschein.Abgelaufen): der Start antwortet 403 "fuehrerschein"
+    /// mit Fuehrerscheinregeln.Sperrtext. Ohne Eintrag für das Spiel sperrt nichts.
+    /// </summary>
+    public static void PruefeSchein(Lager l, int nutzer, bool ats)
+    {
+        if (l.Sammlung("fuehrerscheine").Any(o => (int?)o[Nutzerfeld] == nutzer && (string?)o["spiel"] == Fuehrerscheinregeln.Kuerzel(ats)
+                && Als<Fuehrerschein>(o).Abgelaufen))
+            throw new Fehler(StatusCodes.Status403Forbidden, "fuehrerschein", Fuehrerscheinregeln.Sperrtext(ats));
+    }
+
     private static IEnumerable<JsonObject> Eigene(Ich ich, string sammlung) =>
         ich.Lager.Sammlung(sammlung).Where(o => (int?)o[Nutzerfeld] == ich.Nutzer.Id);
 
