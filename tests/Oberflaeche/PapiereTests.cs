@@ -49,7 +49,7 @@ public class PapiereTests
 
 		await Programm.WarteAsync(() => Knopf(z => z.RepariereHausCommand) is not null);
 		Knopf(z => z.RepariereHausCommand)!.Command!.Execute(null);
-		await Programm.WarteAsync(() => Knopf(z => z.RepariereHausCommand) is null);
+		await Programm.WarteAsync(() => !profil.Privatlkw.Laeuft && Knopf(z => z.RepariereHausCommand) is null);
 		Assert.Equal(0f, Assert.Single((await api.PrivatlkwAsync()).Eigene).HoechsterVerschleiss);
 
 		Knopf(z => z.FrageVerkaufCommand)!.Command!.Execute(null);
