@@ -13,6 +13,8 @@ public static class Konto
 
         app.MapPost("api/zugang", (Zugangswunsch wunsch, Ich ich) =>
         {
+            // Ein Paket, das Apipaketregeln nicht kennt, gibt keinen Schlüssel.
+            if (!Apipaketregeln.Gueltig(wunsch.Paket)) throw Fehler.Ungueltig("paket_ungueltig");
             var zugang = ich.MeineFirma.Zugang = new Zugang { Paket = wunsch.Paket, Schluessel = "mnx_" + Lager.Zufall(24) };
             return new Zugangsschluessel(zugang.Schluessel, Stand(zugang));
         });
