@@ -106,4 +106,17 @@ public class ShellZielTests
 
 		Assert.Equal("Für dieses Spiel läuft gerade kein Ziel.", ziele.Fehler);
 	}
+
+	/// <summary>Ben hat als Fahrer nicht das Recht, Ziele zu verwalten (DarfVerwalten): legt ein anderes Fenster trotzdem eins an, sagt der Dienst forbidden.</summary>
+	[AvaloniaFact]
+	public async Task Ziel_ohne_Recht_wird_abgelehnt()
+	{
+		using var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, Dienststandin.Ben);
+		var api = dienste.GetRequiredService<ApiClient>();
+
+		var fehler = await Assert.ThrowsAsync<ApiException>(() =>
+			api.LegeZielAnAsync(new Zielanlage(1000, "ETS2", DateTime.UtcNow.AddDays(7), Bonusart.Keiner, 0, false, 0, Zielart.Kilometer)));
+		Assert.Equal("forbidden", fehler.Code);
+	}
 }

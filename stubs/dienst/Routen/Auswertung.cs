@@ -63,6 +63,9 @@ public static class Auswertung
         {
             var firma = ich.MeineFirma.Id;
             var jetzt = DateTime.UtcNow;
+            Darf(ich, Recht.ZielVerwalten);
+            // Einen Bonus gibt nur mit, wer Bonuszahlungen verwalten darf (ZielViewModel.DarfBonus).
+            if (anlage.Bonusart != Bonusart.Keiner) Darf(ich, Recht.GeldwechselnRecht);
             if (!Zielregeln.ZielGeht(anlage.Ziel)) throw Fehler.Ungueltig("ziel_ungueltig");
             if (!Zielregeln.FristGeht(anlage.LaeuftBis, jetzt)) throw Fehler.Ungueltig("frist_ungueltig");
             if (Ziele(ich).Any(z => z.BeendetAm is null && Zielregeln.PasstZumSpiel(z.Spiel, anlage.Spiel)))
@@ -77,6 +80,7 @@ public static class Auswertung
 
         app.MapDelete("api/ziel/{spiel}", (string spiel, Ich ich) =>
         {
+            Darf(ich, Recht.ZielVerwalten);
             var ziel = Laufendes(ich, spiel);
             ich.Lager.Setze("ziele", ziel.Id, ziel with { Zustand = Zielzustand.Abgelaufen, BeendetAm = DateTime.UtcNow }, ich.FirmaId);
             return Ansicht(ich);
@@ -84,6 +88,7 @@ public static class Auswertung
 
         app.MapPut("api/ziel/{spiel}/ziel", (string spiel, Zielerhoehung erhoehung, Ich ich) =>
         {
+            Darf(ich, Recht.ZielVerwalten);
             var ziel = Laufendes(ich, spiel);
             if (!Zielregeln.ErhoehungGeht(ziel.ZielCents, erhoehung.Ziel)) throw Fehler.Ungueltig("ziel_ungueltig");
             ich.Lager.Setze("ziele", ziel.Id, ziel with { ZielCents = Zielregeln.AlsCents(erhoehung.Ziel) }, ich.FirmaId);
@@ -166,6 +171,12 @@ public static class Auswertung
                 diese.Length, tag > DateTime.UtcNow));
         }
         return wochen.ToArray();
+    }
+
+    /// <summary>Ziele stellt nur ein, beendet und erhöht nur, wer das Recht hat (ZielViewModel.DarfVerwalten); sonst forbidden.</summary>
+    private static void Darf(Ich ich, Recht recht)
+    {
+        if (!Rechtekatalog.Erlaubt(ich.SessionUser.Permissions, recht)) throw Fehler.Verboten();
     }
 
     private static Speditionsziel[] Ziele(Ich ich) => ich.Lager.Liste<Speditionsziel>("ziele", ich.MeineFirma.Id);
