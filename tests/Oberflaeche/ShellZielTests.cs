@@ -119,4 +119,17 @@ public class ShellZielTests
 			api.LegeZielAnAsync(new Zielanlage(1000, "ETS2", DateTime.UtcNow.AddDays(7), Bonusart.Keiner, 0, false, 0, Zielart.Kilometer)));
 		Assert.Equal("forbidden", fehler.Code);
 	}
+
+	/// <summary>Ein Anteil über 100 % geht nach Zielregeln.BonuswertGeht nicht: der Dienst lehnt das Ziel mit bonus_ungueltig ab.</summary>
+	[AvaloniaFact]
+	public async Task Ziel_mit_ungueltigem_Bonus_wird_abgelehnt()
+	{
+		using var dienste = Programm.Baue();
+		await Dienststandin.AnmeldenAsync(dienste, Dienststandin.Anna);
+		var api = dienste.GetRequiredService<ApiClient>();
+
+		var fehler = await Assert.ThrowsAsync<ApiException>(() =>
+			api.LegeZielAnAsync(new Zielanlage(1000, "ATS", DateTime.UtcNow.AddDays(7), Bonusart.AnteilVomBeitrag, 150, false, 0, Zielart.Geld)));
+		Assert.Equal("bonus_ungueltig", fehler.Code);
+	}
 }

@@ -68,6 +68,7 @@ public static class Auswertung
             if (anlage.Bonusart != Bonusart.Keiner) Darf(ich, Recht.GeldwechselnRecht);
             if (!Zielregeln.ZielGeht(anlage.Ziel)) throw Fehler.Ungueltig("ziel_ungueltig");
             if (!Zielregeln.FristGeht(anlage.LaeuftBis, jetzt)) throw Fehler.Ungueltig("frist_ungueltig");
+            if (!Zielregeln.BonuswertGeht(anlage.Bonusart, anlage.Bonuswert)) throw Fehler.Ungueltig("bonus_ungueltig");
             if (Ziele(ich).Any(z => z.BeendetAm is null && Zielregeln.PasstZumSpiel(z.Spiel, anlage.Spiel)))
                 throw Fehler.Ungueltig("laeuft_schon", "Für dieses Spiel läuft schon ein Ziel.");
             var spiel = Waehrung.Normalisiere(anlage.Spiel);
