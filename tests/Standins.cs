@@ -233,6 +233,30 @@ public sealed class Dienststandin : IAsyncLifetime
 		await api.TicketSchliessenAsync((await api.TicketsAsync()).Single(t => t.Betreff == betreff).Id);
 	}
 
+	/// <summary>
+	/// Anna legt eine Rolle mit den Rechten an und gibt sie Ben, das Programm meldet sich als Ben an; geprüft wird mit Annas ApiClient
+	/// und der Rolle. Danach finden die anderen Tests Ben wieder als Fahrer und Nordlicht ohne die Rolle.
+	/// </summary>
+	public static async Task MitBenInRolleAsync(string name, long rechte, Func<ApiClient, RolleRow, Task> pruefe)
+	{
+		using var anna = Programm.Baue();
+		await AnmeldenAsync(anna, Anna);
+		var api = anna.GetRequiredService<ApiClient>();
+		var rolle = (await api.RolleAnlegenAsync(new RolleAnlegenRequest(name, "#808080", rechte, 2000))).Single(r => r.Name == name);
+		var ben = (await api.MitgliederAsync()).Single(m => m.Name == "Ben Kowalski");
+		await api.RolleZuweisenAsync(ben.UserId, rolle.Id);
+		await AnmeldenAsync(Programm.Dienste, Ben);
+		try
+		{
+			await pruefe(api, rolle);
+		}
+		finally
+		{
+			await api.RolleZuweisenAsync(ben.UserId, (await api.RollenAsync()).Single(r => r.Name == "Fahrer").Id);
+			await api.RolleLoeschenAsync(rolle.Id);
+		}
+	}
+
 	/// <summary>Die Dienste eines Programms, dessen ApiClient über api/auth/steam-login angemeldet ist, mit der Kennung, die der Anbieter bestätigt.</summary>
 	public async Task<ServiceProvider> AngemeldetAsync(string steamId)
 	{

@@ -139,25 +139,15 @@ public class FinanzenSeiteTests
 		var fenster = Programm.Zeige();
 		var shell = (ShellViewModel)fenster.DataContext!;
 		shell.Bereich = Bereich.Dashboard;
-		using var anna = Programm.Baue();
-		await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
-		var api = anna.GetRequiredService<ApiClient>();
-		var rolle = (await api.RolleAnlegenAsync(new RolleAnlegenRequest("Kassensicht", "#808080", (long)Recht.SpeditionskontoSehen, 2000)))
-			.Single(r => r.Name == "Kassensicht");
-		var ben = (await api.MitgliederAsync()).Single(m => m.Name == "Ben Kowalski");
-		await api.RolleZuweisenAsync(ben.UserId, rolle.Id);
-
-		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Ben);
-		shell.Bereich = Bereich.Finanzen;
-		bool Firmenkonto() => shell.CurrentPage is FinanzenViewModel f && f.Karten.Any(k => k.Wahl.Art == Kontoart.Speditionskonto);
-		await Programm.WarteAsync(Firmenkonto);
-		await api.RolleAendernAsync(rolle.Id, new RolleAendernRequest("Kassensicht", "#808080", 0, 2000));
-		Programm.Dienste.GetRequiredService<SessionState>().Set(await Programm.Dienste.GetRequiredService<ApiClient>().ResumeSessionAsync());
-		Assert.False(Firmenkonto());
-
-		// Die anderen Tests finden Ben wieder als Fahrer und Nordlicht ohne die Rolle.
-		await api.RolleZuweisenAsync(ben.UserId, (await api.RollenAsync()).Single(r => r.Name == "Fahrer").Id);
-		await api.RolleLoeschenAsync(rolle.Id);
+		await Dienststandin.MitBenInRolleAsync("Kassensicht", (long)Recht.SpeditionskontoSehen, async (api, rolle) =>
+		{
+			shell.Bereich = Bereich.Finanzen;
+			bool Firmenkonto() => shell.CurrentPage is FinanzenViewModel f && f.Karten.Any(k => k.Wahl.Art == Kontoart.Speditionskonto);
+			await Programm.WarteAsync(Firmenkonto);
+			await api.RolleAendernAsync(rolle.Id, new RolleAendernRequest("Kassensicht", "#808080", 0, 2000));
+			Programm.Dienste.GetRequiredService<SessionState>().Set(await Programm.Dienste.GetRequiredService<ApiClient>().ResumeSessionAsync());
+			Assert.False(Firmenkonto());
+		});
 	}
 
 	/// <summary>

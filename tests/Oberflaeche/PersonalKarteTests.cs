@@ -110,33 +110,24 @@ public class PersonalKarteTests
 		var fenster = Programm.Zeige();
 		var shell = (ShellViewModel)fenster.DataContext!;
 		shell.Bereich = Bereich.Dashboard;
-		using var anna = Programm.Baue();
-		await Dienststandin.AnmeldenAsync(anna, Dienststandin.Anna);
-		var api = anna.GetRequiredService<ApiClient>();
 		var rechte = Rechtekatalog.FahrerStandard | (long)(Recht.MitgliederSehen | Recht.PartnerschaftenVerwalten);
-		var rolle = (await api.RolleAnlegenAsync(new RolleAnlegenRequest("Wechselrolle", "#808080", rechte, 2000))).Single(r => r.Name == "Wechselrolle");
-		var ben = (await api.MitgliederAsync()).Single(m => m.Name == "Ben Kowalski");
-		await api.RolleZuweisenAsync(ben.UserId, rolle.Id);
+		await Dienststandin.MitBenInRolleAsync("Wechselrolle", rechte, async (api, rolle) =>
+		{
+			shell.Bereich = Bereich.Spedition;
+			await Programm.WarteAsync(() => shell.CurrentPage is SpeditionViewModel s && s.Personal.Alle.Count > 0);
+			var seite = (SpeditionViewModel)shell.CurrentPage!;
+			seite.Bereich = Speditionsbereich.Partnerschaft;
+			bool Suchen() => Programm.Bild(fenster).OfType<Button>().Any(b => b.IsEffectivelyVisible && Equals(b.Content, "Partner suchen"));
+			await Programm.WarteAsync(() => Programm.Bild(fenster).OfType<PartnerschaftAnsicht>().Any());
+			Assert.False(Suchen());
+			Assert.DoesNotContain(seite.Personal.Karten, k => k.Aenderbar);
 
-		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Ben);
-		shell.Bereich = Bereich.Spedition;
-		await Programm.WarteAsync(() => shell.CurrentPage is SpeditionViewModel s && s.Personal.Alle.Count > 0);
-		var seite = (SpeditionViewModel)shell.CurrentPage!;
-		seite.Bereich = Speditionsbereich.Partnerschaft;
-		bool Suchen() => Programm.Bild(fenster).OfType<Button>().Any(b => b.IsEffectivelyVisible && Equals(b.Content, "Partner suchen"));
-		await Programm.WarteAsync(() => Programm.Bild(fenster).OfType<PartnerschaftAnsicht>().Any());
-		Assert.False(Suchen());
-		Assert.DoesNotContain(seite.Personal.Karten, k => k.Aenderbar);
-
-		await api.RolleAendernAsync(rolle.Id, new RolleAendernRequest("Wechselrolle", "#808080", rechte | (long)(Recht.RollenVerwalten | Recht.PartnerschaftSenden), 2000));
-		Programm.Dienste.GetRequiredService<SessionState>().Set(await Programm.Dienste.GetRequiredService<ApiClient>().ResumeSessionAsync());
-		await Programm.WarteAsync(() => Suchen() && seite.Personal.Karten.Any(k => k.Aenderbar));
-		Assert.True(Suchen());
-		Assert.True(seite.Personal.Karten.Single(k => k.Rolle.Name == "Fahrer").Aenderbar);
-
-		// Die anderen Tests finden Ben wieder als Fahrer und Nordlicht ohne die Rolle.
-		await api.RolleZuweisenAsync(ben.UserId, (await api.RollenAsync()).Single(r => r.Name == "Fahrer").Id);
-		await api.RolleLoeschenAsync(rolle.Id);
+			await api.RolleAendernAsync(rolle.Id, new RolleAendernRequest("Wechselrolle", "#808080", rechte | (long)(Recht.RollenVerwalten | Recht.PartnerschaftSenden), 2000));
+			Programm.Dienste.GetRequiredService<SessionState>().Set(await Programm.Dienste.GetRequiredService<ApiClient>().ResumeSessionAsync());
+			await Programm.WarteAsync(() => Suchen() && seite.Personal.Karten.Any(k => k.Aenderbar));
+			Assert.True(Suchen());
+			Assert.True(seite.Personal.Karten.Single(k => k.Rolle.Name == "Fahrer").Aenderbar);
+		});
 	}
 
 	/// <summary>Unter Personal trägt Bens Zeile seinen Schmuck aus dem Dienst: den Titel „Alter Hase“ vor dem Namen, im Silber-Rahmen.</summary>
@@ -162,11 +153,7 @@ public class PersonalKarteTests
 	[Fact]
 	public async Task Zweite_neue_Rolle_bekommt_einen_freien_Namen()
 	{
-		using var dienste = Programm.Baue();
-		await Dienststandin.AnmeldenAsync(dienste, "76561198000000264");
-		var tor = dienste.GetRequiredService<MibeNix.Anmeldung.CompanyGateViewModel>();
-		(tor.Name, tor.Tag) = ("Rollen Probe", "RPR");
-		await tor.FoundCommand.ExecuteAsync(null);
+		using var dienste = await SpeditionSeiteTests.GruendeAsync("76561198000000264", "Rollen Probe", "RPR");
 		var personal = new PersonalViewModel(dienste.GetRequiredService<ApiClient>(), dienste.GetRequiredService<SessionState>(),
 			dienste.GetRequiredService<Meldungsdienst>());
 		await personal.LegeAnCommand.ExecuteAsync(null);

@@ -93,11 +93,7 @@ public class ShellZielTests
 	[AvaloniaFact]
 	public async Task Schon_beendetes_Ziel_laeuft_nicht_mehr()
 	{
-		using var dienste = Programm.Baue();
-		await Dienststandin.AnmeldenAsync(dienste, "76561198000000078");
-		var tor = dienste.GetRequiredService<MibeNix.Anmeldung.CompanyGateViewModel>();
-		(tor.Name, tor.Tag) = ("Zielwerk Logistik", "ZWL");
-		await tor.FoundCommand.ExecuteAsync(null);
+		using var dienste = await SpeditionSeiteTests.GruendeAsync("76561198000000078", "Zielwerk Logistik", "ZWL");
 		var api = dienste.GetRequiredService<ApiClient>();
 		await api.LegeZielAnAsync(new Zielanlage(1000, "ETS2", DateTime.UtcNow.AddDays(7), Bonusart.Keiner, 0, false, 0, Zielart.Kilometer));
 		await api.BrichZielAbAsync("ETS2");

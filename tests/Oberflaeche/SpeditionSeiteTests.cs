@@ -312,11 +312,7 @@ public class SpeditionSeiteTests
 	[AvaloniaFact]
 	public async Task Neue_Spedition_sieht_ihre_Tagesbewerber_und_stellt_ohne_Kasse_keinen_ein()
 	{
-		using var dienste = Programm.Baue();
-		await Dienststandin.AnmeldenAsync(dienste, "76561198000000097");
-		var tor = dienste.GetRequiredService<MibeNix.Anmeldung.CompanyGateViewModel>();
-		(tor.Name, tor.Tag) = ("Ostwind Cargo", "OWC");
-		await tor.FoundCommand.ExecuteAsync(null);
+		using var dienste = await GruendeAsync("76561198000000097", "Ostwind Cargo", "OWC");
 		var sitzung = dienste.GetRequiredService<SessionState>();
 		var agentur = new JobagenturViewModel(dienste.GetRequiredService<ApiClient>(), sitzung, dienste.GetRequiredService<Meldungsdienst>());
 		await agentur.LadeCommand.ExecuteAsync(null);
