@@ -5,6 +5,7 @@ using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Microsoft.Extensions.DependencyInjection;
+using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Ziele;
 using MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 using MibeNix.Services;
@@ -37,6 +38,28 @@ public class ShellZielTests
 		await Programm.WarteAsync(() => Zeigt("Nur Fahrten aus dem Euro Truck Simulator 2 zählen. Gerechnet wird in Euro."));
 		Assert.True(ziel.IsOpen);
 		Assert.True(Zeigt("Nur Fahrten aus dem Euro Truck Simulator 2 zählen. Gerechnet wird in Euro."));
+	}
+
+	/// <summary>Die gewählte Karte eines Geldziels zeigt im Zielfenster, wie weit es ist („0 / 500.000 €"), wie das Windows-Programm. Eine eigene Firma, damit Nordlicht ohne Ziel bleibt.</summary>
+	[AvaloniaFact]
+	public async Task Gewaehlte_Karte_zeigt_den_Stand_des_Geldziels()
+	{
+		var fenster = Programm.Zeige();
+		var api = await Dienststandin.GruendeAsync("76561198000000084", "Zielkarte", new CreateCompanyRequest("Zielkarte Logistik", "ZKL", ""));
+		await api.LegeZielAnAsync(new Zielanlage(500_000, "ETS2", DateTime.UtcNow.AddDays(7), Bonusart.AnteilVomBeitrag, 10, false, 5));
+		var ziele = Programm.Dienste.GetRequiredService<ZielViewModel>();
+		try
+		{
+			await ziele.KlappAufCommand.ExecuteAsync(null);
+			ziele.WaehleKarteCommand.Execute(Assert.Single(ziele.Karten));
+			var ziel = Programm.Bild(fenster).OfType<Popup>().Single(p => p.PlacementTarget is ToggleButton { Name: "Zielanker" });
+			bool Zeigt(string text) => ziel.Child is { } inhalt && inhalt.IsEffectivelyVisible
+				&& Programm.Bild(inhalt).OfType<TextBlock>().Any(t => t.IsEffectivelyVisible && t.Text == text);
+			await Programm.WarteAsync(() => Zeigt("0 / 500.000 €"));
+			Assert.True(Zeigt("0 / 500.000 €"));
+		}
+		// Das Ziel nimmt dieser Firma ETS2, also steht der Assistent des Singletons auf ATS; Nordlicht findet ihn wieder auf ETS2.
+		finally { ziele.SpielEts2 = true; }
 	}
 
 	/// <summary>
