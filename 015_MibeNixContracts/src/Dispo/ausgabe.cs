@@ -1,4 +1,5 @@
 using MibeNix.Contracts.Karte;
+using MibeNix.Contracts.Telemetrie;
 
 namespace MibeNix.Contracts.Dispo;
 
@@ -14,6 +15,7 @@ public sealed record Frachtangebot(int Id, int Spiel, string VonStadt, string Vo
     public string Zeichen => Spiel == 1 ? "$" : "€";
     public string Tonnentext => Anzeigetext.Text("{0:N1} t", Tonnen);
     public string Kmtext => Anzeigetext.Text("{0:N0} km", Km);
+    public string Dauer => Ankunftszeit.Dauer(Ankunftszeit.RestMinuten(Km, 0f));
     /// <summary>
     /// Cents are shown as whole currency units, so 123456 cents becomes "1.235" with no decimals.
     /// </summary>
