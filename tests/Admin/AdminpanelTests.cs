@@ -91,6 +91,18 @@ public class AdminpanelTests
 		Assert.Equal(Authcoderegeln.Verdeckthinweis, dienste.GetRequiredService<ProfilViewModel>().Authcodehinweis);
 	}
 
+	/// <summary>Jede Dauer und jede Warnzeit, die der Betrieb zum Planen anbietet, nimmt Betriebsregeln.Planfehler an; die Vorgaben stehen in ihrer Liste.</summary>
+	[AvaloniaFact]
+	public void Angebotene_Wartungszeiten_gehen_durch()
+	{
+		using var dienste = Programm.Baue();
+		var lage = dienste.GetRequiredService<AdminpanelViewModel>().Betriebslage;
+		var jetzt = DateTime.UtcNow;
+		Assert.All(lage.Dauern.SelectMany(_ => lage.Warnzeiten, (dauer, warnung) => (Dauer: dauer.Minuten, Warnung: warnung.Minuten)), wahl =>
+			Assert.Null(Betriebsregeln.Planfehler(jetzt.AddDays(1), wahl.Dauer, wahl.Warnung, Betriebslage.Vorschlagstext, jetzt)));
+		Assert.Equal((true, true), (lage.Dauern.Contains(lage.PlanDauer), lage.Warnzeiten.Contains(lage.PlanVorwarnung)));
+	}
+
 	/// <summary>"Umfrage starten" mit Titel und Frage, die Einleitung nie angetippt: die Umfrage läuft und steht in der Auswahl.</summary>
 	[AvaloniaFact]
 	public async Task Umfrage_startet_ohne_Einleitung()

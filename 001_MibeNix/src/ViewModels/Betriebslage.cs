@@ -23,13 +23,14 @@ public sealed partial class Betriebslage : ObservableObject
     [ObservableProperty] private string _planDatum = "";
     [ObservableProperty] private string _planUhrzeit = "";
     /// <summary>
-    /// The default is the 30-minute entry. First throws if the list holds no entry for 30.
+    /// The default is the 30-minute entry. First throws if the list holds no entry for 30. The
+    /// picker finds it in Dauern because Minutenwahl is a record and compares by value.
     /// </summary>
-    [ObservableProperty] private Minutenwahl _planDauer = MinutenListe(5, 30, 120).First(wahl => wahl.Minuten == 30);
+    [ObservableProperty] private Minutenwahl _planDauer = new(Betriebsregeln.Wartungsdauern.First(minuten => minuten == 30));
     /// <summary>
     /// The warning lead time also starts at 30 minutes and needs a 30-minute entry in the list.
     /// </summary>
-    [ObservableProperty] private Minutenwahl _planVorwarnung = MinutenListe(0, 5, 120).First(wahl => wahl.Minuten == 30);
+    [ObservableProperty] private Minutenwahl _planVorwarnung = new(Betriebsregeln.Vorwarnungen.First(minuten => minuten == 30));
     [ObservableProperty] private string _planText = Vorschlagstext;
 
     /// <summary>Ein Probetext, der gegen die Wörter des Filters geprüft wird.</summary>
@@ -45,10 +46,10 @@ public sealed partial class Betriebslage : ObservableObject
     [ObservableProperty] private string _neu = "";
     [ObservableProperty] private string _neuGrund = "";
 
-    /// <summary>Die Auswahl für die Dauer und die Vorwarnung einer geplanten Wartung.</summary>
-    public IReadOnlyList<Minutenwahl> Dauern { get; } = MinutenListe(5, 30, 120);
+    /// <summary>Die Auswahl für die Dauer und die Vorwarnung einer geplanten Wartung, genau die Listen, die Betriebsregeln.Planfehler annimmt.</summary>
+    public IReadOnlyList<Minutenwahl> Dauern { get; } = [.. Betriebsregeln.Wartungsdauern.Select(minuten => new Minutenwahl(minuten))];
 
-    public IReadOnlyList<Minutenwahl> Warnzeiten { get; } = MinutenListe(0, 5, 120);
+    public IReadOnlyList<Minutenwahl> Warnzeiten { get; } = [.. Betriebsregeln.Vorwarnungen.Select(minuten => new Minutenwahl(minuten))];
 
     /// <summary>Der Stand, der in der Kopfzeile steht.</summary>
     public bool IstWartung => Stand?.An == true;
@@ -68,10 +69,6 @@ public sealed partial class Betriebslage : ObservableObject
     /// value of unspecified kind would be treated as local by ToLocalTime.
     /// </summary>
     private static DateTime Ortszeit(DateTime utc) => DateTime.SpecifyKind(utc, DateTimeKind.Utc).ToLocalTime();
-
-    /// <summary>Die erste Zahl, dann jedes Vielfache des Schritts darüber bis zur Grenze.</summary>
-    private static IReadOnlyList<Minutenwahl> MinutenListe(int erste, int schritt, int bis) =>
-        [new(erste), .. Enumerable.Range(erste / schritt + 1, bis / schritt - erste / schritt).Select(n => new Minutenwahl(n * schritt))];
 
     /// <summary>
     /// Der Kasten über den beiden Tabellen: Alles läuft. Etwas ist geplant. Wartung läuft, mit der
