@@ -1075,6 +1075,8 @@ public sealed partial class HandyViewModel : ObservableObject
         MeldeFirmenteil();
         Werkstatt.Verlasse();
         WerkstattAbgabe = false;
+        Support.OffenesTicket = null;
+        Support.NeuOffen = false;
         Reiter = Handyreiter.Unterwegs;
         Schritt = Anmeldeschritt.Willkommen;
         AppleStandBekannt = false;
