@@ -98,6 +98,20 @@ public class AuftragsberichtTests(Dienststandin dienst)
 		zettel.Close();
 	}
 
+	/// <summary>Wechselt der Fahrer das Spiel, während die Liste noch lädt, zeigt die Seite danach die Aufträge des neuen Spiels.</summary>
+	[Fact]
+	public async Task Spielwechsel_waehrend_des_Ladens_zeigt_das_neue_Spiel()
+	{
+		var ct = TestContext.Current.CancellationToken;
+		using var dienste = await dienst.AngemeldetAsync(Dienststandin.Anna);
+		var (seite, _) = await GefahrenAsync(dienste, "Spielwechsel", null, ct);
+		var laden = seite.LadeCommand.ExecuteAsync(null);
+		seite.Spiel = SpielArt.Ats;
+		await laden;
+		await Programm.WarteAsync(() => !seite.Laeuft);
+		Assert.DoesNotContain(seite.Alle, k => k.Zeile.Game == SpielArt.Ets2);
+	}
+
 	/// <summary>Fährt über das Auftragsbuch einen Auftrag Berlin → Hamburg und gibt die Auftragsseite mit seiner Karte.</summary>
 	private static async Task<(AuftraegeViewModel Seite, Auftragskarte Karte)> GefahrenAsync(ServiceProvider dienste, string fracht, decimal? faehre, CancellationToken ct)
 	{

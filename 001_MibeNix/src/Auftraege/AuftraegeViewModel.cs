@@ -412,7 +412,7 @@ public sealed partial class AuftraegeViewModel : ObservableObject, ISeitenabschi
         OnPropertyChanged(nameof(OffenEts2Text));
         OnPropertyChanged(nameof(OffenAtsText));
         Schliesse();
-        LadeAsync();
+        if (Laeuft) _nachladen = true; else LadeAsync();
     }
 
     /// ETS 2 ist das Vorgabespiel. Die Wahl schaltet vom Bus zurück.
@@ -601,6 +601,16 @@ public sealed partial class AuftraegeViewModel : ObservableObject, ISeitenabschi
     [ObservableProperty] [NotifyPropertyChangedFor(nameof(IstLeer))] private bool _istBereit;
 
     [ObservableProperty] private bool _laeuft;
+
+    /// Ein Spielwechsel während eines Ladens, nachzuholen, sobald es fertig ist.
+    private bool _nachladen;
+
+    partial void OnLaeuftChanged(bool value)
+    {
+        if (value || !_nachladen) return;
+        _nachladen = false;
+        LadeAsync();
+    }
 
     /// Keine Aufträge im Zeitraum, der Fahrer sieht die Sache, nicht den Ladevorgang.
     public bool IstLeer => IstBereit && _liste.IsEmpty;
