@@ -302,8 +302,15 @@ public sealed partial class Versicherungsbereich : ObservableObject
         {
             // The server answers with the full new state, which replaces Stand instead of being
             // merged.
-            Stand = await Api.VersicherungAbschliessenAsync(
-                new Versicherungswunsch(_ats, art, stufe));
+            bool ats = _ats;
+            Firmenart? firma = _firma;
+            Versicherungsstand? stand = await Api.VersicherungAbschliessenAsync(
+                new Versicherungswunsch(ats, art, stufe));
+            if (ats != _ats || firma != _firma)
+            {
+                return;
+            }
+            Stand = stand;
         }
         catch (ApiException fehler)
         {
@@ -328,8 +335,15 @@ public sealed partial class Versicherungsbereich : ObservableObject
         Fehler = "";
         try
         {
-            Stand = await Api.SchadenMeldenAsync(
-                new Schadenmeldung(_ats, fall.Art, fall.Bezug));
+            bool ats = _ats;
+            Firmenart? firma = _firma;
+            Versicherungsstand stand = await Api.SchadenMeldenAsync(
+                new Schadenmeldung(ats, fall.Art, fall.Bezug));
+            if (ats != _ats || firma != _firma)
+            {
+                return;
+            }
+            Stand = stand;
         }
         catch (ApiException fehler)
         {
@@ -352,7 +366,14 @@ public sealed partial class Versicherungsbereich : ObservableObject
         Fehler = "";
         try
         {
-            Stand = await Api.AlleSchaedenMeldenAsync(_ats);
+            bool ats = _ats;
+            Firmenart? firma = _firma;
+            Versicherungsstand stand = await Api.AlleSchaedenMeldenAsync(ats);
+            if (ats != _ats || firma != _firma)
+            {
+                return;
+            }
+            Stand = stand;
         }
         catch (ApiException fehler)
         {
