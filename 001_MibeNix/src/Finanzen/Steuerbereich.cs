@@ -329,7 +329,10 @@ namespace MibeNix.Finanzen
             Fehler = "";
             try
             {
-                var stand = await Api.SteuerAbgebenAsync(new Steuerangabe(_ats, umsatz, ausgaben));
+                var ats = _ats;
+                var firma = _firma;
+                var stand = await Api.SteuerAbgebenAsync(new Steuerangabe(ats, umsatz, ausgaben));
+                if (ats != _ats || firma != _firma) return;
                 Uebernimm(stand);
                 // Only reset on success; after an API error the checked state stays so the user
                 // can retry without checking again.
@@ -369,7 +372,10 @@ namespace MibeNix.Finanzen
             Fehler = "";
             try
             {
-                var stand = await Api.SteuerUebenAsync(new Steuerangabe(_ats, umsatz, ausgaben, Uebungsmonat?.Monat));
+                var ats = _ats;
+                var firma = _firma;
+                var stand = await Api.SteuerUebenAsync(new Steuerangabe(ats, umsatz, ausgaben, Uebungsmonat?.Monat));
+                if (ats != _ats || firma != _firma) return;
                 // Worked locally in cents and divided back; per the row text below, taxable is
                 // income minus half the expenses, so 1000 income and 400 expenses give 800.
                 decimal zuVersteuern = Steuerregeln.ZuVersteuernCents(Steuerregeln.Cents(umsatz), Steuerregeln.Cents(ausgaben), true) / 100m;
@@ -411,8 +417,10 @@ namespace MibeNix.Finanzen
             Fehler = "";
             try
             {
-                var stand = await Api.SteuerratenZahlenAsync(_ats);
-                Uebernimm(stand);
+                var ats = _ats;
+                var firma = _firma;
+                var stand = await Api.SteuerratenZahlenAsync(ats);
+                if (ats == _ats && firma == _firma) Uebernimm(stand);
             }
             catch (ApiException fehler)
             {
@@ -440,8 +448,10 @@ namespace MibeNix.Finanzen
             {
                 // Sends the percentage as it stands; the value is replaced by the server's answer
                 // in Uebernimm.
-                var stand = await Api.SteuerruecklageAsync(new Steuerruecklagewunsch(_ats, Prozent));
-                Uebernimm(stand);
+                var ats = _ats;
+                var firma = _firma;
+                var stand = await Api.SteuerruecklageAsync(new Steuerruecklagewunsch(ats, Prozent));
+                if (ats == _ats && firma == _firma) Uebernimm(stand);
             }
             catch (ApiException fehler)
             {

@@ -112,9 +112,15 @@ public sealed partial class Werbebereich(ApiClient api) : ObservableObject
         Fehler = "";
         try
         {
+            var ats = _ats;
+            var firma = _firma;
             var frisch = await Api.WerbungBuchenAsync(
-                new Werbewunsch(_ats, angebot.Art, spruch));
-            Uebernimm(frisch);
+                new Werbewunsch(ats, angebot.Art, spruch));
+            // A late answer for a page or firm that is no longer shown is dropped.
+            if (ats == _ats && firma == _firma)
+            {
+                Uebernimm(frisch);
+            }
         }
         catch (ApiException fehler)
         {
