@@ -163,6 +163,7 @@ public sealed partial class WerkstattvergabeViewModel : ObservableObject
 		// Laedt guards against a second order while one is sent or the list loads.
 		if (auftrag is null || !auftrag.KannErteilen || Laedt)
 			return;
+		var meldung = "";
 		Laedt = true;
 		Fehler = "";
 		try
@@ -178,7 +179,8 @@ public sealed partial class WerkstattvergabeViewModel : ObservableObject
 		}
 		catch (ApiException fehler)
 		{
-			Fehler = fehler.Message;
+			meldung = fehler.Message;
+			Fehler = meldung;
 		}
 		finally
 		{
@@ -186,5 +188,7 @@ public sealed partial class WerkstattvergabeViewModel : ObservableObject
 		}
 		// The list reloads after failure too, so vehicle states match the server.
 		await LadeAsync(_spiel);
+		if (meldung.Length > 0 && !ZeigeFehler)
+			Fehler = meldung;
 	}
 }
