@@ -37,6 +37,7 @@ public sealed class Anhaengerkarte
         try
         {
             var zeilen = await _api.AbgestellteAnhaengerAsync((int)spiel);
+            if (_spiel != spiel) return;
             // An unchanged list leaves the collection untouched, so bound views get no change
             // events.
             if (Abgestellt.SequenceEqual(zeilen)) return;
@@ -47,7 +48,7 @@ public sealed class Anhaengerkarte
         {
             // On API, network or timeout failure the list is emptied rather than left showing old
             // trailers.
-            Abgestellt.Clear();
+            if (_spiel == spiel) Abgestellt.Clear();
         }
     }
 }
