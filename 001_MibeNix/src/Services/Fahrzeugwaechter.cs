@@ -57,7 +57,7 @@ public sealed partial class Fahrzeugwaechter : ObservableObject, IPannenhilfe, I
             Uebernimm(lage);
             _meldungen.Erfolg(Uebersetzung.Text("Der Pannendienst ist unterwegs."));
         }
-        catch (ApiException fehler)
+        catch (Exception fehler) when (fehler is ApiException or HttpRequestException or TaskCanceledException)
         {
             _meldungen.Fehler(fehler.Message);
         }
@@ -98,6 +98,7 @@ public sealed partial class Fahrzeugwaechter : ObservableObject, IPannenhilfe, I
 
     private DateTime _zuletztBild = DateTime.MinValue;
     private bool _laedt;
+    private int _lagestand;
     private bool _startfehler;
     private bool _begrenzt;
     private bool _startGewuerfelt = true;
@@ -170,6 +171,7 @@ public sealed partial class Fahrzeugwaechter : ObservableObject, IPannenhilfe, I
         // Clearing the key makes the next driving frame treat the truck as new and reload its
         // state for the new session.
         _schluessel = "";
+        _lagestand++;
         _lage = MibeNix.Contracts.Telemetrie.Fahrzeuglage.Keine;
         _tempogrenze = -1;
     }
@@ -190,9 +192,12 @@ public sealed partial class Fahrzeugwaechter : ObservableObject, IPannenhilfe, I
 
     private async Task LadeAsync()
     {
-        // Only one load runs at a time. A frame that arrives during a load does not queue another.
+        // Only one load runs at a time. A frame that arrives during a load does not queue another;
+        // a truck or session change during the load drops its reply, and a new truck loads again
+        // once it ends.
         if (_laedt || _sitzung.User is null) return;
         _laedt = true;
+        var stand = _lagestand;
         // This is stamped before the call, so a failed load also waits out Lageruhe before an
         // unforced retry.
         _geladen = DateTime.UtcNow;
@@ -201,8 +206,11 @@ public sealed partial class Fahrzeugwaechter : ObservableObject, IPannenhilfe, I
             var lage = await _api.FahrzeuglageAsync(
                 _stand.IstAts ? 1 : 0,
                 _stand.LkwMarke, _stand.LkwName);
-            _tempogrenze = lage.Tempogrenze;
-            Uebernimm(lage);
+            if (stand == _lagestand)
+            {
+                _tempogrenze = lage.Tempogrenze;
+                Uebernimm(lage);
+            }
         }
         catch (Exception fehler) when (fehler is ApiException or HttpRequestException or TaskCanceledException)
         {
@@ -213,6 +221,7 @@ public sealed partial class Fahrzeugwaechter : ObservableObject, IPannenhilfe, I
         {
             _laedt = false;
         }
+        if (stand != _lagestand && _schluessel.Length > 0) _ = LadeAsync();
     }
 
     private void Uebernimm(MibeNix.Contracts.Telemetrie.Fahrzeuglage lage)
@@ -261,6 +270,7 @@ public sealed partial class Fahrzeugwaechter : ObservableObject, IPannenhilfe, I
         if (schluessel != _schluessel)
         {
             _schluessel = schluessel;
+            _lagestand++;
             _lage = MibeNix.Contracts.Telemetrie.Fahrzeuglage.Keine;
             _ = LadeAsync();
         }
