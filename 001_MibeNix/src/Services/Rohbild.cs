@@ -79,6 +79,7 @@ public sealed class Rohbild
 
         // A new string is made only when the bytes at this position have changed since the last
         // read.
+        if (eintrag.Roh.Length < laenge) eintrag.Roh = new byte[laenge];
         roh.CopyTo(eintrag.Roh);
         eintrag.Laenge = laenge;
         return eintrag.Text = System.Text.Encoding.UTF8.GetString(roh);
@@ -87,7 +88,7 @@ public sealed class Rohbild
     /// <summary>Die zuletzt gelesenen Bytes einer Stelle und ihr Text.</summary>
     private sealed class Texteintrag
     {
-        public readonly byte[] Roh = new byte[64];
+        public byte[] Roh = new byte[64];
         /// <summary>
         /// A length of -1 never matches, so the first read always decodes.
         /// </summary>
