@@ -149,6 +149,22 @@ public class PersonalKarteTests
 		Assert.Contains(Programm.Bild(Ben()!).OfType<Border>(), rahmen => rahmen.BorderBrush == Brushes.Silver);
 	}
 
+	/// <summary>Ben sieht in einer Rolle mit „Personal sehen“, aber ohne Lohnrecht, auf keiner Mitgliederkarte den Lohn, auch nicht im Hinweis zur Rolle.</summary>
+	[AvaloniaFact]
+	public async Task Ohne_Lohnrecht_nennt_keine_Mitgliederkarte_den_Lohn()
+	{
+		await Dienststandin.MitBenInRolleAsync("Lohnblind", Rechtekatalog.FahrerStandard | (long)Recht.MitgliederSehen, async (_, _) =>
+		{
+			using var ben = Programm.Baue();
+			await Dienststandin.AnmeldenAsync(ben, Dienststandin.Ben);
+			var personal = new PersonalViewModel(ben.GetRequiredService<ApiClient>(), ben.GetRequiredService<SessionState>(),
+				ben.GetRequiredService<Meldungsdienst>());
+			await personal.InitializeAsync();
+			Assert.Contains(personal.Alle, k => k.Rolle is not null);
+			Assert.All(personal.Alle, k => Assert.Equal("", k.Gehaltstext + k.Gehaltshinweis));
+		});
+	}
+
 	/// <summary>Eine neue Spedition legt zwei Rollen an: die zweite heißt „Neue Rolle 2“, nicht wie die erste.</summary>
 	[Fact]
 	public async Task Zweite_neue_Rolle_bekommt_einen_freien_Namen()

@@ -69,7 +69,7 @@ public sealed partial class MitgliedkarteViewModel : ObservableObject
     public string Gehaltstext => Rolle is { } rolle && _eltern.DarfLoehne ? Uebersetzung.Text("{0:N0} € im Monat", rolle.Bruttolohn) : "";
 
     /// <summary>Wo das Gehalt herkommt, damit niemand einen Betrag vermisst.</summary>
-    public string Gehaltshinweis => Rolle is { } rolle ? Uebersetzung.Text("Kommt aus der Rolle {0}: {1:N2} € brutto im Monat. Ändern geht bei der Rolle.", rolle.Name, rolle.Bruttolohn) : "";
+    public string Gehaltshinweis => Rolle is { } rolle && _eltern.DarfLoehne ? Uebersetzung.Text("Kommt aus der Rolle {0}: {1:N2} € brutto im Monat. Ändern geht bei der Rolle.", rolle.Name, rolle.Bruttolohn) : "";
 
     /// <summary>Beim Inhaber steht der Zusatz Inhaber hinter dem Eintrittsdatum.</summary>
     public string Untertitel => Mitglied.IstInhaber ? Uebersetzung.Text("{0} · Inhaber", DabeiSeit) : DabeiSeit;
