@@ -414,9 +414,13 @@ public sealed partial class PersonalViewModel : ObservableObject, ISeitenabschie
         catch (ApiException ex)
         {
             MeldeFehler(ex.Message);
-            var rollen = await _api.RollenAsync();
-            var mitglieder = await _api.MitgliederAsync();
-            Baue(rollen, mitglieder);
+            try
+            {
+                var rollen = await _api.RollenAsync();
+                var mitglieder = await _api.MitgliederAsync();
+                Baue(rollen, mitglieder);
+            }
+            catch (ApiException) { }
         }
     }
 
