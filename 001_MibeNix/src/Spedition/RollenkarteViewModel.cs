@@ -19,6 +19,11 @@ public sealed partial class RollenkarteViewModel : ObservableObject
     public RollenkarteViewModel(PersonalViewModel eltern, RolleRow rolle, bool darfVerwalten)
     {
         _eltern = eltern;
+        Mitglieder.CollectionChanged += delegate
+        {
+            OnPropertyChanged(nameof(KeineMitglieder));
+            OnPropertyChanged(nameof(Mitgliederzahl));
+        };
         Rolle = rolle;
         DarfVerwalten = darfVerwalten;
         // Backing fields are set directly, so building the card raises no change notifications.
