@@ -220,6 +220,23 @@ public class SpeditionSeiteTests
 		Assert.Contains(rollen, r => r.Id == rolle.Id && (r.Rechte & recht) != 0);
 	}
 
+	/// <summary>Ändert Anna unter Einstellungen nur die Beschreibung, erscheint „Verwerfen“ der Speicherleiste.</summary>
+	[AvaloniaFact]
+	public async Task Geaenderte_Beschreibung_zeigt_die_Speicherleiste()
+	{
+		var (fenster, seite) = await OeffneAsync(Speditionsbereich.Allgemein);
+		Button? Verwerfen() => Programm.Bild(fenster).OfType<Button>().FirstOrDefault(b => b.Command == seite.VerwerfeCommand);
+		await Programm.WarteAsync(() => Verwerfen() is not null && seite.Mitgliederzahl > 0 && !seite.Laedt);
+		Assert.False(Verwerfen()!.IsEffectivelyVisible);
+		try
+		{
+			seite.Beschreibung += " Neu im Norden.";
+			await Programm.WarteAsync(() => Verwerfen()!.IsEffectivelyVisible);
+			Assert.True(Verwerfen()!.IsEffectivelyVisible);
+		}
+		finally { seite.VerwerfeCommand.Execute(null); }
+	}
+
 	/// <summary>Die Inhaberin bietet die Firma auf der Seite Ben an: der Dienst führt das Angebot an ihn; zurückgezogen ist es wieder weg.</summary>
 	[AvaloniaFact]
 	public async Task Inhaberin_bietet_die_Firma_auf_der_Seite_an_und_zieht_zurueck()

@@ -1271,7 +1271,7 @@ public sealed partial class SpeditionViewModel : ObservableObject, ISeitenabschi
     // Die Eigenschaften, die im Raster stehen und deren Aenderung die Leiste einblendet
     private static readonly HashSet<string> Einstellungsfelder = new()
     {
-        nameof(Kurzname), nameof(DiscordWebhook), nameof(DiscordBewerbungsWebhook), nameof(SpesenProTag), nameof(MaxLkwProFahrer),
+        nameof(Kurzname), nameof(Beschreibung), nameof(DiscordWebhook), nameof(DiscordBewerbungsWebhook), nameof(SpesenProTag), nameof(MaxLkwProFahrer),
         nameof(HoechstTempoEts2), nameof(HoechstTempoAts), nameof(SchadensberichtAb),
         nameof(AbkuehlungProKm), nameof(NimmtBewerbungen), nameof(MautZahltFahrer),
         nameof(BussgeldRegel), nameof(TempoEts2An), nameof(TempoAtsAn),
