@@ -113,6 +113,7 @@ public sealed partial class UebertragungViewModel : ObservableObject
     {
         OnPropertyChanged(nameof(Sichtbar));
         OnPropertyChanged(nameof(ZeigeKnopf));
+        OnPropertyChanged(nameof(KannOeffnen));
         OnPropertyChanged(nameof(ZeigeAusgehend));
         OnPropertyChanged(nameof(ZeigeEingehend));
         OnPropertyChanged(nameof(Knopftext));
