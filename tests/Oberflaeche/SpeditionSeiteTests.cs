@@ -322,6 +322,20 @@ public class SpeditionSeiteTests
 		Assert.Equal(vorher, (await api.NiederlassungenAsync(0)).Guthaben);
 	}
 
+	/// <summary>Nach dem Abbruch zeigt die Wartung das Guthaben mit dem zurückgebuchten Preis, nicht das von vor dem Abbruch.</summary>
+	[AvaloniaFact]
+	public async Task Abgebrochener_Werkstattauftrag_zeigt_das_neue_Guthaben()
+	{
+		var (_, seite) = await OeffneAsync(Speditionsbereich.Wartung);
+		var api = Programm.Dienste.GetRequiredService<ApiClient>();
+		var anhaenger = (await api.NiederlassungenAsync(0)).Meine.SelectMany(n => n.AlleFahrzeuge).First(f => f.IstAnhaenger);
+		await api.WerkstattauftragErteilenAsync(new Werkstattauftragswunsch(anhaenger.Id, true, false, [new(Werkstattpostenart.Sicherheitspruefung)]));
+		await seite.Wartung.InitializeAsync();
+		seite.Wartung.Gewaehlt = seite.Wartung.Auftraege.Where(a => a.Offen).MaxBy(a => a.Id);
+		await seite.Wartung.BrichAbCommand.ExecuteAsync(null);
+		Assert.Equal((await api.NiederlassungenAsync(0)).Guthaben, seite.Wartung.Guthaben);
+	}
+
 	/// <summary>
 	/// Ein neuer Nutzer gründet am Tor eine Spedition: ihre Jobagentur zeigt die Bewerber des Tages nach Jobagenturregeln.Tagesbewerber,
 	/// und mit leerer Kasse stellt sie keinen ein. Auf der Oberfläche, damit das Laden des Konstruktors und das des Knopfs nacheinander laufen.

@@ -783,7 +783,10 @@ public sealed partial class WartungViewModel : ObservableObject, ISeitenabschied
             var art = zeile.Art;
             var auftraege = await Zugang(zeile.Art).Dienst.WerkstattauftragAbbrechenAsync(zeile.Id, default);
             Uebernimm(art, auftraege);
-            // Cancelling returns money and parts, so the storage part is loaded again.
+            // Cancelling returns money and parts, so the account and the storage part are loaded again.
+            var blatt = await Zugang(art).Dienst.BlattAsync(Spiel, default);
+            _konten[Zugang(art).Art] = blatt.Guthaben;
+            Guthaben = _konten.GetValueOrDefault(Zielzugang.Art);
             await Lager.InitializeAsync();
             _meldungen.Erfolg(Uebersetzung.Text("Werkstattauftrag für {0} abgebrochen, Geld und Teile sind zurück.", zeile.Fahrzeug));
         }
