@@ -87,17 +87,20 @@ public sealed partial class AdminpanelViewModel : ObservableObject
     private async Task LiegtAbbrechenAsync(Liegengeblieben fahrt)
     {
         Fehler = "";
+        string? abbruchfehler = null;
         try { await _api.AdminFahrtAbbrechenAsync(fahrt.AuftragId); }
-        catch (Exception fehler) { Fehler = fehler.Message; }
+        catch (Exception fehler) { abbruchfehler = fehler.Message; }
         // The situation reloads even after a failure, so the list reflects the server and not the
         // attempted change.
         await HoleLageAsync();
+        if (abbruchfehler is not null) Fehler = abbruchfehler;
     }
 
     [RelayCommand]
     private async Task LiegtLoeschenAsync(Liegengeblieben fahrt)
     {
         Fehler = "";
+        string? loeschfehler = null;
         try
         {
             // The trip is cancelled before it is deleted; if the cancel throws, the delete is
@@ -105,8 +108,9 @@ public sealed partial class AdminpanelViewModel : ObservableObject
             await _api.AdminFahrtAbbrechenAsync(fahrt.AuftragId);
             await _api.AdminFahrtLoeschenAsync(fahrt.AuftragId, new Fahrtloeschung("Hängende Fahrt aus der Lage gelöscht"));
         }
-        catch (Exception fehler) { Fehler = fehler.Message; }
+        catch (Exception fehler) { loeschfehler = fehler.Message; }
         await HoleLageAsync();
+        if (loeschfehler is not null) Fehler = loeschfehler;
     }
 
     private async Task HoleLageAsync()
