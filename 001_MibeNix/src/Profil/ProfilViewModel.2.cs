@@ -421,7 +421,11 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
         // reloaded only if it is the one that changed, and errors are ignored.
         if (Bereich == Profilbereich.Ticket) await LadeTicketsAsync();
         if (OffenesTicket?.Id != id) return;
-        try { OffenesTicket = await _api.TicketAsync(id); }
+        try
+        {
+            var aktualisiert = await _api.TicketAsync(id);
+            if (OffenesTicket?.Id == id) OffenesTicket = aktualisiert;
+        }
         catch (ApiException) { }
     }
 
@@ -469,7 +473,8 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
             // so a failed send keeps what the user typed.
             await _api.TicketNachschiebenAsync(ticket.Id, new Ticketnachschub(Nachschubtext.Trim()));
             Nachschubtext = "";
-            OffenesTicket = await _api.TicketAsync(ticket.Id);
+            var aktualisiert = await _api.TicketAsync(ticket.Id);
+            if (OffenesTicket?.Id == ticket.Id) OffenesTicket = aktualisiert;
             Melde(Uebersetzung.Text("Deine Nachricht ist da. Die Antwort steht hier und in deinem Postfach."));
             await LadeTicketsAsync();
         }
@@ -496,7 +501,8 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
             // cleared.
             await _api.TicketBildAsync(ticket.Id, pfad, Nachschubtext.Trim());
             Nachschubtext = "";
-            OffenesTicket = await _api.TicketAsync(ticket.Id);
+            var aktualisiert = await _api.TicketAsync(ticket.Id);
+            if (OffenesTicket?.Id == ticket.Id) OffenesTicket = aktualisiert;
             Melde(Uebersetzung.Text("Bild ist angehängt."));
             await LadeTicketsAsync();
         }

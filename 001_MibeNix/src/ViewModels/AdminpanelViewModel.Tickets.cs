@@ -149,7 +149,10 @@ public sealed partial class AdminpanelViewModel : ObservableObject
             if (OffenesTicket?.Id == ticket.Id)
             {
                 var aktualisiert = await _api.AdminTicketAsync(ticket.Id);
-                OffenesTicket = aktualisiert;
+                if (OffenesTicket?.Id == ticket.Id)
+                {
+                    OffenesTicket = aktualisiert;
+                }
             }
             await LadeTicketsAsync();
             await HoleEingangAsync();
@@ -193,7 +196,10 @@ public sealed partial class AdminpanelViewModel : ObservableObject
             // cannot lead to a second send of the same answer.
             Antworttext = "";
             var aktualisiert = await _api.AdminTicketAsync(ticket.Id);
-            OffenesTicket = aktualisiert;
+            if (OffenesTicket?.Id == ticket.Id)
+            {
+                OffenesTicket = aktualisiert;
+            }
             Meldung = schliessen
                 ? $"{ticket.Nummer} beantwortet und geschlossen."
                 : $"{ticket.Nummer} beantwortet, wartet jetzt auf {ticket.Ersteller}.";

@@ -159,7 +159,8 @@ public sealed partial class HandySupportViewModel : ObservableObject
             // The answer box is cleared only after the send succeeds, so a failed send keeps the
             // typed text for another try.
             Antwort = "";
-            OffenesTicket = await _api.TicketAsync(ticket.Id);
+            var aktualisiert = await _api.TicketAsync(ticket.Id);
+            if (OffenesTicket?.Id == ticket.Id) OffenesTicket = aktualisiert;
         }
         catch (ApiException exception)
         {
