@@ -143,6 +143,19 @@ public class AdminpanelTests
 		panel.Close();
 	}
 
+	/// <summary>"Auswahl aufheben" hebt auch die Kreuze der Karten auf, die der Filter gerade verbirgt: zurück unter "Offen" ist nichts mehr gewählt.</summary>
+	[Fact]
+	public void Aufgehobene_Auswahl_bleibt_nach_dem_Filterwechsel_leer()
+	{
+		var brett = new Auffaelligbrett { Ich = 1 };
+		brett.Verteile([new Auffaellig { Id = 1, BearbeiterId = 1 }, new Auffaellig { Id = 2 }]);
+		brett.WaehleAlleSichtbaren();
+		brett.Filter = Auffaelligfilter.Meine;
+		brett.LoeseAuswahl();
+		brett.Filter = Auffaelligfilter.Offen;
+		Assert.Empty(brett.Auswahl);
+	}
+
 	/// <summary>Ein Klick auf Ben in der Benutzerliste zeigt seine Akte statt der Liste, mit dem LKW, den der Fuhrpark ihm zugewiesen hat.</summary>
 	[AvaloniaFact]
 	public async Task Benutzerzeile_zeigt_Akte()

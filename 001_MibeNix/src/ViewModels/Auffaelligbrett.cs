@@ -44,7 +44,7 @@ public sealed partial class Auffaelligbrett : ObservableObject
     /// <summary>Löst das Ankreuzen aller Karten.</summary>
     public void LoeseAuswahl()
     {
-        foreach (var karte in Karten) karte.Gewaehlt = false;
+        foreach (var karte in Alle) karte.Gewaehlt = false;
     }
 
     private void ZaehleAuswahl() => Auswahlzahl = Auswahl.Count;
