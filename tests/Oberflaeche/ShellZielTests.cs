@@ -151,4 +151,15 @@ public class ShellZielTests
 			api.LegeZielAnAsync(new Zielanlage(1000, "ATS", DateTime.UtcNow.AddDays(7), Bonusart.AnteilVomBeitrag, 150, false, 0, Zielart.Geld)));
 		Assert.Equal("bonus_ungueltig", fehler.Code);
 	}
+
+	/// <summary>Ein fünfstelliges Jahr im Assistenten ergibt keine Frist: die Vorschau bittet um Tag, Monat, Jahr und Uhrzeit, statt zu werfen.</summary>
+	[AvaloniaFact]
+	public void Fuenfstelliges_Jahr_ergibt_keine_Frist()
+	{
+		using var dienste = Programm.Baue();
+		var ziele = dienste.GetRequiredService<ZielViewModel>();
+		(ziele.AblaufTag, ziele.AblaufMonat, ziele.AblaufJahr) = ("1", "6", "10000");
+
+		Assert.Equal("Trag Tag, Monat, Jahr und Uhrzeit ein.", ziele.Fristvorschau);
+	}
 }

@@ -305,9 +305,9 @@ public sealed partial class ZielViewModel : ObservableObject
             jahr += 2000;
         }
 
-        // The year is clamped only for DaysInMonth, which throws outside 1 to 9999. A year beyond
-        // that still reaches the DateTime constructor.
-        if (monat is < 1 or > 12 || tag < 1 || tag > DateTime.DaysInMonth(Math.Clamp(jahr, 1, 9999), monat))
+        // DaysInMonth and the DateTime constructor throw outside the years 1 to 9999, so such a
+        // year yields no deadline.
+        if (jahr is < 1 or > 9999 || monat is < 1 or > 12 || tag < 1 || tag > DateTime.DaysInMonth(Math.Clamp(jahr, 1, 9999), monat))
         {
             return null;
         }
@@ -537,11 +537,12 @@ public sealed partial class ZielViewModel : ObservableObject
         GewaehlteKarte = Karten.FirstOrDefault(k => k.Spiel == vorher) ?? Karten.FirstOrDefault();
 
         // Keep the wizard's game selectable. If the chosen game already has a goal, switch to the
-        // first free one. When nothing is free the choice is left alone, because the wizard is
-        // hidden then anyway.
-        if (ansicht.FreieSpiele.Count > 0 && !ansicht.FreieSpiele.Contains(GewaehltesSpiel))
+        // first free one that is offered. When nothing is free or offered the choice is left
+        // alone.
+        var freiesSpiel = ansicht.FreieSpiele.FirstOrDefault(s => Waehrung.Normalisiere(s) != "ATS" || AtsFrei);
+        if (freiesSpiel is not null && !ansicht.FreieSpiele.Contains(GewaehltesSpiel))
         {
-            GewaehltesSpiel = ansicht.FreieSpiele[0];
+            GewaehltesSpiel = freiesSpiel;
         }
     }
 
