@@ -756,7 +756,9 @@ namespace MibeNix.Auftragswache
                     {
                         return;
                     }
+                    var eigenerAnhaenger = _anhaengerBeiAnnahme;
                     await BrichAbAsync();
+                    _anhaengerBeiAnnahme = eigenerAnhaenger;
                     await LegeAnAsync(stand);
                     return;
                 }

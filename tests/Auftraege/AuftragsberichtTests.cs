@@ -148,4 +148,42 @@ public class AuftragsberichtTests(Dienststandin dienst)
 			Assert.Equal(Fuehrerscheinregeln.Sperrtext(false), gesperrt.Message);
 		});
 	}
+
+	/// <summary>
+	/// Zeigt das Spiel mitten in Bens Auftrag mit eigenem Anhänger (cargo_market) einen anderen, bricht der Wächter den geschriebenen
+	/// ab und schreibt den neuen, wieder mit eigenem Anhänger: ihm wird kein Anhängerschaden berechnet.
+	/// </summary>
+	[AvaloniaFact]
+	public async Task Ersetzter_Auftrag_behaelt_den_eigenen_Anhaenger()
+	{
+		var ct = TestContext.Current.CancellationToken;
+		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Ben);
+		var waechter = Programm.Dienste.GetRequiredService<Auftragswaechter>();
+		void Bestaetige(MibeNix.Contracts.Telemetrie.TelemetrieStand stand) => _ = waechter.BestaetigeStartAsync();
+		waechter.BereitZumStarten += Bestaetige;
+		var fracht = "Ersatz " + Guid.NewGuid().ToString("N")[..6];
+		using var spiel = Standin.Spiel($$"""
+			{ "takt": 50, "schritte": [
+			    { "was": "warten", "sekunden": 1 },
+			    { "was": "annehmen", "sekunden": 5, "auftrag": { "fracht": "Stahl", "vonStadt": "Berlin", "nachStadt": "Hamburg",
+			        "km": 290, "kg": 18000, "erloes": 12400, "markt": "cargo_market" } },
+			    { "was": "annehmen", "sekunden": 10, "auftrag": { "fracht": "{{fracht}}", "vonStadt": "Berlin", "nachStadt": "Dresden",
+			        "km": 190, "kg": 12000, "erloes": 8000, "markt": "cargo_market" } } ] }
+			""");
+		await spiel.Bereit;
+		try
+		{
+			var api = Programm.Dienste.GetRequiredService<ApiClient>();
+			JobRow? ersatz = null;
+			for (var i = 0; i < 60 && ersatz is null; i++, await Task.Delay(250, ct))
+				ersatz = (await api.AuftraegeAsync(SpielArt.Ets2, DateTime.Today, DateTime.Today, nurOffene: false, ab: 0, ct)).Zeilen
+					.FirstOrDefault(j => j.CargoName == fracht);
+			Assert.True(ersatz?.EigenerAnhaenger);
+		}
+		finally
+		{
+			waechter.BereitZumStarten -= Bestaetige;
+			await waechter.BrichAbVonHandAsync();
+		}
+	}
 }
