@@ -720,10 +720,10 @@ public sealed class Strassennetz
 					// one gets a single centre line.
 					var mittelArt = abstand >= 0.5f ? "rand" : "mitte";
 					Band(linien, mitte, abstand, spurenRechts, _breiteRechts[profilTyp], 0f, _randRechts[profilTyp], beideKanten: abstand >= 0.5f);
-					// The left band starts at its outer edge, so its inner shoulder argument is
-					// the left shoulder and its outer edge lies at the median. Shoulders are
-					// therefore added on the outer sides only.
-					Band(linien, mitte, -abstand - spurenLinks * _breiteLinks[profilTyp], spurenLinks, _breiteLinks[profilTyp], _randLinks[profilTyp], 0f, beideKanten: abstand >= 0.5f);
+					// The left band runs along the reversed centre line, so it mirrors the right
+					// band: its inner edge lies at the median and its outer edge at the road
+					// side. Shoulders are therefore added on the outer sides only.
+					Band(linien, Enumerable.Reverse(mitte).ToList(), abstand, spurenLinks, _breiteLinks[profilTyp], 0f, _randLinks[profilTyp], beideKanten: abstand >= 0.5f);
 					if (mittelArt == "mitte")
 						linien.Add(new("mitte", 0, Versetzt(mitte, 0)));
 				}
