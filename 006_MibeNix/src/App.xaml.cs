@@ -458,7 +458,11 @@ public partial class App : Application
         {
             // Without a process path there is no restart, but the app still shuts down.
             if (Environment.ProcessPath is { Length: > 0 } deployed)
+            {
+                // The single-instance claim is released first so the new instance can take it.
+                Einmalstart.Gib_frei();
                 Normalstart.Oeffne(deployed, Path.GetDirectoryName(deployed));
+            }
         }
         catch (Exception fehler) when (fehler is IOException or InvalidOperationException)
         {
