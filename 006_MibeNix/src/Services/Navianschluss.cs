@@ -148,6 +148,7 @@ public sealed class Navianschluss : INavi, IDisposable
                 : await EigeneAsync(netz, stand,
                     route.Hinweis == "Das Navi im Spiel ist für die App gerade nicht lesbar. Die Route rechnet die App deshalb selbst."
                         ? route.Hinweis : EigeneRoute);
+            if (route.Hinweis.Length == 0) _plan = null;
             Setze(hinweis);
         }
         finally
