@@ -28,9 +28,8 @@ public sealed class Spielstandanschluss : ISpielstandleger
         catch (ApiException) { return "Der Server konnte die Fahrt nicht vorbereiten. Versuch es gleich noch einmal."; }
         catch (HttpRequestException) { return "Keine Verbindung zum Server. Versuch es gleich noch einmal."; }
 
-        // Falls keine Fahrt zur Etappe passt, wird die erste Fahrt des Pakets genommen; die
-        // Fehlermeldung kommt nur bei einem leeren Paket.
-        var auftrag = paket.Fahrten.FirstOrDefault(fahrt => fahrt.EtappeId == etappeId) ?? paket.Fahrten.FirstOrDefault();
+        // Falls keine Fahrt zur Etappe passt, kommt die Fehlermeldung.
+        var auftrag = paket.Fahrten.FirstOrDefault(fahrt => fahrt.EtappeId == etappeId);
         if (auftrag == null)
         {
             return "Diese Fahrt kennt die App im Spiel nicht, sag dem Disponenten Bescheid.";
@@ -68,9 +67,9 @@ public sealed class Spielstandanschluss : ISpielstandleger
         catch (ApiException) { return "Der Server konnte die Fahrt nicht vorbereiten. Versuch es gleich noch einmal."; }
         catch (HttpRequestException) { return "Keine Verbindung zum Server. Versuch es gleich noch einmal."; }
 
-        // Gleiche Auswahl wie beim sofortigen Legen: passt keine Etappe, wird die erste Fahrt
-        // genommen.
-        var auftrag = paket.Fahrten.FirstOrDefault(fahrt => fahrt.EtappeId == etappeId) ?? paket.Fahrten.FirstOrDefault();
+        // Gleiche Auswahl wie beim sofortigen Legen: passt keine Etappe, kommt die
+        // Fehlermeldung.
+        var auftrag = paket.Fahrten.FirstOrDefault(fahrt => fahrt.EtappeId == etappeId);
         if (auftrag == null)
         {
             return "Diese Fahrt kennt die App im Spiel nicht, sag dem Disponenten Bescheid.";
