@@ -57,10 +57,17 @@ public partial class Ankuendigungsfenster : Window
             verweis.RequestNavigate += (_, e) =>
             {
                 // Die Windows-Shell reicht das Ziel an den Standardbrowser weiter.
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri)
+                try
                 {
-                    UseShellExecute = true,
-                });
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri)
+                    {
+                        UseShellExecute = true,
+                    });
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    // Kein Programm für dieses Ziel registriert; der Link bleibt ungeöffnet.
+                }
                 // Marking the event handled keeps the Hyperlink from trying to navigate itself
                 // after the shell has opened the target.
                 e.Handled = true;

@@ -64,8 +64,8 @@ public partial class Ankuendigungsfenster : Window
             ToolTip.SetTip(link, ziel.AbsoluteUri);
             // The address goes to "open" as a single argument with no shell, so its characters are
             // never parsed as a command line. Marking the press handled keeps it from also
-            // starting a selection in the surrounding text.
-            link.PointerPressed += (_, e) => { Process.Start(new ProcessStartInfo("open", new[] { ziel.AbsoluteUri }) { UseShellExecute = false }); e.Handled = true; };
+            // starting a selection in the surrounding text. Without "open" the link stays unopened.
+            link.PointerPressed += (_, e) => { try { Process.Start(new ProcessStartInfo("open", new[] { ziel.AbsoluteUri }) { UseShellExecute = false }); } catch (System.ComponentModel.Win32Exception) { } e.Handled = true; };
             Textfeld.Inlines.Add(new InlineUIContainer(link));
          }
 
