@@ -619,5 +619,7 @@ public partial class Spielkarte : UserControl
         Flaeche.ZeigeStrecke(
             new Kartenhalt(vonFirma?.X ?? von.X, vonFirma?.Z ?? von.Z, von.Name, VonFirma ?? "", vonFirma?.Bild ?? ""),
             new Kartenhalt(nachFirma?.X ?? nach.X, nachFirma?.Z ?? nach.Z, nach.Name, NachFirma ?? "", nachFirma?.Bild ?? ""));
+
+        ZeichneFahrer();
     }
 }
