@@ -49,21 +49,29 @@ public partial class UmfragenTeil : UserControl
         Bind();
     }
 
+    private AdminpanelViewModel? _gebunden;
+
     private void Bind()
     {
-        // The handler is attached only if the view model is already the DataContext when this
-        // runs.
-        var vm = DataContext as AdminpanelViewModel;
-        if (vm != null)
-            vm.Umfragen.PropertyChanged += (_, __) => Aktualisieren();
+        // The handler follows the DataContext, including one assigned after construction.
+        DataContextChanged += (_, __) => Anbinden();
+        Anbinden();
+    }
+
+    private void Anbinden()
+    {
+        if (_gebunden != null)
+            _gebunden.Umfragen.PropertyChanged -= BeiAenderung;
+        _gebunden = DataContext as AdminpanelViewModel;
+        if (_gebunden != null)
+            _gebunden.Umfragen.PropertyChanged += BeiAenderung;
         Aktualisieren();
     }
 
+    private void BeiAenderung(object? sender, System.ComponentModel.PropertyChangedEventArgs e) => Aktualisieren();
+
     private void Aktualisieren()
     {
-        var vm = DataContext as AdminpanelViewModel;
-        if (vm == null) return;
-
         // Property changes may be raised off the UI thread, so the refresh is re-queued on it
         // before any control is touched.
         if (!Dispatcher.UIThread.CheckAccess())
@@ -71,6 +79,9 @@ public partial class UmfragenTeil : UserControl
             Dispatcher.UIThread.Post(() => Aktualisieren());
             return;
         }
+
+        var vm = DataContext as AdminpanelViewModel;
+        if (vm == null) return;
 
         // Truncates toward zero, then clamps negatives, e.g. 7.9 → 7, -3 → 0.
         var tiefe = Math.Max(0, (int)(vm.Umfragen.SseRueckstand));
