@@ -103,7 +103,10 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 // VorherigerMonat (Not here, plain below). This means exactly one of them shows
                 // while the value is a plain true or false.
                 zeichenPlus.Bind(Visual.IsVisibleProperty,
-                    Bindung(kontext, Pfad(new CompiledBindingPathBuilder().Not(), "VorherigerMonat", (NiederlassungenViewModel x) => x.VorherigerMonat), Visual.IsVisibleProperty));
+                    Bindung(kontext, Pfad(new CompiledBindingPathBuilder().Not()
+                        .Ancestor(typeof(NiederlassungenAnsicht), 0)
+                        .Property(StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
+                        .TypeCast<NiederlassungenViewModel>(), "VorherigerMonat", (NiederlassungenViewModel x) => x.VorherigerMonat), Visual.IsVisibleProperty));
                 kontext.PopParent();
                 zeichenPlus.EndInit();
 
@@ -117,7 +120,10 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 zeichenWerkzeug.Height = 22d;
                 zeichenWerkzeug.SetValue(Path.DataProperty, Ressource(kontext, "NlBildWerkzeug", Path.DataProperty));
                 zeichenWerkzeug.Bind(Visual.IsVisibleProperty,
-                    Bindung(kontext, Pfad(new CompiledBindingPathBuilder(), "VorherigerMonat", (NiederlassungenViewModel x) => x.VorherigerMonat), Visual.IsVisibleProperty));
+                    Bindung(kontext, Pfad(new CompiledBindingPathBuilder()
+                        .Ancestor(typeof(NiederlassungenAnsicht), 0)
+                        .Property(StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
+                        .TypeCast<NiederlassungenViewModel>(), "VorherigerMonat", (NiederlassungenViewModel x) => x.VorherigerMonat), Visual.IsVisibleProperty));
                 kontext.PopParent();
                 zeichenWerkzeug.EndInit();
 
