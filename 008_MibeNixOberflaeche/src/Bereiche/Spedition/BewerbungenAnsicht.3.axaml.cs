@@ -74,7 +74,7 @@ public partial class BewerbungenAnsicht : UserControl
                 },
                 new Image
                 {
-                    [Bildquelle.AdresseProperty] = new Binding("EmpfaengerBildAdresse"),
+                    [!Bildquelle.AdresseProperty] = new Binding("EmpfaengerBildAdresse"),
                     [Bildquelle.BreiteProperty]  = 128,
                     Stretch = Stretch.UniformToFill,
                 },
