@@ -6,7 +6,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 /// <summary>
 /// Code-behind for the staff chip view; all bindings live in the XAML.
 /// </summary>
-public class PersonalAnsicht : UserControl
+public partial class PersonalAnsicht : UserControl
 {
     public PersonalAnsicht()
     {
