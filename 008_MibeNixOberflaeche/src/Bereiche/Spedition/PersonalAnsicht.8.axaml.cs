@@ -138,7 +138,7 @@ public partial class PersonalAnsicht : UserControl
         Grid.SetColumn(loeschen, 2);
         loeschen.Bind(ContentControl.ContentProperty, new Binding("LoeschenText"));
         loeschen.Bind(Button.CommandProperty, new Binding("LoeschenBeginnCommand"));
-        loeschen.Bind(Visual.IsVisibleProperty, new Binding("LoeschenSperren"));
+        loeschen.Bind(Visual.IsVisibleProperty, new Binding("!LoeschenSperren"));
         kopf.Children.Add(loeschen);
 
         var rechte = new ItemsControl
