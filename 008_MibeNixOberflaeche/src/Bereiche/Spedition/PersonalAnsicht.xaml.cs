@@ -88,12 +88,11 @@ public partial class PersonalAnsicht : UserControl
         rand.CornerRadius = new CornerRadius(8);
         rand.Height = 32;
         rand.Padding = new Thickness(12, 0);
-        // Rand has Background and BorderBrush set as local values, and local values outrank style
-        // setters. The ":pointerover" and "aktuell" styles on "Rand" may therefore not take effect
-        // unless these move into the theme.
-        rand.Background = this.FindResource("PsBrushSurface") as IBrush;
+        // Rand has Background and BorderBrush set at template priority, which the activated
+        // ":pointerover" and "aktuell" styles on "Rand" outrank, so those styles take effect.
+        rand.SetValue(Border.BackgroundProperty, this.FindResource("PsBrushSurface") as IBrush, BindingPriority.Template);
         rand.BorderThickness = new Thickness(1);
-        rand.BorderBrush = this.FindResource("PsBrushBorder") as IBrush;
+        rand.SetValue(Border.BorderBrushProperty, this.FindResource("PsBrushBorder") as IBrush, BindingPriority.Template);
 
         var inhalt = new ContentPresenter { Name = "PART_ContentPresenter" };
         rand.Child = inhalt;
