@@ -107,7 +107,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
             punkt.Height = 6;
             punkt.Margin = new Thickness(0, 0, 5, 0);
             punkt.CornerRadius = new CornerRadius(2);
-            SetzeRessource(punkt, Border.BackgroundProperty, "PsBrushBorder");
+            punkt.Bind(Border.BackgroundProperty, punkt.GetResourceObservable("PsBrushBorder"), BindingPriority.Template);
             return punkt;
         }
     }
