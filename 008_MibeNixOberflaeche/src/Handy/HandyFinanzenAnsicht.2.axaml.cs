@@ -6,4 +6,4 @@ namespace MibeNix.Oberflaeche.Handy;
 /// Code-behind der Handy-Finanzen-Ansicht. Die Oberfläche steht im XAML;
 /// diese Datei bleibt schlank.
 /// </summary>
-public class HandyFinanzenAnsicht : UserControl;
+public partial class HandyFinanzenAnsicht : UserControl;

@@ -4,7 +4,7 @@ using MibeNix.Oberflaeche.ViewModels;
 
 namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 
-public class FinanzenAnsicht : UserControl
+public partial class FinanzenAnsicht : UserControl
 {
     public FinanzenAnsicht()
     {
