@@ -6,6 +6,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
 /// <summary>
 /// Layout and bindings live in StatistikAnsicht.xaml; this class adds no behavior.
 /// </summary>
-public class StatistikAnsicht : UserControl
+public partial class StatistikAnsicht : UserControl
 {
 }
