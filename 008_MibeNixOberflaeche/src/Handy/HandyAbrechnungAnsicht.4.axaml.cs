@@ -228,11 +228,11 @@ public partial class HandyAbrechnungAnsicht : UserControl
         new StaticResourceExtension(schluessel).ProvideValue(dienste);
 
     /// <summary>
-    /// The cast assumes the text extension yields a string; any other result throws here and stops
-    /// the card from being built.
+    /// When the text extension yields anything other than a string, such as a binding, the given
+    /// text is used as it stands.
     /// </summary>
     private static string Lokal(string text, IServiceProvider dienste) =>
-        (string)new TextExtension(text).ProvideValue(dienste);
+        new TextExtension(text).ProvideValue(dienste) as string ?? text;
 
     private static TextBlock Textblock(string thema, IServiceProvider dienste) =>
         new TextBlock { Theme = Ressource(thema, dienste) as ControlTheme };
