@@ -3,6 +3,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
 using Avalonia.Logging;
+using Avalonia.Styling;
 using Avalonia.Threading;
 using MibeNix.Contracts.Companies;
 using MibeNix.Contracts.Wartung;
@@ -215,6 +216,19 @@ public class HandyTests
 		lager.Guthaben = Lagerregeln.Kosten(lager.GewaehltesTeil.Teil, lager.Menge, Bestellweg.Liefern);
 		await lager.LiefernCommand.ExecuteAsync(null);
 		Assert.StartsWith("Dafür reicht das Guthaben nicht, es fehlen ", lager.Fehler);
+	}
+
+	/// <summary>Eine gewählte Zeile der Werkstattlisten zeigt ihren Rahmen (2 statt 1): der Stil :selected erreicht die Vorlage.</summary>
+	[AvaloniaFact]
+	public void Werkstatt_zeigt_die_gewaehlte_Zeile()
+	{
+		var seite = ((HandyAnsicht)((Handywirt)Avalonia.Application.Current!.ApplicationLifetime!).MainView!).GetLogicalDescendants().OfType<HandyWerkstattAnsicht>().Single();
+		var liste = new ListBox { ItemContainerTheme = (ControlTheme)seite.FindResource("Kartenzeile")!, ItemsSource = new[] { "Bremse", "Reifen" } };
+		new Window { Content = liste }.Show();
+		liste.SelectedIndex = 0;
+		Dispatcher.UIThread.RunJobs();
+		var rahmen = Programm.Bild(liste.ContainerFromIndex(0)!).OfType<Border>().First(b => b.Name == "Root");
+		Assert.Equal(new Avalonia.Thickness(2), rahmen.BorderThickness);
 	}
 
 	/// <summary>"Ältere Aufträge laden" steht auf der Seite Aufträge nur, solange der Zeitraum mehr hat, als geladen ist.</summary>

@@ -76,9 +76,9 @@ namespace MibeNix.Oberflaeche.Handy {
             // :selected styles, which select Template().Name("Root"), can find this border.
             namen.Register("Root", rahmen);
             rahmen.SetValue(Border.CornerRadiusProperty, new CornerRadius(12.0, 12.0, 12.0, 12.0), BindingPriority.LocalValue);
-            rahmen.SetValue(Border.BackgroundProperty, Ressource("PsBrushSidebar"), BindingPriority.LocalValue);
-            rahmen.SetValue(Border.BorderBrushProperty, Ressource("PsBrushBorder"), BindingPriority.LocalValue);
-            rahmen.SetValue(Border.BorderThicknessProperty, new Thickness(1.0, 1.0, 1.0, 1.0), BindingPriority.LocalValue);
+            rahmen.SetValue(Border.BackgroundProperty, Ressource("PsBrushSidebar"), BindingPriority.Template);
+            rahmen.SetValue(Border.BorderBrushProperty, Ressource("PsBrushBorder"), BindingPriority.Template);
+            rahmen.SetValue(Border.BorderThicknessProperty, new Thickness(1.0, 1.0, 1.0, 1.0), BindingPriority.Template);
             // The 14,12 padding set by the row theme reaches the border through this binding.
             // Changing the theme's padding changes the row's inner spacing.
             rahmen.Bind(Decorator.PaddingProperty, new TemplateBinding(TemplatedControl.PaddingProperty));
