@@ -11,7 +11,11 @@ namespace MibeNix.Oberflaeche.Views
     {
         public static readonly StyledProperty<double> LaufwegProperty =
             AvaloniaProperty.Register<Adventskalenderfenster, double>(nameof(Laufweg));
-        public double Laufweg { get; set; }
+        public double Laufweg
+        {
+            get => GetValue(LaufwegProperty);
+            set => SetValue(LaufwegProperty, value);
+        }
 
         [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.4.0")]
         [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
