@@ -24,6 +24,7 @@ public class HauptFenster : Window
     public void SetzeAnsicht(ShellAnsicht ansicht)
     {
         Skalierung.Child = ansicht;
+        Ansicht = ansicht;
     }
 
     /// <summary>
