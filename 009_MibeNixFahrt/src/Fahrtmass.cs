@@ -64,7 +64,7 @@ public sealed class Fahrtmass : IValueConverter, IMultiValueConverter
         if (typ == typeof(Visibility))
             return wert > 0 ? Visibility.Visible : Visibility.Collapsed;
         // Any other target gets the raw double.
-        return typ == typeof(int) ? (int)Math.Round(wert) : wert;
+        return typ == typeof(int) ? (object)(int)Math.Round(wert) : wert;
     }
 
     public object ConvertBack(object? value, Type zielart, object? zusatz, CultureInfo kultur) => throw new NotSupportedException();
@@ -98,7 +98,7 @@ public sealed class Fahrtmass : IValueConverter, IMultiValueConverter
             // "aufbaustern" teilt den Rest als Stern zu, "aufbau" setzt Pixel.
             if (typ == typeof(GridLength))
                 return new GridLength(s, teile[0] == "aufbaustern" ? GridUnitType.Star : GridUnitType.Pixel);
-            return typ == typeof(int) ? (int)Math.Round(s) : s;
+            return typ == typeof(int) ? (object)(int)Math.Round(s) : s;
         }
 
         // Die Spalten, in die die Liste bricht: so viele, wie Platz für jede Mindestbreite bleibt, höchstens aber
