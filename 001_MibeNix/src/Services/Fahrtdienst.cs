@@ -469,9 +469,9 @@ public sealed class Fahrtdienst : IAsyncDisposable, IDisposable
             _ = Task.Delay(Spielnachlauf).ContinueWith(_ => _zurueckgehalten == stand ? MeldeAsync(stand) : Task.CompletedTask);
             return;
         }
-        // Any game name containing "American" reports as ATS, every other name as ETS2; a null
-        // game reports as an empty string.
-        string spiel = stand.Spiel == null ? "" : stand.Spiel.Contains("American") ? "ATS" : "ETS2";
+        // Any game name containing "American" reports as ATS, every other name as ETS2; a null or
+        // empty game reports as an empty string.
+        string spiel = string.IsNullOrEmpty(stand.Spiel) ? "" : stand.Spiel.Contains("American") ? "ATS" : "ETS2";
         float kmh = stand.Tempo;
         bool auftragLaeuft = stand.AuftragLaeuft;
         string fracht = stand.Fracht;

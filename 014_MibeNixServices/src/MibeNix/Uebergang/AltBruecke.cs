@@ -132,7 +132,7 @@ public sealed class AltBruecke : IAsyncDisposable, IDisposable
 		var auftrag = new
 		{
 			UserId = userId, CompanyId = _speditionId, Name = name, AvatarUrl = avatarUrl,
-			Game = stand.Spiel is null ? "" : stand.Spiel.Contains("American") ? "ATS" : "ETS2",
+			Game = string.IsNullOrEmpty(stand.Spiel) ? "" : stand.Spiel.Contains("American") ? "ATS" : "ETS2",
 			SpeedKmh = stand.Tempo, HasJob = stand.AuftragLaeuft, CargoName = stand.Fracht,
 			SourceCity = stand.VonStadt, SourceCompany = stand.VonFirma,
 			DestCity = stand.NachStadt, DestCompany = stand.NachFirma,
