@@ -81,8 +81,8 @@ public static class Fahrzeuggeldregeln
             .Select(zeile => Anteil(zeile.Forderung, kasseCents, summe))
             .ToArray();
 
-        // Reicht die Kasse nicht fuer alle und gehoert jede Zeile zu einem Arbeitsbuch, geht nichts raus.
-        if (kasseCents < summe && zeilen.All(zeile => zeile.ArbeitsbuchId > 0))
+        // Ist die Kasse leer und gehoert jede Zeile zu einem Arbeitsbuch, geht nichts raus.
+        if (kasseCents <= 0 && zeilen.All(zeile => zeile.ArbeitsbuchId > 0))
             return new long[zeilen.Count];
 
         return teile;
