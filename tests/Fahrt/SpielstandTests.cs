@@ -1,4 +1,5 @@
 using Avalonia.Headless.XUnit;
+using MibeNix.Contracts.Dispo;
 using MibeNix.Fahrt;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -38,5 +39,28 @@ public class SpielstandTests
 			Assert.Contains("\n current_job: _nameless.7073.", stand);
 		}
 		finally { Environment.SetEnvironmentVariable("HOME", home); }
+	}
+
+	/// <summary>
+	/// Zwei Fahrten ab Tradeaux in Berlin in einem Durchlauf, die Firma hat ein Angebot mit Anhängerplatz (wie im Stand des Spiel-Stand-ins):
+	/// die erste übernimmt den Platz, die zweite darf die erste dabei nicht verdrängen; beide stehen im Stand.
+	/// </summary>
+	[Fact]
+	public void Zwei_Fahrten_ab_einer_Firma_bleiben_beide_im_Stand()
+	{
+		const string stand = "SiiNunit\n{\neconomy : _nameless.2 {\n game_time: 1000\n}\n"
+			+ "company : company.volatile.tradeaux.berlin {\n job_offer: 1\n job_offer[0]: _nameless.a.1\n discovered: false\n}\n"
+			+ "job_offer_data : _nameless.a.1 {\n target: \"sellplan.dresden\"\n cargo: cargo.goods\n company_truck: null\n"
+			+ " trailer_variant: trailer.scs.box.single_3.curtain\n trailer_definition: trailer_def.scs.box.single_3.curtain\n units_count: 20\n"
+			+ " fill_ratio: 1\n trailer_place: 1\n trailer_place[0]: (0, 0, 0) (1; 0, 0, 0)\n}\n"
+			+ "company : company.volatile.sellplan.dresden {\n job_offer: 0\n discovered: false\n}\n}\n";
+		Spielstandauftrag Fahrt(int etappe) => new(etappe, 0, Ladungsart.Plane, "Baustoffe", "goods", "Tradeaux", "Berlin", "tradeaux", "berlin",
+			"Sellplan", "Dresden", "sellplan", "dresden", 190);
+
+		var ergebnis = Spielstandschreiber.LegeAlle(stand, [Fahrt(1), Fahrt(2)]);
+
+		Assert.StartsWith("2 Fahrten liegen im Spiel.", ergebnis.Text);
+		Assert.Contains("\njob_offer_data : _nameless.7073.1.1 {\n", ergebnis.Klartext);
+		Assert.Contains("\njob_offer_data : _nameless.7073.2.1 {\n", ergebnis.Klartext);
 	}
 }

@@ -1098,7 +1098,7 @@ public static class Spielstandschreiber
     /// <returns>Die Kennung und ihre Platzzeilen, null wenn keines welche hat.</returns>
     private static (string Kennung, string Platz)? FindePlatz(string klartext, IEnumerable<string> kennungen)
     {
-        foreach (string kennung in kennungen)
+        foreach (string kennung in kennungen.Where(kennung => !kennung.StartsWith(Kennzeichnung + ".", StringComparison.Ordinal)))
         {
             int anfang = klartext.IndexOf("\njob_offer_data : " + kennung + " {\n", StringComparison.Ordinal);
 
