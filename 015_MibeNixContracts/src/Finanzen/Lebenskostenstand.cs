@@ -16,7 +16,7 @@ public sealed record Lebenskostenstand(int Jahr, int Monat,
         get
         {
             // Der Vertrag in Dollar kommt mit seinen eigenen Zeilen hinzu.
-            IReadOnlyList<Lebenskostenposten> euro = !GefahrenEts && GefahrenAts
+            IReadOnlyList<Lebenskostenposten> euro = !GefahrenEts
                 ? Array.Empty<Lebenskostenposten>()
                 : Lebenskostenregeln.Posten(GuthabenEtsCents, false, Umstand);
             return GefahrenAts
