@@ -72,8 +72,11 @@ public static partial class Kartenkennung
     /// <summary>Die Fassung einer Erweiterung aus dem ersten passenden Archivnamen, etwa „2.14"; leer, wenn keine gefunden wird.</summary>
     public static string Version(IEnumerable<string> archive, string kennung)
     {
+        bool bekannt = Erweiterungen.Any(e => e.Token.Equals(kennung, StringComparison.OrdinalIgnoreCase));
         foreach (string archiv in archive)
-            if (archiv.Contains(kennung.Split('-')[0], StringComparison.OrdinalIgnoreCase))
+            if (bekannt
+                ? string.Equals(TokenVon(archiv), kennung, StringComparison.OrdinalIgnoreCase)
+                : archiv.Contains(kennung.Split('-')[0], StringComparison.OrdinalIgnoreCase))
             {
                 // Takes the first "v" followed by digits anywhere in the name.
                 Match m = Fassung().Match(archiv);
@@ -86,6 +89,10 @@ public static partial class Kartenkennung
             }
         return "";
     }
+
+    // The token of the first extension whose prefix matches the archive name, as in Karten; null if none does.
+    private static string TokenVon(string archiv) =>
+        Erweiterungen.FirstOrDefault(e => e.Anfang.Any(anfang => archiv.StartsWith(anfang, StringComparison.OrdinalIgnoreCase))).Token;
 
     // „213" wird zu „2.13"; kürzere Ziffernfolgen bleiben, wie sie sind
     private static string Zerlege(string ziffern) =>
