@@ -162,4 +162,12 @@ public class ShellZielTests
 
 		Assert.Equal("Trag Tag, Monat, Jahr und Uhrzeit ein.", ziele.Fristvorschau);
 	}
+
+	/// <summary>Ein Topf von 100 € geht nach Anteil an die Fahrer mit Beitrag; Claras Verlust (−200 €) macht die Anteile der anderen nicht größer, zusammen bleibt es der Topf.</summary>
+	[Fact]
+	public void Zieltopf_zahlt_trotz_Verlust_eines_Fahrers_nur_den_Topf_aus()
+	{
+		Zielbeitrag[] beitraege = [new(1, "Anna", "", 30_000, 1), new(2, "Ben", "", 10_000, 1), new(3, "Clara", "", -20_000, 1)];
+		Assert.Equal([(1, 7_500L), (2, 2_500L)], Zielregeln.Verteile(Bonusart.TopfNachAnteil, 100, beitraege));
+	}
 }

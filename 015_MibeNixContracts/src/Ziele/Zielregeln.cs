@@ -138,9 +138,9 @@ public static class Zielregeln
     public static IReadOnlyList<(int UserId, long Cents)> Verteile(Bonusart art, decimal wert,
         IReadOnlyList<Zielbeitrag> beitraege, Zielart zielart = Zielart.Geld)
     {
-        // The total includes every entry, including non-positive ones, so it is the base that
+        // The total counts only positive entries, so it is the base that
         // shares of the pot are measured against.
-        var gesamt = beitraege.Sum(b => b.Cents);
+        var gesamt = beitraege.Sum(b => Math.Max(0L, b.Cents));
         return beitraege
             .Select(b => (UserId: b.UserId, Wert: Bonus(art, wert, b.Cents, gesamt, zielart)))
             .Where(paar => paar.Wert > 0)

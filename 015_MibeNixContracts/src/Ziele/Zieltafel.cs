@@ -90,6 +90,6 @@ namespace MibeNix.Contracts.Ziele
         }
 
         /// <summary>Der Bonus, den der eigene Beitrag nach den Regeln des Ziels erwarten lässt.</summary>
-        public decimal Erwarteter => Zielregeln.Bonus(Ziel.Bonusart, Ziel.Bonuswert, EigenerBeitragCents, Beitraege.Sum(b => b.Cents), Ziel.Art) / 100m;
+        public decimal Erwarteter => Zielregeln.Bonus(Ziel.Bonusart, Ziel.Bonuswert, EigenerBeitragCents, Beitraege.Sum(b => Math.Max(0L, b.Cents)), Ziel.Art) / 100m;
     }
 }
