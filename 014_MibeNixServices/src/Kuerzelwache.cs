@@ -49,7 +49,7 @@ public sealed class Kuerzelwache : IDisposable
     {
         // Releases the old shortcut first, so a rejected new one leaves no shortcut registered
         // rather than keeping the old one.
-        Melde_ab();
+        MeldeAb();
         if (!Tastenkuerzelregeln.Gueltig(kuerzel)) return false;
 
         var taste = Windowstaste(kuerzel.Taste);
@@ -62,7 +62,7 @@ public sealed class Kuerzelwache : IDisposable
                    | (kuerzel.Alt ? ModAlt : 0)
                    | (kuerzel.Umschalt ? ModUmschalt : 0);
         // Fails if another program already holds the combination. _angemeldet then stays false, so
-        // Melde_ab skips the unregister.
+        // MeldeAb skips the unregister.
         _angemeldet = RegisterHotKey(_fenster, Kennung, zusatz, vk);
         return _angemeldet;
     }
@@ -85,7 +85,7 @@ public sealed class Kuerzelwache : IDisposable
         return 0;
     }
 
-    void Melde_ab()
+    void MeldeAb()
     {
         if (!_angemeldet) return;
         UnregisterHotKey(_fenster, Kennung);
@@ -94,7 +94,7 @@ public sealed class Kuerzelwache : IDisposable
 
     public void Dispose()
     {
-        Melde_ab();
+        MeldeAb();
         // The shortcut is unregistered while the hook can still receive messages, then the hook is
         // removed.
         _quelle?.RemoveHook(AufNachricht);

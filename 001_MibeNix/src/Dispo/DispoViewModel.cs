@@ -347,7 +347,7 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
         await _dlcReihe.WaitAsync();
         try
         {
-            await Fuehre_aus(
+            await FuehreAusAsync(
                 () => Api.DispodlcSchaltenAsync(new Kartendlcwunsch(spiel, schluessel, an)),
                 an ? Uebersetzung.Text("Aufträge in diesem DLC werden wieder angeboten.")
                    : Uebersetzung.Text("Aufträge in diesem DLC werden nicht mehr angeboten."),
@@ -1090,7 +1090,7 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
     [RelayCommand]
     private Task ZuteilungEntfernenAsync(Trailerzeile zeile)
         => zeile.Auftrag is { } auftrag
-            ? Fuehre_aus(() => Api.FahrauftragZuteilungEntfernenAsync(auftrag.Id, zeile.FahrerId),
+            ? FuehreAusAsync(() => Api.FahrauftragZuteilungEntfernenAsync(auftrag.Id, zeile.FahrerId),
                 Uebersetzung.Text("{0} ist vom Auftrag abgezogen.", zeile.Kennzeichen))
             : Task.CompletedTask;
 
@@ -1127,7 +1127,7 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
 
         // Assigning comes first, because the stages are saved for the pair of job and driver that
         // this assignment creates.
-        return Fuehre_aus(async () =>
+        return FuehreAusAsync(async () =>
         {
             await Api.FahrauftragZuteilenAsync(ziel.Auftrag.Id, fahrer, ziel.Zeile.AnhaengerId);
             return await Api.FahrauftragEtappenAsync(ziel.Auftrag.Id, fahrer, new Etappenplanwunsch(plan));
@@ -1138,7 +1138,7 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
     [RelayCommand]
     private Task ZuladenAsync(Zuladeknopf? knopf)
         => knopf?.Glied.Etappe is { } etappe
-            ? Fuehre_aus(() => Api.FrachtZuladenAsync(knopf.Auftrag.Id, etappe.Id),
+            ? FuehreAusAsync(() => Api.FrachtZuladenAsync(knopf.Auftrag.Id, etappe.Id),
                 Uebersetzung.Text("{0}, {1:N1} t dazugeladen. Beides fährt in einer Fahrt.", knopf.Auftrag.Fracht, knopf.Tonnen))
             : Task.CompletedTask;
 
@@ -1148,7 +1148,7 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
     {
         if (glied?.Eigen is { } leerfahrt)
         {
-            return Fuehre_aus(() => Api.LeerfahrtLoeschenAsync(leerfahrt.Id),
+            return FuehreAusAsync(() => Api.LeerfahrtLoeschenAsync(leerfahrt.Id),
                 Uebersetzung.Text("Leerfahrt gelöscht, alles dahinter auch."));
         }
 
@@ -1195,7 +1195,7 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
                 return Task.CompletedTask;
             }
 
-            return Fuehre_aus(() => Api.LeerfahrtAnlegenAsync(new Leerfahrtwunsch(zeile.AnhaengerId, fahrer, knopf.Stadt, knopf.Firma)),
+            return FuehreAusAsync(() => Api.LeerfahrtAnlegenAsync(new Leerfahrtwunsch(zeile.AnhaengerId, fahrer, knopf.Stadt, knopf.Firma)),
                 Uebersetzung.Text("Leerfahrt zur Niederlassung {0} eingeplant.", knopf.Ziel.Ort));
         }
 
@@ -1225,7 +1225,7 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
             return Task.CompletedTask;
         }
 
-        return Fuehre_aus(async () =>
+        return FuehreAusAsync(async () =>
         {
             await Api.FahrauftragZuteilenAsync(auftrag.Id, neuerFahrer, zeile.AnhaengerId);
             return await Api.FahrauftragEtappenAsync(auftrag.Id, neuerFahrer, new Etappenplanwunsch([leer]));
@@ -1289,9 +1289,9 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
             return;
         }
 
-        await Fuehre_aus(() => Api.EigenfrachtAnlegenAsync(new Frachtabhierwunsch(auswahl.AnhaengerId, fahrer, start.Firma, ladung.Fracht, ziel.Stadt, firma)),
+        await FuehreAusAsync(() => Api.EigenfrachtAnlegenAsync(new Frachtabhierwunsch(auswahl.AnhaengerId, fahrer, start.Firma, ladung.Fracht, ziel.Stadt, firma)),
             Uebersetzung.Text("{0} nach {1} angehängt. Weiter geht es ab dort.", ladung.Fracht, Disporegeln.Ort(ziel.Stadt, firma)));
-        // Fuehre_aus reports failures only through the message, so this flag is the only sign that
+        // FuehreAusAsync reports failures only through the message, so this flag is the only sign that
         // the request failed.
         if (MeldungIstFehler)
         {
@@ -1349,7 +1349,7 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
            && zeile.Rueckstart is { } start
            && zeile.Rueckladung is { } ladung
            && zeile.Rueckziel is { } ziel
-            ? Fuehre_aus(() => Api.RueckfrachtAnlegenAsync(auswahl.HinId, new Rueckfrachtwunsch(zeile.AnhaengerId, start.Firma, ladung.Fracht, ziel)),
+            ? FuehreAusAsync(() => Api.RueckfrachtAnlegenAsync(auswahl.HinId, new Rueckfrachtwunsch(zeile.AnhaengerId, start.Firma, ladung.Fracht, ziel)),
                 Uebersetzung.Text("Rückfracht {0} nach {1} angelegt. Sie steht oben in der Zielliste.", ladung.Fracht, Stadtanzeige.Name(auswahl.NachStadt)))
             : Task.CompletedTask;
 
@@ -1404,11 +1404,11 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
             return Task.CompletedTask;
         }
 
-        return Fuehre_aus(async () =>
+        return FuehreAusAsync(async () =>
         {
             await Api.FahrzeugZuweisenAsync(new Fahrzeugzuweisung(zeile.AnhaengerId, true, neu));
             // The assignment answer is not a dispo view, so the view is loaded again in the same
-            // action for Fuehre_aus to take over.
+            // action for FuehreAusAsync to take over.
             return await Api.DispoAsync();
         },
         neu is null
@@ -1453,20 +1453,20 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
             return Task.CompletedTask;
         }
 
-        return Fuehre_aus(() => Api.FahrauftragEtappenAsync(auftrag.Id, fahrerId, new Etappenplanwunsch(plan)), erfolg);
+        return FuehreAusAsync(() => Api.FahrauftragEtappenAsync(auftrag.Id, fahrerId, new Etappenplanwunsch(plan)), erfolg);
     }
 
     /// <summary>Verschiebt den Termin des Auftrags, der Preis sinkt dabei.</summary>
     [RelayCommand]
     private Task AufschiebenAsync(Planungszeile zeile)
-        => Fuehre_aus(() => Api.FahrauftragAufschiebenAsync(zeile.Id, zeile.AufschubTage),
+        => FuehreAusAsync(() => Api.FahrauftragAufschiebenAsync(zeile.Id, zeile.AufschubTage),
         Uebersetzung.Text("Termin verschoben auf den {0:dd.MM.yyyy}. Der Preis ist um {1} gesunken.", zeile.NeuerTermin, zeile.Vertrag.Aufschubabzugtext),
         Recht.DetailplanungAendern);
 
     /// <summary>Löscht den Auftrag, mit Strafe, wenn schon eine Fahrt gefahren ist.</summary>
     [RelayCommand]
     private Task LoeschenAsync(Planungszeile zeile)
-        => Fuehre_aus(() => Api.FahrauftragAbbrechenAsync(zeile.Id),
+        => FuehreAusAsync(() => Api.FahrauftragAbbrechenAsync(zeile.Id),
             zeile.Vertrag.Loeschstrafe > 0
                 ? Uebersetzung.Text("Fracht gelöscht. {0} Strafe wurden aus der Kasse abgebucht.", zeile.Vertrag.Loeschstrafetext)
                 : Uebersetzung.Text("Fahrauftrag gelöscht."),
@@ -1499,9 +1499,9 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
         // The whole tonnage is taken without a part amount, and any smaller amount is sent as a
         // part.
         return teil == angebot.Tonnen
-            ? Fuehre_aus(() => Api.AngebotUebernehmenAsync(angebot.Id), Uebersetzung.Text("Fracht geholt. Sie steht in der Auftragsplanung, dort teilst du Fahrer und Anhänger zu."),
+            ? FuehreAusAsync(() => Api.AngebotUebernehmenAsync(angebot.Id), Uebersetzung.Text("Fracht geholt. Sie steht in der Auftragsplanung, dort teilst du Fahrer und Anhänger zu."),
                 Recht.AuftragholeInFremden)
-            : Fuehre_aus(() => Api.AngebotUebernehmenAsync(angebot.Id, teil), Uebersetzung.Text("{0:0.#} t von {1:0.#} t geholt. Der Rest bleibt im Frachtmarkt. Die Fracht steht in der Auftragsplanung.", teil, angebot.Tonnen),
+            : FuehreAusAsync(() => Api.AngebotUebernehmenAsync(angebot.Id, teil), Uebersetzung.Text("{0:0.#} t von {1:0.#} t geholt. Der Rest bleibt im Frachtmarkt. Die Fracht steht in der Auftragsplanung.", teil, angebot.Tonnen),
                 Recht.AuftragholeInFremden);
     }
 
@@ -1510,7 +1510,7 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
     private bool _arbeitet;
 
     /// <summary>Führt die Aktion aus und zeigt das Ergebnis.</summary>
-    private async Task Fuehre_aus(Func<Task<Dispoansicht>> aktion, string erfolg, Recht recht = Recht.DetailplanungAendern)
+    private async Task FuehreAusAsync(Func<Task<Dispoansicht>> aktion, string erfolg, Recht recht = Recht.DetailplanungAendern)
     {
         // The old message is cleared at the start, so a failure never shows next to an earlier
         // success.
