@@ -544,9 +544,9 @@ public static class Frachtleger
     {
         // The whole row is read at once. Empty entries are skipped.
         byte[] eintraege = Linienleger.Lies(zugriff, reihe.Anfang, reihe.Anzahl * FeldAnzahl);
-        for (int vari = 0; vari < reihe.Anzahl; vari++)
+        for (int i = 0; i < reihe.Anzahl; i++)
         {
-            long adr = BitConverter.ToInt64(eintraege, vari * FeldAnzahl);
+            long adr = BitConverter.ToInt64(eintraege, i * FeldAnzahl);
             if (adr != 0 && Text(zugriff, adr + FrachtKuerzel) == token)
             {
 				return adr;

@@ -15,18 +15,18 @@ public sealed partial class Buslinienbereich : ObservableObject
 {
     /// <summary>
     /// Only talks to the server for lists and changes; placing a route into the game goes through
-    /// awy instead.
+    /// _leger instead.
     /// </summary>
-    private readonly ApiClient awx;
+    private readonly ApiClient _api;
     /// <summary>
     /// May be null, in which case KannInsSpiel is false and InsSpielAsync does nothing.
     /// </summary>
-    private readonly ILinienleger? awy;
+    private readonly ILinienleger? _leger;
 
     public Buslinienbereich(ApiClient api, ILinienleger? leger = null)
     {
-        awx = api;
-        awy = leger;
+        _api = api;
+        _leger = leger;
         spielmeldung = "";
         Linien = [];
         Fahrer = [];
@@ -39,7 +39,7 @@ public sealed partial class Buslinienbereich : ObservableObject
     }
 
     /// <summary>Nur mit einem Leger lässt sich eine Linie ins Spiel legen.</summary>
-    public bool KannInsSpiel => awy is not null;
+    public bool KannInsSpiel => _leger is not null;
 
     /// <summary>Von leer auf etwas schaltet sich die Kachel dazu ein.</summary>
     public bool HatSpielmeldung => Spielmeldung.Length > 0;
@@ -54,7 +54,7 @@ public sealed partial class Buslinienbereich : ObservableObject
     private async Task InsSpielAsync(Buslinienplan? linie)
     {
         // A null route or no placer returns silently without touching Spielmeldung.
-        if (awy is null || linie is null)
+        if (_leger is null || linie is null)
         {
             return;
         }
@@ -79,7 +79,7 @@ public sealed partial class Buslinienbereich : ObservableObject
         {
             // The placer's returned text replaces the waiting message; only ApiException is turned
             // into a message, other exceptions still pass through finally.
-            Spielmeldung = await awy.LegeAsync(linie);
+            Spielmeldung = await _leger.LegeAsync(linie);
         }
         catch (ApiException e)
         {
@@ -208,12 +208,12 @@ public sealed partial class Buslinienbereich : ObservableObject
         Fehler = "";
         try
         {
-            Ersetze(Linien, await awx.BuslinienAsync());
+            Ersetze(Linien, await _api.BuslinienAsync());
             // Cities are fetched only once per instance; later loads keep the sorted list.
             if (Staedte.Count == 0)
             {
                 // Sorted with the current culture, ignoring case.
-                Ersetze(Staedte, (await awx.BusstaedteAsync()).Order(StringComparer.Create(System.Globalization.CultureInfo.CurrentCulture, true)));
+                Ersetze(Staedte, (await _api.BusstaedteAsync()).Order(StringComparer.Create(System.Globalization.CultureInfo.CurrentCulture, true)));
             }
         }
         catch (ApiException e)
@@ -289,7 +289,7 @@ public sealed partial class Buslinienbereich : ObservableObject
         {
             // The stops are copied into a new array, so clearing Halte afterwards does not empty
             // the request; the server's reply replaces the whole list.
-            Ersetze(Linien, await awx.BuslinieAnlegenAsync(new Buslinienwunsch(fahrer, von, nach, Tage, Notiz, [.. Halte])));
+            Ersetze(Linien, await _api.BuslinieAnlegenAsync(new Buslinienwunsch(fahrer, von, nach, Tage, Notiz, [.. Halte])));
             // Note and stops are cleared only on success, so a failed request keeps the input for
             // another try.
             Notiz = "";
@@ -316,7 +316,7 @@ public sealed partial class Buslinienbereich : ObservableObject
         {
             // The server returns the remaining routes, which replace the local list instead of
             // removing one item.
-            Ersetze(Linien, await awx.BuslinieLoeschenAsync(linie.Id));
+            Ersetze(Linien, await _api.BuslinieLoeschenAsync(linie.Id));
         }
         catch (ApiException e)
         {

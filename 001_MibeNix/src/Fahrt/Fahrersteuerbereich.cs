@@ -79,18 +79,18 @@ public sealed partial class Fahrersteuerbereich : ObservableObject
     {
         get
         {
-            var bu = Stand?.Gebucht;
+            var gebucht = Stand?.Gebucht;
             // Without a loaded state there are no booked amounts, and the hint stays empty rather
             // than showing zeros.
-            if (bu is null) return "";
+            if (gebucht is null) return "";
             return Uebersetzung.Text(
                 "In deinen Buchungen steht: Führerschein {0}, LKW (Kauf verteilt auf 3 Jahre) {1}, " +
                 "Versicherung {2}, Werkstatt {3}, Sprit {4}. Gib nicht mehr an, sonst gibt es eine Strafe.",
-                MibeNix.Contracts.Finanzen.Fahrersteuerregeln.Euro(bu.FuehrerscheinCents),
-                MibeNix.Contracts.Finanzen.Fahrersteuerregeln.Euro(bu.LkwCents),
-                MibeNix.Contracts.Finanzen.Fahrersteuerregeln.Euro(bu.VersicherungCents),
-                MibeNix.Contracts.Finanzen.Fahrersteuerregeln.Euro(bu.WerkstattCents),
-                MibeNix.Contracts.Finanzen.Fahrersteuerregeln.Euro(bu.SpritCents));
+                MibeNix.Contracts.Finanzen.Fahrersteuerregeln.Euro(gebucht.FuehrerscheinCents),
+                MibeNix.Contracts.Finanzen.Fahrersteuerregeln.Euro(gebucht.LkwCents),
+                MibeNix.Contracts.Finanzen.Fahrersteuerregeln.Euro(gebucht.VersicherungCents),
+                MibeNix.Contracts.Finanzen.Fahrersteuerregeln.Euro(gebucht.WerkstattCents),
+                MibeNix.Contracts.Finanzen.Fahrersteuerregeln.Euro(gebucht.SpritCents));
         }
     }
 

@@ -11,7 +11,7 @@ public sealed partial class Naviteil : ObservableObject
     /// <summary>
     /// Bemerkt Änderungen.
     /// </summary>
-    private readonly Action gaendert;
+    private readonly Action geaendert;
 
     /// <summary>
     /// Baut das Teil.
@@ -24,7 +24,7 @@ public sealed partial class Naviteil : ObservableObject
     {
         // The callback is stored without a check and runs on every change of An, so a null value
         // fails only at the first change.
-        this.gaendert = geaendert;
+        this.geaendert = geaendert;
         this.Schluessel = schluessel;
         this.Name = name;
         // Sets the field, not the generated An property, so building the part never calls
@@ -52,5 +52,5 @@ public sealed partial class Naviteil : ObservableObject
     /// Bemerkt, dass die Auswahl geändert wurde.
     /// </summary>
     /// <param name="value">Ob es angezeigt wird.</param>
-    partial void OnAnChanged(bool value) => this.gaendert();
+    partial void OnAnChanged(bool value) => this.geaendert();
 }

@@ -16,7 +16,7 @@ namespace MibeNix.Fahrt;
 /// </summary>
 public sealed partial class Privatlkwbereich : ObservableObject
 {
-    private readonly IDashboardquelle bew;
+    private readonly IDashboardquelle _quelle;
 
     [ObservableProperty] private bool _geladen;
     [ObservableProperty] [NotifyPropertyChangedFor(nameof(HatFehler))] private string _fehler = "";
@@ -29,7 +29,7 @@ public sealed partial class Privatlkwbereich : ObservableObject
 
     public Privatlkwbereich(IDashboardquelle quelle)
     {
-        bew = quelle;
+        _quelle = quelle;
         Eigene = new ObservableCollection<Privatwagenzeile>();
         Katalog = new ObservableCollection<Privatkatalogwagen>();
         Darlehen = new ObservableCollection<Lkwdarlehen>();
@@ -118,9 +118,9 @@ public sealed partial class Privatlkwbereich : ObservableObject
     {
         // The state is taken over before the vehicle allowance is fetched, so the lists already
         // show while the second call is still pending.
-        Privatlkwstand? stand = await bew.PrivatlkwAsync();
+        Privatlkwstand? stand = await _quelle.PrivatlkwAsync();
         Uebernimm(stand);
-        Fahrzeuggeldstand? f = await bew.FahrzeuggeldAsync();
+        Fahrzeuggeldstand? f = await _quelle.FahrzeuggeldAsync();
         // Setting this raises the four allowance properties; ZeigeFahrzeuggeldmonat also depends
         // on KeinLkw, which is why Uebernimm raises it separately.
         Fahrzeuggeld = f;
@@ -184,7 +184,7 @@ public sealed partial class Privatlkwbereich : ObservableObject
         return wagen is null
             ? Task.CompletedTask
             : FuehreAusAsync(
-                () => bew.KaufeLkwAsync(wagen.Id),
+                () => _quelle.KaufeLkwAsync(wagen.Id),
                 () =>
                 {
                     // Only after a successful purchase are the question closed and the selection
@@ -202,7 +202,7 @@ public sealed partial class Privatlkwbereich : ObservableObject
         return wagen is null
             ? Task.CompletedTask
             : FuehreAusAsync(
-                () => bew.KaufeLkwAsync(wagen.Id, default, true),
+                () => _quelle.KaufeLkwAsync(wagen.Id, default, true),
                 () =>
                 {
                     FragtKauf = false;
@@ -212,23 +212,23 @@ public sealed partial class Privatlkwbereich : ObservableObject
 
     /// <summary>Wählt einen Eigenen als den gefahrenen oder schaltet ihn wieder ab.</summary>
     public Task SchalteAsync(Privatwagen wagen, bool aktiv)
-        => FuehreAusAsync(() => bew.SchalteLkwAsync(wagen.Id, aktiv));
+        => FuehreAusAsync(() => _quelle.SchalteLkwAsync(wagen.Id, aktiv));
 
     /// <summary>Versichert den Wagen.</summary>
     public Task VersichereAsync(Privatwagen wagen)
-        => FuehreAusAsync(() => bew.VersichereLkwAsync(wagen.Id));
+        => FuehreAusAsync(() => _quelle.VersichereLkwAsync(wagen.Id));
 
     /// <summary>Verkauft den Wagen.</summary>
     public Task VerkaufeAsync(Privatwagen wagen)
-        => FuehreAusAsync(() => bew.VerkaufeLkwAsync(wagen.Id));
+        => FuehreAusAsync(() => _quelle.VerkaufeLkwAsync(wagen.Id));
 
     /// <summary>Lässt den Wagen reparieren.</summary>
     public Task RepariereAsync(Privatwagen wagen)
-        => FuehreAusAsync(() => bew.RepariereLkwAsync(wagen.Id));
+        => FuehreAusAsync(() => _quelle.RepariereLkwAsync(wagen.Id));
 
     /// <summary>Lässt den Wagen in der gewählten Werkstatt reparieren.</summary>
     public Task RepariereInAsync(Privatwagen wagen, Privatwerkstatt werkstatt)
-        => FuehreAusAsync(() => bew.RepariereLkwInAsync(wagen.Id, werkstatt.NiederlassungId));
+        => FuehreAusAsync(() => _quelle.RepariereLkwInAsync(wagen.Id, werkstatt.NiederlassungId));
 
     /// <summary>
     /// Ruft eine Aktion des Dienstes auf und übernimmt den neuen Stand oder zeigt den Fehler.

@@ -22,7 +22,7 @@ namespace MibeNix.Finanzen
 
         public Steuerbereich(ApiClient api)
         {
-            awt = api;
+            _api = api;
             _fehler = "";
             Uebungsmonate = [.. Steuerregeln.Uebungsmonate(System.DateTime.UtcNow).Select(monat => new Monatswahl(monat, Steuerregeln.Monatsname(monat)))];
             _umsatzEingabe = "";
@@ -33,12 +33,12 @@ namespace MibeNix.Finanzen
             _vergleich = [];
         }
 
-        private ApiClient awt;
+        private ApiClient _api;
         /// <summary>
         /// Requests go through a company-specific client when a company is set, otherwise through
         /// the plain one.
         /// </summary>
-        private ApiClient Api => _firma is { } art ? awt.Fuer(art) : awt;
+        private ApiClient Api => _firma is { } art ? _api.Fuer(art) : _api;
         public async Task ZeigeAsync(bool ats, Firmenart? firma = null)
         {
             // Picks the default practice month only once; a month already chosen survives later

@@ -44,8 +44,8 @@ public sealed partial class SpeditionViewModel : ObservableObject, ISeitenabschi
         Standorte.Verlasse();
         // Unsubscribing matters because Standorte can be swapped and would otherwise keep this
         // page alive.
-        if (Standorte is INotifyPropertyChanged alt2)
-            alt2.PropertyChanged -= AufStandorte;
+        if (Standorte is INotifyPropertyChanged alt)
+            alt.PropertyChanged -= AufStandorte;
         Wartung.Verlasse();
         // The frame also leaves both company parts.
         foreach (var teil in Teile)

@@ -140,25 +140,25 @@ public sealed partial class AdminpanelViewModel : ObservableObject
                     await _api.AdminFirmaAendernAsync(seite.Id, niederlassung.Zeile.Id, firma.Kennung);
                     Meldung = $"Die Niederlassung in {niederlassung.Stadt} hat jetzt die Firma {firma.Name}.";
                     break;
-                case Firmendialog.Ausbauten when _dialogNiederlassung is { } nd:
+                case Firmendialog.Ausbauten when _dialogNiederlassung is { } niederlassung:
                     if (!LiesGanz(AusbauLkw, out var neuLkw) || !LiesGanz(AusbauAnhaenger, out var neuAnhaenger)
                         || !LiesGanz(AusbauWerkstatt, out var neuWerkstatt) || !LiesGanz(AusbauLager, out var neuLager))
                     {
                         DialogFehler = "Bitte in jedes Feld eine Zahl eintragen.";
                         return;
                     }
-                    await _api.SpeditionAusbautenAsync(seite.Id, nd.Zeile.Id,
+                    await _api.SpeditionAusbautenAsync(seite.Id, niederlassung.Zeile.Id,
                         new Ausbaukorrektur(neuLkw, neuAnhaenger, neuWerkstatt, neuLager, AusbauTank, grund));
-                    Meldung = "Ausbauten in " + nd.Stadt + " korrigiert.";
+                    Meldung = "Ausbauten in " + niederlassung.Stadt + " korrigiert.";
                     break;
-                case Firmendialog.Kennzeichen when _dialogFahrzeug is { } nbz:
+                case Firmendialog.Kennzeichen when _dialogFahrzeug is { } fahrzeug:
                     if (!Kennzeichenregeln.KennzeichenTaugt(DialogKennzeichen))
                     {
                         DialogFehler = "Das Kennzeichen darf höchstens 16 Zeichen haben.";
                         return;
                     }
-                    await _api.AdminKennzeichenAsync(nbz.Fahrzeug.Id,
-                        new Kennzeichenwunsch(nbz.IstAnhaenger, DialogKennzeichen!.Trim(), grund));
+                    await _api.AdminKennzeichenAsync(fahrzeug.Fahrzeug.Id,
+                        new Kennzeichenwunsch(fahrzeug.IstAnhaenger, DialogKennzeichen!.Trim(), grund));
                     Meldung = "Kennzeichen geändert.";
                     break;
                 case Firmendialog.Werkstatt when _dialogFahrzeug is { } fahrzeug:
