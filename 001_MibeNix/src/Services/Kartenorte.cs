@@ -17,12 +17,12 @@ namespace MibeNix.Services
         public string Anzeige { get; init; } = "";
 
         /// <summary>Ob die Firma ein Bild hat, das die Karte zeigen kann.</summary>
-        public static bool SpuerHier(Firmenort ort) => !string.IsNullOrEmpty(ort.Bild);
+        public static bool HatBild(Firmenort ort) => !string.IsNullOrEmpty(ort.Bild);
     }
     public sealed record Kartenpunkt(string Typ, string Name, string Bild, float X, float Z)
     {
         /// <summary>Ob der Punkt ein Bild hat, das die Karte zeigen kann.</summary>
-        public static bool SpuerHier(Kartenpunkt punkt) => !string.IsNullOrEmpty(punkt.Bild);
+        public static bool HatBild(Kartenpunkt punkt) => !string.IsNullOrEmpty(punkt.Bild);
     }
     /// <summary>
     /// One branch location on the map; Eintraege lists the branches at that point.

@@ -53,12 +53,12 @@ public sealed partial class PausenleisteViewModel : ObservableObject
         _telemetrie = telemetrie;
         // Both events may fire off the UI thread; Aufs posts the work back before bound properties
         // change.
-        _steuerung.Gewechselt += () => Aufs(Erneuere);
-        _telemetrie.Geaendert += (_) => Aufs(PruefeSpiel);
+        _steuerung.Gewechselt += () => AufOberflaeche(Erneuere);
+        _telemetrie.Geaendert += (_) => AufOberflaeche(PruefeSpiel);
         Erneuere();
     }
 
-    private void Aufs(System.Action tue)
+    private void AufOberflaeche(System.Action tue)
     {
         // With no captured context the action runs at once on the calling thread.
         if (_oberflaeche == null) { tue(); return; }

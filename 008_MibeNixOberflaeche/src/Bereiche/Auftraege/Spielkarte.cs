@@ -584,8 +584,8 @@ public partial class Spielkarte : UserControl
             Flaeche.Starte(wurzel, blatt.Grenzen.MaxZoom, blatt.Grenzen, Schichten(blatt.Aufbau, aus));
             Flaeche.SetzeStaedte(blatt.Orte.Where(Sammelortschlichter).Select(o => new Kartenort(o.Name, o.X, o.Z)));
             Flaeche.SetzeSymbole(wurzel,
-                blatt.Firmen.Where(Firmenort.SpuerHier).Select(f => new Kartensymbol("Company", f.Bild, f.X, f.Z))
-                .Concat(blatt.Punkte.Where(Kartenpunkt.SpuerHier).Select(p => new Kartensymbol(p.Typ, p.Bild, p.X, p.Z))));
+                blatt.Firmen.Where(Firmenort.HatBild).Select(f => new Kartensymbol("Company", f.Bild, f.X, f.Z))
+                .Concat(blatt.Punkte.Where(Kartenpunkt.HatBild).Select(p => new Kartensymbol(p.Typ, p.Bild, p.X, p.Z))));
 
             await SetzeHaeuserAsync(blatt, spiel);
 
