@@ -22,14 +22,14 @@ public sealed partial class ApiClient
             : $"api/dispo/angebote/{id}/uebernehmen?{Schlank}",
             new { }, ct);
 
-    /// <summary>DLC-Kartenkauf (§24.2): ein freier eigener Slot der
+    /// <summary>DLC-Kartenkauf: ein freier eigener Slot der
     /// eingeplanten Karte/Serie; kostet eine Firmenbörsenbuchung.</summary>
     public Task<Dispoansicht> DispodlcSchaltenAsync(Kartendlcwunsch wunsch,
         CancellationToken ct = default)
         => PostAsync<Kartendlcwunsch, Dispoansicht>(
             $"api/dispo/dlcs?{Schlank}", wunsch, ct);
 
-    /// <summary>Spielstreckenmeldung (§24.1): eigene Spielstrecken, als
+    /// <summary>Spielstreckenmeldung: eigene Spielstrecken, als
     /// Dispoplan-Punkte erkannt; der Dispoplan der Antwort ist der eigene.</summary>
     public Task<Spielstreckenantwort> SpielstreckenMeldenAsync(
         Spielstreckenmeldung meldung, CancellationToken ct = default)
@@ -65,16 +65,16 @@ public sealed partial class ApiClient
         CancellationToken ct = default)
         => GetAsync<Stadtkuerzel[]>($"api/dispo/stadtkuerzel?spiel={spiel}", ct);
 
-    /// <summary>Spielstands-Auftrag einer Etappe (§24.5b).</summary>
+    /// <summary>Spielstands-Auftrag einer Etappe.</summary>
     public Task<Spielstandauftrag> EtappeSpielstandAsync(int id,
         CancellationToken ct = default)
         => GetAsync<Spielstandauftrag>($"api/dispo/etappen/{id}/spielstand", ct);
 
-    /// <summary>Spielstand-Paket alles Anstehenden (§24.5c/#269).</summary>
+    /// <summary>Spielstand-Paket alles Anstehenden.</summary>
     public Task<Spielstandpaket> MeinSpielstandAsync(CancellationToken ct = default)
         => GetAsync<Spielstandpaket>("api/dispo/meinplan/spielstand", ct);
 
-    /// <summary>Etappenbeginn als eigenständige Meldung (§24.5c/#270).</summary>
+    /// <summary>Etappenbeginn als eigenständige Meldung.</summary>
     public async Task EtappeBeginnenAsync(int id, Etappenbeginn beginn,
         CancellationToken ct = default)
     {
@@ -88,46 +88,46 @@ public sealed partial class ApiClient
         await PruefeAsync(antwort, ct);
     }
 
-    /// <summary>Ankunftsmeldung (§24.5c/#271).</summary>
+    /// <summary>Ankunftsmeldung.</summary>
     public Task<Ankunftsergebnis> AnkunftMeldenAsync(int id,
         Ankunftsmeldung meldung, CancellationToken ct = default)
         => PostAsync<Ankunftsmeldung, Ankunftsergebnis>(
             $"api/dispo/etappen/{id}/ankunft", meldung, ct);
 
-    /// <summary>„Fracht ab hier" (§24.5c/#273).</summary>
+    /// <summary>„Fracht ab hier".</summary>
     public Task<Frachtabhier> FrachtAbHierAsync(int anhaengerId,
         CancellationToken ct = default)
         => GetAsync<Frachtabhier>($"api/dispo/eigenfracht/{anhaengerId}", ct);
 
-    /// <summary>Eigenfracht anlegen (§24.5c/#273);
+    /// <summary>Eigenfracht anlegen;
     /// markt=nein für Mitspieler.</summary>
     public Task<Dispoansicht> EigenfrachtAnlegenAsync(Frachtabhierwunsch wunsch,
         CancellationToken ct = default)
         => PostAsync<Frachtabhierwunsch, Dispoansicht>(
             $"api/dispo/eigenfracht?{Schlank}", wunsch, ct);
 
-    // --- Leerfahrten (§24.4d/#278, §24.5e/#532) --------------------------
+    // --- Leerfahrten --------------------------
 
-    /// <summary>Rückfracht-Auswahl nach Etappenende (§24.5e/#535).</summary>
+    /// <summary>Rückfracht-Auswahl nach Etappenende.</summary>
     public Task<Rueckfrachtauswahl> RueckfrachtauswahlAsync(int id, int anhaengerId,
         CancellationToken ct = default)
         => GetAsync<Rueckfrachtauswahl>(
             $"api/dispo/{id}/rueckfracht/{anhaengerId}", ct);
 
-    /// <summary>Rückfracht annehmen oder Ausweichen (§24.5e/#535).</summary>
+    /// <summary>Rückfracht annehmen oder Ausweichen.</summary>
     public Task<Dispoansicht> RueckfrachtAnlegenAsync(int id, Rueckfrachtwunsch wunsch,
         CancellationToken ct = default)
         => PostAsync<Rueckfrachtwunsch, Dispoansicht>(
             $"api/dispo/{id}/rueckfracht?{Schlank}", wunsch, ct);
 
-    /// <summary>Leerfahrt anlegen (§24.5c/#278, §24.5e/#535).
+    /// <summary>Leerfahrt anlegen.
     /// markt=nein für Mitspieler.</summary>
     public Task<Dispoansicht> LeerfahrtAnlegenAsync(Leerfahrtwunsch wunsch,
         CancellationToken ct = default)
         => PostAsync<Leerfahrtwunsch, Dispoansicht>(
             "api/dispo/leerfahrten?markt=nein", wunsch, ct);
 
-    // --- Buslinien (§24.2, mit §24.6d synchronisiert) -------------------
+    // --- Buslinien -------------------
 
     public Task<Buslinienplan[]> BuslinienAsync(CancellationToken ct = default)
         => GetAsync<Buslinienplan[]>("api/dispo/buslinien", ct);
@@ -151,9 +151,9 @@ public sealed partial class ApiClient
         return await ReadAsync<Buslinienplan[]>(antwort, ct);
     }
 
-    // --- Leerfahrten (§24.5c/#279) --------------------------------------
+    // --- Leerfahrten --------------------------------------
 
-    /// <summary>Leerfahrt löschen (§24.5c/#279). markt=nein für Mitspieler.</summary>
+    /// <summary>Leerfahrt löschen. markt=nein für Mitspieler.</summary>
     public async Task<Dispoansicht> LeerfahrtLoeschenAsync(int id,
         CancellationToken ct = default)
     {
@@ -165,7 +165,7 @@ public sealed partial class ApiClient
         return await ReadAsync<Dispoansicht>(antwort, ct);
     }
 
-    /// <summary>Leerfahrt-Gegenstück von EtappeBeginnenAsync (#280).</summary>
+    /// <summary>Leerfahrt-Gegenstück von EtappeBeginnenAsync.</summary>
     public async Task LeerfahrtBeginnenAsync(int id, Etappenbeginn beginn,
         CancellationToken ct = default)
     {
@@ -177,7 +177,7 @@ public sealed partial class ApiClient
         await PruefeAsync(antwort, ct);
     }
 
-    /// <summary>Leerfahrt-Gegenstück von AnkunftMeldenAsync (#281).</summary>
+    /// <summary>Leerfahrt-Gegenstück von AnkunftMeldenAsync.</summary>
     public Task<Ankunftsergebnis> LeerfahrtAnkunftAsync(int id,
         Ankunftsmeldung meldung, CancellationToken ct = default)
         => PostAsync<Ankunftsmeldung, Ankunftsergebnis>(
