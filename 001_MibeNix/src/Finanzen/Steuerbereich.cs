@@ -262,8 +262,8 @@ namespace MibeNix.Finanzen
             }
             catch (ApiException fehler)
             {
-                // Only API errors are shown; network failures of the status load are not caught
-                // here.
+                // Network failures land here too: ApiClient.Send turns them into an ApiException
+                // ("offline" or "timeout").
                 Fehler = Klartext(fehler);
             }
         }

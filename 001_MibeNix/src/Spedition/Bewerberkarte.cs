@@ -18,7 +18,7 @@ public sealed partial class Bewerberkarte : ObservableObject
     public string Initialen => Namenskuerzel.Aus(Bewerber.Name);
     public string Erfahrungstext => Bewerber.Erfahrungstext;
     public string Fahrstiltext => Bewerber.Fahrstiltext;
-    /// <summary>Stufe der Fahrstilanzeige: 0 vorsichtig, 1 zügig, 2 rücksichtslos.</summary>
+    /// <summary>Stufe der Fahrstilanzeige: 0 rabiat, 1 normal, 2 vorsichtig.</summary>
     public int Fahrstilstufe => Namenskuerzel.Fahrstilstufe(Bewerber.Schadensneigung);
     public int Erfahrung => Bewerber.Erfahrung;
     public int Schadensneigung => Bewerber.Schadensneigung;

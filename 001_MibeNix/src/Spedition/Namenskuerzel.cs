@@ -18,7 +18,7 @@ public static class Namenskuerzel
     /// </summary>
     public static string Vorname(string name) => name.Split(' ', StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() ?? name;
 
-    /// <summary>Stufe wie in <see cref="Fahrstilbewertung"/>: vorsichtig 0, zügig 1, rücksichtslos 2.</summary>
+    /// <summary>Stufe wie in <see cref="MibeNix.Contracts.Jobs.Fahrerbewertung.Farbstufe"/>, je höher, desto sauberer: rabiat 0, normal 1, vorsichtig 2.</summary>
     public static int Fahrstilstufe(int schadensneigung) => schadensneigung switch
     {
         < 30 => 2,
