@@ -1447,9 +1447,9 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
     private Task SpeicherePlan(Fahrauftrag auftrag, int fahrerId, Etappenwunsch[] plan, string erfolg)
     {
         // A plan of more than 60 stages is refused here, before any request is sent.
-        if (plan.Length > 60)
+        if (plan.Length > Disporegeln.EtappenHoechstens)
         {
-            Fehler(Uebersetzung.Text("Mehr als {0} Fahrten gehen nicht.", 60));
+            Fehler(Uebersetzung.Text("Mehr als {0} Fahrten gehen nicht.", Disporegeln.EtappenHoechstens));
             return Task.CompletedTask;
         }
 
@@ -1541,7 +1541,7 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
                 "anhaenger_zu_lang" => ausfall.Message,
                 "ladung_vorbei" or "laeuft_schon" or "andere_strecke" or "anhaenger_voll" => Sammelladungsregeln.Fehlertext(ausfall.Code ?? ""),
                 "nicht_zugeteilt" => Uebersetzung.Text("Dieser Fahrer ist dem Auftrag nicht mehr zugeteilt."),
-                "zu_viele" => Uebersetzung.Text("Mehr als {0} Etappen gehen nicht.", 60),
+                "zu_viele" => Uebersetzung.Text("Mehr als {0} Etappen gehen nicht.", Disporegeln.EtappenHoechstens),
                 "etappe_ungueltig" => Uebersetzung.Text("Eine Etappe ist unvollständig oder überladen. Prüfe Start, Ziel und Tonnen."),
                 "falsche_strecke" => Uebersetzung.Text("Eine volle Fahrt muss genau die Strecke des Auftrags fahren."),
                 "falsches_leerziel" => Uebersetzung.Text("Eine Leerfahrt im Auftrag geht nur zur Abholung dieses Auftrags."),
@@ -1552,7 +1552,7 @@ public sealed partial class DispoViewModel : ObservableObject, ISeitenabschied
                 "keine_koordinaten" => Uebersetzung.Text("Für diese Niederlassung fehlen die Firmenpunkte, die Ankunft lässt sich nicht erkennen."),
                 "schon_da" => Uebersetzung.Text("Der Anhänger steht dann schon dort."),
                 "schon_gefahren" => Uebersetzung.Text("Diese Leerfahrt ist schon gefahren."),
-                "zu_viele_leerfahrten" => Uebersetzung.Text("Mehr als {0} offene Leerfahrten je Anhänger gehen nicht.", 5),
+                "zu_viele_leerfahrten" => Uebersetzung.Text("Mehr als {0} offene Leerfahrten je Anhänger gehen nicht.", Leerfahrtregeln.OffenHoechstens),
                 "eigenfracht_ungueltig" => Uebersetzung.Text("Start, Ladung und Ziel passen nicht mehr zum Ende der Kette. Wähle sie noch einmal."),
                 "keine_rueckfracht" => Uebersetzung.Text("Für diese Fracht geht gerade keine Rückfracht."),
                 "rueckfracht_da" => Uebersetzung.Text("Zu dieser Fracht gibt es schon eine Rückfracht."),

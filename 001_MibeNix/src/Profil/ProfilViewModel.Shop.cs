@@ -584,7 +584,7 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
         { InProbezeit: true } when Handystand.ProbetageUebrig == 1 => Uebersetzung.Text("Probezeit, noch 1 Tag"),
         { InProbezeit: true } => Uebersetzung.Text("Probezeit, noch {0} Tage", Handystand.ProbetageUebrig),
         { ProbeBisAm: not null } => Uebersetzung.Text("Probezeit abgelaufen"),
-        _ => Uebersetzung.Text("Noch nicht verbunden, die ersten {0} Tage sind kostenlos", 7)
+        _ => Uebersetzung.Text("Noch nicht verbunden, die ersten {0} Tage sind kostenlos", Handyregeln.ProbezeitTage)
     };
 
     /// <summary>Welches Handy zuletzt mit der App sprach.</summary>

@@ -49,7 +49,7 @@ public sealed class Pickupspur
 
         string kennung = Pickupregeln.Kennung(stand);
         // Identical consecutive states are logged once, and each job stops after 15 lines.
-        if (kennung == _zuletzt || _gemeldet >= 15) return;
+        if (kennung == _zuletzt || _gemeldet >= Pickupregeln.HoechstensJeAuftrag) return;
         _zuletzt = kennung;
         _gemeldet++;
         _melder.Melde(new Fehlermeldung("Pickup", "Spur", Pickupregeln.Zeile(stand))

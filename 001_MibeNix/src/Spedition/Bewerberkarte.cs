@@ -29,9 +29,9 @@ public sealed partial class Bewerberkarte : ObservableObject
     public double Erfahrungsanteil => Math.Clamp(Bewerber.Erfahrung / 100.0, 0, 1);
     public double Neigungsanteil => Math.Clamp(Bewerber.Schadensneigung / 100.0, 0, 1);
     public string Kurzzeile => Uebersetzung.Text("{0} · {1:N0} € im Monat", Bewerber.Erfahrungstext, Bewerber.Monatsbrutto);
-    public string Knopftext => Uebersetzung.Text("Einstellen · {0:N0} €", 10000m);
+    public string Knopftext => Uebersetzung.Text("Einstellen · {0:N0} €", Jobagenturregeln.Vermittlungsgebuehr);
     public string Fragetext => Uebersetzung.Text("{0} für {1:N0} € Vermittlung einstellen? Danach braucht {2} im Fuhrpark einen LKW und einen Anhänger.",
-        Name, 10000m, Namenskuerzel.Vorname(Name));
+        Name, Jobagenturregeln.Vermittlungsgebuehr, Namenskuerzel.Vorname(Name));
     /// <summary>
     /// The hire button and the confirmation question are exclusive: Frage hides the button, LassEs
     /// brings it back.

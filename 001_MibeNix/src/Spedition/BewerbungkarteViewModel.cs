@@ -63,8 +63,8 @@ public sealed partial class BewerbungkarteViewModel : ObservableObject
         : Uebersetzung.Text("0 Fahrten");
 
     public string Fahrstilhinweis => Bewertung is { } b
-        ? Uebersetzung.Text("{0}, {1} insgesamt. Gewertet werden die letzten {2} Fahrten.", b.Fahrtentext, b.Gesamtkmtext, 30)
-        : Uebersetzung.Text("Gewertet werden die letzten {0} Fahrten.", 30);
+        ? Uebersetzung.Text("{0}, {1} insgesamt. Gewertet werden die letzten {2} Fahrten.", b.Fahrtentext, b.Gesamtkmtext, Fahrstilregeln.Fahrtenfenster)
+        : Uebersetzung.Text("Gewertet werden die letzten {0} Fahrten.", Fahrstilregeln.Fahrtenfenster);
 
     /// <summary>Aufschlüsselung aus den Teilwerten — nichts wird eigens für die Anzeige nachgerechnet.</summary>
     public IReadOnlyList<Bewertungszeile> Zeilen => Bewertung?.Zeilen ?? [];

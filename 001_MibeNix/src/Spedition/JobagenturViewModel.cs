@@ -89,9 +89,9 @@ public sealed partial class JobagenturViewModel : ObservableObject, ISeitenabsch
     public bool ZeigeFehler => Fehler.Length > 0;
 
     public string Guthabentext => Uebersetzung.Text("{0:N0} € in der Kasse", Guthaben);
-    public string Gebuehrtext => Uebersetzung.Text("Jede Vermittlung kostet {0:N0} € aus der Kasse. ", 10000m) + Uebersetzung.Text("Danach bekommt der Fahrer sein festes Gehalt, wie jedes Mitglied.");
+    public string Gebuehrtext => Uebersetzung.Text("Jede Vermittlung kostet {0:N0} € aus der Kasse. ", Jobagenturregeln.Vermittlungsgebuehr) + Uebersetzung.Text("Danach bekommt der Fahrer sein festes Gehalt, wie jedes Mitglied.");
     public string Fahrhinweis => Uebersetzung.Text("Ein KI-Fahrer braucht einen zugewiesenen LKW und Anhänger im Fuhrpark. Dann fährt er die Touren, die ihm der Disponent gibt, mit {0:N0} km je Stunde. Los fährt er nur, solange mindestens ein echter Fahrer eurer Spedition im Spiel ist. Nach jeder Tour macht er Pause, ein Sechstel der Fahrzeit, mindestens {1:N0} Minuten.",
-        1000, Jobagenturregeln.Mindestpause.TotalMinutes);
+        Jobagenturregeln.KmJeStunde, Jobagenturregeln.Mindestpause.TotalMinutes);
 
     [RelayCommand]
     private async Task LadeAsync()

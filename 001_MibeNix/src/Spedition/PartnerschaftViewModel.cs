@@ -166,9 +166,9 @@ public sealed partial class PartnerschaftViewModel : ObservableObject, ISeitenab
     /// </summary>
     public string Anteilregeltext => Uebersetzung.Text(
         "{0} bis {1} % je Partner, zusammen höchstens {2} %. Er gilt für Fahrten echter Fahrer.",
-        1,
-        10,
-        25);
+        Partneranteilregeln.KleinsterSatz,
+        Partneranteilregeln.GroessterSatz,
+        Partneranteilregeln.HoechsteSumme);
 
     [RelayCommand]
     private void FrageAnteilende() => FragtAnteilende = true;
@@ -190,7 +190,7 @@ public sealed partial class PartnerschaftViewModel : ObservableObject, ISeitenab
         if (!LesePartneranteil(AnteilVorschlagText, out var satz))
         {
             Meldung = "";
-            Fehler = Uebersetzung.Text("Der Satz muss eine ganze Zahl von {0} bis {1} sein.", 1, 10);
+            Fehler = Uebersetzung.Text("Der Satz muss eine ganze Zahl von {0} bis {1} sein.", Partneranteilregeln.KleinsterSatz, Partneranteilregeln.GroessterSatz);
             return Task.CompletedTask;
         }
 
@@ -335,7 +335,7 @@ public sealed partial class PartnerschaftViewModel : ObservableObject, ISeitenab
     [ObservableProperty, NotifyPropertyChangedFor(nameof(ZeigeAnfrage)), NotifyPropertyChangedFor(nameof(GewaehlterName))]
     private CompanySummary? _gewaehlt;
 
-    public int HoechstlaengeNachricht => 300;
+    public int HoechstlaengeNachricht => Partnerregeln.HoechstlaengeNachricht;
 
     // Sämtliche Speditionen, über die gesiebt wird — die Suche passt die Trefferliste laufend an.
     private readonly List<CompanySummary> _alle = new();
@@ -431,7 +431,7 @@ public sealed partial class PartnerschaftViewModel : ObservableObject, ISeitenab
 
     public bool ZeigeAnfrage => Gewaehlt is not null;
     public string GewaehlterName => Gewaehlt?.Name ?? "";
-    public string Zeichenzahl => Uebersetzung.Text("{0} / {1}", Nachricht.Length, 300);
+    public string Zeichenzahl => Uebersetzung.Text("{0} / {1}", Nachricht.Length, Partnerregeln.HoechstlaengeNachricht);
 
     [RelayCommand]
     private async Task LadeAsync()
@@ -843,8 +843,8 @@ public sealed partial class PartnerschaftViewModel : ObservableObject, ISeitenab
         "no_company" => Uebersetzung.Text("Du gehörst zu keiner Spedition."),
         "vorschlag_offen" => Uebersetzung.Text("Es ist schon ein Vorschlag offen."),
         "schon_vereinbart" => Uebersetzung.Text("Dieser Satz ist schon vereinbart."),
-        "summe_eigene" => Uebersetzung.Text("Damit wärt ihr zusammen über {0} % Partneranteile.", 25),
-        "summe_partner" => Uebersetzung.Text("Der Partner käme damit über {0} % Partneranteile.", 25),
+        "summe_eigene" => Uebersetzung.Text("Damit wärt ihr zusammen über {0} % Partneranteile.", Partneranteilregeln.HoechsteSumme),
+        "summe_partner" => Uebersetzung.Text("Der Partner käme damit über {0} % Partneranteile.", Partneranteilregeln.HoechsteSumme),
         "anteil_geaendert" => Uebersetzung.Text("Der Stand hat sich geändert. Schau dir den Anteil noch einmal an."),
         _ => api.Message
     } : Uebersetzung.Text("Das hat nicht geklappt. Versuch es gleich noch einmal.");

@@ -142,7 +142,7 @@ public sealed partial class RollenkarteViewModel : ObservableObject
     /// NotifyPropertyChangedFor on _bruttolohn.
     /// </summary>
     public string Nettolohn => Uebersetzung.Text("{0:N2} € netto", Lohnrechner.Netto(Rollenregeln.PruefeLohn(Bruttolohn, true)));
-    public string Gehaltshinweis => Uebersetzung.Text("Mindestens {0:N0} € brutto (2.400 € netto), höchstens {1:N0} €.", Lohnrechner.MindestlohnNetto, 15000m);
+    public string Gehaltshinweis => Uebersetzung.Text("Mindestens {0:N0} € brutto (2.400 € netto), höchstens {1:N0} €.", Lohnrechner.MindestlohnNetto, Rollenregeln.LohnMaximum);
 
     [ObservableProperty] private bool _kannHoch;
     [ObservableProperty] private bool _kannRunter;

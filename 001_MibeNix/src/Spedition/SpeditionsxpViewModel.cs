@@ -149,8 +149,8 @@ public sealed partial class SpeditionsxpViewModel : ObservableObject
     public bool SloganFrei => !SloganGesperrt;
     public bool SloganBearbeitbar => Aenderbar && !SloganGesperrt;
     public string SloganAb => Uebersetzung.Text("ab Level {0}", LevelVon(MibeNix.Contracts.Companies.Xpregeln.Schluessel("slogan", "frei")));
-    public int SloganLaenge => 60;
-    public string SloganZaehler => Uebersetzung.Text("{0} von {1}", Slogan.Length, 60);
+    public int SloganLaenge => Xpregeln.SloganHoechstens;
+    public string SloganZaehler => Uebersetzung.Text("{0} von {1}", Slogan.Length, Xpregeln.SloganHoechstens);
 
     public bool NamensfarbeFreiGesperrt => Verfuegbar && !Frei(MibeNix.Contracts.Companies.Xpregeln.Schluessel("namensfarbe", "frei"));
     public bool NamensfarbeFreiBedienbar => Aenderbar && !NamensfarbeFreiGesperrt;
@@ -192,7 +192,7 @@ public sealed partial class SpeditionsxpViewModel : ObservableObject
     public string SymbolHinweis => Uebersetzung.Text("{0} Symbole, das erste ab Level {1}",
         Symboloptionen.Count(o => o.Name.Length > 0),
         Symboloptionen.Where(o => o.Name.Length > 0).Select(o => o.Level).DefaultIfEmpty(1).Min());
-    public string SloganHinweis => Uebersetzung.Text("bis {0} Zeichen", 60);
+    public string SloganHinweis => Uebersetzung.Text("bis {0} Zeichen", Xpregeln.SloganHoechstens);
 
     // ── Laden und Speichern ──────────────────────────────────
 
@@ -490,10 +490,10 @@ public sealed partial class SpeditionsxpViewModel : ObservableObject
         Kacheln.Clear();
         // Only entries from the last 30 days, measured in local time, count toward this tile.
         long zuletzt = _stand!.Letzte.Where(e => Lokalzeit(e.Zeitpunkt) >= DateTime.Now.AddDays(-Quellentage)).Sum(e => e.Xp);
-        Kacheln.Add(new Xpkachel(Uebersetzung.Text("Level"), Uebersetzung.Text("{0} von {1}", Level, 100)));
+        Kacheln.Add(new Xpkachel(Uebersetzung.Text("Level"), Uebersetzung.Text("{0} von {1}", Level, Xpregeln.HoechstesLevelUeberhaupt)));
         Kacheln.Add(new Xpkachel(Uebersetzung.Text("XP gesamt"), $"{Xp:N0}"));
         Kacheln.Add(new Xpkachel(Uebersetzung.Text("XP der letzten Einträge"), $"{zuletzt:N0}"));
-        Kacheln.Add(Level >= 100
+        Kacheln.Add(Level >= Xpregeln.HoechstesLevelUeberhaupt
             ? new Xpkachel(Uebersetzung.Text("Bis zum nächsten Level"), Uebersetzung.Text("Höchstes Level"))
             : new Xpkachel(Uebersetzung.Text("Bis Level {0}", Level + 1), Uebersetzung.Text("{0:N0} XP", _stand.XpBisNaechstes)));
         Kacheln.Add(new Xpkachel(Uebersetzung.Text("Freigeschaltet"), Uebersetzung.Text("{0} von {1}", _stand.Freigeschaltet.Length, MibeNix.Contracts.Companies.Xpregeln.Katalog.Count)));

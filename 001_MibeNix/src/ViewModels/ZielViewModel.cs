@@ -567,7 +567,7 @@ public sealed partial class ZielViewModel : ObservableObject
 
         if (!decimal.TryParse(NeuesZiel, out var zielBetrag) || !Zielregeln.ZielGeht(zielBetrag))
         {
-            Fehler = Uebersetzung.Text("Das Ziel muss zwischen {0:N0} und {1:N0} liegen.", 1000m, 1000000000m);
+            Fehler = Uebersetzung.Text("Das Ziel muss zwischen {0:N0} und {1:N0} liegen.", Zielregeln.Kleinstziel, Zielregeln.Hoechstziel);
             return;
         }
 
