@@ -753,7 +753,7 @@ public sealed partial class FinanzenViewModel
     private bool Gegenkonto => Pruefung is { Gefunden: true, IstEigenes: false };
 
     public bool ZeigeUmrechnung => Gegenkonto
-        && BetragLesen(out var cents)
+        && BetragLesen(out _)
         && Ueberweisungsregeln.WirdUmgerechnet(Absenderspiel, Pruefung?.Spiel);
 
     public string Umrechnungszeile => ZeigeUmrechnung && BetragLesen(out var cents)
@@ -764,7 +764,7 @@ public sealed partial class FinanzenViewModel
         ? Ueberweisungsregeln.Umrechnungstext(Absenderspiel, Pruefung?.Spiel)
         : "";
 
-    public bool ZeigeZusammenfassung => Gegenkonto && BetragLesen(out var cents);
+    public bool ZeigeZusammenfassung => Gegenkonto && BetragLesen(out _);
     public string ZusammenfassungVon => AbsenderInhaber;
     public string ZusammenfassungAn => Pruefung?.Name ?? "";
     public string ZusammenfassungBetrag => BetragLesen(out var cents)

@@ -151,7 +151,7 @@ public sealed partial class FinanzenViewModel : ObservableObject, ISeitenabschie
     private async Task HoleAndereFirmaAsync()
     {
         _andereRechte = null;
-        if (_sitzung.User is { KannUmschalten: true } user)
+        if (_sitzung.User is { KannUmschalten: true })
         {
             // Exactly two companies are assumed, so the other one is whichever one is not active.
             var andere = AktiveFirma == Firmenart.Spedition

@@ -261,10 +261,10 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
             // No company gives no missing kind. Otherwise a null SpeditionId marks the Spedition
             // as missing, then a null BusunternehmenId marks the Busunternehmen. When both ids are
             // present nothing is missing.
-            FehlendeFirma = nutzer?.CompanyId is null ? (Firmenart?)null
+            FehlendeFirma = nutzer?.CompanyId is null ? null
                 : nutzer.SpeditionId is null ? Firmenart.Spedition
                 : nutzer.BusunternehmenId is null ? Firmenart.Busunternehmen
-                : (Firmenart?)null;
+                : null;
             Sprachausgabe = nutzer?.TtsEnabled ?? false;
             // When leaving is not allowed, an open leave panel is closed and any typed reason is
             // dropped.
