@@ -37,11 +37,11 @@ public static class Qrbild
     }
 
     /// <summary>Die linken oberen Punkte der drei Suchmuster.</summary>
-    public static (int X, int Y)[] Ecken(int n) => [(0, 0), (n - 7, 0), (0, n - 7)];
+    public static (int X, int Y)[] Ecken(int n) => [(0, 0), (n - Eckengroesse, 0), (0, n - Eckengroesse)];
 
     /// <summary>Ob (x, y) zu einem der Suchmuster gehört.</summary>
     public static bool InEcke(int n, int x, int y) =>
-        Ecken(n).Any(ecke => x >= ecke.X && x < ecke.X + 7 && y >= ecke.Y && y < ecke.Y + 7);
+        Ecken(n).Any(ecke => x >= ecke.X && x < ecke.X + Eckengroesse && y >= ecke.Y && y < ecke.Y + Eckengroesse);
 
     /// <summary>
     /// Anfang und Ende des Feldes in der Mitte, das das Logo deckt.
