@@ -123,8 +123,8 @@ public sealed partial class Planungszeile : ObservableObject
 
     /// <summary>Die Erklärung unter dem Löschknopf.</summary>
     public string Loeschfragetext => Vertrag.Loeschstrafe <= 0
-        ? Uebersetzung.Text("Wirklich löschen? Noch ist nichts gefahren, darum kostet das keine Strafe. Sobald die erste Fahrt gefahren ist, kostet das Löschen {0} Prozent vom Preis.", 20)
-        : Uebersetzung.Text("Wirklich löschen? Zurückgeben geht nicht. Das Löschen kostet die Spedition {0} Strafe, das sind {1} Prozent vom Preis.", Vertrag.Loeschstrafetext, 20);
+        ? Uebersetzung.Text("Wirklich löschen? Noch ist nichts gefahren, darum kostet das keine Strafe. Sobald die erste Fahrt gefahren ist, kostet das Löschen {0} Prozent vom Preis.", Disporegeln.Loeschstrafprozent)
+        : Uebersetzung.Text("Wirklich löschen? Zurückgeben geht nicht. Das Löschen kostet die Spedition {0} Strafe, das sind {1} Prozent vom Preis.", Vertrag.Loeschstrafetext, Disporegeln.Loeschstrafprozent);
 
     /// <summary>
     /// Only switches the row into its confirm state; the deletion itself is not performed here.
@@ -155,7 +155,7 @@ public sealed partial class Planungszeile : ObservableObject
     public DateTime? NeuerTermin => Vertrag.FaelligAm?.AddDays(AufschubTage);
 
     /// <summary>Die Erklärung des Aufschubs.</summary>
-    public string Aufschubfragetext => Uebersetzung.Text("Neuer Termin: {0:dd.MM.yyyy}. Dafür gehen {1} Prozent vom Preis ab, das sind {2}. Verschieben geht nur einmal.", NeuerTermin, 3, Vertrag.Aufschubabzugtext);
+    public string Aufschubfragetext => Uebersetzung.Text("Neuer Termin: {0:dd.MM.yyyy}. Dafür gehen {1} Prozent vom Preis ab, das sind {2}. Verschieben geht nur einmal.", NeuerTermin, Disporegeln.AufschubAbzugProzent, Vertrag.Aufschubabzugtext);
 
     /// <summary>Ob der Aufschubknopf gezeigt wird.</summary>
     public bool ZeigeAufschubknopf => KannAufschieben && !Aufschubfrage;

@@ -436,7 +436,7 @@ public sealed partial class NiederlassungenViewModel : ObservableObject, ISeiten
     /// <summary>
     /// The maximum shown is fixed at 30 locations.
     /// </summary>
-    public string Zaehlertext => Uebersetzung.Text("{0} von {1} Niederlassungen", Standortkarten.Count(), 30);
+    public string Zaehlertext => Uebersetzung.Text("{0} von {1} Niederlassungen", Standortkarten.Count(), Niederlassungsregeln.HoechstzahlJeSpedition);
 
     public Task InitializeAsync() => LadeAsync();
 

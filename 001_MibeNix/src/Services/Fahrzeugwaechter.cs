@@ -493,7 +493,7 @@ public sealed partial class Fahrzeugwaechter : ObservableObject, IPannenhilfe, I
         {
             Pannenstand.Liegen => (Uebersetzung.Text("Liegengeblieben"), Uebersetzung.Text("{0} Ruf in der App den Pannendienst, oder lass dich abschleppen.", Eingriffsregeln.Pannentext(_lage.Grund))),
             Pannenstand.Bestellt => (Uebersetzung.Text("Pannendienst unterwegs"), Uebersetzung.Text("Er ist in {0} Minuten da.", Math.Max(1, (int)Math.Ceiling(((_lage.PannendienstBis ?? jetzt) - jetzt).TotalMinutes)))),
-            Pannenstand.Notlauf => (Uebersetzung.Text("Notlauf bis zur Werkstatt"), Uebersetzung.Text("Der LKW fährt höchstens {0:N0} km/h. Bring ihn in die Werkstatt der Spedition.", 50f)),
+            Pannenstand.Notlauf => (Uebersetzung.Text("Notlauf bis zur Werkstatt"), Uebersetzung.Text("Der LKW fährt höchstens {0:N0} km/h. Bring ihn in die Werkstatt der Spedition.", Eingriffsregeln.NotlaufTempo)),
             _ when kupplung > 0f => (Uebersetzung.Text("Notlauf"), Uebersetzung.Text("Motor {0:N0} %, Getriebe {1:N0} % verschlissen. Der LKW zieht nicht mehr richtig.", motor, getriebe)),
             _ => ("", ""),
         };

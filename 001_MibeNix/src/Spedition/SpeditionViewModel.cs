@@ -639,7 +639,7 @@ public sealed partial class SpeditionViewModel : ObservableObject, ISeitenabschi
     /// a limit of 200 shows 205 km/h.
     /// </summary>
     private static string Tempohinweis(bool an, int limit) => an
-        ? Uebersetzung.Text("Über {0} km/h zählt die Tour nicht.", limit + 5)
+        ? Uebersetzung.Text("Über {0} km/h zählt die Tour nicht.", limit + Speditionsregeln.TempoToleranzKmh)
         : Uebersetzung.Text("Aus, jedes Tempo zählt.");
     public string SchadensberichtHinweis => SchadensberichtAn
         ? Uebersetzung.Text("Ab {0} % Schaden muss der Fahrer einen Bericht schreiben.", SchadensberichtAb)

@@ -92,7 +92,7 @@ public sealed partial class SpeditionsxpViewModel : ObservableObject
     public string LevelText => $"{Level}";
     /// <summary>Fortschritt im aktuellen Level, von 0 bis 1.</summary>
     public double Anteil =>
-        _stand is not { Level: < 100 } stand ? 1 :
+        _stand is not { Level: < Xpregeln.HoechstesLevelUeberhaupt } stand ? 1 :
         stand.SchwelleNaechstes - stand.SchwelleLevel is var spanne and > 0
             ? Math.Clamp((double)(stand.Xp - stand.SchwelleLevel) / spanne, 0, 1)
             : 0;
@@ -103,7 +103,7 @@ public sealed partial class SpeditionsxpViewModel : ObservableObject
             Math.Max(0, stand.Xp - stand.SchwelleLevel),
             stand.SchwelleNaechstes - stand.SchwelleLevel)
         : "";
-    public string BalkenRechts => Level < 100 ? Uebersetzung.Text("Level {0}", Level + 1) : Uebersetzung.Text("Höchstes Level");
+    public string BalkenRechts => Level < Xpregeln.HoechstesLevelUeberhaupt ? Uebersetzung.Text("Level {0}", Level + 1) : Uebersetzung.Text("Höchstes Level");
     public string XpGesamtText => Uebersetzung.Text("{0:N0} XP", Xp);
 
     /// <summary>Die nächste Stufe und was sie bringt.</summary>
@@ -294,7 +294,7 @@ public sealed partial class SpeditionsxpViewModel : ObservableObject
         }
         // The ladder first focuses the next level that brings rewards, or level 100 when nothing
         // is left to unlock.
-        _fokus = Naechste.Length > 0 ? Naechste[0].Level : 100;
+        _fokus = Naechste.Length > 0 ? Naechste[0].Level : Xpregeln.HoechstesLevelUeberhaupt;
         BaueOptionen();
         if (auswahlUebernehmen)
         {
@@ -531,7 +531,7 @@ public sealed partial class SpeditionsxpViewModel : ObservableObject
         int[] freigegeben = MibeNix.Contracts.Companies.Xpregeln.Katalog.Select(b => b.Level).Distinct().OrderBy(l => l).ToArray();
         // 0 means no next reward. Cells start at 1, so then no cell is marked as next.
         int naechste = Naechste.Length > 0 ? Naechste[0].Level : 0;
-        for (int i = 1; i <= 100; i++)
+        for (int i = 1; i <= Xpregeln.HoechstesLevelUeberhaupt; i++)
             Zellen.Add(new Xpzelle(i, MibeNix.Contracts.Companies.Xpregeln.Schwelle(i), i <= HoechstesLevel, i == Level, freigegeben.Contains(i), i == naechste, i == _fokus, SetzeFokus));
         foreach (int level in freigegeben)
         {
