@@ -551,6 +551,6 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
     /// <summary>
     /// The count uses trimmed text, so "  abc " shows "3 / 4000".
     /// </summary>
-    public string Tickettextzahl => $"{Tickettext.Trim().Length} / {4000}";
+    public string Tickettextzahl => $"{Tickettext.Trim().Length} / {Ticketregeln.TextHoechstens}";
     public string Ticketfassung => ApiClient.EigeneFassung;
 }

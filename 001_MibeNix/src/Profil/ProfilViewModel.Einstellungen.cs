@@ -21,7 +21,7 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
     public int OffeneTickets => Tickets.Count(t => t.IstOffen);
 
     /// <summary>Mehr als drei offene Tickets gibt es nicht.</summary>
-    public bool KannTicketAufmachen => OffeneTickets < 3;
+    public bool KannTicketAufmachen => OffeneTickets < Ticketregeln.HoechsteOffene;
 
     public string Ticketgrenze => Ticketregeln.Grenzsatz(OffeneTickets);
 

@@ -69,7 +69,7 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
     public bool ZeigtBetaBewerbung => Betatesterstand is { DiscordVerknuepft: true, IstAktiv: false, IstDeaktiviert: false };
 
     /// <summary>Anzeige der Motivationszahl.</summary>
-    public string Motivationszahl => $"{BetaMotivation.Trim().Length} / {2000}";
+    public string Motivationszahl => $"{BetaMotivation.Trim().Length} / {Betatesterregeln.MotivationHoechstlaenge}";
 
     /// <summary>Anzeige der gewählten Sterne in Worten.</summary>
     public string Sternetext => SterneAuswahl switch
@@ -86,7 +86,7 @@ public sealed partial class ProfilViewModel : ObservableObject, ISeitenabschied,
     public string SterneAuswahlBild => new string('★', SterneAuswahl) + new string('☆', 5 - SterneAuswahl);
 
     /// <summary>Anzeige der Kommentarzahl.</summary>
-    public string Kommentarzahl => $"{SterneKommentar.Trim().Length} / {1000}";
+    public string Kommentarzahl => $"{SterneKommentar.Trim().Length} / {Betatesterregeln.SterneKommentarHoechstlaenge}";
 
     [RelayCommand]
     private void WaehleSterne(string wert)

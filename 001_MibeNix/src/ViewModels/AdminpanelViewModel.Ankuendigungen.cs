@@ -90,8 +90,8 @@ public sealed partial class AdminpanelViewModel : ObservableObject
     /// <summary>
     /// The counters show fixed limits of 140 and 4000 characters, e.g. "12 von 140".
     /// </summary>
-    public string Ankuendigungstitelzaehler => $"{NeueAnkuendigungTitel.Length} von {140}";
-    public string Ankuendigungstextzaehler => $"{NeueAnkuendigungText.Length} von {4000}";
+    public string Ankuendigungstitelzaehler => $"{NeueAnkuendigungTitel.Length} von {Ankuendigungsregeln.TitelHoechstens}";
+    public string Ankuendigungstextzaehler => $"{NeueAnkuendigungText.Length} von {Ankuendigungsregeln.TextHoechstens}";
     public bool HatAnkuendigungspruefung => Ankuendigungspruefung.Length > 0;
     public bool AnkuendigungOhnePruefung => Ankuendigungspruefung.Length == 0;
 

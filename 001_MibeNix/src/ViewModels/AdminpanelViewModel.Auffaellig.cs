@@ -247,11 +247,9 @@ public sealed partial class AdminpanelViewModel : ObservableObject
     private async Task SpeichereAuffaelligNotizAsync(Auffaelligkarte? fall)
     {
         if (fall is null) return;
-        // The limit is in Auffaelligkeitsregeln.NotizTaugt; the 300 in the text must be kept in
-        // line with it by hand.
         if (!Auffaelligkeitsregeln.NotizTaugt(fall.Notizentwurf))
         {
-            Fehler = $"Die Notiz darf höchstens {300} Zeichen haben.";
+            Fehler = $"Die Notiz darf höchstens {Auffaelligkeitsregeln.NotizHoechstens} Zeichen haben.";
             return;
         }
         // Checked untrimmed, sent trimmed; a draft with leading spaces may be rejected even though
@@ -572,9 +570,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
     private bool FahrtgrundFehlt()
     {
         if (Fahrtenregeln.GrundTaugt(FahrtFormGrund)) return false;
-        // The 3 in the text must match the rule in Fahrtenregeln.GrundTaugt; the number is not
-        // taken from there.
-        Fehler = $"Bitte eine Begründung mit mindestens {3} Zeichen eingeben.";
+        Fehler = $"Bitte eine Begründung mit mindestens {Fahrtenregeln.GrundMindestens} Zeichen eingeben.";
         return true;
     }
 

@@ -261,11 +261,11 @@ public sealed partial class AdminpanelViewModel : ObservableObject
     private static IEnumerable<Neuefrage> Startfragen() =>
         [new Neuefrage { KannRunter = true }, new Neuefrage { Nummer = 2, IstFreitext = true, KannHoch = true, Text = "Was fehlt dir, was stört dich?" }];
 
-    public string Fragenzahltext => $"{NeueFragen.Count} von {12} Fragen";
+    public string Fragenzahltext => $"{NeueFragen.Count} von {Umfrageregeln.FragenHoechstens} Fragen";
     /// <summary>
     /// Twelve is the limit, also enforced in FrageHinzufuegen.
     /// </summary>
-    public bool KannFrageDazu => NeueFragen.Count < 12;
+    public bool KannFrageDazu => NeueFragen.Count < Umfrageregeln.FragenHoechstens;
 
     public bool KeineUmfragen => Umfrageliste.Count == 0;
 
@@ -412,7 +412,7 @@ public sealed partial class AdminpanelViewModel : ObservableObject
     private void FrageHinzufuegen()
     {
         // Keeps at most twelve questions.
-        if (NeueFragen.Count >= 12) return;
+        if (NeueFragen.Count >= Umfrageregeln.FragenHoechstens) return;
         NeueFragen.Add(new Neuefrage());
         NummeriereFragen();
     }
