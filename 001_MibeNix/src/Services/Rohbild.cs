@@ -10,7 +10,7 @@ public sealed class Rohbild
     /// <summary>
     /// The view is always read in this fixed size. Positions past 32,768 bytes give default values.
     /// </summary>
-    private readonly byte[] _bild = new byte[32_768];
+    private readonly byte[] _bild = new byte[MibeNix.Contracts.Telemetrie.SdkFeld.SpeicherGroesse];
     private readonly Dictionary<int, Texteintrag> _texte = [];
 
     public byte[] Bytes => _bild;

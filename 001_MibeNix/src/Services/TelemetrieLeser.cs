@@ -356,7 +356,7 @@ public sealed class TelemetrieLeser : IDisposable
         try
         {
             // Nur den eigenen Bereich einblenden, nicht die ganze Datei.
-            _sicht = _datei.CreateViewAccessor(0, 32768, MemoryMappedFileAccess.Read);
+            _sicht = _datei.CreateViewAccessor(0, SdkFeld.SpeicherGroesse, MemoryMappedFileAccess.Read);
         }
         catch (Exception e) when (e is IOException or UnauthorizedAccessException)
         {
@@ -382,7 +382,7 @@ public sealed class TelemetrieLeser : IDisposable
         {
             // Size 0 maps the whole file, so Capacity shows its real length.
             using var sicht = datei.CreateViewAccessor(0, 0, MemoryMappedFileAccess.Read);
-            return sicht.Capacity < 32768;
+            return sicht.Capacity < SdkFeld.SpeicherGroesse;
         }
         catch (Exception e) when (e is IOException or UnauthorizedAccessException)
         {
