@@ -99,7 +99,7 @@ public partial class App : Application
             // The single-instance claim is released so the started target can take it. If the
             // start fails, the claim is taken again. If another instance got it first, this one
             // ends.
-            Einmalstart.Gib_frei();
+            Einmalstart.GibFrei();
             try
             {
                 Process.Start(new ProcessStartInfo(haltepunkte) { UseShellExecute = true });
@@ -368,7 +368,7 @@ public partial class App : Application
             catch { }
             try { host.Dispose(); } catch { }
         }
-        Einmalstart.Gib_frei();
+        Einmalstart.GibFrei();
         base.OnExit(e);
 
         // Exit ends the process with the given exit code, even if foreground threads are still
@@ -460,7 +460,7 @@ public partial class App : Application
             if (Environment.ProcessPath is { Length: > 0 } deployed)
             {
                 // The single-instance claim is released first so the new instance can take it.
-                Einmalstart.Gib_frei();
+                Einmalstart.GibFrei();
                 Normalstart.Oeffne(deployed, Path.GetDirectoryName(deployed));
             }
         }

@@ -156,7 +156,7 @@ public static class Paketuebernahme
                 // The backup is taken right before each move, so the backup folder only ever holds
                 // files that were actually overwritten.
                 LegeZurueck(nach, aenderung.Pfad);
-                Ruecke_nach(Path.Combine(nach, aenderung.Pfad + Anwaerter),
+                RueckeNach(Path.Combine(nach, aenderung.Pfad + Anwaerter),
                     Path.Combine(nach, aenderung.Pfad));
             }
             // Checking inside the try means a size mismatch still triggers the rollback below.
@@ -176,7 +176,7 @@ public static class Paketuebernahme
         return aenderungen;
     }
 
-    private static void Ruecke_nach(string neu, string ziel)
+    private static void RueckeNach(string neu, string ziel)
     {
         // With Versuche = 15 and Pause = 400 ms this makes up to 16 attempts, about 6 seconds of
         // waiting; after that the exception passes to Tausche.
@@ -241,7 +241,7 @@ public static class Paketuebernahme
         // Eine Datei, die gerade noch offen ist, wird nach einer Pause
         // erneut versucht
         Exception? letzte = null;
-        // Unlike Ruecke_nach, this gives up after exactly Versuche attempts and throws one
+        // Unlike RueckeNach, this gives up after exactly Versuche attempts and throws one
         // IOException that holds the last cause.
         for (int versuch = 1; versuch <= Versuche; versuch++)
         {
