@@ -53,17 +53,17 @@ public class XamlIlContext
 /// <summary>Setzt den Wert einer Eigenschaft, der aus einer Ressource oder Bindung kommt.</summary>
 public class XamlDynamicSetters
 {
-    public static void yss(StyledElement ziel, object? wert) => Setze(ziel, StyledElement.ThemeProperty, wert);
+    public static void SetzeTheme(StyledElement ziel, object? wert) => Setze(ziel, StyledElement.ThemeProperty, wert);
 
-    public static void ysu(TextBlock ziel, object? wert) => Setze(ziel, TextBlock.FontFamilyProperty, wert);
+    public static void SetzeSchriftart(TextBlock ziel, object? wert) => Setze(ziel, TextBlock.FontFamilyProperty, wert);
 
-    public static void ysx(TextBlock ziel, object? wert) => Setze(ziel, TextBlock.ForegroundProperty, wert);
+    public static void SetzeVordergrund(TextBlock ziel, object? wert) => Setze(ziel, TextBlock.ForegroundProperty, wert);
 
-    public static void ytd(Shape ziel, object? wert) => Setze(ziel, Shape.StrokeProperty, wert);
+    public static void SetzeStrich(Shape ziel, object? wert) => Setze(ziel, Shape.StrokeProperty, wert);
 
-    public static void ytj(ContentControl ziel, object? wert) => Setze(ziel, ContentControl.ContentProperty, wert);
+    public static void SetzeInhalt(ContentControl ziel, object? wert) => Setze(ziel, ContentControl.ContentProperty, wert);
 
-    public static void ytr(ContentControl ziel, object? wert) => Setze(ziel, ContentControl.ContentTemplateProperty, wert);
+    public static void SetzeInhaltsvorlage(ContentControl ziel, object? wert) => Setze(ziel, ContentControl.ContentTemplateProperty, wert);
 
     protected static void Setze(AvaloniaObject ziel, AvaloniaProperty eigenschaft, object? wert)
     {
@@ -77,29 +77,29 @@ public class XamlDynamicSetters
 /// <summary>Die Eigenschaftsangaben, die die kompilierten Vorlagen für ihre Bindungen rufen.</summary>
 public class XamlIlHelpers
 {
-    public static IPropertyInfo irf() => new ClrPropertyInfo("StringFormat", bindung => ((CompiledBindingExtension)bindung).StringFormat, (bindung, wert) => ((CompiledBindingExtension)bindung).StringFormat = (string?)wert, typeof(string));
+    public static IPropertyInfo BindungStringFormat() => new ClrPropertyInfo("StringFormat", bindung => ((CompiledBindingExtension)bindung).StringFormat, (bindung, wert) => ((CompiledBindingExtension)bindung).StringFormat = (string?)wert, typeof(string));
 
-    public static IPropertyInfo jew() => new ClrPropertyInfo("Converter", bindung => ((CompiledBindingExtension)bindung).Converter, (bindung, wert) => ((CompiledBindingExtension)bindung).Converter = (IValueConverter?)wert, typeof(IValueConverter));
+    public static IPropertyInfo BindungConverter() => new ClrPropertyInfo("Converter", bindung => ((CompiledBindingExtension)bindung).Converter, (bindung, wert) => ((CompiledBindingExtension)bindung).Converter = (IValueConverter?)wert, typeof(IValueConverter));
 
-    public static IPropertyInfo tno() => new ClrPropertyInfo("Gewaehlt", option => ((Xpoption)option).Gewaehlt, null, typeof(bool));
+    public static IPropertyInfo XpoptionGewaehlt() => new ClrPropertyInfo("Gewaehlt", option => ((Xpoption)option).Gewaehlt, null, typeof(bool));
 
-    public static IPropertyInfo tnr() => new ClrPropertyInfo("Gesperrt", option => ((Xpoption)option).Gesperrt, null, typeof(bool));
+    public static IPropertyInfo XpoptionGesperrt() => new ClrPropertyInfo("Gesperrt", option => ((Xpoption)option).Gesperrt, null, typeof(bool));
 
-    public static IPropertyInfo tnt() => new ClrPropertyInfo("Waehle", option => ((Xpoption)option).Waehle, null, typeof(ICommand));
+    public static IPropertyInfo XpoptionWaehle() => new ClrPropertyInfo("Waehle", option => ((Xpoption)option).Waehle, null, typeof(ICommand));
 
-    public static IPropertyInfo tnx() => new ClrPropertyInfo("Anzeige", option => ((Xpoption)option).Anzeige, null, typeof(string));
+    public static IPropertyInfo XpoptionAnzeige() => new ClrPropertyInfo("Anzeige", option => ((Xpoption)option).Anzeige, null, typeof(string));
 
-    public static IPropertyInfo tnz() => new ClrPropertyInfo("Farbe", option => ((Xpoption)option).Farbe, null, typeof(string));
+    public static IPropertyInfo XpoptionFarbe() => new ClrPropertyInfo("Farbe", option => ((Xpoption)option).Farbe, null, typeof(string));
 
-    public static IPropertyInfo pzr() => new ClrPropertyInfo("Stadt", stadt => ((Kaufstadt)stadt).Stadt, null, typeof(string));
+    public static IPropertyInfo KaufstadtStadt() => new ClrPropertyInfo("Stadt", stadt => ((Kaufstadt)stadt).Stadt, null, typeof(string));
 
-    public static IPropertyInfo pzt() => new ClrPropertyInfo("Stufentext", stadt => ((Kaufstadt)stadt).Stufentext, null, typeof(string));
+    public static IPropertyInfo KaufstadtStufentext() => new ClrPropertyInfo("Stufentext", stadt => ((Kaufstadt)stadt).Stufentext, null, typeof(string));
 
-    public static IPropertyInfo pzw() => new ClrPropertyInfo("Dlc", stadt => ((Kaufstadt)stadt).Dlc, null, typeof(string));
+    public static IPropertyInfo KaufstadtDlc() => new ClrPropertyInfo("Dlc", stadt => ((Kaufstadt)stadt).Dlc, null, typeof(string));
 
-    public static IPropertyInfo pzy() => new ClrPropertyInfo("BrauchtDlc", stadt => ((Kaufstadt)stadt).BrauchtDlc, null, typeof(bool));
+    public static IPropertyInfo KaufstadtBrauchtDlc() => new ClrPropertyInfo("BrauchtDlc", stadt => ((Kaufstadt)stadt).BrauchtDlc, null, typeof(bool));
 
-    public static IPropertyInfo qab() => new ClrPropertyInfo("IstProMods", stadt => ((Kaufstadt)stadt).IstProMods, null, typeof(bool));
+    public static IPropertyInfo KaufstadtIstProMods() => new ClrPropertyInfo("IstProMods", stadt => ((Kaufstadt)stadt).IstProMods, null, typeof(bool));
 
-    public static IPropertyInfo qad() => new ClrPropertyInfo("Preis", stadt => ((Kaufstadt)stadt).Preis, null, typeof(decimal));
+    public static IPropertyInfo KaufstadtPreis() => new ClrPropertyInfo("Preis", stadt => ((Kaufstadt)stadt).Preis, null, typeof(decimal));
 }

@@ -61,7 +61,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 global::Avalonia.AvaloniaProperty<string> text = global::Avalonia.Controls.TextBlock.TextProperty;
                 // The city binding runs through the Stadt converter before reaching Text. Whatever
                 // the converter returns for a null or unknown value is what the row shows.
-                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension markupExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.pzr(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension markupExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.KaufstadtStadt(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
                 ((global::Avalonia.Data.CompiledBinding)markupExtension).Converter = (global::Avalonia.Data.Converters.IValueConverter)global::MibeNix.Oberflaeche.Bausteine.Anzeige.Stadt;
                 global::Avalonia.Controls.TextBlock textBlock6 = textBlock4;
                 // ProvideTargetProperty is set only around each ProvideValue call and cleared
@@ -77,7 +77,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 context.ProvideTargetProperty = null;
                 // A StaticResource is resolved once at build time. Changing PsFont later does not
                 // update rows that already exist.
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.ysu(textBlock7, staticSetter);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeSchriftart(textBlock7, staticSetter);
                 textBlock6.FontSize = 14;
                 textBlock6.FontWeight = global::Avalonia.Media.FontWeight.SemiBold;
                 // Long city names are cut with an ellipsis instead of wrapping, so every row keeps
@@ -87,7 +87,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.ForegroundProperty;
                 global::System.Object staticSetter2 = markupExtension3.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.ysx(textBlock6, staticSetter2);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeVordergrund(textBlock6, staticSetter2);
                 context.PopParent();
                 ((global::System.ComponentModel.ISupportInitialize)textBlock3).EndInit();
                 global::Avalonia.Controls.Controls controls3 = ((global::Avalonia.Controls.Panel)parent7).Children;
@@ -103,7 +103,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 global::Avalonia.Controls.TextBlock textBlock10 = textBlock3;
                 global::Avalonia.Controls.TextBlock textBlock11 = textBlock3;
                 global::Avalonia.AvaloniaProperty<string> text2 = global::Avalonia.Controls.TextBlock.TextProperty;
-                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension markupExtension4 = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.pzt(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension markupExtension4 = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.KaufstadtStufentext(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.TextProperty;
                 global::Avalonia.Data.CompiledBinding textBinding2 = markupExtension4.ProvideValue(context);
                 context.ProvideTargetProperty = null;
@@ -115,7 +115,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 context.ProvideTargetProperty = null;
                 // The note text gets its look from the PsMessname theme. Only FontSize is
                 // overridden locally, and a local value wins over the theme.
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.yss(textBlock12, staticSetter3);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(textBlock12, staticSetter3);
                 textBlock10.FontSize = 11.5;
                 context.PopParent();
                 ((global::System.ComponentModel.ISupportInitialize)textBlock9).EndInit();
@@ -132,7 +132,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 global::Avalonia.AvaloniaProperty<string> text4 = global::Avalonia.Controls.TextBlock.TextProperty;
                 // This is the requirement note. It appears only when the visibility binding below
                 // is true, so an empty requirement can still take up no space.
-                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension requirementBinding = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.pzw(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension requirementBinding = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.KaufstadtDlc(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
                 global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension markupExtension5 = requirementBinding;
                 // The binding extension is pushed as a parent so the TextExtension below resolves
                 // with the binding as its host, not the TextBlock.
@@ -142,7 +142,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 // composite format string with a {0} slot, because it is cast to string and used
                 // as StringFormat.
                 global::MibeNix.Oberflaeche.Bausteine.TextExtension markupExtension6 = new global::MibeNix.Oberflaeche.Bausteine.TextExtension("braucht {0}");
-                context.ProvideTargetProperty = global::CompiledAvaloniaXaml.XamlIlHelpers.irf();
+                context.ProvideTargetProperty = global::CompiledAvaloniaXaml.XamlIlHelpers.BindungStringFormat();
                 global::System.Object stringFormatHost = markupExtension6.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 ((global::Avalonia.Data.CompiledBinding)compiledBindingExtension).StringFormat = (global::System.String)stringFormatHost;
@@ -158,12 +158,12 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 context.ProvideTargetProperty = global::Avalonia.StyledElement.ThemeProperty;
                 global::System.Object staticSetter7 = themeExtension.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.yss(textBlock26, staticSetter7);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(textBlock26, staticSetter7);
                 textBlock24.FontSize = 11.5;
                 // Visibility is bound separately from Text. A hidden note still evaluates its
                 // format, but it takes no room in the stack panel.
                 global::Avalonia.AvaloniaProperty<bool> isVisible = global::Avalonia.Visual.IsVisibleProperty;
-                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension markupExtension8 = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.pzy(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension markupExtension8 = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.KaufstadtBrauchtDlc(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
                 context.ProvideTargetProperty = global::Avalonia.Visual.IsVisibleProperty;
                 global::Avalonia.Data.CompiledBinding isVisibleBinding = markupExtension8.ProvideValue(context);
                 context.ProvideTargetProperty = null;
@@ -187,12 +187,12 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 context.ProvideTargetProperty = global::Avalonia.StyledElement.ThemeProperty;
                 global::System.Object staticSetter4 = markupExtension9.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.yss(textBlock16, staticSetter4);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(textBlock16, staticSetter4);
                 textBlock15.FontSize = 11.5;
                 global::Avalonia.AvaloniaProperty<bool> isVisible2 = global::Avalonia.Visual.IsVisibleProperty;
                 // The badge is shown only while the bound flag is true. When it is false, the
                 // StackPanel collapses the gap.
-                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension markupExtension10 = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.qab(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension markupExtension10 = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.KaufstadtIstProMods(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
                 context.ProvideTargetProperty = global::Avalonia.Visual.IsVisibleProperty;
                 global::Avalonia.Data.CompiledBinding isVisibleBinding2 = markupExtension10.ProvideValue(context);
                 context.ProvideTargetProperty = null;
@@ -224,7 +224,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.FontFamilyProperty;
                 global::System.Object staticSetter5 = markupExtension11.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.ysu(textBlock20, staticSetter5);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeSchriftart(textBlock20, staticSetter5);
                 textBlock19.FontSize = 13;
                 textBlock19.FontWeight = global::Avalonia.Media.FontWeight.SemiBold;
                 global::Avalonia.Controls.TextBlock textBlock21 = textBlock19;
@@ -232,9 +232,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.ForegroundProperty;
                 global::System.Object staticSetter6 = markupExtension12.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.ysx(textBlock21, staticSetter6);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeVordergrund(textBlock21, staticSetter6);
                 global::Avalonia.AvaloniaProperty<string> text3 = global::Avalonia.Controls.TextBlock.TextProperty;
-                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension markupExtension13 = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.qad(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension markupExtension13 = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.KaufstadtPreis(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
                 ((global::Avalonia.Data.CompiledBinding)markupExtension13).StringFormat = "{0:N0}";
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.TextProperty;
                 global::Avalonia.Data.CompiledBinding textBinding3 = markupExtension13.ProvideValue(context);

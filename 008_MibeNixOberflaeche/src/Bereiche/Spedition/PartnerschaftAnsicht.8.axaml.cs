@@ -51,7 +51,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             context.ProvideTargetProperty = StyledElement.ThemeProperty;
             object siegelTheme = new StaticResourceExtension("Siegel").ProvideValue((IServiceProvider)context);
             context.ProvideTargetProperty = null;
-            CompiledAvaloniaXaml.XamlDynamicSetters.yss(siegel, siegelTheme);
+            CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(siegel, siegelTheme);
 
             Grid siegelGrid = new Grid();
             siegelGrid.BeginInit();
@@ -66,7 +66,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             context.ProvideTargetProperty = StyledElement.ThemeProperty;
             object logoTheme = new StaticResourceExtension("Logobild").ProvideValue((IServiceProvider)context);
             context.ProvideTargetProperty = null;
-            CompiledAvaloniaXaml.XamlDynamicSetters.yss(logo, logoTheme);
+            CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(logo, logoTheme);
             // This is a width of 84, passed to Bildquelle before the address binding is attached.
             Bildquelle.SetBreite(logo, 84);
             CompiledBindingExtension logoAdresse = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.sao(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
@@ -97,7 +97,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             context.ProvideTargetProperty = StyledElement.ThemeProperty;
             object siegeltextTheme = new StaticResourceExtension("Siegeltext").ProvideValue((IServiceProvider)context);
             context.ProvideTargetProperty = null;
-            CompiledAvaloniaXaml.XamlDynamicSetters.yss(siegeltext, siegeltextTheme);
+            CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(siegeltext, siegeltextTheme);
             CompiledBindingExtension siegeltextInhalt = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.saq(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
             context.ProvideTargetProperty = TextBlock.TextProperty;
             CompiledBinding siegeltextInhaltBinding = siegeltextInhalt.ProvideValue((IServiceProvider)context);
@@ -136,7 +136,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             context.ProvideTargetProperty = StyledElement.ThemeProperty;
             object nameTheme = new StaticResourceExtension("Briefname").ProvideValue((IServiceProvider)context);
             context.ProvideTargetProperty = null;
-            CompiledAvaloniaXaml.XamlDynamicSetters.yss(name, nameTheme);
+            CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(name, nameTheme);
             CompiledBindingExtension nameInhalt = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.sas(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
             context.ProvideTargetProperty = TextBlock.TextProperty;
             CompiledBinding nameInhaltBinding = nameInhalt.ProvideValue((IServiceProvider)context);
@@ -152,7 +152,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             context.ProvideTargetProperty = StyledElement.ThemeProperty;
             object messzeileTheme = new StaticResourceExtension("PsMessname").ProvideValue((IServiceProvider)context);
             context.ProvideTargetProperty = null;
-            CompiledAvaloniaXaml.XamlDynamicSetters.yss(messzeile, messzeileTheme);
+            CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(messzeile, messzeileTheme);
             messzeile.Margin = new Thickness(0.0, 2.0, 0.0, 0.0);
 
             InlineCollection mitgliederInlines = messzeile.Inlines;
@@ -163,7 +163,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             context.PushParent(mitgliederInhalt);
             // This is one-way because the count is shown and never edited.
             mitgliederInhalt.Mode = BindingMode.OneWay;
-            context.ProvideTargetProperty = CompiledAvaloniaXaml.XamlIlHelpers.irf();
+            context.ProvideTargetProperty = CompiledAvaloniaXaml.XamlIlHelpers.BindungStringFormat();
             // The format goes through TextExtension rather than being a plain literal. With a
             // count of 12 it renders as "12 Mitglieder".
             object mitgliederFormat = new TextExtension("{0} Mitglieder").ProvideValue((IServiceProvider)context);

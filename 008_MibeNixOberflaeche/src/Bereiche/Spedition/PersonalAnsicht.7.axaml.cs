@@ -47,7 +47,7 @@ public partial class PersonalAnsicht : UserControl
             // No column is set, so the stripe stays in column 0 by default.
             grid.Children.Add(roleStripe);
             CompiledBindingExtension roleStripeBinding = PropertyBinding(XamlIlHelpers.ssu());
-            roleStripeBinding.Converter = (IValueConverter?)Resource(context, "PsRollenrand", XamlIlHelpers.jew());
+            roleStripeBinding.Converter = (IValueConverter?)Resource(context, "PsRollenrand", XamlIlHelpers.BindungConverter());
             Bind(context, roleStripe, Border.BackgroundProperty, roleStripeBinding);
 
             // Column 1: name, markers, subtitle and member cards

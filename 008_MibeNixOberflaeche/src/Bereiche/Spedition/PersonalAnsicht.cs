@@ -65,7 +65,7 @@ public partial class PersonalAnsicht : Avalonia.Controls.UserControl
             // resource lookup sees the binding as its target; it is popped before the binding is
             // applied to the dot.
             context.PushParent(fillBinding);
-            fillBinding.Converter = (IValueConverter?)ProvideResource(context, "PsRollenrand", XamlIlHelpers.jew());
+            fillBinding.Converter = (IValueConverter?)ProvideResource(context, "PsRollenrand", XamlIlHelpers.BindungConverter());
             context.PopParent();
             ellipse.Bind(Shape.FillProperty, ProvideBinding(context, fillBinding, Shape.FillProperty));
             context.PopParent();

@@ -27,9 +27,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 context.ProvideTargetProperty = global::Avalonia.StyledElement.ThemeProperty;
                 object buttonThemeValue = buttonTheme.ProvideValue((global::System.IServiceProvider)context);
                 context.ProvideTargetProperty = null;
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.yss(button, buttonThemeValue);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(button, buttonThemeValue);
 
-                var selectedExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.tno(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
+                var selectedExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.XpoptionGewaehlt(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
                 context.ProvideTargetProperty = "class:gewaehlt";
                 global::Avalonia.Data.CompiledBinding selectedBinding = selectedExtension.ProvideValue((global::System.IServiceProvider)context);
                 context.ProvideTargetProperty = null;
@@ -38,7 +38,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 // selection changes without any code touching Classes.
                 global::Avalonia.StyledElementExtensions.BindClass(button, "gewaehlt", binding, (object)null);
 
-                var lockedExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.tnr(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
+                var lockedExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.XpoptionGesperrt(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
                 context.ProvideTargetProperty = "class:gesperrt";
                 global::Avalonia.Data.CompiledBinding lockedBinding = lockedExtension.ProvideValue((global::System.IServiceProvider)context);
                 context.ProvideTargetProperty = null;
@@ -48,7 +48,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 // together.
                 global::Avalonia.StyledElementExtensions.BindClass(button, "gesperrt", binding, (object)null);
 
-                var commandExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.tnt(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
+                var commandExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.XpoptionWaehle(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
                 context.ProvideTargetProperty = global::Avalonia.Controls.Button.CommandProperty;
                 global::Avalonia.Data.CompiledBinding commandBinding = commandExtension.ProvideValue((global::System.IServiceProvider)context);
                 context.ProvideTargetProperty = null;
@@ -78,15 +78,15 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 context.ProvideTargetProperty = global::Avalonia.Controls.Shapes.Shape.StrokeProperty;
                 object dotStrokeValue = dotStroke.ProvideValue((global::System.IServiceProvider)context);
                 context.ProvideTargetProperty = null;
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.ytd(dot, dotStrokeValue);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeStrich(dot, dotStrokeValue);
                 dot.HorizontalAlignment = global::Avalonia.Layout.HorizontalAlignment.Center;
 
-                var fillExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.tnz(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
+                var fillExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.XpoptionFarbe(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
                 // The dot's binding is pushed as a parent so the converter resource lookup below
                 // resolves in the binding's own context rather than the ellipse's.
                 context.PushParent(fillExtension);
                 var converterResource = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"PsRollenrand");
-                context.ProvideTargetProperty = global::CompiledAvaloniaXaml.XamlIlHelpers.jew();
+                context.ProvideTargetProperty = global::CompiledAvaloniaXaml.XamlIlHelpers.BindungConverter();
                 object converterValue = converterResource.ProvideValue((global::System.IServiceProvider)context);
                 context.ProvideTargetProperty = null;
                 // Without this converter the fill binding would hand the raw property value to
@@ -110,8 +110,8 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 context.ProvideTargetProperty = global::Avalonia.StyledElement.ThemeProperty;
                 object labelThemeValue = labelTheme.ProvideValue((global::System.IServiceProvider)context);
                 context.ProvideTargetProperty = null;
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.yss(label, labelThemeValue);
-                var textExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.tnx(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(label, labelThemeValue);
+                var textExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.XpoptionAnzeige(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.TextProperty;
                 global::Avalonia.Data.CompiledBinding textBinding = textExtension.ProvideValue((global::System.IServiceProvider)context);
                 context.ProvideTargetProperty = null;
@@ -131,15 +131,15 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 context.ProvideTargetProperty = global::Avalonia.Controls.ContentControl.ContentProperty;
                 global::Avalonia.Data.CompiledBinding contentBinding = contentExtension.ProvideValue((global::System.IServiceProvider)context);
                 context.ProvideTargetProperty = null;
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.ytj(lockLine, contentBinding);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeInhalt(lockLine, contentBinding);
                 var lockTemplate = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"Sperrzeile");
                 context.ProvideTargetProperty = global::Avalonia.Controls.ContentControl.ContentTemplateProperty;
                 object lockTemplateValue = lockTemplate.ProvideValue((global::System.IServiceProvider)context);
                 context.ProvideTargetProperty = null;
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.ytr(lockLine, lockTemplateValue);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeInhaltsvorlage(lockLine, lockTemplateValue);
                 // Same path as the "gesperrt" class binding above; if one is changed, the other
                 // must change with it or the button's styling and its lock line fall out of step.
-                var visibleExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.tnr(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
+                var visibleExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.XpoptionGesperrt(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
                 context.ProvideTargetProperty = global::Avalonia.Visual.IsVisibleProperty;
                 global::Avalonia.Data.CompiledBinding visibleBinding = visibleExtension.ProvideValue((global::System.IServiceProvider)context);
                 context.ProvideTargetProperty = null;
