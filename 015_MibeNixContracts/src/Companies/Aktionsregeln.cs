@@ -15,12 +15,12 @@ public static class Aktionsregeln
     public static bool DarfSetzen(Systemrolle rolle) => rolle >= Systemrolle.Mitnahmeleiter;
 
     public const decimal KleinsterFaktor = 1m;
-    public const decimal GroesterFaktor = 5m;
+    public const decimal GroessterFaktor = 5m;
 
     /// <summary>
     /// Both bounds are inclusive: 1 and 5 are accepted.
     /// </summary>
-    public static bool FaktorTaugt(decimal faktor) => faktor >= KleinsterFaktor && faktor <= GroesterFaktor;
+    public static bool FaktorTaugt(decimal faktor) => faktor >= KleinsterFaktor && faktor <= GroessterFaktor;
 
     public static bool TitelTaugt(string? titel)
     {

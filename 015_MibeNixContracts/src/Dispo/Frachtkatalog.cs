@@ -212,7 +212,7 @@ public static class Frachtmarktregeln
             MidpointRounding.AwayFromZero) / 2m;
     }
 
-    public static decimal Marktonnen(Frachtart art, double zufall)
+    public static decimal Markttonnen(Frachtart art, double zufall)
     {
         // Squaring the random value skews market loads toward 5 t; 0.5 gives 5 + 295 × 0.25 =
         // 78.75, rounded to 79 t.
