@@ -31,7 +31,7 @@ public sealed class Lkwbildwahl : IValueConverter
             // again.
             Vorrat[wunsch] = bild;
         }
-        return bild ?? (object)DependencyProperty.UnsetValue;
+        return bild ?? DependencyProperty.UnsetValue;
     }
 
     private static BitmapImage? Lade(Lkwbildwunsch wunsch)

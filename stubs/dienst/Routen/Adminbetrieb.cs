@@ -583,7 +583,7 @@ public static class Adminbetrieb
             Gestartet = x.j.StartedAt, Beendet = x.j.FinishedAt, Fracht = x.j.CargoName, VonStadt = x.j.SourceCity, NachStadt = x.j.DestinationCity,
             PlanKm = (float)x.j.PlannedDistanceKm, GewichtKg = (float)x.j.CargoMassKg, FrachtSchadenProzent = (float)x.j.CargoDamagePercent,
             AnhaengerSchadenProzent = (float)x.j.TrailerDamagePercent,
-            Erloes = (decimal)x.j.GrossIncome, Lkw = $"{x.j.TruckBrand} {x.j.TruckName}".Trim(), Spiel = (int)x.j.Game,
+            Erloes = x.j.GrossIncome, Lkw = $"{x.j.TruckBrand} {x.j.TruckName}".Trim(), Spiel = (int)x.j.Game,
             // Aus dem Fuhrpark, wenn die Firma dem Fahrer einen LKW dieser Marke und dieses Modells zugewiesen hat.
             LkwImFuhrpark = Fahrzeuge(l).Any(z => !z.Fahrzeug.IstAnhaenger && z.Fahrzeug.CompanyId == (int?)x.o[Lager.Firmenfeld]
                 && z.Fahrzeug.FahrerId == x.j.UserId && z.Fahrzeug.Bezeichnung == $"{x.j.TruckBrand} {x.j.TruckName}".Trim()),
