@@ -30,9 +30,8 @@ public static class Antragspruefung
         {
             var name = antrag.NeuerName.Trim();
             var speditionsname = antrag.Art == Antragsart.Speditionsname;
-            // These bounds repeat the constants in Antragsregeln and must be changed together with
-            // them.
-            int mindestens = speditionsname ? 3 : 3, hoechstens = speditionsname ? 60 : 32;
+            int mindestens = speditionsname ? Antragsregeln.SpeditionMindestens : Antragsregeln.NameMindestens,
+                hoechstens = speditionsname ? Antragsregeln.SpeditionHoechstens : Antragsregeln.NameHoechstens;
             punkte.Add(Punkt(name.Length < mindestens || name.Length > hoechstens ? Pruefstufe.Schlecht : Pruefstufe.Gut,
                 "Länge", $"{name.Length} Zeichen, erlaubt {mindestens} bis {hoechstens}"));
             punkte.Add(HatSonderschrift(name) ? Punkt(Pruefstufe.Schlecht, "Sonderschrift",

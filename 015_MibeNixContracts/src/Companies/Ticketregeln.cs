@@ -106,18 +106,15 @@ public static class Ticketregeln
    public static bool BetreffTaugt(string? betreff)
    {
       var laenge = (betreff ?? "").Trim().Length;
-      // Limits match BetreffMindestens and BetreffHoechstens but are written as literals, so
-      // changing the constants alone does not change this check.
-      return laenge is >= 3 and <= 140;
+      return laenge is >= BetreffMindestens and <= BetreffHoechstens;
    }
 
    /// <summary>Die Nachricht hat mindestens fünf Zeichen.</summary>
    public static bool TextTaugt(string? text)
    {
       var laenge = (text ?? "").Trim().Length;
-      // Same as above for TextMindestens and TextHoechstens; length counts after trimming, so
-      // whitespace padding does not help reach five.
-      return laenge is >= 5 and <= 4000;
+      // Length counts after trimming, so whitespace padding does not help reach five.
+      return laenge is >= TextMindestens and <= TextHoechstens;
    }
 
    /// <summary>
@@ -127,13 +124,13 @@ public static class Ticketregeln
    {
       // Splits on '\n' only; a trailing '\r' from Windows line endings is removed by Trim.
       var erste = (text ?? "").Split('\n').Select(z => z.Trim()).FirstOrDefault(z => z.Length > 0) ?? "";
-      if (erste.Length <= 60) return erste;
+      if (erste.Length <= BetreffAusTextLaenge) return erste;
       // Searches backwards for a space starting at index 60, so the cut never exceeds 60
       // characters.
-      var letzte = erste.LastIndexOf(' ', 60);
+      var letzte = erste.LastIndexOf(' ', BetreffAusTextLaenge);
       // A space at index 20 or earlier would leave too short a subject, so it then cuts hard at 60
       // instead; "..." is added either way.
-      return erste[..(letzte > 20 ? letzte : 60)].TrimEnd() + "...";
+      return erste[..(letzte > 20 ? letzte : BetreffAusTextLaenge)].TrimEnd() + "...";
    }
 
    /// <summary>der Betreff leitet sich aus dem Text ab.</summary>
@@ -150,7 +147,7 @@ public static class Ticketregeln
       : Anzeigetext.Text("Du hast schon {0} offene Tickets. Ein neues geht, sobald eins geschlossen ist.", HoechsteOffene);
 
    public static bool NachrichtTaugt(string? text, bool mitBild)
-      => mitBild ? (text ?? "").Trim().Length <= 4000 : TextTaugt(text);
+      => mitBild ? (text ?? "").Trim().Length <= TextHoechstens : TextTaugt(text);
 
    public static bool BildtypTaugt(string? name)
    {

@@ -42,7 +42,7 @@ public static class Ankunftsregeln
     /// Mindestkilometer zwischen Start und Ziel.
     /// </summary>
     public static double MindestKm(double startX, double startZ, double zielX, double zielZ) =>
-        Abstand(startX, startZ, zielX, zielZ) / 1000d * 3d * Spielraum;
+        Abstand(startX, startZ, zielX, zielZ) / 1000d * Mindestmassstab * Spielraum;
 
     /// <summary>
     /// Ob die geführten Kilometer reichen. Die Fähre zählt voll.
@@ -59,13 +59,13 @@ public static class Ankunftsregeln
     /// Ob der gemeldete Sprung einer ist, den der Tacho nicht bestätigt.
     /// </summary>
     public static bool IstSprung(double meter, double tachoKm) =>
-        IstSprung(meter) && tachoKm * 1000d < meter * 3d * Spielraum;
+        IstSprung(meter) && tachoKm * 1000d < meter * Mindestmassstab * Spielraum;
 
     /// <summary>
     /// Meter einer Distanzprobe in die angerechneten Kilometer des Fahrzeugs
     /// übersetzt.
     /// </summary>
-    public static double Anrechnung(double meter) => meter / 1000d * 3d;
+    public static double Anrechnung(double meter) => meter / 1000d * Mindestmassstab;
 
     /// <summary>
     /// A jump outranks missing kilometres, and an empty reason means the arrival counts.

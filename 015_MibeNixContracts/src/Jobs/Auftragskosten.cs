@@ -3,8 +3,7 @@ using System;
 namespace MibeNix.Contracts.Jobs
 {
     /// <summary>
-    /// Settlement limits and fuel prices; the private constants are repeated as literals in the
-    /// methods, so changing one leaves the other in force.
+    /// Settlement limits and fuel prices.
     /// </summary>
     public static class Auftragskosten
     {
@@ -48,15 +47,15 @@ namespace MibeNix.Contracts.Jobs
                 return geplant;
             }
             // The flag skips only the plan-multiple check, never the 8000 cap.
-            if (!streckeUnauffaellig && geplant > 0f && gefahren > geplant * 2.5f)
+            if (!streckeUnauffaellig && geplant > 0f && gefahren > geplant * HoechstesVielfachesDerPlanung)
             {
                 return geplant;
             }
-            if (gefahren > 8000f)
+            if (gefahren > HoechsteEinzelstrecke)
             {
                 if (!(geplant > 0f))
                 {
-                    return 8000f;
+                    return HoechsteEinzelstrecke;
                 }
                 return geplant;
             }
@@ -69,7 +68,7 @@ namespace MibeNix.Contracts.Jobs
             {
                 return decimal.Zero;
             }
-            return decimal.Round(Math.Min(gemeldet, 3000000m), 2);
+            return decimal.Round(Math.Min(gemeldet, Hoechsterloes), 2);
         }
 
         /// <summary>
@@ -82,13 +81,13 @@ namespace MibeNix.Contracts.Jobs
             {
                 return decimal.Zero;
             }
-            decimal d = GesunderErloes(gemeldet);
+            decimal gesund = GesunderErloes(gemeldet);
             if (beimStart <= decimal.Zero)
             {
-                return d;
+                return gesund;
             }
-            decimal d2 = decimal.Round(beimStart * 1.10m, 2);
-            return decimal.Round(Math.Min(d, d2), 2);
+            decimal deckel = decimal.Round(beimStart * ZuschlagUeberStart, 2);
+            return decimal.Round(Math.Min(gesund, deckel), 2);
         }
     }
 

@@ -66,12 +66,11 @@ namespace MibeNix.Contracts.Jobs
             // Lookup ignores case, so "Germany" and "germany" give the same price. An empty name
             // skips the lookup.
             if (l.Length > 0 && Europa.TryGetValue(l, out var euro)) return euro;
-            // Hard-coded 1.32 equals MittelEuropa; the two must be changed together.
-            if (!ats) return 1.32m;
+            if (!ats) return MittelEuropa;
             // In ATS any name other than "canada" (ignoring case), including an empty one, is
             // priced at the USA value of 0.95.
             return string.Equals(l, "canada", StringComparison.OrdinalIgnoreCase)
-                ? 1.15m : 0.95m;
+                ? Kanada : Vereinigtestaaten;
         }
 
         /// <summary>Die Kosten der getankten Liter zum Preis des Landes, auf Cent gerundet; ohne

@@ -60,9 +60,6 @@ public static class Abbiegeregeln
     // Unter HaltenAb Grad bleibt es beim Weg, ab AbbiegenAb wird abgebogen, ab WendenAb gewendet;
     // dazwischen liegt die leichte Abbiegung.
     private const double HaltenAb = 25;
-    /// <summary>
-    /// These thresholds are the same numbers Art writes out literally; change both places together.
-    /// </summary>
     private const double AbbiegenAb = 60;
     private const double WendenAb = 150;
 
@@ -221,15 +218,15 @@ public static class Abbiegeregeln
     public static Manoeverart? Art(double winkel)
     {
         double groesse = Math.Abs(winkel);
-        if (groesse < 25)
+        if (groesse < HaltenAb)
         {
             return null;
         }
-        if (groesse >= 150)
+        if (groesse >= WendenAb)
         {
             return Manoeverart.Wenden;
         }
-        if (groesse >= 60)
+        if (groesse >= AbbiegenAb)
         {
             return (winkel > 0) ? Manoeverart.Links : Manoeverart.Rechts;
         }

@@ -142,8 +142,7 @@ public static class Ankunftszeit
         {
             return true;
         }
-        // This literal matches SprungMinuten; changes of a minute or less are ignored so the
-        // display doesn't flicker.
-        return Math.Abs((neu.Value - bisher.Value).TotalMinutes) > 1.0;
+        // Changes of a minute or less are ignored so the display doesn't flicker.
+        return Math.Abs((neu.Value - bisher.Value).TotalMinutes) > SprungMinuten;
     }
 }

@@ -29,9 +29,9 @@ public static class AntiAfkRegeln
 		// Zero or negative means "not set" and gives the default of 5 minutes.
 		if (minuten <= 0)
 		{
-			return 5;
+			return StandardTaktMinuten;
 		}
-		return Math.Clamp(minuten, 3, 30);
+		return Math.Clamp(minuten, KleinsterTaktMinuten, GroesstenTaktMinuten);
 	}
 
 	/// <summary>Der geklemmte Takt als Zeitspanne.</summary>
@@ -66,18 +66,16 @@ public static class AntiAfkRegeln
 		string ohne = (roh ?? "").Replace("\r", "").Replace("\n", "").Trim();
 		if (ohne.Length == 0)
 		{
-			// This literal matches StandardText, and 250 matches HoechstlaengeText; keep them in
-			// step.
-			return "/players";
+			return StandardText;
 		}
-		return (ohne.Length <= 250) ? ohne : ohne.Substring(0, 250);
+		return (ohne.Length <= HoechstlaengeText) ? ohne : ohne.Substring(0, HoechstlaengeText);
 	}
 
 	/// <summary>Der Text ohne Zeilenumbruch, auf <see cref="HoechstlaengeText" /> Zeichen begrenzt, aber ungetrimmt und ohne Standardtext.</summary>
 	public static string BegrenzeText(string roh)
 	{
 		string ohne = (roh ?? "").Replace("\r", "").Replace("\n", "");
-		return (ohne.Length <= 250) ? ohne : ohne.Substring(0, 250);
+		return (ohne.Length <= HoechstlaengeText) ? ohne : ohne.Substring(0, HoechstlaengeText);
 	}
 
 	/// <summary>Die bereinigte Zeile für den Chat, mit einem Leerzeichen dahinter.</summary>
@@ -97,7 +95,7 @@ public static class AntiAfkRegeln
 		{
 			return false;
 		}
-		if (nurImStand && tempoKmh > 2f)
+		if (nurImStand && tempoKmh > StehtUnterKmh)
 		{
 			return false;
 		}
@@ -113,7 +111,7 @@ public static class AntiAfkRegeln
 			return false;
 		}
 		// In the background there is no key-press check, unlike DarfSenden.
-		return !nurImStand || tempoKmh <= 2f;
+		return !nurImStand || tempoKmh <= StehtUnterKmh;
 	}
 
 	/// <summary>
@@ -130,7 +128,7 @@ public static class AntiAfkRegeln
 		{
 			return false;
 		}
-		if (nurImStand && tempoKmh > 2f)
+		if (nurImStand && tempoKmh > StehtUnterKmh)
 		{
 			return true;
 		}

@@ -193,9 +193,9 @@ public static class SdkFeld {
   /// Versatz eines Feldes im Block eines Anhängers.
   /// </summary>
   public static int AnhaengerFeld(int nummer, int feldImBlock) {
-    // The literal 384 has to stay equal to AnhaengerGroesse. Slot 9 starts at 2048 + 9 × 384 =
-    // 5504. Nothing checks that nummer lies in 0..9, and a larger number reads into the bus zone.
-    return AnhaengerZone + nummer * 384 + feldImBlock;
+    // Slot 9 starts at 2048 + 9 × 384 = 5504. Nothing checks that nummer lies in 0..9, and a
+    // larger number reads into the bus zone.
+    return AnhaengerZone + nummer * AnhaengerGroesse + feldImBlock;
   }
 
   /// <summary>
@@ -211,9 +211,9 @@ public static class SdkFeld {
     public static int EreignisFeld(uint folge, int feldImBlock) {
       // Sequence numbers start at 1, so Folge 1 maps to slot 0 and Folge 65 wraps back to slot 0
       // at 8208. Folge 3 lands at 8208 + 2 × 128 = 8464. Folge 0 underflows in uint and maps to
-      // the last slot, 63. The literal 128 has to stay equal to EreignisGroesse.
+      // the last slot, 63.
       return EreignisZone
-             + (int)((folge - 1u) % SdkFeld.EreignisAnzahl) * 128 + feldImBlock;
+             + (int)((folge - 1u) % SdkFeld.EreignisAnzahl) * EreignisGroesse + feldImBlock;
     }
 
   /// <summary>

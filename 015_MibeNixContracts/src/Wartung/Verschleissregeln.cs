@@ -69,7 +69,7 @@ public static class Verschleissregeln
         float weggebrannt = System.Math.Min(bisher, wahrerStand - gemeldet);
         // Only half the drop is removed: stored 40 + base 10, a report of 30 gives a drop of 20,
         // leaving 30.
-        float rest = System.Math.Max(0, bisher - weggebrannt * 0.5f);
+        float rest = System.Math.Max(0, bisher - weggebrannt * Spielwerkstattanteil);
         // The base is set so that base + rest equals the report again: 30 − 30 = 0.
         return (rest, gemeldet - rest);
     }
