@@ -17,7 +17,7 @@ public sealed record Privatshopstand(
 public static class Schmuckregeln
 {
     /// <summary>
-    /// A factor of 4 applied elsewhere; nothing in this file uses it.
+    /// A factor of 4 that nothing uses.
     /// </summary>
     public const long AlterPreisfaktor = 4;
 

@@ -5,7 +5,7 @@ using static Anzeigetext;
 public static class AntiAfkRegeln
 {
 	/// <summary>
-	/// Takt is not used by the methods shown here.
+	/// Takt is not used anywhere.
 	/// </summary>
 	public const int Takt = 480;
 
