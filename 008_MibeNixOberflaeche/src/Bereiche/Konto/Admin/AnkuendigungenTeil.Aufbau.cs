@@ -5,7 +5,7 @@ using MibeNix.Contracts.Companies;
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 /// <summary>
-/// Hängt die Leisten und den Schritt aus AnkuendigungenTeil.2 an Schritte, Arten und Vorlagen des Formulars und die
+/// Hängt die Leisten und den Schritt aus AnkuendigungenTeil.Schrittleiste an Schritte, Arten und Vorlagen des Formulars und die
 /// Karte aus AnkuendigungenTeil.xaml.cs an die Liste der Ankündigungen.
 /// </summary>
 public partial class AnkuendigungenTeil
