@@ -5,8 +5,8 @@ using MibeNix.ViewModels;
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 /// <summary>
-/// Hängt die Stücke an ihre Listen: die Ansichtswahl (AuffaelligTeil.2: ErstelleEintragsKnopf), die Filter des Bot-Verdachts
-/// (AuffaelligTeil.3: BaueFilterKnopf), die Fahrtfälle (AuffaelligTeil.4: BaueFall) und die Bot-Fälle (AuffaelligTeil.6: FallVorlage).
+/// Hängt die Stücke an ihre Listen: die Ansichtswahl (AuffaelligTeil.Ansichtswahl: ErstelleEintragsKnopf), die Filter des Bot-Verdachts
+/// (AuffaelligTeil.Botfilter: BaueFilterKnopf), die Fahrtfälle (AuffaelligTeil.Fahrtfall: BaueFall) und die Bot-Fälle (AuffaelligTeil.Botfall: FallVorlage).
 /// </summary>
 public partial class AuffaelligTeil
 {
