@@ -1,7 +1,0 @@
-using Avalonia.Controls;
-
-namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
-
-public partial class BenutzerTeil : UserControl
-{
-}
