@@ -61,7 +61,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin.CompiledAvaloniaXaml
         public static void ytj(ContentControl ziel, object? wert) => Setze(ziel, ContentControl.ContentProperty, wert);
     }
 
-    /// <summary>Die Eigenschaftsangaben der Bindungen in BenutzerTeil.6 und EreignisseTeil.4.</summary>
+    /// <summary>Die Eigenschaftsangaben der Bindungen in BenutzerTeil.Akte und EreignisseTeil.Gruppenzeile.</summary>
     internal static class XamlIlHelpers
     {
         /// <summary>Eine Eigenschaft, die nach ihrem Namen am jeweiligen Eintrag gelesen wird.</summary>
@@ -149,7 +149,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin.CompiledAvaloniaXaml
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
 {
-    /// <summary>Das Binden mit Anker, wie AuffaelligTeil.6 es ruft: ein Ziel außerhalb des Baums liest den DataContext seines Ankers.</summary>
+    /// <summary>Das Binden mit Anker, wie AuffaelligTeil.Botfall es ruft: ein Ziel außerhalb des Baums liest den DataContext seines Ankers.</summary>
     internal static class Ankerbindung
     {
         public static void Bind(this AvaloniaObject ziel, AvaloniaProperty eigenschaft, BindingBase bindung, object anker)
