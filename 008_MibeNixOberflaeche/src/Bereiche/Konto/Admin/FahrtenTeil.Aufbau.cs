@@ -2,7 +2,7 @@ using Avalonia.Controls;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
-/// <summary>Hängt die Filterknöpfe (FahrtenTeil.2: FahrtenPanelVorlage, FahrtVorlage) an die Reihe über der Liste.</summary>
+/// <summary>Hängt die Filterknöpfe (FahrtenTeil.Filterchips: FahrtenPanelVorlage, FahrtVorlage) an die Reihe über der Liste.</summary>
 public partial class FahrtenTeil
 {
 	protected override void OnInitialized()
