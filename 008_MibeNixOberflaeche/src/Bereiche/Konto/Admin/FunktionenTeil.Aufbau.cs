@@ -4,7 +4,7 @@ using MibeNix.ViewModels;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
-/// <summary>Hängt die Funktionskarte (FunktionenTeil.2) an die Liste und die Stufenkachel (FunktionenTeil.4) an die Leiter.</summary>
+/// <summary>Hängt die Funktionskarte (FunktionenTeil.Funktionskarte) an die Liste und die Stufenkachel (FunktionenTeil.Stufenkachel) an die Leiter.</summary>
 public partial class FunktionenTeil
 {
     protected override void OnInitialized()
