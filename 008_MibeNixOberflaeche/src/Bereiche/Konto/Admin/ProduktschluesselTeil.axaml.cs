@@ -13,7 +13,7 @@ public partial class ProduktschluesselTeil : UserControl
     {
         // Must run first, or named controls stay unset.
         this.InitializeComponent();
-        // Die zuletzt geprüften Schlüssel stehen als Zeile aus ProduktschluesselTeil.6.
+        // Die zuletzt geprüften Schlüssel stehen als Zeile aus ProduktschluesselTeil.Schluesselzeile.
         Zuletztliste.ItemTemplate = SchluesselZeile;
     }
 }

@@ -60,7 +60,7 @@ public partial class ProduktschluesselTeil : UserControl
         // An empty binding passes the whole row item, not one property, so the chip template
         // receives the same object the row is bound to.
         chip.Bind(ContentControl.ContentProperty, new Binding());
-        // Der Chip ist die Urteilsmarke aus ProduktschluesselTeil.3.
+        // Der Chip ist die Urteilsmarke aus ProduktschluesselTeil.Statusmarken.
         chip.ContentTemplate = ErstelleStatusVorlage();
         raster.Children.Add(chip);
 
