@@ -17,7 +17,7 @@ public partial class SpeditionenTeil
         Resources["Leise"] = ErzeugeKleinText();
         Resources["Kennzahl"] = ErzeugeTitelText();
         Resources["Zelle"] = ErzeugeZeilenText();
-        // Die Segmente des Anteilsbalkens für Miete und ohne Fahrer (SpeditionenTeil.3).
+        // Die Segmente des Anteilsbalkens für Miete und ohne Fahrer (SpeditionenTeil.Anteilsbalken).
         Resources["Amber"] = ErzeugeGoldPinsel();
         Resources["Silberbalken"] = ErzeugeSilberPinselGedaempft();
         Firmenliste.ItemTemplate = new FuncDataTemplate<Speditionskarte>((_, _) => BaueFirmenkarte());
@@ -38,7 +38,7 @@ public partial class SpeditionenTeil
         Verlaufliste.ItemTemplate = new FuncDataTemplate<Firmenverlauf>((_, _) => BaueDetailZeile("Wann", "Text", "Von"));
     }
 
-    /// <summary>Ein Fahrzeug des Fuhrparks: die Zeile aus SpeditionenTeil.12, rechts die Eingriffe, die sein Stand erlaubt.</summary>
+    /// <summary>Ein Fahrzeug des Fuhrparks: die Zeile aus SpeditionenTeil.Fahrzeugzeile, rechts die Eingriffe, die sein Stand erlaubt.</summary>
     private static Control BaueFahrzeugzeile()
     {
         var knoepfe = new WrapPanel { Width = 220, VerticalAlignment = VerticalAlignment.Center };
