@@ -4,7 +4,7 @@ using Avalonia.Data;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
-/// <summary>Die Zeilen, die UmfragenTeil.2 aufruft und die kein anderes Stück baut.</summary>
+/// <summary>Die Zeilen, die UmfragenTeil.Oberflaeche aufruft und die kein anderes Stück baut.</summary>
 public partial class UmfragenTeil
 {
 	static Panel BaueAuswertungsPanel() => new WrapPanel();
