@@ -6,7 +6,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 /// <summary>
 /// Hängt die Leisten und den Schritt aus AnkuendigungenTeil.Schrittleiste an Schritte, Arten und Vorlagen des Formulars und die
-/// Karte aus AnkuendigungenTeil.xaml.cs an die Liste der Ankündigungen.
+/// Karte aus AnkuendigungenTeil.Karte.cs an die Liste der Ankündigungen.
 /// </summary>
 public partial class AnkuendigungenTeil
 {
