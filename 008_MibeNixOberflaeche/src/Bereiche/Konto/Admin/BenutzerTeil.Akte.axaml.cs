@@ -46,7 +46,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 __context.ProvideTargetProperty = Avalonia.Controls.Border.BorderBrushProperty;
                 object rahmenFarbeWert = rahmenFarbe.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
-                CompiledAvaloniaXaml.XamlDynamicSetters.ysw(rahmen, rahmenFarbeWert);
+                CompiledAvaloniaXaml.XamlDynamicSetters.SetzeRahmenpinsel(rahmen, rahmenFarbeWert);
 
                 // The stack is attached to the border before its children are built, so resource
                 // lookups for the children can walk up through the border to the root context.
@@ -63,16 +63,16 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 __context.ProvideTargetProperty = Avalonia.Controls.TextBlock.FontFamilyProperty;
                 object schriftWert = schrift.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
-                CompiledAvaloniaXaml.XamlDynamicSetters.ysu(beschriftung, schriftWert);
+                CompiledAvaloniaXaml.XamlDynamicSetters.SetzeSchrift(beschriftung, schriftWert);
                 beschriftung.FontSize = 11.5;
                 global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension beschriftungFarbe = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension("PsBrushTextMuted");
                 __context.ProvideTargetProperty = Avalonia.Controls.TextBlock.ForegroundProperty;
                 object beschriftungFarbeWert = beschriftungFarbe.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
-                CompiledAvaloniaXaml.XamlDynamicSetters.ysx(beschriftung, beschriftungFarbeWert);
+                CompiledAvaloniaXaml.XamlDynamicSetters.SetzeVordergrund(beschriftung, beschriftungFarbeWert);
                 // Binds the label text to a property of the entry's data context through an INPC
                 // accessor, so the text follows change notifications from the entry.
-                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension beschriftungBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.lkh(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension beschriftungBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.AbschnittsTitel(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
                 __context.ProvideTargetProperty = Avalonia.Controls.TextBlock.TextProperty;
                 Avalonia.Data.CompiledBinding beschriftungText = beschriftungBindung.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
@@ -92,12 +92,12 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 __context.ProvideTargetProperty = global::Avalonia.StyledElement.ThemeProperty;
                 object kopierbarWert = kopierbar.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
-                CompiledAvaloniaXaml.XamlDynamicSetters.yss(wert, kopierbarWert);
+                CompiledAvaloniaXaml.XamlDynamicSetters.SetzeThema(wert, kopierbarWert);
                 wert.FontSize = 13;
                 // The 2 top margin separates the value from the label above it; the border's 7 top
                 // and bottom padding separates entries.
                 wert.Margin = new global::Avalonia.Thickness(0, 2, 0, 0);
-                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension wertBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.lkk(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension wertBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.ProfilZeilenText(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
                 __context.ProvideTargetProperty = Avalonia.Controls.TextBlock.TextProperty;
                 Avalonia.Data.CompiledBinding wertText = wertBindung.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
@@ -130,11 +130,11 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 __context.ProvideTargetProperty = global::Avalonia.StyledElement.ThemeProperty;
                 object kopierbarWert = kopierbar.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
-                CompiledAvaloniaXaml.XamlDynamicSetters.yss(text, kopierbarWert);
+                CompiledAvaloniaXaml.XamlDynamicSetters.SetzeThema(text, kopierbarWert);
                 // Only a bottom margin of 4, so consecutive lines stack with a small gap and no
                 // space above the first.
                 text.Margin = new global::Avalonia.Thickness(0, 0, 0, 4);
-                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension textBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.llk(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension textBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.Text(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
                 __context.ProvideTargetProperty = Avalonia.Controls.TextBlock.TextProperty;
                 Avalonia.Data.CompiledBinding textWert = textBindung.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
@@ -162,7 +162,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 __context.ProvideTargetProperty = Avalonia.Controls.Border.BorderBrushProperty;
                 object rahmenFarbeWert = rahmenFarbe.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
-                CompiledAvaloniaXaml.XamlDynamicSetters.ysw(rahmen, rahmenFarbeWert);
+                CompiledAvaloniaXaml.XamlDynamicSetters.SetzeRahmenpinsel(rahmen, rahmenFarbeWert);
 
                 Avalonia.Controls.StackPanel stapel = new Avalonia.Controls.StackPanel();
                 ((global::System.ComponentModel.ISupportInitialize)stapel).BeginInit();
@@ -177,17 +177,17 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 __context.ProvideTargetProperty = Avalonia.Controls.TextBlock.FontFamilyProperty;
                 object titelSchriftWert = titelSchrift.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
-                CompiledAvaloniaXaml.XamlDynamicSetters.ysu(titel, titelSchriftWert);
+                CompiledAvaloniaXaml.XamlDynamicSetters.SetzeSchrift(titel, titelSchriftWert);
                 titel.FontSize = 13;
                 titel.FontWeight = global::Avalonia.Media.FontWeight.SemiBold;
                 global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension titelFarbe = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension("PsBrushTextPrimary");
                 __context.ProvideTargetProperty = Avalonia.Controls.TextBlock.ForegroundProperty;
                 object titelFarbeWert = titelFarbe.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
-                CompiledAvaloniaXaml.XamlDynamicSetters.ysx(titel, titelFarbeWert);
+                CompiledAvaloniaXaml.XamlDynamicSetters.SetzeVordergrund(titel, titelFarbeWert);
                 // Wrap lets long titles break instead of being clipped in narrow layouts.
                 titel.TextWrapping = global::Avalonia.Media.TextWrapping.Wrap;
-                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension titelBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.llo(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension titelBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.AktenschrittTitel(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
                 __context.ProvideTargetProperty = Avalonia.Controls.TextBlock.TextProperty;
                 Avalonia.Data.CompiledBinding titelText = titelBindung.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
@@ -203,17 +203,17 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 __context.ProvideTargetProperty = Avalonia.Controls.TextBlock.FontFamilyProperty;
                 object beschreibungSchriftWert = beschreibungSchrift.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
-                CompiledAvaloniaXaml.XamlDynamicSetters.ysu(beschreibung, beschreibungSchriftWert);
+                CompiledAvaloniaXaml.XamlDynamicSetters.SetzeSchrift(beschreibung, beschreibungSchriftWert);
                 beschreibung.FontSize = 12.5;
                 global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension beschreibungFarbe = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension("PsBrushTextQuiet");
                 __context.ProvideTargetProperty = Avalonia.Controls.TextBlock.ForegroundProperty;
                 object beschreibungFarbeWert = beschreibungFarbe.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
-                CompiledAvaloniaXaml.XamlDynamicSetters.ysx(beschreibung, beschreibungFarbeWert);
+                CompiledAvaloniaXaml.XamlDynamicSetters.SetzeVordergrund(beschreibung, beschreibungFarbeWert);
                 // The 8 bottom margin keeps the button apart from the description text.
                 beschreibung.Margin = new global::Avalonia.Thickness(0, 2, 0, 8);
                 beschreibung.TextWrapping = global::Avalonia.Media.TextWrapping.Wrap;
-                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension beschreibungBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.llq(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension beschreibungBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.AktenschrittSatz(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
                 __context.ProvideTargetProperty = Avalonia.Controls.TextBlock.TextProperty;
                 Avalonia.Data.CompiledBinding beschreibungText = beschreibungBindung.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
@@ -231,7 +231,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 __context.ProvideTargetProperty = global::Avalonia.StyledElement.ThemeProperty;
                 object knopfThemaWert = knopfThema.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
-                CompiledAvaloniaXaml.XamlDynamicSetters.yss(knopf, knopfThemaWert);
+                CompiledAvaloniaXaml.XamlDynamicSetters.SetzeThema(knopf, knopfThemaWert);
                 knopf.Padding = new global::Avalonia.Thickness(12, 6, 12, 6);
                 knopf.FontSize = 13;
                 knopf.HorizontalAlignment = global::Avalonia.Layout.HorizontalAlignment.Left;
@@ -239,7 +239,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 // Both class bindings go through the same first property of the entry and then to
                 // one flag each. If both flags are true the button carries both classes, and which
                 // colour wins depends on style order in the theme.
-                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension rotBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.llt(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Property(CompiledAvaloniaXaml.XamlIlHelpers.llw(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension rotBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.AktenschrittKnopf(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Property(CompiledAvaloniaXaml.XamlIlHelpers.EingriffknopfRot(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
                 // A class binding has no AvaloniaProperty, so the target is given as the
                 // "class:rot" string for the extension to resolve against.
                 __context.ProvideTargetProperty = "class:rot";
@@ -247,7 +247,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 __context.ProvideTargetProperty = null;
                 global::Avalonia.StyledElementExtensions.BindClass(knopf, "rot", rotWert, null);
 
-                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension gruenBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.llt(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Property(CompiledAvaloniaXaml.XamlIlHelpers.llz(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension gruenBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.AktenschrittKnopf(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Property(CompiledAvaloniaXaml.XamlIlHelpers.EingriffknopfGruen(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
                 __context.ProvideTargetProperty = "class:gruen";
                 Avalonia.Data.CompiledBinding gruenWert = gruenBindung.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
@@ -255,17 +255,17 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
 
                 // The button caption comes from the same nested object as the colour flags, so
                 // replacing that object updates caption and colour together.
-                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension inhaltBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.llt(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Property(CompiledAvaloniaXaml.XamlIlHelpers.lmc(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension inhaltBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.AktenschrittKnopf(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Property(CompiledAvaloniaXaml.XamlIlHelpers.EingriffknopfText(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
                 __context.ProvideTargetProperty = (global::Avalonia.StyledProperty<object>)Avalonia.Controls.ContentControl.ContentProperty;
                 Avalonia.Data.CompiledBinding inhaltWert = inhaltBindung.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
-                CompiledAvaloniaXaml.XamlDynamicSetters.ytj(knopf, inhaltWert);
+                CompiledAvaloniaXaml.XamlDynamicSetters.SetzeInhalt(knopf, inhaltWert);
 
                 // The command is not on the entry. The binding walks up to the nearest UserControl
                 // ancestor and reads its DataContext cast to AdminpanelViewModel, so every entry
                 // runs the one panel command. If that ancestor's DataContext is not an
                 // AdminpanelViewModel, the cast yields no value and the button has no command.
-                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension befehlBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(global::Avalonia.Controls.UserControl), 0).Property((global::Avalonia.Data.Core.IPropertyInfo)(global::Avalonia.StyledProperty<object>)global::Avalonia.StyledElement.DataContextProperty, global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor).TypeCast<MibeNix.ViewModels.AdminpanelViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.lme(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension befehlBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(global::Avalonia.Controls.UserControl), 0).Property((global::Avalonia.Data.Core.IPropertyInfo)(global::Avalonia.StyledProperty<object>)global::Avalonia.StyledElement.DataContextProperty, global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor).TypeCast<MibeNix.ViewModels.AdminpanelViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.BenutzerSchrittCommand(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
                 __context.ProvideTargetProperty = Avalonia.Controls.Button.CommandProperty;
                 Avalonia.Data.CompiledBinding befehlWert = befehlBindung.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
@@ -277,11 +277,11 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 __context.ProvideTargetProperty = (global::Avalonia.StyledProperty<object>)Avalonia.Controls.Button.CommandParameterProperty;
                 Avalonia.Data.CompiledBinding parameterWert = parameterBindung.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;
-                CompiledAvaloniaXaml.XamlDynamicSetters.ytb(knopf, parameterWert);
+                CompiledAvaloniaXaml.XamlDynamicSetters.SetzeBefehlsparameter(knopf, parameterWert);
 
                 // Visibility is bound straight on the entry, not through the nested object, so an
                 // entry can hide its button while keeping title and description.
-                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension sichtbarBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.lmg(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+                global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension sichtbarBindung = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.AktenschrittZeigeKnopf(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
                 __context.ProvideTargetProperty = Avalonia.Visual.IsVisibleProperty;
                 Avalonia.Data.CompiledBinding sichtbarWert = sichtbarBindung.ProvideValue(__context);
                 __context.ProvideTargetProperty = null;

@@ -56,7 +56,7 @@ public partial class EreignisseTeil : UserControl
 				Resource(badge, Border.BorderBrushProperty, borderBrush);
 				badge.Bind(Visual.IsVisibleProperty, Inpc(visible));
 				var text = Text(11.0, foreground);
-				text.Bind(TextBlock.TextProperty, Inpc(CompiledAvaloniaXaml.XamlIlHelpers.mhw()));
+				text.Bind(TextBlock.TextProperty, Inpc(CompiledAvaloniaXaml.XamlIlHelpers.GruppeUrsache()));
 				badge.Child = text;
 				return badge;
 			}
@@ -88,7 +88,7 @@ public partial class EreignisseTeil : UserControl
 			// Top alignment keeps the single-line columns level with the first line of a title
 			// that wraps to several lines.
 			first.VerticalAlignment = VerticalAlignment.Top;
-			first.Bind(TextBlock.TextProperty, Inpc(CompiledAvaloniaXaml.XamlIlHelpers.mhk()));
+			first.Bind(TextBlock.TextProperty, Inpc(CompiledAvaloniaXaml.XamlIlHelpers.GruppeAmpelbereich()));
 
 			var description = new StackPanel();
 			grid.Children.Add(description);
@@ -99,15 +99,15 @@ public partial class EreignisseTeil : UserControl
 			var title = Text(13.0, "PsBrushTextPrimary");
 			description.Children.Add(title);
 			title.TextWrapping = TextWrapping.Wrap;
-			title.Bind(TextBlock.TextProperty, Inpc(CompiledAvaloniaXaml.XamlIlHelpers.mhn()));
+			title.Bind(TextBlock.TextProperty, Inpc(CompiledAvaloniaXaml.XamlIlHelpers.GruppeTitel()));
 
 			var detail = Text(12.0, "PsBrushTextQuiet");
 			description.Children.Add(detail);
 			detail.TextWrapping = TextWrapping.Wrap;
-			detail.Bind(TextBlock.TextProperty, Inpc(CompiledAvaloniaXaml.XamlIlHelpers.mhp()));
+			detail.Bind(TextBlock.TextProperty, Inpc(CompiledAvaloniaXaml.XamlIlHelpers.GruppeUnterzeile()));
 			// Visibility is bound separately, so the detail line takes no space in the stack panel
 			// when the flag is false.
-			detail.Bind(Visual.IsVisibleProperty, Inpc(CompiledAvaloniaXaml.XamlIlHelpers.mhr()));
+			detail.Bind(Visual.IsVisibleProperty, Inpc(CompiledAvaloniaXaml.XamlIlHelpers.GruppeHatUnterzeile()));
 
 			// All four badges share one cell of a single-cell grid; only their visibility bindings
 			// decide which one shows, so if more than one flag is true they are drawn on top of
@@ -116,22 +116,22 @@ public partial class EreignisseTeil : UserControl
 			grid.Children.Add(badges);
 			Grid.SetColumn(badges, 2);
 			badges.VerticalAlignment = VerticalAlignment.Top;
-			badges.Children.Add(Badge("PsBrushDangerRand", CompiledAvaloniaXaml.XamlIlHelpers.mht(), "PsBrushDanger"));
-			badges.Children.Add(Badge("PsBrushAccent", CompiledAvaloniaXaml.XamlIlHelpers.mhy(), "PsBrushAccentBright"));
-			badges.Children.Add(Badge("PsBrushPauseRand", CompiledAvaloniaXaml.XamlIlHelpers.mia(), "PsBrushPause"));
-			badges.Children.Add(Badge("PsBrushBorder", CompiledAvaloniaXaml.XamlIlHelpers.mic(), "PsBrushTextQuiet"));
+			badges.Children.Add(Badge("PsBrushDangerRand", CompiledAvaloniaXaml.XamlIlHelpers.GruppeUrsacheRot(), "PsBrushDanger"));
+			badges.Children.Add(Badge("PsBrushAccent", CompiledAvaloniaXaml.XamlIlHelpers.GruppeUrsacheCyan(), "PsBrushAccentBright"));
+			badges.Children.Add(Badge("PsBrushPauseRand", CompiledAvaloniaXaml.XamlIlHelpers.GruppeUrsacheGelb(), "PsBrushPause"));
+			badges.Children.Add(Badge("PsBrushBorder", CompiledAvaloniaXaml.XamlIlHelpers.GruppeUrsacheGrau(), "PsBrushTextQuiet"));
 
 			var third = Text(13.0, "PsBrushTextPrimary");
 			grid.Children.Add(third);
 			Grid.SetColumn(third, 3);
 			third.VerticalAlignment = VerticalAlignment.Top;
-			third.Bind(TextBlock.TextProperty, Inpc(CompiledAvaloniaXaml.XamlIlHelpers.mif()));
+			third.Bind(TextBlock.TextProperty, Inpc(CompiledAvaloniaXaml.XamlIlHelpers.GruppeAnzahl()));
 
 			var fourth = Text(13.0, "PsBrushTextPrimary");
 			grid.Children.Add(fourth);
 			Grid.SetColumn(fourth, 4);
 			fourth.VerticalAlignment = VerticalAlignment.Top;
-			fourth.Bind(TextBlock.TextProperty, Inpc(CompiledAvaloniaXaml.XamlIlHelpers.mii()));
+			fourth.Bind(TextBlock.TextProperty, Inpc(CompiledAvaloniaXaml.XamlIlHelpers.GruppeFahrer()));
 
 			var button = new Button();
 			grid.Children.Add(button);
@@ -147,7 +147,7 @@ public partial class EreignisseTeil : UserControl
 				.Ancestor(typeof(UserControl), 0)
 				.Property(StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
 				.TypeCast<AdminpanelViewModel>()
-				.Property(CompiledAvaloniaXaml.XamlIlHelpers.mik(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+				.Property(CompiledAvaloniaXaml.XamlIlHelpers.OeffneEreignisgruppeCommand(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
 				.Build()).ProvideValue(context);
 			button.Bind(Button.CommandProperty, command);
 			// An empty compiled binding resolves to the row's own DataContext, so the command

@@ -67,7 +67,7 @@ public partial class UmfragenTeil : UserControl
             SetResource(context, number, TextBlock.ForegroundProperty, "PsBrushAccentBright");
             number.HorizontalAlignment = HorizontalAlignment.Center;
             number.VerticalAlignment = VerticalAlignment.Center;
-            Bind(context, number, TextBlock.TextProperty, PathTo(CompiledAvaloniaXaml.XamlIlHelpers.otx()));
+            Bind(context, number, TextBlock.TextProperty, PathTo(CompiledAvaloniaXaml.XamlIlHelpers.FrageNummer()));
             End(context, number);
             End(context, badge);
 
@@ -84,7 +84,7 @@ public partial class UmfragenTeil : UserControl
             // Input is capped at 300 characters in the field itself. Text longer than that coming
             // from the source is not trimmed here.
             question.MaxLength = 300;
-            var questionText = PathTo(CompiledAvaloniaXaml.XamlIlHelpers.oua());
+            var questionText = PathTo(CompiledAvaloniaXaml.XamlIlHelpers.FrageText());
             // Two-way, so edits to the question text flow back into the row's data context.
             questionText.Mode = BindingMode.TwoWay;
             Bind(context, question, TextBox.TextProperty, questionText);
@@ -96,16 +96,16 @@ public partial class UmfragenTeil : UserControl
             typeChoice.Orientation = Orientation.Horizontal;
             typeChoice.Margin = new Thickness(0, 6, 0, 0);
             AddTypeButton(context, typeChoice, true,
-                CompiledAvaloniaXaml.XamlIlHelpers.ouc(),
-                CompiledAvaloniaXaml.XamlIlHelpers.oue(),
-                CompiledAvaloniaXaml.XamlIlHelpers.ouh(),
+                CompiledAvaloniaXaml.XamlIlHelpers.FrageWaehleSterneCommand(),
+                CompiledAvaloniaXaml.XamlIlHelpers.FrageIstSterne(),
+                CompiledAvaloniaXaml.XamlIlHelpers.FrageIstFreitext(),
                 "Sterne 1 bis 5");
             // The visibility properties are swapped compared to the star button. Exactly one of
             // the two buttons therefore shows the accent frame for the current answer type.
             AddTypeButton(context, typeChoice, false,
-                CompiledAvaloniaXaml.XamlIlHelpers.ouj(),
-                CompiledAvaloniaXaml.XamlIlHelpers.ouh(),
-                CompiledAvaloniaXaml.XamlIlHelpers.oue(),
+                CompiledAvaloniaXaml.XamlIlHelpers.FrageWaehleFreitextCommand(),
+                CompiledAvaloniaXaml.XamlIlHelpers.FrageIstFreitext(),
+                CompiledAvaloniaXaml.XamlIlHelpers.FrageIstSterne(),
                 "Freitext");
             End(context, typeChoice);
             End(context, content);
@@ -116,14 +116,14 @@ public partial class UmfragenTeil : UserControl
             Grid.SetColumn(actions, 2);
             actions.Margin = new Thickness(8, 0, 0, 0);
             AddRowButton(context, actions, "▲", "Nach oben", true,
-                CompiledAvaloniaXaml.XamlIlHelpers.oum(),
-                CompiledAvaloniaXaml.XamlIlHelpers.ouo());
+                CompiledAvaloniaXaml.XamlIlHelpers.FrageKannHoch(),
+                CompiledAvaloniaXaml.XamlIlHelpers.FrageHochCommand());
             AddRowButton(context, actions, "▼", "Nach unten", true,
-                CompiledAvaloniaXaml.XamlIlHelpers.our(),
-                CompiledAvaloniaXaml.XamlIlHelpers.ouu());
+                CompiledAvaloniaXaml.XamlIlHelpers.FrageKannRunter(),
+                CompiledAvaloniaXaml.XamlIlHelpers.FrageRunterCommand());
             AddRowButton(context, actions, "✕", "Entfernen", false,
                 null,
-                CompiledAvaloniaXaml.XamlIlHelpers.ouw());
+                CompiledAvaloniaXaml.XamlIlHelpers.FrageEntfernenCommand());
             End(context, actions);
 
             End(context, layout);

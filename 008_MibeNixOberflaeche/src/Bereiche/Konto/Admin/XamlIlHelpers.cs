@@ -48,17 +48,17 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin.CompiledAvaloniaXaml
                 ziel.SetValue(eigenschaft, wert);
         }
 
-        public static void yss(StyledElement ziel, object? wert) => Setze(ziel, StyledElement.ThemeProperty, wert);
+        public static void SetzeThema(StyledElement ziel, object? wert) => Setze(ziel, StyledElement.ThemeProperty, wert);
 
-        public static void ysu(TextBlock ziel, object? wert) => Setze(ziel, TextBlock.FontFamilyProperty, wert);
+        public static void SetzeSchrift(TextBlock ziel, object? wert) => Setze(ziel, TextBlock.FontFamilyProperty, wert);
 
-        public static void ysw(Border ziel, object? wert) => Setze(ziel, Border.BorderBrushProperty, wert);
+        public static void SetzeRahmenpinsel(Border ziel, object? wert) => Setze(ziel, Border.BorderBrushProperty, wert);
 
-        public static void ysx(TextBlock ziel, object? wert) => Setze(ziel, TextBlock.ForegroundProperty, wert);
+        public static void SetzeVordergrund(TextBlock ziel, object? wert) => Setze(ziel, TextBlock.ForegroundProperty, wert);
 
-        public static void ytb(Button ziel, object? wert) => Setze(ziel, Button.CommandParameterProperty, wert);
+        public static void SetzeBefehlsparameter(Button ziel, object? wert) => Setze(ziel, Button.CommandParameterProperty, wert);
 
-        public static void ytj(ContentControl ziel, object? wert) => Setze(ziel, ContentControl.ContentProperty, wert);
+        public static void SetzeInhalt(ContentControl ziel, object? wert) => Setze(ziel, ContentControl.ContentProperty, wert);
     }
 
     /// <summary>Die Eigenschaftsangaben der Bindungen in BenutzerTeil.Akte und EreignisseTeil.Gruppenzeile.</summary>
@@ -69,81 +69,81 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin.CompiledAvaloniaXaml
             new ClrPropertyInfo(name, o => o.GetType().GetProperty(name)?.GetValue(o), null, typeof(object));
 
         // BenutzerTeil: Abschnitt der Akte (wie AbschnittVorlage in BenutzerTeil.2.axaml), Textzeile, Schritt mit Knopf.
-        public static IPropertyInfo lkh() => Nach("AbschnittsTitel");
+        public static IPropertyInfo AbschnittsTitel() => Nach("AbschnittsTitel");
 
-        public static IPropertyInfo lkk() => Nach("ProfilZeilenText");
+        public static IPropertyInfo ProfilZeilenText() => Nach("ProfilZeilenText");
 
-        public static IPropertyInfo llk() => Nach("Text");
+        public static IPropertyInfo Text() => Nach("Text");
 
-        public static IPropertyInfo llo() => new ClrPropertyInfo(nameof(Aktenschrittknopf.Titel), o => ((Aktenschrittknopf)o).Titel, null, typeof(string));
+        public static IPropertyInfo AktenschrittTitel() => new ClrPropertyInfo(nameof(Aktenschrittknopf.Titel), o => ((Aktenschrittknopf)o).Titel, null, typeof(string));
 
-        public static IPropertyInfo llq() => new ClrPropertyInfo(nameof(Aktenschrittknopf.Satz), o => ((Aktenschrittknopf)o).Satz, null, typeof(string));
+        public static IPropertyInfo AktenschrittSatz() => new ClrPropertyInfo(nameof(Aktenschrittknopf.Satz), o => ((Aktenschrittknopf)o).Satz, null, typeof(string));
 
-        public static IPropertyInfo llt() => new ClrPropertyInfo(nameof(Aktenschrittknopf.Knopf), o => ((Aktenschrittknopf)o).Knopf, null, typeof(Benutzereingriffknopf));
+        public static IPropertyInfo AktenschrittKnopf() => new ClrPropertyInfo(nameof(Aktenschrittknopf.Knopf), o => ((Aktenschrittknopf)o).Knopf, null, typeof(Benutzereingriffknopf));
 
-        public static IPropertyInfo llw() => new ClrPropertyInfo(nameof(Benutzereingriffknopf.Rot), o => ((Benutzereingriffknopf)o).Rot, null, typeof(bool));
+        public static IPropertyInfo EingriffknopfRot() => new ClrPropertyInfo(nameof(Benutzereingriffknopf.Rot), o => ((Benutzereingriffknopf)o).Rot, null, typeof(bool));
 
-        public static IPropertyInfo llz() => new ClrPropertyInfo(nameof(Benutzereingriffknopf.Gruen), o => ((Benutzereingriffknopf)o).Gruen, null, typeof(bool));
+        public static IPropertyInfo EingriffknopfGruen() => new ClrPropertyInfo(nameof(Benutzereingriffknopf.Gruen), o => ((Benutzereingriffknopf)o).Gruen, null, typeof(bool));
 
-        public static IPropertyInfo lmc() => new ClrPropertyInfo(nameof(Benutzereingriffknopf.Text), o => ((Benutzereingriffknopf)o).Text, null, typeof(string));
+        public static IPropertyInfo EingriffknopfText() => new ClrPropertyInfo(nameof(Benutzereingriffknopf.Text), o => ((Benutzereingriffknopf)o).Text, null, typeof(string));
 
-        public static IPropertyInfo lme() => new ClrPropertyInfo(nameof(AdminpanelViewModel.BenutzerSchrittCommand), o => ((AdminpanelViewModel)o).BenutzerSchrittCommand, null, typeof(ICommand));
+        public static IPropertyInfo BenutzerSchrittCommand() => new ClrPropertyInfo(nameof(AdminpanelViewModel.BenutzerSchrittCommand), o => ((AdminpanelViewModel)o).BenutzerSchrittCommand, null, typeof(ICommand));
 
-        public static IPropertyInfo lmg() => new ClrPropertyInfo(nameof(Aktenschrittknopf.ZeigeKnopf), o => ((Aktenschrittknopf)o).ZeigeKnopf, null, typeof(bool));
+        public static IPropertyInfo AktenschrittZeigeKnopf() => new ClrPropertyInfo(nameof(Aktenschrittknopf.ZeigeKnopf), o => ((Aktenschrittknopf)o).ZeigeKnopf, null, typeof(bool));
 
         // EreignisseTeil: eine Ereignisgruppe als Zeile.
         private static IPropertyInfo Gruppe<T>(string name, Func<Ereignisgruppe, T> lies) =>
             new ClrPropertyInfo(name, o => lies((Ereignisgruppe)o), null, typeof(T));
 
-        public static IPropertyInfo mhk() => Gruppe(nameof(Ereignisgruppe.Ampelbereich), g => g.Ampelbereich);
+        public static IPropertyInfo GruppeAmpelbereich() => Gruppe(nameof(Ereignisgruppe.Ampelbereich), g => g.Ampelbereich);
 
-        public static IPropertyInfo mhn() => Gruppe(nameof(Ereignisgruppe.Titel), g => g.Titel);
+        public static IPropertyInfo GruppeTitel() => Gruppe(nameof(Ereignisgruppe.Titel), g => g.Titel);
 
-        public static IPropertyInfo mhp() => Gruppe(nameof(Ereignisgruppe.Unterzeile), g => g.Unterzeile);
+        public static IPropertyInfo GruppeUnterzeile() => Gruppe(nameof(Ereignisgruppe.Unterzeile), g => g.Unterzeile);
 
-        public static IPropertyInfo mhr() => Gruppe(nameof(Ereignisgruppe.HatUnterzeile), g => g.HatUnterzeile);
+        public static IPropertyInfo GruppeHatUnterzeile() => Gruppe(nameof(Ereignisgruppe.HatUnterzeile), g => g.HatUnterzeile);
 
-        public static IPropertyInfo mht() => Gruppe(nameof(Ereignisgruppe.UrsacheRot), g => g.UrsacheRot);
+        public static IPropertyInfo GruppeUrsacheRot() => Gruppe(nameof(Ereignisgruppe.UrsacheRot), g => g.UrsacheRot);
 
-        public static IPropertyInfo mhw() => Gruppe(nameof(Ereignisgruppe.Ursache), g => g.Ursache);
+        public static IPropertyInfo GruppeUrsache() => Gruppe(nameof(Ereignisgruppe.Ursache), g => g.Ursache);
 
-        public static IPropertyInfo mhy() => Gruppe(nameof(Ereignisgruppe.UrsacheCyan), g => g.UrsacheCyan);
+        public static IPropertyInfo GruppeUrsacheCyan() => Gruppe(nameof(Ereignisgruppe.UrsacheCyan), g => g.UrsacheCyan);
 
-        public static IPropertyInfo mia() => Gruppe(nameof(Ereignisgruppe.UrsacheGelb), g => g.UrsacheGelb);
+        public static IPropertyInfo GruppeUrsacheGelb() => Gruppe(nameof(Ereignisgruppe.UrsacheGelb), g => g.UrsacheGelb);
 
-        public static IPropertyInfo mic() => Gruppe(nameof(Ereignisgruppe.UrsacheGrau), g => g.UrsacheGrau);
+        public static IPropertyInfo GruppeUrsacheGrau() => Gruppe(nameof(Ereignisgruppe.UrsacheGrau), g => g.UrsacheGrau);
 
-        public static IPropertyInfo mif() => Gruppe(nameof(Ereignisgruppe.Anzahl), g => g.Anzahl);
+        public static IPropertyInfo GruppeAnzahl() => Gruppe(nameof(Ereignisgruppe.Anzahl), g => g.Anzahl);
 
-        public static IPropertyInfo mii() => Gruppe(nameof(Ereignisgruppe.Fahrer), g => g.Fahrer);
+        public static IPropertyInfo GruppeFahrer() => Gruppe(nameof(Ereignisgruppe.Fahrer), g => g.Fahrer);
 
-        public static IPropertyInfo mik() => new ClrPropertyInfo(nameof(AdminpanelViewModel.OeffneEreignisgruppeCommand), o => ((AdminpanelViewModel)o).OeffneEreignisgruppeCommand, null, typeof(ICommand));
+        public static IPropertyInfo OeffneEreignisgruppeCommand() => new ClrPropertyInfo(nameof(AdminpanelViewModel.OeffneEreignisgruppeCommand), o => ((AdminpanelViewModel)o).OeffneEreignisgruppeCommand, null, typeof(ICommand));
 
         // UmfragenTeil: eine Frage der neuen Umfrage (Build_9), die Schieber am Adminpanel.
         private static IPropertyInfo Frage<T>(string name, Func<Neuefrage, T> lies) =>
             new ClrPropertyInfo(name, o => lies((Neuefrage)o), null, typeof(T));
 
-        public static IPropertyInfo otx() => Frage(nameof(Neuefrage.Nummer), f => f.Nummer);
+        public static IPropertyInfo FrageNummer() => Frage(nameof(Neuefrage.Nummer), f => f.Nummer);
 
-        public static IPropertyInfo oua() => new ClrPropertyInfo(nameof(Neuefrage.Text), o => ((Neuefrage)o).Text, (o, wert) => ((Neuefrage)o).Text = (string)wert!, typeof(string));
+        public static IPropertyInfo FrageText() => new ClrPropertyInfo(nameof(Neuefrage.Text), o => ((Neuefrage)o).Text, (o, wert) => ((Neuefrage)o).Text = (string)wert!, typeof(string));
 
-        public static IPropertyInfo ouc() => Frage(nameof(Neuefrage.WaehleSterneCommand), f => (ICommand)f.WaehleSterneCommand);
+        public static IPropertyInfo FrageWaehleSterneCommand() => Frage(nameof(Neuefrage.WaehleSterneCommand), f => (ICommand)f.WaehleSterneCommand);
 
-        public static IPropertyInfo oue() => Frage(nameof(Neuefrage.IstSterne), f => f.IstSterne);
+        public static IPropertyInfo FrageIstSterne() => Frage(nameof(Neuefrage.IstSterne), f => f.IstSterne);
 
-        public static IPropertyInfo ouh() => Frage(nameof(Neuefrage.IstFreitext), f => f.IstFreitext);
+        public static IPropertyInfo FrageIstFreitext() => Frage(nameof(Neuefrage.IstFreitext), f => f.IstFreitext);
 
-        public static IPropertyInfo ouj() => Frage(nameof(Neuefrage.WaehleFreitextCommand), f => (ICommand)f.WaehleFreitextCommand);
+        public static IPropertyInfo FrageWaehleFreitextCommand() => Frage(nameof(Neuefrage.WaehleFreitextCommand), f => (ICommand)f.WaehleFreitextCommand);
 
-        public static IPropertyInfo oum() => Frage(nameof(Neuefrage.KannHoch), f => f.KannHoch);
+        public static IPropertyInfo FrageKannHoch() => Frage(nameof(Neuefrage.KannHoch), f => f.KannHoch);
 
-        public static IPropertyInfo ouo() => new ClrPropertyInfo(nameof(AdminpanelViewModel.FrageHochCommand), o => ((AdminpanelViewModel)o).FrageHochCommand, null, typeof(ICommand));
+        public static IPropertyInfo FrageHochCommand() => new ClrPropertyInfo(nameof(AdminpanelViewModel.FrageHochCommand), o => ((AdminpanelViewModel)o).FrageHochCommand, null, typeof(ICommand));
 
-        public static IPropertyInfo our() => Frage(nameof(Neuefrage.KannRunter), f => f.KannRunter);
+        public static IPropertyInfo FrageKannRunter() => Frage(nameof(Neuefrage.KannRunter), f => f.KannRunter);
 
-        public static IPropertyInfo ouu() => new ClrPropertyInfo(nameof(AdminpanelViewModel.FrageRunterCommand), o => ((AdminpanelViewModel)o).FrageRunterCommand, null, typeof(ICommand));
+        public static IPropertyInfo FrageRunterCommand() => new ClrPropertyInfo(nameof(AdminpanelViewModel.FrageRunterCommand), o => ((AdminpanelViewModel)o).FrageRunterCommand, null, typeof(ICommand));
 
-        public static IPropertyInfo ouw() => new ClrPropertyInfo(nameof(AdminpanelViewModel.FrageEntfernenCommand), o => ((AdminpanelViewModel)o).FrageEntfernenCommand, null, typeof(ICommand));
+        public static IPropertyInfo FrageEntfernenCommand() => new ClrPropertyInfo(nameof(AdminpanelViewModel.FrageEntfernenCommand), o => ((AdminpanelViewModel)o).FrageEntfernenCommand, null, typeof(ICommand));
     }
 }
 
