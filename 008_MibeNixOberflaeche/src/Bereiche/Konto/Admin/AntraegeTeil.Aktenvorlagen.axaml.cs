@@ -11,7 +11,7 @@ public partial class AntraegeTeil : UserControl
 {
     private partial class XamlClosure_15
     {
-        public static object Build_5(IServiceProvider dienste)
+        public static object BaueVerlaufszeile(IServiceProvider dienste)
         {
             var zeile = new Border
             {
@@ -45,12 +45,12 @@ public partial class AntraegeTeil : UserControl
             return zeile;
         }
 
-        public static object Build_6(IServiceProvider dienste)
+        public static object BaueGruendeleiste(IServiceProvider dienste)
         {
             return new WrapPanel();
         }
 
-        public static object Build_7(IServiceProvider dienste)
+        public static object BaueGrundknopf(IServiceProvider dienste)
         {
             var knopf = new Button();
             Ressource(knopf, StyledElement.ThemeProperty, "PsHuelle");

@@ -254,7 +254,7 @@ public partial class AntraegeTeil : UserControl
                 new ItemsControl
                 {
                     [!ItemsControl.ItemsSourceProperty] = VomPanel("Antragsverlauf"),
-                    ItemTemplate = new FuncDataTemplate<Namensantrag>((_, _) => (Control)XamlClosure_15.Build_5(null!))
+                    ItemTemplate = new FuncDataTemplate<Namensantrag>((_, _) => (Control)XamlClosure_15.BaueVerlaufszeile(null!))
                 },
                 new WrapPanel
                 {
@@ -441,8 +441,8 @@ public partial class AntraegeTeil : UserControl
                     {
                         Margin = new Thickness(0, 10, 0, 4),
                         [!ItemsControl.ItemsSourceProperty] = new Binding("FertigeGruende"),
-                        ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_15.Build_6(null!)),
-                        ItemTemplate = new FuncDataTemplate<string>((_, _) => (Control)XamlClosure_15.Build_7(null!))
+                        ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_15.BaueGruendeleiste(null!)),
+                        ItemTemplate = new FuncDataTemplate<string>((_, _) => (Control)XamlClosure_15.BaueGrundknopf(null!))
                     },
                     new TextBlock
                     {

@@ -26,7 +26,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             /// Builds one label/value entry: a bordered stack holding a muted label and a
             /// selectable value. Each call returns a new tree, so entries never share controls.
             /// </summary>
-            public static object Build_7(global::System.IServiceProvider serviceProvider)
+            public static object BaueAngabe(global::System.IServiceProvider serviceProvider)
             {
                 CompiledAvaloniaXaml.XamlIlContext.Context<BenutzerTeil> __context = CreateContext(serviceProvider);
                 __context.IntermediateRoot = new Avalonia.Controls.Border();
@@ -118,7 +118,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             /// Builds a standalone copyable text line with the same theme as the entry value, bound
             /// to its own property of the data context.
             /// </summary>
-            public static object Build_8(global::System.IServiceProvider serviceProvider)
+            public static object BaueTextzeile(global::System.IServiceProvider serviceProvider)
             {
                 CompiledAvaloniaXaml.XamlIlContext.Context<BenutzerTeil> __context = CreateContext(serviceProvider);
                 __context.IntermediateRoot = new Avalonia.Controls.SelectableTextBlock();
@@ -148,7 +148,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             /// Builds an action entry: title, description and a button. Unlike the label/value
             /// entry, its border line sits at the bottom and its padding is 10.
             /// </summary>
-            public static object Build_9(global::System.IServiceProvider serviceProvider)
+            public static object BaueSchritt(global::System.IServiceProvider serviceProvider)
             {
                 CompiledAvaloniaXaml.XamlIlContext.Context<BenutzerTeil> __context = CreateContext(serviceProvider);
                 __context.IntermediateRoot = new Avalonia.Controls.Border();
@@ -300,7 +300,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             /// Returns an empty WrapPanel each call; it is used as a fresh items panel, so no list
             /// shares a panel instance.
             /// </summary>
-            public static object Build_10(global::System.IServiceProvider serviceProvider)
+            public static object BaueKnopfleiste(global::System.IServiceProvider serviceProvider)
             {
                 CompiledAvaloniaXaml.XamlIlContext.Context<BenutzerTeil> __context = CreateContext(serviceProvider);
                 __context.IntermediateRoot = new Avalonia.Controls.WrapPanel();

@@ -5,7 +5,7 @@ using MibeNix.ViewModels;
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 /// <summary>
-/// Hängt den Schritt der Akte (XamlClosure_17.Build_9) an die Liste der Schritte und die Knöpfe und Zeilen aus
+/// Hängt den Schritt der Akte (XamlClosure_17.BaueSchritt) an die Liste der Schritte und die Knöpfe und Zeilen aus
 /// BenutzerTeil.cs (Vorlagen) an die Eingriffe, die Verwarnvorlagen und den Finanzauszug.
 /// </summary>
 public partial class BenutzerTeil
@@ -26,6 +26,6 @@ public partial class BenutzerTeil
     {
         var dienste = new global::CompiledAvaloniaXaml.XamlIlContext.Context<BenutzerTeil>(null) { RootObject = this };
         dienste.PushParent(this);
-        return (Control)XamlClosure_17.Build_9(dienste);
+        return (Control)XamlClosure_17.BaueSchritt(dienste);
     }
 }

@@ -80,7 +80,7 @@ public partial class BetatesterTeil : UserControl
 
         var karten = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<Betatesterkarte>((_, _) => (Control)XamlClosure_18.Build_11(null!))
+            ItemTemplate = new FuncDataTemplate<Betatesterkarte>((_, _) => (Control)XamlClosure_18.BaueTesterkarte(null!))
         };
         karten.Bind(ItemsControl.ItemsSourceProperty, new Binding("Karten"));
 

@@ -19,7 +19,7 @@ public partial class BetatesterTeil : UserControl
         {
             DataType = typeof(Betatesterkarte),
             Content = (Func<IServiceProvider?, object?>)(_ =>
-                new TemplateResult<Control>((Control)XamlClosure_18.Build_11(null!), new NameScope()))
+                new TemplateResult<Control>((Control)XamlClosure_18.BaueTesterkarte(null!), new NameScope()))
         };
     }
 }

@@ -10,7 +10,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
     {
         private partial class XamlClosure_18
         {
-            public static object Build_4(IServiceProvider dienste)
+            public static object BaueMerkmale(IServiceProvider dienste)
             {
                 var leiste = new WrapPanel
                 {
@@ -68,7 +68,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
 
             private static void SetzeRessource(AvaloniaObject ziel, AvaloniaProperty eigenschaft, string schluessel, IServiceProvider dienste)
             {
-                // Resources are looked up through the service provider passed to Build_4, so theme
+                // Resources are looked up through the service provider passed to BaueMerkmale, so theme
                 // brushes and the font resolve from the surrounding scope.
                 var wert = new StaticResourceExtension(schluessel).ProvideValue(dienste);
                 ziel.SetValue(eigenschaft, wert);

@@ -14,7 +14,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin {
       /// Builds one card for a single beta tester entry; the returned Button is the root and the
       /// entry arrives as its inherited DataContext.
       /// </summary>
-      public static object Build_11(global::System.IServiceProvider serviceProvider)
+      public static object BaueTesterkarte(global::System.IServiceProvider serviceProvider)
       {
         // Zero padding lets the inner Border fill the whole clickable area, so the rounded frame
         // defines the visible card edge.

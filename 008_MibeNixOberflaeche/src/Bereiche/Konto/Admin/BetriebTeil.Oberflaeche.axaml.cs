@@ -454,7 +454,7 @@ public partial class BetriebTeil : UserControl
         // reached through the DataContext bindings inside the row.
         var liste = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<Sperrzeile>((_, _) => (Control)XamlClosure_19.Build_1(null!)),
+            ItemTemplate = new FuncDataTemplate<Sperrzeile>((_, _) => (Control)XamlClosure_19.BaueSperrzeile(null!)),
         };
         liste.Bind(ItemsControl.ItemsSourceProperty, B("Betriebslage.Zeilen"));
 

@@ -10,7 +10,7 @@ public partial class BetriebTeil : UserControl
 {
     private partial class XamlClosure_19
     {
-        public static object Build_1(System.IServiceProvider dienste)
+        public static object BaueSperrzeile(System.IServiceProvider dienste)
         {
             // Only a bottom border is drawn, giving a divider line between consecutive rows.
             var zeile = new Border

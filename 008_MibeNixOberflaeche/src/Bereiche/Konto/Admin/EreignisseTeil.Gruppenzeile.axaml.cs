@@ -15,7 +15,7 @@ public partial class EreignisseTeil : UserControl
 {
 	private partial class XamlClosure_22
 	{
-		public static object Build_5(IServiceProvider serviceProvider)
+		public static object BaueGruppenzeile(IServiceProvider serviceProvider)
 		{
 			var context = CreateContext(serviceProvider);
 

@@ -16,7 +16,7 @@ public partial class FahrtenTeil : UserControl
         /// Builds one timeline entry: a fixed 20-pixel left column holding the line and dot, and a
         /// star column taking the rest of the width for the caption and wrapping text.
         /// </summary>
-        public static object Build_7(IServiceProvider serviceProvider)
+        public static object BaueZeitleisteneintrag(IServiceProvider serviceProvider)
         {
             var grid = new Grid
             {

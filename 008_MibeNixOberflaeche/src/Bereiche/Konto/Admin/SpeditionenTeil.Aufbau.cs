@@ -33,7 +33,7 @@ public partial class SpeditionenTeil
         Ausgabenliste.ItemTemplate = ErstelleKassenbalkenVorlage();
         Niederlassungskarten.ItemTemplate = new FuncDataTemplate<Firmenniederlassung>((_, _) => BaueSpeditionKarte());
         Fahrzeugliste.ItemTemplate = new FuncDataTemplate<Firmenfahrzeug>((_, _) => BaueFahrzeugzeile());
-        Mitgliederzeilen.ItemTemplate = new FuncDataTemplate<Firmenmitglied>((_, _) => (Control)XamlClosure_28.Build_33(null!));
+        Mitgliederzeilen.ItemTemplate = new FuncDataTemplate<Firmenmitglied>((_, _) => (Control)XamlClosure_28.BaueMitgliederzeile(null!));
         Rollenliste.ItemTemplate = new FuncDataTemplate<Firmenrolle>((_, _) => BaueSpeditionsZeile("Name", "Gehalt", "Mitglieder"));
         Verlaufliste.ItemTemplate = new FuncDataTemplate<Firmenverlauf>((_, _) => BaueDetailZeile("Wann", "Text", "Von"));
     }

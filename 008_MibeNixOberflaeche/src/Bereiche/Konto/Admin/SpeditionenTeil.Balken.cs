@@ -12,12 +12,12 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 public partial class SpeditionenTeil
 {
-    /// <summary>Eine Kassenart als Knopf (XamlClosure_28.Build_18): Name, Balken nach Anteil (grün bei Plus, rot sonst) und Betrag; wählt die Kategorie.</summary>
+    /// <summary>Eine Kassenart als Knopf (XamlClosure_28.BaueKassenbalkenknopf): Name, Balken nach Anteil (grün bei Plus, rot sonst) und Betrag; wählt die Kategorie.</summary>
     private Control ErstelleKassenbalkenZeile()
     {
         var dienste = new global::CompiledAvaloniaXaml.XamlIlContext.Context<SpeditionenTeil>(null) { RootObject = this };
         dienste.PushParent(this);
-        return (Control)XamlClosure_28.Build_18(dienste);
+        return (Control)XamlClosure_28.BaueKassenbalkenknopf(dienste);
     }
 
     /// <summary>Ein Firmenhinweis: farbiger Punkt nach seiner Art, Titel und Text.</summary>

@@ -8,7 +8,7 @@ public partial class SpeditionenTeil : Avalonia.Controls.UserControl
         /// Builds one row with the button as root. Grid children later in the list draw on top of
         /// earlier ones.
         /// </summary>
-        public static object Build_18(global::System.IServiceProvider dienste)
+        public static object BaueKassenbalkenknopf(global::System.IServiceProvider dienste)
         {
             // A key that resolves to another type yields null through the `as` casts.
             object? Ressource(string schluessel) =>

@@ -13,7 +13,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             /// <summary>
             /// Baut eine Zeile der Speditionen-Liste im Adminpanel.
             /// </summary>
-            public static object Build_33(System.IServiceProvider _)
+            public static object BaueMitgliederzeile(System.IServiceProvider _)
             {
                 // Only the bottom edge has a border, which draws the divider between consecutive
                 // rows.

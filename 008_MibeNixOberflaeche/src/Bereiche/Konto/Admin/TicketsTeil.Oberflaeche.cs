@@ -223,7 +223,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                 [Grid.RowProperty] = 2,
                                 [!ItemsControl.ItemsSourceProperty] = new Binding("Ticketspalten"),
                                 ItemsPanel = KartenLeiste,
-                                ItemTemplate = new FuncDataTemplate<Ticketspaltenblock>((_, _) => (Control)XamlClosure_30.Build_4(null!))
+                                ItemTemplate = new FuncDataTemplate<Ticketspaltenblock>((_, _) => (Control)XamlClosure_30.BaueSpaltenkarte(null!))
                             },
                             new TextBlock
                             {

@@ -23,7 +23,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             /// Builds one ticket-group card; the DataContext is the group, supplying Titel,
             /// Beschreibung, IstLeer, Tickets and the badge flags and count.
             /// </summary>
-            public static object Build_4(IServiceProvider serviceProvider)
+            public static object BaueSpaltenkarte(IServiceProvider serviceProvider)
             {
                 var spalte = new Border
                 {

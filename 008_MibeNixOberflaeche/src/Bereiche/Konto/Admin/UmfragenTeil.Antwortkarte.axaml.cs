@@ -15,7 +15,7 @@ public partial class UmfragenTeil : UserControl
         /// Builds one survey card. The DataContext is expected to expose Umfrage, and the root
         /// UserControl's DataContext must expose the StatusSetzen and TicketDraus commands.
         /// </summary>
-        public static object Build_6(IServiceProvider serviceProvider)
+        public static object BaueAntwortkarte(IServiceProvider serviceProvider)
         {
             var karte = new Border
             {
@@ -113,8 +113,8 @@ public partial class UmfragenTeil : UserControl
             var ziele = new ItemsControl
             {
                 [!ItemsControl.ItemsSourceProperty] = new Binding("Ziele"),
-                ItemsPanel = new FuncTemplate<Panel>(() => (Panel)Build_7(serviceProvider)),
-                ItemTemplate = new FuncDataTemplate<Umfrageziel>((_, _) => (Control)Build_8(serviceProvider)),
+                ItemsPanel = new FuncTemplate<Panel>(() => (Panel)BaueZielleiste(serviceProvider)),
+                ItemTemplate = new FuncDataTemplate<Umfrageziel>((_, _) => (Control)BaueZielknopf(serviceProvider)),
             };
             inhalt.Children.Add(ziele);
 

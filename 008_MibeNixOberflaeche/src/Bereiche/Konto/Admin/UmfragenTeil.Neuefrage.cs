@@ -18,7 +18,7 @@ public partial class UmfragenTeil : UserControl
 {
     private partial class XamlClosure_31
     {
-        public static object Build_9(IServiceProvider serviceProvider)
+        public static object BaueFrage(IServiceProvider serviceProvider)
         {
             BuildContext context = CreateContext(serviceProvider);
             context.IntermediateRoot = new Border();

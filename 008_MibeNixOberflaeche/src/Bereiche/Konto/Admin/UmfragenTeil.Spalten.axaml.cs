@@ -94,7 +94,7 @@ public partial class UmfragenTeil : UserControl
 		raster.Children.Add (rollbereich);
 
 		var liste = new ItemsControl {
-			ItemTemplate = new FuncDataTemplate<Umfragekarte> ((karte, _) => (Control)XamlClosure_31.Build_6 (null!))
+			ItemTemplate = new FuncDataTemplate<Umfragekarte> ((karte, _) => (Control)XamlClosure_31.BaueAntwortkarte (null!))
 		};
 		liste.Bind (ItemsControl.ItemsSourceProperty, new Binding ("Karten"));
 		rollbereich.Content = liste;

@@ -17,11 +17,11 @@ public partial class UmfragenTeil
 		return zeile;
 	}
 
-	/// <summary>Eine Frage der neuen Umfrage, wie XamlClosure_31.Build_9 sie baut.</summary>
+	/// <summary>Eine Frage der neuen Umfrage, wie XamlClosure_31.BaueFrage sie baut.</summary>
 	Control BaueNeueFrage()
 	{
 		var dienste = new global::CompiledAvaloniaXaml.XamlIlContext.Context<UmfragenTeil>(null) { RootObject = this };
 		dienste.PushParent(this);
-		return (Control)XamlClosure_31.Build_9(dienste);
+		return (Control)XamlClosure_31.BaueFrage(dienste);
 	}
 }

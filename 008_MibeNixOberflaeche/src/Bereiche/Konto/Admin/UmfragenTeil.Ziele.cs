@@ -9,10 +9,10 @@ public partial class UmfragenTeil
     private partial class XamlClosure_31
     {
         /// <summary>Die Leiste der Ziele einer Umfragekarte.</summary>
-        public static object Build_7(IServiceProvider serviceProvider) => new WrapPanel();
+        public static object BaueZielleiste(IServiceProvider serviceProvider) => new WrapPanel();
 
         /// <summary>Ein Ziel als Knopf: legt die Antwort in diese Einordnung.</summary>
-        public static object Build_8(IServiceProvider serviceProvider)
+        public static object BaueZielknopf(IServiceProvider serviceProvider)
         {
             var knopf = new Button
             {

@@ -119,7 +119,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin.CompiledAvaloniaXaml
 
         public static IPropertyInfo OeffneEreignisgruppeCommand() => new ClrPropertyInfo(nameof(AdminpanelViewModel.OeffneEreignisgruppeCommand), o => ((AdminpanelViewModel)o).OeffneEreignisgruppeCommand, null, typeof(ICommand));
 
-        // UmfragenTeil: eine Frage der neuen Umfrage (Build_9), die Schieber am Adminpanel.
+        // UmfragenTeil: eine Frage der neuen Umfrage (BaueFrage), die Schieber am Adminpanel.
         private static IPropertyInfo Frage<T>(string name, Func<Neuefrage, T> lies) =>
             new ClrPropertyInfo(name, o => lies((Neuefrage)o), null, typeof(T));
 
