@@ -14,7 +14,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 public partial class SpeditionenTeil : UserControl
 {
-    private static IBrush? Bd(string key)
+    private static IBrush? Anwendungspinsel(string key)
     {
         // Yields null when there is no running application, the key is missing, or the resource is
         // not a brush; the property then keeps its default.
@@ -24,7 +24,7 @@ public partial class SpeditionenTeil : UserControl
             : null;
     }
 
-    private static T? Res<T>(string key) where T : class
+    private static T? Anwendungsressource<T>(string key) where T : class
     {
         return Avalonia.Application.Current?.TryFindResource(key, out object? value) == true
             && value is T found
@@ -39,7 +39,7 @@ public partial class SpeditionenTeil : UserControl
         {
             Padding = new Thickness(0, 8, 0, 8),
             BorderThickness = new Thickness(0, 0, 0, 1),
-            BorderBrush = Bd("PsBrushBorder"),
+            BorderBrush = Anwendungspinsel("PsBrushBorder"),
             Child = inhalt
         };
     }
@@ -48,7 +48,7 @@ public partial class SpeditionenTeil : UserControl
     {
         var zelle = new TextBlock
         {
-            Theme = Res<ControlTheme>("PsBody")
+            Theme = Anwendungsressource<ControlTheme>("PsBody")
         };
         Grid.SetColumn(zelle, spalte);
         if (rechts)
@@ -84,7 +84,7 @@ public partial class SpeditionenTeil : UserControl
 
     private static Run LeiserLauf()
     {
-        return new Run { Foreground = Bd("PsBrushTextQuiet") };
+        return new Run { Foreground = Anwendungspinsel("PsBrushTextQuiet") };
     }
 
     private static Control BaueDetailZeile(string pfadBeschriftung, string pfadWert, string pfadZusatz)
@@ -100,7 +100,7 @@ public partial class SpeditionenTeil : UserControl
 
         var beschriftung = new TextBlock
         {
-            Theme = Res<ControlTheme>("PsMessname")
+            Theme = Anwendungsressource<ControlTheme>("PsMessname")
         };
         beschriftung[!TextBlock.TextProperty] = new Binding(pfadBeschriftung);
         grid.Children.Add(beschriftung);
@@ -123,9 +123,9 @@ public partial class SpeditionenTeil : UserControl
         // default font is used.
         var inhalt = new TextBlock
         {
-            FontFamily = Res<FontFamily>("PsFont") ?? FontFamily.Default,
+            FontFamily = Anwendungsressource<FontFamily>("PsFont") ?? FontFamily.Default,
             FontSize = 13,
-            Foreground = Bd("PsBrushTextPrimary"),
+            Foreground = Anwendungspinsel("PsBrushTextPrimary"),
             TextWrapping = TextWrapping.Wrap,
             Inlines = new InlineCollection { wert, klammerAuf, zusatz, klammerZu }
         };
