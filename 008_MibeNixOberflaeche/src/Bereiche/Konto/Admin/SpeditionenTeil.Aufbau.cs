@@ -55,6 +55,6 @@ public partial class SpeditionenTeil
             knoepfe.Children.Add(knopf);
         }
         DockPanel.SetDock(knoepfe, Dock.Right);
-        return new DockPanel { Children = { knoepfe, BaueSpediteurZeile() } };
+        return new DockPanel { Children = { knoepfe, BaueFahrzeugangaben() } };
     }
 }

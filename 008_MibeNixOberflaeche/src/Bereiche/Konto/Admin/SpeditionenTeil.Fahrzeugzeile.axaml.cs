@@ -11,16 +11,16 @@ using Avalonia.Markup.Xaml;
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 /// <summary>
-/// Speditionen-Baustein im Admin-Bereich: Liste der angelegten Spediteure
-/// mit Code, Name, Status sowie Rolle und Firma.
+/// Ein Fahrzeug im Fuhrpark der Firmenseite: Kennzeichen, Name, Stand
+/// sowie Fahrer und Standort.
 /// </summary>
 public partial class SpeditionenTeil : UserControl
 {
     /// <summary>
-    /// Baut eine Zeile der Spediteurliste: Code, Name, Status (aktiv oder
-    /// gesperrt eingefärbt) sowie Rolle mit Firma in Klammern.
+    /// Baut die Zeile eines Fahrzeugs: Kennzeichen, Name, Stand (bei einer
+    /// Panne rot eingefärbt) sowie Fahrer mit Standort in Klammern.
     /// </summary>
-    private static Control BaueSpediteurZeile()
+    private static Control BaueFahrzeugangaben()
     {
         var zeile = new Border
         {
@@ -32,40 +32,40 @@ public partial class SpeditionenTeil : UserControl
         var gitter = new Grid { ColumnDefinitions = new ColumnDefinitions("130,140,90,*") };
         zeile.Child = gitter;
 
-        var code = new TextBlock();
-        gitter.Children.Add(code);
-        SetzeRessource(code, StyledElement.ThemeProperty, "Leise");
-        code.Bind(TextBlock.TextProperty, new Binding("Kennzeichen"));
+        var kennzeichen = new TextBlock();
+        gitter.Children.Add(kennzeichen);
+        SetzeRessource(kennzeichen, StyledElement.ThemeProperty, "Leise");
+        kennzeichen.Bind(TextBlock.TextProperty, new Binding("Kennzeichen"));
 
         var name = Zelle(gitter, 1, "PsBrushTextPrimary");
         name.Bind(TextBlock.TextProperty, new Binding("Name"));
 
-        var statusAktiv = Zelle(gitter, 2, "PsBrushFahrt");
-        statusAktiv.Bind(TextBlock.TextProperty, new Binding("Standtext"));
+        var standNormal = Zelle(gitter, 2, "PsBrushFahrt");
+        standNormal.Bind(TextBlock.TextProperty, new Binding("Standtext"));
         // Both status cells share column 2 and bind to opposite values of StandRot, so exactly one
         // is visible at a time and each keeps its fixed colour without a converter.
-        statusAktiv.Bind(Visual.IsVisibleProperty, new Binding("!StandRot"));
+        standNormal.Bind(Visual.IsVisibleProperty, new Binding("!StandRot"));
 
-        var statusGesperrt = Zelle(gitter, 2, "PsBrushDanger");
-        statusGesperrt.Bind(TextBlock.TextProperty, new Binding("Standtext"));
+        var standRot = Zelle(gitter, 2, "PsBrushDanger");
+        standRot.Bind(TextBlock.TextProperty, new Binding("Standtext"));
         // Only a vehicle with a breakdown (StandRot) shows its state in the danger colour.
-        statusGesperrt.Bind(Visual.IsVisibleProperty, new Binding("StandRot"));
+        standRot.Bind(Visual.IsVisibleProperty, new Binding("StandRot"));
 
-        var rolle = Zelle(gitter, 3, "PsBrushTextQuiet");
-        rolle.TextWrapping = TextWrapping.Wrap;
+        var fahrerUndStandort = Zelle(gitter, 3, "PsBrushTextQuiet");
+        fahrerUndStandort.TextWrapping = TextWrapping.Wrap;
         // The inline text is built as Fahrer + " (" + Standort + ")", for example "Ben Kowalski
         // (Berlin)"; without a driver only the brackets with the branch remain.
-        var laeufe = rolle.Inlines!;
+        var laeufe = fahrerUndStandort.Inlines!;
 
-        var rollenLauf = new Run();
+        var fahrerLauf = new Run();
         // OneWay is set explicitly so that updates in the row item flow to the Run and never back.
-        rollenLauf.Bind(Run.TextProperty, new Binding("Fahrer") { Mode = BindingMode.OneWay });
-        laeufe.Add(rollenLauf);
+        fahrerLauf.Bind(Run.TextProperty, new Binding("Fahrer") { Mode = BindingMode.OneWay });
+        laeufe.Add(fahrerLauf);
         laeufe.Add(new Run(" ("));
 
-        var firmenLauf = new Run();
-        firmenLauf.Bind(Run.TextProperty, new Binding("Standort") { Mode = BindingMode.OneWay });
-        laeufe.Add(firmenLauf);
+        var standortLauf = new Run();
+        standortLauf.Bind(Run.TextProperty, new Binding("Standort") { Mode = BindingMode.OneWay });
+        laeufe.Add(standortLauf);
         laeufe.Add(new Run(")"));
 
         return zeile;
