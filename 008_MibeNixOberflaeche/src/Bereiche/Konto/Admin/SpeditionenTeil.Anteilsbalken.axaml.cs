@@ -8,11 +8,8 @@ using MibeNix.ViewModels;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
-/// <summary>Erster ECHTER Ein-/Ausklapp-Baustein (Paradigma-Durchsetzung):
-/// „Aktuelle Firmenhinweise" als aufklappbare Liste MIT Pfeil-Zeiger (RotateTransform im
-/// Disclosure-Schalter, am Rohwert gebunden statt TemplateBinding) und bündigem
-/// Ein-/Ausklappen der gelben BalkenBuntMehr-Spalte (Spaltenverträge: Breite an Header und
-/// Trennmarkern aller Zeilen synchron, Ausrichtung am Spaltenbereich der Zeilen).</summary>
+/// <summary>Der Anteilsbalken der Fahrzeugstände (Panne, Werkstatt, Miete, frei, Fahrt) und die
+/// Vorlage der Firmenhinweise.</summary>
 public partial class SpeditionenTeil : UserControl
 {
     /// <summary>Schmaler Anteilsbalken: graue Spur, darüber fünf farbige Segmente,
