@@ -50,7 +50,7 @@ public partial class AbosTeil : UserControl
         kopf.Children.Add(beschreibung);
 
         var zeigen = Adminknopf("Zeigen", "ZeigeAboIpCommand");
-        // The reveal button only shows while the address is hidden; once IpVerborgen turns false
+        // The reveal button only shows while the address is hidden; once KannIpZeigen turns false
         // it disappears and the value stays shown.
         zeigen.Bind(Visual.IsVisibleProperty, new Binding("KannIpZeigen"));
 

@@ -15,8 +15,8 @@ public partial class AbosTeil : UserControl
         return new FuncDataTemplate<Abokarte>((_, _) =>
         {
             var raster = new Grid();
-            // Both hints bind the same Zusammenfassung text and stack in one Grid cell; only the
-            // colour differs, and IstLaufend and IstPausiert decide which one shows.
+            // Both hints bind the same Resttext and stack in one Grid cell; only the
+            // colour differs, and RestNormal and RestGelb decide which one shows.
             raster.Children.Add(ErstelleHinweis("PsBrushTextQuiet", "RestNormal"));
             raster.Children.Add(ErstelleHinweis("PsBrushPause", "RestGelb"));
             return raster;
@@ -54,7 +54,7 @@ public partial class AbosTeil : UserControl
             };
             // The binding climbs to the nearest UserControl ancestor because the button's own
             // DataContext is the item, not the panel's view model; every button thus runs the one
-            // shared WaehleCommand.
+            // shared WaehleAbofilterCommand.
             schalter.Bind(Button.CommandProperty, new Binding("DataContext.WaehleAbofilterCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
@@ -62,14 +62,14 @@ public partial class AbosTeil : UserControl
                     AncestorType = typeof(UserControl)
                 }
             });
-            // The item's Wert is passed as the parameter, so the command learns which choice was
+            // The item's Filter is passed as the parameter, so the command learns which choice was
             // clicked.
             schalter.Bind(Button.CommandParameterProperty, new Binding("Filter"));
 
             var raster = new Grid();
             schalter.Content = raster;
             // Two overlapping Borders in one cell give the selected and unselected looks;
-            // IstNichtGewaehlt and IstGewaehlt pick which is visible instead of restyling one
+            // Ungewaehlt and Gewaehlt pick which is visible instead of restyling one
             // Border.
             raster.Children.Add(ErstelleReiter("PsBrushBorder", null, "PsBrushTextQuiet", "Ungewaehlt"));
             raster.Children.Add(ErstelleReiter("PsBrushAccent", "PsBrushReiterAktiv", "PsBrushAccentBright", "Gewaehlt"));

@@ -155,7 +155,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             Grid.SetRow(spaltenkopf, 2);
             liste.Children.Add(spaltenkopf);
 
-            // The empty-state text and the list share one cell. Only the KeineAbokarten binding
+            // The empty-state text and the list share one cell. Only the AbosLeer binding
             // decides whether the hint shows over the empty list.
             var treffer = new Grid();
             Grid.SetRow(treffer, 3);
@@ -190,7 +190,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
         private Border BaueAkte()
         {
             var inhalt = new StackPanel { Margin = new Thickness(20) };
-            // The panel is 500 wide and docked right. It shares AkteOffen with the veil, so the
+            // The panel is 500 wide and docked right. It shares ZeigeAboSchublade with the veil, so the
             // two always appear and disappear together.
             var akte = new Border
             {
@@ -207,7 +207,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 },
             };
 
-            // From here down, DataContext is the opened record (OffeneAkte), not the page's view
+            // From here down, DataContext is the opened record (AboOffeneKarte), not the page's view
             // model. Plain bindings below therefore read record properties, and page commands have
             // to go through AnsichtsBindung.
             var kopfdaten = new StackPanel { [!DataContextProperty] = new Binding("AboOffeneKarte") };
@@ -247,7 +247,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 [!ContentControl.ContentProperty] = new Binding(),
             });
             // The remaining-time text also gets the whole record, and it stays hidden while
-            // HatRestlaufzeit is false.
+            // HatResttext is false.
             overlay.Children.Add(new ContentControl
             {
                 Margin = new Thickness(0, 2, 0, 0),
@@ -296,7 +296,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             inhalt.Children.Add(verlaufTitel);
 
             var nichts = LeiserText(12.5, new Thickness(0, 6, 0, 0), "Noch nichts passiert.");
-            // Shown only while KeineAkteSchritte is true. The list below simply stays empty in
+            // Shown only while AboschritteLeer is true. The list below simply stays empty in
             // that case.
             nichts[!Visual.IsVisibleProperty] = new Binding("AboschritteLeer");
             inhalt.Children.Add(nichts);
@@ -332,7 +332,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
 
             inhalt.Children.Add(Feldname("Tage"));
             // MaxLength 3 caps the input at three characters, so at most "999". The text box does
-            // not prevent non-digits; the bound VerlaengernTage receives whatever is typed.
+            // not prevent non-digits; the bound AboTage receives whatever is typed.
             inhalt.Children.Add(new TextBox
             {
                 Theme = Thema("PsTextBox"),
@@ -519,7 +519,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
         {
             var knopf = KleinerKnopf(text);
             // The dialogs hang directly under the root grid, so their DataContext is the page's
-            // view model. A plain binding finds TageWaehlenCommand there without AnsichtsBindung.
+            // view model. A plain binding finds WaehleAboTageCommand there without AnsichtsBindung.
             knopf[!Button.CommandProperty] = new Binding("WaehleAboTageCommand");
             // The parameter is passed as a string ("7", "14", "30"), not a number. The command
             // receives it as text.
@@ -549,7 +549,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
         /// Reaches the view model by climbing to the nearest UserControl ancestor and reading its
         /// DataContext. Elements whose own DataContext is a record use this to call page commands.
         /// For example, "SchliesseAboakteCommand" becomes the path
-        /// "DataContext.AkteSchliessenCommand".
+        /// "DataContext.SchliesseAboakteCommand".
         /// </summary>
         private static Binding AnsichtsBindung(string pfad)
         {

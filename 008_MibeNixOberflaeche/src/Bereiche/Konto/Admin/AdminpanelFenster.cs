@@ -224,7 +224,7 @@ public partial class AdminpanelFenster : Avalonia.Controls.Window
                                 new StackPanel
                                 {
                                     // Both status dots sit in front of the connection text.
-                                    // IstVerbunden and IstGetrennt choose which dot shows. If
+                                    // ApiLaeuft and ApiStoerung choose which dot shows. If
                                     // neither is true, only the text remains.
                                     Orientation = Orientation.Horizontal,
                                     Margin = new Thickness(0, 0, 18, 0),

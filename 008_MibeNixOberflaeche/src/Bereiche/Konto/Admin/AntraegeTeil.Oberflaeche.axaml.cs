@@ -45,8 +45,8 @@ public partial class AntraegeTeil : UserControl
             Text = "Alle Anträge als Liste, getrennt nach Art. Ein Klick zeigt rechts den Antrag mit Prüfungen und Verlauf. Unter \"Erledigt\" stehen alle Entscheidungen mit Grund und wer entschieden hat."
         };
 
-        // The tabs are chips from "Antragsreiter". The panel and the chip layout come from
-        // ReiterleisteBauen and ReiterchipBauen.
+        // The tabs are chips from "Antragsreiterliste". The panel and the chip layout come from
+        // FilterLeiste and ErzeugeFilterKnopf.
         var reiter = new ItemsControl
         {
             [Grid.RowProperty] = 1,
@@ -56,7 +56,7 @@ public partial class AntraegeTeil : UserControl
             ItemTemplate = new FuncDataTemplate<Antragsreiterchip>((_, _) => ErzeugeFilterKnopf())
         };
 
-        // Hint text and list share one grid cell. "ZeigtListenHinweis" decides whether the hint
+        // Hint text and list share one grid cell. "AntraegeLeer" decides whether the hint
         // appears, and the list stays in place beneath it.
         var links = new Border
         {
@@ -146,7 +146,7 @@ public partial class AntraegeTeil : UserControl
                 new Border
                 {
                     // The old logo is shown smaller and dimmed to 0.6. When there was none,
-                    // "OhneVorherLogo" shows a text in its place.
+                    // "OhneAltesLogo" shows a text in its place.
                     Width = 130,
                     Height = 130,
                     CornerRadius = new CornerRadius(14),
@@ -272,7 +272,7 @@ public partial class AntraegeTeil : UserControl
 
         var rueckgaengig = Knopf("Adminknopf", new Thickness(12, 6, 12, 6), "Rückgängig", "NimmAntragZurueckCommand", true);
         rueckgaengig.Margin = new Thickness(0, 0, 8, 0);
-        // The button itself follows the request's "IstRueckgaengigBar", while its wrapping panel
+        // The button itself follows the request's "KannRueckgaengig", while its wrapping panel
         // follows the panel's "DarfEntscheiden". Undo appears only when both are true.
         rueckgaengig[!Visual.IsVisibleProperty] = new Binding("KannRueckgaengig");
 
@@ -478,7 +478,7 @@ public partial class AntraegeTeil : UserControl
         };
 
         // Order in the shared cell sets the stacking: the veil covers the content, and the dialog
-        // lies above the veil. Both are shown only while "AblehnenOffen" is true.
+        // lies above the veil. Both are shown only while "ZeigeAblehnung" is true.
         Content = new Grid { Children = { inhalt, schleier, dialog } };
     }
 
@@ -500,7 +500,7 @@ public partial class AntraegeTeil : UserControl
     /// <summary>
     /// Binds to the UserControl's own DataContext, the panel, from inside subtrees whose
     /// DataContext was switched to the selected request or to the rejection. Without the ancestor
-    /// lookup, paths like "DarfEntscheiden" or "FruehereAenderungen" would resolve against the
+    /// lookup, paths like "DarfEntscheiden" or "Antragsverlauf" would resolve against the
     /// request and find nothing.
     /// </summary>
     private static Binding VomPanel(string pfad, BindingMode modus = BindingMode.Default) =>
