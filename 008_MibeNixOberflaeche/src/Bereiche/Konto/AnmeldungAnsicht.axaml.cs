@@ -14,7 +14,7 @@ public partial class AnmeldungAnsicht : UserControl
     /// <summary>Wurzelteil entsteht aus der Entwurfsdatei beim Bauen.</summary>
     public AnmeldungAnsicht()
     {
-        // Loads the markup. Its bindings expect an AnmeldungAnsichtModell as DataContext, and this
+        // Loads the markup. Its bindings expect an AnmeldungViewModel as DataContext, and this
         // view never sets one itself.
         InitializeComponent();
     }

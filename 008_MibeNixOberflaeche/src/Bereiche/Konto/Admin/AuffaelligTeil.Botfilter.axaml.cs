@@ -28,7 +28,7 @@ public partial class AuffaelligTeil : UserControl
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) },
         });
-        // An empty binding passes the whole entry as the parameter, so FilterWaehlenCommand
+        // An empty binding passes the whole entry as the parameter, so Bot.WaehleFilterCommand
         // receives the entry, not its title.
         knopf.Bind(Button.CommandParameterProperty, new Binding());
 

@@ -450,7 +450,7 @@ public partial class BetriebTeil : UserControl
         // simply be empty at that point.
         leer.Bind(Visual.IsVisibleProperty, B("Betriebslage.Leer"));
 
-        // Every item is built by SperrzeileAufbauen, which ignores the item itself. The item is
+        // Every item is built by BaueSperrzeile, which ignores the item itself. The item is
         // reached through the DataContext bindings inside the row.
         var liste = new ItemsControl
         {

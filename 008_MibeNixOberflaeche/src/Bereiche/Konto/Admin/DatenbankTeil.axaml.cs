@@ -13,8 +13,8 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 public partial class DatenbankTeil : Avalonia.Controls.UserControl
 {
     /// <summary>
-    /// Loads the XAML with bindings compiled against DatenbankModell. The constructor sets no
-    /// DataContext, so the caller must supply a DatenbankModell, or the bindings show nothing.
+    /// Loads the XAML with bindings compiled against AdminpanelViewModel. The constructor sets no
+    /// DataContext, so the caller must supply an AdminpanelViewModel, or the bindings show nothing.
     /// </summary>
     public DatenbankTeil() => InitializeComponent(true);
 }

@@ -168,7 +168,7 @@ public partial class LageTeil : UserControl
         Setze(leer, TextBlock.FontFamilyProperty, "PsFont");
         Setze(leer, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
         // The empty message is switched by its own flag. It does not react to the list's item
-        // count, so the view model has to keep KeineLiegengebliebenen and Liegengeblieben in step.
+        // count, so the view model has to keep NichtsLiegt and Liegt in step.
         leer.Bind(IsVisibleProperty, new Binding("NichtsLiegt"));
 
         var liegengeblieben = new ItemsControl
@@ -193,7 +193,7 @@ public partial class LageTeil : UserControl
 
     /// <summary>
     /// The three banners are all built with this method, and each one is shown or hidden by its own
-    /// bool path. Several can show at once. They all bind MeldungTitel and MeldungText from the
+    /// bool path. Several can show at once. They all bind Ampelkopf and Ampelsatz from the
     /// same DataContext, so any visible banner shows the same text.
     /// </summary>
     private Border Meldung(string zartPinsel, string randPinsel, string punktPinsel, string sichtbarPfad)

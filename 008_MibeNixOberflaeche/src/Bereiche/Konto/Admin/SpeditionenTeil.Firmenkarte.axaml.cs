@@ -112,7 +112,7 @@ public partial class SpeditionenTeil : UserControl
         var kasse = new StackPanel();
         var kassePositiv = BaueWert("PsBrushTextPrimary", "Kasse");
         // Both cash values bind the same text and exactly one is visible, so the figure turns red
-        // when KasseImMinus is true without a converter. The "!" prefix negates the bool in the
+        // when KasseMinus is true without a converter. The "!" prefix negates the bool in the
         // binding.
         kassePositiv.Bind(Visual.IsVisibleProperty, new Binding("!KasseMinus"));
         kasse.Children.Add(kassePositiv);

@@ -21,7 +21,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
         /// <summary>
         /// Builds the whole ticket board in code: resources first, then the layout, then the name
         /// scope. Every binding here resolves against the DataContext, so the view model must
-        /// expose the bound names (FilterChips, Spalten, VerlaufOffen, Verlauf and the counters); a
+        /// expose the bound names (Ticketfilterliste, Ticketspalten, ZeigeTicket, Verlauf and the counters); a
         /// misspelt name fails silently and leaves that element empty or hidden.
         /// </summary>
         private static void InhaltAufbauen(IServiceProvider serviceProvider, TicketsTeil rootInstance)
@@ -44,7 +44,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 }
             };
 
-            // The veil sits between the board and the side panel and shares the VerlaufOffen
+            // The veil sits between the board and the side panel and shares the ZeigeTicket
             // binding with the panel, so both appear and disappear together and the board cannot
             // be clicked while a ticket is open.
             var schleier = new Border
@@ -121,7 +121,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                         {
                                             new TextBlock
                                             {
-                                                // OffenAnzahl is shown as text, so the view model
+                                                // TicketsOffen is shown as text, so the view model
                                                 // can supply either a number or a preformatted
                                                 // string.
                                                 FontFamily = (FontFamily?)rootInstance.FindResource("PsFontDisplay"),
@@ -173,7 +173,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                         {
                                             new TextBlock
                                             {
-                                                // BeiDirAnzahl counts the tickets assigned to the
+                                                // TicketsBeiDir counts the tickets assigned to the
                                                 // current administrator.
                                                 FontFamily = (FontFamily?)rootInstance.FindResource("PsFontDisplay"),
                                                 FontSize = 22,
@@ -197,10 +197,8 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                         {
                                             new TextBlock
                                             {
-                                                // Despite its name, DichUnbeachtetAnzahl is
-                                                // captioned as tickets solved in the last 24 hours;
-                                                // the caption states what the number is taken to
-                                                // mean on screen.
+                                                // TicketsGeloest is captioned as tickets solved in
+                                                // the last 24 hours.
                                                 FontFamily = (FontFamily?)rootInstance.FindResource("PsFontDisplay"),
                                                 FontSize = 22,
                                                 FontWeight = FontWeight.SemiBold,

@@ -94,7 +94,7 @@ public partial class TicketsTeil : UserControl
         fuss.Children.Add(aktionen);
 
         // Handler, closing hint and "gelöst" sit in one grid cell on top of each other, so at most
-        // one of HatBearbeiter, SchliesstBald and IstGeloest should be true at a time.
+        // one of HatBearbeiter, IstBeiFahrer and IstGeloest should be true at a time.
         var unten = new Grid { VerticalAlignment = VerticalAlignment.Center };
         fuss.Children.Add(unten);
 

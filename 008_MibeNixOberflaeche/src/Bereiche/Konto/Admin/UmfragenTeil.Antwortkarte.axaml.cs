@@ -12,8 +12,8 @@ public partial class UmfragenTeil : UserControl
     private partial class XamlClosure_31
     {
         /// <summary>
-        /// Builds one survey card. The DataContext is expected to expose Umfrage, and the root
-        /// UserControl's DataContext must expose the StatusSetzen and TicketDraus commands.
+        /// Builds one answer card. The DataContext is expected to expose Text and Ziele, and the root
+        /// UserControl's DataContext must expose AntworteAufUmfragetextCommand and MacheUmfrageticketCommand.
         /// </summary>
         public static object BaueAntwortkarte(IServiceProvider serviceProvider)
         {
@@ -63,7 +63,7 @@ public partial class UmfragenTeil : UserControl
             Ressource(begruendungText, TextBlock.FontFamilyProperty, "PsFont");
             Ressource(begruendungText, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
             // The 2-pixel left border only, in the accent brush, draws a quote bar beside the
-            // reason. It is hidden when HatBegruendung is false.
+            // reason. It is hidden when Text.HatAntwort is false.
             var begruendung = new Border
             {
                 Margin = new Thickness(0, 6, 0, 0),
@@ -107,7 +107,7 @@ public partial class UmfragenTeil : UserControl
             Ressource(verschiebenTitel, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
             inhalt.Children.Add(verschiebenTitel);
 
-            // The target list comes from KuratorenZiele, resolved against the card's DataContext
+            // The target list comes from Ziele, resolved against the card's DataContext
             // rather than the UserControl's. Its panel and item template are built by the
             // closure's other builders.
             var ziele = new ItemsControl

@@ -146,7 +146,7 @@ public partial class UmfragenTeil: UserControl
 	}
 
 	/// <summary>
-	/// The dialog is shown by the NeueUmfrageOffen binding. The content scrolls because the list of
+	/// The dialog is shown by the ZeigeNeueUmfrage binding. The content scrolls because the list of
 	/// questions can grow until KannFrageDazu turns false.
 	/// </summary>
 	Border BaueNeueUmfrageDialog()
