@@ -68,7 +68,7 @@ public partial class AbosTeil : UserControl
         text.FontSize = 11;
         if (this.FindResource(textSchluessel) is IBrush vordergrund)
             text.Foreground = vordergrund;
-        // Every badge binds the same StatusText, so the visible badge differs only by colour, not
+        // Every badge of a chip binds the same text path, so the visible badge differs only by colour, not
         // by text.
         text.Bind(TextBlock.TextProperty, new Binding(textPfad));
 

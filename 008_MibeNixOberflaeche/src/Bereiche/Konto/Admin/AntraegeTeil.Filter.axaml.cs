@@ -36,7 +36,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
             knopf.Bind(Button.CommandParameterProperty, new Binding("Reiter"));
 
             var raster = new Grid();
-            // Both badges share one grid cell, and the entry's IstInaktiv and IstAktiv flags
+            // Both badges share one grid cell, and the entry's Ungewaehlt and Gewaehlt flags
             // decide which one shows; if both are true they overlap.
             raster.Children.Add(ErzeugeMarke("PsBrushBorder", null, "PsBrushTextQuiet", "Ungewaehlt"));
             raster.Children.Add(ErzeugeMarke("PsBrushAccent", "PsBrushReiterAktiv", "PsBrushAccentBright", "Gewaehlt"));

@@ -39,8 +39,8 @@ public partial class BetriebTeil : UserControl
             var abzeichen = new Grid { VerticalAlignment = VerticalAlignment.Center };
             Grid.SetColumn(abzeichen, 0);
             raster.Children.Add(abzeichen);
-            // Both badges share column 0 and show the same Kennzeichen text; only one should be
-            // visible at a time, which holds only while IstKritisch and IstNormal are never both
+            // Both badges share column 0 and show the same Art text; only one should be
+            // visible at a time, which holds only while IstSteam and IstWort are never both
             // true.
             abzeichen.Children.Add(ErstelleAbzeichen("PsBrushDangerRand", "PsBrushDanger", "IstSteam"));
             abzeichen.Children.Add(ErstelleAbzeichen("PsBrushBorder", "PsBrushTextQuiet", "IstWort"));
@@ -53,8 +53,8 @@ public partial class BetriebTeil : UserControl
             Grid.SetColumn(zielSpalte, 1);
             raster.Children.Add(zielSpalte);
 
-            // The critical variant uses a monospaced font for the target, while the normal variant
-            // below uses the theme font; which one shows depends on IstKritisch and IstNormal.
+            // The Steam variant uses a monospaced font for the target, while the word variant
+            // below uses the theme font; which one shows depends on IstSteam and IstWort.
             var zielFest = new TextBlock
             {
                 FontFamily = new FontFamily("Consolas, Menlo"),
@@ -85,7 +85,7 @@ public partial class BetriebTeil : UserControl
             SetzeRessource(hinweis, TextBlock.FontFamilyProperty, "PsFont");
             SetzeRessource(hinweis, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
             hinweis.Bind(TextBlock.TextProperty, new Binding("Wer"));
-            // The note is hidden when HatHinweis is false, so an entry without a note takes no
+            // The note is hidden when HatWer is false, so an entry without a note takes no
             // vertical space.
             hinweis.Bind(Visual.IsVisibleProperty, new Binding("HatWer"));
             zielSpalte.Children.Add(hinweis);

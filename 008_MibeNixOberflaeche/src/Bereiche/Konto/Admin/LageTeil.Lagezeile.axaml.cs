@@ -47,7 +47,7 @@ public partial class LageTeil : UserControl {
         zustand.VerticalAlignment = VerticalAlignment.Center;
 
         // Both badges share one grid cell, so they overlap; which one shows depends only on
-        // IstFahrt and IstPause. If both are true both draw, the pause badge on top; if neither,
+        // Faehrt and Pausiert. If both are true both draw, the pause badge on top; if neither,
         // the column collapses to zero width.
         zustand.Children.Add(BaueMarke("PsBrushFahrtRand", "PsBrushFahrt", "Faehrt"));
         zustand.Children.Add(BaueMarke("PsBrushPauseRand", "PsBrushPause", "Pausiert"));
@@ -63,7 +63,7 @@ public partial class LageTeil : UserControl {
             VerticalAlignment = VerticalAlignment.Center,
         };
         SetzeRessource(marke, Border.BorderBrushProperty, randSchluessel);
-        // Visibility comes from the entry's flag, while both badges bind the same StatusText.
+        // Visibility comes from the entry's flag, while both badges bind the same Zustand.
         marke.Bind(Visual.IsVisibleProperty, new Binding(sichtbarPfad));
 
         var text = new TextBlock();

@@ -63,7 +63,7 @@ public partial class SpeditionenTeil : UserControl
         // remaining space, so the badge takes the right edge and the name gets what is left,
         // trimmed with an ellipsis.
         DockPanel.SetDock(abzeichen, Dock.Right);
-        // Both badges share one grid cell and show the same StatusText; each is visible only
+        // Both badges share one grid cell and show the same Hinweis; each is visible only
         // through its own flag. If both flags are true they overlap, and the pause badge, added
         // later, lies on top.
         abzeichen.Children.Add(BaueAbzeichen("PsBrushDangerRand", "PsBrushDanger", "HinweisRot"));

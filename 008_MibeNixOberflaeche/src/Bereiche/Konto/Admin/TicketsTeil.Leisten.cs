@@ -45,7 +45,7 @@ public partial class TicketsTeil : UserControl
         });
         knopf.Bind(Button.CommandParameterProperty, new Binding("Filter"));
 
-        // Both looks are stacked in one cell; IstInaktiv and IstAktiv decide which frame shows, so
+        // Both looks are stacked in one cell; Ungewaehlt and Gewaehlt decide which frame shows, so
         // the button keeps the same size when its state switches.
         var raster = new Grid();
         raster.Children.Add(ErzeugeFilterRahmen("PsBrushBorder", null, "PsBrushTextQuiet", "Ungewaehlt"));

@@ -356,7 +356,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                                                 new Button
                                                 {
                                                     // Both reply buttons live in the panel that is bound
-                                                    // to KannAntworten, so they are hidden together
+                                                    // to DarfAntworten, so they are hidden together
                                                     // whenever replying is not allowed.
                                                     Theme = (ControlTheme?)rootInstance.FindResource("PsPrimaryButton"),
                                                     Padding = new Thickness(16, 9, 16, 9),

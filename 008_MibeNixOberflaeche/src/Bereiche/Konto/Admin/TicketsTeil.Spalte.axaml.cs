@@ -21,7 +21,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
         {
             /// <summary>
             /// Builds one ticket-group card; the DataContext is the group, supplying Titel,
-            /// Beschreibung, IstLeer, Tickets and the badge flags and count.
+            /// Erklaerung, Leer, Karten and the badge flags and count.
             /// </summary>
             public static object BaueSpaltenkarte(IServiceProvider serviceProvider)
             {
@@ -88,7 +88,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                     Padding = new Thickness(6, 18, 6, 18),
                     BorderThickness = new Thickness(1)
                 };
-                // Same row as the scroll area; only IstLeer decides whether the notice shows over
+                // Same row as the scroll area; only Leer decides whether the notice shows over
                 // the list.
                 Grid.SetRow(leer, 2);
                 Ressource(leer, Border.BorderBrushProperty, "PsBrushBorder");

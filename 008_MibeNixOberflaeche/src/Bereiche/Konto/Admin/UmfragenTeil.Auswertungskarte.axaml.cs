@@ -12,8 +12,8 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
         private static partial class Vorlagen
         {
             /// <summary>
-            /// Builds the card tree in code with bindings to Titel, Wert, Zusatz, Hinweis,
-            /// StatusText and the three status flags, so every binding resolves against the card's
+            /// Builds the card tree in code with bindings to Text, Schnittzahl, Sternzeile, Bewertungstext,
+            /// Einstufungstext and the three status flags, so every binding resolves against the card's
             /// DataContext, which the caller sets.
             /// </summary>
             public static Control BaueUmfrageKarte()
@@ -82,7 +82,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                 zeile.Children.Add(abzeichen);
 
                 // All three badges share one Grid cell, so they stack on top of each other; each
-                // is shown only when its own flag is true, and all three show the same StatusText
+                // is shown only when its own flag is true, and all three show the same Einstufungstext
                 // in different colours.
                 abzeichen.Children.Add(BaueAbzeichen("PsBrushFahrtRand", "PsBrushFahrt", "IstGut"));
                 abzeichen.Children.Add(BaueAbzeichen("PsBrushPauseRand", "PsBrushPause", "IstGehtSo"));

@@ -75,7 +75,7 @@ public partial class UmfragenTeil : UserControl
 		};
 		Grid.SetRow (leerHinweis, 1);
 		SetzeRessource (leerHinweis, Border.BorderBrushProperty, "PsBrushBorder");
-		// Shares row 1 with the scroll area and sits above nothing else; only the bound "IstLeer"
+		// Shares row 1 with the scroll area and sits above nothing else; only the bound "Leer"
 		// flag decides whether the hint or an empty list is seen.
 		leerHinweis.Bind (Visual.IsVisibleProperty, new Binding ("Leer"));
 		raster.Children.Add (leerHinweis);
