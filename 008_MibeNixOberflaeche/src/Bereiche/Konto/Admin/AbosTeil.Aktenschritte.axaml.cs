@@ -9,19 +9,19 @@ using MibeNix.ViewModels;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
-/// <summary>Abos-Überblick: je Tarif eine Zeile mit Tarifbezeichnung, farbiger Status-Plakette und Beschreibung. Ist eine IP hinterlegt, steht sie samt „Zeigen"-Schaltfläche darunter; ist eine Zahlungs-ID hinterlegt, steht sie samt „Kopieren"-Schaltfläche darunter.</summary>
+/// <summary>Die Schritte der Aboakte: je Ereignis eine Zeile mit Zeitpunkt, farbiger Art-Plakette und Text. Ist eine IP hinterlegt, steht sie samt „Zeigen"-Schaltfläche darunter; ist eine Zahlungs-ID hinterlegt, steht sie samt „Kopieren"-Schaltfläche darunter.</summary>
 public partial class AbosTeil : UserControl
 {
-    /// <summary>Baut eine Abo-Zeile: Tarif links, rechts Status-Plaketten, Beschreibung, IP und Zahlungs-ID.</summary>
+    /// <summary>Baut eine Schrittzeile: Zeitpunkt links, rechts Art-Plaketten, Text, IP und Zahlungs-ID.</summary>
     private static Control BaueSchrittZeile()
     {
-        var tarif = new TextBlock { FontSize = 12.5 };
-        Grid.SetColumn(tarif, 0);
+        var zeit = new TextBlock { FontSize = 12.5 };
+        Grid.SetColumn(zeit, 0);
         // Resource keys are resolved once at build time from the application resources, so a later
         // theme switch does not restyle rows already built.
-        Setze(tarif, TextBlock.FontFamilyProperty, "PsFont");
-        Setze(tarif, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
-        tarif.Bind(TextBlock.TextProperty, new Binding("Zeittext"));
+        Setze(zeit, TextBlock.FontFamilyProperty, "PsFont");
+        Setze(zeit, TextBlock.ForegroundProperty, "PsBrushTextQuiet");
+        zeit.Bind(TextBlock.TextProperty, new Binding("Zeittext"));
 
         var plaketten = new Grid
         {
@@ -29,7 +29,7 @@ public partial class AbosTeil : UserControl
             VerticalAlignment = VerticalAlignment.Top,
         };
         DockPanel.SetDock(plaketten, Dock.Left);
-        // All five badges share one Grid cell and bind the same Status text; only the one whose
+        // All five badges share one Grid cell and bind the same Artname text; only the one whose
         // flag is true is meant to show, so the flags must stay mutually exclusive or badges
         // overlap.
         plaketten.Children.Add(Plakette("PsBrushFahrtRand", "PsBrushFahrt", "ChipGruen"));
@@ -68,7 +68,7 @@ public partial class AbosTeil : UserControl
                 new ColumnDefinition(new GridLength(1, GridUnitType.Star)),
             },
         };
-        raster.Children.Add(tarif);
+        raster.Children.Add(zeit);
         raster.Children.Add(rechts);
 
         var zeile = new Border

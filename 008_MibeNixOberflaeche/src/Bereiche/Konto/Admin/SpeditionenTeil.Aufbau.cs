@@ -31,7 +31,7 @@ public partial class SpeditionenTeil
         Mitgliederliste.ItemTemplate = new FuncDataTemplate<Firmenmitglied>((_, _) => BaueSpeditionsZeile("Name", "Rolle", "Gehalt"));
         Einnahmenliste.ItemTemplate = ErstelleKassenbalkenVorlage();
         Ausgabenliste.ItemTemplate = ErstelleKassenbalkenVorlage();
-        Niederlassungskarten.ItemTemplate = new FuncDataTemplate<Firmenniederlassung>((_, _) => BaueSpeditionKarte());
+        Niederlassungskarten.ItemTemplate = new FuncDataTemplate<Firmenniederlassung>((_, _) => BaueNiederlassungskarte());
         Fahrzeugliste.ItemTemplate = new FuncDataTemplate<Firmenfahrzeug>((_, _) => BaueFahrzeugzeile());
         Mitgliederzeilen.ItemTemplate = new FuncDataTemplate<Firmenmitglied>((_, _) => (Control)XamlClosure_28.BaueMitgliederzeile(null!));
         Rollenliste.ItemTemplate = new FuncDataTemplate<Firmenrolle>((_, _) => BaueSpeditionsZeile("Name", "Gehalt", "Mitglieder"));

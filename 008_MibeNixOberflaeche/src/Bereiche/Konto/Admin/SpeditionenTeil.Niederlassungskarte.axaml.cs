@@ -9,11 +9,11 @@ using Avalonia.Media;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
-/// <summary>Transportfirmen-Teil „Speditionen“: LKW-Stellplätze, Fuhrpark.</summary>
+/// <summary>Die Karte einer Niederlassung auf der Firmenseite: Stadt, Spiel, Firma und die Stellplätze.</summary>
 public partial class SpeditionenTeil : UserControl
 {
-    /// <summary>Baut die Karte einer einzelnen Spedition; der DataContext ist der jeweilige Eintrag.</summary>
-    private static Control BaueSpeditionKarte()
+    /// <summary>Baut die Karte einer Niederlassung; der DataContext ist der jeweilige Eintrag.</summary>
+    private static Control BaueNiederlassungskarte()
     {
         var karte = new Border
         {

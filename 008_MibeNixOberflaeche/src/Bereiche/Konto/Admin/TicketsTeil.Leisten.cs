@@ -7,7 +7,7 @@ using Avalonia.Data;
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 /// <summary>
-/// 1 × 4 Karten mit Zähler: Im Ticket-Speicher vorhanden/ausstehend · aktiv · abgelaufen · aufgebraucht.
+/// Die Leisten des Ticket-Bereichs: die Filterchips und die vier Ticketspalten in einer Reihe.
 /// </summary>
 public partial class TicketsTeil : UserControl
 {
