@@ -4,7 +4,7 @@ using MibeNix.Oberflaeche.Views;
 
 namespace MibeNix.Oberflaeche.Bereiche.Konto
 {
-    /// <summary>Meldet die Seiten der Anmeldung im Streuzettel an.</summary>
+    /// <summary>Meldet die Seiten der Anmeldung und die Fenster in der IServiceCollection an.</summary>
     public static class Dienste
     {
         public static void Melde(IServiceCollection dienste)
