@@ -7,12 +7,12 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 public partial class AuffaelligTeil : UserControl
 {
-    private static Panel ErstelleErsteKachelflaeche()
+    private static Panel ErstelleAnsichtsflaeche()
     {
         return new WrapPanel();
     }
 
-    private static Panel ErstelleZweiteKachelflaeche()
+    private static Panel ErstelleBotfilterflaeche()
     {
         return new WrapPanel();
     }

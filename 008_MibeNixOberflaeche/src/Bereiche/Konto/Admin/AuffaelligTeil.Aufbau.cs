@@ -13,9 +13,9 @@ public partial class AuffaelligTeil
 	protected override void OnInitialized()
 	{
 		base.OnInitialized();
-		Ansichten.ItemsPanel = new FuncTemplate<Panel?>(ErstelleErsteKachelflaeche);
+		Ansichten.ItemsPanel = new FuncTemplate<Panel?>(ErstelleAnsichtsflaeche);
 		Ansichten.ItemTemplate = new FuncDataTemplate<Auffaelligansichtchip>((_, _) => ErstelleEintragsKnopf());
-		Botfilter.ItemsPanel = new FuncTemplate<Panel?>(ErstelleZweiteKachelflaeche);
+		Botfilter.ItemsPanel = new FuncTemplate<Panel?>(ErstelleBotfilterflaeche);
 		Botfilter.ItemTemplate = new FuncDataTemplate<Botfilterchip>((_, _) => BaueFilterKnopf());
 		Faelle.ItemTemplate = new FuncDataTemplate<Auffaelligkarte>((_, _) => BaueFall());
 		Botfaelle.ItemTemplate = FallVorlage;

@@ -18,27 +18,27 @@ public partial class BenutzerTeil : UserControl
         // Falls back to the default font when the resource is missing or is not a FontFamily.
         var schrift = this.FindResource("PsFont") as FontFamily ?? FontFamily.Default;
 
-        var root = new Grid { ColumnDefinitions = new ColumnDefinitions("20, *") };
+        var raster = new Grid { ColumnDefinitions = new ColumnDefinitions("20, *") };
 
         // The 2-pixel line spans x 6 to 8, centre 7. The dot below spans 2 to 12, also centre 7,
         // so it sits centred on the line.
-        var dot_border = new Border { Width = 2, HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(6, 0, 0, 0) };
-        Grid.SetColumn(dot_border, 0);
-        dot_border.Background = this.FindResource("PsBrushBorder") as IBrush;
+        var linie = new Border { Width = 2, HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(6, 0, 0, 0) };
+        Grid.SetColumn(linie, 0);
+        linie.Background = this.FindResource("PsBrushBorder") as IBrush;
         // Added before the dot so the dot draws on top of the line.
-        root.Children.Add(dot_border);
+        raster.Children.Add(linie);
 
-        var dot = new Ellipse();
-        Grid.SetColumn(dot, 0);
-        dot.Classes.Add("punkt");
+        var punkt = new Ellipse();
+        Grid.SetColumn(punkt, 0);
+        punkt.Classes.Add("punkt");
         // Each class follows its flag. Several can be active at once if more than one flag is
         // true.
-        dot.BindClass("rot", new Binding("IstRotView"), null!);
-        dot.BindClass("gelb", new Binding("IstGelbView"), null!);
-        dot.BindClass("gruen", new Binding("IstGruenView"), null!);
-        dot.BindClass("cyan", new Binding("IstCyanView"), null!);
-        dot.Width = 10; dot.Height = 10; dot.Margin = new Thickness(2, 11, 0, 0); dot.HorizontalAlignment = HorizontalAlignment.Left; dot.VerticalAlignment = VerticalAlignment.Top;
-        root.Children.Add(dot);
+        punkt.BindClass("rot", new Binding("IstRotView"), null!);
+        punkt.BindClass("gelb", new Binding("IstGelbView"), null!);
+        punkt.BindClass("gruen", new Binding("IstGruenView"), null!);
+        punkt.BindClass("cyan", new Binding("IstCyanView"), null!);
+        punkt.Width = 10; punkt.Height = 10; punkt.Margin = new Thickness(2, 11, 0, 0); punkt.HorizontalAlignment = HorizontalAlignment.Left; punkt.VerticalAlignment = VerticalAlignment.Top;
+        raster.Children.Add(punkt);
 
         var inhalt = new StackPanel { Margin = new Thickness(0, 6, 0, 10) };
         Grid.SetColumn(inhalt, 1);
@@ -51,7 +51,7 @@ public partial class BenutzerTeil : UserControl
         text.Bind(TextBlock.TextProperty, new Binding("TextView"));
         inhalt.Children.Add(text);
 
-        root.Children.Add(inhalt);
-        return root;
+        raster.Children.Add(inhalt);
+        return raster;
     }
 }
