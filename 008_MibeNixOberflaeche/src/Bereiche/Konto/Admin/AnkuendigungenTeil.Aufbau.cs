@@ -5,8 +5,8 @@ using MibeNix.Contracts.Companies;
 namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin;
 
 /// <summary>
-/// Hängt die Leisten und den Schritt aus AnkuendigungenTeil.2 an Schritte, Arten und Vorlagen des Formulars und die
-/// Karte aus AnkuendigungenTeil.xaml.cs an die Liste der Ankündigungen.
+/// Hängt die Leisten und den Schritt aus AnkuendigungenTeil.Schrittleiste an Schritte, Arten und Vorlagen des Formulars und die
+/// Karte aus AnkuendigungenTeil.Karte.cs an die Liste der Ankündigungen.
 /// </summary>
 public partial class AnkuendigungenTeil
 {

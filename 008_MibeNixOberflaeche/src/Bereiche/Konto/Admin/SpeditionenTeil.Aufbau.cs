@@ -17,7 +17,7 @@ public partial class SpeditionenTeil
         Resources["Leise"] = ErzeugeKleinText();
         Resources["Kennzahl"] = ErzeugeTitelText();
         Resources["Zelle"] = ErzeugeZeilenText();
-        // Die Segmente des Anteilsbalkens für Miete und ohne Fahrer (SpeditionenTeil.3).
+        // Die Segmente des Anteilsbalkens für Miete und ohne Fahrer (SpeditionenTeil.Anteilsbalken).
         Resources["Amber"] = ErzeugeGoldPinsel();
         Resources["Silberbalken"] = ErzeugeSilberPinselGedaempft();
         Firmenliste.ItemTemplate = new FuncDataTemplate<Speditionskarte>((_, _) => BaueFirmenkarte());
@@ -31,14 +31,14 @@ public partial class SpeditionenTeil
         Mitgliederliste.ItemTemplate = new FuncDataTemplate<Firmenmitglied>((_, _) => BaueSpeditionsZeile("Name", "Rolle", "Gehalt"));
         Einnahmenliste.ItemTemplate = ErstelleKassenbalkenVorlage();
         Ausgabenliste.ItemTemplate = ErstelleKassenbalkenVorlage();
-        Niederlassungskarten.ItemTemplate = new FuncDataTemplate<Firmenniederlassung>((_, _) => BaueSpeditionKarte());
+        Niederlassungskarten.ItemTemplate = new FuncDataTemplate<Firmenniederlassung>((_, _) => BaueNiederlassungskarte());
         Fahrzeugliste.ItemTemplate = new FuncDataTemplate<Firmenfahrzeug>((_, _) => BaueFahrzeugzeile());
-        Mitgliederzeilen.ItemTemplate = new FuncDataTemplate<Firmenmitglied>((_, _) => (Control)XamlClosure_28.Build_33(null!));
+        Mitgliederzeilen.ItemTemplate = new FuncDataTemplate<Firmenmitglied>((_, _) => (Control)XamlClosure_28.BaueMitgliederzeile(null!));
         Rollenliste.ItemTemplate = new FuncDataTemplate<Firmenrolle>((_, _) => BaueSpeditionsZeile("Name", "Gehalt", "Mitglieder"));
         Verlaufliste.ItemTemplate = new FuncDataTemplate<Firmenverlauf>((_, _) => BaueDetailZeile("Wann", "Text", "Von"));
     }
 
-    /// <summary>Ein Fahrzeug des Fuhrparks: die Zeile aus SpeditionenTeil.12, rechts die Eingriffe, die sein Stand erlaubt.</summary>
+    /// <summary>Ein Fahrzeug des Fuhrparks: die Zeile aus SpeditionenTeil.Fahrzeugzeile, rechts die Eingriffe, die sein Stand erlaubt.</summary>
     private static Control BaueFahrzeugzeile()
     {
         var knoepfe = new WrapPanel { Width = 220, VerticalAlignment = VerticalAlignment.Center };
@@ -55,6 +55,6 @@ public partial class SpeditionenTeil
             knoepfe.Children.Add(knopf);
         }
         DockPanel.SetDock(knoepfe, Dock.Right);
-        return new DockPanel { Children = { knoepfe, BaueSpediteurZeile() } };
+        return new DockPanel { Children = { knoepfe, BaueFahrzeugangaben() } };
     }
 }
