@@ -1,7 +1,0 @@
-using Avalonia.Controls;
-
-namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen;
-
-public partial class ProfilAnsicht : UserControl
-{
-}

@@ -1,8 +1,0 @@
-using Avalonia.Controls;
-
-
-namespace MibeNix.Oberflaeche.Bereiche.Spedition;
-
-public partial class JobagenturAnsicht : UserControl
-{
-}
