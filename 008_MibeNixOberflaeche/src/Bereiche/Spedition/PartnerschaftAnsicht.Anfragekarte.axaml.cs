@@ -69,7 +69,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             CompiledAvaloniaXaml.XamlDynamicSetters.yss(logo, logoTheme);
             // This is a width of 84, passed to Bildquelle before the address binding is attached.
             Bildquelle.SetBreite(logo, 84);
-            CompiledBindingExtension logoAdresse = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.sao(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+            CompiledBindingExtension logoAdresse = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.PartneranfragekarteLogoUrl(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
             // The converter turns the bound value into the address given to Bildquelle. Visibility
             // is decided separately on the raw value, so a value that converts to nothing still
             // hides the text badge.
@@ -78,7 +78,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             CompiledBinding logoAdresseBinding = logoAdresse.ProvideValue((IServiceProvider)context);
             context.ProvideTargetProperty = null;
             logo.Bind(Bildquelle.AdresseProperty, logoAdresseBinding);
-            CompiledBindingExtension logoSichtbar = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.sao(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+            CompiledBindingExtension logoSichtbar = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.PartneranfragekarteLogoUrl(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
             // This uses the same source property as the logo's address and visibility bindings,
             // with the opposite converter. A null or empty value shows the text badge, and any
             // other value shows the logo, so exactly one of the two is visible at a time.
@@ -98,12 +98,12 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             object siegeltextTheme = new StaticResourceExtension("Siegeltext").ProvideValue((IServiceProvider)context);
             context.ProvideTargetProperty = null;
             CompiledAvaloniaXaml.XamlDynamicSetters.yss(siegeltext, siegeltextTheme);
-            CompiledBindingExtension siegeltextInhalt = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.saq(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+            CompiledBindingExtension siegeltextInhalt = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.PartneranfragekarteTag(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
             context.ProvideTargetProperty = TextBlock.TextProperty;
             CompiledBinding siegeltextInhaltBinding = siegeltextInhalt.ProvideValue((IServiceProvider)context);
             context.ProvideTargetProperty = null;
             siegeltext.Bind(TextBlock.TextProperty, siegeltextInhaltBinding);
-            CompiledBindingExtension siegeltextSichtbar = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.sao(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+            CompiledBindingExtension siegeltextSichtbar = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.PartneranfragekarteLogoUrl(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
             // This converter must stay the inverse of the one on the logo. If both converters were
             // the same, the seal would show both the logo and the text, or neither.
             siegeltextSichtbar.Converter = StringConverters.IsNullOrEmpty;
@@ -137,7 +137,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             object nameTheme = new StaticResourceExtension("Briefname").ProvideValue((IServiceProvider)context);
             context.ProvideTargetProperty = null;
             CompiledAvaloniaXaml.XamlDynamicSetters.yss(name, nameTheme);
-            CompiledBindingExtension nameInhalt = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.sas(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+            CompiledBindingExtension nameInhalt = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.PartneranfragekarteName(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
             context.ProvideTargetProperty = TextBlock.TextProperty;
             CompiledBinding nameInhaltBinding = nameInhalt.ProvideValue((IServiceProvider)context);
             context.ProvideTargetProperty = null;
@@ -159,7 +159,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             Run mitglieder = new Run();
             mitglieder.BeginInit();
             context.PushParent(mitglieder);
-            CompiledBindingExtension mitgliederInhalt = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.sau(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+            CompiledBindingExtension mitgliederInhalt = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.PartneranfragekarteMitglieder(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
             context.PushParent(mitgliederInhalt);
             // This is one-way because the count is shown and never edited.
             mitgliederInhalt.Mode = BindingMode.OneWay;
@@ -195,7 +195,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             context.PushParent(datum);
             // This is a two-step path. If the first property is null, nothing is formatted and the
             // run stays empty, so no exception is thrown.
-            CompiledBindingExtension datumInhalt = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.saw(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Property(CompiledAvaloniaXaml.XamlIlHelpers.saz(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+            CompiledBindingExtension datumInhalt = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.PartneranfragekarteAnfrage(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Property(CompiledAvaloniaXaml.XamlIlHelpers.PartneranfrageGestellt(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
             datumInhalt.Mode = BindingMode.OneWay;
             // The date is formatted as day.month.year, for example 07.03.2025. This only applies
             // when the value is a date or a type that accepts this format string.

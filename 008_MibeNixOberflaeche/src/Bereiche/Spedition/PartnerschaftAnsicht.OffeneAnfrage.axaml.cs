@@ -57,19 +57,19 @@ public partial class PartnerschaftAnsicht : UserControl
 		// The logo has no visibility binding of its own. Only the initials are hidden when the
 		// logo address is non-empty, and they are drawn over the image in the same grid cell.
 		Binde(eigenesLogo, Bildquelle.AdresseProperty,
-			new CompiledBindingExtension(AusAnsichtsmodell(XamlIlHelpers.sdt())) { Converter = Partnerschaftswandler.Logoadresse },
+			new CompiledBindingExtension(AusAnsichtsmodell(XamlIlHelpers.PartnerschaftEigenesLogo())) { Converter = Partnerschaftswandler.Logoadresse },
 			dienste);
 		eigenesSiegelRaster.Children.Add(eigenesLogo);
 
 		var eigenesKuerzel = new TextBlock { FontSize = 15 };
 		SetzeRessource(eigenesKuerzel, StyledElement.ThemeProperty, "Siegeltext");
 		Binde(eigenesKuerzel, TextBlock.TextProperty,
-			new CompiledBindingExtension(AusAnsichtsmodell(XamlIlHelpers.sdv())),
+			new CompiledBindingExtension(AusAnsichtsmodell(XamlIlHelpers.PartnerschaftEigenerTag())),
 			dienste);
 		// Initials show only while the logo address is null or empty, so the logo and the initials
 		// never both show.
 		Binde(eigenesKuerzel, Visual.IsVisibleProperty,
-			new CompiledBindingExtension(AusAnsichtsmodell(XamlIlHelpers.sdt())) { Converter = StringConverters.IsNullOrEmpty },
+			new CompiledBindingExtension(AusAnsichtsmodell(XamlIlHelpers.PartnerschaftEigenesLogo())) { Converter = StringConverters.IsNullOrEmpty },
 			dienste);
 		eigenesSiegelRaster.Children.Add(eigenesKuerzel);
 
@@ -81,7 +81,7 @@ public partial class PartnerschaftAnsicht : UserControl
 		};
 		SetzeRessource(eigenerName, StyledElement.ThemeProperty, "Briefname");
 		Binde(eigenerName, TextBlock.TextProperty,
-			new CompiledBindingExtension(AusAnsichtsmodell(XamlIlHelpers.ses())),
+			new CompiledBindingExtension(AusAnsichtsmodell(XamlIlHelpers.PartnerschaftSpedition())),
 			dienste);
 		eigenerInhalt.Children.Add(eigenerName);
 
@@ -115,7 +115,7 @@ public partial class PartnerschaftAnsicht : UserControl
 		};
 		SetzeRessource(angefragt, StyledElement.ThemeProperty, "PsMessname");
 		Binde(angefragt, TextBlock.TextProperty,
-			new CompiledBindingExtension(Pfad(XamlIlHelpers.saw(), XamlIlHelpers.saz()))
+			new CompiledBindingExtension(Pfad(XamlIlHelpers.PartneranfragekarteAnfrage(), XamlIlHelpers.PartneranfrageGestellt()))
 			{
 				// The format string goes through TextExtension first, so the literal is a lookup
 				// key and the resolved text must keep the {0:dd.MM.yyyy} placeholder.
@@ -148,22 +148,22 @@ public partial class PartnerschaftAnsicht : UserControl
 		SetzeRessource(partnerLogo, StyledElement.ThemeProperty, "Logobild");
 		Bildquelle.SetBreite(partnerLogo, 120);
 		Binde(partnerLogo, Bildquelle.AdresseProperty,
-			new CompiledBindingExtension(Pfad(XamlIlHelpers.sao())) { Converter = Partnerschaftswandler.Logoadresse },
+			new CompiledBindingExtension(Pfad(XamlIlHelpers.PartneranfragekarteLogoUrl())) { Converter = Partnerschaftswandler.Logoadresse },
 			dienste);
 		// The partner logo is hidden when its address is empty. The initials use the inverse
 		// converter on the same path, so exactly one of the two shows.
 		Binde(partnerLogo, Visual.IsVisibleProperty,
-			new CompiledBindingExtension(Pfad(XamlIlHelpers.sao())) { Converter = StringConverters.IsNotNullOrEmpty },
+			new CompiledBindingExtension(Pfad(XamlIlHelpers.PartneranfragekarteLogoUrl())) { Converter = StringConverters.IsNotNullOrEmpty },
 			dienste);
 		partnerSiegelRaster.Children.Add(partnerLogo);
 
 		var partnerKuerzel = new TextBlock { FontSize = 15 };
 		SetzeRessource(partnerKuerzel, StyledElement.ThemeProperty, "Siegeltext");
 		Binde(partnerKuerzel, TextBlock.TextProperty,
-			new CompiledBindingExtension(Pfad(XamlIlHelpers.saq())),
+			new CompiledBindingExtension(Pfad(XamlIlHelpers.PartneranfragekarteTag())),
 			dienste);
 		Binde(partnerKuerzel, Visual.IsVisibleProperty,
-			new CompiledBindingExtension(Pfad(XamlIlHelpers.sao())) { Converter = StringConverters.IsNullOrEmpty },
+			new CompiledBindingExtension(Pfad(XamlIlHelpers.PartneranfragekarteLogoUrl())) { Converter = StringConverters.IsNullOrEmpty },
 			dienste);
 		partnerSiegelRaster.Children.Add(partnerKuerzel);
 
@@ -175,7 +175,7 @@ public partial class PartnerschaftAnsicht : UserControl
 		};
 		SetzeRessource(partnerName, StyledElement.ThemeProperty, "Briefname");
 		Binde(partnerName, TextBlock.TextProperty,
-			new CompiledBindingExtension(Pfad(XamlIlHelpers.sas())),
+			new CompiledBindingExtension(Pfad(XamlIlHelpers.PartneranfragekarteName())),
 			dienste);
 		partnerInhalt.Children.Add(partnerName);
 
@@ -186,7 +186,7 @@ public partial class PartnerschaftAnsicht : UserControl
 		};
 		SetzeRessource(mitglieder, StyledElement.ThemeProperty, "PsMessname");
 		Binde(mitglieder, TextBlock.TextProperty,
-			new CompiledBindingExtension(Pfad(XamlIlHelpers.sau()))
+			new CompiledBindingExtension(Pfad(XamlIlHelpers.PartneranfragekarteMitglieder()))
 			{
 				// With "{0} Mitglieder" a count of 5 renders as "5 Mitglieder". A resolved text
 				// that drops the placeholder would also drop the number.

@@ -86,7 +86,7 @@ public partial class PersonalAnsicht : UserControl
             card.Margin = new Thickness(0d, 4d, 0d, 0d);
             card.Padding = new Thickness(12d, 8d, 12d, 8d);
             card.CornerRadius = new CornerRadius(12d, 12d, 12d, 12d);
-            XamlDynamicSetters.ysv(card, StaticResource("PsBrushInputBg", Border.BackgroundProperty));
+            XamlDynamicSetters.SetzeHintergrund(card, StaticResource("PsBrushInputBg", Border.BackgroundProperty));
 
             var grid = new Grid();
             ((System.ComponentModel.ISupportInitialize)grid).BeginInit();
@@ -116,7 +116,7 @@ public partial class PersonalAnsicht : UserControl
             title.FontWeight = FontWeight.SemiBold;
             // The title is bound to one item property and the message to another. Both use INPC
             // accessors, so they update when the entry raises PropertyChanged.
-            title.Bind(TextBlock.TextProperty, Binding(ItemProperty(XamlIlHelpers.snb()), TextBlock.TextProperty));
+            title.Bind(TextBlock.TextProperty, Binding(ItemProperty(XamlIlHelpers.RollenwechselanfrageUeberschrift()), TextBlock.TextProperty));
             context.PopParent();
             ((System.ComponentModel.ISupportInitialize)title).EndInit();
 
@@ -128,7 +128,7 @@ public partial class PersonalAnsicht : UserControl
             // Wrapping only takes effect because the star column gives the message a bounded
             // width.
             message.TextWrapping = TextWrapping.Wrap;
-            message.Bind(TextBlock.TextProperty, Binding(ItemProperty(XamlIlHelpers.snd()), TextBlock.TextProperty));
+            message.Bind(TextBlock.TextProperty, Binding(ItemProperty(XamlIlHelpers.RollenwechselanfrageUntertitel()), TextBlock.TextProperty));
             context.PopParent();
             ((System.ComponentModel.ISupportInitialize)message).EndInit();
 
@@ -149,11 +149,11 @@ public partial class PersonalAnsicht : UserControl
             buttonPanel.Children.Add(declineButton);
             context.PushParent(declineButton);
             XamlDynamicSetters.yss(declineButton, StaticResource("PlKnopf", StyledElement.ThemeProperty));
-            XamlDynamicSetters.ytf(declineButton, Text("Ablehnen", ContentControl.ContentProperty));
-            declineButton.Bind(Button.CommandProperty, Binding(ViewModelCommand(XamlIlHelpers.snf()), Button.CommandProperty));
+            XamlDynamicSetters.SetzeInhalt(declineButton, Text("Ablehnen", ContentControl.ContentProperty));
+            declineButton.Bind(Button.CommandProperty, Binding(ViewModelCommand(XamlIlHelpers.PersonalLehneAnfrageAbCommand()), Button.CommandProperty));
             // An empty binding path passes the card's own DataContext, which is the entry. The
             // command then knows which entry to decline.
-            XamlDynamicSetters.ytb(declineButton, Binding(new CompiledBindingExtension(), Button.CommandParameterProperty));
+            XamlDynamicSetters.SetzeBefehlsparameter(declineButton, Binding(new CompiledBindingExtension(), Button.CommandParameterProperty));
             context.PopParent();
             ((System.ComponentModel.ISupportInitialize)declineButton).EndInit();
 
@@ -166,10 +166,10 @@ public partial class PersonalAnsicht : UserControl
             // the right.
             acceptButton.Margin = new Thickness(8d, 0d, 0d, 0d);
             acceptButton.Padding = new Thickness(16d, 6d, 16d, 6d);
-            XamlDynamicSetters.ytf(acceptButton, Text("Annehmen", ContentControl.ContentProperty));
-            acceptButton.Bind(Button.CommandProperty, Binding(ViewModelCommand(XamlIlHelpers.snh()), Button.CommandProperty));
+            XamlDynamicSetters.SetzeInhalt(acceptButton, Text("Annehmen", ContentControl.ContentProperty));
+            acceptButton.Bind(Button.CommandProperty, Binding(ViewModelCommand(XamlIlHelpers.PersonalNimmAnfrageAnCommand()), Button.CommandProperty));
             // Like decline, accept receives the entry itself as its parameter.
-            XamlDynamicSetters.ytb(acceptButton, Binding(new CompiledBindingExtension(), Button.CommandParameterProperty));
+            XamlDynamicSetters.SetzeBefehlsparameter(acceptButton, Binding(new CompiledBindingExtension(), Button.CommandParameterProperty));
             context.PopParent();
             ((System.ComponentModel.ISupportInitialize)acceptButton).EndInit();
 
@@ -205,7 +205,7 @@ public partial class PersonalAnsicht : UserControl
             context.PushParent(text);
 
             var binding = new CompiledBindingExtension(new CompiledBindingPathBuilder()
-                .Property(XamlIlHelpers.soy(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                .Property(XamlIlHelpers.RollenfilterText(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                 .Build());
             // The target property must be set while the binding is provided and cleared
             // afterwards, the same as in the helpers above.

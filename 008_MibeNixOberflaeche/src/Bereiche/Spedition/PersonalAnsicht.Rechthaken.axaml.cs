@@ -24,20 +24,20 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition
                 Margin = new Thickness(0.0, 3.0, 0.0, 3.0)
             };
 
-            checkBox.Bind(ToolTip.TipProperty, Bindung(XamlIlHelpers.svh()));
-            checkBox.Bind(InputElement.IsEnabledProperty, Bindung(XamlIlHelpers.svk()));
+            checkBox.Bind(ToolTip.TipProperty, Bindung(XamlIlHelpers.RechtHakenErklaerung()));
+            checkBox.Bind(InputElement.IsEnabledProperty, Bindung(XamlIlHelpers.RechtHakenAenderbar()));
 
             // Only the checked state is two-way, so ticking the box writes back to the row's data;
             // tooltip, enabled state, visibility and caption only follow the data.
-            CompiledBindingExtension ausgewaehlt = Bindung(XamlIlHelpers.svn());
+            CompiledBindingExtension ausgewaehlt = Bindung(XamlIlHelpers.RechtHakenGesetzt());
             ausgewaehlt.Mode = BindingMode.TwoWay;
             checkBox.Bind(ToggleButton.IsCheckedProperty, ausgewaehlt);
 
-            checkBox.Bind(Visual.IsVisibleProperty, Bindung(XamlIlHelpers.svp()));
+            checkBox.Bind(Visual.IsVisibleProperty, Bindung(XamlIlHelpers.RechtHakenSichtbar()));
 
             var textBlock = new TextBlock();
             checkBox.Content = textBlock;
-            textBlock.Bind(TextBlock.TextProperty, Bindung(XamlIlHelpers.svr()));
+            textBlock.Bind(TextBlock.TextProperty, Bindung(XamlIlHelpers.RechtHakenName()));
             // Wrapping lets long captions break across lines instead of widening the row.
             textBlock.TextWrapping = TextWrapping.Wrap;
             textBlock.FontFamily = this.FindResource("PsFont") as FontFamily;

@@ -46,7 +46,7 @@ public partial class PersonalAnsicht : UserControl
             };
             // No column is set, so the stripe stays in column 0 by default.
             grid.Children.Add(roleStripe);
-            CompiledBindingExtension roleStripeBinding = PropertyBinding(XamlIlHelpers.ssu());
+            CompiledBindingExtension roleStripeBinding = PropertyBinding(XamlIlHelpers.RollenkarteFarbe());
             roleStripeBinding.Converter = (IValueConverter?)Resource(context, "PsRollenrand", XamlIlHelpers.jew());
             Bind(context, roleStripe, Border.BackgroundProperty, roleStripeBinding);
 
@@ -60,7 +60,7 @@ public partial class PersonalAnsicht : UserControl
 
             var nameText = new TextBlock { FontSize = 14.0, FontWeight = FontWeight.SemiBold };
             header.Children.Add(nameText);
-            Bind(context, nameText, TextBlock.TextProperty, PropertyBinding(XamlIlHelpers.ssx()));
+            Bind(context, nameText, TextBlock.TextProperty, PropertyBinding(XamlIlHelpers.RollenkarteName()));
             SetResource(context, nameText, TextBlock.FontFamilyProperty, "PsFont");
             SetResource(context, nameText, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
 
@@ -69,7 +69,7 @@ public partial class PersonalAnsicht : UserControl
             Path lockIcon = BuildIcon(context, "PsBrushPause", "PlBildSchloss");
             lockIcon.Margin = new Thickness(7.0, 0.0, 0.0, 0.0);
             header.Children.Add(lockIcon);
-            Bind(context, lockIcon, Visual.IsVisibleProperty, PropertyBinding(XamlIlHelpers.ssz()));
+            Bind(context, lockIcon, Visual.IsVisibleProperty, PropertyBinding(XamlIlHelpers.RollenkarteIstInhaberrolle()));
 
             var startRoleChip = new Border
             {
@@ -80,7 +80,7 @@ public partial class PersonalAnsicht : UserControl
             };
             startRoleChip.Classes.Add("scheinchip");
             header.Children.Add(startRoleChip);
-            Bind(context, startRoleChip, Visual.IsVisibleProperty, PropertyBinding(XamlIlHelpers.stb()));
+            Bind(context, startRoleChip, Visual.IsVisibleProperty, PropertyBinding(XamlIlHelpers.RollenkarteIstStartrolle()));
 
             var startRoleText = new TextBlock { FontSize = 11.0, FontWeight = FontWeight.SemiBold };
             startRoleChip.Child = startRoleText;
@@ -92,11 +92,11 @@ public partial class PersonalAnsicht : UserControl
             var subtitle = new TextBlock { Margin = new Thickness(0.0, 2.0, 0.0, 0.0) };
             details.Children.Add(subtitle);
             SetResource(context, subtitle, StyledElement.ThemeProperty, "PsMessname");
-            Bind(context, subtitle, TextBlock.TextProperty, PropertyBinding(XamlIlHelpers.std()));
+            Bind(context, subtitle, TextBlock.TextProperty, PropertyBinding(XamlIlHelpers.RollenkarteKurzzeile()));
 
             var members = new ItemsControl { Margin = new Thickness(0.0, 6.0, 0.0, 0.0) };
             details.Children.Add(members);
-            Bind(context, members, ItemsControl.ItemsSourceProperty, PropertyBinding(XamlIlHelpers.stg()));
+            Bind(context, members, ItemsControl.ItemsSourceProperty, PropertyBinding(XamlIlHelpers.RollenkarteMitglieder()));
             // A horizontal panel resource lays the member cards out in one row instead of the
             // default vertical stack.
             SetResource(context, members, ItemsControl.ItemsPanelProperty, "PlWaagerecht");
@@ -118,10 +118,10 @@ public partial class PersonalAnsicht : UserControl
             Grid.SetColumn(moveButtons, 2);
             // The whole button pair is hidden through a single binding. The binding on each button
             // then only enables or disables that one button.
-            Bind(context, moveButtons, Visual.IsVisibleProperty, PropertyBinding(XamlIlHelpers.sti()));
+            Bind(context, moveButtons, Visual.IsVisibleProperty, PropertyBinding(XamlIlHelpers.RollenkarteZeigePfeile()));
 
-            moveButtons.Children.Add(BuildMoveButton(context, "Nach oben", XamlIlHelpers.stl(), XamlIlHelpers.stn(), "PlBildHoch"));
-            moveButtons.Children.Add(BuildMoveButton(context, "Nach unten", XamlIlHelpers.stq(), XamlIlHelpers.sts(), "PlBildRunter"));
+            moveButtons.Children.Add(BuildMoveButton(context, "Nach oben", XamlIlHelpers.RollenkarteKannHoch(), XamlIlHelpers.PersonalSchiebeHochCommand(), "PlBildHoch"));
+            moveButtons.Children.Add(BuildMoveButton(context, "Nach unten", XamlIlHelpers.RollenkarteKannRunter(), XamlIlHelpers.PersonalSchiebeRunterCommand(), "PlBildRunter"));
 
             return grid;
         }

@@ -27,7 +27,7 @@ public partial class PersonalAnsicht : Avalonia.Controls.UserControl
             // with an 8x8 coloured dot and a label, all bound to the item it is created for.
             button.SetValue(StyledElement.ThemeProperty, ProvideResource(context, "PlRollenknopf", StyledElement.ThemeProperty));
 
-            var currentBinding = new CompiledBindingExtension(InpcPath(XamlIlHelpers.sqi()));
+            var currentBinding = new CompiledBindingExtension(InpcPath(XamlIlHelpers.RollenknopfAktuell()));
             // The "aktuell" class follows a boolean on the item, so the theme can style the
             // current role differently without the button knowing why.
             button.BindClass("aktuell", ProvideBinding(context, currentBinding, "class:aktuell"), null);
@@ -39,7 +39,7 @@ public partial class PersonalAnsicht : Avalonia.Controls.UserControl
                 .Ancestor(typeof(PersonalAnsicht), 0)
                 .Property(StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
                 .TypeCast<PersonalViewModel>()
-                .Property(XamlIlHelpers.sqk(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                .Property(XamlIlHelpers.PersonalWechsleRolleCommand(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                 .Build());
             button.Bind(Button.CommandProperty, ProvideBinding(context, commandBinding, Button.CommandProperty));
 
@@ -60,7 +60,7 @@ public partial class PersonalAnsicht : Avalonia.Controls.UserControl
             ellipse.Width = 8.0;
             ellipse.Height = 8.0;
             ellipse.VerticalAlignment = VerticalAlignment.Center;
-            var fillBinding = new CompiledBindingExtension(InpcPath(XamlIlHelpers.smg()));
+            var fillBinding = new CompiledBindingExtension(InpcPath(XamlIlHelpers.RollenknopfFarbe()));
             // The binding is pushed as parent while its converter is resolved, so the static
             // resource lookup sees the binding as its target; it is popped before the binding is
             // applied to the dot.
@@ -75,7 +75,7 @@ public partial class PersonalAnsicht : Avalonia.Controls.UserControl
             textBlock.BeginInit();
             panel.Children.Add(textBlock);
             context.PushParent(textBlock);
-            var textBinding = new CompiledBindingExtension(InpcPath(XamlIlHelpers.sqm()));
+            var textBinding = new CompiledBindingExtension(InpcPath(XamlIlHelpers.RollenknopfName()));
             textBlock.Bind(TextBlock.TextProperty, ProvideBinding(context, textBinding, TextBlock.TextProperty));
             // The 7-pixel left margin is the only gap between the dot and the label.
             textBlock.Margin = new Thickness(7.0, 0.0, 0.0, 0.0);
@@ -114,13 +114,13 @@ public partial class PersonalAnsicht : Avalonia.Controls.UserControl
             border.Child = textBlock;
             context.PushParent(textBlock);
             textBlock.Classes.Add("scheintext");
-            var soonBinding = new CompiledBindingExtension(InpcPath(XamlIlHelpers.smm()));
+            var soonBinding = new CompiledBindingExtension(InpcPath(XamlIlHelpers.ScheinstandBald()));
             // "bald" and "abgelaufen" are bound separately, so each flag is driven by its own
             // value; nothing here stops both from being set at once.
             textBlock.BindClass("bald", ProvideBinding(context, soonBinding, "class:bald"), null);
-            var expiredBinding = new CompiledBindingExtension(InpcPath(XamlIlHelpers.smo()));
+            var expiredBinding = new CompiledBindingExtension(InpcPath(XamlIlHelpers.ScheinstandAbgelaufen()));
             textBlock.BindClass("abgelaufen", ProvideBinding(context, expiredBinding, "class:abgelaufen"), null);
-            var textBinding = new CompiledBindingExtension(InpcPath(XamlIlHelpers.smq()));
+            var textBinding = new CompiledBindingExtension(InpcPath(XamlIlHelpers.ScheinstandText()));
             textBlock.Bind(TextBlock.TextProperty, ProvideBinding(context, textBinding, TextBlock.TextProperty));
             textBlock.TextWrapping = TextWrapping.Wrap;
             textBlock.SetValue(TextBlock.FontFamilyProperty, ProvideResource(context, "PsFont", TextBlock.FontFamilyProperty));

@@ -8,11 +8,11 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition
     /// <summary>Setzt den Wert einer Eigenschaft, der aus einer Ressource oder Bindung kommt.</summary>
     internal class XamlDynamicSetters : global::CompiledAvaloniaXaml.XamlDynamicSetters
     {
-        public static void ysv(Border ziel, object? wert) => Setze(ziel, Border.BackgroundProperty, wert);
+        public static void SetzeHintergrund(Border ziel, object? wert) => Setze(ziel, Border.BackgroundProperty, wert);
 
-        public static void ytb(Button ziel, object? wert) => Setze(ziel, Button.CommandParameterProperty, wert);
+        public static void SetzeBefehlsparameter(Button ziel, object? wert) => Setze(ziel, Button.CommandParameterProperty, wert);
 
-        public static void ytf(ContentControl ziel, object? wert) => Setze(ziel, ContentControl.ContentProperty, wert);
+        public static void SetzeInhalt(ContentControl ziel, object? wert) => Setze(ziel, ContentControl.ContentProperty, wert);
     }
 }
 
