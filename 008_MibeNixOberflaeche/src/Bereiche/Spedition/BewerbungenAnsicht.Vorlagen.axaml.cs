@@ -21,7 +21,7 @@ public partial class BewerbungenAnsicht : UserControl
     /// Transparent but non-null background, so the whole button area still takes pointer input. The
     /// template is only a ContentPresenter, so no default button chrome is drawn.
     /// </summary>
-    private static ControlTheme Baue() =>
+    private static ControlTheme BaueKartenknopfThema() =>
         new ControlTheme(typeof(Button))
         {
             Setters =
@@ -38,8 +38,8 @@ public partial class BewerbungenAnsicht : UserControl
     /// <summary>
     /// The builder runs once per displayed item, so each card gets its own control tree.
     /// </summary>
-    private static IDataTemplate BaueVorlage() =>
-        new FuncDataTemplate<BewerbungkarteViewModel>((_, _) => BaueResult());
+    private static IDataTemplate BaueEmpfaengerVorlage() =>
+        new FuncDataTemplate<BewerbungkarteViewModel>((_, _) => BaueEmpfaengerbild());
 
     private static IDataTemplate BaueZweiteVorlage() =>
         new FuncDataTemplate<BewerbungkarteViewModel>((_, _) => BaueZweiteKarte());
@@ -49,7 +49,7 @@ public partial class BewerbungenAnsicht : UserControl
     /// the picture to that shape. The image sits after the text in the Grid, so it covers the name
     /// and the name shows only where no picture is drawn.
     /// </summary>
-    private static Control BaueResult() => new Border
+    private static Control BaueEmpfaengerbild() => new Border
     {
         Background = (IBrush)Application.Current!.FindResource("PsBrushInputBg")!,
         BorderBrush = (IBrush)Application.Current!.FindResource("PsBrushBorder")!,

@@ -12,7 +12,7 @@ public partial class BewerbungenAnsicht : UserControl
     public BewerbungenAnsicht()
     {
         AvaloniaXamlLoader.Load(this);
-        Resources["Kartenknopf"] = Baue();
+        Resources["Kartenknopf"] = BaueKartenknopfThema();
         this.Get<ItemsControl>("Kartenliste").ItemTemplate = new FuncDataTemplate<BewerbungkarteViewModel>((_, _) => BaueBewerbungskarte());
     }
 
