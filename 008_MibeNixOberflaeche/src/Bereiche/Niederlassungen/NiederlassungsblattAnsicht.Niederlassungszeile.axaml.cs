@@ -30,29 +30,29 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 var parent2 = grid;
                 var parent3 = grid;
                 global::Avalonia.Controls.ColumnDefinitions columnDefinitions = new global::Avalonia.Controls.ColumnDefinitions();
-                ((global::Avalonia.Collections.AvaloniaList<global::Avalonia.Controls.ColumnDefinition>)columnDefinitions).Capacity = 2;
-                ((global::Avalonia.Collections.AvaloniaList<global::Avalonia.Controls.ColumnDefinition>)columnDefinitions).Add(new global::Avalonia.Controls.ColumnDefinition(new global::Avalonia.Controls.GridLength(1, global::Avalonia.Controls.GridUnitType.Star)));
-                ((global::Avalonia.Collections.AvaloniaList<global::Avalonia.Controls.ColumnDefinition>)columnDefinitions).Add(new global::Avalonia.Controls.ColumnDefinition(new global::Avalonia.Controls.GridLength(0, global::Avalonia.Controls.GridUnitType.Auto)));
+                columnDefinitions.Capacity = 2;
+                columnDefinitions.Add(new global::Avalonia.Controls.ColumnDefinition(new global::Avalonia.Controls.GridLength(1, global::Avalonia.Controls.GridUnitType.Star)));
+                columnDefinitions.Add(new global::Avalonia.Controls.ColumnDefinition(new global::Avalonia.Controls.GridLength(0, global::Avalonia.Controls.GridUnitType.Auto)));
                 // Star first, Auto second. The figure sits in column 1 and is sized to its
                 // content. With a 60-wide figure plus its 10 left margin, the text stack gets 240
                 // − 70 = 170.
                 parent3.ColumnDefinitions = columnDefinitions;
                 // The stack panel goes into column 0 by default, because no Grid.SetColumn call is
                 // made for it.
-                global::Avalonia.Controls.Controls controls = ((global::Avalonia.Controls.Panel)parent2).Children;
+                global::Avalonia.Controls.Controls controls = parent2.Children;
                 global::Avalonia.Controls.StackPanel stackPanel = new global::Avalonia.Controls.StackPanel();
                 var stackTypeResolver = stackPanel as global::System.ComponentModel.ISupportInitialize;
                 stackTypeResolver?.BeginInit();
-                ((global::Avalonia.Collections.AvaloniaList<global::Avalonia.Controls.Control>)controls).Add((global::Avalonia.Controls.Control)stackPanel);
+                controls.Add(stackPanel);
                 global::Avalonia.Controls.StackPanel stackPanel2 = stackPanel;
                 global::Avalonia.Controls.StackPanel stackPanel3 = stackPanel2;
                 context.PushParent(stackPanel3);
                 global::Avalonia.Controls.StackPanel parent7 = stackPanel3;
-                var controls2 = ((global::Avalonia.Controls.Panel)stackPanel3).Children;
+                var controls2 = stackPanel3.Children;
                 global::Avalonia.Controls.TextBlock textBlock = new global::Avalonia.Controls.TextBlock();
                 var textblockTypeResolver = textBlock as global::System.ComponentModel.ISupportInitialize;
                 textblockTypeResolver?.BeginInit();
-                ((global::Avalonia.Collections.AvaloniaList<global::Avalonia.Controls.Control>)controls2).Add((global::Avalonia.Controls.Control)textBlock);
+                controls2.Add(textBlock);
                 global::Avalonia.Controls.TextBlock textBlock2 = textBlock;
                 global::Avalonia.Controls.TextBlock textBlock3 = textBlock2;
                 context.PushParent(textBlock3);
@@ -62,16 +62,16 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 // The city binding runs through the Stadt converter before reaching Text. Whatever
                 // the converter returns for a null or unknown value is what the row shows.
                 global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension markupExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.pzr(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
-                ((global::Avalonia.Data.CompiledBinding)markupExtension).Converter = (global::Avalonia.Data.Converters.IValueConverter)global::MibeNix.Oberflaeche.Bausteine.Anzeige.Stadt;
+                markupExtension.Converter = Bausteine.Anzeige.Stadt;
                 global::Avalonia.Controls.TextBlock textBlock6 = textBlock4;
                 // ProvideTargetProperty is set only around each ProvideValue call and cleared
                 // right after. This keeps a stale target from leaking into the next extension.
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.TextProperty;
                 global::Avalonia.Data.CompiledBinding textBinding = markupExtension.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                ((global::Avalonia.AvaloniaObject)textBlock5).Bind(text, textBinding);
+                textBlock5.Bind(text, textBinding);
                 global::Avalonia.Controls.TextBlock textBlock7 = textBlock6;
-                global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension markupExtension2 = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"PsFont");
+                global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension markupExtension2 = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension("PsFont");
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.FontFamilyProperty;
                 global::System.Object staticSetter = markupExtension2.ProvideValue(context);
                 context.ProvideTargetProperty = null;
@@ -83,18 +83,18 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 // Long city names are cut with an ellipsis instead of wrapping, so every row keeps
                 // the same height.
                 textBlock6.TextTrimming = global::Avalonia.Media.TextTrimming.CharacterEllipsis;
-                global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension markupExtension3 = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"PsBrushTextPrimary");
+                global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension markupExtension3 = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension("PsBrushTextPrimary");
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.ForegroundProperty;
                 global::System.Object staticSetter2 = markupExtension3.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 global::CompiledAvaloniaXaml.XamlDynamicSetters.ysx(textBlock6, staticSetter2);
                 context.PopParent();
                 ((global::System.ComponentModel.ISupportInitialize)textBlock3).EndInit();
-                global::Avalonia.Controls.Controls controls3 = ((global::Avalonia.Controls.Panel)parent7).Children;
+                global::Avalonia.Controls.Controls controls3 = parent7.Children;
                 global::Avalonia.Controls.TextBlock textBlock8 = new global::Avalonia.Controls.TextBlock();
                 var textblockTypeResolver2 = textBlock8 as global::System.ComponentModel.ISupportInitialize;
                 textblockTypeResolver2?.BeginInit();
-                ((global::Avalonia.Collections.AvaloniaList<global::Avalonia.Controls.Control>)controls3).Add((global::Avalonia.Controls.Control)textBlock8);
+                controls3.Add(textBlock8);
                 global::Avalonia.Controls.TextBlock textBlock9 = textBlock8;
                 // textBlock3 is reused for each new child. Any reference to it after this point
                 // means the current block, not the city block.
@@ -107,9 +107,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.TextProperty;
                 global::Avalonia.Data.CompiledBinding textBinding2 = markupExtension4.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                ((global::Avalonia.AvaloniaObject)textBlock11).Bind(text2, textBinding2);
+                textBlock11.Bind(text2, textBinding2);
                 global::Avalonia.Controls.TextBlock textBlock12 = textBlock10;
-                global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension markupExtension7 = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"PsMessname");
+                global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension markupExtension7 = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension("PsMessname");
                 context.ProvideTargetProperty = global::Avalonia.StyledElement.ThemeProperty;
                 global::System.Object staticSetter3 = markupExtension7.ProvideValue(context);
                 context.ProvideTargetProperty = null;
@@ -119,11 +119,11 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 textBlock10.FontSize = 11.5;
                 context.PopParent();
                 ((global::System.ComponentModel.ISupportInitialize)textBlock9).EndInit();
-                global::Avalonia.Controls.Controls controls6 = ((global::Avalonia.Controls.Panel)parent7).Children;
+                global::Avalonia.Controls.Controls controls6 = parent7.Children;
                 global::Avalonia.Controls.TextBlock textBlock22 = new global::Avalonia.Controls.TextBlock();
                 var textblockTypeResolver5 = textBlock22 as global::System.ComponentModel.ISupportInitialize;
                 textblockTypeResolver5?.BeginInit();
-                ((global::Avalonia.Collections.AvaloniaList<global::Avalonia.Controls.Control>)controls6).Add((global::Avalonia.Controls.Control)textBlock22);
+                controls6.Add(textBlock22);
                 global::Avalonia.Controls.TextBlock textBlock23 = textBlock22;
                 textBlock3 = textBlock23;
                 context.PushParent(textBlock3);
@@ -145,16 +145,16 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 context.ProvideTargetProperty = global::CompiledAvaloniaXaml.XamlIlHelpers.irf();
                 global::System.Object stringFormatHost = markupExtension6.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                ((global::Avalonia.Data.CompiledBinding)compiledBindingExtension).StringFormat = (global::System.String)stringFormatHost;
+                compiledBindingExtension.StringFormat = (global::System.String)stringFormatHost;
                 // This pops the binding-extension parent, so the stack is back to the note
                 // TextBlock before the Text binding is applied.
                 context.PopParent();
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.TextProperty;
                 global::Avalonia.Data.CompiledBinding textBinding4 = requirementBinding.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                ((global::Avalonia.AvaloniaObject)textBlock25).Bind(text4, textBinding4);
+                textBlock25.Bind(text4, textBinding4);
                 global::Avalonia.Controls.TextBlock textBlock26 = textBlock24;
-                global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension themeExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"PsMessname");
+                global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension themeExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension("PsMessname");
                 context.ProvideTargetProperty = global::Avalonia.StyledElement.ThemeProperty;
                 global::System.Object staticSetter7 = themeExtension.ProvideValue(context);
                 context.ProvideTargetProperty = null;
@@ -167,14 +167,14 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 context.ProvideTargetProperty = global::Avalonia.Visual.IsVisibleProperty;
                 global::Avalonia.Data.CompiledBinding isVisibleBinding = markupExtension8.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                ((global::Avalonia.AvaloniaObject)textBlock24).Bind(isVisible, isVisibleBinding);
+                textBlock24.Bind(isVisible, isVisibleBinding);
                 context.PopParent();
                 ((global::System.ComponentModel.ISupportInitialize)textBlock23).EndInit();
-                global::Avalonia.Controls.Controls controls4 = ((global::Avalonia.Controls.Panel)parent7).Children;
+                global::Avalonia.Controls.Controls controls4 = parent7.Children;
                 global::Avalonia.Controls.TextBlock textBlock13 = new global::Avalonia.Controls.TextBlock();
                 var textblockTypeResolver3 = textBlock13 as global::System.ComponentModel.ISupportInitialize;
                 textblockTypeResolver3?.BeginInit();
-                ((global::Avalonia.Collections.AvaloniaList<global::Avalonia.Controls.Control>)controls4).Add((global::Avalonia.Controls.Control)textBlock13);
+                controls4.Add(textBlock13);
                 global::Avalonia.Controls.TextBlock textBlock14 = textBlock13;
                 textBlock3 = textBlock14;
                 context.PushParent(textBlock3);
@@ -183,7 +183,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 textBlock3.Text = "ProMods";
                 global::Avalonia.Controls.TextBlock textBlock15 = textBlock3;
                 global::Avalonia.Controls.TextBlock textBlock16 = textBlock3;
-                global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension markupExtension9 = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"PsMessname");
+                global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension markupExtension9 = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension("PsMessname");
                 context.ProvideTargetProperty = global::Avalonia.StyledElement.ThemeProperty;
                 global::System.Object staticSetter4 = markupExtension9.ProvideValue(context);
                 context.ProvideTargetProperty = null;
@@ -196,23 +196,23 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 context.ProvideTargetProperty = global::Avalonia.Visual.IsVisibleProperty;
                 global::Avalonia.Data.CompiledBinding isVisibleBinding2 = markupExtension10.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                ((global::Avalonia.AvaloniaObject)textBlock15).Bind(isVisible2, isVisibleBinding2);
+                textBlock15.Bind(isVisible2, isVisibleBinding2);
                 context.PopParent();
                 ((global::System.ComponentModel.ISupportInitialize)textBlock14).EndInit();
                 // This closes the stack panel before the figure is added, so the next child goes
                 // to the grid and not into the stack.
                 context.PopParent();
                 ((global::System.ComponentModel.ISupportInitialize)stackPanel2).EndInit();
-                global::Avalonia.Controls.Controls controls5 = ((global::Avalonia.Controls.Panel)parent2).Children;
+                global::Avalonia.Controls.Controls controls5 = parent2.Children;
                 global::Avalonia.Controls.TextBlock textBlock17 = new global::Avalonia.Controls.TextBlock();
                 var textblockTypeResolver4 = textBlock17 as global::System.ComponentModel.ISupportInitialize;
                 textblockTypeResolver4?.BeginInit();
-                ((global::Avalonia.Collections.AvaloniaList<global::Avalonia.Controls.Control>)controls5).Add((global::Avalonia.Controls.Control)textBlock17);
+                controls5.Add(textBlock17);
                 global::Avalonia.Controls.TextBlock textBlock18 = textBlock17;
                 textBlock3 = textBlock18;
                 context.PushParent(textBlock3);
                 // Column 1 is the Auto column, so this block sets that column's width.
-                global::Avalonia.Controls.Grid.SetColumn((global::Avalonia.Controls.Control)textBlock3, 1);
+                global::Avalonia.Controls.Grid.SetColumn(textBlock3, 1);
                 // Top alignment keeps the figure level with the city line when the note or badge
                 // makes the left stack taller.
                 textBlock3.VerticalAlignment = global::Avalonia.Layout.VerticalAlignment.Top;
@@ -220,7 +220,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 textBlock3.Margin = new global::Avalonia.Thickness(10, 0, 0, 0);
                 global::Avalonia.Controls.TextBlock textBlock19 = textBlock3;
                 global::Avalonia.Controls.TextBlock textBlock20 = textBlock3;
-                global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension markupExtension11 = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"PsFont");
+                global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension markupExtension11 = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension("PsFont");
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.FontFamilyProperty;
                 global::System.Object staticSetter5 = markupExtension11.ProvideValue(context);
                 context.ProvideTargetProperty = null;
@@ -228,18 +228,18 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 textBlock19.FontSize = 13;
                 textBlock19.FontWeight = global::Avalonia.Media.FontWeight.SemiBold;
                 global::Avalonia.Controls.TextBlock textBlock21 = textBlock19;
-                global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension markupExtension12 = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"PsBrushAccent");
+                global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension markupExtension12 = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension("PsBrushAccent");
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.ForegroundProperty;
                 global::System.Object staticSetter6 = markupExtension12.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 global::CompiledAvaloniaXaml.XamlDynamicSetters.ysx(textBlock21, staticSetter6);
                 global::Avalonia.AvaloniaProperty<string> text3 = global::Avalonia.Controls.TextBlock.TextProperty;
                 global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension markupExtension13 = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.qad(), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
-                ((global::Avalonia.Data.CompiledBinding)markupExtension13).StringFormat = "{0:N0}";
+                markupExtension13.StringFormat = "{0:N0}";
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.TextProperty;
                 global::Avalonia.Data.CompiledBinding textBinding3 = markupExtension13.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                ((global::Avalonia.AvaloniaObject)textBlock19).Bind(text3, textBinding3);
+                textBlock19.Bind(text3, textBinding3);
                 context.PopParent();
                 ((global::System.ComponentModel.ISupportInitialize)textBlock18).EndInit();
                 // This is the last PopParent, which matches the grid push. After it the context

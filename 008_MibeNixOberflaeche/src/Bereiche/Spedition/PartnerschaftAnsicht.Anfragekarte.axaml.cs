@@ -49,7 +49,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             // straight after. Later ProvideValue calls would otherwise see a stale target. The
             // same pattern is used for every resource and binding below.
             context.ProvideTargetProperty = StyledElement.ThemeProperty;
-            object siegelTheme = new StaticResourceExtension("Siegel").ProvideValue((IServiceProvider)context);
+            object siegelTheme = new StaticResourceExtension("Siegel").ProvideValue(context);
             context.ProvideTargetProperty = null;
             CompiledAvaloniaXaml.XamlDynamicSetters.yss(siegel, siegelTheme);
 
@@ -64,7 +64,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             context.PushParent(logo);
             logo.Margin = new Thickness(5.0, 5.0, 5.0, 5.0);
             context.ProvideTargetProperty = StyledElement.ThemeProperty;
-            object logoTheme = new StaticResourceExtension("Logobild").ProvideValue((IServiceProvider)context);
+            object logoTheme = new StaticResourceExtension("Logobild").ProvideValue(context);
             context.ProvideTargetProperty = null;
             CompiledAvaloniaXaml.XamlDynamicSetters.yss(logo, logoTheme);
             // This is a width of 84, passed to Bildquelle before the address binding is attached.
@@ -73,9 +73,9 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             // The converter turns the bound value into the address given to Bildquelle. Visibility
             // is decided separately on the raw value, so a value that converts to nothing still
             // hides the text badge.
-            logoAdresse.Converter = (IValueConverter)Partnerschaftswandler.Logoadresse;
+            logoAdresse.Converter = Partnerschaftswandler.Logoadresse;
             context.ProvideTargetProperty = Bildquelle.AdresseProperty;
-            CompiledBinding logoAdresseBinding = logoAdresse.ProvideValue((IServiceProvider)context);
+            CompiledBinding logoAdresseBinding = logoAdresse.ProvideValue(context);
             context.ProvideTargetProperty = null;
             logo.Bind(Bildquelle.AdresseProperty, logoAdresseBinding);
             CompiledBindingExtension logoSichtbar = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.PartneranfragekarteLogoUrl(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
@@ -84,7 +84,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             // other value shows the logo, so exactly one of the two is visible at a time.
             logoSichtbar.Converter = StringConverters.IsNotNullOrEmpty;
             context.ProvideTargetProperty = Visual.IsVisibleProperty;
-            CompiledBinding logoSichtbarBinding = logoSichtbar.ProvideValue((IServiceProvider)context);
+            CompiledBinding logoSichtbarBinding = logoSichtbar.ProvideValue(context);
             context.ProvideTargetProperty = null;
             logo.Bind(Visual.IsVisibleProperty, logoSichtbarBinding);
             context.PopParent();
@@ -95,12 +95,12 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             siegelGrid.Children.Add(siegeltext);
             context.PushParent(siegeltext);
             context.ProvideTargetProperty = StyledElement.ThemeProperty;
-            object siegeltextTheme = new StaticResourceExtension("Siegeltext").ProvideValue((IServiceProvider)context);
+            object siegeltextTheme = new StaticResourceExtension("Siegeltext").ProvideValue(context);
             context.ProvideTargetProperty = null;
             CompiledAvaloniaXaml.XamlDynamicSetters.yss(siegeltext, siegeltextTheme);
             CompiledBindingExtension siegeltextInhalt = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.PartneranfragekarteTag(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
             context.ProvideTargetProperty = TextBlock.TextProperty;
-            CompiledBinding siegeltextInhaltBinding = siegeltextInhalt.ProvideValue((IServiceProvider)context);
+            CompiledBinding siegeltextInhaltBinding = siegeltextInhalt.ProvideValue(context);
             context.ProvideTargetProperty = null;
             siegeltext.Bind(TextBlock.TextProperty, siegeltextInhaltBinding);
             CompiledBindingExtension siegeltextSichtbar = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.PartneranfragekarteLogoUrl(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
@@ -108,7 +108,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             // the same, the seal would show both the logo and the text, or neither.
             siegeltextSichtbar.Converter = StringConverters.IsNullOrEmpty;
             context.ProvideTargetProperty = Visual.IsVisibleProperty;
-            CompiledBinding siegeltextSichtbarBinding = siegeltextSichtbar.ProvideValue((IServiceProvider)context);
+            CompiledBinding siegeltextSichtbarBinding = siegeltextSichtbar.ProvideValue(context);
             context.ProvideTargetProperty = null;
             siegeltext.Bind(Visual.IsVisibleProperty, siegeltextSichtbarBinding);
             context.PopParent();
@@ -134,12 +134,12 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             angaben.Children.Add(name);
             context.PushParent(name);
             context.ProvideTargetProperty = StyledElement.ThemeProperty;
-            object nameTheme = new StaticResourceExtension("Briefname").ProvideValue((IServiceProvider)context);
+            object nameTheme = new StaticResourceExtension("Briefname").ProvideValue(context);
             context.ProvideTargetProperty = null;
             CompiledAvaloniaXaml.XamlDynamicSetters.yss(name, nameTheme);
             CompiledBindingExtension nameInhalt = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.PartneranfragekarteName(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
             context.ProvideTargetProperty = TextBlock.TextProperty;
-            CompiledBinding nameInhaltBinding = nameInhalt.ProvideValue((IServiceProvider)context);
+            CompiledBinding nameInhaltBinding = nameInhalt.ProvideValue(context);
             context.ProvideTargetProperty = null;
             name.Bind(TextBlock.TextProperty, nameInhaltBinding);
             context.PopParent();
@@ -150,7 +150,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             angaben.Children.Add(messzeile);
             context.PushParent(messzeile);
             context.ProvideTargetProperty = StyledElement.ThemeProperty;
-            object messzeileTheme = new StaticResourceExtension("PsMessname").ProvideValue((IServiceProvider)context);
+            object messzeileTheme = new StaticResourceExtension("PsMessname").ProvideValue(context);
             context.ProvideTargetProperty = null;
             CompiledAvaloniaXaml.XamlDynamicSetters.yss(messzeile, messzeileTheme);
             messzeile.Margin = new Thickness(0.0, 2.0, 0.0, 0.0);
@@ -166,12 +166,12 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             context.ProvideTargetProperty = CompiledAvaloniaXaml.XamlIlHelpers.irf();
             // The format goes through TextExtension rather than being a plain literal. With a
             // count of 12 it renders as "12 Mitglieder".
-            object mitgliederFormat = new TextExtension("{0} Mitglieder").ProvideValue((IServiceProvider)context);
+            object mitgliederFormat = new TextExtension("{0} Mitglieder").ProvideValue(context);
             context.ProvideTargetProperty = null;
             mitgliederInhalt.StringFormat = (string)mitgliederFormat;
             context.PopParent();
             context.ProvideTargetProperty = Run.TextProperty;
-            CompiledBinding mitgliederBinding = mitgliederInhalt.ProvideValue((IServiceProvider)context);
+            CompiledBinding mitgliederBinding = mitgliederInhalt.ProvideValue(context);
             context.ProvideTargetProperty = null;
             mitglieder.Bind(Run.TextProperty, mitgliederBinding);
             context.PopParent();
@@ -201,7 +201,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             // when the value is a date or a type that accepts this format string.
             datumInhalt.StringFormat = "{0:dd.MM.yyyy}";
             context.ProvideTargetProperty = Run.TextProperty;
-            CompiledBinding datumBinding = datumInhalt.ProvideValue((IServiceProvider)context);
+            CompiledBinding datumBinding = datumInhalt.ProvideValue(context);
             context.ProvideTargetProperty = null;
             datum.Bind(Run.TextProperty, datumBinding);
             context.PopParent();
@@ -227,7 +227,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             template.DataType = typeof(global::MibeNix.Spedition.GeteiltekarteViewModel);
             // The content is not built here. A factory is stored that calls Build_31 each time the
             // template is applied, so every item gets its own control tree.
-            template.Content = Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>((nint)(delegate*<IServiceProvider, object>)(&Build_31), (IServiceProvider)context);
+            template.Content = Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>((nint)(delegate*<IServiceProvider, object>)(&Build_31), context);
             context.PopParent();
             return template;
         }

@@ -133,7 +133,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
     /// </summary>
     private static Selector Verschachtelt(string klasse)
     {
-        return Selectors.Class(Selectors.Nesting((Selector?)null), klasse);
+        return Selectors.Class(Selectors.Nesting(null), klasse);
     }
 
     private static object Ressource(IServiceProvider dienste, string schluessel)

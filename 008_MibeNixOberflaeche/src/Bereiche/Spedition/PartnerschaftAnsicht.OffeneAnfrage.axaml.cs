@@ -218,7 +218,7 @@ public partial class PartnerschaftAnsicht : UserControl
 	{
 		// ProvideValue needs the XAML service provider passed into the builder. Without it the
 		// compiled binding cannot resolve its context.
-		ziel.Bind(eigenschaft, (BindingBase)bindung.ProvideValue(dienste));
+		ziel.Bind(eigenschaft, bindung.ProvideValue(dienste));
 	}
 
 	private static CompiledBindingPath AusAnsichtsmodell(IPropertyInfo eigenschaft)
@@ -228,7 +228,7 @@ public partial class PartnerschaftAnsicht : UserControl
 		// these bindings.
 		return new CompiledBindingPathBuilder()
 			.Ancestor(typeof(PartnerschaftAnsicht), 0)
-			.Property((IPropertyInfo)StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
+			.Property(DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
 			.TypeCast<PartnerschaftViewModel>()
 			.Property(eigenschaft, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
 			.Build();

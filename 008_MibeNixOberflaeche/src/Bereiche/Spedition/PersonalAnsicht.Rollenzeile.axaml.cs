@@ -142,7 +142,7 @@ public partial class PersonalAnsicht : UserControl
             // PersonalViewModel. If that cast fails, the button gets no command.
             Bind(context, button, Button.CommandProperty, new CompiledBindingExtension(new CompiledBindingPathBuilder()
                 .Ancestor(typeof(PersonalAnsicht), 0)
-                .Property((IPropertyInfo)StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
+                .Property(DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
                 .TypeCast<PersonalViewModel>()
                 .Property(commandSource, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                 .Build()));

@@ -21,46 +21,46 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 // The theme is a static resource, looked up once while the button is being built;
                 // swapping the "XpOptionsknopf" resource afterwards does not restyle buttons
                 // already built.
-                var buttonTheme = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"XpOptionsknopf");
+                var buttonTheme = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension("XpOptionsknopf");
                 // ProvideTargetProperty tells the markup extension which property it serves and is
                 // reset to null right after, so a following extension never sees a stale target.
                 context.ProvideTargetProperty = global::Avalonia.StyledElement.ThemeProperty;
-                object buttonThemeValue = buttonTheme.ProvideValue((global::System.IServiceProvider)context);
+                object buttonThemeValue = buttonTheme.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 global::CompiledAvaloniaXaml.XamlDynamicSetters.yss(button, buttonThemeValue);
 
                 var selectedExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.tno(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
                 context.ProvideTargetProperty = "class:gewaehlt";
-                global::Avalonia.Data.CompiledBinding selectedBinding = selectedExtension.ProvideValue((global::System.IServiceProvider)context);
+                global::Avalonia.Data.CompiledBinding selectedBinding = selectedExtension.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 global::Avalonia.Data.BindingBase binding = selectedBinding;
                 // The "gewaehlt" class is toggled by the bound value, so styles keyed on it follow
                 // selection changes without any code touching Classes.
-                global::Avalonia.StyledElementExtensions.BindClass(button, "gewaehlt", binding, (object)null);
+                global::Avalonia.StyledElementExtensions.BindClass(button, "gewaehlt", binding, null);
 
                 var lockedExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.tnr(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
                 context.ProvideTargetProperty = "class:gesperrt";
-                global::Avalonia.Data.CompiledBinding lockedBinding = lockedExtension.ProvideValue((global::System.IServiceProvider)context);
+                global::Avalonia.Data.CompiledBinding lockedBinding = lockedExtension.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 binding = lockedBinding;
                 // "gesperrt" is driven by the same property path as the lock line's IsVisible
                 // further down, so the locked styling and the visible lock line always switch
                 // together.
-                global::Avalonia.StyledElementExtensions.BindClass(button, "gesperrt", binding, (object)null);
+                global::Avalonia.StyledElementExtensions.BindClass(button, "gesperrt", binding, null);
 
                 var commandExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.tnt(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
                 context.ProvideTargetProperty = global::Avalonia.Controls.Button.CommandProperty;
-                global::Avalonia.Data.CompiledBinding commandBinding = commandExtension.ProvideValue((global::System.IServiceProvider)context);
+                global::Avalonia.Data.CompiledBinding commandBinding = commandExtension.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 // The Command comes from the item. A disabled command also disables the button,
                 // because Button follows the command's CanExecute.
-                button.Bind(global::Avalonia.Controls.Button.CommandProperty, (global::Avalonia.Data.BindingBase)commandBinding);
+                button.Bind(global::Avalonia.Controls.Button.CommandProperty, commandBinding);
 
                 global::Avalonia.Controls.StackPanel panel = new global::Avalonia.Controls.StackPanel();
                 ((global::System.ComponentModel.ISupportInitialize)panel).BeginInit();
                 // The panel is attached as content before its children are added, so resource
                 // lookups for the children walk up through the button.
-                button.Content = (object)panel;
+                button.Content = panel;
                 context.PushParent(panel);
                 panel.HorizontalAlignment = global::Avalonia.Layout.HorizontalAlignment.Center;
 
@@ -74,9 +74,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 dot.Width = 26d;
                 dot.Height = 26d;
                 dot.StrokeThickness = 2d;
-                var dotStroke = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"XpPunktRand");
+                var dotStroke = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension("XpPunktRand");
                 context.ProvideTargetProperty = global::Avalonia.Controls.Shapes.Shape.StrokeProperty;
-                object dotStrokeValue = dotStroke.ProvideValue((global::System.IServiceProvider)context);
+                object dotStrokeValue = dotStroke.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 global::CompiledAvaloniaXaml.XamlDynamicSetters.ytd(dot, dotStrokeValue);
                 dot.HorizontalAlignment = global::Avalonia.Layout.HorizontalAlignment.Center;
@@ -85,9 +85,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 // The dot's binding is pushed as a parent so the converter resource lookup below
                 // resolves in the binding's own context rather than the ellipse's.
                 context.PushParent(fillExtension);
-                var converterResource = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"PsRollenrand");
+                var converterResource = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension("PsRollenrand");
                 context.ProvideTargetProperty = global::CompiledAvaloniaXaml.XamlIlHelpers.jew();
-                object converterValue = converterResource.ProvideValue((global::System.IServiceProvider)context);
+                object converterValue = converterResource.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 // Without this converter the fill binding would hand the raw property value to
                 // Shape.Fill, which only accepts a brush.
@@ -96,9 +96,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 // the ellipse, the binding's real target.
                 context.PopParent();
                 context.ProvideTargetProperty = global::Avalonia.Controls.Shapes.Shape.FillProperty;
-                global::Avalonia.Data.CompiledBinding fillBinding = fillExtension.ProvideValue((global::System.IServiceProvider)context);
+                global::Avalonia.Data.CompiledBinding fillBinding = fillExtension.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                dot.Bind(global::Avalonia.Controls.Shapes.Shape.FillProperty, (global::Avalonia.Data.BindingBase)fillBinding);
+                dot.Bind(global::Avalonia.Controls.Shapes.Shape.FillProperty, fillBinding);
                 context.PopParent();
                 ((global::System.ComponentModel.ISupportInitialize)dot).EndInit();
 
@@ -106,16 +106,16 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 ((global::System.ComponentModel.ISupportInitialize)label).BeginInit();
                 panel.Children.Add(label);
                 context.PushParent(label);
-                var labelTheme = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"XpOptionstext");
+                var labelTheme = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension("XpOptionstext");
                 context.ProvideTargetProperty = global::Avalonia.StyledElement.ThemeProperty;
-                object labelThemeValue = labelTheme.ProvideValue((global::System.IServiceProvider)context);
+                object labelThemeValue = labelTheme.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 global::CompiledAvaloniaXaml.XamlDynamicSetters.yss(label, labelThemeValue);
                 var textExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.tnx(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.TextProperty;
-                global::Avalonia.Data.CompiledBinding textBinding = textExtension.ProvideValue((global::System.IServiceProvider)context);
+                global::Avalonia.Data.CompiledBinding textBinding = textExtension.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                label.Bind(global::Avalonia.Controls.TextBlock.TextProperty, (global::Avalonia.Data.BindingBase)textBinding);
+                label.Bind(global::Avalonia.Controls.TextBlock.TextProperty, textBinding);
                 context.PopParent();
                 ((global::System.ComponentModel.ISupportInitialize)label).EndInit();
 
@@ -129,21 +129,21 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 // "Sperrzeile" template receives the option item itself.
                 var contentExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension();
                 context.ProvideTargetProperty = global::Avalonia.Controls.ContentControl.ContentProperty;
-                global::Avalonia.Data.CompiledBinding contentBinding = contentExtension.ProvideValue((global::System.IServiceProvider)context);
+                global::Avalonia.Data.CompiledBinding contentBinding = contentExtension.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 global::CompiledAvaloniaXaml.XamlDynamicSetters.ytj(lockLine, contentBinding);
-                var lockTemplate = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"Sperrzeile");
+                var lockTemplate = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension("Sperrzeile");
                 context.ProvideTargetProperty = global::Avalonia.Controls.ContentControl.ContentTemplateProperty;
-                object lockTemplateValue = lockTemplate.ProvideValue((global::System.IServiceProvider)context);
+                object lockTemplateValue = lockTemplate.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 global::CompiledAvaloniaXaml.XamlDynamicSetters.ytr(lockLine, lockTemplateValue);
                 // Same path as the "gesperrt" class binding above; if one is changed, the other
                 // must change with it or the button's styling and its lock line fall out of step.
                 var visibleExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.tnr(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
                 context.ProvideTargetProperty = global::Avalonia.Visual.IsVisibleProperty;
-                global::Avalonia.Data.CompiledBinding visibleBinding = visibleExtension.ProvideValue((global::System.IServiceProvider)context);
+                global::Avalonia.Data.CompiledBinding visibleBinding = visibleExtension.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                lockLine.Bind(global::Avalonia.Visual.IsVisibleProperty, (global::Avalonia.Data.BindingBase)visibleBinding);
+                lockLine.Bind(global::Avalonia.Visual.IsVisibleProperty, visibleBinding);
                 context.PopParent();
                 ((global::System.ComponentModel.ISupportInitialize)lockLine).EndInit();
 
@@ -168,7 +168,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 // Setting DataType restricts this template to Xpoption data and lets compiled
                 // bindings inside it resolve against that type.
                 template.DataType = typeof(MibeNix.Spedition.Xpoption);
-                template.Content = (object)global::Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<global::Avalonia.Controls.Control>((nint)(delegate*<global::System.IServiceProvider, object>)&Build_10, (global::System.IServiceProvider)context);
+                template.Content = global::Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<global::Avalonia.Controls.Control>((nint)(delegate*<global::System.IServiceProvider, object>)&Build_10, context);
                 context.PopParent();
                 return template;
             }

@@ -89,7 +89,7 @@ public partial class WartungAnsicht : UserControl
         var ziel = new Run();
         ziel.Bind(
             Run.TextProperty,
-            new Binding("Ziel") { Mode = BindingMode.OneWay, Converter = (IValueConverter)Anzeige.Stadt }
+            new Binding("Ziel") { Mode = BindingMode.OneWay, Converter = Anzeige.Stadt }
         );
         route.Inlines.Add(ziel);
         mitte.Children.Add(route);

@@ -4,7 +4,6 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
     using Avalonia.Controls;
     using Avalonia.Controls.Templates;
     using Avalonia.Data;
-    using Avalonia.Data.Converters;
     using Avalonia.Layout;
     using Avalonia.Media;
     using MibeNix.Oberflaeche.Bausteine;
@@ -44,7 +43,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
             var ort = new TextBlock();
             kopfzeile.Children.Add(ort);
             ort.Bind(TextBlock.TextProperty, new Binding("Standort") {
-                Converter = (IValueConverter)Anzeige.Stadt
+                Converter = Anzeige.Stadt
             });
             SetzeRessource(ort, StyledElement.ThemeProperty, "PsBody");
             ort.FontSize = 13;
