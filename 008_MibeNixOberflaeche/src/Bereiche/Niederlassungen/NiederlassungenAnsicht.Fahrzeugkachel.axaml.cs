@@ -27,7 +27,7 @@ public partial class NiederlassungenAnsicht : UserControl
         // The command lives on the view's DataContext and not on the vehicle, so it has to be
         // reached through the ancestor lookup.
         kachel.Bind(Button.CommandProperty, AnsichtsBindung("OeffneFahrzeugCommand"));
-        // An empty Binding passes the vehicle item itself as the parameter to OeffnenCommand, so
+        // An empty Binding passes the vehicle item itself as the parameter to OeffneFahrzeugCommand, so
         // the command knows which vehicle to open.
         kachel.Bind(Button.CommandParameterProperty, new Binding());
 

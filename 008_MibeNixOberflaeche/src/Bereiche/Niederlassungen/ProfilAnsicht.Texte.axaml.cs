@@ -7,7 +7,7 @@ using Avalonia.Styling;
 namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 
 /// <summary>
-/// Code-behind für <c>ProfilAnsicht.axaml</c>.
+/// Die Textbausteine der Profilseite: Messtext, Wert, Abschnitt und Hinweis.
 /// </summary>
 public partial class ProfilAnsicht : UserControl
 {

@@ -107,7 +107,7 @@ public partial class JobagenturAnsicht : UserControl
             aktion.HorizontalAlignment = HorizontalAlignment.Right;
             aktion.Bind(ContentControl.ContentProperty, new Binding("Knopftext"));
             aktion.Bind(Button.CommandProperty, new Binding("FrageCommand"));
-            // The action button is hidden unless the item reports TenantNameMitParameterSichtbar;
+            // The action button is hidden unless the item reports ZeigeKnopf;
             // its text and command come from the same item.
             aktion.Bind(Visual.IsVisibleProperty, new Binding("ZeigeKnopf"));
 
@@ -121,7 +121,7 @@ public partial class JobagenturAnsicht : UserControl
             schrittMenue.SetValue(Border.BackgroundProperty, new StaticResourceExtension("PsBrushFahrtZart").ProvideValue(serviceProvider));
             schrittMenue.BorderThickness = new Thickness(1, 1, 1, 1);
             schrittMenue.SetValue(Border.BorderBrushProperty, new StaticResourceExtension("PsBrushFahrtRand").ProvideValue(serviceProvider));
-            // The step panel is shown only while TenantSchrittMenueSichtbar is true, so the cancel
+            // The step panel is shown only while Fragt is true, so the cancel
             // and hire buttons are unreachable otherwise.
             schrittMenue.Bind(Visual.IsVisibleProperty, new Binding("Fragt"));
 
@@ -151,7 +151,7 @@ public partial class JobagenturAnsicht : UserControl
             knoepfe.Children.Add(abbrechen);
             abbrechen.SetValue(StyledElement.ThemeProperty, new StaticResourceExtension("PsQuietButton").ProvideValue(serviceProvider));
             abbrechen.Content = new TextExtension("Abbrechen").ProvideValue(serviceProvider);
-            // Cancel is bound to the candidate's TenantStart command, so leaving the step panel is
+            // Cancel is bound to the candidate's LassEsCommand, so leaving the step panel is
             // handled by the item itself and never reaches the screen.
             abbrechen.Bind(Button.CommandProperty, new Binding("LassEsCommand"));
 

@@ -24,7 +24,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             Margin = new Thickness(0, 12, 0, 0)
         };
         // The whole section, notice, list, input and error, hides together when
-        // NachrichtenSichtbar is false.
+        // GespraechOffen is false.
         bereich.Bind(Visual.IsVisibleProperty, new Binding("GespraechOffen"));
 
         var hinweis = new TextBlock
@@ -71,7 +71,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             TextWrapping = TextWrapping.Wrap
         };
         eingabe.Bind(TextBox.MaxLengthProperty, new Binding("TextMaximum"));
-        // Two-way so that typed text reaches NachrichtEntwurf for the send command.
+        // Two-way so that typed text reaches Entwurf for the send command.
         eingabe.Bind(TextBox.TextProperty, new Binding("Entwurf") { Mode = BindingMode.TwoWay });
         eingabeZeile.Children.Add(eingabe);
 

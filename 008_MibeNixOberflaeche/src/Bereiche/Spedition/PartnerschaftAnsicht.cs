@@ -88,7 +88,7 @@ public partial class PartnerschaftAnsicht : UserControl
         var fahrerSchalter = Thema(new CheckBox(), "Kippschalter");
         fahrerSchalter.Bind(ToolTip.TipProperty, Vom("Kartentext"));
         // OneWay, so the box shows the model value but never writes it; a click only runs the
-        // toggle command, and the tick follows once ZeigtEigeneFahrer changes on the partnership.
+        // toggle command, and the tick follows once KarteEigeneFrei changes on the partnership.
         fahrerSchalter.Bind(CheckBox.IsCheckedProperty, new Binding("KarteEigeneFrei") { Mode = BindingMode.OneWay });
         fahrerSchalter.Bind(Avalonia.Input.InputElement.IsEnabledProperty, VonAnsicht("DarfVerwalten"));
         fahrerSchalter.Bind(Button.CommandProperty, VonAnsicht("SchalteKarteCommand"));

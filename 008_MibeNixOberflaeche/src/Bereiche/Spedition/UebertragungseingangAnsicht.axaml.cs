@@ -6,7 +6,7 @@ public partial class UebertragungseingangAnsicht : UserControl
 {
     /// <summary>
     /// Code-behind only loads the XAML; all state and commands come from
-    /// UebertragungseingangModell.
+    /// UebertragungViewModel.
     /// </summary>
     public UebertragungseingangAnsicht()
     {
