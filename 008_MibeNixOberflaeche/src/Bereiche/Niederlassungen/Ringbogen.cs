@@ -9,7 +9,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen;
 /// <summary>Wandelt die erste Laenge einer Zeichenkette in den Winkel eines Bogens auf einem Kreis mit Radius 5,5 um.</summary>
 public sealed class Ringbogen : IValueConverter
 {
-    private const double Umfang = 2 * 3.141592653589793 * 5.5;
+    private const double Umfang = 2 * Math.PI * 5.5;
 
     /// <summary>
     /// Only the first space-separated token is parsed, with the invariant culture. For example,

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Avalonia;
 using Avalonia.Media.Imaging;
+using MibeNix.Contracts.Companies;
 
 namespace MibeNix.Oberflaeche.Bereiche.Spedition;
 
@@ -54,7 +55,7 @@ public static class Logovorbereitung
 		bild.Save(weg, PngBitmapEncoderOptions.Default);
 
 		// The limit is 1 MiB, that is 1,048,576 bytes.
-		if (new FileInfo(weg).Length <= 1024 * 1024)
+		if (new FileInfo(weg).Length <= Logoregeln.HoechstensBytes)
 		{
 			return weg;
 		}
