@@ -14,12 +14,12 @@ public partial class ProfilAnsicht : UserControl
     /// </summary>
     private Control BauePostfachEintrag()
     {
-        var __root = new Grid();
-        __root.ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto");
-        __root.RowDefinitions = new RowDefinitions("Auto,Auto");
+        var eintrag = new Grid();
+        eintrag.ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto");
+        eintrag.RowDefinitions = new RowDefinitions("Auto,Auto");
         {
             var kachel = new Border();
-            __root.Children.Add(kachel);
+            eintrag.Children.Add(kachel);
             // Spanning both rows keeps the tile beside title and preview; without it the preview
             // row would start under the tile.
             Grid.SetRowSpan(kachel, 2);
@@ -37,7 +37,7 @@ public partial class ProfilAnsicht : UserControl
         }
         {
             var titel = new TextBlock();
-            __root.Children.Add(titel);
+            eintrag.Children.Add(titel);
             Grid.SetColumn(titel, 1);
             titel.Margin = new Thickness(12, 0, 10, 0);
             titel.Theme = this.FindResource("PfPostfachtitel") as ControlTheme;
@@ -48,7 +48,7 @@ public partial class ProfilAnsicht : UserControl
         }
         {
             var zeitangabe = new TextBlock();
-            __root.Children.Add(zeitangabe);
+            eintrag.Children.Add(zeitangabe);
             Grid.SetColumn(zeitangabe, 2);
             zeitangabe.Theme = this.FindResource("PsMessname") as ControlTheme;
             zeitangabe.FontSize = 11.5;
@@ -56,7 +56,7 @@ public partial class ProfilAnsicht : UserControl
         }
         {
             var vorschau = new TextBlock();
-            __root.Children.Add(vorschau);
+            eintrag.Children.Add(vorschau);
             Grid.SetRow(vorschau, 1);
             Grid.SetColumn(vorschau, 1);
             // Spanning into column 2 gives the preview the label's width too; CharacterEllipsis
@@ -67,6 +67,6 @@ public partial class ProfilAnsicht : UserControl
             vorschau.TextTrimming = TextTrimming.CharacterEllipsis;
             vorschau.Bind(TextBlock.TextProperty, new Binding("Vorschau"));
         }
-        return __root;
+        return eintrag;
     }
 }

@@ -9,9 +9,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
             /// below is left without a source, so they all resolve against the button's
             /// DataContext, which is the option item the surrounding template supplies.
             /// </summary>
-            public static object Build_8(global::System.IServiceProvider param0)
+            public static object Build_8(global::System.IServiceProvider dienste)
             {
-                global::CompiledAvaloniaXaml.XamlIlContext.Context<SpeditionsxpAnsicht> context = CreateContext(param0);
+                global::CompiledAvaloniaXaml.XamlIlContext.Context<SpeditionsxpAnsicht> context = CreateContext(dienste);
                 context.IntermediateRoot = new global::Avalonia.Controls.Button();
                 object root = context.IntermediateRoot;
                 ((global::System.ComponentModel.ISupportInitialize)root).BeginInit();
@@ -160,9 +160,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
             /// Produces a DataTemplate for Xpoption items. Its content is built lazily through
             /// Build_10, once for each item realised rather than when the template is created.
             /// </summary>
-            public static unsafe object Build_9(global::System.IServiceProvider param0)
+            public static unsafe object Build_9(global::System.IServiceProvider dienste)
             {
-                global::CompiledAvaloniaXaml.XamlIlContext.Context<SpeditionsxpAnsicht> context = CreateContext(param0);
+                global::CompiledAvaloniaXaml.XamlIlContext.Context<SpeditionsxpAnsicht> context = CreateContext(dienste);
                 global::Avalonia.Markup.Xaml.Templates.DataTemplate template = new global::Avalonia.Markup.Xaml.Templates.DataTemplate();
                 context.PushParent(template);
                 // Setting DataType restricts this template to Xpoption data and lets compiled

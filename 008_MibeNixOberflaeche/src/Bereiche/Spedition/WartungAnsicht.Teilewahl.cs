@@ -17,19 +17,19 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition
     {
         private partial class XamlClosure_59
         {
-            private static readonly IPropertyInfo TagPfad =
+            private static readonly IPropertyInfo LeerPfad =
                 new ClrPropertyInfo("Leer", obj => ((Teilewahl)obj).Leer, null, typeof(bool));
-            private static readonly IPropertyInfo RuPfad =
+            private static readonly IPropertyInfo BildPfad =
                 new ClrPropertyInfo("Bild", obj => ((Teilewahl)obj).Bild, null, typeof(string));
-            private static readonly IPropertyInfo RbPfad =
+            private static readonly IPropertyInfo NamePfad =
                 new ClrPropertyInfo("Name", obj => ((Teilewahl)obj).Name, null, typeof(string));
-            private static readonly IPropertyInfo RebPfad =
+            private static readonly IPropertyInfo PreistextPfad =
                 new ClrPropertyInfo("Preistext", obj => ((Teilewahl)obj).Preistext, null, typeof(string));
-            private static readonly IPropertyInfo RegPfad =
+            private static readonly IPropertyInfo GewichtstextPfad =
                 new ClrPropertyInfo("Gewichtstext", obj => ((Teilewahl)obj).Gewichtstext, null, typeof(string));
-            private static readonly IPropertyInfo RaPfad =
+            private static readonly IPropertyInfo FuellstandPfad =
                 new ClrPropertyInfo("Fuellstand", obj => ((Teilewahl)obj).Fuellstand, null, typeof(double));
-            private static readonly IPropertyInfo RkPfad =
+            private static readonly IPropertyInfo PegeltextPfad =
                 new ClrPropertyInfo("Pegeltext", obj => ((Teilewahl)obj).Pegeltext, null, typeof(string));
 
             public static object Build_42(IServiceProvider dienste)
@@ -51,9 +51,9 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition
                 teilebild.Stretch = Stretch.Uniform;
                 teilebild.VerticalAlignment = VerticalAlignment.Center;
                 StyledElementExtensions.BindClass(teilebild, "WaLeer",
-                    Bindung(kontext, teilebild, "class:WaLeer", TagPfad), null);
+                    Bindung(kontext, teilebild, "class:WaLeer", LeerPfad), null);
                 teilebild.Bind(Image.SourceProperty,
-                    Bindung(kontext, teilebild, Image.SourceProperty, RuPfad, "WaTeilebild"));
+                    Bindung(kontext, teilebild, Image.SourceProperty, BildPfad, "WaTeilebild"));
 
                 var beschreibung = new StackPanel();
                 raster.Children.Add(beschreibung);
@@ -64,7 +64,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition
                 var bezeichnung = new TextBlock();
                 beschreibung.Children.Add(bezeichnung);
                 bezeichnung.Bind(TextBlock.TextProperty,
-                    Bindung(kontext, bezeichnung, TextBlock.TextProperty, RbPfad));
+                    Bindung(kontext, bezeichnung, TextBlock.TextProperty, NamePfad));
                 bezeichnung.SetValue(StyledElement.ThemeProperty,
                     Ressource(kontext, bezeichnung, StyledElement.ThemeProperty, "PsBody"));
                 bezeichnung.FontSize = 13;
@@ -80,14 +80,14 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition
 
                 var erstesFeld = new Run();
                 erstesFeld.Bind(Run.TextProperty,
-                    Bindung(kontext, erstesFeld, Run.TextProperty, RebPfad, null, BindingMode.OneWay));
+                    Bindung(kontext, erstesFeld, Run.TextProperty, PreistextPfad, null, BindingMode.OneWay));
                 kennung.Inlines.Add(erstesFeld);
                 kennung.Inlines.Add(" ");
                 kennung.Inlines.Add(new Run { Text = "·" });
                 kennung.Inlines.Add(" ");
                 var zweitesFeld = new Run();
                 zweitesFeld.Bind(Run.TextProperty,
-                    Bindung(kontext, zweitesFeld, Run.TextProperty, RegPfad, null, BindingMode.OneWay));
+                    Bindung(kontext, zweitesFeld, Run.TextProperty, GewichtstextPfad, null, BindingMode.OneWay));
                 kennung.Inlines.Add(zweitesFeld);
 
                 var fortschritt = new StackPanel();
@@ -112,7 +112,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition
                     Ressource(kontext, fuellung, Border.BackgroundProperty, "PsBrushAccent"));
                 fuellung.RenderTransformOrigin = new RelativePoint(0, 0.5, RelativeUnit.Relative);
                 fuellung.Bind(Visual.RenderTransformProperty,
-                    Bindung(kontext, fuellung, Visual.RenderTransformProperty, RaPfad, "WaFuellbreite"));
+                    Bindung(kontext, fuellung, Visual.RenderTransformProperty, FuellstandPfad, "WaFuellbreite"));
 
                 var beschriftung = new TextBlock();
                 fortschritt.Children.Add(beschriftung);
@@ -120,10 +120,10 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition
                     Ressource(kontext, beschriftung, StyledElement.ThemeProperty, "PsMessname"));
                 beschriftung.Margin = new Thickness(0, 4, 0, 0);
                 StyledElementExtensions.BindClass(beschriftung, "WaLeer",
-                    Bindung(kontext, beschriftung, "class:WaLeer", TagPfad), null);
+                    Bindung(kontext, beschriftung, "class:WaLeer", LeerPfad), null);
                 beschriftung.HorizontalAlignment = HorizontalAlignment.Right;
                 beschriftung.Bind(TextBlock.TextProperty,
-                    Bindung(kontext, beschriftung, TextBlock.TextProperty, RkPfad));
+                    Bindung(kontext, beschriftung, TextBlock.TextProperty, PegeltextPfad));
 
                 return raster;
             }
