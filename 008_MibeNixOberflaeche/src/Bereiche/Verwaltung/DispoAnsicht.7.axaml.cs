@@ -1,7 +1,0 @@
-using Avalonia.Controls;
-
-namespace MibeNix.Oberflaeche.Bereiche.Verwaltung;
-
-public partial class DispoAnsicht : UserControl
-{
-}
