@@ -7,7 +7,7 @@ namespace CompiledAvaloniaXaml
 
 namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
 {
-    /// <summary>Steht für die Eigenschaftsangaben, die der XAML-Übersetzer den Bauteilen von GesamtstatistikAnsicht.axaml.g.cs erzeugt.</summary>
+    /// <summary>Steht für die Eigenschaftsangaben, die der XAML-Übersetzer den Bauteilen von StatistikAnsicht.Sortierknoepfe.cs erzeugt.</summary>
     internal static class XamlIlHelpers
     {
         public static IPropertyInfo wsa() => new ClrPropertyInfo(nameof(Meinzeile.Wert), o => ((Meinzeile)o).Wert, null, typeof(string));
