@@ -48,10 +48,10 @@ public partial class Spielkarte : UserControl
     {
         private static Spielkarte Karte(IServiceProvider dienste) => (Spielkarte)dienste.GetService(typeof(Spielkarte))!;
 
-        public static object Build_1(IServiceProvider dienste) => Karte(dienste).KartenknopfThema();
+        public static object BaueZoomknopfthema(IServiceProvider dienste) => Karte(dienste).KartenknopfThema();
 
-        public static object Build_3(IServiceProvider dienste) => EinzeiligesPanel().Build()!;
+        public static object BaueMesswertleiste(IServiceProvider dienste) => EinzeiligesPanel().Build()!;
 
-        public static object Build_4(IServiceProvider dienste) => Karte(dienste).AnzeigeVorlage().Build(null)!;
+        public static object BaueMesswert(IServiceProvider dienste) => Karte(dienste).AnzeigeVorlage().Build(null)!;
     }
 }

@@ -23,7 +23,7 @@ public partial class Spielkarte : global::Avalonia.Controls.UserControl
         var namen = new NameScope();
 
         karte.Background = new ImmutableSolidColorBrush(0x00FFFFFFu);
-        karte.Resources["Zoomknopf"] = XamlClosure_5.Build_1(dienste);
+        karte.Resources["Zoomknopf"] = XamlClosure_5.BaueZoomknopfthema(dienste);
 
         var rahmen = new Border
         {
@@ -192,8 +192,8 @@ public partial class Spielkarte : global::Avalonia.Controls.UserControl
         SetzeText(NeuerText(schaden, "PsLabel"), TextBlock.TextProperty, "SCHADEN", dienste);
         var schaeden = new ItemsControl
         {
-            ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_5.Build_3(dienste)),
-            ItemTemplate = new FuncDataTemplate<Messwert>((_, _) => (Control)XamlClosure_5.Build_4(dienste))
+            ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_5.BaueMesswertleiste(dienste)),
+            ItemTemplate = new FuncDataTemplate<Messwert>((_, _) => (Control)XamlClosure_5.BaueMesswert(dienste))
         };
         schaden.Children.Add(schaeden);
         Binde(schaeden, ItemsControl.ItemsSourceProperty, "Messwerte");

@@ -89,7 +89,7 @@ public partial class DashboardAnsicht : UserControl
 
     /// <summary>Die Kacheln der gewählten Firma: Fahrten, Kilometer, Erlös heute und der Tankhinweis.</summary>
     private IDataTemplate ErstelleFirmenkacheln() =>
-        new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_7.Build_5(new Bauort(this)));
+        new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_7.BaueFirmenkacheln(new Bauort(this)));
 
     /// <summary>Die Kopfzeile einer Fahrerkarte als Knopf: ein Rahmen namens Zeile um den Inhalt.</summary>
     private static Control ErstelleFahrerkopfVorlage(INameScope bereich)
@@ -146,7 +146,7 @@ public partial class DashboardAnsicht : UserControl
 
     private Control ErstelleFahrerkarte(INameScope bereich) => BaueFahrerkarte(new Bauort(this));
 
-    private static Panel? BaueSchadenLeiste(IServiceProvider dienste) => (Panel)XamlClosure_7.Build_10(dienste);
+    private static Panel? BaueSchadenLeiste(IServiceProvider dienste) => (Panel)XamlClosure_7.BaueSchadensraster(dienste);
 
-    private static Control BaueMesswert(IServiceProvider dienste) => (Control)XamlClosure_7.Build_11(dienste);
+    private static Control BaueMesswert(IServiceProvider dienste) => (Control)XamlClosure_7.BaueMessring(dienste);
 }

@@ -15,7 +15,7 @@ public partial class DashboardAnsicht : UserControl
 {
     private partial class XamlClosure_7
     {
-        public static object Build_5(IServiceProvider serviceProvider)
+        public static object BaueFirmenkacheln(IServiceProvider serviceProvider)
         {
             var raster = new UniformGrid { Margin = new Thickness(0, 0, -14, 4) };
 

@@ -14,14 +14,14 @@ namespace MibeNix.Oberflaeche.Bereiche.Fahren
     {
         private partial class XamlClosure_7
         {
-            public static global::System.Object Build_10(global::System.IServiceProvider owner)
+            public static global::System.Object BaueSchadensraster(global::System.IServiceProvider owner)
             {
                 var raster = new UniformGrid();
                 raster.SetValue(UniformGrid.RowsProperty, 1, BindingPriority.Template);
                 return raster;
             }
 
-            public static global::System.Object Build_11(global::System.IServiceProvider owner)
+            public static global::System.Object BaueMessring(global::System.IServiceProvider owner)
             {
                 var stapel = new StackPanel
                 {

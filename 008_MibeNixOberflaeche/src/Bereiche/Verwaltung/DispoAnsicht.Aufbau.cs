@@ -26,8 +26,8 @@ public partial class DispoAnsicht
         Resources["KartNeben"] = this.FindResource("PsMessname");
         Resources["KartZelle"] = this.FindResource("PsBody");
         Resources["Abzeichen"] = this.FindResource("PsFirmenschild");
-        Resources["Streckenlinie"] = XamlClosure_60.Build_38(kontext);
-        Resources["Streckenfracht"] = XamlClosure_60.Build_39(kontext);
+        Resources["Streckenlinie"] = XamlClosure_60.BaueStreckenlinie(kontext);
+        Resources["Streckenfracht"] = XamlClosure_60.BaueStreckenfracht(kontext);
         Resources["Marktchip"] = KnopfThema();
         Resources["Wahlkarte"] = KnopfThema();
         Resources["Kachelknopf"] = ErstelleFeldKnopfThema();
@@ -60,7 +60,7 @@ public partial class DispoAnsicht
         Linienliste.ItemContainerTheme = Vorlagen.Listenzeile(this);
         Linienliste.ItemTemplate = new FuncDataTemplate<Buslinienplan>((_, _) => ErstelleBereichsEintrag());
         Halteliste.ItemsPanel = ErzeugeWaagerechtesZeilenPanel();
-        Halteliste.ItemTemplate = new FuncDataTemplate<string>((_, _) => (Control)XamlClosure_60.Build_70(kontext));
+        Halteliste.ItemTemplate = new FuncDataTemplate<string>((_, _) => (Control)XamlClosure_60.BaueHalteknopf(kontext));
     }
 
     /// <summary>Eine Zeile je Anhänger: Kennzeichen, Fahrer, Stand und die Kette seiner Fahrten.</summary>
@@ -92,7 +92,7 @@ public partial class DispoAnsicht
         fahrerwahl.Bind(ItemsControl.ItemsSourceProperty, new Binding("Fahrerwahl"));
         fahrerwahl.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("GewaehlterFahrer") { Mode = BindingMode.TwoWay });
         fahrerwahl.Bind(IsVisibleProperty, new Binding("KannFahrerWaehlen"));
-        var kette = new ItemsControl { ItemsPanel = ErzeugeWaagerechtesZeilenPanel(), ItemTemplate = (IDataTemplate)XamlClosure_60.Build_40(kontext) };
+        var kette = new ItemsControl { ItemsPanel = ErzeugeWaagerechtesZeilenPanel(), ItemTemplate = (IDataTemplate)XamlClosure_60.BaueKettengliedvorlage(kontext) };
         kette.Bind(ItemsControl.ItemsSourceProperty, new Binding("Kette"));
         var rolle = new ScrollViewer { Content = kette, HorizontalScrollBarVisibility = Avalonia.Controls.Primitives.ScrollBarVisibility.Auto };
         rolle.Classes.Add("kette");
@@ -189,7 +189,7 @@ public partial class DispoAnsicht
 
     private static Bauzusammenhang CreateContext(IServiceProvider dienste) => new(dienste);
 
-    private static object Build_41(IServiceProvider dienste) => BaueFirmenkachel(dienste);
+    private static object BaueKettenglied(IServiceProvider dienste) => BaueFirmenkachel(dienste);
 }
 
 /// <summary>Der Dienstanbieter, den die Bauteile sonst vom XAML-Lader bekämen: die Ansicht als Elter für die Ressourcen und als Wurzel.</summary>

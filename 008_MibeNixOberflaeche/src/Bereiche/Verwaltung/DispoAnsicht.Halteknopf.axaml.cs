@@ -19,7 +19,7 @@ public partial class DispoAnsicht : UserControl
         /// Builds one stop button per item; each Begin/EndInit and Push/PopParent below must stay
         /// paired and nested in this order.
         /// </summary>
-        public static object Build_70(IServiceProvider serviceProvider)
+        public static object BaueHalteknopf(IServiceProvider serviceProvider)
         {
             var context = CreateContext(serviceProvider);
             var button = new Button();

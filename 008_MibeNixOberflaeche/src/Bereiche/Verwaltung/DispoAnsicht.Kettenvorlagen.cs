@@ -18,9 +18,9 @@ public partial class DispoAnsicht
         private static object Ressource(IServiceProvider kontext, string schluessel) =>
             new StaticResourceExtension(schluessel).ProvideValue(kontext);
 
-        public static object Build_38(IServiceProvider a)
+        public static object BaueStreckenlinie(IServiceProvider dienste)
         {
-            var kontext = CreateContext(a);
+            var kontext = CreateContext(dienste);
             var thema = new ControlTheme { TargetType = typeof(Line) };
             thema.Add(new Setter { Property = Shape.StrokeProperty, Value = Ressource(kontext, "PsBrushAccentBright") });
             thema.Add(new Setter { Property = Shape.StrokeThicknessProperty, Value = 3d });
@@ -46,9 +46,9 @@ public partial class DispoAnsicht
             return thema;
         }
 
-        public static object Build_39(IServiceProvider a)
+        public static object BaueStreckenfracht(IServiceProvider dienste)
         {
-            var kontext = CreateContext(a);
+            var kontext = CreateContext(dienste);
             var thema = new ControlTheme { TargetType = typeof(TextBlock) };
             // The cast throws if the "Messname" resource is not a ControlTheme.
             thema.BasedOn = (ControlTheme)Ressource(kontext, "Messname");
@@ -68,13 +68,13 @@ public partial class DispoAnsicht
             return thema;
         }
 
-        public static object Build_40(IServiceProvider a)
+        public static object BaueKettengliedvorlage(IServiceProvider dienste)
         {
-            var kontext = CreateContext(a);
+            var kontext = CreateContext(dienste);
             return new DataTemplate
             {
                 DataType = typeof(Kettenglied),
-                Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(Build_41, kontext)
+                Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(BaueKettenglied, kontext)
             };
         }
     }

@@ -17,7 +17,7 @@ public partial class DispoAnsicht : UserControl
         /// Builds one row of the overview; every binding path resolves against the row's
         /// DataContext, so the item type must expose each named property.
         /// </summary>
-        public static object Build_12(IServiceProvider serviceProvider)
+        public static object BaueUebersichtszeile(IServiceProvider serviceProvider)
         {
             // Fixed pixel widths keep the area and both date columns aligned across rows; the
             // remaining width splits 2:2:1.6 among the star columns.

@@ -32,14 +32,14 @@ public partial class FinanzenAnsicht
         Versicherungsliste.ItemTemplate = new FuncDataTemplate<Versicherungsbereichszeile>((_, _) => ErstelleVersicherungseintrag());
         Schadensliste.ItemTemplate = MeldbarerEintragVorlage();
         Antragsliste.ItemTemplate = WertEintragVorlage();
-        Werbeliste.ItemTemplate = new FuncDataTemplate<Werbeangebot>((_, _) => (Control)XamlClosure_62.Build_15(kontext));
+        Werbeliste.ItemTemplate = new FuncDataTemplate<Werbeangebot>((_, _) => (Control)XamlClosure_62.BaueWerbekarte(kontext));
     }
 
     private static Control ErstelleTarifzeile() => ErstelleTarifKarte();
 
-    private Control ErstelleBuchungszeile(IServiceProvider dienste) => (Control)XamlClosure_62.Build_9(dienste);
+    private Control ErstelleBuchungszeile(IServiceProvider dienste) => (Control)XamlClosure_62.BaueBuchungseintrag(dienste);
 
-    private static object Build_10(IServiceProvider dienste) => Postenzeile(new Binding("Name"), new Binding("Betrag"), new Binding("Wofuer"));
+    private static object BaueAbzugszeile(IServiceProvider dienste) => Postenzeile(new Binding("Name"), new Binding("Betrag"), new Binding("Wofuer"));
 
     private Control ErstelleAbzugsposten() => Postenzeile(new Binding("Was"), new Binding("Betragtext"), new Binding("Zeittext"));
 

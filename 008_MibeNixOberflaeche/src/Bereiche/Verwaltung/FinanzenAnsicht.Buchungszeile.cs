@@ -17,7 +17,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
     {
         private partial class XamlClosure_62
         {
-            public static object Build_9(System.IServiceProvider dienste)
+            public static object BaueBuchungseintrag(System.IServiceProvider dienste)
             {
                 var root = new StackPanel();
 
@@ -156,7 +156,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
 
                 var abzuege = new ItemsControl
                 {
-                    ItemTemplate = new FuncDataTemplate<Abzug>((_, _) => (Control)Build_10(dienste))
+                    ItemTemplate = new FuncDataTemplate<Abzug>((_, _) => (Control)BaueAbzugszeile(dienste))
                 };
                 abzuege.Bind(ItemsControl.ItemsSourceProperty, new Binding("Buchung.Aufschluesselung"));
                 abzugsblock.Children.Add(abzuege);

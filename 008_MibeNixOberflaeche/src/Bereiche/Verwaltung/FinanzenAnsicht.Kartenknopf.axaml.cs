@@ -23,7 +23,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung
             /// without a source resolves against that entry, so its property names must match the
             /// entry type.
             /// </summary>
-            public static object Build_4(IServiceProvider dienste)
+            public static object BaueKartenknopf(IServiceProvider dienste)
             {
                 // Resolves a resource key through the same service provider the markup would use,
                 // so theme and resource lookups match the rest of the view; a missing key fails

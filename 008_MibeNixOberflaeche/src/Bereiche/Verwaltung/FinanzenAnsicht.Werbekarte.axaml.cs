@@ -11,7 +11,7 @@ public partial class FinanzenAnsicht : UserControl
 {
     private partial class XamlClosure_62
     {
-        public static object Build_15(IServiceProvider serviceProvider)
+        public static object BaueWerbekarte(IServiceProvider serviceProvider)
         {
             var context = CreateContext(serviceProvider);
 
@@ -47,7 +47,7 @@ public partial class FinanzenAnsicht : UserControl
             // wraps in whatever width is left.
             DockPanel.SetDock(messwert, Dock.Right);
             messwert.SetValue(StyledElement.ThemeProperty, Ressource("PsMesswert", StyledElement.ThemeProperty));
-            messwert.Bind(TextBlock.TextProperty, Build_18(context), context);
+            messwert.Bind(TextBlock.TextProperty, Preisbindung(context), context);
             context.PopParent();
 
             var titel = new TextBlock();
@@ -56,7 +56,7 @@ public partial class FinanzenAnsicht : UserControl
             titel.SetValue(StyledElement.ThemeProperty, Ressource("PsBody", StyledElement.ThemeProperty));
             titel.FontWeight = FontWeight.SemiBold;
             titel.TextWrapping = TextWrapping.Wrap;
-            titel.Bind(TextBlock.TextProperty, Build_20(context), context);
+            titel.Bind(TextBlock.TextProperty, Namensbindung(context), context);
             context.PopParent();
 
             // This closes the header row, so the description, note and button that follow are
@@ -70,7 +70,7 @@ public partial class FinanzenAnsicht : UserControl
             beschreibung.Margin = new Thickness(0, 4, 0, 0);
             beschreibung.FontSize = 12;
             beschreibung.TextWrapping = TextWrapping.Wrap;
-            beschreibung.Bind(TextBlock.TextProperty, Build_21(context), context);
+            beschreibung.Bind(TextBlock.TextProperty, Beschreibungsbindung(context), context);
             context.PopParent();
 
             var hinweis = new TextBlock();
@@ -80,7 +80,7 @@ public partial class FinanzenAnsicht : UserControl
             hinweis.Margin = new Thickness(0, 4, 0, 8);
             hinweis.FontSize = 12;
             hinweis.SetValue(TextBlock.ForegroundProperty, Ressource("PsBrushAccent", TextBlock.ForegroundProperty));
-            hinweis.Bind(TextBlock.TextProperty, Build_23(context), context);
+            hinweis.Bind(TextBlock.TextProperty, Statusbindung(context), context);
             context.PopParent();
 
             var aktion = new Button();
@@ -89,8 +89,8 @@ public partial class FinanzenAnsicht : UserControl
             aktion.SetValue(StyledElement.ThemeProperty, Ressource("PsQuietButton", StyledElement.ThemeProperty));
             aktion.Padding = new Thickness(14, 6, 14, 6);
             aktion.HorizontalAlignment = HorizontalAlignment.Left;
-            aktion.Bind(ContentControl.ContentProperty, Build_29(context), context);
-            aktion.Bind(Button.CommandProperty, Build_31(context), context);
+            aktion.Bind(ContentControl.ContentProperty, Knopftextbindung(context), context);
+            aktion.Bind(Button.CommandProperty, Buchenbindung(context), context);
             // Setting the target property before ProvideValue lets the binding resolve as a
             // command parameter, and clearing it afterwards stops the stale target from leaking
             // into later lookups.

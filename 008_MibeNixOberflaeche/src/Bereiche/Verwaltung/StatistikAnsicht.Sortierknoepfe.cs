@@ -13,7 +13,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung {
     {
         private partial class XamlClosure_64
         {
-            public static object Build_9(IServiceProvider provider)
+            public static object BaueMeinzeile(IServiceProvider provider)
             {
                 var kopfzeile = new DockPanel { Margin = new Thickness(0d, 0d, 0d, 6d) };
 
@@ -36,14 +36,14 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung {
                 return kopfzeile;
             }
 
-            public static object Build_10(IServiceProvider provider)
+            public static object BaueSortierleiste(IServiceProvider provider)
             {
                 var leiste = new StackPanel();
                 leiste.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal, BindingPriority.Template);
                 return leiste;
             }
 
-            public static object Build_11(IServiceProvider provider)
+            public static object BaueSortierknopf(IServiceProvider provider)
             {
                 var knopf = new Button();
                 knopf.Bind(StyledElement.ThemeProperty, knopf.GetResourceObservable("StChip"));
