@@ -23,14 +23,14 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung {
                 titel.Bind(StyledElement.ThemeProperty, titel.GetResourceObservable("StText"));
                 titel.Bind(TextBlock.ForegroundProperty, titel.GetResourceObservable("PsBrushTextPrimary"));
                 titel.Bind(TextBlock.TextProperty, new CompiledBindingExtension(new CompiledBindingPathBuilder()
-                    .Property(XamlIlHelpers.wsa(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(XamlIlHelpers.MeinzeileWert(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build()).ProvideValue(provider));
 
                 var untertitel = new TextBlock();
                 kopfzeile.Children.Add(untertitel);
                 untertitel.Bind(StyledElement.ThemeProperty, untertitel.GetResourceObservable("StLeise"));
                 untertitel.Bind(TextBlock.TextProperty, new CompiledBindingExtension(new CompiledBindingPathBuilder()
-                    .Property(XamlIlHelpers.wsd(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(XamlIlHelpers.MeinzeileName(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build()).ProvideValue(provider));
 
                 return kopfzeile;
@@ -48,19 +48,19 @@ namespace MibeNix.Oberflaeche.Bereiche.Verwaltung {
                 var knopf = new Button();
                 knopf.Bind(StyledElement.ThemeProperty, knopf.GetResourceObservable("StChip"));
                 knopf.BindClass("an", new CompiledBindingExtension(new CompiledBindingPathBuilder()
-                    .Property(XamlIlHelpers.wsw(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(XamlIlHelpers.SortierknopfAn(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build()).ProvideValue(provider), null);
                 knopf.Bind(ContentControl.ContentProperty, new CompiledBindingExtension(new CompiledBindingPathBuilder()
-                    .Property(XamlIlHelpers.wsz(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(XamlIlHelpers.SortierknopfName(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build()).ProvideValue(provider));
                 knopf.Bind(Button.CommandProperty, new CompiledBindingExtension(new CompiledBindingPathBuilder()
                     .Ancestor(typeof(UserControl), 0)
                     .Property(StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
                     .TypeCast<StatistikViewModel>()
-                    .Property(XamlIlHelpers.wtb(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(XamlIlHelpers.SortiereNachCommand(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build()).ProvideValue(provider));
                 knopf.Bind(Button.CommandParameterProperty, new CompiledBindingExtension(new CompiledBindingPathBuilder()
-                    .Property(XamlIlHelpers.wsz(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(XamlIlHelpers.SortierknopfName(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build()).ProvideValue(provider));
                 return knopf;
             }
