@@ -41,7 +41,7 @@ public partial class Spielkarte : UserControl
     }
 
     /// <summary>Nur Orte mit Namen kommen als Stadt auf die Karte.</summary>
-    private static bool Sammelortschlichter(Spielort ort) => !string.IsNullOrWhiteSpace(ort.Name);
+    private static bool HatNamen(Spielort ort) => !string.IsNullOrWhiteSpace(ort.Name);
 
     /// <summary>Die Vorlagen, die der Bau der Oberfläche aus der Karte nimmt.</summary>
     private static class XamlClosure_5

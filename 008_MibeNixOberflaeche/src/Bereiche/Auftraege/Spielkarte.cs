@@ -582,7 +582,7 @@ public partial class Spielkarte : UserControl
         if (_geladenesSpiel != spiel || _geladeneAnsicht != ansicht)
         {
             Flaeche.Starte(wurzel, blatt.Grenzen.MaxZoom, blatt.Grenzen, Schichten(blatt.Aufbau, aus));
-            Flaeche.SetzeStaedte(blatt.Orte.Where(Sammelortschlichter).Select(o => new Kartenort(o.Name, o.X, o.Z)));
+            Flaeche.SetzeStaedte(blatt.Orte.Where(HatNamen).Select(o => new Kartenort(o.Name, o.X, o.Z)));
             Flaeche.SetzeSymbole(wurzel,
                 blatt.Firmen.Where(Firmenort.SpuerHier).Select(f => new Kartensymbol("Company", f.Bild, f.X, f.Z))
                 .Concat(blatt.Punkte.Where(Kartenpunkt.SpuerHier).Select(p => new Kartensymbol(p.Typ, p.Bild, p.X, p.Z))));
