@@ -26,7 +26,7 @@ public sealed class Lkwbildwahl : IValueConverter
         // the life of the process.
         if (!Vorrat.TryGetValue(wunsch, out var bild)) Vorrat[wunsch] = bild = Lade(wunsch);
         // UnsetValue rather than null lets the Image fall back to its own default.
-        return bild ?? (object)AvaloniaProperty.UnsetValue;
+        return bild ?? AvaloniaProperty.UnsetValue;
     }
 
     /// <summary>Die erste vorhandene Variante in 480 Punkt Breite, nach dem Dekodieren geschlossen —

@@ -329,7 +329,7 @@ public partial class DispoAnsicht : UserControl
     /// </summary>
     static Binding Stadt(string eigenschaft) => new("Angebot." + eigenschaft)
     {
-        Converter = (IValueConverter)Anzeige.Stadt,
+        Converter = Anzeige.Stadt,
     };
 
     /// <summary>
@@ -338,7 +338,7 @@ public partial class DispoAnsicht : UserControl
     /// </summary>
     static Binding Frist(string tag) => new("Ablauf")
     {
-        Converter = (IValueConverter)Gleich.Wert,
+        Converter = Gleich.Wert,
         ConverterParameter = tag,
     };
 

@@ -106,7 +106,7 @@ public partial class DispoAnsicht : UserControl
         stadt.Bind(Run.TextProperty, new Binding("Stadt")
         {
             Mode = BindingMode.OneWay,
-            Converter = (IValueConverter)Anzeige.Stadt
+            Converter = Anzeige.Stadt
         });
         ziel.Inlines.Add(stadt);
         ziel.Inlines.Add(" ");
