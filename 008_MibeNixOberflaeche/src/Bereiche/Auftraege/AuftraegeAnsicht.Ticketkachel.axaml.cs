@@ -18,7 +18,7 @@ public partial class AuftraegeAnsicht : UserControl
     {
         /// <summary>
         /// Builds the element tree for one order tile in code; the returned button's DataContext is
-        /// the list item, which exposes StartKuerzel, ZielKuerzel and an Auftrag property that most
+        /// the list item, which exposes VonKuerzel, NachKuerzel and a Zeile property that most
         /// bindings below read from.
         /// </summary>
         public static object Baue(IServiceProvider dienste)

@@ -87,7 +87,7 @@ public partial class DashboardAnsicht : UserControl
         return thema;
     }
 
-    /// <summary>Die Kacheln der gewählten Firma: Fahrten, Kilometer, Erlös heute und der Tankhinweis.</summary>
+    /// <summary>Die Kacheln der gewählten Firma: Fahrten, Kilometer, Erlös heute und das Gehalt.</summary>
     private IDataTemplate ErstelleFirmenkacheln() =>
         new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_7.BaueFirmenkacheln(new Bauort(this)));
 

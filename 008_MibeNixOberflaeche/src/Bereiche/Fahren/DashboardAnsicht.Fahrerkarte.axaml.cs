@@ -35,9 +35,9 @@ public partial class DashboardAnsicht : UserControl
             Background = Pinsel("PsBrushSurface"),
         };
         // From here on every binding without its own source reads from the telemetry object, not
-        // the driver card around it. This includes Rolle on the next line.
+        // the driver card around it. This includes Rollenfarbe on the next line.
         karte.Bind(StyledElement.DataContextProperty, new Binding("Stand"));
-        // When Rolle is null, or the converter resource is missing or fails, the border falls back
+        // When Rollenfarbe is null, or the converter resource is missing or fails, the border falls back
         // to the normal border brush.
         karte.Bind(Border.BorderBrushProperty, new Binding("Rollenfarbe")
         {

@@ -27,7 +27,7 @@ public partial class DashboardAnsicht : UserControl
                 ConverterParameter = "spalten"
             };
             // Bindings are added in this order because the "FahrtMass" converter receives their
-            // values by position: first the Tag of the nearest Grid ancestor, then FahrtReihenMass
+            // values by position: first the Tag of the nearest Grid ancestor, then Kachelspalten
             // from the data context.
             spalten.Bindings.Add(new Binding("Tag")
             {
@@ -44,14 +44,14 @@ public partial class DashboardAnsicht : UserControl
                 "ErloesHeuteText", "ErloesVergleich"));
 
             // This is the only tile whose visibility is bound; it is hidden unless
-            // ZeigeTankhinweis is true.
+            // ZeigeGehalt is true.
             var tankKachel = new Border { Theme = Ressource(serviceProvider, "Kachel") as ControlTheme };
             tankKachel.Bind(Visual.IsVisibleProperty, new Binding("ZeigeGehalt"));
             var tankStapel = new StackPanel();
             tankKachel.Child = tankStapel;
 
             var tankKopf = Textzeile(serviceProvider, "PsMessname");
-            // The path goes through TankhinweisKopf. While that is null, the binding yields no
+            // The path goes through Gehalt. While that is null, the binding yields no
             // value and the line stays empty.
             tankKopf.Bind(TextBlock.TextProperty,
                 new Binding("Gehalt.Kopf") { Mode = BindingMode.OneWay });

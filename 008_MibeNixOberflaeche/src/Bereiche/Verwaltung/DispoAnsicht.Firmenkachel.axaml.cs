@@ -183,7 +183,7 @@ public partial class DispoAnsicht : UserControl
         bearbeiten.FontSize = 13;
         Setze(bearbeiten, TemplatedControl.ForegroundProperty, Ressource(dienste, "PsBrushTextMuted"));
         Setze(bearbeiten, ToolTip.TipProperty, Text(dienste, "Fahrt bearbeiten"));
-        // TwoWay lets the toggle write BearbeitenOffen back, and the editing panel below shows or
+        // TwoWay lets the toggle write Offen back, and the editing panel below shows or
         // hides on that same value.
         bearbeiten.Bind(ToggleButton.IsCheckedProperty, new Binding("Offen") { Mode = BindingMode.TwoWay });
         Setze(bearbeiten, ContentControl.ContentProperty, Text(dienste, "bearbeiten ⌄"));
@@ -209,8 +209,8 @@ public partial class DispoAnsicht : UserControl
         auswahl.MaxDropDownHeight = 260;
         auswahl.Bind(ItemsControl.ItemsSourceProperty, new Binding("Fahrerwahl"));
         auswahl.DisplayMemberBinding = new Binding("Name");
-        // The selection goes back into GewaehlteZuweisung, which ZuweisenCommand presumably reads
-        // from the item it receives as parameter.
+        // The selection goes back into GewaehlterFahrer, which FahrerZuweisenCommand reads from the
+        // item it receives as parameter.
         auswahl.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("GewaehlterFahrer") { Mode = BindingMode.TwoWay });
 
         var zuweisen = new Button();

@@ -63,7 +63,7 @@ public partial class DispoAnsicht : UserControl
             Padding = new Thickness(14, 7, 14, 7)
         };
         mehrKnopf.Bind(ContentControl.ContentProperty, new Binding("Mehrtext"));
-        // The button is shown only while KannMehrAnzeigen is true.
+        // The button is shown only while ZeigeMehr is true.
         mehrKnopf.Bind(IsVisibleProperty, new Binding("ZeigeMehr"));
         mehrKnopf.Bind(Button.CommandProperty, new Binding("MehrZeigenCommand"));
         gruppe.Children.Add(mehrKnopf);

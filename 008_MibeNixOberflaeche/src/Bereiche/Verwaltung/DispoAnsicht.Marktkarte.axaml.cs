@@ -173,7 +173,7 @@ public partial class DispoAnsicht : UserControl
     /// <summary>Aufgeklappter Teil: Ablauf, Fahrten, Anhaenger und die Teilannahme.</summary>
     Control Einzelheiten()
     {
-        // TeilTonnen, TeilpreisText, TeilTaugt and both commands live on the surrounding view's
+        // Wunschtonnen, Teilpreistext, TeilmengeTaugt and both commands live on the surrounding view's
         // model rather than on the card, so every expanded card shares one entry field and one
         // price.
         var tonnen = new TextBox
@@ -200,7 +200,7 @@ public partial class DispoAnsicht : UserControl
             TextWrapping = TextWrapping.Wrap,
             [!TextBlock.TextProperty] = Modell("Teilpreistext"),
         };
-        // "taugt" lets the theme set the part price apart while the model reports TeilTaugt as
+        // "taugt" lets the theme set the part price apart while the model reports TeilmengeTaugt as
         // true.
         teilpreis.BindClass("taugt", Modell("TeilmengeTaugt"), null!);
 

@@ -18,7 +18,7 @@ public partial class FinanzenAnsicht : UserControl
     {
         // Only a bottom border is drawn, so stacked groups are separated by a single line. Every
         // binding below resolves against the inherited DataContext, which must offer
-        // UmschaltenCommand, IstOffen and Gruppe.
+        // KlappCommand, Offen and Gruppe.
         var rahmen = new Border
         {
             BorderThickness = new Thickness(0, 0, 0, 1),
@@ -84,7 +84,7 @@ public partial class FinanzenAnsicht : UserControl
             Theme = this.FindResource("PsKlapppfeil") as ControlTheme,
         };
         Grid.SetColumn(pfeil, 2);
-        // Sets the class "offen" while IstOffen is true, so the PsKlapppfeil theme can style the
+        // Sets the class "offen" while Offen is true, so the PsKlapppfeil theme can style the
         // open state.
         pfeil.BindClass("offen", new Binding("Offen"), null);
         pfeil.Margin = new Thickness(12, 0, 0, 0);
@@ -95,7 +95,7 @@ public partial class FinanzenAnsicht : UserControl
             Margin = new Thickness(0, 0, 0, 10),
         };
         posten.Bind(ItemsControl.ItemsSourceProperty, new Binding("Gruppe.Posten"));
-        // Items stay bound while the group is folded; only their visibility follows IstOffen.
+        // Items stay bound while the group is folded; only their visibility follows Offen.
         posten.Bind(Visual.IsVisibleProperty, new Binding("Offen"));
         // Each Abzugsposten becomes the DataContext of the control that ErstelleAbzugsposten
         // returns; the item itself is not passed on.

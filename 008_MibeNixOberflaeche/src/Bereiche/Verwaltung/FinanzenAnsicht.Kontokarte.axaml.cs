@@ -136,7 +136,7 @@ public partial class FinanzenAnsicht : UserControl
         SetzeRessource(marke, Border.BackgroundProperty, "PsBrushInputBg");
         marke.BorderThickness = new Thickness(1);
         SetzeRessource(marke, Border.BorderBrushProperty, "PsBrushBorder");
-        // The badge is hidden unless ZeigeMarke is true, and it takes no space when hidden.
+        // The badge is hidden unless HatMarke is true, and it takes no space when hidden.
         marke.Bind(Visual.IsVisibleProperty, new Binding("HatMarke"));
         kopf.Children.Add(marke);
 

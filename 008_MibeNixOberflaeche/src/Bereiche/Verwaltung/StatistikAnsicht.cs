@@ -36,7 +36,7 @@ public partial class StatistikAnsicht : UserControl
     {
         var zeile = new Border();
         Ressource(zeile, StyledElement.ThemeProperty, "PsRechtzeile");
-        // The "ich" class follows IstIch, so only the player's own row picks up the styles written
+        // The "ich" class follows IchSelbst, so only the player's own row picks up the styles written
         // for that class.
         zeile.BindClass("ich", new Binding("IchSelbst"), null!);
 
@@ -97,7 +97,7 @@ public partial class StatistikAnsicht : UserControl
             Child = logoflaeche
         };
         logo.Bind(Logorahmen.RahmenProperty, new Binding("Rahmen"));
-        // When HatLogo is false the badge is hidden and takes no space, so the name moves to the
+        // When HatAussehen is false the badge is hidden and takes no space, so the name moves to the
         // start of the cell.
         logo.Bind(Visual.IsVisibleProperty, new Binding("HatAussehen"));
         namensfeld.Children.Add(logo);
