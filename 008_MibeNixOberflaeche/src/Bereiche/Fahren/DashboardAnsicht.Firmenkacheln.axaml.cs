@@ -45,33 +45,33 @@ public partial class DashboardAnsicht : UserControl
 
             // This is the only tile whose visibility is bound; it is hidden unless
             // ZeigeGehalt is true.
-            var tankKachel = new Border { Theme = Ressource(serviceProvider, "Kachel") as ControlTheme };
-            tankKachel.Bind(Visual.IsVisibleProperty, new Binding("ZeigeGehalt"));
-            var tankStapel = new StackPanel();
-            tankKachel.Child = tankStapel;
+            var gehaltKachel = new Border { Theme = Ressource(serviceProvider, "Kachel") as ControlTheme };
+            gehaltKachel.Bind(Visual.IsVisibleProperty, new Binding("ZeigeGehalt"));
+            var gehaltStapel = new StackPanel();
+            gehaltKachel.Child = gehaltStapel;
 
-            var tankKopf = Textzeile(serviceProvider, "PsMessname");
+            var gehaltKopf = Textzeile(serviceProvider, "PsMessname");
             // The path goes through Gehalt. While that is null, the binding yields no
             // value and the line stays empty.
-            tankKopf.Bind(TextBlock.TextProperty,
+            gehaltKopf.Bind(TextBlock.TextProperty,
                 new Binding("Gehalt.Kopf") { Mode = BindingMode.OneWay });
-            tankStapel.Children.Add(tankKopf);
+            gehaltStapel.Children.Add(gehaltKopf);
 
-            var tankStatus = Textzeile(serviceProvider, "Kachelwert");
-            tankStatus.Foreground = Ressource(serviceProvider, "PsBrushAccent") as IBrush;
-            tankStatus.TextWrapping = TextWrapping.Wrap;
-            tankStatus.Bind(TextBlock.TextProperty,
+            var gehaltBetrag = Textzeile(serviceProvider, "Kachelwert");
+            gehaltBetrag.Foreground = Ressource(serviceProvider, "PsBrushAccent") as IBrush;
+            gehaltBetrag.TextWrapping = TextWrapping.Wrap;
+            gehaltBetrag.Bind(TextBlock.TextProperty,
                 new Binding("Gehalt.Betragtext") { Mode = BindingMode.OneWay });
-            tankStapel.Children.Add(tankStatus);
+            gehaltStapel.Children.Add(gehaltBetrag);
 
-            var tankHinweis = Textzeile(serviceProvider, "PsMessname");
-            tankHinweis.Margin = new Thickness(0, 4, 0, 0);
-            tankHinweis.TextWrapping = TextWrapping.Wrap;
-            tankHinweis.Bind(TextBlock.TextProperty,
+            var gehaltZeile = Textzeile(serviceProvider, "PsMessname");
+            gehaltZeile.Margin = new Thickness(0, 4, 0, 0);
+            gehaltZeile.TextWrapping = TextWrapping.Wrap;
+            gehaltZeile.Bind(TextBlock.TextProperty,
                 new Binding("Gehalt.Zeile") { Mode = BindingMode.OneWay });
-            tankStapel.Children.Add(tankHinweis);
+            gehaltStapel.Children.Add(gehaltZeile);
 
-            raster.Children.Add(tankKachel);
+            raster.Children.Add(gehaltKachel);
 
             return raster;
         }
