@@ -15,7 +15,7 @@ using MibeNix.Dispo;
 using MibeNix.Oberflaeche.Bausteine;
 
 /// <summary>
-/// Code-behind der Disposition: trägt die Zeichnung aus DispoAnsicht.axaml.
+/// Code-behind der Disposition: die Kachel eines Kettenglieds, in Code gebaut (keine Markup-Datei hält sie).
 /// </summary>
 public partial class DispoAnsicht : UserControl
 {
