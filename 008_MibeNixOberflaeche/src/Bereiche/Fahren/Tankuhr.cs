@@ -46,8 +46,8 @@ public sealed class Tankuhr : Zeigerinstrument
     /// Shares at or below 0.125 draw red, below 0.35 yellow; exactly 0.35 already uses the accent
     /// colour.
     /// </summary>
-    public const double Reserveanteil = 0.125;
-    public const double Knappanteil = 0.35;
+    public const double Reserveanteil = MibeNix.Fahrt.Tankregeln.Reserveanteil;
+    public const double Knappanteil = MibeNix.Fahrt.Tankregeln.Knappanteil;
     /// <summary>
     /// Design size of the face; all offsets in Render are in these units and multiplied by mass.
     /// </summary>
