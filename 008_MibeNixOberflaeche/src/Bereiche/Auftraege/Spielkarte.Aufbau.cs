@@ -41,17 +41,17 @@ public partial class Spielkarte : UserControl
     }
 
     /// <summary>Nur Orte mit Namen kommen als Stadt auf die Karte.</summary>
-    private static bool Sammelortschlichter(Spielort ort) => !string.IsNullOrWhiteSpace(ort.Name);
+    private static bool HatNamen(Spielort ort) => !string.IsNullOrWhiteSpace(ort.Name);
 
     /// <summary>Die Vorlagen, die der Bau der Oberfläche aus der Karte nimmt.</summary>
     private static class XamlClosure_5
     {
         private static Spielkarte Karte(IServiceProvider dienste) => (Spielkarte)dienste.GetService(typeof(Spielkarte))!;
 
-        public static object Build_1(IServiceProvider dienste) => Karte(dienste).KartenknopfThema();
+        public static object BaueZoomknopfthema(IServiceProvider dienste) => Karte(dienste).KartenknopfThema();
 
-        public static object Build_3(IServiceProvider dienste) => EinzeiligesPanel().Build()!;
+        public static object BaueMesswertleiste(IServiceProvider dienste) => EinzeiligesPanel().Build()!;
 
-        public static object Build_4(IServiceProvider dienste) => Karte(dienste).AnzeigeVorlage().Build(null)!;
+        public static object BaueMesswert(IServiceProvider dienste) => Karte(dienste).AnzeigeVorlage().Build(null)!;
     }
 }
