@@ -3,7 +3,7 @@ using MibeNix.Contracts.Dispo;
 
 namespace MibeNix.Oberflaeche.Handy;
 
-/// <summary>Steht für die Eigenschaftsangaben, die der XAML-Übersetzer der Auftragszeile von HandyDispoAnsicht.9 erzeugt: ein Frachtangebot.</summary>
+/// <summary>Steht für die Eigenschaftsangaben, die der XAML-Übersetzer der Auftragszeile von HandyDispoAnsicht.Auftragszeile erzeugt: ein Frachtangebot.</summary>
 internal static class XamlIlHelpers
 {
     private static IPropertyInfo Angebot<T>(string name, System.Func<Frachtangebot, T> lies) =>

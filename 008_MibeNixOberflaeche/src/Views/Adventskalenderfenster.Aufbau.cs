@@ -10,7 +10,7 @@ using MibeNix.ViewModels;
 namespace MibeNix.Oberflaeche.Views;
 
 /// <summary>
-/// Was der Aufbau in Adventskalenderfenster.2 nennt: die benannten Teile, die Vorlagen der Türen,
+/// Was der Aufbau in Adventskalenderfenster.Oberflaeche nennt: die benannten Teile, die Vorlagen der Türen,
 /// die Klicks und den Einstieg mit dem Kalender.
 /// </summary>
 public partial class Adventskalenderfenster

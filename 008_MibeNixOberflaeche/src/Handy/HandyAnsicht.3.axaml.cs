@@ -1,7 +1,0 @@
-using Avalonia.Controls;
-
-namespace MibeNix.Oberflaeche.Handy;
-
-public partial class HandyAnsicht : UserControl
-{
-}
