@@ -20,7 +20,7 @@ public partial class DashboardAnsicht : UserControl
     /// <summary>Die Kacheln und Pillen der Fahrt, die das Dashboard mit der Fahrtansicht teilt.</summary>
     private static IResourceProvider ErstesEingebundenesWoerterbuch()
     {
-        var quelle = new Uri("avares://MibeNix.Oberflaeche/Platz.axaml");
+        var quelle = new Uri("avares://MibeNix.Oberflaeche/Fahrtkacheln.axaml");
         return new ResourceInclude(quelle) { Source = quelle };
     }
 

@@ -39,7 +39,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin
                         // themes, the Adminknopf theme and the Ticketblase template; renaming a
                         // key there without changing the lookups here yields null values rather
                         // than an error.
-                        Source = new Uri("avares://MibeNix.Oberflaeche/Oberflaeching.Brett.axaml")
+                        Source = new Uri("avares://MibeNix.Oberflaeche/Ticketbrett.axaml")
                     }
                 }
             };
