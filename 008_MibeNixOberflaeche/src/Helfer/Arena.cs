@@ -20,7 +20,7 @@ public sealed class Arena
     }
 
     /// <summary>Räumt die Geschenkfläche für einen frischen Start.</summary>
-    public void Asset_hochladen() => _geschenke.Children.Clear();
+    public void GeschenkflaecheRaeumen() => _geschenke.Children.Clear();
 
     public void Starten(Dispatcher faden)
     {

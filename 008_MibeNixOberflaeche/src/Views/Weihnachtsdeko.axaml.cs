@@ -48,7 +48,7 @@ public partial class Weihnachtsdeko : UserControl
         // Any start error is logged and swallowed so the decoration cannot bring down the app.
         try
         {
-            _arena.Asset_hochladen();
+            _arena.GeschenkflaecheRaeumen();
             _arena.Starten(Dispatcher.UIThread);
             LoggerService.Schreiben("Weihnachtsdeko gestartet.");
         }
