@@ -29,7 +29,7 @@ namespace MibeNix.Oberflaeche.Handy
                 Margin = new Thickness(0d, 2d, 10d, 0d),
                 VerticalAlignment = VerticalAlignment.Top
             };
-            fracht.Bind(FrachtBild.FrachtProperty, Bindung(dienste, XamlIlHelpers.uqp(), BindingMode.Default));
+            fracht.Bind(FrachtBild.FrachtProperty, Bindung(dienste, XamlIlHelpers.Fracht(), BindingMode.Default));
             zeile.Children.Add(fracht);
 
             var angaben = new StackPanel { Margin = new Thickness(0d, 0d, 8d, 0d) };
@@ -38,11 +38,11 @@ namespace MibeNix.Oberflaeche.Handy
 
             var titel = new TextBlock { FontWeight = FontWeight.SemiBold, TextWrapping = TextWrapping.Wrap };
             Ressource(titel, StyledElement.ThemeProperty, "PsBody");
-            titel.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.uqp()));
+            titel.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.Fracht()));
             // The separators are fixed runs between bound runs. If a bound value is empty, the
             // separator still shows.
             titel.Inlines.Add(new Run(", "));
-            titel.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.uqm()));
+            titel.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.Ladungstext()));
             angaben.Children.Add(titel);
 
             var strecke = new TextBlock();
@@ -50,25 +50,25 @@ namespace MibeNix.Oberflaeche.Handy
             Ressource(strecke, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
             // Both town bindings go through the same converter, so the route line shows origin and
             // destination in one format.
-            strecke.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.uqb(), (IValueConverter)Anzeige.Stadt));
+            strecke.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.VonStadt(), (IValueConverter)Anzeige.Stadt));
             strecke.Inlines.Add(TextLauf(dienste, " nach "));
-            strecke.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.uqh(), (IValueConverter)Anzeige.Stadt));
+            strecke.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.NachStadt(), (IValueConverter)Anzeige.Stadt));
             angaben.Children.Add(strecke);
 
             var zweiteStrecke = new TextBlock();
             Ressource(zweiteStrecke, StyledElement.ThemeProperty, "Klein");
-            zweiteStrecke.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.uqe()));
+            zweiteStrecke.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.VonFirma()));
             zweiteStrecke.Inlines.Add(TextLauf(dienste, " nach "));
-            zweiteStrecke.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.uqk()));
+            zweiteStrecke.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.NachFirma()));
             angaben.Children.Add(zweiteStrecke);
 
             var einzelheiten = new TextBlock();
             Ressource(einzelheiten, StyledElement.ThemeProperty, "Klein");
-            einzelheiten.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.urc()));
+            einzelheiten.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.Kmtext()));
             einzelheiten.Inlines.Add(new Run(" · "));
-            einzelheiten.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.uqr()));
+            einzelheiten.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.Tonnentext()));
             einzelheiten.Inlines.Add(new Run(" · "));
-            einzelheiten.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.xkg()));
+            einzelheiten.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.Fristtext()));
             angaben.Children.Add(einzelheiten);
 
             var zustand = new StackPanel { VerticalAlignment = VerticalAlignment.Top };
@@ -80,16 +80,16 @@ namespace MibeNix.Oberflaeche.Handy
             // This colour applies only to the status value, while the note below uses its own
             // accent brush.
             Ressource(wert, TextBlock.ForegroundProperty, "PsBrushPause");
-            wert.Bind(TextBlock.TextProperty, Bindung(dienste, XamlIlHelpers.uqt(), BindingMode.Default));
+            wert.Bind(TextBlock.TextProperty, Bindung(dienste, XamlIlHelpers.Preistext(), BindingMode.Default));
             zustand.Children.Add(wert);
 
             var hinweis = new TextBlock { HorizontalAlignment = HorizontalAlignment.Right };
             Ressource(hinweis, StyledElement.ThemeProperty, "Klein");
             Ressource(hinweis, TextBlock.ForegroundProperty, "PsBrushAccentBright");
-            hinweis.Bind(TextBlock.TextProperty, Bindung(dienste, XamlIlHelpers.uqv(), BindingMode.Default));
+            hinweis.Bind(TextBlock.TextProperty, Bindung(dienste, XamlIlHelpers.Bonustext(), BindingMode.Default));
             // Visibility is bound apart from the text. A hidden note in a StackPanel takes no
             // height, so the status value stays alone at the top.
-            hinweis.Bind(Visual.IsVisibleProperty, Bindung(dienste, XamlIlHelpers.uqy(), BindingMode.Default));
+            hinweis.Bind(Visual.IsVisibleProperty, Bindung(dienste, XamlIlHelpers.Bonus(), BindingMode.Default));
             zustand.Children.Add(hinweis);
 
             return zeile;
