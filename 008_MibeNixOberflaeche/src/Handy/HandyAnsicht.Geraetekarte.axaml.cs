@@ -11,13 +11,13 @@ namespace MibeNix.Oberflaeche.Handy;
 
 public partial class HandyAnsicht : UserControl
 {
-    private partial class XamlClosure_68
+    private partial class Vorlagen
     {
         /// <summary>
         /// Builds the device card by hand: a header row with the name and speed, then the game,
         /// app-only, cargo route and pause lines stacked below it.
         /// </summary>
-        public static object Build_7(IServiceProvider dienste)
+        public static object BaueGeraetekarte(IServiceProvider dienste)
         {
             var karte = new Border();
             Setze(karte, StyledElement.ThemeProperty, Ressource("Handykarte", dienste));

@@ -6,19 +6,19 @@ namespace MibeNix.Oberflaeche.Handy
 {
     public partial class HandyDispoAnsicht : UserControl
     {
-        private partial class XamlClosure_70
+        private partial class Vorlagen
         {
             /// <summary>
             /// Builds the data template for one freight offer; the service provider argument is
             /// ignored, so every call returns a fresh template.
             /// </summary>
-            public static System.Object Build_27(System.IServiceProvider _)
+            public static System.Object BaueAngebotsvorlage(System.IServiceProvider _)
             {
                 var __a = new Avalonia.Markup.Xaml.Templates.DataTemplate();
                 __a.DataType = typeof(global::MibeNix.Contracts.Dispo.Frachtangebot);
-                // Content is a deferred factory, so Build_28 runs once per shown offer rather than
+                // Content is a deferred factory, so BaueAngebotskarte runs once per shown offer rather than
                 // here.
-                __a.Content = (Func<IServiceProvider, object>)Build_28;
+                __a.Content = (Func<IServiceProvider, object>)BaueAngebotskarte;
                 return __a;
             }
         }

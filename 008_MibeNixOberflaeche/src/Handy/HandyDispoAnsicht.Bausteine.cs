@@ -23,10 +23,10 @@ public partial class HandyDispoAnsicht
         Resources["Zielwahl"] = ErstelleZielknopfVorlage();
     }
 
-    private partial class XamlClosure_70
+    private partial class Vorlagen
     {
         /// <summary>Ein Frachtangebot: Fracht, Von, Nach, darunter Kilometer, Tonnen und Frist, rechts der Preis.</summary>
-        public static object Build_28(IServiceProvider _)
+        public static object BaueAngebotskarte(IServiceProvider _)
         {
             var karte = new Border();
             BindeRessource(karte, StyledElement.ThemeProperty, "Handykarte");

@@ -13,14 +13,14 @@ namespace MibeNix.Oberflaeche.Handy;
 
 public partial class HandyDispoAnsicht : UserControl
 {
-    private partial class XamlClosure_70
+    private partial class Vorlagen
     {
         /// <summary>
         /// Builds the visual tree for one dispatch card by hand; every binding path resolves
         /// against the card's data context, so the returned Border must receive that context from
         /// its host.
         /// </summary>
-        public static object Build_26(IServiceProvider serviceProvider)
+        public static object BaueDispokarte(IServiceProvider serviceProvider)
         {
             var kopf = new Border { Margin = new Thickness(0, 0, 0, 10) };
             BindeRessource(kopf, StyledElement.ThemeProperty, "Kopfzeile");

@@ -15,14 +15,14 @@ namespace MibeNix.Oberflaeche.Handy
 {
     public partial class HandyFinanzenAnsicht : UserControl
     {
-        private partial class XamlClosure_71
+        private partial class Vorlagen
         {
             /// <summary>
             /// Builds the collapsible deductions section and returns the outer Border. The header
             /// button runs AbzuegeUmschaltenCommand, and the item list below it shows only while
             /// AbzuegeOffen is true.
             /// </summary>
-            public static object Build_10(IServiceProvider dienste)
+            public static object BaueAbzugsbereich(IServiceProvider dienste)
             {
                 var rahmen = new Border
                 {
@@ -98,7 +98,7 @@ namespace MibeNix.Oberflaeche.Handy
                 var postenListe = new ItemsControl
                 {
                     Margin = new Thickness(0, 0, 0, 8),
-                    ItemTemplate = new FuncDataTemplate<Abzugsposten>((posten, bereich) => (Control)Build_11(dienste))
+                    ItemTemplate = new FuncDataTemplate<Abzugsposten>((posten, bereich) => (Control)BaueAbzugspostenzeile(dienste))
                 };
                 postenListe.Bind(ItemsControl.ItemsSourceProperty, new Binding("Abzuege.Posten"));
                 postenListe.Bind(Visual.IsVisibleProperty, new Binding("AbzuegeOffen"));

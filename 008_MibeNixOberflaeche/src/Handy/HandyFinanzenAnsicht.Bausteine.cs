@@ -24,13 +24,13 @@ public partial class HandyFinanzenAnsicht
     private static partial class FinanzKarte
     {
         /// <summary>Eine Buchung: die Zeile der übersetzten Form, bei Lohn aufklappbar mit den Abzügen.</summary>
-        private static Control ErstelleBuchungszeile(Control quelle) => (Control)XamlClosure_71.Build_8(null!);
+        private static Control ErstelleBuchungszeile(Control quelle) => (Control)Vorlagen.BaueBuchungszeile(null!);
     }
 
-    private partial class XamlClosure_71
+    private partial class Vorlagen
     {
         /// <summary>Ein Abzug der Lohnabrechnung: Name und wofür links, Betrag rechts.</summary>
-        public static object Build_9(IServiceProvider dienste)
+        public static object BaueAbzugszeile(IServiceProvider dienste)
         {
             var zeile = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto"), Margin = new Thickness(0, 2, 0, 2) };
             var links = new StackPanel { Margin = new Thickness(0, 0, 10, 0) };
@@ -49,7 +49,7 @@ public partial class HandyFinanzenAnsicht
         }
 
         /// <summary>Ein Abzugsposten: was und wo links, Betrag rechts.</summary>
-        public static object Build_11(IServiceProvider dienste)
+        public static object BaueAbzugspostenzeile(IServiceProvider dienste)
         {
             var zeile = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto"), Margin = new Thickness(0, 2, 0, 2) };
             var links = new StackPanel { Margin = new Thickness(0, 0, 10, 0) };

@@ -15,14 +15,14 @@ namespace MibeNix.Oberflaeche.Handy {
 
     public partial class HandyFinanzenAnsicht : Avalonia.Controls.UserControl
     {
-        private partial class XamlClosure_71
+        private partial class Vorlagen
         {
 
             /// <summary>
             /// Builds one booking row as a tree of controls; every binding path assumes the
             /// DataContext exposes Buchung, IstOffen, HatAbzuege and UmschaltenCommand.
             /// </summary>
-            public static object Build_8(System.IServiceProvider prov)
+            public static object BaueBuchungszeile(System.IServiceProvider prov)
             {
                 var rahmen = new Border
                 {
@@ -137,9 +137,9 @@ namespace MibeNix.Oberflaeche.Handy {
                 var abzuege = new ItemsControl();
                 details.Children.Add(abzuege);
                 abzuege.Bind(ItemsControl.ItemsSourceProperty, new Binding("Buchung.Aufschluesselung"));
-                // Each deduction item is built by Build_9 with the same service provider; the
+                // Each deduction item is built by BaueAbzugszeile with the same service provider; the
                 // items are expected to be Abzug instances.
-                abzuege.ItemTemplate = new FuncDataTemplate<Abzug>((_, _) => (Control)Build_9(prov));
+                abzuege.ItemTemplate = new FuncDataTemplate<Abzug>((_, _) => (Control)BaueAbzugszeile(prov));
 
                 return rahmen;
             }

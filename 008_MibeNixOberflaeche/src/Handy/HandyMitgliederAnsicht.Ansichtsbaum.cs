@@ -34,9 +34,9 @@ namespace MibeNix.Oberflaeche.Handy
             // Deferred entries are built only on first lookup. They must be added before
             // Thema(ansicht, "Handykarte"), "Klein" or "Feldname" is called further down, or that
             // lookup falls through to the application and can throw.
-            ressourcen.AddDeferred("Handykarte", _ => XamlClosure_75.Build_1(dienste));
-            ressourcen.AddDeferred("Klein", _ => XamlClosure_75.Build_2(dienste));
-            ressourcen.AddDeferred("Feldname", _ => XamlClosure_75.Build_3(dienste));
+            ressourcen.AddDeferred("Handykarte", _ => Vorlagen.BaueKartenthema(dienste));
+            ressourcen.AddDeferred("Klein", _ => Vorlagen.BaueKleinthema(dienste));
+            ressourcen.AddDeferred("Feldname", _ => Vorlagen.BaueFeldnamenthema(dienste));
 
             // A minimum height of 44 gives every tappable control a finger-sized target. CheckBox
             // also gets a minimum width because its box alone is narrower.
@@ -141,7 +141,7 @@ namespace MibeNix.Oberflaeche.Handy
             anfragenListe.Bind(ItemsControl.ItemsSourceProperty, new Binding("Anfragen"));
             // The template runs once per request item and builds a fresh control each time. Items
             // of any other type get no control from it.
-            anfragenListe.ItemTemplate = new FuncDataTemplate<Rollenwechselanfrage>((_, _) => (Control)XamlClosure_75.Build_4(dienste));
+            anfragenListe.ItemTemplate = new FuncDataTemplate<Rollenwechselanfrage>((_, _) => (Control)Vorlagen.BaueAnfragezeile(dienste));
 
             var rollenBereich = new StackPanel();
             inhalt.Children.Add(rollenBereich);
@@ -302,7 +302,7 @@ namespace MibeNix.Oberflaeche.Handy
             inhalt.Children.Add(rollenListe);
             rollenListe.Bind(ItemsControl.ItemsSourceProperty, new Binding("Karten"));
             // Rebuilt per role item. Only RollenkarteViewModel items get a card.
-            rollenListe.ItemTemplate = new FuncDataTemplate<RollenkarteViewModel>((_, _) => (Control)XamlClosure_75.Build_5(dienste));
+            rollenListe.ItemTemplate = new FuncDataTemplate<RollenkarteViewModel>((_, _) => (Control)Vorlagen.BaueRollenkarte(dienste));
 
             // EndInit comes after all children and bindings are attached. The name scope is set
             // afterwards, and Complete closes it so no further names can be registered.

@@ -23,13 +23,13 @@ public partial class HandyMitgliederAnsicht
         Befuellen(new Baukontext(this), this);
     }
 
-    private partial class XamlClosure_75
+    private partial class Vorlagen
     {
         private static HandyMitgliederAnsicht Wurzel(IServiceProvider dienste) =>
             (HandyMitgliederAnsicht)((IRootObjectProvider)dienste.GetService(typeof(IRootObjectProvider))!).RootObject;
 
         /// <summary>Die Karte: abgerundeter Rahmen auf der Seitenleistenfarbe.</summary>
-        public static object Build_1(IServiceProvider dienste) => new ControlTheme(typeof(Border))
+        public static object BaueKartenthema(IServiceProvider dienste) => new ControlTheme(typeof(Border))
         {
             Setters =
             {
@@ -43,7 +43,7 @@ public partial class HandyMitgliederAnsicht
         };
 
         /// <summary>Kleiner Hinweistext auf PsMessname.</summary>
-        public static object Build_2(IServiceProvider dienste) => new ControlTheme(typeof(TextBlock))
+        public static object BaueKleinthema(IServiceProvider dienste) => new ControlTheme(typeof(TextBlock))
         {
             BasedOn = Ressource(dienste, "PsMessname") as ControlTheme,
             Setters =
@@ -54,20 +54,20 @@ public partial class HandyMitgliederAnsicht
         };
 
         /// <summary>Feldname über einer Eingabe, auf Klein.</summary>
-        public static object Build_3(IServiceProvider dienste) => new ControlTheme(typeof(TextBlock))
+        public static object BaueFeldnamenthema(IServiceProvider dienste) => new ControlTheme(typeof(TextBlock))
         {
             BasedOn = Ressource(dienste, "Klein") as ControlTheme,
             Setters = { new Setter(Layoutable.MarginProperty, new Thickness(0, 12, 0, 5)) }
         };
 
         /// <summary>Eine Anfrage des Teams mit Annehmen und Ablehnen.</summary>
-        public static object Build_4(IServiceProvider dienste) => Wurzel(dienste).BaueAnfrage();
+        public static object BaueAnfragezeile(IServiceProvider dienste) => Wurzel(dienste).BaueAnfrage();
 
         /// <summary>Ein Mitglied in der Rollenkarte.</summary>
-        public static object Build_6(IServiceProvider dienste) => ErstelleMitgliedZeile(dienste);
+        public static object BaueMitgliedzeile(IServiceProvider dienste) => ErstelleMitgliedZeile(dienste);
 
         /// <summary>Eine Rechtegruppe: Name und Zähler, darunter ihre Rechte.</summary>
-        public static object Build_7(IServiceProvider dienste)
+        public static object BaueRechtgruppe(IServiceProvider dienste)
         {
             var ansicht = Wurzel(dienste);
             var name = new TextBlock { Margin = new Thickness(0, 10, 0, 4) };

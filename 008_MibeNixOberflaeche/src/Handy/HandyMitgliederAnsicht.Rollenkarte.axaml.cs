@@ -21,13 +21,13 @@ namespace MibeNix.Oberflaeche.Handy;
 
 public partial class HandyMitgliederAnsicht : UserControl
 {
-    private partial class XamlClosure_75
+    private partial class Vorlagen
     {
         /// <summary>
         /// Builds one role card; the returned Border is the template root, and every binding path
         /// below resolves against the role item's data context, not against the view.
         /// </summary>
-        public static object Build_5(IServiceProvider dienste)
+        public static object BaueRollenkarte(IServiceProvider dienste)
         {
             var karte = new Border();
             // The theme is set first, so the explicit local values below take precedence over the
@@ -102,9 +102,9 @@ public partial class HandyMitgliederAnsicht : UserControl
             var mitglieder = new ItemsControl();
             mitglieder.Bind(ItemsControl.ItemsSourceProperty, new Binding("Mitglieder"));
             mitglieder.Margin = new Thickness(0, 8, 0, 0);
-            // Each member item gets its own fresh subtree from Build_6; the template's parameters
+            // Each member item gets its own fresh subtree from BaueMitgliedzeile; the template's parameters
             // are ignored because the item arrives as the data context.
-            mitglieder.ItemTemplate = new FuncDataTemplate<MitgliedkarteViewModel>((_, _) => (Control)Build_6(dienste));
+            mitglieder.ItemTemplate = new FuncDataTemplate<MitgliedkarteViewModel>((_, _) => (Control)BaueMitgliedzeile(dienste));
             inhalt.Children.Add(mitglieder);
 
             var leer = new TextBlock();
@@ -267,7 +267,7 @@ public partial class HandyMitgliederAnsicht : UserControl
             // The permission groups hide with RechteOffen, which is independent of
             // BearbeitenOffen, so the list keeps its own open state inside the editor.
             rechtGruppen.Bind(Visual.IsVisibleProperty, new Binding("RechteOffen"));
-            rechtGruppen.ItemTemplate = new FuncDataTemplate<RechtGruppe>((_, _) => (Control)Build_7(dienste));
+            rechtGruppen.ItemTemplate = new FuncDataTemplate<RechtGruppe>((_, _) => (Control)BaueRechtgruppe(dienste));
             editor.Children.Add(rechtGruppen);
 
             var fuehrungHinweis = new TextBlock();

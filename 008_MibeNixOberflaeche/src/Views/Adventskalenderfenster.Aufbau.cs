@@ -60,13 +60,13 @@ public partial class Adventskalenderfenster
     }
 
     /// <summary>Die Vorlagen des Aufbaus: Türrahmen, Kalenderfläche und eine Tür.</summary>
-    private static class XamlClosure_87
+    private static class Vorlagen
     {
-        public static object Build_1(IServiceProvider dienste) => TuerRahmenVorlage.Build(null!)!.Result;
+        public static object BaueTuerrahmen(IServiceProvider dienste) => TuerRahmenVorlage.Build(null!)!.Result;
 
-        public static object Build_2(IServiceProvider dienste) => KalenderFlaeche.Build()!;
+        public static object BaueKalenderflaeche(IServiceProvider dienste) => KalenderFlaeche.Build()!;
 
-        public static object Build_3(IServiceProvider dienste) =>
+        public static object BaueTuer(IServiceProvider dienste) =>
             ((Adventskalenderfenster)dienste.GetService(typeof(Adventskalenderfenster))!).BaueTuer();
     }
 }

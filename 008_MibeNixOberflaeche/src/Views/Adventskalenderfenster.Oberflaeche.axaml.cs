@@ -88,7 +88,7 @@ namespace MibeNix.Oberflaeche.Views
                     new Setter(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu)),
                     new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0)),
                     new Setter(InputElement.CursorProperty, new Cursor(StandardCursorType.Hand)),
-                    new Setter(TemplatedControl.TemplateProperty, new ControlTemplate { Content = Vorlage(XamlClosure_87.Build_1, dienste) })
+                    new Setter(TemplatedControl.TemplateProperty, new ControlTemplate { Content = Vorlage(Vorlagen.BaueTuerrahmen, dienste) })
                 }
             });
             fenster.Styles.Add(new Style(x => x.OfType<Border>().Class("front"))
@@ -513,7 +513,7 @@ namespace MibeNix.Oberflaeche.Views
 
             var tuerliste = Benannt(new ItemsControl(), "Tuerliste");
             tuerliste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Tuerchen"));
-            tuerliste.ItemsPanel = new ItemsPanelTemplate { Content = Vorlage(XamlClosure_87.Build_2, dienste) };
+            tuerliste.ItemsPanel = new ItemsPanelTemplate { Content = Vorlage(Vorlagen.BaueKalenderflaeche, dienste) };
             // Each item's ContentPresenter takes its Canvas.Left and Canvas.Top from the item's Links
             // and Oben. These attached values only place the items if the panel built by the
             // items-panel template honours them.
@@ -529,7 +529,7 @@ namespace MibeNix.Oberflaeche.Views
             tuerliste.ItemTemplate = new DataTemplate
             {
                 DataType = typeof(Adventstuer),
-                Content = Vorlage(XamlClosure_87.Build_3, dienste)
+                Content = Vorlage(Vorlagen.BaueTuer, dienste)
             };
             buehne.Children.Add(tuerliste);
 
