@@ -31,12 +31,11 @@ public partial class HandyAbrechnungAnsicht : UserControl
 
     private static DataTemplate AuftragskartenVorlageErstellen()
     {
-        var dt = new DataTemplate
+        return new DataTemplate
         {
             DataType = typeof(Auftragskarte),
             Content = new Func<IServiceProvider, object>(_ =>
                 new TemplateResult<Control>(AuftragskarteAufbauen(), new NameScope())),
         };
-        return dt;
     }
 }

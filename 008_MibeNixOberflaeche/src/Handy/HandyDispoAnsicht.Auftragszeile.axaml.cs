@@ -50,9 +50,9 @@ namespace MibeNix.Oberflaeche.Handy
             Ressource(strecke, TextBlock.ForegroundProperty, "PsBrushTextPrimary");
             // Both town bindings go through the same converter, so the route line shows origin and
             // destination in one format.
-            strecke.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.VonStadt(), (IValueConverter)Anzeige.Stadt));
+            strecke.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.VonStadt(), Anzeige.Stadt));
             strecke.Inlines.Add(TextLauf(dienste, " nach "));
-            strecke.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.NachStadt(), (IValueConverter)Anzeige.Stadt));
+            strecke.Inlines.Add(GebundenerLauf(dienste, XamlIlHelpers.NachStadt(), Anzeige.Stadt));
             angaben.Children.Add(strecke);
 
             var zweiteStrecke = new TextBlock();

@@ -215,7 +215,7 @@ public partial class HandyWerkstattAnsicht : UserControl
 		var stadt = Auswahlliste();
 		// City names pass through the Anzeige.Stadt converter before display. Companies are shown
 		// by their Anzeigename.
-		stadt.DisplayMemberBinding = new Binding("Stadt") { Converter = (IValueConverter)Anzeige.Stadt };
+		stadt.DisplayMemberBinding = new Binding("Stadt") { Converter = Anzeige.Stadt };
 		stadt.Bind(ItemsControl.ItemsSourceProperty, new Binding("Abholstaedte"));
 		stadt.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("Abholstadt") { Mode = BindingMode.TwoWay });
 		bestellung.Children.Add(stadt);

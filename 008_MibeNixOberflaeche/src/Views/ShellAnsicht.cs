@@ -76,7 +76,7 @@ namespace MibeNix.Oberflaeche.Views
                 var text = new TextBlock();
                 text.Bind(TextBlock.TextProperty, new Binding
                 {
-                    Converter = (IValueConverter)Anzeige.Bonusart
+                    Converter = Anzeige.Bonusart
                 });
                 return text;
             }
