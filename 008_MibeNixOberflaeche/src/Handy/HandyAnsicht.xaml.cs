@@ -29,7 +29,7 @@ public partial class HandyAnsicht : UserControl
             VerticalAlignment = VerticalAlignment.Top,
         };
         kreis.Classes.Add("stufe");
-        // Toggles the "hier" class on the badge from the row's IstHier value, so styles that
+        // Toggles the "hier" class on the badge from the row's Hier value, so styles that
         // target that class mark the current step.
         kreis.BindClass("hier", new Binding("Hier"), null);
         zeile.Children.Add(kreis);

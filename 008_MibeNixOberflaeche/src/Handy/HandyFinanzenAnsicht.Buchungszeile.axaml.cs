@@ -20,7 +20,7 @@ namespace MibeNix.Oberflaeche.Handy {
 
             /// <summary>
             /// Builds one booking row as a tree of controls; every binding path assumes the
-            /// DataContext exposes Buchung, IstOffen, HatAbzuege and UmschaltenCommand.
+            /// DataContext exposes Buchung, Offen, Aufklappbar and KlappCommand.
             /// </summary>
             public static object BaueBuchungszeile(System.IServiceProvider prov)
             {
@@ -122,7 +122,7 @@ namespace MibeNix.Oberflaeche.Handy {
 
                 var details = new StackPanel { Margin = new Thickness(0, 0, 0, 10) };
                 inhalt.Children.Add(details);
-                // The details panel follows IstOffen, which also drives the arrow's "offen" class,
+                // The details panel follows Offen, which also drives the arrow's "offen" class,
                 // so both stay in step.
                 details.Bind(Visual.IsVisibleProperty, new Binding("Offen"));
 

@@ -5,7 +5,7 @@ namespace MibeNix.Oberflaeche.Handy;
 public partial class HandyFirmaAnsicht : UserControl
 {
     /// <summary>
-    /// Bindings are compiled against HandyFirmaModell, so DataContext must be that type.
+    /// Bindings are compiled against SpeditionViewModel, so DataContext must be that type.
     /// </summary>
     public HandyFirmaAnsicht()
     {

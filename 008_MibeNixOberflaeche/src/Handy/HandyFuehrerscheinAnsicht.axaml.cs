@@ -11,7 +11,7 @@ public partial class HandyFuehrerscheinAnsicht : UserControl
 {
     public HandyFuehrerscheinAnsicht()
     {
-        // Loads the paired axaml. Its bindings are compiled against HandyFuehrerscheinViewModel,
+        // Loads the paired axaml. Its bindings are compiled against Fuehrerscheinbereich,
         // so the DataContext must be of that type.
         InitializeComponent();
     }

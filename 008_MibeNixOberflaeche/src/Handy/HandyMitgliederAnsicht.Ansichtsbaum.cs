@@ -79,7 +79,7 @@ namespace MibeNix.Oberflaeche.Handy
             };
             inhalt.Children.Add(keinZugriff);
             // The "!" in the path negates the bool, so this line appears exactly when the other
-            // sections bound to IstAnmelden stay hidden.
+            // sections bound to DarfSehen stay hidden.
             keinZugriff.Bind(Visual.IsVisibleProperty, new Binding("!DarfSehen"));
             SetzeText(keinZugriff, TextBlock.TextProperty, "Deine Rolle darf die Mitglieder nicht sehen.", dienste);
 
@@ -284,8 +284,8 @@ namespace MibeNix.Oberflaeche.Handy
             };
             inhalt.Children.Add(keineRollen);
             SetzeText(keineRollen, TextBlock.TextProperty, "Gerade sind keine Rollen geladen. Tippe oben noch einmal auf Mitglieder.", dienste);
-            // Shown only when all three inputs are true. For example, with IstAnmelden true,
-            // IstLaden false and Rollen.Count 0, the negated count is true and the hint shows.
+            // Shown only when all three inputs are true. For example, with DarfSehen true,
+            // Laedt false and Karten.Count 0, the negated count is true and the hint shows.
             // With Count 3 it is false and the hint stays hidden.
             keineRollen.Bind(Visual.IsVisibleProperty, new MultiBinding
             {

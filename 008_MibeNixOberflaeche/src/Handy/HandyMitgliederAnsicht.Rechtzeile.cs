@@ -26,7 +26,7 @@ namespace MibeNix.Oberflaeche.Handy
                 Theme = this.FindResource("PsRechtzeile") as ControlTheme
             };
             // Bindings use relative paths, so the row takes its values from whatever DataContext
-            // it inherits; IstSichtbar false removes the whole row, checkbox included.
+            // it inherits; Sichtbar false removes the whole row, checkbox included.
             zeile.Bind(Visual.IsVisibleProperty, new Binding("Sichtbar"));
 
             // Column 0 takes the remaining width for the wrapping texts, column 1 only as much as
@@ -67,7 +67,7 @@ namespace MibeNix.Oberflaeche.Handy
                 VerticalAlignment = VerticalAlignment.Center
             };
             Grid.SetColumn(schalter, 1);
-            // Two-way, so ticking or unticking the box writes straight back to IstErteilt on the
+            // Two-way, so ticking or unticking the box writes straight back to Gesetzt on the
             // row's data context; no separate command is needed to grant or withdraw.
             schalter.Bind(ToggleButton.IsCheckedProperty, new Binding("Gesetzt") { Mode = BindingMode.TwoWay });
             // Hiding only the checkbox keeps name and explanation visible, so a permission that

@@ -112,7 +112,7 @@ public partial class HandyMitgliederAnsicht : UserControl
             leer.Margin = new Thickness(0, 4, 0, 0);
             Setze(leer, TextBlock.TextProperty, Uebersetzt(dienste, "Niemand in dieser Rolle."));
             // The empty hint is shown by its own flag and not derived from the member list, so the
-            // view model must keep IstLeer in step with Mitglieder.
+            // view model must keep KeineMitglieder in step with Mitglieder.
             leer.Bind(Visual.IsVisibleProperty, new Binding("KeineMitglieder"));
             inhalt.Children.Add(leer);
 
@@ -129,7 +129,7 @@ public partial class HandyMitgliederAnsicht : UserControl
             var bearbeitenPfeil = new Avalonia.Controls.Shapes.Path();
             Setze(bearbeitenPfeil, StyledElement.ThemeProperty, Ressource(dienste, "PsKlapppfeil"));
             // Toggling the "offen" class lets the arrow's theme rotate it; the arrow and the
-            // editor both follow BearbeitenOffen, so they cannot drift apart.
+            // editor both follow Offen, so they cannot drift apart.
             bearbeitenPfeil.BindClass("offen", new Binding("Offen"), null!);
             bearbeitenPfeil.Margin = new Thickness(0, 0, 10, 0);
             bearbeitenZeile.Children.Add(bearbeitenPfeil);
@@ -265,7 +265,7 @@ public partial class HandyMitgliederAnsicht : UserControl
             var rechtGruppen = new ItemsControl();
             rechtGruppen.Bind(ItemsControl.ItemsSourceProperty, new Binding("Rechtegruppen"));
             // The permission groups hide with RechteOffen, which is independent of
-            // BearbeitenOffen, so the list keeps its own open state inside the editor.
+            // Offen, so the list keeps its own open state inside the editor.
             rechtGruppen.Bind(Visual.IsVisibleProperty, new Binding("RechteOffen"));
             rechtGruppen.ItemTemplate = new FuncDataTemplate<RechtGruppe>((_, _) => (Control)BaueRechtgruppe(dienste));
             editor.Children.Add(rechtGruppen);

@@ -86,7 +86,7 @@ namespace MibeNix.Oberflaeche.Handy
             };
             NimmRessource(rollenAuswahl, StyledElement.ThemeProperty, "PsComboBox");
             rollenAuswahl.Bind(ItemsControl.ItemsSourceProperty, new Binding("Ziele"));
-            // TwoWay writes the user's choice back into NeueRolle, which also drives the hint's
+            // TwoWay writes the user's choice back into Ziel, which also drives the hint's
             // visibility below.
             rollenAuswahl.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("Ziel") { Mode = BindingMode.TwoWay });
             auswahlFlaeche.Children.Add(rollenAuswahl);
@@ -118,7 +118,7 @@ namespace MibeNix.Oberflaeche.Handy
             SetzeText(entlassen, ContentControl.ContentProperty, new TextExtension("Entlassen").ProvideValue(dienste));
             entlassen.Bind(Button.CommandProperty, new Binding("FrageNachCommand"));
             // The dismiss button hides while the confirmation area is open, so the row never shows
-            // both the button and the reason box at once; "!EntlassenOffen" negates the value
+            // both the button and the reason box at once; "!FragtNach" negates the value
             // inside the binding path.
             entlassen.Bind(Visual.IsVisibleProperty, new MultiBinding
             {

@@ -6,7 +6,7 @@ public partial class HandyStatistikAnsicht : UserControl
 {
     public HandyStatistikAnsicht()
     {
-        // Loads the markup, whose bindings expect a HandyStatistikModell as DataContext.
+        // Loads the markup, whose bindings expect a StatistikViewModel as DataContext.
         InitializeComponent();
     }
 }

@@ -12,7 +12,7 @@ namespace MibeNix.Oberflaeche.Handy;
 public partial class HandySteuerAnsicht : UserControl
 {
     /// <summary>
-    /// Code-behind only; all state and commands come through the bound HandySteuerViewModel, so the
+    /// Code-behind only; all state and commands come through the bound Fahrersteuerbereich, so the
     /// view holds no logic of its own.
     /// </summary>
     public HandySteuerAnsicht()

@@ -118,7 +118,7 @@ public partial class HandyWerkstattAnsicht : UserControl
         kopf.Children.Add(plaetze);
 
         var kaufen = new StackPanel { Margin = new Thickness(0, 10, 0, 0) };
-        // The whole buy block, including its explanatory line, disappears when KannPlatzKaufen is
+        // The whole buy block, including its explanatory line, disappears when WerkstattAusbaubar is
         // false.
         kaufen.Bind(Visual.IsVisibleProperty, new Binding("WerkstattAusbaubar"));
         var kaufText = new TextBlock { TextWrapping = TextWrapping.Wrap, TextAlignment = TextAlignment.Center };
@@ -139,7 +139,7 @@ public partial class HandyWerkstattAnsicht : UserControl
         kaufen.Children.Add(Textzeile("Klein", new Thickness(4, 6, 0, 0), "Ein Werkstattplatz mehr, bezahlt aus der Speditionskasse."));
         kopf.Children.Add(kaufen);
 
-        // The title takes the remaining width and the summary from AuftraegeZusammenfassung sits
+        // The title takes the remaining width and the count from Zaehlertext sits
         // at the right edge.
         var auftragskopf = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto"), Margin = new Thickness(4, 6, 4, 8) };
         var auftragsTitel = Textzeile("PsLabel", new Thickness(0), "Werkstattaufträge");
@@ -177,7 +177,7 @@ public partial class HandyWerkstattAnsicht : UserControl
         bereich.Children.Add(auftragskopf);
         bereich.Children.Add(keinAuftragKarte);
         bereich.Children.Add(auftragsHinweis);
-        // The selection is bound two-way to GewaehlterAuftrag, so the view model sees each tap on
+        // The selection is bound two-way to Gewaehlt, so the view model sees each tap on
         // an order card.
         bereich.Children.Add(Kartenliste("Auftraege", "Gewaehlt",
             new FuncDataTemplate<Werkstattauftragszeile>((_, _) => ErstelleAuftragsvorlage())));
@@ -188,7 +188,7 @@ public partial class HandyWerkstattAnsicht : UserControl
     {
         var kopf = new StackPanel();
         kopf.Children.Add(Textzeile("PsLabel", new Thickness(0, 0, 0, 6), "Niederlassung"));
-        // Here HatNiederlassungen is read from Lager, because this picker sits inside the Lager
+        // Here KeineNiederlassung is read from Lager, because this picker sits inside the Lager
         // data context.
         kopf.Children.Add(Niederlassungsauswahl("Niederlassungen", "Ziel", new Binding("!KeineNiederlassung"),
             new FuncDataTemplate<Niederlassungszeile>((_, _) => ErstelleLagerNiederlassungsvorlage())));
@@ -211,7 +211,7 @@ public partial class HandyWerkstattAnsicht : UserControl
         var ohneLagerText = Textzeile("Klein", null, Werkstattregeln.Hinweis);
         var ohneLager = Karte(ohneLagerText);
         // This card is the counterpart of lagerHinweis and the parts hint, which show only when
-        // HatLager is true.
+        // ZeigeLager is true.
         ohneLager.Bind(Visual.IsVisibleProperty, new Binding("!ZeigeLager"));
 
         var keineBestellung = Karte(Textzeile("Klein", null, "Es läuft gerade keine Bestellung."));

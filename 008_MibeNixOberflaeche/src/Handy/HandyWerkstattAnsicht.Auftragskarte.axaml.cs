@@ -26,7 +26,7 @@ public partial class HandyWerkstattAnsicht : UserControl {
                         new StackPanel {
                             // The tag badge uses AnsichtBindung for its visibility, so whether it
                             // shows is decided by the view model for all cards together. Its bus
-                            // styling, by contrast, follows each job's own IstBus flag, and that
+                            // styling, by contrast, follows each job's own Busherkunft flag, and that
                             // flag is applied to both the border and its text.
                             Children = {
                                 MitKlasse(new Border { Margin = new Avalonia.Thickness(0, 0, 0, 4), HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left,

@@ -84,8 +84,8 @@ public partial class HandyWerkstattAnsicht : UserControl
 		var bestellung = new StackPanel();
 		auswahl.Children.Add(bestellung);
 		// From here down, the DataContext is the model of the enclosing ListBox, not the part.
-		// Bindings such as "Menge", "Laender" or "Ausgewaehlt.PreisText" therefore resolve against
-		// the list model. The header bindings above ("Kennung", "Name", "PreisText") resolve
+		// Bindings such as "Menge", "Laender" or "GewaehltesTeil.Preistext" therefore resolve against
+		// the list model. The header bindings above ("Name", "Gewichtstext", "Preistext") resolve
 		// against the part.
 		bestellung.Bind(StyledElement.DataContextProperty, new Binding("DataContext")
 		{
@@ -133,7 +133,7 @@ public partial class HandyWerkstattAnsicht : UserControl
 		// above the default maximum would otherwise be cut down when the value first arrives.
 		mengeRegler.Bind(RangeBase.MaximumProperty, new Binding("Hoechstmenge"));
 		// With snapping to ticks of 1 starting at Minimum 1, the slider only yields whole
-		// quantities from 1 up to HoechstMenge.
+		// quantities from 1 up to Hoechstmenge.
 		mengeRegler.TickFrequency = 1;
 		mengeRegler.IsSnapToTickEnabled = true;
 		mengeRegler.Bind(RangeBase.ValueProperty, new Binding("Menge") { Mode = BindingMode.TwoWay });
@@ -232,7 +232,7 @@ public partial class HandyWerkstattAnsicht : UserControl
 
 		var firmenLaden = Textzeile("Klein");
 		firmenLaden.Margin = new Thickness(0, 4, 0, 0);
-		// This note is visible only while FirmenLaden is true.
+		// This note is visible only while LaedtFirmen is true.
 		firmenLaden.Bind(Visual.IsVisibleProperty, new Binding("LaedtFirmen"));
 		SetzeText(firmenLaden, TextBlock.TextProperty, "Firmen werden geladen.");
 		bestellung.Children.Add(firmenLaden);
@@ -253,7 +253,7 @@ public partial class HandyWerkstattAnsicht : UserControl
 		abholen.HorizontalAlignment = HorizontalAlignment.Stretch;
 		abholen.HorizontalContentAlignment = HorizontalAlignment.Center;
 		abholen.Padding = new Thickness(12, 10, 12, 10);
-		// Enabled state is bound to KannAbholen separately from the command, as with the delivery
+		// Enabled state is bound to KannHolen separately from the command, as with the delivery
 		// button.
 		abholen.Bind(InputElement.IsEnabledProperty, new Binding("KannHolen"));
 		abholen.Bind(Button.CommandProperty, new Binding("HolenCommand"));

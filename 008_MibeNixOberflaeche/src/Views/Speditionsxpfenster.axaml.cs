@@ -21,8 +21,8 @@ public partial class Speditionsxpfenster : Window
     }
 
     /// <summary>
-    /// Sets the view model as DataContext; the compiled bindings in the markup (Xp,
-    /// ZeigeBereichswahl, IstSpedition) assume a SpeditionsxpfensterViewModel.
+    /// Sets the view model as DataContext; the compiled bindings in the markup (Aktiv,
+    /// HatReiter, IstSpeditionsreiter) assume a SpeditionsxpfensterViewModel.
     /// </summary>
     public Speditionsxpfenster(SpeditionsxpfensterViewModel modell) : this()
     {
