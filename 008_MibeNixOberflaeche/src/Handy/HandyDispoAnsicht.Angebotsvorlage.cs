@@ -14,12 +14,12 @@ namespace MibeNix.Oberflaeche.Handy
             /// </summary>
             public static System.Object BaueAngebotsvorlage(System.IServiceProvider _)
             {
-                var __a = new Avalonia.Markup.Xaml.Templates.DataTemplate();
-                __a.DataType = typeof(global::MibeNix.Contracts.Dispo.Frachtangebot);
+                var vorlage = new Avalonia.Markup.Xaml.Templates.DataTemplate();
+                vorlage.DataType = typeof(global::MibeNix.Contracts.Dispo.Frachtangebot);
                 // Content is a deferred factory, so BaueAngebotskarte runs once per shown offer rather than
                 // here.
-                __a.Content = (Func<IServiceProvider, object>)BaueAngebotskarte;
-                return __a;
+                vorlage.Content = (Func<IServiceProvider, object>)BaueAngebotskarte;
+                return vorlage;
             }
         }
     }

@@ -13,7 +13,7 @@ public partial class HandyDispoAnsicht : UserControl
     /// Built once when the type initializes, so every instance of this view shares the same
     /// template object.
     /// </summary>
-    public static readonly object XamlTemplate = Erstelle();
+    public static readonly object Planungsvorlage = Erstelle();
 
     private static object Erstelle()
     {
