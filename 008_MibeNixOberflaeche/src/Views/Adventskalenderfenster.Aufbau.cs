@@ -10,7 +10,7 @@ using MibeNix.ViewModels;
 namespace MibeNix.Oberflaeche.Views;
 
 /// <summary>
-/// Was der Aufbau in Adventskalenderfenster.2 nennt: die benannten Teile, die Vorlagen der Türen,
+/// Was der Aufbau in Adventskalenderfenster.Oberflaeche nennt: die benannten Teile, die Vorlagen der Türen,
 /// die Klicks und den Einstieg mit dem Kalender.
 /// </summary>
 public partial class Adventskalenderfenster
@@ -60,13 +60,13 @@ public partial class Adventskalenderfenster
     }
 
     /// <summary>Die Vorlagen des Aufbaus: Türrahmen, Kalenderfläche und eine Tür.</summary>
-    private static class XamlClosure_87
+    private static class Vorlagen
     {
-        public static object Build_1(IServiceProvider dienste) => TuerRahmenVorlage.Build(null!)!.Result;
+        public static object BaueTuerrahmen(IServiceProvider dienste) => TuerRahmenVorlage.Build(null!)!.Result;
 
-        public static object Build_2(IServiceProvider dienste) => KalenderFlaeche.Build()!;
+        public static object BaueKalenderflaeche(IServiceProvider dienste) => KalenderFlaeche.Build()!;
 
-        public static object Build_3(IServiceProvider dienste) =>
+        public static object BaueTuer(IServiceProvider dienste) =>
             ((Adventskalenderfenster)dienste.GetService(typeof(Adventskalenderfenster))!).BaueTuer();
     }
 }
