@@ -53,9 +53,9 @@ public class XamlIlContext
 /// <summary>Setzt den Wert einer Eigenschaft, der aus einer Ressource oder Bindung kommt.</summary>
 public class XamlDynamicSetters
 {
-    public static void SetzeTheme(StyledElement ziel, object? wert) => Setze(ziel, StyledElement.ThemeProperty, wert);
+    public static void SetzeThema(StyledElement ziel, object? wert) => Setze(ziel, StyledElement.ThemeProperty, wert);
 
-    public static void SetzeSchriftart(TextBlock ziel, object? wert) => Setze(ziel, TextBlock.FontFamilyProperty, wert);
+    public static void SetzeSchrift(TextBlock ziel, object? wert) => Setze(ziel, TextBlock.FontFamilyProperty, wert);
 
     public static void SetzeVordergrund(TextBlock ziel, object? wert) => Setze(ziel, TextBlock.ForegroundProperty, wert);
 

@@ -77,7 +77,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 context.ProvideTargetProperty = null;
                 // A StaticResource is resolved once at build time. Changing PsFont later does not
                 // update rows that already exist.
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeSchriftart(textBlock7, staticSetter);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeSchrift(textBlock7, staticSetter);
                 textBlock6.FontSize = 14;
                 textBlock6.FontWeight = global::Avalonia.Media.FontWeight.SemiBold;
                 // Long city names are cut with an ellipsis instead of wrapping, so every row keeps
@@ -115,7 +115,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 context.ProvideTargetProperty = null;
                 // The note text gets its look from the PsMessname theme. Only FontSize is
                 // overridden locally, and a local value wins over the theme.
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(textBlock12, staticSetter3);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeThema(textBlock12, staticSetter3);
                 textBlock10.FontSize = 11.5;
                 context.PopParent();
                 ((global::System.ComponentModel.ISupportInitialize)textBlock9).EndInit();
@@ -158,7 +158,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 context.ProvideTargetProperty = global::Avalonia.StyledElement.ThemeProperty;
                 global::System.Object staticSetter7 = themeExtension.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(textBlock26, staticSetter7);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeThema(textBlock26, staticSetter7);
                 textBlock24.FontSize = 11.5;
                 // Visibility is bound separately from Text. A hidden note still evaluates its
                 // format, but it takes no room in the stack panel.
@@ -187,7 +187,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 context.ProvideTargetProperty = global::Avalonia.StyledElement.ThemeProperty;
                 global::System.Object staticSetter4 = markupExtension9.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(textBlock16, staticSetter4);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeThema(textBlock16, staticSetter4);
                 textBlock15.FontSize = 11.5;
                 global::Avalonia.AvaloniaProperty<bool> isVisible2 = global::Avalonia.Visual.IsVisibleProperty;
                 // The badge is shown only while the bound flag is true. When it is false, the
@@ -224,7 +224,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Niederlassungen
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.FontFamilyProperty;
                 global::System.Object staticSetter5 = markupExtension11.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeSchriftart(textBlock20, staticSetter5);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeSchrift(textBlock20, staticSetter5);
                 textBlock19.FontSize = 13;
                 textBlock19.FontWeight = global::Avalonia.Media.FontWeight.SemiBold;
                 global::Avalonia.Controls.TextBlock textBlock21 = textBlock19;

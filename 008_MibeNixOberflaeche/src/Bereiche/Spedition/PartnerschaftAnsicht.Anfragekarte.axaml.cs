@@ -51,7 +51,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             context.ProvideTargetProperty = StyledElement.ThemeProperty;
             object siegelTheme = new StaticResourceExtension("Siegel").ProvideValue(context);
             context.ProvideTargetProperty = null;
-            CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(siegel, siegelTheme);
+            CompiledAvaloniaXaml.XamlDynamicSetters.SetzeThema(siegel, siegelTheme);
 
             Grid siegelGrid = new Grid();
             siegelGrid.BeginInit();
@@ -66,7 +66,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             context.ProvideTargetProperty = StyledElement.ThemeProperty;
             object logoTheme = new StaticResourceExtension("Logobild").ProvideValue(context);
             context.ProvideTargetProperty = null;
-            CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(logo, logoTheme);
+            CompiledAvaloniaXaml.XamlDynamicSetters.SetzeThema(logo, logoTheme);
             // This is a width of 84, passed to Bildquelle before the address binding is attached.
             Bildquelle.SetBreite(logo, 84);
             CompiledBindingExtension logoAdresse = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.PartneranfragekarteLogoUrl(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
@@ -97,7 +97,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             context.ProvideTargetProperty = StyledElement.ThemeProperty;
             object siegeltextTheme = new StaticResourceExtension("Siegeltext").ProvideValue(context);
             context.ProvideTargetProperty = null;
-            CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(siegeltext, siegeltextTheme);
+            CompiledAvaloniaXaml.XamlDynamicSetters.SetzeThema(siegeltext, siegeltextTheme);
             CompiledBindingExtension siegeltextInhalt = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.PartneranfragekarteTag(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
             context.ProvideTargetProperty = TextBlock.TextProperty;
             CompiledBinding siegeltextInhaltBinding = siegeltextInhalt.ProvideValue(context);
@@ -136,7 +136,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             context.ProvideTargetProperty = StyledElement.ThemeProperty;
             object nameTheme = new StaticResourceExtension("Briefname").ProvideValue(context);
             context.ProvideTargetProperty = null;
-            CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(name, nameTheme);
+            CompiledAvaloniaXaml.XamlDynamicSetters.SetzeThema(name, nameTheme);
             CompiledBindingExtension nameInhalt = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.PartneranfragekarteName(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
             context.ProvideTargetProperty = TextBlock.TextProperty;
             CompiledBinding nameInhaltBinding = nameInhalt.ProvideValue(context);
@@ -152,7 +152,7 @@ public partial class PartnerschaftAnsicht : Avalonia.Controls.UserControl
             context.ProvideTargetProperty = StyledElement.ThemeProperty;
             object messzeileTheme = new StaticResourceExtension("PsMessname").ProvideValue(context);
             context.ProvideTargetProperty = null;
-            CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(messzeile, messzeileTheme);
+            CompiledAvaloniaXaml.XamlDynamicSetters.SetzeThema(messzeile, messzeileTheme);
             messzeile.Margin = new Thickness(0.0, 2.0, 0.0, 0.0);
 
             InlineCollection mitgliederInlines = messzeile.Inlines;

@@ -112,7 +112,7 @@ public partial class PersonalAnsicht : UserControl
             ((System.ComponentModel.ISupportInitialize)title).BeginInit();
             textPanel.Children.Add(title);
             context.PushParent(title);
-            XamlDynamicSetters.SetzeTheme(title, StaticResource("PsBody", StyledElement.ThemeProperty));
+            XamlDynamicSetters.SetzeThema(title, StaticResource("PsBody", StyledElement.ThemeProperty));
             title.FontWeight = FontWeight.SemiBold;
             // The title is bound to one item property and the message to another. Both use INPC
             // accessors, so they update when the entry raises PropertyChanged.
@@ -124,7 +124,7 @@ public partial class PersonalAnsicht : UserControl
             ((System.ComponentModel.ISupportInitialize)message).BeginInit();
             textPanel.Children.Add(message);
             context.PushParent(message);
-            XamlDynamicSetters.SetzeTheme(message, StaticResource("PsMessname", StyledElement.ThemeProperty));
+            XamlDynamicSetters.SetzeThema(message, StaticResource("PsMessname", StyledElement.ThemeProperty));
             // Wrapping only takes effect because the star column gives the message a bounded
             // width.
             message.TextWrapping = TextWrapping.Wrap;
@@ -148,7 +148,7 @@ public partial class PersonalAnsicht : UserControl
             ((System.ComponentModel.ISupportInitialize)declineButton).BeginInit();
             buttonPanel.Children.Add(declineButton);
             context.PushParent(declineButton);
-            XamlDynamicSetters.SetzeTheme(declineButton, StaticResource("PlKnopf", StyledElement.ThemeProperty));
+            XamlDynamicSetters.SetzeThema(declineButton, StaticResource("PlKnopf", StyledElement.ThemeProperty));
             XamlDynamicSetters.SetzeInhalt(declineButton, Text("Ablehnen", ContentControl.ContentProperty));
             declineButton.Bind(Button.CommandProperty, Binding(ViewModelCommand(XamlIlHelpers.PersonalLehneAnfrageAbCommand()), Button.CommandProperty));
             // An empty binding path passes the card's own DataContext, which is the entry. The
@@ -161,7 +161,7 @@ public partial class PersonalAnsicht : UserControl
             ((System.ComponentModel.ISupportInitialize)acceptButton).BeginInit();
             buttonPanel.Children.Add(acceptButton);
             context.PushParent(acceptButton);
-            XamlDynamicSetters.SetzeTheme(acceptButton, StaticResource("PsPrimaryButton", StyledElement.ThemeProperty));
+            XamlDynamicSetters.SetzeThema(acceptButton, StaticResource("PsPrimaryButton", StyledElement.ThemeProperty));
             // The left margin separates accept from decline. Accept comes second, so it sits on
             // the right.
             acceptButton.Margin = new Thickness(8d, 0d, 0d, 0d);
@@ -214,7 +214,7 @@ public partial class PersonalAnsicht : UserControl
             context.ProvideTargetProperty = null;
             text.Bind(TextBlock.TextProperty, textBinding);
 
-            XamlDynamicSetters.SetzeSchriftart(text, StaticResource("PsFont", TextBlock.FontFamilyProperty));
+            XamlDynamicSetters.SetzeSchrift(text, StaticResource("PsFont", TextBlock.FontFamilyProperty));
             // A fixed 12-point size, while the font family and brush come from resources.
             text.FontSize = 12d;
             XamlDynamicSetters.SetzeVordergrund(text, StaticResource("PsBrushTextPrimary", TextBlock.ForegroundProperty));

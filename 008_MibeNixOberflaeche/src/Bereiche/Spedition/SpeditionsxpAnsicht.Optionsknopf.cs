@@ -27,7 +27,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 context.ProvideTargetProperty = global::Avalonia.StyledElement.ThemeProperty;
                 object buttonThemeValue = buttonTheme.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(button, buttonThemeValue);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeThema(button, buttonThemeValue);
 
                 var selectedExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.XpoptionGewaehlt(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
                 context.ProvideTargetProperty = "class:gewaehlt";
@@ -110,7 +110,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Spedition {
                 context.ProvideTargetProperty = global::Avalonia.StyledElement.ThemeProperty;
                 object labelThemeValue = labelTheme.ProvideValue(context);
                 context.ProvideTargetProperty = null;
-                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeTheme(label, labelThemeValue);
+                global::CompiledAvaloniaXaml.XamlDynamicSetters.SetzeThema(label, labelThemeValue);
                 var textExtension = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new global::Avalonia.Data.CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.XpoptionAnzeige(), new global::System.Func<global::System.WeakReference<object>, global::Avalonia.Data.Core.IPropertyInfo, global::Avalonia.Data.Core.Plugins.IPropertyAccessor>(global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build());
                 context.ProvideTargetProperty = global::Avalonia.Controls.TextBlock.TextProperty;
                 global::Avalonia.Data.CompiledBinding textBinding = textExtension.ProvideValue(context);
