@@ -201,14 +201,13 @@ public class HandyTests
 
 	/// <summary>
 	/// Das Lager des Handys bestellt mit der Kasse, die es zuletzt las; reicht die echte nicht mehr, nennt die Ablehnung,
-	/// was fehlt (Ausbauregeln.Fehltext), wie der Ausbau am Handy.
+	/// was fehlt (Ausbauregeln.Fehltext), wie der Ausbau am Handy. Auf einem eigenen Dienst mit der Kasse der Saat,
+	/// die andere Tests nicht füllen.
 	/// </summary>
 	[AvaloniaFact]
-	public async Task Lager_nennt_was_zur_Lieferung_fehlt()
+	public Task Lager_nennt_was_zur_Lieferung_fehlt() => Dienststandin.MitEigenemDienstAsync(Dienststandin.Anna, async dienste =>
 	{
-		var modell = (HandyViewModel)((Handywirt)Avalonia.Application.Current!.ApplicationLifetime!).MainView!.DataContext!;
-		await Dienststandin.AnmeldenAsync(Programm.Dienste, Dienststandin.Anna);
-		var lager = modell.Werkstatt.Lager;
+		var lager = dienste.GetRequiredService<HandyViewModel>().Werkstatt.Lager;
 		await lager.InitializeAsync();
 		lager.GewaehltesTeil = lager.Teile.First();
 		lager.Menge = Lagerregeln.JeKarte(lager.GewaehltesTeil.Teil) - lager.GewaehltesTeil.Bestand;
@@ -216,7 +215,7 @@ public class HandyTests
 		lager.Guthaben = Lagerregeln.Kosten(lager.GewaehltesTeil.Teil, lager.Menge, Bestellweg.Liefern);
 		await lager.LiefernCommand.ExecuteAsync(null);
 		Assert.StartsWith("Dafür reicht das Guthaben nicht, es fehlen ", lager.Fehler);
-	}
+	});
 
 	/// <summary>Eine gewählte Zeile der Werkstattlisten zeigt ihren Rahmen (2 statt 1): der Stil :selected erreicht die Vorlage.</summary>
 	[AvaloniaFact]
