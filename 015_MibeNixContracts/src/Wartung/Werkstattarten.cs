@@ -8,6 +8,7 @@ public enum Verschleisskanal
     Kabine,
     Fahrgestell,
     Reifen,
+    Aufbau,
 }
 
 /// <summary>Was ein Posten eines Werkstattauftrags tut.</summary>

@@ -93,10 +93,11 @@ public static class Werkstattauftragsregeln
     public static Verschleisskanal? Kanal(Werkstattpostenart art) => art switch
     {
         Werkstattpostenart.Motorservice => Verschleisskanal.Motor,
-        Werkstattpostenart.Fahrwerkservice => Verschleisskanal.Fahrgestell,
-        Werkstattpostenart.Reifenwechsel => Verschleisskanal.Reifen,
+        Werkstattpostenart.Fahrwerkservice or Werkstattpostenart.Anhaengerservice => Verschleisskanal.Fahrgestell,
+        Werkstattpostenart.Reifenwechsel or Werkstattpostenart.Anhaengerreifen => Verschleisskanal.Reifen,
         Werkstattpostenart.Getriebeservice => Verschleisskanal.Getriebe,
         Werkstattpostenart.Kabinenservice => Verschleisskanal.Kabine,
+        Werkstattpostenart.Aufbauservice => Verschleisskanal.Aufbau,
         _ => null,
     };
 
