@@ -49,7 +49,7 @@ public sealed class Fahrzeugbildwahl : IValueConverter
             // GetOrAdd statt Add: der Hintergrundvorlader und die Bindung an der Oberfläche können die Vorräte füreinander bereits gefüllt haben.
             return Vorrat.GetOrAdd(pfad, bild);
         }
-        catch (Exception ex) when (ex is IOException or NotSupportedException or UriFormatException)
+        catch (Exception ex) when (ex is IOException or NotSupportedException or UriFormatException or FileFormatException or UnauthorizedAccessException)
         {
             return null;
         }
