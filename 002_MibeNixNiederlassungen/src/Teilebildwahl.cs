@@ -32,7 +32,7 @@ public sealed class Teilebildwahl : IValueConverter
             bild.Freeze();
             return Vorrat[relativ] = bild;
         }
-        catch (Exception ex) when (ex is IOException or NotSupportedException or UriFormatException)
+        catch (Exception ex) when (ex is IOException or NotSupportedException or UriFormatException or FileFormatException or UnauthorizedAccessException)
         {
             // On a load failure nothing is stored, so the next conversion of the same name tries
             // again.
