@@ -52,7 +52,7 @@ public sealed class Lkwbildwahl : IValueConverter
             bild.Freeze(); // unveränderlich und aus jedem Thread lesbar
             return bild;
         }
-        catch (Exception ex) when (ex is IOException or NotSupportedException or UriFormatException)
+        catch (Exception ex) when (ex is IOException or NotSupportedException or UriFormatException or FileFormatException or UnauthorizedAccessException)
         {
             // An unreadable or malformed file counts as no picture, like a missing one.
             return null;
