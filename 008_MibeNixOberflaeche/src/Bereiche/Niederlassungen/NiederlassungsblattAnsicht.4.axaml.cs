@@ -47,7 +47,7 @@ public partial class NiederlassungsblattAnsicht : UserControl
             NurBand = true,
             Schildhoehe = 38,
             VerticalAlignment = VerticalAlignment.Center,
-            [!Kennzeichenschild.LandProperty] = new Avalonia.Data.Binding(nameof(Logistik.Logistikwesen.Distanz)),
+            [!Kennzeichenschild.LandProperty] = new Avalonia.Data.Binding(nameof(Logistik.Logistikwesen.Land)),
         };
 
         var zuname = new TextBlock
