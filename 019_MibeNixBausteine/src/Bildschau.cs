@@ -36,7 +36,7 @@ public sealed class Bildschau : Window
             bild.UriSource = new Uri(pfad);
             bild.EndInit();
         }
-        catch (Exception fehler) when (fehler is IOException or NotSupportedException or ArgumentException) { return; }
+        catch (Exception fehler) when (fehler is IOException or NotSupportedException or ArgumentException or FileFormatException or UnauthorizedAccessException) { return; }
 
         var fenster = new Bildschau(bild) { Owner = ueber ?? Application.Current?.MainWindow };
         if (fenster.Owner is not null) fenster.ShowDialog();
