@@ -31,7 +31,7 @@ namespace MibeNix.Oberflaeche.Bereiche.Konto.Admin {
         // The command lives on the enclosing panel's view model, not on the entry, so the binding
         // climbs to the nearest UserControl ancestor and reads its DataContext; bound to the entry
         // itself it would find no command.
-        knopf.Bind(Button.CommandProperty, new Binding("DataContext.BetatesterEinreichenCommand")
+        knopf.Bind(Button.CommandProperty, new Binding("DataContext.OeffneBetatesterCommand")
         {
           RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) },
         });
