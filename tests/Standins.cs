@@ -38,7 +38,14 @@ public static class Programm
 		// ohne gezeigtes Hauptfenster), hielte Avalonia den Dispatcher an, und der Test bliebe stehen.
 		.AfterPlatformServicesSetup(app => typeof(AppBuilder).GetField("_lifetime", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(app,
 			TestContext.Current.TestClass is IXunitTestClass { Class: var klasse } && klasse.IsDefined(typeof(HandyAttribute), false)
-				? new Handywirt() : new ClassicDesktopStyleApplicationLifetime { ShutdownMode = ShutdownMode.OnExplicitShutdown }));
+				? new Handywirt() : Verfolgt(new ClassicDesktopStyleApplicationLifetime { ShutdownMode = ShutdownMode.OnExplicitShutdown })));
+
+	/// <summary>Wie Start: die Lebensdauer führt ihre Fenster (Windows), damit Aufgeraeumt sie nach dem Test findet.</summary>
+	private static ClassicDesktopStyleApplicationLifetime Verfolgt(ClassicDesktopStyleApplicationLifetime lebensdauer)
+	{
+		typeof(ClassicDesktopStyleApplicationLifetime).GetMethod("SubscribeGlobalEvents", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(lebensdauer, null);
+		return lebensdauer;
+	}
 
 	/// <summary>Die Dienste, die App beim Start gebaut hat (App.BaueDienste).</summary>
 	public static ServiceProvider Dienste =>
@@ -88,6 +95,7 @@ sealed class AufgeraeumtAttribute : BeforeAfterTestAttribute
 		};
 		foreach (var f in fenster) f.Hide();
 		Dispatcher.UIThread.RunJobs();
+		(Application.Current.ApplicationLifetime as IDisposable)?.Dispose(); // löst Verfolgt, sonst führte sie auch die Fenster der späteren Tests
 	}
 }
 
